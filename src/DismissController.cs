@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class DismissController : MonoBehaviour
+{
+    public Text titleText;
+}
