@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using XNode;
 using XNode.Examples.DialogueGraph;
 
 public class BookController : MonoBehaviour

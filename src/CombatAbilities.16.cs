@@ -7,7 +7,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using static CombatCycler;
-using static HighlightSelect;
 
 public partial class CombatAbilities : MonoBehaviour
 {

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using UnityEngine.InputSystem;
 using System.Linq;
-using XNode;
 using static GF;
 
 public partial class CombatAbilities : MonoBehaviour

@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
-using XNode;
 
 public partial class CombatAbilities : MonoBehaviour
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using System.Linq;
-using XNode;
 using UnityEngine.SceneManagement;
 
 public partial class CombatAbilities : MonoBehaviour

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.U2D;
 using UnityEngine.EventSystems;
 using UnityEngine.Tilemaps;
-using UnityEngine.Sprites;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 

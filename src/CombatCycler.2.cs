@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using XNode;
 using System.Linq;
 using UnityEngine.SceneManagement;
 public partial class CombatCycler : MonoBehaviour

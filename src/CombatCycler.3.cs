@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using XNode;
-using Steamworks;
 using System;
 using Debug = UnityEngine.Debug;
 

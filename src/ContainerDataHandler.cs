@@ -4,9 +4,7 @@ using UnityEngine;
 using System.Data;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using Steamworks;
 using UnityEngine.Events;
-using XNode;
 using System.Runtime.CompilerServices;
 
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine.UI;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

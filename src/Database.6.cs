@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.IO;
-using XNode;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 

@@ -6,13 +6,8 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.IO;
 using System;
-using GeoTools;
 using System.Linq;
-using Invector.vCamera;
-using Invector.vShooter;
 using UnityEngine.EventSystems;
-using Steamworks;
-using Invector.vCharacterController;
 
 public partial class Database : MonoBehaviour
 {

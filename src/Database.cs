@@ -4,14 +4,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
-using UnityEngine.Networking;
 using System;
-using Steamworks;
 using UnityEngine.SceneManagement;
 using sysIo = System.IO;
-using Unity.VisualScripting;
-using UnityEngine.Rendering.PostProcessing;
-using XNode;
 
 using Debug = UnityEngine.Debug;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Steamworks;
 using System;
 using UnityEngine.Tilemaps;
 using UnityEngine.EventSystems;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Tilemaps;
-using Pathfinding;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;

@@ -7,7 +7,6 @@ using System;
 using UnityEngine.SceneManagement;
 using System.Globalization;
 using System.IO;
-using XNode;
 
 public class GF : MonoBehaviour
 {

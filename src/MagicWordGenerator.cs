@@ -1,10 +1,4 @@
 using UnityEngine;
-using static Platformer.Mechanics.WeaponAttackController;
-using static Platformer.Mechanics.AnimationController;
-using static Platformer.Mechanics.SpriteBlink;
-using static Platformer.Mechanics.EnemyController;
-using static Platformer.Mechanics.SceneController;
-using static Platformer.Mechanics.AuraBase;
 
 /// <summary>
 /// Builds magic words by joining one prefix and one suffix picked at random from the two lists

@@ -1,13 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine.UI;
-using Steamworks;
-using static Platformer.Mechanics.WeaponAttackController;
-using static Platformer.Mechanics.AnimationController;
-using static Platformer.Mechanics.SpriteBlink;
-using static Platformer.Mechanics.EnemyController;
-using static Platformer.Mechanics.SceneController;
 
 /// <summary>
 /// Serializable, so Unity can save these fields and show them in the inspector.

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using XNode;
-using UnityEngine.InputSystem.UI;
 public partial class PartyController : MonoBehaviour
 {
     /// <summary>

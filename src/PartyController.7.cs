@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Unity.Collections;
-using Unity.Jobs;
 using System.CodeDom.Compiler;
 using UnityEngine.SceneManagement;
-using XNode;
 using UnityEngine.Rendering;
 
 

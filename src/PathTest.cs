@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Unity.Collections;
-using Unity.Jobs;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 

@@ -1,13 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine.UI;
-using Steamworks;
-using XNode;
-using static Platformer.Mechanics.WeaponAttackController;
-using static Platformer.Mechanics.AnimationController;
-using static Platformer.Mechanics.SpriteBlink;
-using static Platformer.Mechanics.EnemyController;
 
 /// <summary>
 /// Holds lists of hero, ability, spell and quest data, plus one quest and one trait. Each field

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using XNode.Examples.DialogueGraph;
 using UnityEngine.Playables;
-using Steamworks;
 
 public class ScrollController : MonoBehaviour
 {

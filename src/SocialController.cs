@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.PlayerLoop;
-using Steamworks;
 
 public class SocialController : MonoBehaviour
 {

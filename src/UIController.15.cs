@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using System;
 
-using XNode;
 
 
 public partial class UIController : MonoBehaviour

@@ -5,9 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using Steamworks;
-using Xft;
-using XNode;
 
 public partial class UIController : MonoBehaviour
 {

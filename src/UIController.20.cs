@@ -1,4 +1,3 @@
-using Steamworks;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -2,11 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
-using TMPro;
 using UnityEngine.Tilemaps;
 using UnityEngine.Events;
 using UnityEngine.Video;
-using Xft;
 
 public partial class UIController : MonoBehaviour
 {

@@ -3,15 +3,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using InputIcon;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.Serialization;
-using XNode;
 
 #endregion
 

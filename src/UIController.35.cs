@@ -6,7 +6,6 @@ using System.Linq;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.Tilemaps;
-using XNode;
 
 public partial class UIController : MonoBehaviour
 {

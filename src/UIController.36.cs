@@ -4,9 +4,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Tilemaps;
 using UnityEngine.SceneManagement;
-using XNode;
 using System.Globalization;
-using Steamworks;
 
 /// <summary>
 /// Holds the menu screens' settings: starting stat points, stat values, inventory size, slot

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System.Linq;
-using XNode;
 using UnityEngine.EventSystems;
 
 public partial class UIController : MonoBehaviour

@@ -5,7 +5,6 @@ using Quaternion = UnityEngine.Quaternion;
 using Rect = UnityEngine.Rect;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem;
 using UnityEngine.Tilemaps;
 
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using XNode;
 using System;
 
 /// <summary>

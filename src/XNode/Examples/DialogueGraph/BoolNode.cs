@@ -1,5 +1,5 @@
 using XNode;
-using Tracker;
+using static Tracker;
 using System;
 
 namespace XNode.Examples.DialogueGraph

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Tracker;
+using static Tracker;
 using UnityEngine;
 
 namespace XNode.Examples.DialogueGraph
