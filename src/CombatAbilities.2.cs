@@ -288,7 +288,7 @@ public partial class CombatAbilities : MonoBehaviour
         List<AbilityBase> abilityBase = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
         int abilityNum = Parser.GetAbilityNum(abilityBase, "ArcingShot");
         EntityStats defender = combatCalculator.defenders[0].GetComponent<EntityStats>();
-        Weapon myWeapon = combatCycler.currentEntityController.weaponIB;
+        ItemBase myWeapon = combatCycler.currentEntityController.weaponIB;
 
         if (TestTargetValidity("ArcingShot", true))
         {
@@ -372,7 +372,7 @@ public partial class CombatAbilities : MonoBehaviour
         List<AbilityBase> abilityBase = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
         int abilityNum = Parser.GetAbilityNum(abilityBase, "Puncture");
         EntityStats defender = combatCalculator.defenders[0].GetComponent<EntityStats>();
-        Weapon myWeapon = combatCycler.currentEntityController.weaponIB;
+        ItemBase myWeapon = combatCycler.currentEntityController.weaponIB;
 
         if (TestTargetValidity("Puncture", true))
         {
@@ -554,7 +554,7 @@ public partial class CombatAbilities : MonoBehaviour
         combatCalculator.defenders.Add(combatCycler.allEnemiesList[newEnemy]);
         CalculateMPLoss(combatCycler.currentEntityStats, abilityBase, null, "SplitShot");
         EntityStats defender = target1.GetComponent<EntityStats>();
-        Weapon myWeapon = combatCycler.currentEntityController.weaponIB;
+        ItemBase myWeapon = combatCycler.currentEntityController.weaponIB;
         combatCalculator.attackers.Clear();
         combatCalculator.attackers.Add(combatCycler.currentEntity);
         combatCalculator.AttemptToHit(abilityBase[abilityNum], true, true);

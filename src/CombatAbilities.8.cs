@@ -197,7 +197,7 @@ public partial class CombatAbilities : MonoBehaviour
             // * 4 = 37, applied as -37.
             float deBuffMod = 25f + 3 * (Mathf.Clamp(abilityBase[abNum].skill_Lvl, 1, abilityBase[abNum].cappedLevel) - 1);
 
-            StatChangesSummary summary = CalculateStatChanges((int)Mathf.Clamp(abilityBase[abNum].skill_Lvl, 1, abilityBase[abNum].cappedLevel), "CrushingBlow",
+            StatChange summary = CalculateStatChanges((int)Mathf.Clamp(abilityBase[abNum].skill_Lvl, 1, abilityBase[abNum].cappedLevel), "CrushingBlow",
                 "debuff_resist_physical", "modResistPhysical", combatCalculator.defenders[0],
                 -deBuffMod, -9999f, 9999f, 0, "debuff_effect_1-1", false, true, true);
             // The same amount is also written to slashing resistance on the returned summary's SB,
@@ -250,7 +250,7 @@ public partial class CombatAbilities : MonoBehaviour
             // reflex here and to piercing resistance below.
             float deBuffMod = 25f + 3 * (Mathf.Clamp(abilityBase[abNum].skill_Lvl, 1, abilityBase[abNum].cappedLevel) - 1);
 
-            StatChangesSummary summary = CalculateStatChanges((int)Mathf.Clamp(abilityBase[abNum].skill_Lvl, 1, abilityBase[abNum].cappedLevel), "DisorientingStrike",
+            StatChange summary = CalculateStatChanges((int)Mathf.Clamp(abilityBase[abNum].skill_Lvl, 1, abilityBase[abNum].cappedLevel), "DisorientingStrike",
                 "debuff_reflex", "modReflex", combatCalculator.defenders[0],
                 -deBuffMod, -9999f, 9999f, 0, "debuff_effect_1-1", false, true, true);
 

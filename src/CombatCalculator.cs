@@ -2966,7 +2966,7 @@ public class CombatCalculator : MonoBehaviour
         thisDefenderController.positionIteration = 1;
         if (combatCycler.allEnemiesList.Contains(thisDefenderController.gameObject) || thisDefenderController.heroSummoned)
         {
-            CommonTraitsVariableHolder thisDefenderFC = thisDefenderController.featController;
+            FeatController thisDefenderFC = thisDefenderController.featController;
             if (!thisDefenderController.summoned)
             {
                 // Experience is value × level, and summoned kills give none. For example, 30 × 4 =

@@ -1189,7 +1189,7 @@ public class Leveler : MonoBehaviour
             }
         }
 
-        ItemButton hands = characterStats.myWornEquipmentIB[6];
+        ItemBase hands = characterStats.myWornEquipmentIB[6];
         for (int i = 0; i < spellBase.Count; i++)
         {
             if(spellBase[i].lockedBy == "" || mySpecialSpells.Contains(spellBase[i].skillName))

@@ -601,7 +601,7 @@ public class StashController : MonoBehaviour {
             if ((thisString.Length > 4 && thisString[4] == "*") || (thisString.Length > 3 && thisString[3] == "*")) {
                 thisItemBase.forcedEnchant = true;
                 thisItemBase.generateFromScratch = false;
-                AttributeModifier am = GF.FindEnchantedAttributeModifier(thisItemBase);
+                ItemAttributeModifier am = GF.FindEnchantedAttributeModifier(thisItemBase);
                 am.ApplyBonuses(thisItemBase, Tracker.ST.gameVariables.itemAttributes, SceneController.sceneController.sceneLevel);
             }
 
@@ -919,7 +919,7 @@ public class StashController : MonoBehaviour {
                 if ((thisString.Length > 4 && thisString[4] == "*") || (thisString.Length > 3 && thisString[3] == "*")) {
                     newItemBase.forcedEnchant = true;
                     newItemBase.generateFromScratch = false;
-                    AttributeModifier am = GF.FindEnchantedAttributeModifier(newItemBase);
+                    ItemAttributeModifier am = GF.FindEnchantedAttributeModifier(newItemBase);
                     am.ApplyBonuses(newItemBase, Tracker.ST.gameVariables.itemAttributes, SceneController.sceneController.sceneLevel);
                 }
 

@@ -569,7 +569,7 @@ public partial class UIController : MonoBehaviour
         skillInformationBoxText.text = "";
 
         GameObject selectedBodySlot = currentItem;
-        ItemType currentItemType = currentItem.GetComponent<ItemHolder>().itemBase.m_ItemType;
+        ItemBase.ItemType currentItemType = currentItem.GetComponent<ItemHolder>().itemBase.m_ItemType;
         for (int i = 0; i < bodySlots.Count; i++)
         {
             if (bodySlots[i].name.Contains(itemBase.m_BodyPlacement.ToString()))

@@ -609,7 +609,7 @@ public partial class UIController : MonoBehaviour
         print(monsterToFind);
         for (int i = 0; i < database._knownMonsters.Count; i++)
         {
-            Monsters myMonster = database._knownMonsters[i];
+            MonsterBase myMonster = database._knownMonsters[i];
             if (myMonster.monsterName == monsterToFind)
             {
                 print("I found " + monsterToFind);

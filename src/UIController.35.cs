@@ -217,7 +217,7 @@ public partial class UIController : MonoBehaviour
             if (invItem.markedForSale == true)
             {
                 // Key items are made unsellable for good here, even when they are marked.
-                if (invItem.m_ItemType == ItemType.Key)
+                if (invItem.m_ItemType == ItemBase.ItemType.Key)
                 {
                     invItem.canBeSold = false;
                 }
@@ -465,7 +465,7 @@ public partial class UIController : MonoBehaviour
         {
             var invItem = Tracker.ST.partyController.inventoryItems[i];
             // Key items are made unsellable for good here as well.
-            if (invItem.m_ItemType == ItemType.Key)
+            if (invItem.m_ItemType == ItemBase.ItemType.Key)
             {
                 invItem.canBeSold = false;
             }
@@ -647,7 +647,7 @@ public partial class UIController : MonoBehaviour
             bool isIng = false;
 
             var invItem = Tracker.ST.partyController.inventoryItems[i];
-            if (invItem.m_ItemType == ItemType.Key)
+            if (invItem.m_ItemType == ItemBase.ItemType.Key)
             {
                 invItem.canBeSold = false;
             }
