@@ -864,7 +864,7 @@ public class AbilityDetails : MonoBehaviour
     }
 
 
-    public void TriggerJump(GameObject entity, string abilityName, float waitTime, float flySpeed, bool doJump, bool initiateAttack, Vector3 newPos, bool playSoundOnLand, AudioClip soundToPlay)
+    public void TriggerJump(GameObject entity, string abilityName, float waitTime, float flySpeed, bool doJump, bool initiateAttack, Vector3 newPos, bool playSoundOnLand = false, AudioClip soundToPlay = null)
     {
         base.StartCoroutine(Independant_Mover(entity, abilityName, waitTime, flySpeed, doJump, initiateAttack, newPos, playSoundOnLand, soundToPlay));
     }

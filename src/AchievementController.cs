@@ -242,21 +242,21 @@ public class AchievementController : MonoBehaviour
 
         onScreenAchievement.transform.SetParent (Tracker.ST.uiController.mainCanvas.transform);
         onScreenAchievement.transform.localScale = new Vector3(0, 0, 0);
-        onScreenAchievement.transform.position = GF.GetScreenCenter() + new Vector3(0, Screen.height / 6, 0);
+        onScreenAchievement.transform.position = (Vector3)GF.GetScreenCenter() + new Vector3(0, Screen.height / 6, 0);
 
         // numberOfPopUps counts pop-ups still animating; the first goes at the base slot, then one
         // step up, one step down, two steps down. A fifth or later reuses the base slot.
         if (numberOfPopUps == 1)
         {
-            onScreenAchievement.transform.position = GF.GetScreenCenter() + new Vector3(0, Screen.height / 6, 0) + spacing;
+            onScreenAchievement.transform.position = (Vector3)GF.GetScreenCenter() + new Vector3(0, Screen.height / 6, 0) + spacing;
         }
         else if (numberOfPopUps == 2)
         {
-            onScreenAchievement.transform.position = GF.GetScreenCenter() + new Vector3(0, Screen.height / 6, 0) - spacing;
+            onScreenAchievement.transform.position = (Vector3)GF.GetScreenCenter() + new Vector3(0, Screen.height / 6, 0) - spacing;
         }
         else if (numberOfPopUps == 3)
         {
-            onScreenAchievement.transform.position = GF.GetScreenCenter() + new Vector3(0, Screen.height / 6, 0) - spacing * 2;
+            onScreenAchievement.transform.position = (Vector3)GF.GetScreenCenter() + new Vector3(0, Screen.height / 6, 0) - spacing * 2;
         }
 
         onScreenAchievement.SetActive(true);

@@ -92,7 +92,7 @@ using Object = UnityEngine.Object;
     
 
     public float currentTimeScale = 1.0f;
-    public void OpenAlert(string alertText, float delay, bool showSideButtons, string titleText, bool showAlternative, bool showContinue, bool yesNoButtons , Sprite spriteImage, bool allowExpansion)
+    public void OpenAlert(string alertText, float delay, bool showSideButtons, string titleText, bool showAlternative = true, bool showContinue = true, bool yesNoButtons = false , Sprite spriteImage = null, bool allowExpansion = true)
     {
         print("Opened Alert");
         Tracker.ST.uiController.alertController.yesButton.transform.parent.GetChild(0).gameObject.SetActive(true);

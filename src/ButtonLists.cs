@@ -146,7 +146,7 @@ public class ButtonLists : MonoBehaviour {
     }
 
     //Automagic
-    public List<GameObject> GetListFromGeneratedList(Transform toCheck, bool levelsDown, int howManyLevels, int startIndex)
+    public List<GameObject> GetListFromGeneratedList(Transform toCheck, bool levelsDown = false, int howManyLevels = 0, int startIndex = 0)
     {
         if (Tracker.ST.buttonHighlighter.dropDownMimic)
         {

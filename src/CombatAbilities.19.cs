@@ -26,7 +26,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -112,7 +112,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -175,7 +175,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -237,7 +237,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -298,7 +298,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -367,7 +367,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -436,7 +436,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.acidHitSound[3], 1 * Tracker.ST.settingsController.masterSoundVolume);

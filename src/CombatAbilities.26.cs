@@ -489,7 +489,7 @@ public partial class CombatAbilities : MonoBehaviour
 
     // Adding Highlighters >>>>>>
 
-    public void ShowEnemyPositions(bool enemies, bool allies, bool inRange)
+    public void ShowEnemyPositions(bool enemies, bool allies = false, bool inRange = false)
     {
         // show an enemy position
         GameObject thisHighlighter = Resources.Load("Prefabs/Highlighters/path_highlighter") as GameObject;
@@ -529,7 +529,7 @@ public partial class CombatAbilities : MonoBehaviour
     /// <param name="linearPath"></param>
     /// <param name="ignoreMinor"></param>
     /// <returns></returns>
-    public List<Vector2> ShowAvailablePositions(GameObject entity, List<Vector3> positions, float distanceLimit, bool entitiesBlock, bool throughEnemies, bool linearPath, bool ignoreMinor)
+    public List<Vector2> ShowAvailablePositions(GameObject entity, List<Vector3> positions, float distanceLimit, bool entitiesBlock, bool throughEnemies, bool linearPath, bool ignoreMinor = false)
     {
         print("Showing available positions");
         bool tooFarAway = false;
@@ -656,7 +656,7 @@ public partial class CombatAbilities : MonoBehaviour
     }
 
     // SpellEndAction - reverts back to idle animation after amount of time
-    public IEnumerator EndSpellCasting(float timeToExecute, bool endTurn)
+    public IEnumerator EndSpellCasting(float timeToExecute = 1.25f, bool endTurn = true)
     {
         print("Ending Spell Casting");
         Tracker.ST.spellDetails.cancelCastingButton.SetActive(false);

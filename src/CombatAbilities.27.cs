@@ -271,7 +271,7 @@ public partial class CombatAbilities : MonoBehaviour
     /// Indexes allEntitiesList, allCombatController and allEntityStats with the same i, so the
     /// three lists must stay parallel and the same length. Null entries are skipped.
     /// </summary>
-    public void EnableEntityBuffers(bool skipMine, bool skipDead, bool skipHidden)
+    public void EnableEntityBuffers(bool skipMine = true, bool skipDead = true, bool skipHidden = false)
     {
         for (int i = 0; i < combatCycler.allEntitiesList.Count; i++)
         {
@@ -292,7 +292,7 @@ public partial class CombatAbilities : MonoBehaviour
     /// <summary>
     /// Unlike EnableEntityBuffers, this loop has no null check on allEntityStats entries.
     /// </summary>
-    public void DisableAllEntityBuffers(bool skipMine)
+    public void DisableAllEntityBuffers(bool skipMine = false)
     {
         for (int i = 0; i < combatCycler.allEntityStats.Count; i++)
         {
@@ -302,7 +302,7 @@ public partial class CombatAbilities : MonoBehaviour
         if (skipMine) { combatCycler.currentEntity.GetComponent<EntityStats>().myBuffer.SetActive(true); }
     }
 
-    public void DisableOutliners(bool disableAll)
+    public void DisableOutliners(bool disableAll = true)
     {
         print("Disabling Outliners");
         if (disableAll)
@@ -493,7 +493,7 @@ public partial class CombatAbilities : MonoBehaviour
     /// when it is non-zero, into the SB field named by debuffType. That field must exist on SB. An
     /// overrideValue of 0 means no override, so an override cannot set the value to exactly 0.
     /// </summary>
-    public StatChange CalculateStatChanges(int abilityLvl, string debuffName, string debuff_name, string debuffType, GameObject reciever, float modAmount, float lowClamp, float highClamp, float overrideValue, string statModType, bool ongoingEffect, bool combatOnly, bool cycleOnCaster)
+    public StatChange CalculateStatChanges(int abilityLvl, string debuffName, string debuff_name, string debuffType, GameObject reciever, float modAmount, float lowClamp, float highClamp, float overrideValue = 0, string statModType = "debuff_effect_1-1", bool ongoingEffect = false, bool combatOnly = true, bool cycleOnCaster = true)
     {
 
         CombatController thisReceivingCombatController = reciever.GetComponent<CombatController>();
@@ -634,7 +634,7 @@ public partial class CombatAbilities : MonoBehaviour
     /// matches creatureType. An empty creatureType matches any target. highlightAllLiving together
     /// with ignoreLOS marks every living unit whatever its range.
     /// </summary>
-    public void ShowAttackOptions(Vector2 fromThisPosition, CombatController cC, bool showHighlighters, bool ignoreLOS, bool highlightAllLiving, string creatureType)
+    public void ShowAttackOptions(Vector2 fromThisPosition, CombatController cC, bool showHighlighters, bool ignoreLOS = false, bool highlightAllLiving = false, string creatureType = "")
     {
         
         if (combatCycler.turnCycleStarted) { return; }

@@ -210,7 +210,7 @@ public partial class CombatAbilities : MonoBehaviour
     /// </summary>
     public IEnumerator ActivateOutlineFlash(float delay, CombatController cC,
         SpriteRenderer sR, Color outlineColor, float outlineSize, float alphaValue, float duration,
-        bool turnOffAtEnd, bool fadeAway, float fadeSpeed, float fadeStart, float fadeEnd)
+        bool turnOffAtEnd = false, bool fadeAway = true, float fadeSpeed = 3, float fadeStart = 1, float fadeEnd = 0.35f)
     {
         // Hidden entities never get an outline, even before the delay starts.
         if (cC != null && cC.hidden)

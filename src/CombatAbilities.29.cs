@@ -9,7 +9,7 @@ public partial class CombatAbilities : MonoBehaviour
 {
     //Most effects are in this function.
     #region AttachSpellEffectIE
-    public IEnumerator AttachSpellEffectIE(SpellBase spellBase, EntityStats attackerStats, GameObject spellDefender, string effectType, float spellDifficultyMult)
+    public IEnumerator AttachSpellEffectIE(SpellBase spellBase, EntityStats attackerStats, GameObject spellDefender, string effectType, float spellDifficultyMult = 1)
     {
         
     //Specific spell effects might need to be delayed

@@ -83,7 +83,7 @@ public partial class CombatAbilities : MonoBehaviour
         }
         CalculateMPLoss(combatCycler.currentEntityStats, standardAbilities, null, "TripleShot");
         EntityStats newEntityStats = targetB.GetComponent<EntityStats>();
-        SpriteRenderer weapon = combatCycler.currentEntityController.weaponIB;
+        ItemBase weapon = combatCycler.currentEntityController.weaponIB;
 
 
 
@@ -349,7 +349,7 @@ public partial class CombatAbilities : MonoBehaviour
     /// Moves an entity to newPos by either a cubic Bezier hop or a slowing straight flight. It
     /// gives up after about 3 seconds and snaps the entity to the end.
     /// </summary>
-    IEnumerator Independant_Mover(GameObject entity, string abilityName, float waitTime, float flySpeed, bool doJump, bool initiateAttack, Vector3 newPos, bool playSoundOnLand, AudioClip soundToPlay, bool endTaunt)
+    IEnumerator Independant_Mover(GameObject entity, string abilityName, float waitTime, float flySpeed, bool doJump, bool initiateAttack, Vector3 newPos, bool playSoundOnLand = false, AudioClip soundToPlay = null, bool endTaunt = false)
     {
 
         float endTimer = 3f;

@@ -242,7 +242,7 @@ public partial class CombatAbilities : MonoBehaviour
 
     }
 
-    public bool TestTargetValidity(string resetName, bool testHighlighted)
+    public bool TestTargetValidity(string resetName, bool testHighlighted = true)
     {
         // Fails when no defender is set, or when testHighlighted is on and the first defender is
         // not highlighted; defenders are then cleared and the ability name reset. Returns true on

@@ -317,7 +317,7 @@ public partial class CombatAbilities : MonoBehaviour
             combatCycler.currentEntityController.transform.position.x);
     }
 
-    public bool CheckForSummonLimit(bool forRodents, bool forVermin, bool forNormal)
+    public bool CheckForSummonLimit(bool forRodents, bool forVermin = false, bool forNormal = false)
     {
         int heroSummonedNum = 0;
         int numHeroSummonLimit = 2;

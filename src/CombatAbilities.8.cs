@@ -423,7 +423,7 @@ public partial class CombatAbilities : MonoBehaviour
         //Play a nice sound
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.abilitySounds[2], 1f * Tracker.ST.settingsController.masterSoundVolume);
 
-        StartCoroutine(Independant_Mover(combatCycler.currentEntity, "Ebb", 0, 2, ignoreSpace: true, instantTeleport: true, mousePosXY, false, null, false));
+        StartCoroutine(Independant_Mover(combatCycler.currentEntity, "Ebb", 0, 2, doJump: true, initiateAttack: true, mousePosXY, false, null, false));
 
 
 

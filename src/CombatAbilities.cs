@@ -158,7 +158,7 @@ public partial class CombatAbilities : MonoBehaviour
     /// Returns every combat flag to idle and redraws movement and, optionally, attack options. This
     /// is also the cancel path, so it must leave no half-finished ability state behind.
     /// </summary>
-    public void ResetButton(bool showAttackOptions)
+    public void ResetButton(bool showAttackOptions = true)
     {
         print("The button was reset!");
         EmptyHighlightHolder();

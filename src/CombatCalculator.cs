@@ -213,7 +213,7 @@ public class CombatCalculator : MonoBehaviour
     }
 
     #region Attempt To Damage
-    public void AttemptMagic(List<SpellBase> currentSpells, bool attemptEnd, string attachEffect, bool applyEffect, float thisDmgMod, bool zeroDamage, bool deathBlow, float overrideDmg, float endDelay, bool updateSpellLvl)
+    public void AttemptMagic(List<SpellBase> currentSpells, bool attemptEnd, string attachEffect, bool applyEffect, float thisDmgMod, bool zeroDamage, bool deathBlow, float overrideDmg, float endDelay, bool updateSpellLvl = true)
     {
         print("Attackers Count: " + attackers.Count);
         print("Defenders Count: " + defenders.Count);
@@ -576,7 +576,7 @@ public class CombatCalculator : MonoBehaviour
         notUsingWeapon = false;
     }
 
-    public void AttemptAbility(List<AbilityBase> abilityUsed, bool shakeCamera, bool useStr, float damageOverride)
+    public void AttemptAbility(List<AbilityBase> abilityUsed, bool shakeCamera, bool useStr = false, float damageOverride = 0)
     {
         print("Initiating Hit Attempt");
         popUpModifier = Vector3.zero;
@@ -689,7 +689,7 @@ public class CombatCalculator : MonoBehaviour
         }
     }
 
-    public void AttemptToHit(AbilityBase abilityUsed, bool shakeCamera, bool endAfter, float damageOverride)
+    public void AttemptToHit(AbilityBase abilityUsed, bool shakeCamera, bool endAfter, float damageOverride = 0)
     {
         Tracker.ST.buttonHighlighter.gameObject.SetActive(false);
         endAfterAttacks = endAfter;
@@ -3190,7 +3190,7 @@ public class CombatCalculator : MonoBehaviour
         }
         else
         {
-            WeaponType thisWeaponType = attacker.GetComponent<EntityStats>().m_WeaponType;
+            EntityStats.NativeWeaponType thisWeaponType = attacker.GetComponent<EntityStats>().m_WeaponType;
         }
     }
     public void PerformAbilitySkillCheck(string abilityName)
@@ -3262,7 +3262,7 @@ public class CombatCalculator : MonoBehaviour
         yield return new WaitForSeconds(amountToDelay);
         StartCoroutine(combatAbilities.EndSpellCasting(0, true));
     }
-    public List<Vector3> GetFreeTiles(Vector3 targetPos, EntityController checkerEC, int checkMask, bool toggleBuffers)
+    public List<Vector3> GetFreeTiles(Vector3 targetPos, EntityController checkerEC, int checkMask, bool toggleBuffers = true)
     {
         List<Vector3> returnList = new List<Vector3>();
         Vector3 west = new Vector3(-1, 0, 0);

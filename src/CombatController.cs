@@ -3249,7 +3249,7 @@ public class CombatController : MonoBehaviour
     /// index 3 that is -250 + 60 + 3 = -187, so lower entities draw in front and the index breaks
     /// ties on the same row.
     /// </summary>
-    public void SetMainLayers(float overrideNum)
+    public void SetMainLayers(float overrideNum = 9999)
     {
 
         if (myFakeLightingRenderer == null)

@@ -67,7 +67,7 @@ public partial class CombatCycler : MonoBehaviour
     /// When line of sight is not required, this returns true before any buffer is disabled and
     /// without updating doIHaveLineOfSight.
     /// </summary>
-    public bool DoIHaveLineOfSight(GameObject looker, Vector3 lookerPos, GameObject target, Vector3 targetPos, bool ignoreThis)
+    public bool DoIHaveLineOfSight(GameObject looker, Vector3 lookerPos, GameObject target, Vector3 targetPos, bool ignoreThis = false)
     {
         print($"*************************Checking Line Of Sight******************************");
         if (!doINeedLineOfSight) { return true; }

@@ -11,7 +11,7 @@ public partial class CombatCycler : MonoBehaviour
     /// is false) and the character itself (when activate is true). Heroes who started combat dead
     /// are skipped, so index i lines up across partyMembers, allCharacterStats and allCharacterCC.
     /// </summary>
-    public void PutItemsBackIntoPlace(bool activate)
+    public void PutItemsBackIntoPlace(bool activate = true)
     {
         
         print("Swapping Items back and forth");

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 using System.Linq;
 
-public class CombatCycler : MonoBehaviour
+public partial class CombatCycler : MonoBehaviour
 {
     public enum InteractionMode
     {
@@ -17,22 +17,6 @@ public class CombatCycler : MonoBehaviour
         Magic
     }
 
-    public Database database;
-    public CombatAbilities combatAbilities;
-
-    public GameObject currentEntity;
-    public CombatController currentEntityController;
-    public EntityStats currentEntityStats;
-    public PartyController partyController;
-    public UIController uiController;
-    
-    [Header("TIMED RELEASE")] public FadeToNothing areaOfEffectHighlighter;
-    public FadeToNothing areaOfEffectHighlighter1;
-    public FadeToNothing areaOfEffectHighlighter2;
-    
-    public bool waitingToReleasePhase2;
-    public bool activatingReleasePhase2;
-    
     public StashBase combatStash = new StashBase();
     public StashController combatStashC = new StashController();
     
@@ -60,21 +44,7 @@ public class CombatCycler : MonoBehaviour
     public Vector2 mousePosXY = Vector2.zero;
     public Vector2 oldControllerPosXY = Vector2.zero;
     public Vector2 controllerPosXY = Vector2.zero;
-    public List<CombatController> lastAttackedByHero;
-    public List<CombatController> allCombatController;
-    public List<CombatController> allEnemiesCC;
     public int roundsPassed = 1;
-    public bool quickPressDelay;
-    public bool selectionActive;
-    public GameObject secondaryHighlighterHolder;
-    public Vector3 releasedPos = Vector3.zero;
-    public bool releasedWithController;
-    public bool mouseGoingUp;
-    
-    public IEnumerator combatCycler;
-
-    public int lvlDifference;
-    public float lvlDiffMod;
     
     public IEnumerator DelayedShakeIE(float duration, float amount, float delayTime)
     {

@@ -218,7 +218,7 @@ public partial class Database : MonoBehaviour {
                 partyController.allCharacterCC[p].featController.playTime = Tracker.ST.dayNightController.playTime;
             }
             
-            partyController.allCharacterCC[p].myEntityFeatController.RemoveAllBuffsAndDebuffs();
+            partyController.allCharacterCC[p].featController.RemoveAllBuffsAndDebuffs();
 
         }
         _myQuests.Clear ();

@@ -59,7 +59,7 @@ public class DisarmController : MonoBehaviour
     /// CloseDisarmController or a successful stash pick gives back, so every exit path has to pass
     /// through one of them.
     /// </summary>
-    public void SetButtonStates(string titleTextTX, bool picklock, bool unlock, bool disarm, bool pickaxe, Sprite keyImg, ItemBase keyUsed)
+    public void SetButtonStates(string titleTextTX, bool picklock, bool unlock, bool disarm, bool pickaxe, Sprite keyImg = null, ItemBase keyUsed = null)
     {
         // Fills an empty or missing name list with one placeholder per default skill, so the index
         // 10 reads below do not throw on a fresh save.
@@ -396,7 +396,7 @@ public class DisarmController : MonoBehaviour
 
             // Every failure makes the lock 30 harder and logs the play time.
             stashController.stashBase.unlockCounter = 30f;
-            stashController.stashBase.unlockTimeLog = Tracker.ST.dayNightController.playTime;
+            stashController.stashBase.unlockTimeLog = (float)Tracker.ST.dayNightController.playTime;
 
             // Failing on a live trapped stash sets the trap off and hides its trigger. A trap that
             // is marked disabled shows only "Failed".
@@ -553,7 +553,7 @@ public class DisarmController : MonoBehaviour
 
 
                 stashController.stashBase.unlockCounter = 30f;
-                stashController.stashBase.unlockTimeLog = Tracker.ST.dayNightController.playTime;
+                stashController.stashBase.unlockTimeLog = (float)Tracker.ST.dayNightController.playTime;
 
                 if (stashController.trapController != null && stashController.stashBase.trapped == true)
                 {
@@ -584,7 +584,7 @@ public class DisarmController : MonoBehaviour
 
 
                 doorController.doorBase.unlockCounter = 30f;
-                doorController.doorBase.unlockTimeLog = Tracker.ST.dayNightController.playTime;
+                doorController.doorBase.unlockTimeLog = (float)Tracker.ST.dayNightController.playTime;
                 if (!failAlredyActive)
                 {
                     Tracker.ST.gameVariables.TriggerPopUp("Failed", SceneController.sceneController.thePlayer.transform, Vector3.zero, 2, 1f, Color.red, Color.black, true);

@@ -14,6 +14,8 @@ public class FeatController : MonoBehaviour
     public CombatCalculator combatCalculator;
     public DayNightController dayNightController;
     public SceneController sceneController;
+    public double globalTime;
+    public double playTime;
 
     public StatChange baseStatChange;
     public List<String> monsterCompanions;
@@ -388,6 +390,22 @@ public class FeatController : MonoBehaviour
             if (entityStats.statChange[k].SB.statChangeTitle == effectStringX)
             {
                 entityStats.statChange[k].ReturnStatsToNormal();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Ends every stat change on this entity except permanent ones, as
+    /// CombatCalculator.RemoveAllStatChanges does. ReturnStatsToNormal removes the change from the
+    /// list, so the list is walked from the end.
+    /// </summary>
+    public void RemoveAllBuffsAndDebuffs()
+    {
+        for (int i = entityStats.statChange.Count - 1; i > -1; i--)
+        {
+            if (entityStats.statChange[i] != null && !entityStats.statChange[i].SB.permanent)
+            {
+                entityStats.statChange[i].ReturnStatsToNormal();
             }
         }
     }

@@ -158,7 +158,7 @@ public class FindPathing : MonoBehaviour
             Vector2Int.down+Vector2Int.left, Vector2Int.right+Vector2Int.down, Vector2Int.up+Vector2Int.right};
     }
 
-    public void FindPath(bool testRun, EntityStats entityStats, Vector3 characterPos, Vector2 mouseClickPos, List<string> avoidanceTiles, List<Tilemap> avoidanceTilemaps, bool nearMode, int maxDeviation = 0, bool combatWeights = false, bool overrideExtraCost = false)
+    public void FindPath(bool testRun, EntityStats entityStats, Vector3 characterPos, Vector2 mouseClickPos, List<string> avoidanceTiles = null, List<Tilemap> avoidanceTilemaps = null, bool nearMode = false, int maxDeviation = 0, bool combatWeights = false, bool overrideExtraCost = false)
     {
         myAvoidanceTiles = avoidanceTiles;
         Vector2Int clickPoint2D = Vector2Int.RoundToInt(mouseClickPos);
@@ -216,7 +216,7 @@ public class FindPathing : MonoBehaviour
         }
     }
 
-    public List<Vector2Int> GetFreeSurroundingTiles(Vector2Int startingTile, EntityStats entityStats, int myMask, List<Tilemap> avoidanceTilemaps)
+    public List<Vector2Int> GetFreeSurroundingTiles(Vector2Int startingTile, EntityStats entityStats, int myMask, List<Tilemap> avoidanceTilemaps = null)
     {
         List<Vector2Int> allFreeTiles = new List<Vector2Int>();
         // Only the first eight entries of directionTest1 are used: four straight directions, then

@@ -104,7 +104,7 @@ public class FleeController : MonoBehaviour
         {
             // Taking an item that carries a quest name adds that quest with a notification.
             int pickedQuestNum = Parser.GetQuestNum(Tracker.ST.database.defaultQuestHolder.myQuests, itemBase.questOnTake);
-            Tracker.ST.uiController.AddQuest(Tracker.ST.database.defaultQuestHolder.myQuests[pickedQuestNum], true, notify: true);
+            Tracker.ST.uiController.AddQuest(Tracker.ST.database.defaultQuestHolder.myQuests[pickedQuestNum], true, displayAlert: true);
         }
 
         if (Tracker.ST.gameVariables.questListeners.Count > 0)

@@ -71,7 +71,7 @@ public class GF : MonoBehaviour
 
 
     }
-    public static List<Vector2> GetSpiralNum(int moveLimit, float positionX, float positionY, int moveCountOffset, bool trimEnds, bool addLastSpiralHalf)
+    public static List<Vector2> GetSpiralNum(int moveLimit, float positionX, float positionY, int moveCountOffset = 0, bool trimEnds = true, bool addLastSpiralHalf = false)
     {
         print("Spiral move limit: " + moveLimit);
         List<Vector2> chosenDirections = new List<Vector2>();
@@ -226,7 +226,7 @@ public class GF : MonoBehaviour
     /// Grows with the square root of the level. modifier 3 at level 16 gives floor(3 * 4) = 12, and
     /// level 4 gives 6. The result is then clamped to [minClamp, maxClamp].
     /// </summary>
-    public static int GetLevelingCurve(float modifier, int lvl, int minClamp, int maxClamp)
+    public static int GetLevelingCurve(float modifier, int lvl, int minClamp, int maxClamp = 9999)
     {
         //Increases diminishingly for every level up - Use on defense for attack, and attack for defense
         return Mathf.Clamp((int)Mathf.Floor((modifier * Mathf.Sqrt(lvl))), minClamp, maxClamp);
@@ -419,7 +419,7 @@ public class GF : MonoBehaviour
     /// special, superior or enchanted bonuses. Returns an inactive instance, or null if 999 tries
     /// all fail.
     /// </summary>
-    public static GameObject GenerateItem(int tier, int directoryInt, string restriction, List<string> restrictedAttr, bool fromShop)
+    public static GameObject GenerateItem(int tier, int directoryInt, string restriction, List<string> restrictedAttr, bool fromShop = false)
     {
         bool tierReached = false;
 
@@ -1098,7 +1098,7 @@ public class GF : MonoBehaviour
 
     }
 
-    public static void GainLifeAndMana(EntityStats entityStats, float amountToHeal, float amountToEnergize, bool fillStatBoxes, bool flash)
+    public static void GainLifeAndMana(EntityStats entityStats, float amountToHeal, float amountToEnergize = 0, bool fillStatBoxes = true, bool flash = true)
     {
         // Checked before healing, so healing a hero at zero or below counts as one resuscitation.
         if (entityStats.entityController && entityStats.entityController.isHero && entityStats.totalHitPoints <= 0)
@@ -1201,7 +1201,7 @@ public class GF : MonoBehaviour
         return new Vector2(xPos, yPos);
     }
 
-    public static void PlayRandomSound(AudioSource audioSource, List<AudioClip> audioClips, float audioVolume, int startingIndex)
+    public static void PlayRandomSound(AudioSource audioSource, List<AudioClip> audioClips, float audioVolume, int startingIndex = 0)
     {
         if (audioClips.Count > 0)
         {
@@ -1221,7 +1221,7 @@ public class GF : MonoBehaviour
     /// Scales x and y toward targetSize and sets z to 1. The loop exits only when x equals the
     /// target exactly, which MoveTowards reaches.
     /// </summary>
-    public static IEnumerator ChangeSizeOverTime(GameObject objectToScale, float speed, float targetSize, float inbetweenDelay, bool rebound)
+    public static IEnumerator ChangeSizeOverTime(GameObject objectToScale, float speed, float targetSize, float inbetweenDelay, bool rebound = false)
     {
         Transform thisTransform = objectToScale.transform;
         float originalScale = objectToScale.transform.localScale.x;

@@ -165,7 +165,7 @@ public class GameVariables : MonoBehaviour
     /// Spawns one floating text or icon above a transform after an optional delay. fontIndex must
     /// be a valid index into popUpFont.
     /// </summary>
-    public IEnumerator CreatePopUpText(string text, Transform location, Vector3 posOffset, int textScale, float modScale, Color setColor, Color outlineColor, bool fade, bool screenSpace, float delayTime, bool unscaled, int fontIndex, bool textNotImage)
+    public IEnumerator CreatePopUpText(string text, Transform location, Vector3 posOffset, int textScale, float modScale, Color setColor, Color outlineColor, bool fade = true, bool screenSpace = false, float delayTime = 0, bool unscaled = false, int fontIndex = 0, bool textNotImage = true)
     {
         popupText = popUpGameObject;
 
@@ -426,7 +426,7 @@ public class GameVariables : MonoBehaviour
         }
     }
 
-    public void TriggerPopUp(string text, Transform location, Vector3 posOffset, int textScale, float modScale, Color setColor, Color outlineColor, bool fade, bool screenSpace, float delayTime, bool unscaled, int fontIndex)
+    public void TriggerPopUp(string text, Transform location, Vector3 posOffset, int textScale, float modScale, Color setColor, Color outlineColor, bool fade, bool screenSpace = false, float delayTime = 0, bool unscaled = true, int fontIndex = 0)
     {
         StartCoroutine(CreatePopUpText(text, location, posOffset, textScale, modScale, setColor, outlineColor, fade, screenSpace, delayTime, unscaled, fontIndex, true));
     }
@@ -845,7 +845,7 @@ public class GameVariables : MonoBehaviour
         }
     }
 
-    public void StartChatter(int charIndex, string chatText, float delay)
+    public void StartChatter(int charIndex, string chatText, float delay = 0.5f)
     {
         // The handle is kept in chatIE so StopChatter can end this exact coroutine. Starting new
         // chatter replaces the handle without stopping the old one.
@@ -1167,7 +1167,7 @@ public class GameVariables : MonoBehaviour
         }
     }
 
-    public void StartOutlineFlash(float delay, CombatController cC, SpriteRenderer sR, Color outlineColor, float outlineSize, float alphaValue, float duration, bool turnOffAtEnd, bool fadeAway, float fadeSpeed, float fadeStart, float fadeEnd, bool isPlayer)
+    public void StartOutlineFlash(float delay, CombatController cC, SpriteRenderer sR, Color outlineColor, float outlineSize, float alphaValue, float duration, bool turnOffAtEnd = true, bool fadeAway = false, float fadeSpeed = 0, float fadeStart = 0, float fadeEnd = 0, bool isPlayer = false)
     {
         print("COLOR! " + outlineColor.ToString());
         StartCoroutine(GF.ActivateOutlineFlash(delay, cC, sR, outlineColor, outlineSize, alphaValue, duration, turnOffAtEnd, fadeAway, fadeSpeed, fadeStart, fadeEnd));

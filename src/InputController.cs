@@ -51,7 +51,7 @@ public class InputController : MonoBehaviour
 	   /// Resets every mode flag first, so only the mode named by whatAmIDoing is active; an
 	   /// unknown value leaves all four false. Pauses the game by setting timeScale to zero.
 	   /// </summary>
-	   public void OpenInput(string inputText, bool displayImage, GameObject objectName, string whatAmIDoing, int characterNum, bool displayAlert)
+	   public void OpenInput(string inputText, bool displayImage = false, GameObject objectName = null, string whatAmIDoing = "", int characterNum = 0, bool displayAlert = false)
     {
 		   itemImage.transform.localScale = Vector3.one;
 	

@@ -168,7 +168,7 @@ public class ItemAttributeModifier
     /// listed in attributesModifiedSoFar with their values in attributeValuesModifiedSoFar. Both
     /// lists are rebuilt on every call.
     /// </summary>
-    public string CheckForBonuses(ItemBase itemBase)
+    public string CheckForBonuses(ItemBase itemBase = null)
     {
         //for printing this item's modifiers, we go in order, so only the first enchantment should be printed
         bool printBonuses = true;
@@ -1707,7 +1707,7 @@ public class ItemAttributeModifier
     /// Adds a fixed amplifier to every non-zero bonus. Percentage resists gain five times as much,
     /// matching how ApplyBonuses rolls them.
     /// </summary>
-    public void AmplifyEnchantment(float amplifier)
+    public void AmplifyEnchantment(float amplifier = 2)
     {
         if (modResistAllElements != 0f)
         {

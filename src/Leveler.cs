@@ -388,7 +388,7 @@ public class Leveler : MonoBehaviour
         UpdateLVL(entity, levelCap, false);
     }
 
-    public void UpdateSkillLVL(GameObject entity, string skillname, bool succeeded, float monsterLvl, int skillNum, bool party)
+    public void UpdateSkillLVL(GameObject entity, string skillname, bool succeeded, float monsterLvl, int skillNum, bool party = false)
     {
         // A monster level of 9999 skips skill progression entirely.
         if (monsterLvl == 9999)
@@ -624,7 +624,7 @@ public class Leveler : MonoBehaviour
 
     }
 
-    public bool SkillCheck(GameObject entity, float difficulty, string skillToCheck, float monsterLvl, bool party, bool useBonuses)
+    public bool SkillCheck(GameObject entity, float difficulty, string skillToCheck, float monsterLvl, bool party = false, bool useBonuses = true)
     {
         bool SUCCESS = false;
 
@@ -1000,7 +1000,7 @@ public class Leveler : MonoBehaviour
 
     
 
-    public bool AbilityCheck(GameObject entity, float difficulty, string skillToCheck, float bonusToHit, float monsterLvl, bool updateLevel)
+    public bool AbilityCheck(GameObject entity, float difficulty, string skillToCheck, float bonusToHit, float monsterLvl = 1, bool updateLevel = true)
     {
         bool SUCCESS = false;
 

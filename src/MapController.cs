@@ -706,7 +706,7 @@ public class MapController : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         {
             for (int i = 0; i < SceneController.sceneController.thisScene.sceneDoors.Count; i++)
             {
-                DoorController door = SceneController.sceneController.thisScene.sceneDoors[i];
+                DoorBase door = SceneController.sceneController.thisScene.sceneDoors[i];
 
                 // Secret doors count as found once they are no longer hidden.
                 if (door.secret == true)

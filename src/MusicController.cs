@@ -156,7 +156,7 @@ public class MusicController : MonoBehaviour
     /// Fades the current source out and starts the day or night clip on the other one; while
     /// camping this only runs when mustDo is true.
     /// </summary>
-    public void ChooseDayOrNightTrack(bool mustDo)
+    public void ChooseDayOrNightTrack(bool mustDo = true)
     {
         if (Tracker.ST.toggleLight.camping)
         {
@@ -341,7 +341,7 @@ public class MusicController : MonoBehaviour
     /// Crossfades to thisMusic at transitionSpeed; keepOriginalAboveZero leaves the old source at
     /// 0.001 so Update does not stop it.
     /// </summary>
-    public void PlayTransitionMusic(AudioClip thisMusic, float transitionSpeed, bool keepOriginalAboveZero)
+    public void PlayTransitionMusic(AudioClip thisMusic, float transitionSpeed, bool keepOriginalAboveZero = false)
     {
 
         print("Playing Transition Music");

@@ -362,7 +362,7 @@ public partial class PartyController : MonoBehaviour
         return (int)levelHolder;
     }
 
-    public void AddNewMemberToParty(string memberToAdd, bool popUp, string subName, bool renameOnJoin)
+    public void AddNewMemberToParty(string memberToAdd, bool popUp = false, string subName = "", bool renameOnJoin = false)
     {
         print("Adding new member to party");
 

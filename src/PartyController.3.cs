@@ -439,7 +439,7 @@ public partial class PartyController : MonoBehaviour
     /// Heals every character by a fraction of max HP (and MP if magicToo). effectsToo also clears
     /// petrify and the listed negative effects. Dead characters are revived.
     /// </summary>
-    public void SetPartyHealth(float healPercentage, bool magicToo, bool effectsToo, bool flash = true)
+    public void SetPartyHealth(float healPercentage, bool magicToo, bool effectsToo = true, bool flash = true)
     {
         print("* Setting Party Health *");
         

@@ -75,7 +75,7 @@ public partial class PartyController : MonoBehaviour
     /// to unit scale at the origin. When onPlayer is true, slot 0 is then moved again onto the
     /// player object, so the first entry is treated as the player's character.
     /// </summary>
-    public void SetCharacterBuffPositions(bool onPlayer)
+    public void SetCharacterBuffPositions(bool onPlayer = true)
     {
         for (int i=0; i< partyMembers.Count; i++)
         {

@@ -626,7 +626,7 @@ public partial class PartyController : MonoBehaviour
     /// dead heroes are left out of both parts; a dead holder adds nothing of its own but still is
     /// not counted among the others. The test parameter and the HeroesAlive count are not read.
     /// </summary>
-    public float GetSharedSkill(GameObject hero, string skillToCheck, bool test, bool includeDead)
+    public float GetSharedSkill(GameObject hero, string skillToCheck, bool test, bool includeDead = false)
     {
         float skillNum = 0;
         int HeroesAlive = 0;

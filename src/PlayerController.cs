@@ -1446,7 +1446,7 @@ public class PlayerController : MonoBehaviour {
     /// Clears the path. cameraToo snaps pos to the nearest tile, and snapCamera also jumps the
     /// camera. Otherwise pos is set to the current spot.
     /// </summary>
-    public void StopPlayerMovement(bool cameraToo, bool snapCamera) {
+    public void StopPlayerMovement(bool cameraToo = false, bool snapCamera = false) {
         movementList.Clear();
         walkCounter = -1;
         movingInStraightLine = false;
@@ -2137,7 +2137,7 @@ public class PlayerController : MonoBehaviour {
     /// clear line and a clear area around the target give a straight walk, otherwise the pathfinder
     /// is used.
     /// </summary>
-    public void GoToLocation(bool nonClickSystem) {
+    public void GoToLocation(bool nonClickSystem = true) {
         if (Tracker.ST.uiController.isDragging) {
             return;
         }
@@ -2270,7 +2270,7 @@ public class PlayerController : MonoBehaviour {
     /// Faces left when the first x is less than the second, and faces right when it is greater.
     /// Equal values keep the current facing.
     /// </summary>
-    public void CheckFlip(float pos1x, float pos2x, bool roundPos) {
+    public void CheckFlip(float pos1x, float pos2x, bool roundPos = true) {
         if (roundPos ==  true) {
             pos1x = Mathf.RoundToInt(pos1x);
             pos2x = Mathf.RoundToInt(pos2x);
@@ -2313,6 +2313,12 @@ public class PlayerController : MonoBehaviour {
 #endregion Move Player End
 
     #region Fog Detect Start
+    /// <summary>
+    /// Runs without a delay, 0.05 s apart, from the hero's own tile.
+    /// </summary>
+    public IEnumerator DetectFog(float timesToRun) {
+        return DetectFog(timesToRun, 0, 0.05f, new Vector3Int(9999, 9999, 9999));
+    }
     /// <summary>
     /// Reveals fog in rings: dark, then night, then day radius, one per run and spaced
     /// checkInterval apart. 9999 means wait for end of frame. The 9999 vector means start from the

@@ -225,7 +225,7 @@ public class ScrollController : MonoBehaviour
         Tracker.ST.uiController.scrollController.tempCloseScroll = false;
     }
 
-    public void OpenScroll(DialogueGraph dialogue, PlayableDirector currentDirector)
+    public void OpenScroll(DialogueGraph dialogue, PlayableDirector currentDirector = null)
     {
         finished = false;
         selectingOptions = false;

@@ -29,4 +29,9 @@ public class ShopBase
     public float generateInterval = 1;
     public float generateTimer = 1;
     public bool generatedStartingItems = false;
+
+    /// <summary>
+    /// Indexes of ShopController.servicesBools, in the order of the service buttons.
+    /// </summary>
+    public enum Services {Identify, Rename, Forge, Enchant, Sharpen}
 }

@@ -190,7 +190,7 @@ public class ShopController : MonoBehaviour
         int a = 0;
         // Elapsed game time since the last spawn, less accelerated time, times generateInterval
         // gives the number of items owed. For example, 2.5 time units at an interval of 2 gives 5.
-        float howMuchTimePassed = (Tracker.ST.dayNightController.globalTime - shopBase.lastRecordedSpawnTime - Tracker.ST.gameVariables.myVariables._acceleratedTime) * shopBase.generateInterval;
+        float howMuchTimePassed = ((float)Tracker.ST.dayNightController.globalTime - shopBase.lastRecordedSpawnTime - Tracker.ST.gameVariables.myVariables._acceleratedTime) * shopBase.generateInterval;
         a += (int)howMuchTimePassed;
         // The count never exceeds the free slots below maxItemsToHold. A negative elapsed time or
         // a full shop yields zero.
@@ -233,7 +233,7 @@ public class ShopController : MonoBehaviour
         }
         // The spawn clock is reset even when nothing was picked past the early return above.
         // Without this reset, the same span would be counted again on the next call.
-        shopBase.lastRecordedSpawnTime = Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
+        shopBase.lastRecordedSpawnTime = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
         // In batch mode the spacer is kept, because the scene generates the items later and still
         // needs it to date them.
         if(!useSceneBatch)
@@ -512,7 +512,7 @@ public class ShopController : MonoBehaviour
                 myIB.CalculateValue();
                 myIB.needsIdentification = true;
                 myIB.identified = true;
-                myIB.timeCreated = Tracker.ST.dayNightController.globalTime
+                myIB.timeCreated = (float)Tracker.ST.dayNightController.globalTime
                                                         - Tracker.ST.gameVariables.myVariables._acceleratedTime;
                 myIB.daysUntilRemoval = daysToKeepItems;
                 // A fifth field other than "*" is read as the stack size and must be an integer.

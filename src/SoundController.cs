@@ -120,7 +120,7 @@ public class SoundController : MonoBehaviour
     /// Eases a source's volume toward fadeTarget, stepping about every 10 ms of real time; it stops
     /// early if the source is destroyed or newFadeTriggered is set.
     /// </summary>
-    public IEnumerator FadeOutSound(AudioSource audioSource, float fadeTarget, float speed, bool disableSource, bool destroySource)
+    public IEnumerator FadeOutSound(AudioSource audioSource, float fadeTarget, float speed, bool disableSource, bool destroySource = false)
     {
 
         // Waits before clearing the flags so a fade started just before this one can see

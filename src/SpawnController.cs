@@ -75,7 +75,7 @@ public class SpawnController : MonoBehaviour
         }
         thisScene = sceneController.thisScene;
         // Game time that passed while this scene was away, not counting accelerated time.
-        globalTimeDiff = dnController.globalTime - thisScene.oldSceneGlobalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
+        globalTimeDiff = (float)dnController.globalTime - thisScene.oldSceneGlobalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
         int monsterCounter = 0;
         for (int i = 0; i < transform.childCount; i++)
         {
@@ -104,7 +104,7 @@ public class SpawnController : MonoBehaviour
             }
         }
 
-        thisScene.oldSceneGlobalTime = Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
+        thisScene.oldSceneGlobalTime = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
         if (PreTime)
         {
             // The leftover time carries into the next interval: 7 % 2 leaves 1.

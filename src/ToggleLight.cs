@@ -99,7 +99,7 @@ public class ToggleLight : MonoBehaviour {
         ambientLightEnhancement = 0.0F;
     }
 
-    public void ToggleTorch(bool playSound)
+    public void ToggleTorch(bool playSound = false)
     {
         // avoidConditions lets callers toggle the torch even while dialogue, blocked clicks or the
         // stash would normally refuse it.

@@ -301,7 +301,7 @@ public class TrapController : MonoBehaviour
                     {
                         for (int v = 0; v < specialEffects.Count; v++)
                         {
-                            GF.AttachEffectOutsideCombat(specialEffects[v], characterToDamage[i].gameObject, this, false); 
+                            GF.AttachEffectOutsideCombat(specialEffects[v], characterToDamage[i].gameObject, this); 
                         }
                     }
 
@@ -347,7 +347,7 @@ public class TrapController : MonoBehaviour
                     {
                         for (int v = 0; v < specialEffects.Count; v++)
                         {
-                            GF.AttachEffectOutsideCombat(specialEffects[v], characterToDamage[i].gameObject, this, false); 
+                            GF.AttachEffectOutsideCombat(specialEffects[v], characterToDamage[i].gameObject, this); 
                         }
                     }
 

@@ -103,7 +103,7 @@ public partial class UIController : MonoBehaviour
         if (Tracker.ST.playerController.myEntityController.entityState.hidden)
         {
             Tracker.ST.playerController.myEntityController.entityState.hidden = false;
-            Tracker.ST.playerController.ToggleStealth(initialize: true);
+            Tracker.ST.playerController.ToggleStealth(playSound: true);
         }
         else
         {
@@ -124,7 +124,7 @@ public partial class UIController : MonoBehaviour
         // Checked again after the earlier steps because they may have turned hiding back on.
         if (Tracker.ST.playerController.myEntityController.entityState.hidden)
         {
-            Tracker.ST.playerController.ToggleStealth(initialize: true);
+            Tracker.ST.playerController.ToggleStealth(playSound: true);
         }
 
         partyController.PromoteLeader();

@@ -763,7 +763,7 @@ public partial class UIController : MonoBehaviour
 		// item passes through here. Later moves keep the first value.
 		if (thisItem.gatherGlobalTime == 0)
 		{
-			thisItem.gatherGlobalTime = Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
+			thisItem.gatherGlobalTime = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
 		}
 		
 		// Returns the sibling index the displaced object now occupies in the source holder.

@@ -153,7 +153,7 @@ public partial class UIController : MonoBehaviour
     /// Puts a blank in the slot at itemIndex. When the holder is the party inventory or a drop
     /// stash, the matching data lists are kept aligned with the slot order.
     /// </summary>
-    public GameObject ReplaceItemWithBlank(GameObject itemToReplace, Transform itemHolder, int itemIndex, bool shouldIDestroy)
+    public GameObject ReplaceItemWithBlank(GameObject itemToReplace, Transform itemHolder, int itemIndex, bool shouldIDestroy = true)
     {//Create a blank, Give item replaced a new index position, Set's the index position in item holder component object position under index [] to "Blank" origninal item
         print("Replacing " + itemToReplace.name + " with Blank");
 

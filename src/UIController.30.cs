@@ -186,7 +186,7 @@ public partial class UIController : MonoBehaviour
             currentItemBase.daysUntilRemoval = Mathf.Clamp(currentItemBase.value / 10, 1, 10);
             // The creation time is stored without the accelerated time, so the expiry count runs
             // on the same clock the removal check reads.
-            currentItemBase.timeCreated = Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
+            currentItemBase.timeCreated = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
             currentItemBase.lastExchangedFor = currentItemBase.currentBarterPrice;
             selectNumberGroup.SetActive(false);
             shopSellButton.gameObject.SetActive(false);
@@ -217,7 +217,7 @@ public partial class UIController : MonoBehaviour
 
             sharedInventoryOwner.entityController.shopController.shopBase.myShopItems.Add(newCopyItemBase);
             newCopyItemBase.daysUntilRemoval = Mathf.Clamp(currentItemBase.value / 10, 1, 10);
-            newCopyItemBase.timeCreated = Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
+            newCopyItemBase.timeCreated = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
             newCopyItemBase.lastExchangedFor = currentItemBase.currentBarterPrice;
             // The amount resets to 1, so the price flash shows the unit price for the item left in
             // the party's stack.

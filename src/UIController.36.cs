@@ -12,7 +12,7 @@ using Steamworks;
 /// Holds the menu screens' settings: starting stat points, stat values, inventory size, slot
 /// layouts and display toggles.
 /// </summary>
-public class UIController : MonoBehaviour
+public partial class UIController : MonoBehaviour
 {
     public DragObject itemToSwap1Drag = new DragObject();
     public string lastClickedOn = "";

@@ -1817,7 +1817,7 @@ public class UIJoystickController : MonoBehaviour
     /// Empties the navigation list and hides the highlighter. A non-null target is where the hidden
     /// highlighter waits.
     /// </summary>
-    public void ResetHJoystickHighlights(GameObject buttonTarget)
+    public void ResetHJoystickHighlights(GameObject buttonTarget = null)
     {
         objectsList = new List<GameObject>();
         buttonHighlighter.gameObject.SetActive(false);
@@ -2495,7 +2495,7 @@ public class UIJoystickController : MonoBehaviour
     /// combat, camping, brewing, stash and shop tab. Hints whose owner is inactive are left as they
     /// are. disableAll forces matching hints off.
     /// </summary>
-    public void ShowKeys(bool toToggle, bool disableAll)
+    public void ShowKeys(bool toToggle, bool disableAll = false)
     {
         showingAllKeys = toToggle;
 

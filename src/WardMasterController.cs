@@ -88,7 +88,7 @@ public class WardMasterController : MonoBehaviour
 
     }
 
-    public WardController CreateWard(GameObject wardHost, string typeOfWard, int stepsOutwards, float dimensions, Vector3 location, bool combatWard, SpellBase spellBase, AbilityBase abilityBase)
+    public WardController CreateWard(GameObject wardHost, string typeOfWard, int stepsOutwards, float dimensions, Vector3 location, bool combatWard, SpellBase spellBase = null, AbilityBase abilityBase = null)
     {
         string whichWard = "Ward location: ";
 

@@ -9,11 +9,11 @@ namespace XNode.Examples.DialogueGraph
         public string invokeFunction = "";
 
         [Serializable]
-        public class Empty
+        public new class Empty
         {
         }
 
-        public class Options
+        public new class Options
         {
             public string text;
         }
@@ -22,7 +22,7 @@ namespace XNode.Examples.DialogueGraph
         /// Acts only while this node is the graph's current node; an unconnected option closes the
         /// open dialogue scroll instead of advancing.
         /// </summary>
-        public void MoveNext(int pathToTake)
+        public new void MoveNext(int pathToTake)
         {
             base.name = nodeName;
             if ((graph as DialogueGraph).current != this)
@@ -46,7 +46,7 @@ namespace XNode.Examples.DialogueGraph
         /// <summary>
         /// Entering makes this node current, so later MoveNext calls act from it.
         /// </summary>
-        public void OnEnter()
+        public new void OnEnter()
         {
             base.name = nodeName;
             (graph as DialogueGraph).current = this;
