@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using XNode.Examples.DialogueGraph;
 using UnityEngine.Playables;
-using Steamworks;
 
 public class ScrollController : MonoBehaviour
 {
@@ -225,7 +224,7 @@ public class ScrollController : MonoBehaviour
         Tracker.ST.uiController.scrollController.tempCloseScroll = false;
     }
 
-    public void OpenScroll(DialogueGraph dialogue, PlayableDirector currentDirector)
+    public void OpenScroll(DialogueGraph dialogue, PlayableDirector currentDirector = null)
     {
         finished = false;
         selectingOptions = false;

@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using System;
 
-using XNode;
 
 
 public partial class UIController : MonoBehaviour
@@ -569,7 +568,7 @@ public partial class UIController : MonoBehaviour
         skillInformationBoxText.text = "";
 
         GameObject selectedBodySlot = currentItem;
-        ItemType currentItemType = currentItem.GetComponent<ItemHolder>().itemBase.m_ItemType;
+        ItemBase.ItemType currentItemType = currentItem.GetComponent<ItemHolder>().itemBase.m_ItemType;
         for (int i = 0; i < bodySlots.Count; i++)
         {
             if (bodySlots[i].name.Contains(itemBase.m_BodyPlacement.ToString()))
