@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using UnityEngine.InputSystem;
 using System.Linq;
-using XNode;
 using static GF;
 
 public partial class CombatAbilities : MonoBehaviour
@@ -26,7 +24,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -112,7 +110,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -175,7 +173,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -237,7 +235,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -298,7 +296,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -367,7 +365,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[11], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -436,7 +434,7 @@ public partial class CombatAbilities : MonoBehaviour
         GameObject chosenDefender = combatCalculator.defenders[0];
         CombatController wpCC = chosenDefender.GetComponent<CombatController>();
 
-        GameObject weapon = wpCC.weaponIB;
+        ItemBase weapon = wpCC.weaponIB;
 
         combatCycler.currentEntityController.InitiateMagicAnimation();
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.acidHitSound[3], 1 * Tracker.ST.settingsController.masterSoundVolume);

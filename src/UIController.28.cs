@@ -3,15 +3,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using InputIcon;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.Serialization;
-using XNode;
 
 #endregion
 
@@ -153,7 +148,7 @@ public partial class UIController : MonoBehaviour
     /// Puts a blank in the slot at itemIndex. When the holder is the party inventory or a drop
     /// stash, the matching data lists are kept aligned with the slot order.
     /// </summary>
-    public GameObject ReplaceItemWithBlank(GameObject itemToReplace, Transform itemHolder, int itemIndex, bool shouldIDestroy)
+    public GameObject ReplaceItemWithBlank(GameObject itemToReplace, Transform itemHolder, int itemIndex, bool shouldIDestroy = true)
     {//Create a blank, Give item replaced a new index position, Set's the index position in item holder component object position under index [] to "Blank" origninal item
         print("Replacing " + itemToReplace.name + " with Blank");
 
