@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Steamworks;
 using System;
 
 public class TrapController : MonoBehaviour
@@ -301,7 +300,7 @@ public class TrapController : MonoBehaviour
                     {
                         for (int v = 0; v < specialEffects.Count; v++)
                         {
-                            GF.AttachEffectOutsideCombat(specialEffects[v], characterToDamage[i].gameObject, this, false); 
+                            GF.AttachEffectOutsideCombat(specialEffects[v], characterToDamage[i].gameObject, this); 
                         }
                     }
 
@@ -347,7 +346,7 @@ public class TrapController : MonoBehaviour
                     {
                         for (int v = 0; v < specialEffects.Count; v++)
                         {
-                            GF.AttachEffectOutsideCombat(specialEffects[v], characterToDamage[i].gameObject, this, false); 
+                            GF.AttachEffectOutsideCombat(specialEffects[v], characterToDamage[i].gameObject, this); 
                         }
                     }
 
