@@ -4,15 +4,13 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Tilemaps;
 using UnityEngine.SceneManagement;
-using XNode;
 using System.Globalization;
-using Steamworks;
 
 /// <summary>
 /// Holds the menu screens' settings: starting stat points, stat values, inventory size, slot
 /// layouts and display toggles.
 /// </summary>
-public class UIController : MonoBehaviour
+public partial class UIController : MonoBehaviour
 {
     public DragObject itemToSwap1Drag = new DragObject();
     public string lastClickedOn = "";
