@@ -6,6 +6,12 @@ namespace UnityEngine
 {
     public abstract partial class Collider2D : Behaviour
     {
+        // The first collider made starts the per-frame contact messages.
+        static Collider2D()
+        {
+            EngineLoop.frameHooks.Add(Contacts2D.Step);
+        }
+
         public bool isTrigger;
 
         public Vector2 offset;

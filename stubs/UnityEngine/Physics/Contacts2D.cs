@@ -116,7 +116,7 @@ namespace UnityEngine
             for (int i = 0; i < forA.Length; i++)
             {
                 forB[i] = forA[i];
-                forB[i].normal = -forA[i].normal;
+                forB[i].normal = Vector2.zero - forA[i].normal;
             }
             SendTo(touch.a, "OnCollision" + phase, new Collision2D { collider = touch.b, otherCollider = touch.a, contacts = forA });
             SendTo(touch.b, "OnCollision" + phase, new Collision2D { collider = touch.a, otherCollider = touch.b, contacts = forB });
