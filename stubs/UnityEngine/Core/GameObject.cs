@@ -13,6 +13,8 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
         internal bool m_IsPrefabRoot;
+        // Made while a scene is being built: no messages until the build is done.
+        internal bool m_AwaitingLoad;
         string m_Tag = "Untagged";
 
         public GameObject() : this("New Game Object")

@@ -43,17 +43,24 @@ namespace UnityEngine
             return methods;
         }
 
+        static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_Parameterless = new Dictionary<Type, Dictionary<string, MethodInfo>>();
+
         // The parameterless method with that name, or null.
         internal static MethodInfo FindParameterless(Type type, string name)
         {
-            foreach (MethodInfo m in Find(type, name))
+            Dictionary<string, MethodInfo> byName;
+            if (!s_Parameterless.TryGetValue(type, out byName))
             {
-                if (m.GetParameters().Length == 0)
-                {
-                    return m;
-                }
+                byName = new Dictionary<string, MethodInfo>();
+                s_Parameterless[type] = byName;
             }
-            return null;
+            MethodInfo method;
+            if (!byName.TryGetValue(name, out method))
+            {
+                method = Array.Find(Find(type, name), m => m.GetParameters().Length == 0);
+                byName[name] = method;
+            }
+            return method;
         }
 
         // Calls a method, logging what it throws as the engine does; an IEnumerator result runs

@@ -31,6 +31,7 @@ namespace UnityEngine
             s_Objects.Add(go);
             if (s_Deferring)
             {
+                go.m_AwaitingLoad = true;
                 s_Created.Add(go);
             }
         }
@@ -88,14 +89,7 @@ namespace UnityEngine
                 }
             }
             Component component = Attach(go, type);
-            if (s_Deferring)
-            {
-                if (!s_Created.Contains(go))
-                {
-                    s_Created.Add(go);
-                }
-            }
-            else if (component is MonoBehaviour && go.activeInHierarchy && !go.IsAsset)
+            if (component is MonoBehaviour && go.activeInHierarchy && !go.IsAsset && !go.m_AwaitingLoad)
             {
                 Activate((MonoBehaviour)component);
             }
@@ -105,7 +99,16 @@ namespace UnityEngine
         // Makes and attaches a component without running any of its messages.
         internal static Component Attach(GameObject go, Type type)
         {
-            Component component = (Component)Activator.CreateInstance(type, true);
+            Component component;
+            try
+            {
+                component = (Component)Activator.CreateInstance(type, true);
+            }
+            catch (MissingMethodException)
+            {
+                // A script with only constructors taking arguments: made without a constructor.
+                component = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            }
             component.m_GameObject = go;
             go.m_Components.Add(component);
             MonoBehaviour behaviour = component as MonoBehaviour;
@@ -143,9 +146,14 @@ namespace UnityEngine
             }
         }
 
-        // Awake/OnEnable for the behaviours of one object (not its children).
+        // Awake/OnEnable for the behaviours of one object (not its children); objects of a scene
+        // being built wait for the end of the build.
         static void ActivateObject(GameObject go)
         {
+            if (go.m_AwaitingLoad)
+            {
+                return;
+            }
             foreach (Component c in go.m_Components.ToArray())
             {
                 MonoBehaviour behaviour = c as MonoBehaviour;
@@ -195,7 +203,7 @@ namespace UnityEngine
         // After SetActive or SetParent: runs OnEnable/OnDisable if activeInHierarchy changed.
         internal static void ActiveChanged(GameObject go, bool wasActive)
         {
-            if (s_Deferring || go.IsAsset || go.m_Destroyed)
+            if (go.IsAsset || go.m_Destroyed)
             {
                 return;
             }
@@ -217,7 +225,7 @@ namespace UnityEngine
         internal static void EnabledChanged(Behaviour b)
         {
             MonoBehaviour behaviour = b as MonoBehaviour;
-            if (behaviour == null || s_Deferring || !behaviour.IsAlive() || !behaviour.m_Awoken)
+            if (behaviour == null || !behaviour.IsAlive() || !behaviour.m_Awoken)
             {
                 return;
             }
@@ -238,7 +246,7 @@ namespace UnityEngine
             }
         }
 
-        // Scene building: objects made by the builder get Awake/OnEnable once it is done.
+        // Scene building: objects made meanwhile get Awake/OnEnable once the builder is done.
         internal static void BeginDeferring()
         {
             s_Deferring = true;
@@ -250,6 +258,10 @@ namespace UnityEngine
             s_Deferring = false;
             GameObject[] created = s_Created.ToArray();
             s_Created.Clear();
+            foreach (GameObject go in created)
+            {
+                go.m_AwaitingLoad = false;
+            }
             foreach (GameObject go in created)
             {
                 if (!go.m_Destroyed && !go.IsAsset && go.activeInHierarchy)
