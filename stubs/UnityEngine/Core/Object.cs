@@ -150,7 +150,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t)
         {
-            if (IsNull(obj))
+            if (IsNull(obj) || IsProtectedAsset(obj))
             {
                 return;
             }
@@ -159,16 +159,28 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj)
         {
-            if (IsNull(obj))
+            DestroyImmediate(obj, false);
+        }
+
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        {
+            if (IsNull(obj) || !allowDestroyingAssets && IsProtectedAsset(obj))
             {
                 return;
             }
             World.DestroyNow(obj);
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
+        // Prefabs and registered assets stand for files: the engine refuses to destroy them.
+        static bool IsProtectedAsset(Object obj)
         {
-            DestroyImmediate(obj);
+            GameObject go = obj is Component ? ((Component)obj).gameObject : obj as GameObject;
+            if (go != null ? go.IsAsset : Resources.IsRegistered(obj))
+            {
+                Debug.LogError("Destroying assets is not permitted to avoid data loss.");
+                return true;
+            }
+            return false;
         }
 
         public static void DontDestroyOnLoad(Object target)

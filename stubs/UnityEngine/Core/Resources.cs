@@ -32,6 +32,11 @@ namespace UnityEngine
             s_Assets.Add(entry);
         }
 
+        internal static bool IsRegistered(Object asset)
+        {
+            return s_Assets.Exists(e => ReferenceEquals(e.asset, asset));
+        }
+
         internal static void Clear()
         {
             s_Assets.Clear();

@@ -505,9 +505,10 @@ namespace UnityEngine
         internal static List<Object> FindObjects(Type type, bool includeInactive, bool firstOnly)
         {
             List<Object> result = new List<Object>();
-            foreach (GameObject go in LiveObjects())
+            for (int i = 0; i < s_Objects.Count; i++)
             {
-                if (!includeInactive && !go.activeInHierarchy)
+                GameObject go = s_Objects[i];
+                if (!includeInactive && !go.activeInHierarchy || go.IsAsset)
                 {
                     continue;
                 }
