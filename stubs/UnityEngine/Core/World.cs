@@ -74,6 +74,10 @@ namespace UnityEngine
                 Debug.LogError("AddComponent asking for invalid type " + (type == null ? "null" : type.Name));
                 return null;
             }
+            if (type == typeof(RectTransform) && !(go.m_Transform is RectTransform))
+            {
+                return ToRectTransform(go);
+            }
             if (typeof(Transform).IsAssignableFrom(type))
             {
                 return go.m_Transform;
@@ -94,6 +98,34 @@ namespace UnityEngine
                 Activate((MonoBehaviour)component);
             }
             return component;
+        }
+
+        // Adding a RectTransform replaces the object's Transform, keeping its place and children.
+        static RectTransform ToRectTransform(GameObject go)
+        {
+            Transform old = go.m_Transform;
+            RectTransform rect = new RectTransform();
+            rect.m_GameObject = go;
+            rect.m_LocalPosition = old.m_LocalPosition;
+            rect.m_LocalRotation = old.m_LocalRotation;
+            rect.m_LocalScale = old.m_LocalScale;
+            rect.m_Parent = old.m_Parent;
+            if (old.m_Parent != null)
+            {
+                List<Transform> siblings = old.m_Parent.m_Children;
+                siblings[siblings.IndexOf(old)] = rect;
+            }
+            foreach (Transform child in old.m_Children)
+            {
+                child.m_Parent = rect;
+                rect.m_Children.Add(child);
+            }
+            old.m_Children.Clear();
+            old.m_Parent = null;
+            old.m_Destroyed = true;
+            go.m_Components[0] = rect;
+            go.m_Transform = rect;
+            return rect;
         }
 
         // Makes and attaches a component without running any of its messages.
