@@ -93,7 +93,6 @@ namespace UnityEngine
             clone.m_ActiveSelf = source.m_ActiveSelf;
             clone.layer = source.layer;
             clone.tag = source.tag;
-            clone.isStatic = source.isStatic;
             Transform dst = clone.transform;
             map[source] = clone;
             map[src] = dst;

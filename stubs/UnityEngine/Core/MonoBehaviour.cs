@@ -10,8 +10,6 @@ namespace UnityEngine
         internal bool m_Started;
         internal bool m_EnableCalled;
 
-        public bool useGUILayout { get; set; } = true;
-
         public static void print(object message)
         {
             Debug.Log(message);

@@ -28,19 +28,9 @@ namespace UnityEngine.SceneManagement
             get { return m_BuildIndex; }
         }
 
-        public string path
-        {
-            get { return m_Name == null ? "" : SceneUtility.PathOf(m_Name); }
-        }
-
         public bool isLoaded
         {
             get { return m_Name != null; }
-        }
-
-        public bool IsValid()
-        {
-            return m_Name != null;
         }
 
         public GameObject[] GetRootGameObjects()

@@ -33,11 +33,6 @@ namespace UnityEngine
             get { return (float)s_Time; }
         }
 
-        public static double timeAsDouble
-        {
-            get { return s_Time; }
-        }
-
         public static float unscaledTime
         {
             get { return (float)s_RealTime; }
