@@ -85,7 +85,24 @@ namespace UnityEngine.EventSystems
         GameObject m_CurrentSelected;
         bool m_SelectionGuard;
 
-        public static EventSystem current { get; set; }
+        // The first enabled event system.
+        public static EventSystem current
+        {
+            get
+            {
+                s_Systems.RemoveAll(system => system == null);
+                return s_Systems.Count > 0 ? s_Systems[0] : null;
+            }
+            set
+            {
+                int index = s_Systems.IndexOf(value);
+                if (index > 0)
+                {
+                    s_Systems.RemoveAt(index);
+                    s_Systems.Insert(0, value);
+                }
+            }
+        }
 
         public int pixelDragThreshold { get; set; } = 10;
 
@@ -102,19 +119,11 @@ namespace UnityEngine.EventSystems
         protected override void OnEnable()
         {
             s_Systems.Add(this);
-            if (current == null)
-            {
-                current = this;
-            }
         }
 
         protected override void OnDisable()
         {
             s_Systems.Remove(this);
-            if (current == this)
-            {
-                current = s_Systems.Count > 0 ? s_Systems[0] : null;
-            }
         }
 
         public void SetSelectedGameObject(GameObject selected)

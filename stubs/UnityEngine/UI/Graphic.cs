@@ -10,7 +10,6 @@ namespace UnityEngine.UI
     public abstract partial class Graphic : UIBehaviour
     {
         static readonly List<Graphic> s_Enabled = new List<Graphic>();
-        static Material s_DefaultMaterial;
 
         Color m_Color = Color.white;
         Material m_Material;
@@ -70,6 +69,7 @@ namespace UnityEngine.UI
         internal static List<Graphic> RaycastAll(Vector2 screenPoint)
         {
             List<Graphic> hits = new List<Graphic>();
+            s_Enabled.RemoveAll(graphic => graphic == null);
             foreach (Graphic graphic in s_Enabled)
             {
                 if (graphic.raycastTarget && graphic.isActiveAndEnabled && graphic.Hit(screenPoint))

@@ -76,9 +76,10 @@ namespace UnityEngine.UI
             Vector3 from = Centre(this);
             Selectable best = null;
             float bestScore = float.NegativeInfinity;
+            s_Selectables.RemoveAll(selectable => selectable == null);
             foreach (Selectable other in s_Selectables)
             {
-                if (other == this || !other.IsInteractable())
+                if (other == this || !other.isActiveAndEnabled || !other.IsInteractable())
                 {
                     continue;
                 }
