@@ -41,6 +41,7 @@ namespace UnityEngine.UI
 
         List<OptionData> m_Options = new List<OptionData>();
         int m_Value;
+        [NonSerialized]
         GameObject m_DropdownList;
 
         public RectTransform template;

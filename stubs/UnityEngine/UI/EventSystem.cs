@@ -82,7 +82,9 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
 
+        [System.NonSerialized]
         GameObject m_CurrentSelected;
+        [System.NonSerialized]
         bool m_SelectionGuard;
 
         // The first enabled event system.

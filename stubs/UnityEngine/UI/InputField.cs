@@ -17,6 +17,7 @@ namespace UnityEngine.UI
         }
 
         string m_Text = "";
+        [System.NonSerialized]
         bool m_AllowInput;
 
         public Text textComponent;
