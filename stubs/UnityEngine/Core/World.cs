@@ -31,6 +31,7 @@ namespace UnityEngine
             s_Objects.Add(go);
             if (s_Deferring)
             {
+                go.m_AwaitingLoad = true;
                 s_Created.Add(go);
             }
         }
@@ -73,6 +74,10 @@ namespace UnityEngine
                 Debug.LogError("AddComponent asking for invalid type " + (type == null ? "null" : type.Name));
                 return null;
             }
+            if (type == typeof(RectTransform) && !(go.m_Transform is RectTransform))
+            {
+                return ToRectTransform(go);
+            }
             if (typeof(Transform).IsAssignableFrom(type))
             {
                 return go.m_Transform;
@@ -88,24 +93,54 @@ namespace UnityEngine
                 }
             }
             Component component = Attach(go, type);
-            if (s_Deferring)
-            {
-                if (!s_Created.Contains(go))
-                {
-                    s_Created.Add(go);
-                }
-            }
-            else if (component is MonoBehaviour && go.activeInHierarchy && !go.IsAsset)
+            if (component is MonoBehaviour && go.activeInHierarchy && !go.IsAsset && !go.m_AwaitingLoad)
             {
                 Activate((MonoBehaviour)component);
             }
             return component;
         }
 
+        // Adding a RectTransform replaces the object's Transform, keeping its place and children.
+        static RectTransform ToRectTransform(GameObject go)
+        {
+            Transform old = go.m_Transform;
+            RectTransform rect = new RectTransform();
+            rect.m_GameObject = go;
+            rect.m_LocalPosition = old.m_LocalPosition;
+            rect.m_LocalRotation = old.m_LocalRotation;
+            rect.m_LocalScale = old.m_LocalScale;
+            rect.m_Parent = old.m_Parent;
+            if (old.m_Parent != null)
+            {
+                List<Transform> siblings = old.m_Parent.m_Children;
+                siblings[siblings.IndexOf(old)] = rect;
+            }
+            foreach (Transform child in old.m_Children)
+            {
+                child.m_Parent = rect;
+                rect.m_Children.Add(child);
+            }
+            old.m_Children.Clear();
+            old.m_Parent = null;
+            old.m_Destroyed = true;
+            go.m_Components[0] = rect;
+            go.m_Transform = rect;
+            return rect;
+        }
+
         // Makes and attaches a component without running any of its messages.
         internal static Component Attach(GameObject go, Type type)
         {
-            Component component = (Component)Activator.CreateInstance(type, true);
+            Component component;
+            try
+            {
+                component = (Component)Activator.CreateInstance(type, true);
+            }
+            catch (MissingMethodException)
+            {
+                // A script with only constructors taking arguments: made without a constructor.
+                component = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            }
             component.m_GameObject = go;
             go.m_Components.Add(component);
             MonoBehaviour behaviour = component as MonoBehaviour;
@@ -143,9 +178,14 @@ namespace UnityEngine
             }
         }
 
-        // Awake/OnEnable for the behaviours of one object (not its children).
+        // Awake/OnEnable for the behaviours of one object (not its children); objects of a scene
+        // being built wait for the end of the build.
         static void ActivateObject(GameObject go)
         {
+            if (go.m_AwaitingLoad)
+            {
+                return;
+            }
             foreach (Component c in go.m_Components.ToArray())
             {
                 MonoBehaviour behaviour = c as MonoBehaviour;
@@ -195,7 +235,7 @@ namespace UnityEngine
         // After SetActive or SetParent: runs OnEnable/OnDisable if activeInHierarchy changed.
         internal static void ActiveChanged(GameObject go, bool wasActive)
         {
-            if (s_Deferring || go.IsAsset || go.m_Destroyed)
+            if (go.IsAsset || go.m_Destroyed)
             {
                 return;
             }
@@ -217,7 +257,7 @@ namespace UnityEngine
         internal static void EnabledChanged(Behaviour b)
         {
             MonoBehaviour behaviour = b as MonoBehaviour;
-            if (behaviour == null || s_Deferring || !behaviour.IsAlive() || !behaviour.m_Awoken)
+            if (behaviour == null || !behaviour.IsAlive() || !behaviour.m_Awoken)
             {
                 return;
             }
@@ -238,7 +278,7 @@ namespace UnityEngine
             }
         }
 
-        // Scene building: objects made by the builder get Awake/OnEnable once it is done.
+        // Scene building: objects made meanwhile get Awake/OnEnable once the builder is done.
         internal static void BeginDeferring()
         {
             s_Deferring = true;
@@ -250,6 +290,10 @@ namespace UnityEngine
             s_Deferring = false;
             GameObject[] created = s_Created.ToArray();
             s_Created.Clear();
+            foreach (GameObject go in created)
+            {
+                go.m_AwaitingLoad = false;
+            }
             foreach (GameObject go in created)
             {
                 if (!go.m_Destroyed && !go.IsAsset && go.activeInHierarchy)
@@ -493,9 +537,10 @@ namespace UnityEngine
         internal static List<Object> FindObjects(Type type, bool includeInactive, bool firstOnly)
         {
             List<Object> result = new List<Object>();
-            foreach (GameObject go in LiveObjects())
+            for (int i = 0; i < s_Objects.Count; i++)
             {
-                if (!includeInactive && !go.activeInHierarchy)
+                GameObject go = s_Objects[i];
+                if (!includeInactive && !go.activeInHierarchy || go.IsAsset)
                 {
                     continue;
                 }
