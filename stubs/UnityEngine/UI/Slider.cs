@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Slider, Scrollbar and ScrollRect. Values are clamped (and
 // rounded for whole-number sliders); a change raises onValueChanged. A ScrollRect moves its
-// content when its vertical scrollbar's value changes.
+// content when its vertical scrollbar's value changes, and sets that value from the content's
+// place in its LateUpdate.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -167,6 +168,15 @@ namespace UnityEngine.UI
             velocity = Vector2.zero;
         }
 
+        // The scrollbar follows the content, as the engine updates it each frame.
+        protected virtual void LateUpdate()
+        {
+            if (m_VerticalScrollbar != null && content != null)
+            {
+                m_VerticalScrollbar.value = verticalNormalizedPosition;
+            }
+        }
+
         public virtual void StopMovement()
         {
             velocity = Vector2.zero;
@@ -183,7 +193,7 @@ namespace UnityEngine.UI
             float viewMin;
             Measure(out hidden, out contentMin, out viewMin);
             float offset = viewMin - value * hidden - contentMin;
-            if (Mathf.Abs(offset) > 0.01f)
+            if (hidden > 0f && Mathf.Abs(offset) > 0.01f)
             {
                 RectTransform view = viewRect;
                 content.position += view.TransformPoint(new Vector3(0f, offset, 0f)) - view.TransformPoint(Vector3.zero);
