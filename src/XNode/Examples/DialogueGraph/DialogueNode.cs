@@ -23,8 +23,8 @@ namespace XNode.Examples.DialogueGraph
         public bool skipIfCharMissing;
         public bool showCharacterIfJoined;
         public float inchTimeForward;
-        public Empty enter;
-        public Empty exit;
+        [Input] public Empty enter;
+        [Output] public Empty exit;
         public bool showInviteButton;
         public bool attachedInvokeNode;
         public bool playDialogueSound;
@@ -46,7 +46,7 @@ namespace XNode.Examples.DialogueGraph
         public List<string> phasesToComplete = new List<string>();
         public List<string> boolsToCheck = new List<string>();
         public List<string> subInfoWords = new List<string>();
-        public List<Options> options = new List<Options>();
+        [Output(dynamicPortList = true)] public List<Options> options = new List<Options>();
 
         [Serializable]
         public class Options
