@@ -95,13 +95,16 @@ namespace UnityEngine
             return new Bounds(transform.position, Vector3.zero);
         }
 
-        // A local box (from a sprite or tiles) placed by the object's position and scale.
+        // The world box around a local box (from a sprite or tiles) placed by the object's transform.
         internal Bounds ToWorld(Bounds local)
         {
-            Vector3 a = transform.TransformPoint(local.min);
-            Vector3 b = transform.TransformPoint(local.max);
-            Bounds world = new Bounds(a, Vector3.zero);
-            world.Encapsulate(b);
+            Vector3 min = local.min;
+            Vector3 max = local.max;
+            Bounds world = new Bounds(transform.TransformPoint(min), Vector3.zero);
+            for (int corner = 1; corner < 8; corner++)
+            {
+                world.Encapsulate(transform.TransformPoint((corner & 1) != 0 ? max.x : min.x, (corner & 2) != 0 ? max.y : min.y, (corner & 4) != 0 ? max.z : min.z));
+            }
             return world;
         }
     }
@@ -307,7 +310,8 @@ namespace UnityEngine
 
         public static int NameToID(string name)
         {
-            int index = s_Names.IndexOf(name ?? "");
+            name = name ?? "";
+            int index = s_Names.IndexOf(name);
             if (index < 0)
             {
                 s_Names.Add(name);
