@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.Tilemaps;
 using UnityEngine.Events;
-using UnityEngine.Video;
 
 public partial class UIController : MonoBehaviour
 {
