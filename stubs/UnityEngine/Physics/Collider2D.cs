@@ -6,10 +6,11 @@ namespace UnityEngine
 {
     public abstract partial class Collider2D : Behaviour
     {
-        // The first collider made starts the per-frame contact messages.
+        // The first collider made starts the per-frame contact and mouse messages.
         static Collider2D()
         {
             EngineLoop.frameHooks.Add(Contacts2D.Step);
+            EngineLoop.frameHooks.Add(MousePicking.Step);
         }
 
         public bool isTrigger;
