@@ -315,5 +315,10 @@ namespace UnityEngine
         {
             Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
         }
+
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo)
+        {
+            Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+        }
     }
 }
