@@ -489,7 +489,7 @@ namespace UnityEngine
 
         internal static void SendMessage(GameObject go, string methodName, object value, bool hasValue, SendMessageOptions options)
         {
-            if (!SendToObject(go, methodName, value, hasValue) && options == SendMessageOptions.RequireReceiver && go.activeInHierarchy)
+            if (!SendToObject(go, methodName, value, hasValue) && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
@@ -497,7 +497,7 @@ namespace UnityEngine
 
         internal static void BroadcastMessage(GameObject go, string methodName, object value, SendMessageOptions options)
         {
-            if (!BroadcastTo(go.m_Transform, methodName, value) && options == SendMessageOptions.RequireReceiver && go.activeInHierarchy)
+            if (!BroadcastTo(go.m_Transform, methodName, value) && options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
             }
