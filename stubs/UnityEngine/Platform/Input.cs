@@ -28,7 +28,7 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return EngineInput.mousePosition; } }
 
         public static bool anyKey { get { return EngineInput.held.Count > 0; } }
-        public static bool anyKeyDown { get { return EngineInput.down.Count > 0; } }
+        public static bool anyKeyDown { get { return EngineInput.AnyDown(); } }
 
         public static int touchCount { get { return EngineInput.touches.Count; } }
         public static Touch[] touches { get { return EngineInput.touches.ToArray(); } }
@@ -39,8 +39,8 @@ namespace UnityEngine
         }
 
         public static bool GetKey(KeyCode key) { return EngineInput.held.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return EngineInput.down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return EngineInput.up.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return EngineInput.IsDown(key); }
+        public static bool GetKeyUp(KeyCode key) { return EngineInput.IsUp(key); }
 
         public static bool GetKey(string name) { return GetKey(EngineInput.KeyFromName(name)); }
         public static bool GetKeyDown(string name) { return GetKeyDown(EngineInput.KeyFromName(name)); }
@@ -69,42 +69,46 @@ namespace UnityEngine
         // Every key and axis reads as released and zero until it is set again.
         public static void ResetInputAxes()
         {
-            EngineInput.held.Clear();
-            EngineInput.down.Clear();
-            EngineInput.up.Clear();
-            EngineInput.axes.Clear();
+            EngineInput.ReleaseAllAndZeroAxes();
         }
     }
 
-    // Stand-in only: how a start or a test drives Input. A key pressed or released between frames
-    // is held (GetKey) at once, and reads as Down/Up during the one frame after the next NextFrame().
+    // Stand-in only: how a start or a test drives Input. A key pressed or released is held (GetKey)
+    // at once, and reads as Down/Up during the next frame the player loop runs (Time.frameCount),
+    // as in Unity, whether the change came between frames or inside one.
     public static partial class EngineInput
     {
         internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
-        internal static HashSet<KeyCode> down = new HashSet<KeyCode>();
-        internal static HashSet<KeyCode> up = new HashSet<KeyCode>();
-        private static HashSet<KeyCode> pendingDown = new HashSet<KeyCode>();
-        private static HashSet<KeyCode> pendingUp = new HashSet<KeyCode>();
+        private static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
+        private static readonly Dictionary<KeyCode, int> upFrame = new Dictionary<KeyCode, int>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         internal static readonly List<Touch> touches = new List<Touch>();
         internal static readonly List<string> joystickNames = new List<string>();
 
         public static Vector3 mousePosition { get; set; }
 
-        // Called by the player loop at the start of each frame.
-        public static void NextFrame()
+        internal static bool IsDown(KeyCode key)
         {
-            down = pendingDown;
-            up = pendingUp;
-            pendingDown = new HashSet<KeyCode>();
-            pendingUp = new HashSet<KeyCode>();
+            int frame;
+            return downFrame.TryGetValue(key, out frame) && frame == Time.frameCount;
+        }
+
+        internal static bool IsUp(KeyCode key)
+        {
+            int frame;
+            return upFrame.TryGetValue(key, out frame) && frame == Time.frameCount;
+        }
+
+        internal static bool AnyDown()
+        {
+            return downFrame.ContainsValue(Time.frameCount);
         }
 
         public static void PressKey(KeyCode key)
         {
             if (held.Add(key))
             {
-                pendingDown.Add(key);
+                downFrame[key] = Time.frameCount + 1;
             }
         }
 
@@ -112,7 +116,7 @@ namespace UnityEngine
         {
             if (held.Remove(key))
             {
-                pendingUp.Add(key);
+                upFrame[key] = Time.frameCount + 1;
             }
         }
 
@@ -155,15 +159,18 @@ namespace UnityEngine
         // Releases everything and forgets axes, touches and joysticks.
         public static void Reset()
         {
-            held.Clear();
-            down.Clear();
-            up.Clear();
-            pendingDown.Clear();
-            pendingUp.Clear();
-            axes.Clear();
+            ReleaseAllAndZeroAxes();
             touches.Clear();
             joystickNames.Clear();
             mousePosition = Vector3.zero;
+        }
+
+        internal static void ReleaseAllAndZeroAxes()
+        {
+            held.Clear();
+            downFrame.Clear();
+            upFrame.Clear();
+            axes.Clear();
         }
 
         internal static KeyCode MouseKey(int button)
