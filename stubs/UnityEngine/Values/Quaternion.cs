@@ -183,7 +183,7 @@ namespace UnityEngine
         {
             double deg = radians * (180.0 / Math.PI);
             deg %= 360.0;
-            if (deg < 0.0)
+            if (deg <= 0.0)
             {
                 deg += 360.0;
             }
