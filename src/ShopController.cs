@@ -349,7 +349,7 @@ public class ShopController : MonoBehaviour
             // Each later item is dated back by floor(spacer / interval). With an interval of 2 and
             // a spacer of 5, the first item is dated 2 units back, and the count falls as the
             // spacer drops. The result is clamped at zero.
-            myIB.timeCreated = Mathf.Clamp(Tracker.ST.dayNightController.globalTime
+            myIB.timeCreated = Mathf.Clamp((float)Tracker.ST.dayNightController.globalTime
                                         - Tracker.ST.gameVariables.myVariables._acceleratedTime
                                         - Mathf.Floor(timeMadeSpacer / shopBase.generateInterval), 0, 10000000000);
 
