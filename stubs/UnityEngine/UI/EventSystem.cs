@@ -64,6 +64,8 @@ namespace UnityEngine.EventSystems
 
         public int clickCount { get; set; }
 
+        public Camera pressEventCamera { get; set; }
+
         public bool useDragThreshold { get; set; }
     }
 

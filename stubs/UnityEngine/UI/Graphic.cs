@@ -88,7 +88,7 @@ namespace UnityEngine.UI
             {
                 return false;
             }
-            return RectTransformUtility.RectangleContainsOverlayPoint(rectTransform, screenPoint);
+            return RectTransformUtility.RectangleContainsScreenPoint(rectTransform, screenPoint, drawnBy.EventCamera());
         }
 
         // Canvases with a higher sorting order draw on top; within one, later in the hierarchy
