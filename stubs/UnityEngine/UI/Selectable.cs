@@ -20,10 +20,22 @@ namespace UnityEngine.UI
         bool m_Interactable = true;
         ColorBlock m_Colors = new ColorBlock { disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) };
 
+        // A control that stops being interactable while selected loses the selection.
         public bool interactable
         {
             get { return m_Interactable; }
-            set { m_Interactable = value; }
+            set
+            {
+                if (m_Interactable == value)
+                {
+                    return;
+                }
+                m_Interactable = value;
+                if (!m_Interactable && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
+                {
+                    EventSystem.current.SetSelectedGameObject(null);
+                }
+            }
         }
 
         public ColorBlock colors
