@@ -128,6 +128,12 @@ namespace UnityEngine
         {
             get { return m_NormalizedTime; }
         }
+
+        // The stand-in's states carry no tags.
+        public bool IsTag(string tag)
+        {
+            return false;
+        }
     }
 
     public partial struct AnimatorClipInfo
