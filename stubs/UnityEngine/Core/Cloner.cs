@@ -147,6 +147,16 @@ namespace UnityEngine
             return clone;
         }
 
+        // A script added to an object gets its serialized fields as the engine's serializer makes
+        // them: null strings, lists, arrays and [Serializable] class values come out empty.
+        internal static void Deserialize(Component component)
+        {
+            if (!IsEngineType(component.GetType()))
+            {
+                CopyFields(component, component, new Dictionary<object, object>(new IdentityComparer()), 0);
+            }
+        }
+
         static bool IsEngineType(Type type)
         {
             return type.Assembly == typeof(Object).Assembly;

@@ -93,6 +93,7 @@ namespace UnityEngine
                 }
             }
             Component component = Attach(go, type);
+            Cloner.Deserialize(component);
             if (component is MonoBehaviour && go.activeInHierarchy && !go.IsAsset && !go.m_AwaitingLoad)
             {
                 Activate((MonoBehaviour)component);

@@ -1,0 +1,412 @@
+// The start's scene building: plays the part of the engine loading the game's scenes, which are
+// not in the repository. The first scene gets one GameObject per manager that Tracker names (with
+// that component, Tracker's fields pointing at them); every scene gets its SceneController and the
+// services it points at. Serialized references that a loaded scene would have filled are filled
+// the way the engine's deserializer would: a manager type gets the one manager, another component
+// or a GameObject gets a child object of its own, an asset gets a blank placeholder.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static class GameScene
+{
+    public const string FirstScene = "menu_start";
+
+    // Components of the managers made for the first scene, by type.
+    static readonly Dictionary<Type, Component> managers = new Dictionary<Type, Component>();
+
+    // Per-scene services: a new instance in every scene, pointed at by that scene's SceneController.
+    static readonly Type[] sceneServices = { typeof(ContainerDataHandler), typeof(MusicController), typeof(LoadNewArea) };
+
+    // How many entries the designer gave the lists that the code indexes (the highest index the
+    // code reads, or the count the code's comments and loops name).
+    static readonly Dictionary<string, int> listSizes = new Dictionary<string, int>
+    {
+        { "BookController.infoTabImages", 2 }, { "BookController.infoTabImageSelection", 4 },
+        { "ButtonLists.introButtons", 6 }, { "ButtonLists.saveLoadButtons", 13 },
+        { "ButtonLists.preferencesButtons", 1 }, { "ButtonLists.creditsButtons", 1 },
+        { "ButtonLists.settingsButtons", 1 }, { "ButtonLists.achievementButtons", 1 },
+        { "ButtonLists.playerButtons", 1 }, { "ButtonLists.individualQuestButtons", 1 },
+        { "ButtonLists.individualRecipeButtons", 1 }, { "ButtonLists.disarmButtons", 2 },
+        { "ButtonLists.shopInventoryButtons", 22 }, { "ButtonLists.stashButtons", 1 },
+        { "ButtonLists.sortButtons", 2 }, { "ButtonLists.formationButtons", 2 },
+        { "ButtonLists.combatEndButtons", 13 }, { "ButtonLists.campingButtons", 27 },
+        { "ButtonLists.trainButtons", 1 }, { "ButtonLists.brewButtons", 8 }, { "ButtonLists.inputButtons", 1 },
+        { "ButtonLists.combatButtons", 15 }, { "ButtonLists.informationButtons", 2 },
+        { "ButtonLists.thumbStickButtons", 1 }, { "CardController.allCards", 1 }, { "Database.introButtons", 6 },
+        { "Database.selectAbilityButtons", 2 }, { "DayNightController.rotationControllers", 4 },
+        { "DayNightController.moonGems", 3 }, { "ExchangeController.toolSprites", 2 },
+        { "GameVariables.chatBubbleSprites", 4 }, { "InteractionJoystick.characterMenus", 2 },
+        { "KeyMapperController.textForJoystickReassignment", 8 }, { "RadialController.icons", 8 },
+        { "RadialController.campSprite", 2 }, { "RespecController.statDisplays", 6 },
+        { "RespecController.enhancedStatDisplays", 6 }, { "SceneController.innRestSpots", 12 },
+        { "ToggleLight.campGroups", 3 }, { "UIController.subSpritesLore", 3 }, { "UIController.stashTiles", 7 },
+        { "UIController.saveLoadButtons", 13 }, { "UIController.buttonLineUp", 8 }, { "UIController.statsLineUp", 8 },
+        { "UIController.upperLeftButtons", 3 }, { "UIController.quickSlotLineUp", 1 },
+        { "UIController.campingButtonLineUp", 13 }, { "UIController.abilityPointsDisplays", 3 },
+        { "UIController.ui_playerSlots", 1 }, { "UIController.levelUpTabs", 6 },
+        { "UIController.inventoryUIElements", 1 }, { "UIController.combatInventorySlots", 4 },
+        { "UIController.expandButtons", 4 }, { "UIController.borderUIElements", 1 },
+        { "UIController.achievementElements", 1 }, { "UIController.settingsPreferencesElements", 1 },
+        { "UIController.settingsUIElements", 1 }, { "UIController.creditsUIElements", 1 },
+        { "UIController.combatResolutionUIElements", 1 }, { "UIController.monsterStatisticsUIElements", 1 },
+        { "UIController.recipeUIElements", 1 }, { "UIController.detailedUIInfoUIElements", 1 },
+        { "UIController.tutorialUIInfoUIElements", 1 }, { "UIController.questUIElements", 1 },
+        { "UIController.instructionsUIElements", 1 }, { "UIController.campingUIElements", 1 },
+        { "UIController.stashInventoryElements", 12 }, { "UIController.giveItemUIElements", 1 },
+        { "UIController.ItemInvSlot", 4 }, { "UIController.stashSlots", 1 }, { "UIController.serviceButtons", 5 },
+        { "UIController.itemMaterialFrames", 10 }, { "UIController.uniqueFrames", 5 },
+        { "UIController.cycleQuestItemButtons", 2 }, { "UIController.backgroundsToScale", 1 },
+        { "UIJoystickController.objectsList", 28 },
+    };
+
+    static readonly List<Component> composed = new List<Component>();
+
+    static Sprite blankSprite;
+    static readonly Assembly gameAssembly = typeof(Tracker).Assembly;
+
+    // Starts the engine's part: the scene builder and the placeholder assets, then the first scene.
+    public static void Boot()
+    {
+        EngineLoop.sceneBuilder = Build;
+        Placeholders.Register();
+        SceneManager.LoadScene(FirstScene);
+        EngineLoop.RunFrames(1);
+    }
+
+    // A fresh engine for the next run in the same process: no objects, no singletons.
+    public static void Reset()
+    {
+        EngineLoop.Reset();
+        EngineInput.Reset();
+        managers.Clear();
+        foreach (Type type in gameAssembly.GetTypes())
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (field.IsLiteral || field.IsInitOnly)
+                {
+                    continue;
+                }
+                // The "one instance" flags and singleton references the game's Awakes set.
+                bool existFlag = field.FieldType == typeof(bool) && field.Name.ToLower().Contains("exist");
+                bool singleton = field.FieldType == type;
+                if (existFlag || singleton)
+                {
+                    field.SetValue(null, existFlag ? (object)false : null);
+                }
+            }
+        }
+    }
+
+    // Managers that keep themselves across scene loads with DontDestroyOnLoad: root objects.
+    static readonly Type[] persistentRoots =
+    {
+        typeof(CameraController), typeof(DayNightController), typeof(PlayerController), typeof(ShadowController),
+        typeof(SoundController), typeof(UIController),
+    };
+
+    // The first scene holds the managers: Tracker's object comes first so that its Awake runs first,
+    // then the scene's SceneController (UIController.Awake reads it), then the rest, the Database on
+    // the GameManager root that it keeps across loads.
+    static void Build(string sceneName)
+    {
+        bool firstScene = Tracker.ST == null;
+        GameObject root = null;
+        if (firstScene)
+        {
+            managers.Clear();
+            AddManager(typeof(Tracker), new GameObject("Tracker"), null);
+        }
+        GameObject sceneRoot = new GameObject("SceneManager");
+        SceneController sceneController = sceneRoot.AddComponent<SceneController>();
+        sceneController.sceneName = sceneName;
+        sceneController.inMenu = sceneName.StartsWith("menu");
+        sceneController.inCombat = sceneName.Contains("combat");
+        Dictionary<Type, Component> local = new Dictionary<Type, Component> { { typeof(SceneController), sceneController } };
+        if (firstScene)
+        {
+            root = new GameObject("GameManager");
+            Manager<Tracker>().transform.SetParent(root.transform, false);
+            AddManager(typeof(Database), root, null);
+            foreach (FieldInfo field in typeof(Tracker).GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                Type type = field.FieldType;
+                if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly == gameAssembly && !managers.ContainsKey(type))
+                {
+                    // The UI controller sits on the main canvas.
+                    GameObject go = type == typeof(UIController) ? new GameObject("MainCanvas", typeof(RectTransform), typeof(Canvas)) : new GameObject(field.Name);
+                    AddManager(type, go, Array.IndexOf(persistentRoots, type) < 0 ? root.transform : null);
+                }
+            }
+        }
+        foreach (Type type in sceneServices)
+        {
+            GameObject service = new GameObject(type.Name);
+            service.transform.SetParent(sceneRoot.transform, false);
+            local[type] = service.AddComponent(type);
+        }
+        if (!sceneController.inMenu)
+        {
+            // A level has a spawner, whose entity container carries the level's spawn rules.
+            SpawnEntites spawner = Child("SpawnEntites", sceneRoot.transform, false).gameObject.AddComponent<SpawnEntites>();
+            spawner.entityContainer = Child("EntityContainer", sceneRoot.transform, false).gameObject;
+            spawner.spawnController = spawner.entityContainer.AddComponent<SpawnController>();
+            local[typeof(SpawnEntites)] = spawner;
+        }
+        if (firstScene)
+        {
+            WireManagers(root);
+            foreach (Component manager in new List<Component>(managers.Values))
+            {
+                Fill(manager, local, 0);
+            }
+        }
+        foreach (Component component in local.Values)
+        {
+            Fill(component, local, 0);
+        }
+    }
+
+    // What the first scene's designer put together by hand: objects shared by several managers,
+    // the parts of the player and the camera, and the lists that the managers index.
+    static void WireManagers(GameObject root)
+    {
+        Tracker tracker = Manager<Tracker>();
+        tracker.gameManager = root;
+        tracker.player = Manager<PlayerController>().gameObject;
+        tracker.camera = Manager<CameraController>().gameObject;
+        tracker.partyManager = Manager<PartyController>().gameObject;
+        tracker.universalInvoker = Manager<Invoker>().gameObject;
+        tracker.testRunner = Manager<FindPathing>().gameObject;
+        tracker.itemInvoker = Manager<ItemUseController>().gameObject;
+
+        // The player is the leading hero's body in the world: it waits, inactive and kept with the
+        // managers, until the game loads a level and wakes it (LoadNewArea).
+        tracker.player.SetActive(false);
+        tracker.player.transform.SetParent(root.transform, false);
+        Compose(tracker.player, typeof(EntityController), typeof(SwappedTextures), typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D));
+        Compose(Child("Rim", tracker.player.transform, false).gameObject);
+        Compose(Child("RimLighting", tracker.player.transform.GetChild(0), false).gameObject, typeof(FakeRimLighting), typeof(SpriteRenderer), typeof(SpriteMask));
+        Compose(Child("Shadows", tracker.player.transform, false).gameObject, typeof(EntityShadow));
+
+        CameraController cameraController = Manager<CameraController>();
+        cameraController.tag = "MainCamera";
+        for (int i = 0; i < 4; i++)
+        {
+            // The camera's fourth child is the collider that clears the fog around the player.
+            Child(i == 3 ? "PlayerCollider" : "CameraChild" + i, cameraController.transform, false);
+        }
+        cameraController.transform.GetChild(3).gameObject.AddComponent<BoxCollider2D>();
+        for (int i = 0; i < 13; i++)
+        {
+            // The main camera and the twelve layer cameras.
+            GameObject go = i == 0 ? cameraController.gameObject : Child("LayerCamera" + i, cameraController.transform, false).gameObject;
+            cameraController.cameras.Add(go.AddComponent<Camera>());
+            cameraController.pixelCameras.Add(go.AddComponent<UnityEngine.U2D.PixelPerfectCamera>());
+        }
+        Manager<PlayerController>().mainCamera = cameraController.cameras[0];
+        UIController ui = Manager<UIController>();
+        ui.fogMaskRenderer = Child("FogMask", cameraController.transform, false).gameObject.AddComponent<SpriteRenderer>();
+        Child("FogMaskInner", ui.fogMaskRenderer.transform, false);
+        Child("FogMaskOuter", ui.fogMaskRenderer.transform, false);
+
+        GameVariables gameVariables = Manager<GameVariables>();
+        for (int i = 0; i < 8; i++)
+        {
+            // One surface tilemap each for dirt, grass, grit, wood, stone, water, path and carpet.
+            gameVariables.surfaceNameGenerators.Add(Child("SurfaceNames" + i, gameVariables.transform, false).gameObject.AddComponent<UnityEngine.Tilemaps.Tilemap>());
+        }
+    }
+
+    // Parts of an object that the scene's designer put together; their scripts are filled later.
+    static void Compose(GameObject go, params Type[] parts)
+    {
+        foreach (Type part in parts)
+        {
+            composed.Add(go.AddComponent(part));
+        }
+    }
+
+    static T Manager<T>() where T : Component
+    {
+        return (T)managers[typeof(T)];
+    }
+
+    static Component AddManager(Type type, GameObject go, Transform parent)
+    {
+        if (parent != null)
+        {
+            go.transform.SetParent(parent, false);
+        }
+        Component component = go.AddComponent(type);
+        managers[type] = component;
+        return component;
+    }
+
+    // Fills the null serialized references of a script the way a loaded scene would have them.
+    static void Fill(Component script, Dictionary<Type, Component> local, int depth)
+    {
+        // The spawner's children are its spawn markers: what it points at stands beside it.
+        Transform holder = script is SpawnEntites ? script.transform.parent : script.transform;
+        for (Type type = script.GetType(); type != null && type.Assembly == gameAssembly; type = type.BaseType)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+            {
+                if (!IsSerialized(field))
+                {
+                    continue;
+                }
+                if (field.GetValue(script) is System.Collections.IList list && list.Count == 0 && !field.FieldType.IsArray)
+                {
+                    Type element = field.FieldType.GetGenericArguments()[0];
+                    int size;
+                    if (!listSizes.TryGetValue(type.Name + "." + field.Name, out size) && element == typeof(AudioClip))
+                    {
+                        // Sound banks: the code picks clips by index or at random.
+                        size = 64;
+                    }
+                    for (int i = 0; i < size; i++)
+                    {
+                        list.Add(Make(element, field.Name + i, holder, local, depth + 1) ?? (element.IsValueType ? Activator.CreateInstance(element) : null));
+                    }
+                    continue;
+                }
+                if (!IsNull(field.GetValue(script)))
+                {
+                    continue;
+                }
+                object value = Make(field.FieldType, field.Name, holder, local, depth);
+                if (value != null)
+                {
+                    field.SetValue(script, value);
+                }
+            }
+        }
+    }
+
+    static bool IsNull(object value)
+    {
+        return value == null || (value is Object obj && obj == null);
+    }
+
+    static bool IsSerialized(FieldInfo field)
+    {
+        if (field.IsStatic || field.IsInitOnly || field.IsNotSerialized || field.IsDefined(typeof(HideInInspector), true))
+        {
+            return false;
+        }
+        return field.IsPublic || field.IsDefined(typeof(SerializeField), true);
+    }
+
+    static object Make(Type type, string name, Transform parent, Dictionary<Type, Component> local, int depth)
+    {
+        if (local.TryGetValue(type, out Component service) || managers.TryGetValue(type, out service))
+        {
+            return service;
+        }
+        if (typeof(Component).IsAssignableFrom(type) && (type.Assembly != gameAssembly || name.StartsWith("my")))
+        {
+            // The script's own object's parts ("anim", "mySpriteRenderer", "myEntityController").
+            Component own = parent.GetComponent(type) ?? (name.StartsWith("my") ? parent.GetComponentInChildren(type) : null);
+            if (own != null)
+            {
+                return own;
+            }
+        }
+        if (type == typeof(GameObject))
+        {
+            GameObject go = Child(name, parent, false).gameObject;
+            if (name.Contains("Button"))
+            {
+                go.AddComponent<Image>();
+                go.AddComponent<Button>();
+            }
+            return go;
+        }
+        if (type == typeof(Transform) || type == typeof(RectTransform))
+        {
+            return Child(name, parent, type == typeof(RectTransform));
+        }
+        if (type == typeof(Sprite))
+        {
+            return BlankSprite();
+        }
+        if (type == typeof(Font))
+        {
+            return new Font();
+        }
+        if (type == typeof(Material))
+        {
+            return new Material(Shader.Find("Sprites/Default"));
+        }
+        if (type == typeof(TextAsset))
+        {
+            return new TextAsset("");
+        }
+        if (type == typeof(AudioClip))
+        {
+            return AudioClip.Create(name, 44100, 1, 44100, false);
+        }
+        if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && (type.Assembly != gameAssembly || depth <= 1 && !IsWorldObject(type)))
+        {
+            Transform child = Child(name, parent, typeof(Graphic).IsAssignableFrom(type) || typeof(Selectable).IsAssignableFrom(type));
+            Component component = child.gameObject.AddComponent(type);
+            if (component is Text text)
+            {
+                text.font = new Font();
+            }
+            if (type.Assembly == gameAssembly)
+            {
+                // A script the scene holds once: every reference to its type points at it.
+                managers[type] = component;
+                Fill(component, local, depth + 1);
+                if (Environment.GetEnvironmentVariable("SCENE_TRACE") != null) Console.WriteLine("made " + type.Name + " for " + parent.name + "." + name);
+            }
+            return component;
+        }
+        if (type == typeof(Collider2D))
+        {
+            return Child(name, parent, false).gameObject.AddComponent<BoxCollider2D>();
+        }
+        return null;
+    }
+
+    // Things in the world (characters, items, combat, clickable or visible objects) are placed in
+    // a scene by its designer or spawned by the game: a reference to one is a selection, left empty.
+    static readonly Type[] worldTypes =
+    {
+        typeof(EntityStats), typeof(CombatCycler), typeof(CombatCalculator), typeof(ItemBase), typeof(WeaponController),
+        typeof(ShieldController), typeof(ShopController), typeof(FeatController), typeof(StatChange), typeof(TutorialController),
+        typeof(CombatAbilities), typeof(ProjectileController), typeof(QuestListener), typeof(CombatTextRiser), typeof(InteractionProxy),
+    };
+
+    static bool IsWorldObject(Type type)
+    {
+        const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        return Array.IndexOf(worldTypes, type) >= 0 || type.GetMethod("OnMouseDown", any) != null
+            || type.GetMethod("OnMouseUp", any) != null || type.GetMethod("OnBecameVisible", any) != null;
+    }
+
+    // A child object; under a UI object children are UI objects too.
+    static Transform Child(string name, Transform parent, bool rect)
+    {
+        GameObject go = rect || parent is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.transform;
+    }
+
+    public static Sprite BlankSprite()
+    {
+        if (blankSprite == null)
+        {
+            blankSprite = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
+            blankSprite.name = "Blank";
+        }
+        return blankSprite;
+    }
+}

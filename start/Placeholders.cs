@@ -1,0 +1,23 @@
+// The start's placeholder assets: the repository holds no prefabs, sprites or text assets, so the
+// plainest stand-ins for the ones the game loads by name are registered with Resources here, with
+// values made up for the run.
+using UnityEngine;
+
+public static class Placeholders
+{
+    public static void Register()
+    {
+        // The empty inventory slot's item.
+        Item("Prefabs/Items/Blank/blank_item", new ItemBase { prefabName = "blank_item" });
+    }
+
+    // An item prefab: an object holding the item's data.
+    public static GameObject Item(string path, ItemBase itemBase)
+    {
+        GameObject prefab = EngineLoop.NewPrefab(path.Substring(path.LastIndexOf('/') + 1));
+        prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
+        prefab.AddComponent<ItemHolder>().itemBase = itemBase;
+        EngineLoop.RegisterAsset(path, prefab);
+        return prefab;
+    }
+}
