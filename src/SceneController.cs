@@ -686,12 +686,12 @@ public class SceneController : MonoBehaviour
 
     #region HUMIDITY
     /// <summary>
-    /// Sets the scene's humidity (kept in the record) and moves the fog towards it over fadeTime
-    /// seconds. The running fade is kept in humidityIE, so Dehumidify can stop it.
+    /// Moves the scene's humidity, and the fog that shows it, from the fog as shown to the new
+    /// level over fadeTime seconds. The new level is kept in the record at once. The running fade
+    /// is kept in humidityIE, so Dehumidify can stop it.
     /// </summary>
     public void InitiateHumidty(float humidity, float fadeTime)
     {
-        humidtyLevel = humidity;
         thisScene.humidityLevel = humidity;
         if (humidityIE != null)
         {
@@ -703,14 +703,14 @@ public class SceneController : MonoBehaviour
 
     IEnumerator HumidityIE(float humidity, float fadeTime)
     {
-        float startHumidity = Tracker.ST.uiController.fogMaskRenderer.color.a;
-        float currentHumidity = startHumidity;
-        // A fade time of 0 makes the step infinite, which lands on the target at once.
-        while (currentHumidity != humidity)
+        humidtyLevel = Tracker.ST.uiController.fogMaskRenderer.color.a;
+        // A fade time of 0 makes the step infinite, which lands on the new level at once.
+        float stepPerSecond = Mathf.Abs(humidity - humidtyLevel) / fadeTime;
+        while (humidtyLevel != humidity)
         {
-            currentHumidity = Mathf.MoveTowards(currentHumidity, humidity, Mathf.Abs(humidity - startHumidity) * Time.deltaTime / fadeTime);
-            thisScene.tempHumidity = currentHumidity;
-            SetFogAlpha(currentHumidity);
+            humidtyLevel = Mathf.MoveTowards(humidtyLevel, humidity, stepPerSecond * Time.deltaTime);
+            thisScene.tempHumidity = humidtyLevel;
+            SetFogAlpha(humidtyLevel);
             yield return null;
         }
     }
