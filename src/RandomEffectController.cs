@@ -57,7 +57,11 @@ public class RandomEffectController : MonoBehaviour
     /// </summary>
     public IEnumerator AttachEffect(GameObject target, CombatController targetCC, float duration, List<string> stats, string title, int lowClamp, int highClamp, string buffName, int amount, int delay)
     {
-        yield return new WaitForSecondsRealtime(delay);
+        // Without a delay the effect lands at once, before the callers recalculate bonuses.
+        if (delay > 0)
+        {
+            yield return new WaitForSecondsRealtime(delay);
+        }
 
         StatChange newStatChange = target.AddComponent<StatChange>();
         newStatChange.Awake();
