@@ -26,7 +26,7 @@ public static class GameScene
     // code reads, or the count the code's comments and loops name).
     static readonly Dictionary<string, int> listSizes = new Dictionary<string, int>
     {
-        { "BookController.infoTabImages", 2 }, { "BookController.infoTabImageSelection", 4 },
+        { "BookController.infoTabImages", 2 }, { "ButtonHighlighter.mySprites", 2 }, { "BookController.infoTabImageSelection", 4 },
         { "ButtonLists.introButtons", 6 }, { "ButtonLists.saveLoadButtons", 13 },
         { "ButtonLists.preferencesButtons", 1 }, { "ButtonLists.creditsButtons", 1 },
         { "ButtonLists.settingsButtons", 1 }, { "ButtonLists.achievementButtons", 1 },
@@ -48,7 +48,7 @@ public static class GameScene
         { "UIController.saveLoadButtons", 13 }, { "UIController.buttonLineUp", 8 }, { "UIController.statsLineUp", 8 },
         { "UIController.upperLeftButtons", 3 }, { "UIController.quickSlotLineUp", 1 },
         { "UIController.campingButtonLineUp", 13 }, { "UIController.abilityPointsDisplays", 3 },
-        { "UIController.ui_playerSlots", 1 }, { "UIController.levelUpTabs", 6 },
+        { "UIController.ui_playerSlots", 6 }, { "UIController.levelUpTabs", 6 },
         { "UIController.inventoryUIElements", 1 }, { "UIController.combatInventorySlots", 4 },
         { "UIController.expandButtons", 4 }, { "UIController.borderUIElements", 1 },
         { "UIController.achievementElements", 1 }, { "UIController.settingsPreferencesElements", 1 },
@@ -78,11 +78,25 @@ public static class GameScene
         EngineLoop.RunFrames(1);
     }
 
+    // Boots and runs the player loop until the intro has scrolled and the main menu waits.
+    public static bool BootToMenu()
+    {
+        Boot();
+        return EngineLoop.RunUntil(InMenu, 3000);
+    }
+
+    public static bool InMenu()
+    {
+        // The intro shows the menu's buttons when it has scrolled (or been skipped).
+        return Tracker.ST != null && Tracker.ST.database.introButtons[0].activeSelf;
+    }
+
     // A fresh engine for the next run in the same process: no objects, no singletons.
     public static void Reset()
     {
         EngineLoop.Reset();
         EngineInput.Reset();
+        PlayerPrefs.DeleteAll();
         managers.Clear();
         foreach (Type type in gameAssembly.GetTypes())
         {
@@ -130,19 +144,33 @@ public static class GameScene
         Dictionary<Type, Component> local = new Dictionary<Type, Component> { { typeof(SceneController), sceneController } };
         if (firstScene)
         {
-            root = new GameObject("GameManager");
-            Manager<Tracker>().transform.SetParent(root.transform, false);
-            AddManager(typeof(Database), root, null);
+            // The managers, the UI controller (which orchestrates the panels at Start) after them,
+            // and the Database (which starts the game) last, on the GameManager root that it keeps
+            // across loads and that holds the other managers.
+            List<Type> order = new List<Type>();
             foreach (FieldInfo field in typeof(Tracker).GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
                 Type type = field.FieldType;
-                if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly == gameAssembly && !managers.ContainsKey(type))
+                if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly == gameAssembly && !order.Contains(type)
+                    && type != typeof(Tracker) && type != typeof(UIController) && type != typeof(Database))
                 {
-                    // The UI controller sits on the main canvas.
-                    GameObject go = type == typeof(UIController) ? new GameObject("MainCanvas", typeof(RectTransform), typeof(Canvas)) : new GameObject(field.Name);
-                    AddManager(type, go, Array.IndexOf(persistentRoots, type) < 0 ? root.transform : null);
+                    order.Add(type);
+                    AddManager(type, new GameObject(field.Name), null);
                 }
             }
+            AddManager(typeof(UIController), new GameObject("MainCanvas", typeof(RectTransform), typeof(Canvas), typeof(UnityEngine.EventSystems.EventSystem)), null);
+            root = new GameObject("GameManager");
+            AddManager(typeof(Database), root, null);
+            Manager<Tracker>().transform.SetParent(root.transform, false);
+            foreach (Type type in order)
+            {
+                if (Array.IndexOf(persistentRoots, type) < 0)
+                {
+                    managers[type].transform.SetParent(root.transform, false);
+                }
+            }
+            // The key mapper is a part of its window in the settings UI (it hides that window).
+            managers[typeof(KeyMapperController)].transform.SetParent(Child("KeyMappingWindow", Manager<UIController>().transform, false), false);
         }
         foreach (Type type in sceneServices)
         {
@@ -165,6 +193,15 @@ public static class GameScene
             {
                 Fill(manager, local, 0);
             }
+            foreach (Component part in composed)
+            {
+                if (part is MonoBehaviour)
+                {
+                    Fill(part, local, 0);
+                }
+            }
+            composed.Clear();
+            WireChildren();
         }
         foreach (Component component in local.Values)
         {
@@ -212,8 +249,7 @@ public static class GameScene
         Manager<PlayerController>().mainCamera = cameraController.cameras[0];
         UIController ui = Manager<UIController>();
         ui.fogMaskRenderer = Child("FogMask", cameraController.transform, false).gameObject.AddComponent<SpriteRenderer>();
-        Child("FogMaskInner", ui.fogMaskRenderer.transform, false);
-        Child("FogMaskOuter", ui.fogMaskRenderer.transform, false);
+        Children(ui.fogMaskRenderer, 4);
 
         GameVariables gameVariables = Manager<GameVariables>();
         for (int i = 0; i < 8; i++)
@@ -229,6 +265,72 @@ public static class GameScene
         foreach (Type part in parts)
         {
             composed.Add(go.AddComponent(part));
+        }
+    }
+
+    // Objects whose children the code reaches by index: the children the designer gave them; and
+    // the scene's starting state.
+    static void WireChildren()
+    {
+        UIController ui = Manager<UIController>();
+        // Panels that open on demand are hidden in the scene.
+        foreach (GameObject panel in new[] { ui.scrollController.gameObject, ui.inputScroll, ui.inputController.gameObject, ui.alertScroll, ui.alertController.gameObject, ui.bookController.gameObject, ui.noteController.gameObject,
+            Manager<StatTrackerController>().gameObject })
+        {
+            panel.SetActive(false);
+        }
+        // The menu's buttons appear when the intro has scrolled.
+        foreach (GameObject button in Manager<Database>().introButtons)
+        {
+            button.SetActive(false);
+        }
+        // The scene opens with the settings flag set: UIController.Start's ToggleSettings closes
+        // every panel, and CheckForMenus restarts time, so that the intro can scroll.
+        ui.settingsToggle = true;
+        Children(ui.saveLoadTab, 1);
+        foreach (GameObject button in ui.saveLoadButtons)
+        {
+            Children(button, 1);
+        }
+        Children(ui.iaJoyStick, 3);
+        foreach (GameObject slot in ui.ui_playerSlots)
+        {
+            // A party slot's parts after the first are moved onto their slot places at start.
+            Children(slot, 4);
+        }
+        // The camping panel's first part is its camp-or-leave button.
+        Children(ui.campingUIElements[0], 1);
+        // The inventory slot template: a frame holding the slot that shows the item.
+        Children(ui.slotTemplate, 1);
+        foreach (GameObject button in ui.statsLineUp)
+        {
+            Children(button, 1);
+        }
+        // The on-screen thumbsticks and their settings dummies: a ring image holding its handle.
+        ButtonLocationManager sticks = Manager<ButtonLocationManager>();
+        foreach (GameObject stick in new[] { sticks.leftDummyThumbstick, sticks.rightDummyThumbstick, ui.fixedJoystick.gameObject, ui.iaJoyStick })
+        {
+            if (stick.GetComponent<Image>() == null)
+            {
+                stick.AddComponent<Image>();
+            }
+            Children(stick, 3);
+        }
+        Children(sticks.dynamicThumbsticksButton, 2);
+        Children(Manager<ButtonLocationManager>().rightDummyThumbstick, 1);
+    }
+
+    static void Children(Object parent, int count)
+    {
+        Transform transform = parent is GameObject go ? go.transform : ((Component)parent).transform;
+        while (transform.childCount < count)
+        {
+            // A UI object's parts are images.
+            Transform child = Child(parent.name + "Child" + transform.childCount, transform, false);
+            if (child is RectTransform)
+            {
+                child.gameObject.AddComponent<Image>();
+            }
         }
     }
 
@@ -253,7 +355,8 @@ public static class GameScene
     {
         // The spawner's children are its spawn markers: what it points at stands beside it.
         Transform holder = script is SpawnEntites ? script.transform.parent : script.transform;
-        for (Type type = script.GetType(); type != null && type.Assembly == gameAssembly; type = type.BaseType)
+        // The script's own classes and the outside packages' base classes (not the engine's).
+        for (Type type = script.GetType(); type != null && type != typeof(MonoBehaviour) && (type.Namespace == null || !type.Namespace.StartsWith("UnityEngine")); type = type.BaseType)
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
             {
@@ -309,7 +412,7 @@ public static class GameScene
         {
             return service;
         }
-        if (typeof(Component).IsAssignableFrom(type) && (type.Assembly != gameAssembly || name.StartsWith("my")))
+        if (typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type) && (type.Assembly != gameAssembly || name.StartsWith("my")))
         {
             // The script's own object's parts ("anim", "mySpriteRenderer", "myEntityController").
             Component own = parent.GetComponent(type) ?? (name.StartsWith("my") ? parent.GetComponentInChildren(type) : null);
@@ -321,16 +424,32 @@ public static class GameScene
         if (type == typeof(GameObject))
         {
             GameObject go = Child(name, parent, false).gameObject;
+            if (go.transform is RectTransform)
+            {
+                // Most parts of the UI are images; the ones named buttons are buttons.
+                go.AddComponent<Image>();
+            }
             if (name.Contains("Button"))
             {
-                go.AddComponent<Image>();
+                // A button: its image, with an icon and a label.
                 go.AddComponent<Button>();
+                Children(go, 2);
             }
             return go;
         }
         if (type == typeof(Transform) || type == typeof(RectTransform))
         {
-            return Child(name, parent, type == typeof(RectTransform));
+            Transform transform = Child(name, parent, type == typeof(RectTransform));
+            if (transform is RectTransform)
+            {
+                transform.gameObject.AddComponent<Image>();
+            }
+            return transform;
+        }
+        if (type == typeof(Camera) && managers.ContainsKey(typeof(CameraController)))
+        {
+            // The scene's camera.
+            return Manager<CameraController>().GetComponent<Camera>();
         }
         if (type == typeof(Sprite))
         {
@@ -354,7 +473,9 @@ public static class GameScene
         }
         if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && (type.Assembly != gameAssembly || depth <= 1 && !IsWorldObject(type)))
         {
-            Transform child = Child(name, parent, typeof(Graphic).IsAssignableFrom(type) || typeof(Selectable).IsAssignableFrom(type));
+            // UI parts (graphics, controls, pointer receivers) sit on UI objects.
+            bool ui = typeof(Graphic).IsAssignableFrom(type) || typeof(UnityEngine.EventSystems.IEventSystemHandler).IsAssignableFrom(type);
+            Transform child = Child(name, parent, ui);
             Component component = child.gameObject.AddComponent(type);
             if (component is Text text)
             {
@@ -365,7 +486,6 @@ public static class GameScene
                 // A script the scene holds once: every reference to its type points at it.
                 managers[type] = component;
                 Fill(component, local, depth + 1);
-                if (Environment.GetEnvironmentVariable("SCENE_TRACE") != null) Console.WriteLine("made " + type.Name + " for " + parent.name + "." + name);
             }
             return component;
         }
@@ -382,7 +502,7 @@ public static class GameScene
     {
         typeof(EntityStats), typeof(CombatCycler), typeof(CombatCalculator), typeof(ItemBase), typeof(WeaponController),
         typeof(ShieldController), typeof(ShopController), typeof(FeatController), typeof(StatChange), typeof(TutorialController),
-        typeof(CombatAbilities), typeof(ProjectileController), typeof(QuestListener), typeof(CombatTextRiser), typeof(InteractionProxy),
+        typeof(CombatAbilities), typeof(SpawnEntites), typeof(ProjectileController), typeof(QuestListener), typeof(CombatTextRiser), typeof(InteractionProxy),
     };
 
     static bool IsWorldObject(Type type)

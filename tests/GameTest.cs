@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one world per process: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A test on the program as the start joins it: a fresh engine, the first scene built and run
+// until the game waits in its main menu. Saves and PlayerPrefs go to a folder of the test run.
+public abstract class GameTest
+{
+    static GameTest()
+    {
+        string data = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+        Directory.CreateDirectory(data);
+        Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", data);
+    }
+
+    protected GameTest()
+    {
+        GameScene.Reset();
+        Assert.True(GameScene.BootToMenu(), "the main menu was not reached");
+    }
+
+    protected static Tracker ST
+    {
+        get { return Tracker.ST; }
+    }
+}
