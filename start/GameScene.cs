@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-public static class GameScene
+public static partial class GameScene
 {
     public const string FirstScene = "menu_start";
 
@@ -74,6 +74,7 @@ public static class GameScene
     {
         EngineLoop.sceneBuilder = Build;
         Placeholders.Register();
+        RegisterWorldPrefabs();
         SceneManager.LoadScene(FirstScene);
         EngineLoop.RunFrames(1);
     }
@@ -178,6 +179,7 @@ public static class GameScene
             service.transform.SetParent(sceneRoot.transform, false);
             local[type] = service.AddComponent(type);
         }
+        WireFog(sceneController);
         if (!sceneController.inMenu)
         {
             // A level has a spawner, whose entity container carries the level's spawn rules.
@@ -189,6 +191,7 @@ public static class GameScene
         if (firstScene)
         {
             WireManagers(root);
+            WireWorldData(sceneController);
             foreach (Component manager in new List<Component>(managers.Values))
             {
                 Fill(manager, local, 0);

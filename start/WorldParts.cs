@@ -1,0 +1,85 @@
+// The start's part for the world jobs (interaction, doors and traps, fog of war, the clock, camp):
+// the designer's data that the managers carry (the fog-of-war test rings, the camp music effects),
+// the fog of war that every level holds, and the placeholder prefabs those jobs instantiate.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+
+public static partial class GameScene
+{
+    // Radii of the fog test rings: in the dark, by night and by day.
+    const int DarkSight = 2, NightSight = 4, DaySight = 6;
+
+    static void WireWorldData(SceneController sceneController)
+    {
+        sceneController.fogBlockerTilemap.GetComponent<FogInteractionController>().playerCollider = PlayerCollider();
+        GameVariables gameVariables = Manager<GameVariables>();
+        Ring(gameVariables.fogRingTestLocationsDark, DarkSight);
+        Ring(gameVariables.fogRingTestLocationsNight, NightSight);
+        Ring(gameVariables.fogRingTestLocationsDay, DaySight);
+        // A random camp effect raises one of the six stats.
+        Manager<RandomEffectController>().campingEffects.AddRange(new[] { "modSTR", "modAGI", "modMND", "modSPI", "modRES", "modSPD" });
+    }
+
+    // The cells on a circle of the given radius around the origin.
+    static void Ring(List<Vector3Int> cells, int radius)
+    {
+        for (int x = -radius; x <= radius; x++)
+        {
+            for (int y = -radius; y <= radius; y++)
+            {
+                if (Mathf.Abs(Mathf.Sqrt(x * x + y * y) - radius) < 0.5f)
+                {
+                    cells.Add(new Vector3Int(x, y, 0));
+                }
+            }
+        }
+    }
+
+    // A level's fog of war: a tilemap on the Fog layer under the level's grid, whose collider the
+    // player's sight lines hit by the name FogBlocker. The level's designer paints its tiles.
+    static void WireFog(SceneController sceneController)
+    {
+        Transform grid = Child("Grid", sceneController.transform, false);
+        grid.gameObject.AddComponent<Grid>();
+        GameObject fog = Child("FogBlocker", grid, false).gameObject;
+        fog.layer = LayerMask.NameToLayer("Fog");
+        sceneController.fogBlockerTilemap = fog.AddComponent<Tilemap>();
+        fog.AddComponent<TilemapRenderer>();
+        fog.AddComponent<TilemapCollider2D>();
+        fog.AddComponent<FogInteractionController>().playerCollider = PlayerCollider();
+    }
+
+    // The collider that the camera carries around the player (its fourth child), once it is made.
+    static GameObject PlayerCollider()
+    {
+        Transform camera = Manager<CameraController>().transform;
+        return camera.childCount > 3 ? camera.GetChild(3).gameObject : null;
+    }
+
+    // The prefabs the world jobs instantiate: the coin that pops from a pot, the campfire (its
+    // light first, its flame's sprite fourth) and the inn's lantern.
+    static void RegisterWorldPrefabs()
+    {
+        EngineLoop.RegisterAsset("Prefabs/Effects/coin_pop_1-1", Prefab("coin_pop_1-1", typeof(SpriteRenderer)));
+        foreach (string name in new[] { "campfire_1-1", "lantern_1-1" })
+        {
+            GameObject fire = Prefab(name, typeof(AudioSource));
+            Child("Light", fire.transform, false).gameObject.AddComponent<Light>();
+            Child("Smoke", fire.transform, false);
+            Child("Sparks", fire.transform, false);
+            Child("Flame", fire.transform, false).gameObject.AddComponent<SpriteRenderer>();
+            EngineLoop.RegisterAsset("Prefabs/Effects/" + name, fire);
+        }
+    }
+
+    static GameObject Prefab(string name, params System.Type[] parts)
+    {
+        GameObject prefab = EngineLoop.NewPrefab(name);
+        foreach (System.Type part in parts)
+        {
+            prefab.AddComponent(part);
+        }
+        return prefab;
+    }
+}
