@@ -42,6 +42,8 @@ public static partial class GameScene
     {
         Transform grid = Child("Grid", sceneController.transform, false);
         grid.gameObject.AddComponent<Grid>();
+        // Fog cell c covers the world tile centred on c + 1 (tiles are centred on whole numbers).
+        grid.position = new Vector3(0.5f, 0.5f, 0f);
         GameObject fog = Child("FogBlocker", grid, false).gameObject;
         fog.layer = LayerMask.NameToLayer("Fog");
         sceneController.fogBlockerTilemap = fog.AddComponent<Tilemap>();
@@ -71,6 +73,21 @@ public static partial class GameScene
             Child("Flame", fire.transform, false).gameObject.AddComponent<SpriteRenderer>();
             EngineLoop.RegisterAsset("Prefabs/Effects/" + name, fire);
         }
+    }
+
+    // An object that a level's designer placed: its sprite and collider, the script with the values
+    // set in the Inspector (design), woken as the level loads.
+    public static T Place<T>(string name, Vector3 position, System.Action<T> design) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = position;
+        go.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+        go.AddComponent<BoxCollider2D>();
+        T script = go.AddComponent<T>();
+        design(script);
+        go.SetActive(true);
+        return script;
     }
 
     static GameObject Prefab(string name, params System.Type[] parts)
