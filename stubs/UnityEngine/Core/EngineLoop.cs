@@ -94,9 +94,11 @@ namespace UnityEngine
             Resources.Register(path, asset);
         }
 
+        // Forgets every registered asset and drops the prefabs.
         public static void ClearAssets()
         {
             Resources.Clear();
+            World.ClearAssets();
         }
     }
 }

@@ -464,6 +464,24 @@ namespace UnityEngine
         }
 
         // Removes every scene object at once, without messages (EngineLoop.Reset).
+        // Drops the prefab assets' objects (their registrations are cleared with them).
+        internal static void ClearAssets()
+        {
+            foreach (GameObject go in s_Objects.ToArray())
+            {
+                if (go.IsAsset)
+                {
+                    go.m_Destroyed = true;
+                    foreach (Component c in go.m_Components)
+                    {
+                        c.m_Destroyed = true;
+                    }
+                }
+            }
+            s_Objects.RemoveAll(go => go.m_Destroyed);
+            s_Behaviours.RemoveAll(b => b.m_Destroyed);
+        }
+
         internal static void Clear()
         {
             foreach (GameObject go in s_Objects.ToArray())
