@@ -665,7 +665,7 @@ public class EntityController : MonoBehaviour
             return;
         }
 
-        if (entityStats.heroBase == null)
+        if (entityStats.heroBase != null)
         {
             bool flipX = false;
 
