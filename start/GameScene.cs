@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-public static class GameScene
+public static partial class GameScene
 {
     public const string FirstScene = "menu_start";
 
@@ -36,7 +36,7 @@ public static class GameScene
         { "ButtonLists.sortButtons", 2 }, { "ButtonLists.formationButtons", 2 },
         { "ButtonLists.combatEndButtons", 13 }, { "ButtonLists.campingButtons", 27 },
         { "ButtonLists.trainButtons", 1 }, { "ButtonLists.brewButtons", 8 }, { "ButtonLists.inputButtons", 1 },
-        { "ButtonLists.combatButtons", 15 }, { "ButtonLists.informationButtons", 2 },
+        { "ButtonLists.combatButtons", 15 }, { "ButtonLocationManager.simplerUIDisbale", 3 }, { "ButtonLists.informationButtons", 2 },
         { "ButtonLists.thumbStickButtons", 1 }, { "CardController.allCards", 1 }, { "Database.introButtons", 6 },
         { "Database.selectAbilityButtons", 2 }, { "DayNightController.rotationControllers", 4 },
         { "DayNightController.moonGems", 3 }, { "ExchangeController.toolSprites", 2 },
@@ -48,7 +48,9 @@ public static class GameScene
         { "UIController.saveLoadButtons", 13 }, { "UIController.buttonLineUp", 8 }, { "UIController.statsLineUp", 8 },
         { "UIController.upperLeftButtons", 3 }, { "UIController.quickSlotLineUp", 1 },
         { "UIController.campingButtonLineUp", 13 }, { "UIController.abilityPointsDisplays", 3 },
-        { "UIController.ui_playerSlots", 6 }, { "UIController.levelUpTabs", 6 },
+        { "UIController.ui_playerSlots", 6 }, { "UIController.ui_playerSlotsI", 6 }, { "UIController.ui_SlotImages", 6 },
+        { "UIController.ui_skillIndicators", 6 }, { "UIController.ui_abilityIndicators", 6 }, { "UIController.ui_traitIndicators", 6 },
+        { "UIController.ui_playerSlotsLocs", 6 }, { "UIController.levelUpTabs", 6 },
         { "UIController.inventoryUIElements", 1 }, { "UIController.combatInventorySlots", 4 },
         { "UIController.expandButtons", 4 }, { "UIController.borderUIElements", 1 },
         { "UIController.achievementElements", 1 }, { "UIController.settingsPreferencesElements", 1 },
@@ -95,6 +97,8 @@ public static class GameScene
     public static void Reset()
     {
         EngineLoop.Reset();
+        // Fresh placeholder assets too: a run may have changed a prefab's data.
+        EngineLoop.ClearAssets();
         EngineInput.Reset();
         PlayerPrefs.DeleteAll();
         managers.Clear();
@@ -202,6 +206,8 @@ public static class GameScene
             }
             composed.Clear();
             WireChildren();
+            WireCharacterCreation();
+            WireTutorials(local);
         }
         foreach (Component component in local.Values)
         {
@@ -222,10 +228,11 @@ public static class GameScene
         tracker.testRunner = Manager<FindPathing>().gameObject;
         tracker.itemInvoker = Manager<ItemUseController>().gameObject;
 
-        // The player is the leading hero's body in the world: it waits, inactive and kept with the
-        // managers, until the game loads a level and wakes it (LoadNewArea).
-        tracker.player.SetActive(false);
+        // The player is the leading hero's body in the world, kept with the managers; its control
+        // is off in the menu until a new game turns it on (Database.NewGame).
+        Manager<PlayerController>().enabled = false;
         tracker.player.transform.SetParent(root.transform, false);
+        tracker.player.name = "Player";
         Compose(tracker.player, typeof(EntityController), typeof(SwappedTextures), typeof(SpriteRenderer), typeof(Animator), typeof(BoxCollider2D));
         Compose(Child("Rim", tracker.player.transform, false).gameObject);
         Compose(Child("RimLighting", tracker.player.transform.GetChild(0), false).gameObject, typeof(FakeRimLighting), typeof(SpriteRenderer), typeof(SpriteMask));
@@ -480,6 +487,16 @@ public static class GameScene
             if (component is Text text)
             {
                 text.font = new Font();
+            }
+            if (component is AudioSource source)
+            {
+                // A source has the clip the designer set on it.
+                source.clip = AudioClip.Create(name, 44100, 1, 44100, false);
+            }
+            if (component is Selectable && child.GetComponent<Graphic>() == null)
+            {
+                // A control shows itself with an image.
+                child.gameObject.AddComponent<Image>();
             }
             if (type.Assembly == gameAssembly)
             {

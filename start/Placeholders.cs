@@ -3,12 +3,13 @@
 // values made up for the run.
 using UnityEngine;
 
-public static class Placeholders
+public static partial class Placeholders
 {
     public static void Register()
     {
         // The empty inventory slot's item.
         Item("Prefabs/Items/Blank/blank_item", new ItemBase { prefabName = "blank_item" });
+        RegisterNewGame();
     }
 
     // An item prefab: an object holding the item's data.
@@ -16,7 +17,12 @@ public static class Placeholders
     {
         GameObject prefab = EngineLoop.NewPrefab(path.Substring(path.LastIndexOf('/') + 1));
         prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
-        prefab.AddComponent<ItemHolder>().itemBase = itemBase;
+        // As the serializer gives it: its base modifier, no null strings or lists.
+        if (itemBase.itemAttributeModifiers == null || itemBase.itemAttributeModifiers.Count == 0)
+        {
+            itemBase.itemAttributeModifiers = new System.Collections.Generic.List<ItemAttributeModifier> { Data(new ItemAttributeModifier()) };
+        }
+        prefab.AddComponent<ItemHolder>().itemBase = Data(itemBase);
         EngineLoop.RegisterAsset(path, prefab);
         return prefab;
     }
