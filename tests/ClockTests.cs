@@ -1,0 +1,27 @@
+using UnityEngine;
+using Xunit;
+
+// Job 19: the day/night clock.
+public class ClockTests : GameTest
+{
+    [Fact]
+    public void EveryTickTheClockCrossesHealsThePartyOnceAndNightFalls()
+    {
+        Assert.True(GameScene.StartNewGame());
+        DayNightController clock = ST.dayNightController;
+        EntityController hero = ST.partyController.allCharacterControllers[0];
+        float slept = hero.consecutiveTimeSlept;
+        float tired = ST.gameVariables.myVariables.tiredness;
+        int tick = clock.currentTimeTracker;
+        // A trigger shifts the time to the evening.
+        clock.StartCoroutine(clock.RapidTimeShift(0.8001f, 1f));
+        Assert.True(EngineLoop.RunUntil(() => clock.currentTimeOfDay >= 0.8f, 600));
+        EngineLoop.RunFrames(1);
+        // 48 ticks a day: 0.8 of the day is tick 38; each tick crossed heals the party once.
+        Assert.Equal(38, clock.currentTimeTracker);
+        Assert.Equal(slept + 38 - tick, hero.consecutiveTimeSlept);
+        Assert.True(ST.gameVariables.myVariables.tiredness > tired || tired == 1f);
+        Assert.Equal("Night", clock.dayNightLog);
+        Assert.True(clock.nightTime && !clock.dayTime);
+    }
+}

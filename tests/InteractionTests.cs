@@ -1,0 +1,62 @@
+using UnityEngine;
+using Xunit;
+
+// Job 16: interact with world objects.
+public class InteractionTests : GameTest
+{
+    // A pot the designer placed beside the player: one use, 5–9 coins, a gate in its group.
+    static ToggleController Pot(string name, GameObject gate, float distance, System.Action<ToggleController> design = null)
+    {
+        return GameScene.Place<ToggleController>(name, Tracker.ST.player.transform.position + Vector3.right * distance, t =>
+        {
+            t.rangeToReach = 1.65f;
+            t.hasCoins = true;
+            t.coinMin = 5;
+            t.coinMax = 10;
+            t.toggleBase.oneTime = true;
+            t.toggleGroup.Add(gate);
+            t.mySpriteRenderer = t.GetComponent<SpriteRenderer>();
+            design?.Invoke(t);
+        });
+    }
+
+    [Fact]
+    public void ClickingAPotInReachBreaksItPaysItsCoinsOnceAndFlipsItsGroup()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GameObject gate = new GameObject("Gate");
+        ToggleController pot = Pot("Pot", gate, 1);
+        int gold = ST.partyController.goldCoins;
+        int coins = pot.toggleBase.coins;
+        pot.OnMouseDown();
+        EngineLoop.RunFrames(1);
+        Assert.InRange(coins, 5, 9);
+        Assert.Equal(gold + coins, ST.partyController.goldCoins);
+        Assert.True(pot.toggleBase.toggleState && pot.toggleBase.used);
+        Assert.False(gate.activeSelf);
+        Assert.Contains(pot.toggleBase, SceneController.sceneController.thisScene.toggleBases);
+        // A broken pot stays broken.
+        pot.OnMouseDown();
+        EngineLoop.RunFrames(1);
+        Assert.Equal(gold + coins, ST.partyController.goldCoins);
+        Assert.False(gate.activeSelf);
+    }
+
+    [Fact]
+    public void ReachGrowsWithTelekinesisUpToTheObjectsCap()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GameObject gate = new GameObject("Gate");
+        ToggleController far = Pot("FarPot", gate, 5, t => t.maxTelekinesis = 2);
+        far.OnMouseDown();
+        Assert.False(far.toggleBase.toggleState);
+        ST.spellDetails.telekinesisRange = 30;
+        far.OnMouseDown();
+        Assert.False(far.toggleBase.toggleState);
+        ToggleController reachable = Pot("HighPot", gate, 5, t => t.maxTelekinesis = 20);
+        reachable.OnMouseDown();
+        EngineLoop.RunFrames(1);
+        Assert.True(reachable.toggleBase.toggleState);
+        Assert.False(gate.activeSelf);
+    }
+}
