@@ -30,7 +30,7 @@ public static partial class GameScene
         { "ButtonLists.introButtons", 6 }, { "ButtonLists.saveLoadButtons", 13 },
         { "ButtonLists.preferencesButtons", 1 }, { "ButtonLists.creditsButtons", 1 },
         { "ButtonLists.settingsButtons", 1 }, { "ButtonLists.achievementButtons", 1 },
-        { "ButtonLists.playerButtons", 1 }, { "ButtonLists.individualQuestButtons", 1 },
+        { "ButtonLists.playerButtons", 6 }, { "ButtonLists.individualQuestButtons", 1 },
         { "ButtonLists.individualRecipeButtons", 1 }, { "ButtonLists.disarmButtons", 2 },
         { "ButtonLists.shopInventoryButtons", 22 }, { "ButtonLists.stashButtons", 1 },
         { "ButtonLists.sortButtons", 2 }, { "ButtonLists.formationButtons", 2 },
@@ -310,6 +310,8 @@ public static partial class GameScene
         }
         // The camping panel's first part is its camp-or-leave button.
         Children(ui.campingUIElements[0], 1);
+        // The third ability-point display sits on its own badge, which shows while points wait.
+        ui.abilityPointsDisplays[2].transform.SetParent(Child("AbilityPointsBadge", ui.transform, true), false);
         // The inventory slot template: a frame holding the slot that shows the item.
         Children(ui.slotTemplate, 1);
         foreach (GameObject button in ui.statsLineUp)
