@@ -122,6 +122,7 @@ public static partial class Placeholders
         combat.healthBarLoc = Part(prefab, "HealthBarLocation").transform;
         // Its look: the first sheet of its name, cached on it.
         EntityController controller = prefab.GetComponent<EntityController>();
+        controller.myShadowSpriteRenderer = shadow.mySpriteRenderer;
         controller.mySprites = Resources.LoadAll<Sprite>("Characters/" + prefab.name + "_atlas_1");
         controller.myTexture = Resources.Load<Texture2D>("Characters/" + prefab.name + "_atlas_1");
         foreach (SpriteRenderer renderer in prefab.GetComponentsInChildren<SpriteRenderer>(true))
