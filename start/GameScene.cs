@@ -50,7 +50,7 @@ public static partial class GameScene
         { "UIController.campingButtonLineUp", 13 }, { "UIController.abilityPointsDisplays", 3 },
         { "UIController.ui_playerSlots", 6 }, { "UIController.ui_playerSlotsI", 6 }, { "UIController.ui_SlotImages", 6 },
         { "UIController.ui_skillIndicators", 6 }, { "UIController.ui_abilityIndicators", 6 }, { "UIController.ui_traitIndicators", 6 },
-        { "UIController.ui_playerSlotsLocs", 6 }, { "UIController.levelUpTabs", 6 },
+        { "UIController.ui_playerSlotsLocs", 6 }, { "UIController.allIconPositions", 8 }, { "UIController.levelUpTabs", 6 },
         { "UIController.inventoryUIElements", 1 }, { "UIController.combatInventorySlots", 4 },
         { "UIController.expandButtons", 4 }, { "UIController.borderUIElements", 1 },
         { "UIController.achievementElements", 1 }, { "UIController.settingsPreferencesElements", 1 },

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 public static partial class Placeholders
@@ -41,6 +42,15 @@ public static partial class Placeholders
         GameObject buff = EngineLoop.NewPrefab("buff_null_1-1");
         buff.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
         EngineLoop.RegisterAsset("Prefabs/Effects/Buffs/buff_null_1-1", buff);
+
+        // The frames the UI puts over a picked slot, portrait or icon.
+        foreach (string highlighter in new[] { "item_highlighter", "availability_highlighter", "character_highlighter", "levelUp_highlighter", "icon_highlighter", "item_ref_highlighter", "fail_highlighter" })
+        {
+            GameObject frame = EngineLoop.NewPrefab(highlighter);
+            frame.AddComponent<RectTransform>();
+            frame.AddComponent<Image>().sprite = GameScene.BlankSprite();
+            EngineLoop.RegisterAsset("Prefabs/Highlighters/" + highlighter, frame);
+        }
 
         Item("Prefabs/Items/Weapon/shepherds_crook_1-1", new ItemBase { prefabName = "shepherds_crook_1-1", m_ItemType = ItemBase.ItemType.Weapon, identifiedName = "Shepherd's Crook" });
         Item("Prefabs/Items/Food/bread_loaf_1-1", new ItemBase { prefabName = "bread_loaf_1-1", m_ItemType = ItemBase.ItemType.Food, identifiedName = "Bread Loaf" });

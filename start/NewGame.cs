@@ -21,18 +21,6 @@ public static partial class GameScene
         "FirstAid", "Music", "Disarm", "Stealth", "Identify", "Barter", "Brew",
     };
 
-    static readonly string[] achievementIds =
-    {
-        "ACH_TRAVEL_1", "ACH_TRAVEL_2", "ACH_TRAVEL_3", "ACH_ACTIVATE_ALL_ANGELS", "ACH_BREAK_CALLORS_POTTERY", "ACH_BREW_EVERY_POTION",
-        "ACH_COLLECT_50_BUTTERFLIES", "ACH_COMPLETE_ALL_QUESTS", "ACH_DEAL_200000_DAMAGE", "ACH_DEAL_500_DAMAGE_SINGLE",
-        "ACH_DECALCIFY_ALL_BLEAK_HALLS", "ACH_DONT_USE_RESPECC", "ACH_FIND_ALL_OBELISKS", "ACH_FIND_ALL_ORES", "ACH_FIND_ALL_SECRETS",
-        "ACH_FIND_ALL_UNIQUE_WEAPONS", "ACH_FLEE_50_TIMES", "ACH_GATHER_ALL_BOOKS_NOTES", "ACH_HEAR_ALL_CONVERSATIONS",
-        "ACH_LEARN_ALL_CHARACTERISTICS", "ACH_LEARN_ALL_TOPIC_WORDS", "ACH_LEARN_ALL_TRAITS", "ACH_MEMORIZE_ALL_SPELLBOOK_SPELLS",
-        "ACH_MILK_NON_BOVINE", "ACH_MINE_ALL_GEMS", "ACH_MINE_WITH_TELEKENESIS", "ACH_PETRIFY_OCCULANT", "ACH_TAKE_50000_DAMAGE",
-        "ACH_TALK_TO_ALL_EMERISK", "ACH_TALK_TO_ALL_GUARDS", "ACH_TALK_TO_ALL_KALINDRAUR", "ACH_TALK_TO_TASSIE",
-        "ACH_TALK_TO_YSSANDRA", "ACH_WIN_ON_NIGHTMARE", "ACH_WIN_WITHOUT_DYING",
-    };
-
     // The weapon abilities offered at creation, each with the ability it gives.
     public static readonly string[] StartingAbilities = { "Strike", "Volley", "Wallop" };
     static readonly string[] givenAbilities = { "Gouge", "PointBlank", "StunningBlow" };
@@ -82,40 +70,7 @@ public static partial class GameScene
         {
             renderer.sprite = look[0];
         }
-        // The universal invoker's children are the invokers items call; its own target entity is
-        // a selection in the world, none in this scene.
-        Invoker invoker = Manager<Invoker>();
-        while (invoker.transform.childCount > 0)
-        {
-            Object.DestroyImmediate(invoker.transform.GetChild(0).gameObject);
-        }
-        invoker.entity = null;
-        invoker.director = null;
-        // A party member's bars: health and mana.
-        while (ui.statSlider.transform.childCount < 2)
-        {
-            Child("Bar" + ui.statSlider.transform.childCount, ui.statSlider.transform, true).gameObject.AddComponent<Slider>();
-        }
-        // The shop tab's parts (the player keeps it that far below the top of the screen).
-        Children(ui.shopTabMover, 3);
-        // The achievements (the first three count tiles walked).
-        foreach (string id in achievementIds)
-        {
-            Manager<AchievementController>().allAchievements.Add(Placeholders.Data(new AchievementBase { achievementName = id, achievementSpriteName = id, displayName = id, tallyNeeded = 1000 }));
-        }
-        // The character sheet's values each hold the icons of their sources.
-        foreach (System.Reflection.FieldInfo field in typeof(UIController).GetFields())
-        {
-            if (field.Name.StartsWith("character") && field.Name.EndsWith("BoxText") && field.GetValue(ui) is Text box)
-            {
-                Children(box.gameObject, 1);
-            }
-        }
-        // The heroes given camp roles: none at start.
-        ui.firstAider = ui.keepWatcher = ui.musicPlayer = ui.campLeader = null;
-        // The highlighter is made when a row is picked: none at start.
-        Object.DestroyImmediate(ui.itemHighlighter);
-        ui.itemHighlighter = null;
+        WireMenus(ui, database);
         // The two starting-ability slots, empty.
         database.startingAbilitiesSelected.Add(Placeholders.Data(new AbilityBase()));
         database.startingAbilitiesSelected.Add(Placeholders.Data(new AbilityBase()));

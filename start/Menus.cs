@@ -1,0 +1,96 @@
+// The start's part for the menus and panels of a running game (jobs 1–3): the panels' parts
+// that the code reaches by child index, the party slots and quick slots, the achievements, and
+// the references that a scene leaves empty until the game fills them.
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static partial class GameScene
+{
+    static readonly string[] achievementIds =
+    {
+        "ACH_TRAVEL_1", "ACH_TRAVEL_2", "ACH_TRAVEL_3", "ACH_ACTIVATE_ALL_ANGELS", "ACH_BREAK_CALLORS_POTTERY", "ACH_BREW_EVERY_POTION",
+        "ACH_COLLECT_50_BUTTERFLIES", "ACH_COMPLETE_ALL_QUESTS", "ACH_DEAL_200000_DAMAGE", "ACH_DEAL_500_DAMAGE_SINGLE",
+        "ACH_DECALCIFY_ALL_BLEAK_HALLS", "ACH_DONT_USE_RESPECC", "ACH_FIND_ALL_OBELISKS", "ACH_FIND_ALL_ORES", "ACH_FIND_ALL_SECRETS",
+        "ACH_FIND_ALL_UNIQUE_WEAPONS", "ACH_FLEE_50_TIMES", "ACH_GATHER_ALL_BOOKS_NOTES", "ACH_HEAR_ALL_CONVERSATIONS",
+        "ACH_LEARN_ALL_CHARACTERISTICS", "ACH_LEARN_ALL_TOPIC_WORDS", "ACH_LEARN_ALL_TRAITS", "ACH_MEMORIZE_ALL_SPELLBOOK_SPELLS",
+        "ACH_MILK_NON_BOVINE", "ACH_MINE_ALL_GEMS", "ACH_MINE_WITH_TELEKENESIS", "ACH_PETRIFY_OCCULANT", "ACH_TAKE_50000_DAMAGE",
+        "ACH_TALK_TO_ALL_EMERISK", "ACH_TALK_TO_ALL_GUARDS", "ACH_TALK_TO_ALL_KALINDRAUR", "ACH_TALK_TO_TASSIE",
+        "ACH_TALK_TO_YSSANDRA", "ACH_WIN_ON_NIGHTMARE", "ACH_WIN_WITHOUT_DYING",
+    };
+
+    static void WireMenus(UIController ui, Database database)
+    {
+        // The universal invoker's children are the invokers items call; its own target entity is
+        // a selection in the world, none in this scene.
+        Invoker invoker = Manager<Invoker>();
+        while (invoker.transform.childCount > 0)
+        {
+            Object.DestroyImmediate(invoker.transform.GetChild(0).gameObject);
+        }
+        invoker.entity = null;
+        invoker.director = null;
+        // A party member's bars: health and mana.
+        while (ui.statSlider.transform.childCount < 2)
+        {
+            Child("Bar" + ui.statSlider.transform.childCount, ui.statSlider.transform, true).gameObject.AddComponent<Slider>();
+        }
+        // The shop tab's parts (the player keeps it that far below the top of the screen).
+        Children(ui.shopTabMover, 3);
+        // The achievements (the first three count tiles walked).
+        foreach (string id in achievementIds)
+        {
+            Manager<AchievementController>().allAchievements.Add(Placeholders.Data(new AchievementBase { achievementName = id, achievementSpriteName = id, displayName = id, tallyNeeded = 1000 }));
+        }
+        // The credits panel's page with its parts.
+        Children(ui.creditsUIElements[0], 1);
+        Children(ui.creditsUIElements[0].transform.GetChild(0).gameObject, 4);
+        // The party slots show their frames; the controller steps through them as the player
+        // buttons.
+        foreach (GameObject slot in ui.ui_playerSlots)
+        {
+            slot.GetComponent<Image>().sprite = BlankSprite();
+        }
+        Manager<ButtonLists>().playerButtons.Clear();
+        Manager<ButtonLists>().playerButtons.AddRange(ui.ui_playerSlots);
+        Children(ui.statIconHolder, 2);
+        // The menu's stat buttons: their point markers and the last one's two extra parts.
+        foreach (GameObject button in ui.statsLineUp)
+        {
+            Children(button, 3);
+        }
+        // The eight quick slots, each showing its choice's icon.
+        Children(ui.quickSlotHolder, 8);
+        foreach (Transform slot in ui.quickSlotHolder.transform)
+        {
+            slot.GetComponent<Image>().sprite = BlankSprite();
+        }
+        // Parts whose box the code shows and hides (or moves) through the part.
+        Box(ui.abilityPointsDisplays[2], ui.unlockTraitsText, ui.traitReturnButton, ui.tierInfo, database.versionNumber);
+        // The character sheet's values each hold the icons of their sources.
+        foreach (System.Reflection.FieldInfo field in typeof(UIController).GetFields())
+        {
+            if (field.Name.StartsWith("character") && field.Name.EndsWith("BoxText") && field.GetValue(ui) is Text box)
+            {
+                Children(box.gameObject, 1);
+            }
+        }
+        // The heroes given camp roles: none at start.
+        ui.firstAider = ui.keepWatcher = ui.musicPlayer = ui.campLeader = null;
+        // The highlighter is made when a row is picked: none at start.
+        Object.DestroyImmediate(ui.itemHighlighter);
+        ui.itemHighlighter = null;
+    }
+
+    // Puts each part in a box of its own in its place (a part made for a script's field sits
+    // under the script's object, which the code would otherwise hide as the part's box).
+    static void Box(params Component[] parts)
+    {
+        foreach (Component part in parts)
+        {
+            Transform box = Child(part.name + "Box", part.transform.parent, true);
+            box.gameObject.AddComponent<Image>();
+            part.transform.SetParent(box, false);
+        }
+    }
+}
