@@ -30,6 +30,16 @@ public static partial class GameScene
         }
         invoker.entity = null;
         invoker.director = null;
+        // The alert and input scrolls are the objects of their controllers.
+        Object.DestroyImmediate(ui.alertScroll);
+        ui.alertScroll = ui.alertController.gameObject;
+        Object.DestroyImmediate(ui.inputScroll);
+        ui.inputScroll = ui.inputController.gameObject;
+        // The controller steps through the alert's buttons.
+        AlertController alert = ui.alertController;
+        Manager<ButtonLists>().alertButtons.AddRange(new[] { alert.continueButton, alert.continueButton2, alert.yesButton.gameObject, alert.noButton.gameObject });
+        // The input field shows a placeholder text until something is typed.
+        ui.inputController.inputField.placeholder = Child("Placeholder", ui.inputController.inputField.transform, true).gameObject.AddComponent<Text>();
         // A party member's bars: health and mana.
         while (ui.statSlider.transform.childCount < 2)
         {

@@ -114,8 +114,8 @@ public static partial class GameScene
     // creation ("New Game"), declines the tutorial, spends the 24 stat points a point at a time
     // round the stats, picks the first trait and the first two starting abilities, accepts, and
     // runs the frames until the new game's setup (Database.SetInitialData) has made the party.
-    // With skipIntro it then presses the intro's Skip button, which brings the dog into the party
-    // and gives the first quest. True when the party is there.
+    // With skipIntro it then presses the intro's Skip button, which brings the dog into the party,
+    // gives the first quest and goes on in the first level. True when the party is there.
     public static bool StartNewGame(bool skipIntro = true)
     {
         Database database = Tracker.ST.database;
@@ -143,6 +143,10 @@ public static partial class GameScene
         if (skipIntro)
         {
             database.SkipIntro();
+            // Skipping renames the scene to the first level's: the start scene goes on as that
+            // level, which is no menu (with the menu flag left set, opening the settings there
+            // recurses without end between SetSettingsButtons and SetMainMenuButtons).
+            SceneController.sceneController.inMenu = false;
             EngineLoop.RunFrames(1);
         }
         return party.partyMembers.Count == (skipIntro ? 2 : 1);

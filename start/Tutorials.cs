@@ -1,6 +1,7 @@
 // The start's part for the UI tutorials (job 4): the tutorials that the designer placed under the
-// game manager's tutorial holder, each a TutorialController over its steps, hidden until the game
-// launches one by name or by index.
+// game manager's tutorial holder, each a TutorialController over its steps (TutorialObjects, its
+// children), hidden until the game launches one by name or by index. Steps are made up: a line of
+// text each, the character creation tutorial's first step done when the trait is picked.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,11 +29,40 @@ public static partial class GameScene
             go.SetActive(false);
             TutorialController tutorial = go.AddComponent<TutorialController>();
             tutorial.tutorialBase = new TutorialBase();
+            if (name == "CharacterCreationTutorial")
+            {
+                // Done when the trait menu has been left with a trait picked.
+                Step(tutorial, "Pick a trait for your hero.").uiBoolToCheck = "buyingTraits";
+                Step(tutorial, "Now pick two abilities, then begin.");
+            }
+            else
+            {
+                Step(tutorial, name + ": a first step.");
+            }
             Fill(tutorial, local, 2);
+            // The pointer a step puts up is made as the step runs: none yet.
+            Object.DestroyImmediate(tutorial.tempPointer);
+            tutorial.tempPointer = null;
         }
         foreach (int i in uiTutorialChildren)
         {
-            manager.uiTutorials.Add(tracker.GMTutorialHolder.GetChild(i).GetComponent<TutorialController>());
+            TutorialController tutorial = tracker.GMTutorialHolder.GetChild(i).GetComponent<TutorialController>();
+            manager.uiTutorials.Add(tutorial);
+            // A UI tutorial's steps talk over the open menus.
+            tutorial.tutorialObject.ForEach(step => step.inUITutorial = true);
         }
+    }
+
+    // A tutorial's next step: its text, shown a second after the step starts.
+    static TutorialObject Step(TutorialController tutorial, string dialogue)
+    {
+        GameObject go = Child("Step" + tutorial.tutorialObject.Count, tutorial.transform, false).gameObject;
+        go.SetActive(false);
+        TutorialObject step = go.AddComponent<TutorialObject>();
+        step.dialogue = dialogue;
+        step.initialStartTime = 1;
+        step.repeatTime = 10;
+        tutorial.tutorialObject.Add(step);
+        return step;
     }
 }

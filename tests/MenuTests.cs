@@ -9,17 +9,18 @@ public class MenuTests : GameTest
     {
         Assert.True(GameScene.StartNewGame());
         UIController ui = ST.uiController;
-        ui.ToggleInventory();
-        Assert.True(ui.inventoryUIElements[0].activeSelf);
+        ui.ToggleSettings();
+        Assert.True(ui.settingsUIElements[0].activeSelf);
         Assert.True(ui.aMenuIsOpen);
         Assert.Equal(0f, Time.timeScale);
-        // Opening the credits closes the inventory; time stays stopped.
+        // Opening the credits closes the settings; time stays stopped.
         ui.ToggleCredits();
         Assert.True(ui.creditsUIElements[0].activeSelf);
-        Assert.False(ui.inventoryToggle);
-        Assert.False(ui.inventoryUIElements[0].activeSelf);
+        Assert.False(ui.settingsToggle);
+        Assert.False(ui.settingsUIElements[0].activeSelf);
         Assert.Equal(0f, Time.timeScale);
         ui.ToggleCredits();
+        Assert.False(ui.creditsUIElements[0].activeSelf);
         Assert.False(ui.aMenuIsOpen);
         Assert.Equal(1f, Time.timeScale);
     }
@@ -31,9 +32,9 @@ public class MenuTests : GameTest
         UIController ui = ST.uiController;
         ST.toggleLight.camping = true;
         SceneController.sceneController.campingTimeSpeed = 6;
-        ui.ToggleInventory();
+        ui.ToggleSettings();
         Assert.Equal(0f, Time.timeScale);
-        ui.ToggleInventory();
+        ui.ToggleSettings();
         Assert.False(ui.aMenuIsOpen);
         Assert.Equal(6f, Time.timeScale);
     }

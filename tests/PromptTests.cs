@@ -1,0 +1,55 @@
+using UnityEngine;
+using Xunit;
+
+// Job 3: answer message, yes/no, confirm and text-input prompts.
+public class PromptTests : GameTest
+{
+    [Fact]
+    public void RenamingAHeroThroughTheInputPrompt()
+    {
+        Assert.True(GameScene.StartNewGame());
+        InputController input = ST.uiController.inputController;
+        // The party slot's rename: the prompt opens on the dog with its name as placeholder.
+        ST.partyController.SetHeroName(1);
+        Assert.True(input.gameObject.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        input.inputField.text = "rex";
+        input.ApplyInputField();
+        Assert.False(input.gameObject.activeSelf);
+        Assert.Equal("Rex", ST.database._heroBase[1].renamedName);
+        Assert.Equal("Rex", ST.partyController.allCharacterStats[1].displayName);
+        // The rename announces the hero in an alert, which keeps time stopped until it is closed.
+        AlertController alert = ST.uiController.alertController;
+        Assert.True(alert.gameObject.activeSelf);
+        Assert.Equal("Rex has joined the party!", alert.displayText.text);
+        alert.ClickCycle();
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void AmountPromptChecksGoldAndWhisperIsLowerCased()
+    {
+        Assert.True(GameScene.StartNewGame());
+        InputController input = ST.uiController.inputController;
+        ST.partyController.goldCoins = 20;
+        input.OpenInput("How much?", false, null, "makeInt");
+        input.inputField.text = "50";
+        EngineLoop.RunFrames(1);
+        Assert.False(input.okButton.interactable);
+        input.inputField.text = "15";
+        EngineLoop.RunFrames(1);
+        Assert.True(input.okButton.interactable);
+        input.ApplyInputField();
+        Assert.Equal(15f, input.inputNum);
+        Assert.Equal(1f, Time.timeScale);
+        // Nothing typed counts as 0.
+        input.OpenInput("How much?", false, null, "makeInt");
+        input.inputField.text = "";
+        input.ApplyInputField();
+        Assert.Equal(0f, input.inputNum);
+        input.OpenInput("Whisper", false, null, "speak");
+        input.inputField.text = "OpenSesame";
+        input.ApplyInputField();
+        Assert.Equal("opensesame", input.inputEntry);
+    }
+}
