@@ -72,11 +72,14 @@ namespace UnityEngine
         }
 
         // Destroys every scene object (DontDestroyOnLoad ones too) without messages, and resets
-        // Time, coroutines, Invokes and the scene. Registered assets and prefabs stay.
+        // Time, coroutines, Invokes, the scene and the quit and URL records. Registered assets and
+        // prefabs stay.
         public static void Reset()
         {
             World.Clear();
             Time.Reset();
+            Application.quitRequested = false;
+            Application.openedURL = null;
         }
 
         // A prefab asset: an object outside the scene whose scripts get no messages; Instantiate

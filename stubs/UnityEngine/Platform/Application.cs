@@ -28,7 +28,10 @@ namespace UnityEngine
         public static bool runInBackground { get; set; }
 
         // Stand-in only: set by Quit(), which does not end the process.
-        public static bool quitRequested { get; private set; }
+        public static bool quitRequested { get; internal set; }
+
+        // Stand-in only: the last address given to OpenURL (no browser is opened).
+        public static string openedURL { get; internal set; }
 
         // From the environment variable GAME_PERSISTENT_DATA_PATH, else "persistentData" beside the program; created if missing.
         public static string persistentDataPath
@@ -55,13 +58,16 @@ namespace UnityEngine
             get { return dataPath + "/StreamingAssets"; }
         }
 
+        // As the player does on quitting: the scripts get OnApplicationQuit. The process goes on.
         public static void Quit()
         {
             quitRequested = true;
+            World.RunMessage("OnApplicationQuit");
         }
 
         public static void OpenURL(string url)
         {
+            openedURL = url;
         }
 
         private static string EnsureFolder(string path)
