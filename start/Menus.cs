@@ -21,6 +21,22 @@ public static partial class GameScene
 
     static void WireMenus(UIController ui, Database database)
     {
+        // The main menu's texts (made up) and its panels, hidden until asked for: the changelog,
+        // the music and sound credits, the review request and the creation screen.
+        database.changeLogReader = new TextAsset("v1.0.0: the first release.");
+        database.attributionReader = new TextAsset("Music and sounds: made up for the run.");
+        // A click on the intro picture (or Escape, or Enter) skips the intro.
+        GameObject intro = database.introImage.gameObject;
+        Button skip = intro.GetComponent<Button>() ?? intro.AddComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(skip.onClick, database.SkipIntroAnimation);
+        intro.AddComponent<EscController>().thisButton = skip;
+        intro.AddComponent<EnterController>().thisButton = skip;
+        // The second menu button's fifth part marks where the review request shows.
+        Children(database.introButtons[1], 5);
+        foreach (GameObject panel in new[] { database.changeLogDsisplay, database.musicSoundDisplay, Manager<Tracker>().leaveReviewRequest.gameObject, ui.characterCreationUI })
+        {
+            panel.SetActive(false);
+        }
         // The universal invoker's children are the invokers items call; its own target entity is
         // a selection in the world, none in this scene.
         Invoker invoker = Manager<Invoker>();
