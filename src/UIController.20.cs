@@ -576,7 +576,7 @@ public partial class UIController : MonoBehaviour {
             Tracker.ST.database.usableList.Clear();
             Tracker.ST.uiController.ToggleTraitsMenu(true);
             int traitIndex = UnityEngine.Random.Range(0, Tracker.ST.database.usableList.Count);
-            Tracker.ST.database.startingTrait = Tracker.ST.database.defaultSkillsHolder.myTraits[traitIndex];
+            Tracker.ST.database.startingTrait = Tracker.ST.database.defaultSkillsHolder.myTraits[Tracker.ST.database.usableList[traitIndex]];
             Tracker.ST.database.SelectTrait();
             Tracker.ST.database.fistTraitChosen = true;
 
