@@ -47,7 +47,9 @@ public static partial class GameScene
         Object.DestroyImmediate(database.sacrificalObject);
         database.sacrificalObject = EngineLoop.NewPrefab("SacrificialObject");
         database.sacrificalObject.AddComponent<SacrificialScript>();
-        // A trait anyone may pick (+2 STR once), one only animals may, one a monster unlocks.
+        // A trait that needs STR 14, one anyone may pick (+2 STR once), one only animals may, one
+        // a monster unlocks.
+        holder.myTraits.Add(Placeholders.Data(new TraitBase { assignmentIdentifier = "Mighty", actualName = "Mighty", displayName = "Mighty", strReq = 14, invokeFunction = "TraitStatChange", invokeString = "modSTR", traitValue = 1, m_ImplimentTime = TraitBase.ImplimentTime.oneTime }));
         holder.myTraits.Add(Placeholders.Data(new TraitBase { assignmentIdentifier = "Strong", actualName = "Strong", displayName = "Strong", invokeFunction = "TraitStatChange", invokeString = "modSTR", traitValue = 2, m_ImplimentTime = TraitBase.ImplimentTime.oneTime }));
         holder.myTraits.Add(Placeholders.Data(new TraitBase { assignmentIdentifier = "KeenNose", actualName = "KeenNose", displayName = "Keen Nose", usableOnlyByAnimals = true }));
         holder.myTraits.Add(Placeholders.Data(new TraitBase { assignmentIdentifier = "Venomous", actualName = "Venomous", displayName = "Venomous", lockedByMonster = "Spider" }));
@@ -101,9 +103,25 @@ public static partial class GameScene
         {
             Labels(button, 3);
         }
+        // The trait and ability menus' row templates (hidden): the pick button with its icon, a
+        // frame, the name, the lock, a frame below (rows are spaced by parts 3 and 4).
+        foreach (Transform template in new[] { ui.traitChoiceTemplate, ui.skillChoiceTemplate, ui.secondarySkillChoiceTemplate })
+        {
+            template.gameObject.SetActive(false);
+            Labels(template.gameObject, 5, 2);
+            template.GetChild(0).gameObject.AddComponent<Button>();
+            Children(template.GetChild(0).gameObject, 1);
+            template.GetChild(4).localPosition = template.GetChild(3).localPosition - new Vector3(0, 40, 0);
+        }
         Children(ui.skillSelectionMenu, 1);
         Children(ui.skillSelectionMenu.transform.GetChild(0).gameObject, 5);
-        Children(ui.skillSelectionMenu.transform.GetChild(0).GetChild(4).gameObject, 8);
+        // The menu's upper left tab (a button) holds the trait and ability tab buttons at 5 and 6.
+        GameObject tabs = ui.skillSelectionMenu.transform.GetChild(0).GetChild(4).gameObject;
+        Children(tabs, 8);
+        foreach (GameObject button in new[] { tabs, tabs.transform.GetChild(5).gameObject, tabs.transform.GetChild(6).gameObject })
+        {
+            button.AddComponent<Button>();
+        }
         while (ui.actionDropdown.options.Count < 5)
         {
             ui.actionDropdown.options.Add(new Dropdown.OptionData("Action" + ui.actionDropdown.options.Count));
@@ -112,7 +130,7 @@ public static partial class GameScene
 
     // For tests: from the main menu, starts a new game the way a player does: opens character
     // creation ("New Game"), declines the tutorial, spends the 24 stat points a point at a time
-    // round the stats, picks the first trait and the first two starting abilities, accepts, and
+    // round the stats, picks the trait "Strong" and the first two starting abilities, accepts, and
     // runs the frames until the new game's setup (Database.SetInitialData) has made the party.
     // With skipIntro it then presses the intro's Skip button, which brings the dog into the party,
     // gives the first quest and goes on in the first level. True when the party is there.
@@ -127,7 +145,7 @@ public static partial class GameScene
         {
             ui.ChangeStatAmountPlus(stats.GetChild(2 + i % StatNames.Length).gameObject);
         }
-        database.startingTrait = database.defaultSkillsHolder.myTraits[0];
+        database.startingTrait = Parser.GetTraitBase(database.defaultSkillsHolder.myTraits, "Strong");
         database.SelectTrait();
         for (int i = 0; i < 2; i++)
         {
