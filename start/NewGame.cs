@@ -21,18 +21,6 @@ public static partial class GameScene
         "FirstAid", "Music", "Disarm", "Stealth", "Identify", "Barter", "Brew",
     };
 
-    static readonly string[] achievementIds =
-    {
-        "ACH_TRAVEL_1", "ACH_TRAVEL_2", "ACH_TRAVEL_3", "ACH_ACTIVATE_ALL_ANGELS", "ACH_BREAK_CALLORS_POTTERY", "ACH_BREW_EVERY_POTION",
-        "ACH_COLLECT_50_BUTTERFLIES", "ACH_COMPLETE_ALL_QUESTS", "ACH_DEAL_200000_DAMAGE", "ACH_DEAL_500_DAMAGE_SINGLE",
-        "ACH_DECALCIFY_ALL_BLEAK_HALLS", "ACH_DONT_USE_RESPECC", "ACH_FIND_ALL_OBELISKS", "ACH_FIND_ALL_ORES", "ACH_FIND_ALL_SECRETS",
-        "ACH_FIND_ALL_UNIQUE_WEAPONS", "ACH_FLEE_50_TIMES", "ACH_GATHER_ALL_BOOKS_NOTES", "ACH_HEAR_ALL_CONVERSATIONS",
-        "ACH_LEARN_ALL_CHARACTERISTICS", "ACH_LEARN_ALL_TOPIC_WORDS", "ACH_LEARN_ALL_TRAITS", "ACH_MEMORIZE_ALL_SPELLBOOK_SPELLS",
-        "ACH_MILK_NON_BOVINE", "ACH_MINE_ALL_GEMS", "ACH_MINE_WITH_TELEKENESIS", "ACH_PETRIFY_OCCULANT", "ACH_TAKE_50000_DAMAGE",
-        "ACH_TALK_TO_ALL_EMERISK", "ACH_TALK_TO_ALL_GUARDS", "ACH_TALK_TO_ALL_KALINDRAUR", "ACH_TALK_TO_TASSIE",
-        "ACH_TALK_TO_YSSANDRA", "ACH_WIN_ON_NIGHTMARE", "ACH_WIN_WITHOUT_DYING",
-    };
-
     // The weapon abilities offered at creation, each with the ability it gives.
     public static readonly string[] StartingAbilities = { "Strike", "Volley", "Wallop" };
     static readonly string[] givenAbilities = { "Gouge", "PointBlank", "StunningBlow" };
@@ -59,7 +47,9 @@ public static partial class GameScene
         Object.DestroyImmediate(database.sacrificalObject);
         database.sacrificalObject = EngineLoop.NewPrefab("SacrificialObject");
         database.sacrificalObject.AddComponent<SacrificialScript>();
-        // A trait anyone may pick (+2 STR once), one only animals may, one a monster unlocks.
+        // A trait that needs STR 14, one anyone may pick (+2 STR once), one only animals may, one
+        // a monster unlocks.
+        holder.myTraits.Add(Placeholders.Data(new TraitBase { assignmentIdentifier = "Mighty", actualName = "Mighty", displayName = "Mighty", strReq = 14, invokeFunction = "TraitStatChange", invokeString = "modSTR", traitValue = 1, m_ImplimentTime = TraitBase.ImplimentTime.oneTime }));
         holder.myTraits.Add(Placeholders.Data(new TraitBase { assignmentIdentifier = "Strong", actualName = "Strong", displayName = "Strong", invokeFunction = "TraitStatChange", invokeString = "modSTR", traitValue = 2, m_ImplimentTime = TraitBase.ImplimentTime.oneTime }));
         holder.myTraits.Add(Placeholders.Data(new TraitBase { assignmentIdentifier = "KeenNose", actualName = "KeenNose", displayName = "Keen Nose", usableOnlyByAnimals = true }));
         holder.myTraits.Add(Placeholders.Data(new TraitBase { assignmentIdentifier = "Venomous", actualName = "Venomous", displayName = "Venomous", lockedByMonster = "Spider" }));
@@ -82,40 +72,7 @@ public static partial class GameScene
         {
             renderer.sprite = look[0];
         }
-        // The universal invoker's children are the invokers items call; its own target entity is
-        // a selection in the world, none in this scene.
-        Invoker invoker = Manager<Invoker>();
-        while (invoker.transform.childCount > 0)
-        {
-            Object.DestroyImmediate(invoker.transform.GetChild(0).gameObject);
-        }
-        invoker.entity = null;
-        invoker.director = null;
-        // A party member's bars: health and mana.
-        while (ui.statSlider.transform.childCount < 2)
-        {
-            Child("Bar" + ui.statSlider.transform.childCount, ui.statSlider.transform, true).gameObject.AddComponent<Slider>();
-        }
-        // The shop tab's parts (the player keeps it that far below the top of the screen).
-        Children(ui.shopTabMover, 3);
-        // The achievements (the first three count tiles walked).
-        foreach (string id in achievementIds)
-        {
-            Manager<AchievementController>().allAchievements.Add(Placeholders.Data(new AchievementBase { achievementName = id, achievementSpriteName = id, displayName = id, tallyNeeded = 1000 }));
-        }
-        // The character sheet's values each hold the icons of their sources.
-        foreach (System.Reflection.FieldInfo field in typeof(UIController).GetFields())
-        {
-            if (field.Name.StartsWith("character") && field.Name.EndsWith("BoxText") && field.GetValue(ui) is Text box)
-            {
-                Children(box.gameObject, 1);
-            }
-        }
-        // The heroes given camp roles: none at start.
-        ui.firstAider = ui.keepWatcher = ui.musicPlayer = ui.campLeader = null;
-        // The highlighter is made when a row is picked: none at start.
-        Object.DestroyImmediate(ui.itemHighlighter);
-        ui.itemHighlighter = null;
+        WireMenus(ui, database);
         // The two starting-ability slots, empty.
         database.startingAbilitiesSelected.Add(Placeholders.Data(new AbilityBase()));
         database.startingAbilitiesSelected.Add(Placeholders.Data(new AbilityBase()));
@@ -146,9 +103,25 @@ public static partial class GameScene
         {
             Labels(button, 3);
         }
+        // The trait and ability menus' row templates (hidden): the pick button with its icon, a
+        // frame, the name, the lock, a frame below (rows are spaced by parts 3 and 4).
+        foreach (Transform template in new[] { ui.traitChoiceTemplate, ui.skillChoiceTemplate, ui.secondarySkillChoiceTemplate })
+        {
+            template.gameObject.SetActive(false);
+            Labels(template.gameObject, 5, 2);
+            template.GetChild(0).gameObject.AddComponent<Button>();
+            Children(template.GetChild(0).gameObject, 1);
+            template.GetChild(4).localPosition = template.GetChild(3).localPosition - new Vector3(0, 40, 0);
+        }
         Children(ui.skillSelectionMenu, 1);
         Children(ui.skillSelectionMenu.transform.GetChild(0).gameObject, 5);
-        Children(ui.skillSelectionMenu.transform.GetChild(0).GetChild(4).gameObject, 8);
+        // The menu's upper left tab (a button) holds the trait and ability tab buttons at 5 and 6.
+        GameObject tabs = ui.skillSelectionMenu.transform.GetChild(0).GetChild(4).gameObject;
+        Children(tabs, 8);
+        foreach (GameObject button in new[] { tabs, tabs.transform.GetChild(5).gameObject, tabs.transform.GetChild(6).gameObject })
+        {
+            button.AddComponent<Button>();
+        }
         while (ui.actionDropdown.options.Count < 5)
         {
             ui.actionDropdown.options.Add(new Dropdown.OptionData("Action" + ui.actionDropdown.options.Count));
@@ -157,10 +130,10 @@ public static partial class GameScene
 
     // For tests: from the main menu, starts a new game the way a player does: opens character
     // creation ("New Game"), declines the tutorial, spends the 24 stat points a point at a time
-    // round the stats, picks the first trait and the first two starting abilities, accepts, and
+    // round the stats, picks the trait "Strong" and the first two starting abilities, accepts, and
     // runs the frames until the new game's setup (Database.SetInitialData) has made the party.
-    // With skipIntro it then presses the intro's Skip button, which brings the dog into the party
-    // and gives the first quest. True when the party is there.
+    // With skipIntro it then presses the intro's Skip button, which brings the dog into the party,
+    // gives the first quest and goes on in the first level. True when the party is there.
     public static bool StartNewGame(bool skipIntro = true)
     {
         Database database = Tracker.ST.database;
@@ -172,7 +145,7 @@ public static partial class GameScene
         {
             ui.ChangeStatAmountPlus(stats.GetChild(2 + i % StatNames.Length).gameObject);
         }
-        database.startingTrait = database.defaultSkillsHolder.myTraits[0];
+        database.startingTrait = Parser.GetTraitBase(database.defaultSkillsHolder.myTraits, "Strong");
         database.SelectTrait();
         for (int i = 0; i < 2; i++)
         {
@@ -188,6 +161,10 @@ public static partial class GameScene
         if (skipIntro)
         {
             database.SkipIntro();
+            // Skipping renames the scene to the first level's: the start scene goes on as that
+            // level, which is no menu (with the menu flag left set, opening the settings there
+            // recurses without end between SetSettingsButtons and SetMainMenuButtons).
+            SceneController.sceneController.inMenu = false;
             EngineLoop.RunFrames(1);
         }
         return party.partyMembers.Count == (skipIntro ? 2 : 1);
