@@ -219,6 +219,9 @@ public class SceneController : MonoBehaviour
 
     void Update()
     {
+        // A scene whose name starts with "menu" is a menu. The start scene goes on as the first
+        // level once the intro is skipped (Database.SkipIntro renames it), and then is no menu.
+        inMenu = sceneName.StartsWith("menu");
         // Real time, so a paused game still leaves the load window.
         timeSinceLoad += Time.unscaledDeltaTime;
         framesSinceLoad++;

@@ -161,10 +161,6 @@ public static partial class GameScene
         if (skipIntro)
         {
             database.SkipIntro();
-            // Skipping renames the scene to the first level's: the start scene goes on as that
-            // level, which is no menu (with the menu flag left set, opening the settings there
-            // recurses without end between SetSettingsButtons and SetMainMenuButtons).
-            SceneController.sceneController.inMenu = false;
             EngineLoop.RunFrames(1);
         }
         return party.partyMembers.Count == (skipIntro ? 2 : 1);
