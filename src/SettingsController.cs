@@ -229,7 +229,7 @@ public class SettingsController : MonoBehaviour
     {
 
         if (useDelay > 0) return;
-        toChange = 0.125f;
+        toChange = 1f;
         if (Tracker.ST.keyMapperController.gpadWest[1]) toChange *= -1f;
         framerateSlider.value += toChange;
         SetFramerate(framerateSlider);
@@ -239,7 +239,7 @@ public class SettingsController : MonoBehaviour
     {
 
         if (useDelay > 0) return;
-        toChange = 0.125f;
+        toChange = 1f;
         if (Tracker.ST.keyMapperController.gpadWest[1]) toChange *= -1f;
         zoomSlider.value += toChange;
         SetZoom(zoomSlider);
@@ -871,8 +871,7 @@ public class SettingsController : MonoBehaviour
     {
 
         // Slider steps become frames per second: step 2 is 60 and step 4 is 120. Update clamps
-        // gamepad input to steps 1–4, or 30–120 fps. The button path moves by 0.125, and the
-        // rounding here decides which step that lands on.
+        // gamepad input to steps 1–4, or 30–120 fps; the buttons move one step.
         PlayerPrefs.SetInt("FrameRate", Mathf.RoundToInt(framerateMult.value) * 30);
         framerateMult.value = Mathf.Round(framerateMult.value);
         framerateText.text = (Mathf.Round(framerateMult.value) * 30.0f).ToString() ?? "";

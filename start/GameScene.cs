@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-public static class GameScene
+public static partial class GameScene
 {
     public const string FirstScene = "menu_start";
 
@@ -318,6 +318,7 @@ public static class GameScene
         }
         Children(sticks.dynamicThumbsticksButton, 2);
         Children(Manager<ButtonLocationManager>().rightDummyThumbstick, 1);
+        WireOptions();
     }
 
     static void Children(Object parent, int count)

@@ -1,0 +1,114 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+// Job 42: change settings (SettingsController, AppFocus).
+public class SettingsTests : GameTest
+{
+    [Fact]
+    public void SettingsWindowSavesAndAppliesMusicVolumeAndFrameRate()
+    {
+        // The sliders' value-changed handlers, as the settings window calls them.
+        SettingsController settings = ST.settingsController;
+        settings.musicSlider.value = 0.4f;
+        settings.SetMusicVolume(settings.musicSlider);
+        settings.framerateSlider.value = 2;
+        settings.SetFramerate(settings.framerateSlider);
+
+        MusicController music = SceneController.sceneController.musicController;
+        Assert.Equal(0.4f, PlayerPrefs.GetFloat("MusicVolume"));
+        Assert.Equal(music.dayMusicSourceTargetV * 0.4f, music.source1.volume, 4);
+        Assert.Equal("40%", settings.musicText.text);
+        Assert.Equal(60, PlayerPrefs.GetInt("FrameRate"));
+        Assert.Equal(60, Application.targetFrameRate);
+    }
+
+    [Fact]
+    public void SavedSettingsComeBackAtTheNextStart()
+    {
+        GameScene.Reset();
+        PlayerPrefs.SetFloat("MusicVolume", 0.25f);
+        PlayerPrefs.SetInt("FrameRate", 90);
+        PlayerPrefs.SetFloat("CombatSpeed", 2.5f);
+        PlayerPrefs.SetFloat("DirectDifficultyScale", 3f);
+        PlayerPrefs.SetFloat("TiredValue", 2f);
+        Assert.True(GameScene.BootToMenu());
+
+        SettingsController settings = ST.settingsController;
+        Assert.Equal(0.25f, settings.masterMusicVolume);
+        Assert.Equal(90, Application.targetFrameRate);
+        Assert.Equal(3, settings.framerateSlider.value);
+        Assert.Equal(2.5f, settings.combatSpeedSlider.value);
+        Assert.Equal(3f, settings.directDifficultySlider.value);
+        Assert.Equal(2f, settings.tiredValue);
+        Assert.Equal("Difficult", settings.tiredText.text);
+    }
+
+    [Fact]
+    public void SlidersSnapToTheirSteps()
+    {
+        SettingsController settings = ST.settingsController;
+        settings.directDifficultySlider.value = 1.3f;
+        settings.SetDirectDifficultySlider(settings.directDifficultySlider);
+        Assert.Equal(1.5f, PlayerPrefs.GetFloat("DirectDifficultyScale"));
+        Assert.Equal(1.5f, settings.directDifficultyScale);
+        Assert.Equal("Hard", settings.directDifficultyText.text);
+
+        settings.dpiSlider.value = 0.81f;
+        settings.SetDPI(settings.dpiSlider);
+        Assert.Equal(0.75f, PlayerPrefs.GetFloat("DPIFactor"));
+        Assert.Equal(0.75f, QualitySettings.resolutionScalingFixedDPIFactor);
+        Assert.Equal("300 dpi", settings.dpiText.text);
+
+        settings.tiredSlider.value = 0;
+        settings.SetTiredValue(settings.tiredSlider);
+        Assert.Equal("None", settings.tiredText.text);
+        Assert.False(ST.uiController.campCenter.transform.parent.GetChild(1).gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void ArrowButtonsStepFrameRateAndZoom()
+    {
+        // One step up a press; down while the gamepad's West button is held.
+        SettingsController settings = ST.settingsController;
+        settings.framerateSlider.value = 2;
+        settings.SetFramerate(settings.framerateSlider);
+        settings.SetFramerateWButtons(1);
+        Assert.Equal(90, PlayerPrefs.GetInt("FrameRate"));
+        Assert.Equal(90, Application.targetFrameRate);
+
+        settings.SetZoomWButtons(1);
+        Assert.Equal(2, PlayerPrefs.GetInt("ZoomRate"));
+        Assert.Equal(0.875f, settings.trueZoomValue);
+        ST.uiJoystickController.GamepadWest(new InputAction.CallbackContext(InputActionPhase.Performed));
+        settings.SetZoomWButtons(1);
+        Assert.Equal(1, PlayerPrefs.GetInt("ZoomRate"));
+    }
+
+    [Fact]
+    public void TogglesFlipTheirPreferences()
+    {
+        SettingsController settings = ST.settingsController;
+        settings.ToggleAutoSave();
+        Assert.Equal(0f, PlayerPrefs.GetFloat("AutoSave"));
+        settings.ToggleCombatText();
+        Assert.Equal(0f, PlayerPrefs.GetFloat("CombatText"));
+
+        settings.ToggleRotationMode();
+        Assert.Equal(1, PlayerPrefs.GetInt("RotationMode"));
+        Assert.False(Screen.autorotateToLandscapeRight);
+        Assert.Equal("Landscape Left", settings.orientationText.text);
+        settings.ToggleRotationMode();
+        settings.ToggleRotationMode();
+        Assert.Equal(0, PlayerPrefs.GetInt("RotationMode"));
+        Assert.True(Screen.autorotateToLandscapeLeft && Screen.autorotateToLandscapeRight);
+
+        // Losing focus pauses the audio unless "audio in background" is on.
+        AppFocus focus = Object.FindObjectOfType<AppFocus>();
+        focus.SendMessage("OnApplicationFocus", false);
+        Assert.True(AudioListener.pause);
+        settings.ToggleTabbedAudio();
+        focus.SendMessage("OnApplicationFocus", false);
+        Assert.False(AudioListener.pause);
+    }
+}
