@@ -148,11 +148,11 @@ public class KeyMapperController : MonoBehaviour
             // until some other key arrives.
             if (keyRecieved != KeyCode.None && keyRecieved != KeyCode.Escape && keyRecieved != KeyCode.Return)
             {
-                // Clears any label in the joystick list whose text matches the new key, and sets
+                // Clears any label in the keyboard list whose text matches the new key, and sets
                 // that label's field to None.
-                for (int i = 0; i < textForJoystickReassignment.Count; i++)
+                for (int i = 0; i < textForKeyboardReassignment.Count; i++)
                 {
-                    string targettext = textForJoystickReassignment[i].text;
+                    string targettext = textForKeyboardReassignment[i].text;
                     // Single-letter labels are shown in lower case, so they are raised to upper
                     // case before comparing with the KeyCode name. For example "e" becomes "E",
                     // which matches KeyCode.E.
@@ -164,9 +164,9 @@ public class KeyMapperController : MonoBehaviour
                     // does not.
                     if (targettext == keyRecieved.ToString())
                     {
-                        print("Conflict: " + textForJoystickReassignment[i].name);
-                        textForJoystickReassignment[i].text = "---";
-                        GetType().GetField(textForJoystickReassignment[i].name).SetValue(this, KeyCode.None);
+                        print("Conflict: " + textForKeyboardReassignment[i].name);
+                        textForKeyboardReassignment[i].text = "---";
+                        GetType().GetField(textForKeyboardReassignment[i].name).SetValue(this, KeyCode.None);
                     }
                 }
 
@@ -422,11 +422,14 @@ public class KeyMapperController : MonoBehaviour
         PlayerPrefs.SetString("ability6Key", Tracker.ST.keyMapperController.ability6Key.ToString());
         PlayerPrefs.SetString("ability7Key", Tracker.ST.keyMapperController.ability7Key.ToString());
 
-        // Only joyB0 to joyB3 are saved. joyB4 to joyB7 are not written here.
         PlayerPrefs.SetString("joyB0", Tracker.ST.keyMapperController.joyB0.ToString());
         PlayerPrefs.SetString("joyB1", Tracker.ST.keyMapperController.joyB1.ToString());
         PlayerPrefs.SetString("joyB2", Tracker.ST.keyMapperController.joyB2.ToString());
         PlayerPrefs.SetString("joyB3", Tracker.ST.keyMapperController.joyB3.ToString());
+        PlayerPrefs.SetString("joyB4", Tracker.ST.keyMapperController.joyB4.ToString());
+        PlayerPrefs.SetString("joyB5", Tracker.ST.keyMapperController.joyB5.ToString());
+        PlayerPrefs.SetString("joyB6", Tracker.ST.keyMapperController.joyB6.ToString());
+        PlayerPrefs.SetString("joyB7", Tracker.ST.keyMapperController.joyB7.ToString());
     }
 
     /// <summary>

@@ -1481,7 +1481,7 @@ public class UIJoystickController : MonoBehaviour
                             }
                         }
 
-                        if (bt.ignoreDPadUp && usingDPad)
+                        if (bt.ignoreDPadRight && usingDPad)
                         {
                             return null;
                         }
@@ -1498,7 +1498,7 @@ public class UIJoystickController : MonoBehaviour
                             }
                         }
 
-                        if (bt.ignoreDPadDown && usingDPad)
+                        if (bt.ignoreDPadLeft && usingDPad)
                         {
                             return null;
                         }

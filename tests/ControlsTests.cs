@@ -1,0 +1,133 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 43: rebind keys and play with a gamepad or keyboard (KeyMapperController, UIJoystickController).
+public class ControlsTests : GameTest
+{
+    static void Tap(KeyCode key)
+    {
+        EngineInput.PressKey(key);
+        EngineLoop.RunFrames(2);
+        EngineInput.ReleaseKey(key);
+        EngineLoop.RunFrames(2);
+    }
+
+    static Text KeyLabel(string binding)
+    {
+        return ST.keyMapperController.textForKeyboardReassignment.Find(t => t.name == binding);
+    }
+
+    // The key-binding window's label button for a binding, then the key the player presses.
+    static void Rebind(string binding, KeyCode key)
+    {
+        KeyMapperController keyMapper = ST.keyMapperController;
+        keyMapper.EnableKeyBinding();
+        keyMapper.SetKeyBindingButtons();
+        keyMapper.BeginListeningForKeyInput(KeyLabel(binding));
+        Tap(key);
+    }
+
+    static void RebindPad(int joyB, KeyCode button)
+    {
+        KeyMapperController keyMapper = ST.keyMapperController;
+        keyMapper.EnableKeyBinding();
+        keyMapper.BeginListeningForInput(keyMapper.textForJoystickReassignment[joyB]);
+        Tap(button);
+    }
+
+    // The save window's slots, one under another.
+    static void OpenSaveSlots()
+    {
+        for (int i = 0; i < 13; i++)
+        {
+            ST.uiController.saveLoadButtons[i].transform.position = new Vector3(400, 500 - 35 * i, 0);
+        }
+        ST.database.EnablePopUp("Save");
+    }
+
+    [Fact]
+    public void ReboundDownKeyWalksTheMenu()
+    {
+        Rebind("downKey", KeyCode.K);
+        ST.keyMapperController.ClearWindows();
+        Assert.Equal(KeyCode.K, ST.keyMapperController.downKey);
+        Assert.Equal("k", KeyLabel("downKey").text);
+        Assert.Equal("K", PlayerPrefs.GetString("downKey"));
+
+        OpenSaveSlots();
+        Tap(KeyCode.K);
+        Tap(KeyCode.K);
+        Assert.Equal(ST.uiController.saveLoadButtons[2], ST.buttonHighlighter.myTarget);
+        Tap(KeyCode.S);
+        Assert.Equal(ST.uiController.saveLoadButtons[2], ST.buttonHighlighter.myTarget);
+    }
+
+    [Fact]
+    public void KeyboardRebindClearsTheOldHolderAndDefaultsRestore()
+    {
+        KeyMapperController keyMapper = ST.keyMapperController;
+        Rebind("upKey", KeyCode.E);
+        Assert.Equal(KeyCode.E, keyMapper.upKey);
+        Assert.Equal(KeyCode.None, keyMapper.actionKey);
+        Assert.Equal("---", KeyLabel("actionKey").text);
+        Assert.Equal("None", PlayerPrefs.GetString("actionKey"));
+
+        // Escape is never taken; the window keeps waiting.
+        Rebind("skip", KeyCode.Escape);
+        Assert.Equal(KeyCode.Space, keyMapper.skip);
+        Assert.True(keyMapper.assigningKeyboardKey);
+
+        keyMapper.SetKeybaordDefaults();
+        Assert.Equal(KeyCode.W, keyMapper.upKey);
+        Assert.Equal("e", KeyLabel("actionKey").text);
+        Assert.Equal("E", PlayerPrefs.GetString("actionKey"));
+    }
+
+    [Fact]
+    public void GamepadRebindSwapsButtonsAndSavesAll()
+    {
+        KeyMapperController keyMapper = ST.keyMapperController;
+        RebindPad(0, KeyCode.JoystickButton2);
+        Assert.Equal(KeyCode.JoystickButton2, keyMapper.joyB0);
+        Assert.Equal(KeyCode.JoystickButton0, keyMapper.joyB2);
+        Assert.Equal("Button 2", keyMapper.textForJoystickReassignment[0].text);
+        Assert.Equal("Button 0", keyMapper.textForJoystickReassignment[2].text);
+
+        // A keyboard binding on a pad button is cleared by binding that button to the pad.
+        Rebind("mapKey", KeyCode.JoystickButton6);
+        RebindPad(5, KeyCode.JoystickButton6);
+        Assert.Equal(KeyCode.None, keyMapper.mapKey);
+        Assert.Equal("JoystickButton6", PlayerPrefs.GetString("joyB5"));
+        Assert.Equal("JoystickButton5", PlayerPrefs.GetString("joyB6"));
+
+        keyMapper.SetJoystickDefaults();
+        Assert.Equal(KeyCode.JoystickButton0, keyMapper.joyB0);
+        Assert.Equal("JoystickButton5", PlayerPrefs.GetString("joyB5"));
+    }
+
+    [Fact]
+    public void DPadHonoursTheTileIgnoreFlags()
+    {
+        // Slot 0 leads right to slot 5 only by its alternate, which the D-pad must not take.
+        OpenSaveSlots();
+        GameObject slot0 = ST.uiController.saveLoadButtons[0];
+        ST.uiController.saveLoadButtons[5].transform.position = new Vector3(600, 500, 0);
+        ButtonTile tile = slot0.AddComponent<ButtonTile>();
+        tile.rightAlternate = ST.uiController.saveLoadButtons[5].AddComponent<ButtonTile>();
+        tile.ignoreDPadRight = true;
+        ST.buttonHighlighter.gameObject.SetActive(true);
+        ST.buttonHighlighter.AdaptToObjectSize(slot0);
+
+        ST.uiJoystickController.GamepadDPad(new InputAction.CallbackContext(InputActionPhase.Performed, new Vector2(1, 0)));
+        EngineLoop.RunFrames(2);
+        Assert.Equal(slot0, ST.buttonHighlighter.myTarget);
+
+        ST.uiJoystickController.GamepadDPad(new InputAction.CallbackContext(InputActionPhase.Performed, Vector2.zero));
+        EngineLoop.RunFrames(2);
+        ST.uiJoystickController.GamepadDPad(new InputAction.CallbackContext(InputActionPhase.Performed, new Vector2(0, -1)));
+        EngineLoop.RunFrames(2);
+        Assert.Equal(ST.uiController.saveLoadButtons[1], ST.buttonHighlighter.myTarget);
+    }
+}
