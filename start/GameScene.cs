@@ -188,6 +188,9 @@ public static partial class GameScene
             SpawnEntites spawner = Child("SpawnEntites", sceneRoot.transform, false).gameObject.AddComponent<SpawnEntites>();
             spawner.entityContainer = Child("EntityContainer", sceneRoot.transform, false).gameObject;
             spawner.spawnController = spawner.entityContainer.AddComponent<SpawnController>();
+            // The scene's container data points at that same entity container (SpawnEntites.Awake
+            // takes it from there).
+            ((ContainerDataHandler)local[typeof(ContainerDataHandler)]).entityContainerTransform = spawner.entityContainer.transform;
             local[typeof(SpawnEntites)] = spawner;
         }
         if (firstScene)
