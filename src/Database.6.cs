@@ -361,8 +361,9 @@ public partial class Database : MonoBehaviour {
 
         } else if (restoring) {
 
-            // RestoreBackup works on _savedIndex, the current slot, rather than on saveIndex. The
+            // RestoreBackup works on _savedIndex, so the chosen slot becomes current first. The
             // backup is copied over the live save file before that file is loaded.
+            _savedIndex = saveIndex;
             RestoreBackup();
 
             // Clears the restoring flag and switches the mode to Load before calling this method
@@ -494,9 +495,8 @@ public partial class Database : MonoBehaviour {
             uiController.saveLoadText.text = "Restore Game";
 
             for (int i = 0; i < 12; ++i) {
-                // Each slot's visibility depends on the backup for the current slot. Because of
-                // this, all 12 slots are either shown together or hidden together.
-                uiController.saveLoadButtons[i].SetActive(File.Exists(currentDataPath + SAVE_FILE + "BackupSave" + _savedIndex.ToString()));
+                // A slot is shown when it has a backup.
+                uiController.saveLoadButtons[i].SetActive(File.Exists(currentDataPath + SAVE_FILE + "BackupSave" + i.ToString()));
 
                 if (uiController.saveLoadButtons[i].activeSelf) {
 

@@ -597,7 +597,7 @@ public partial class Database : MonoBehaviour
 
         GatherTransferData();
 
-        Stream stream = File.Open(currentDataPath + SAVE_FILE + _savedIndex.ToString() + FILE_EXTENSION, FileMode.OpenOrCreate);
+        Stream stream = File.Open(currentDataPath + SAVE_FILE + _savedIndex.ToString() + FILE_EXTENSION, FileMode.Create);
 
         BinaryFormatter bformatter = new BinaryFormatter();
 

@@ -23,14 +23,49 @@ public static partial class GameScene
         KeyMapperController keyMapper = Manager<KeyMapperController>();
         // The on-screen keyboard shows only while a text prompt is open.
         Manager<OnScreenKeyboard>().gameObject.SetActive(false);
-        foreach (GameObject slot in Manager<UIController>().saveLoadButtons)
+        UIController ui = Manager<UIController>();
+        // What a save gathers from and a load rebuilds: the player, the party under its manager.
+        Database database = Manager<Database>();
+        database.thePlayer = Manager<Tracker>().player;
+        database.partyManager = Manager<Tracker>().partyManager;
+        database.gameManager = Manager<Tracker>().gameManager;
+        // A load sets the stealth button's picture (walking, sneaking).
+        List<Sprite> stealthSprites = Manager<PlayerController>().stealthSprites;
+        while (stealthSprites.Count < 2)
+        {
+            stealthSprites.Add(BlankSprite());
+        }
+        // A load unlocks the alert's fifth part, its tutorial button.
+        GameObject alert = ui.alertController.gameObject;
+        Children(alert, 5);
+        if (alert.transform.GetChild(4).GetComponent<Button>() == null)
+        {
+            alert.transform.GetChild(4).gameObject.AddComponent<Button>();
+        }
+        // The save window: its slots in a scrolled list, the last-used save (slot button 12) with
+        // its time beside it, and last the marker put on the last-used slot.
+        Transform marker = ui.saveLoadTab.transform.GetChild(0);
+        Transform list = Child("SlotList", Child("Viewport", ui.saveLoadTab.transform, true), true);
+        Transform lastSave = Child("LastSave", ui.saveLoadTab.transform, true);
+        marker.SetAsLastSibling();
+        for (int i = 0; i < ui.saveLoadButtons.Count; i++)
         {
             // A save slot: its frame and icon, the picture of the saved game, the time it was saved.
+            GameObject slot = ui.saveLoadButtons[i];
+            slot.transform.SetParent(i < 12 ? list : lastSave, false);
             Children(slot, 3);
             Child("SaveTime", slot.transform, true).gameObject.AddComponent<Text>();
         }
+        Child("LastSaveTime", lastSave, true).gameObject.AddComponent<Text>();
+        // The window's frame, tinted for restoring and deleting.
+        Children(ui.saveLoadRect, 1);
+        foreach (GameObject button in ui.statsLineUp)
+        {
+            // A stat button's frame and its expand arrow (loading a game resets the arrow).
+            Children(button, 2);
+        }
         // The gamepad walks the same slot buttons.
-        Manager<ButtonLists>().saveLoadButtons = new List<GameObject>(Manager<UIController>().saveLoadButtons);
+        Manager<ButtonLists>().saveLoadButtons = new List<GameObject>(ui.saveLoadButtons);
         // The gamepad's highlight frame is a UI object that sizes and places itself.
         ButtonHighlighter highlighter = Manager<ButtonHighlighter>();
         highlighter.thisRT = highlighter.gameObject.AddComponent<RectTransform>();

@@ -1,0 +1,127 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// Job 41: save, load, back up, restore and delete games (Database).
+public class SaveTests : GameTest
+{
+    public SaveTests()
+    {
+        Assert.True(GameScene.StartNewGame(false));
+    }
+
+    static string SaveFile(string name)
+    {
+        return Application.persistentDataPath + "/SAVEGAME" + name;
+    }
+
+    // The settings window's Save or Load button, then a slot.
+    static void UseSlot(string saveOrLoad, int slot)
+    {
+        ST.uiController.ToggleSettings();
+        ST.database.EnablePopUp(saveOrLoad);
+        ST.database.SetSaveIndex(slot);
+        EngineLoop.RunFrames(2);
+    }
+
+    static void Save(int slot, int gold)
+    {
+        ST.partyController.goldCoins = gold;
+        UseSlot("Save", slot);
+    }
+
+    [Fact]
+    public void SavedGameLoadsBack()
+    {
+        Save(2, 123);
+        Assert.True(File.Exists(SaveFile("2.xml")));
+        Assert.Equal(2, PlayerPrefs.GetInt("LastSaveIndex"));
+        Assert.NotEqual("", PlayerPrefs.GetString("Save2"));
+
+        ST.partyController.goldCoins = 5;
+        UseSlot("Load", 2);
+        Assert.Equal(123, ST.partyController.goldCoins);
+        Assert.Equal("Lannon", Assert.Single(ST.partyController.partyMembers).name);
+    }
+
+    [Fact]
+    public void LoadGivesBackPartyInventoryTimeAndQuests()
+    {
+        Database database = ST.database;
+        ST.uiController.AddQuest(database.defaultQuestHolder.myQuests[0], false, false);
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        hero.experiencePoints = 400;
+        hero.hitPoints = 7;
+        hero.STR = 16;
+        ST.dayNightController.playTime = 600;
+        ST.dayNightController.globalTime = 3.25;
+        ST.dayNightController.daysPassed = 3;
+        ST.player.transform.position = new Vector3(4, -6, -1);
+        ItemBase bread = ST.partyController.inventoryItems[1];
+        ST.partyController.inventoryItems[1] = ST.partyController.inventoryItems[5];
+        ST.partyController.inventoryItems[5] = bread;
+        Save(4, 50);
+
+        hero.STR = 3;
+        ST.dayNightController.globalTime = 9;
+        ST.gameVariables.myQuests.Clear();
+        UseSlot("Load", 4);
+        hero = ST.partyController.allCharacterStats[0];
+        Assert.Equal(400, hero.experiencePoints);
+        Assert.Equal(7, hero.hitPoints);
+        Assert.Equal(16, hero.STR);
+        Assert.Equal("bread_loaf_1-1", ST.partyController.inventoryItems[5].prefabName);
+        Assert.Equal("shepherds_crook_1-1", ST.partyController.inventoryItems[0].prefabName);
+        Assert.Equal(3.25, ST.dayNightController.globalTime, 3);
+        Assert.Equal(3, ST.dayNightController.daysPassed);
+        Assert.Equal(new Vector3(4, -6, -1), ST.player.transform.position);
+        Assert.Equal("Seeking The Light", Assert.Single(ST.gameVariables.myQuests).questName);
+    }
+
+    [Fact]
+    public void SavingAgainKeepsABackupThatRestoreLoads()
+    {
+        Save(1, 10);
+        string firstTime = PlayerPrefs.GetString("Save1");
+        Save(1, 20);
+        Assert.True(File.Exists(SaveFile("BackupSave1")));
+        Assert.Equal(firstTime, PlayerPrefs.GetString("Save1Backup"));
+        Save(3, 30);
+
+        // Settings → Restore lists the slots that have a backup; a slot restores its own backup.
+        ST.uiController.ToggleSettings();
+        ST.database.PrepToRestor();
+        Assert.True(ST.uiController.saveLoadButtons[1].activeSelf);
+        Assert.False(ST.uiController.saveLoadButtons[3].activeSelf);
+        ST.database.SetSaveIndex(1);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(10, ST.partyController.goldCoins);
+    }
+
+    [Fact]
+    public void DeleteRemovesTheSlot()
+    {
+        Save(5, 10);
+        Save(6, 20);
+        ST.uiController.ToggleSettings();
+        ST.database.EnablePopUp("Load");
+        ST.database.PrepToDelete();
+        ST.database.SetSaveIndex(5);
+        Assert.False(File.Exists(SaveFile("5.xml")));
+        Assert.True(File.Exists(SaveFile("6.xml")));
+        Assert.Equal("", PlayerPrefs.GetString("Save5"));
+        Assert.False(ST.uiController.saveLoadButtons[5].activeSelf);
+    }
+
+    [Fact]
+    public void ASaveReplacesTheSlotsOldFile()
+    {
+        // A long save, then a short one over it: the slot holds just what a fresh slot holds.
+        ST.database._knownTopicWords.Add(new string('x', 5000));
+        Save(7, 10);
+        ST.database._knownTopicWords.RemoveAt(ST.database._knownTopicWords.Count - 1);
+        Save(7, 10);
+        Save(8, 10);
+        Assert.Equal(new FileInfo(SaveFile("8.xml")).Length, new FileInfo(SaveFile("7.xml")).Length);
+    }
+}
