@@ -1892,13 +1892,13 @@ public class GF : MonoBehaviour
         }
         bool isUpToDate = true;
         int i = 0;
-        // Any part lower than the game's part marks the version as out of date. Later parts are
-        // still compared and cannot undo that result.
+        // The first part that differs from the game's decides: lower is out of date.
         for (i = 0; i < versionToCheckArray.Count(); i++)
         {
-            if (int.Parse(versionToCheckArray[i]) < int.Parse(gameVersionArray[i]))
+            if (int.Parse(versionToCheckArray[i]) != int.Parse(gameVersionArray[i]))
             {
-                isUpToDate = false;
+                isUpToDate = int.Parse(versionToCheckArray[i]) > int.Parse(gameVersionArray[i]);
+                break;
             }
         }
 
@@ -1926,21 +1926,15 @@ public class GF : MonoBehaviour
             versionToMatch += ".0";
             versionToMatchArray = versionToMatch.Split('.');
         }
-        string myVersionNoPeriods = "";
-        string matchNoPeriods = "";
+        // Parts are compared in order; the first that differs decides. A shorter target is
+        // padded with ".0", e.g. "1.2" becomes "1.2.0".
         for (int i = 0; i < myVersionArray.Count(); i++)
         {
-            myVersionNoPeriods += myVersionArray[i].ToString();
-            matchNoPeriods += versionToMatchArray[i].ToString();
-
-        }
-
-        // Version parts are joined without the dots and compared as one integer. "1.2.3" becomes
-        // 123, and a shorter target padded with ".0" lines up digit for digit, e.g. "1.2" becomes
-        // "1.2.0", then 120.
-        if (int.Parse(myVersionNoPeriods) < int.Parse(matchNoPeriods))
-        {
-            match = false;
+            if (int.Parse(myVersionArray[i]) != int.Parse(versionToMatchArray[i]))
+            {
+                match = int.Parse(myVersionArray[i]) > int.Parse(versionToMatchArray[i]);
+                break;
+            }
         }
 
 

@@ -24,11 +24,26 @@ public static partial class GameScene
         // The on-screen keyboard shows only while a text prompt is open.
         Manager<OnScreenKeyboard>().gameObject.SetActive(false);
         UIController ui = Manager<UIController>();
+        Tracker tracker = Manager<Tracker>();
         // What a save gathers from and a load rebuilds: the player, the party under its manager.
         Database database = Manager<Database>();
-        database.thePlayer = Manager<Tracker>().player;
-        database.partyManager = Manager<Tracker>().partyManager;
-        database.gameManager = Manager<Tracker>().gameManager;
+        database.thePlayer = tracker.player;
+        database.partyManager = tracker.partyManager;
+        database.gameManager = tracker.gameManager;
+        // The game's version, stamped on saves (made up: later than every version the code
+        // migrates saves from).
+        database.currentVersion = "1.2.3.1";
+        // The messages that flash up and fade ("QuickSaving...", "AutoSaving...", alerts).
+        foreach (Text message in new[] { tracker.saveText, tracker.alertText, tracker.overTopText, tracker.endingText })
+        {
+            if (message.GetComponent<FadeToNothing>() == null)
+            {
+                FadeToNothing fader = message.gameObject.AddComponent<FadeToNothing>();
+                fader.thisText = message;
+                fader.fadeSpeed = 1;
+                fader.turnOffOnFade = true;
+            }
+        }
         // A load sets the stealth button's picture (walking, sneaking).
         List<Sprite> stealthSprites = Manager<PlayerController>().stealthSprites;
         while (stealthSprites.Count < 2)

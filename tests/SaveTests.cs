@@ -5,6 +5,7 @@ using Xunit;
 // Job 41: save, load, back up, restore and delete games (Database).
 public class SaveTests : GameTest
 {
+    // A new game left in its opening scene (the settings' Save and Load work there).
     public SaveTests()
     {
         Assert.True(GameScene.StartNewGame(false));
@@ -123,5 +124,67 @@ public class SaveTests : GameTest
         Save(7, 10);
         Save(8, 10);
         Assert.Equal(new FileInfo(SaveFile("8.xml")).Length, new FileInfo(SaveFile("7.xml")).Length);
+    }
+
+    [Fact]
+    public void QuickSaveAndQuickLoadUseSlotTen()
+    {
+        // In a loaded game, F5 saves to slot 10 and F9 loads it; the chosen slot stays.
+        Save(1, 10);
+        UseSlot("Load", 1);
+        ST.partyController.goldCoins = 77;
+        EngineInput.PressKey(KeyCode.F5);
+        EngineLoop.RunFrames(2);
+        EngineInput.ReleaseKey(KeyCode.F5);
+        Assert.True(File.Exists(SaveFile("10.xml")));
+        Assert.Equal(1, ST.database._savedIndex);
+
+        ST.partyController.goldCoins = 1;
+        EngineInput.PressKey(KeyCode.F9);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(77, ST.partyController.goldCoins);
+        Assert.Equal(1, ST.database._savedIndex);
+    }
+
+    [Fact]
+    public void OldSavesAreBroughtUpToDateOnLoad()
+    {
+        Database database = ST.database;
+        database.defaultQuestHolder.myQuests.Add(new QuestBase { questName = "Delicate Palette", phases = new System.Collections.Generic.List<QuestPhaseBase> { new QuestPhaseBase { phaseName = "Taste" } } });
+        ST.uiController.AddQuest(database.defaultQuestHolder.myQuests[1], false, false);
+        database._knownTopicWords.Add("Delicate Palatte");
+        database._knownTopicWords.Add("mushroom");
+        database._knownTopicWords.Add("mushrooms");
+        database._myVariables.versionNumber = "0.8.1.2";
+        Save(9, 10);
+
+        UseSlot("Load", 9);
+        VariableBase variables = ST.gameVariables.myVariables;
+        Assert.True(variables.secondaryTutorialsEnabled);
+        Assert.Equal(9, variables.keyStones.Count);
+        QuestBase quest = ST.gameVariables.myQuests.Find(q => q.questName == "Delicate Palate");
+        Assert.Equal("Delicate Palate", quest.phases[0].parentQuestName);
+        Assert.DoesNotContain("Delicate Palatte", database._knownTopicWords);
+        Assert.DoesNotContain("mushrooms", database._knownTopicWords);
+        Assert.Equal("1.2.3.1", variables.versionNumber);
+
+        // A save of this version is left as it is.
+        variables.secondaryTutorialsEnabled = false;
+        Save(9, 10);
+        UseSlot("Load", 9);
+        Assert.False(ST.gameVariables.myVariables.secondaryTutorialsEnabled);
+    }
+
+    [Fact]
+    public void VersionsCompareFromTheFirstPart()
+    {
+        Assert.True(GF.ParseVersionNumber("1.2.3.1"));
+        Assert.False(GF.ParseVersionNumber("1.2.2.9"));
+        Assert.True(GF.ParseVersionNumber("1.3.0.0"));
+        Assert.True(GF.CheckVersionMatch("1.2.2.5", "1.2.2.5"));
+        Assert.False(GF.CheckVersionMatch("1.0.2.9", "1.2.2.2"));
+        Assert.True(GF.CheckVersionMatch("1.0", "0.8.1.3"));
+        Assert.False(GF.CheckVersionMatch("0.7.10.0", "0.8.1.3"));
+        Assert.True(GF.CheckVersionMatch("0.7.10.0", "0.7.9.5"));
     }
 }
