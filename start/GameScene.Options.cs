@@ -79,6 +79,7 @@ public static partial class GameScene
             // A stat button's frame and its expand arrow (loading a game resets the arrow).
             Children(button, 2);
         }
+        WireAchievements(database);
         // The gamepad walks the same slot buttons.
         Manager<ButtonLists>().saveLoadButtons = new List<GameObject>(ui.saveLoadButtons);
         // The gamepad's highlight frame is a UI object that sizes and places itself.
@@ -121,5 +122,45 @@ public static partial class GameScene
     {
         slider.maxValue = max;
         slider.minValue = min;
+    }
+
+    // The achievements window: an icon per achievement, the boxes that show the picked one, the
+    // pop-up template that is copied when one is earned, and their pictures (blank, named as the
+    // code looks them up: the earned one and the "_UF" one).
+    static void WireAchievements(Database database)
+    {
+        database.useAchievements = true;
+        AchievementController achievements = Manager<AchievementController>();
+        Transform window = achievements.transform;
+        Transform grid = Child("Icons", window, true);
+        while (achievements.achievementImages.Count < achievementIds.Length)
+        {
+            achievements.achievementImages.Add(Child("Icon" + achievements.achievementImages.Count, grid, true).gameObject.AddComponent<Image>());
+        }
+        foreach (Graphic shown in new Graphic[] { achievements.displayImage, achievements.achievementNameText, achievements.descriptionText, achievements.numbersText })
+        {
+            shown.transform.SetParent(Child(shown.name + "Box", window, true), false);
+        }
+        Transform popUp = Child("PopUp", window, true);
+        popUp.gameObject.SetActive(false);
+        achievements.popUpImage.transform.SetParent(popUp, false);
+        achievements.popUpText.transform.SetParent(popUp, false);
+        foreach (string id in achievementIds)
+        {
+            foreach (string name in new[] { id, id + "_UF" })
+            {
+                Sprite art = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
+                art.name = name;
+                EngineLoop.RegisterAsset("Achievements/" + name, art);
+            }
+        }
+        if (Resources.Load<GameObject>("Prefabs/Highlighters/item_highlighter") == null)
+        {
+            // The frame put on a picked icon.
+            GameObject highlighter = EngineLoop.NewPrefab("item_highlighter");
+            highlighter.AddComponent<RectTransform>();
+            highlighter.AddComponent<Image>();
+            EngineLoop.RegisterAsset("Prefabs/Highlighters/item_highlighter", highlighter);
+        }
     }
 }
