@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-public static class GameScene
+public static partial class GameScene
 {
     public const string FirstScene = "menu_start";
 
@@ -141,6 +141,7 @@ public static class GameScene
         sceneController.sceneName = sceneName;
         sceneController.inMenu = sceneName.StartsWith("menu");
         sceneController.inCombat = sceneName.Contains("combat");
+        sceneController.combatName = CombatNameOf(sceneName);
         Dictionary<Type, Component> local = new Dictionary<Type, Component> { { typeof(SceneController), sceneController } };
         if (firstScene)
         {
@@ -178,7 +179,11 @@ public static class GameScene
             service.transform.SetParent(sceneRoot.transform, false);
             local[type] = service.AddComponent(type);
         }
-        if (!sceneController.inMenu)
+        if (sceneController.inCombat)
+        {
+            BuildCombat(sceneRoot.transform, local);
+        }
+        else if (!sceneController.inMenu)
         {
             // A level has a spawner, whose entity container carries the level's spawn rules.
             SpawnEntites spawner = Child("SpawnEntites", sceneRoot.transform, false).gameObject.AddComponent<SpawnEntites>();
@@ -189,6 +194,7 @@ public static class GameScene
         if (firstScene)
         {
             WireManagers(root);
+            WireCombatManagers();
             foreach (Component manager in new List<Component>(managers.Values))
             {
                 Fill(manager, local, 0);

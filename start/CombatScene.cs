@@ -1,0 +1,108 @@
+// The start's part for battles (jobs 34–40): a combat scene (a scene whose name contains "combat")
+// as its designer laid it out — the combat manager with its turn engine, resolver and abilities,
+// the field's tilemaps (where each side may stand, the flee edges, the ground strips), the torch,
+// the loot stash — and the first scene's parts that battles use (the formation's places on the
+// field, the ward template). Field: x -7..7, y -4..4; heroes enter from the left, monsters from the
+// right; a tilemap cell (x, y) is the tile (x+1, y+1) in the world, as the code reads them.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using Object = UnityEngine.Object;
+
+public static partial class GameScene
+{
+    // The battle scene that a level (or the start scene's intro) loads for its fights.
+    static string CombatNameOf(string sceneName)
+    {
+        return sceneName == FirstScene ? "combat_intro" : "combat_" + sceneName;
+    }
+
+    // The first scene's parts that battles use.
+    static void WireCombatManagers()
+    {
+        GameVariables gameVariables = Manager<GameVariables>();
+        // The twelve formation places: four rows from the back (x -6) to the front (x -3), three
+        // files (y 2, 0, -2); slot 4n+3 is a front place, 4n a back place.
+        gameVariables.formationPositions = new List<Vector2Int>();
+        for (int i = 0; i < 12; i++)
+        {
+            gameVariables.formationPositions.Add(new Vector2Int(-6 + i % 4, 2 - 2 * (i / 4)));
+        }
+        // Wards are tilemaps copied from a template, under holders named by ward type.
+        WardMasterController wards = Manager<WardMasterController>();
+        wards.wardTempalte = Child("WardTemplate", wards.transform, false).gameObject.AddComponent<Tilemap>();
+        wards.wardTempalte.gameObject.AddComponent<WardController>();
+        wards.wardTempalte.gameObject.SetActive(false);
+        wards.blockingTile = Tile("WardTile");
+    }
+
+    // A combat scene: the combat manager and the field.
+    static void BuildCombat(Transform sceneRoot, Dictionary<Type, Component> local)
+    {
+        GameObject manager = new GameObject("CombatManager");
+        CombatCycler cycler = manager.AddComponent<CombatCycler>();
+        CombatCalculator calculator = manager.AddComponent<CombatCalculator>();
+        CombatAbilities abilities = manager.AddComponent<CombatAbilities>();
+        local[typeof(CombatCycler)] = cycler;
+        local[typeof(CombatCalculator)] = calculator;
+        local[typeof(CombatAbilities)] = abilities;
+        calculator.combatManager = manager;
+        abilities.combatManager = manager;
+
+        Transform field = Child("Field", sceneRoot, false);
+        field.gameObject.AddComponent<Grid>();
+        cycler.combatGrid = Tiles("CombatGrid", field, -8, 6, -5, 3).gameObject;
+        cycler.entireSpawnField = Tiles("EntireSpawnField", field, -8, 6, -5, 3);
+        // Monsters stand right of the middle, allies of the party left of it; an ambush puts
+        // everyone in the middle.
+        cycler.allSpotsTile = Tiles("EnemySpots", field, 1, 5, -4, 2);
+        cycler.allySpots = Tiles("AllySpots", field, -7, -3, -4, 2);
+        cycler.ambushedLineSpotsTile = Tiles("AmbushedSpots", field, -4, 2, -3, 1);
+        cycler.frontLineSpotsTile = Tiles("FrontLineSpots", field, -4, -4, -4, 2);
+        cycler.midLineSpotsTile = Tiles("MidLineSpots", field, -5, -5, -4, 2);
+        cycler.rearLineSpotsTile = Tiles("RearLineSpots", field, -6, -6, -4, 2);
+        cycler.noStaticSpawns = Tiles("NoStaticSpawns", field, 0, -1, 0, -1);
+        // Heroes flee over the left edge.
+        cycler.fleeTiles = Tiles("FleeTiles", field, -8, -8, -5, 3);
+        // The ground: strips of tiles that the battle pans sideways ("perm" strips always show).
+        cycler.TileHolder = Child("TileHolder", field, false).gameObject;
+        Tiles("Ground", Child("tileStrip_Ground_perm", cycler.TileHolder.transform, false), -12, 12, -6, 4);
+        cycler.propHolder = Child("Props", field, false);
+        cycler.propBlockersHolder = Child("PropBlockers", field, false);
+        // The designer's neighbour offsets: the eight tiles around one.
+        cycler.surroundingTiles = new List<Vector3>();
+        foreach (Vector2 offset in GF.GetSpiralNum(1, 0, 0, 0, true))
+        {
+            cycler.surroundingTiles.Add(offset);
+        }
+        // The torch that lights the field, and the stash that collects the loot.
+        cycler.combatTorchImage = Child("CombatTorch", manager.transform, false).gameObject;
+        Children(cycler.combatTorchImage, 2);
+        cycler.combatStashObj = Child("CombatStash", manager.transform, false).gameObject;
+        cycler.combatStashObj.AddComponent<StashController>();
+    }
+
+    // A tilemap under the field's grid holding tiles on cells x0..x1, y0..y1.
+    static Tilemap Tiles(string name, Transform parent, int x0, int x1, int y0, int y1)
+    {
+        Tilemap tilemap = Child(name, parent, false).gameObject.AddComponent<Tilemap>();
+        TileBase tile = Tile(name + "Tile");
+        for (int x = x0; x <= x1; x++)
+        {
+            for (int y = y0; y <= y1; y++)
+            {
+                tilemap.SetTile(new Vector3Int(x, y, 0), tile);
+            }
+        }
+        return tilemap;
+    }
+
+    static TileBase Tile(string name)
+    {
+        Tile tile = ScriptableObject.CreateInstance<Tile>();
+        tile.name = name;
+        tile.sprite = BlankSprite();
+        return tile;
+    }
+}
