@@ -29,6 +29,8 @@ public static partial class GameScene
         {
             gameVariables.formationPositions.Add(new Vector2Int(-6 + i % 4, 2 - 2 * (i / 4)));
         }
+        // Each combat music clip (a sound bank: 64 clips) starts at a set time.
+        Manager<SoundController>().combatMusicTime = new List<float>(new float[64]);
         // Wards are tilemaps copied from a template, under holders named by ward type.
         WardMasterController wards = Manager<WardMasterController>();
         wards.wardTempalte = Child("WardTemplate", wards.transform, false).gameObject.AddComponent<Tilemap>();
@@ -80,7 +82,7 @@ public static partial class GameScene
         cycler.combatTorchImage = Child("CombatTorch", manager.transform, false).gameObject;
         Children(cycler.combatTorchImage, 2);
         cycler.combatStashObj = Child("CombatStash", manager.transform, false).gameObject;
-        cycler.combatStashObj.AddComponent<StashController>();
+        cycler.combatStashObj.AddComponent<StashController>().dropStash = true;
     }
 
     // A tilemap under the field's grid holding tiles on cells x0..x1, y0..y1.
@@ -104,5 +106,17 @@ public static partial class GameScene
         tile.name = name;
         tile.sprite = BlankSprite();
         return tile;
+    }
+
+    // A battle as the game starts one from another source (Invoker.StartCombatWithMonster): a
+    // monster in the world beside the player, whose spawn list is the roster, fights the party.
+    // Runs until every fighter has entered the field and the first turn is dealt.
+    public static bool StartBattle(params string[] roster)
+    {
+        GameObject monster = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Monsters/" + roster[0]), Tracker.ST.player.transform.position + Vector3.right, Quaternion.identity);
+        EntityController controller = monster.GetComponent<EntityController>();
+        controller.entityState.mySpawnables = new List<string>(roster);
+        Tracker.ST.playerController.TriggerCombatFromOtherSource(controller, null);
+        return EngineLoop.RunUntil(() => SceneController.sceneController.combatCycler != null && SceneController.sceneController.combatCycler.roundBegun, 3000);
     }
 }

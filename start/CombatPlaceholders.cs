@@ -1,0 +1,126 @@
+// The start's placeholder assets for battles (jobs 34–40): a monster (Prefabs/Monsters/<name>) with
+// the values its designer would give it, the parts a fighter and a weapon carry in battle, and the
+// highlighters the combat code loads. Values are made up for the run.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+public static partial class Placeholders
+{
+    // The monster the tests meet: a giant rat, level 1, biting.
+    public const string Rat = "giant_rat_1-1";
+
+    static void RegisterCombat()
+    {
+        // Every weapon without its own sheet is drawn from the long sword's.
+        Sheet("Weapons/long_sword_1_atlas_1");
+        Sheet("Characters/" + Rat + "_atlas_1");
+        GameObject rat = Entity("Prefabs/Monsters/" + Rat);
+        EntityStats stats = rat.GetComponent<EntityStats>();
+        stats.isMonster = true;
+        stats.isAnimal = true;
+        stats.displayName = "Giant Rat";
+        stats.LVL = 1;
+        stats.STR = stats.AGI = stats.MND = stats.SPI = stats.RES = stats.SPD = 8;
+        stats.hitPointBase = 6;
+        stats.naturalWeapon = "teeth_1-1";
+        stats.minDamage = 1;
+        stats.maxDamage = 3;
+        stats.naturalRange = 1;
+        stats.potentialActions.Add("Attack Nearest Weapon Basic");
+        rat.GetComponent<EntityController>().isMonster = true;
+        Weapon(Item("Prefabs/Items/Weapon/teeth_1-1", new ItemBase { prefabName = "teeth_1-1", m_ItemType = ItemBase.ItemType.Weapon, identifiedName = "Teeth", charNaturalWeapon = true,
+            m_WeaponType = ItemBase.WeaponType.Teeth, m_WeaponClass = ItemBase.WeaponClass.Natural, m_DamageType = ItemBase.DamageType.Piercing }), 1, 3, 1);
+
+        // The heroes' weapons: bare hands, teeth, and the crook a new game gives.
+        Weapon(Resources.Load<GameObject>("Prefabs/Items/Weapon/fists_1-1"), 1, 2, 1).GetComponent<ItemHolder>().itemBase.m_WeaponType = ItemBase.WeaponType.HandToHand;
+        Weapon(Resources.Load<GameObject>("Prefabs/Items/Weapon/fangs_1-1"), 1, 3, 1).GetComponent<ItemHolder>().itemBase.m_WeaponType = ItemBase.WeaponType.Teeth;
+        ItemBase crook = Weapon(Resources.Load<GameObject>("Prefabs/Items/Weapon/shepherds_crook_1-1"), 2, 4, 1).GetComponent<ItemHolder>().itemBase;
+        crook.m_WeaponType = ItemBase.WeaponType.TwoHanded;
+        crook.m_WeaponClass = ItemBase.WeaponClass.Staff;
+        crook.m_DamageType = ItemBase.DamageType.Blunt;
+
+        foreach (string hero in Heroes)
+        {
+            Fighter(Resources.Load<GameObject>("Prefabs/Characters/" + hero)).GetComponent<EntityStats>().m_FormationType = EntityStats.NaturalFormationType.Set;
+        }
+        Fighter(rat);
+
+        foreach (string highlighter in new[] { "movement_highlighter", "turn_cycle_highlighter" })
+        {
+            GameObject prefab = EngineLoop.NewPrefab(highlighter);
+            prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
+            EngineLoop.RegisterAsset("Prefabs/Highlighters/" + highlighter, prefab);
+        }
+    }
+
+    // An entity's parts for battle, as its designer laid them out: the shadow first (weapons find
+    // their wielder's shadow at child 0), the weapon's holding place at child 1, twelve parts in
+    // all; the buffer that makes its tile solid while others test the field; its path finder; its
+    // weapon and shield poses (every pose's frames at their first sprite); entering by walking.
+    static GameObject Fighter(GameObject entity)
+    {
+        entity.transform.Find("ShadowBender").SetSiblingIndex(0);
+        while (entity.transform.childCount < 12)
+        {
+            Part(entity, "Part" + entity.transform.childCount);
+        }
+        EntityStats stats = entity.GetComponent<EntityStats>();
+        stats.myBuffer = Part(entity, "Buffer");
+        stats.myBuffer.layer = LayerMask.NameToLayer("Obstructions");
+        stats.myBuffer.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+        stats.m_EntryType = EntityStats.NaturalEntryType.Move;
+        entity.GetComponent<EntityController>().myAudioSource = entity.AddComponent<AudioSource>();
+        FindPathing pathing = entity.AddComponent<FindPathing>();
+        entity.GetComponent<EntityController>().findPaths = pathing;
+        CombatController combat = entity.GetComponent<CombatController>();
+        combat.findPaths = pathing;
+        foreach (FieldInfo field in typeof(CombatController).GetFields())
+        {
+            if (field.Name.StartsWith("weapon") || field.Name.StartsWith("shield"))
+            {
+                if (field.FieldType == typeof(List<string>))
+                {
+                    field.SetValue(combat, new List<string>(new[] { "0_0", "0_0", "0_0", "0_0", "0_0", "0_0", "0_0", "0_0", "0_0" }));
+                }
+                else if (field.FieldType == typeof(string))
+                {
+                    field.SetValue(combat, "0_0");
+                }
+            }
+        }
+        return entity;
+    }
+
+    // A weapon prefab's parts: the weapon script over the item's sprite, its shadow (two levels
+    // down, as the shadow expects), its rim light, and the mask it cuts into its wielder; its
+    // damage and reach.
+    static GameObject Weapon(GameObject weapon, float min, float max, float range)
+    {
+        WeaponController controller = weapon.GetComponent<WeaponController>() ?? weapon.AddComponent<WeaponController>();
+        weapon.AddComponent<SwappedTextures>().isWeapon = true;
+        controller.mySpriteRenderer = weapon.GetComponent<SpriteRenderer>();
+        GameObject shadow = Part(Part(weapon, "ShadowBender"), "Shadow");
+        controller.weaponShadow = shadow.AddComponent<WeaponShadow>();
+        controller.weaponShadow.weaponController = controller;
+        controller.myShadowSpriteRenderer = controller.weaponShadow.mySpriteRenderer = shadow.AddComponent<SpriteRenderer>();
+        GameObject rim = Part(Part(weapon, "Rim"), "RimLighting");
+        controller.weaponFakeRimLighting = rim.AddComponent<FakeRimLighting>();
+        controller.weaponFakeRimLighting.mySpriteRenderer = rim.AddComponent<SpriteRenderer>();
+        controller.weaponFakeRimLighting.rimMaskRenderer = rim.AddComponent<SpriteMask>();
+        controller.weaponFakeRimLighting.rimMask = rim;
+        controller.weaponFakeRimLighting.myParentsSpriteRenderer = controller.mySpriteRenderer;
+        controller.weaponFakeRimLighting.myParentEntity = weapon;
+        controller.weaponFakeRimLighting.weaponController = controller;
+        controller.weaponShadow.fakeRimLight = rim;
+        controller.mySpriteMask = Part(weapon, "Mask").AddComponent<SpriteMask>();
+        foreach (SpriteRenderer renderer in weapon.GetComponentsInChildren<SpriteRenderer>(true))
+        {
+            renderer.sprite = Resources.LoadAll<Sprite>("Weapons/long_sword_1_atlas_1")[0];
+        }
+        controller.minDamage = min;
+        controller.maxDamage = max;
+        controller.weaponMaxRange = range;
+        return weapon;
+    }
+}
