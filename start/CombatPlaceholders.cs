@@ -30,7 +30,7 @@ public static partial class Placeholders
         stats.potentialActions.Add("Attack Nearest Weapon Basic");
         rat.GetComponent<EntityController>().isMonster = true;
         Weapon(Item("Prefabs/Items/Weapon/teeth_1-1", new ItemBase { prefabName = "teeth_1-1", m_ItemType = ItemBase.ItemType.Weapon, identifiedName = "Teeth", charNaturalWeapon = true,
-            m_WeaponType = ItemBase.WeaponType.Teeth, m_WeaponClass = ItemBase.WeaponClass.Natural, m_DamageType = ItemBase.DamageType.Piercing }), 1, 3, 1);
+            m_WeaponType = ItemBase.WeaponType.Teeth, m_WeaponClass = ItemBase.WeaponClass.Natural, m_DamageType = ItemBase.DamageType.Piercing }), 1, 3, 1, false);
 
         // The heroes' weapons: bare hands, teeth, and the crook a new game gives.
         Weapon(Resources.Load<GameObject>("Prefabs/Items/Weapon/fists_1-1"), 1, 2, 1).GetComponent<ItemHolder>().itemBase.m_WeaponType = ItemBase.WeaponType.HandToHand;
@@ -40,6 +40,18 @@ public static partial class Placeholders
         crook.m_WeaponClass = ItemBase.WeaponClass.Staff;
         crook.m_DamageType = ItemBase.DamageType.Blunt;
 
+        // The fighters' animator controller: dead, attacking, taunting or waking while that
+        // parameter is set, else idling; taunting on entering the field and waking both end by
+        // settling into stance (ResetWeaponOffset).
+        fighterAnimation = new RuntimeAnimatorController();
+        fighterAnimation.name = "Fighter";
+        AnimationState("Dead", "IsDead", null);
+        AnimationState("Attack", "Attacking", "Attacking");
+        AnimationState("Taunt", "Taunt", null).eventTimes.Add(1);
+        fighterAnimation.states[2].eventFunctions.Add("ResetWeaponOffset");
+        AnimationState("Waking", "Waking", null).eventTimes.Add(1);
+        fighterAnimation.states[3].eventFunctions.Add("ResetWeaponOffset");
+        AnimationState("Idle", null, "Idling");
         foreach (string hero in Heroes)
         {
             Fighter(Resources.Load<GameObject>("Prefabs/Characters/" + hero)).GetComponent<EntityStats>().m_FormationType = EntityStats.NaturalFormationType.Set;
@@ -54,6 +66,15 @@ public static partial class Placeholders
         }
     }
 
+    static RuntimeAnimatorController fighterAnimation;
+
+    static RuntimeAnimatorController.State AnimationState(string name, string parameter, string tag)
+    {
+        RuntimeAnimatorController.State state = new RuntimeAnimatorController.State { name = name, parameter = parameter, tag = tag };
+        fighterAnimation.states.Add(state);
+        return state;
+    }
+
     // An entity's parts for battle, as its designer laid them out: the shadow first (weapons find
     // their wielder's shadow at child 0), the weapon's holding place at child 1, twelve parts in
     // all; the buffer that makes its tile solid while others test the field; its path finder; its
@@ -61,20 +82,36 @@ public static partial class Placeholders
     static GameObject Fighter(GameObject entity)
     {
         entity.transform.Find("ShadowBender").SetSiblingIndex(0);
-        while (entity.transform.childCount < 12)
+        entity.GetComponent<Animator>().runtimeAnimatorController = fighterAnimation;
+        // Its rim light's mask, and its shadow's renderer that its controllers flip.
+        FakeRimLighting rim = entity.GetComponentInChildren<FakeRimLighting>(true);
+        if (rim.rimMask == null)
         {
-            Part(entity, "Part" + entity.transform.childCount);
+            rim.rimMask = rim.gameObject;
         }
+        EntityController controller = entity.GetComponent<EntityController>();
+        controller.myShadowSpriteRenderer = entity.GetComponent<CombatController>().myShadowSpriteRenderer = entity.GetComponentInChildren<EntityShadow>(true).mySpriteRenderer;
         EntityStats stats = entity.GetComponent<EntityStats>();
         stats.myBuffer = Part(entity, "Buffer");
         stats.myBuffer.layer = LayerMask.NameToLayer("Obstructions");
         stats.myBuffer.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+        // The overlay that shows it wading.
+        controller.waterOverlay = Part(entity, "WaterOverlay").AddComponent<SpriteRenderer>();
+        while (entity.transform.childCount < 12)
+        {
+            Part(entity, "Part" + entity.transform.childCount);
+        }
         stats.m_EntryType = EntityStats.NaturalEntryType.Move;
-        entity.GetComponent<EntityController>().myAudioSource = entity.AddComponent<AudioSource>();
+        controller.myAudioSource = entity.AddComponent<AudioSource>();
         FindPathing pathing = entity.AddComponent<FindPathing>();
-        entity.GetComponent<EntityController>().findPaths = pathing;
+        controller.findPaths = pathing;
         CombatController combat = entity.GetComponent<CombatController>();
         combat.findPaths = pathing;
+        // It walks four tiles a second, leaving a trail.
+        combat.entityMoveSpeed = 4;
+        combat.moveAnimSpeed = 1;
+        combat.animSpeed = 1;
+        combat.trailRenderer = entity.AddComponent<TrailRenderer>();
         foreach (FieldInfo field in typeof(CombatController).GetFields())
         {
             if (field.Name.StartsWith("weapon") || field.Name.StartsWith("shield"))
@@ -93,9 +130,9 @@ public static partial class Placeholders
     }
 
     // A weapon prefab's parts: the weapon script over the item's sprite, its shadow (two levels
-    // down, as the shadow expects), its rim light, and the mask it cuts into its wielder; its
-    // damage and reach.
-    static GameObject Weapon(GameObject weapon, float min, float max, float range)
+    // down, as the shadow expects), its rim light (a monster's natural weapon has none lit), and
+    // the mask it cuts into its wielder; its damage and reach.
+    static GameObject Weapon(GameObject weapon, float min, float max, float range, bool rimLit = true)
     {
         WeaponController controller = weapon.GetComponent<WeaponController>() ?? weapon.AddComponent<WeaponController>();
         weapon.AddComponent<SwappedTextures>().isWeapon = true;
@@ -105,6 +142,19 @@ public static partial class Placeholders
         controller.weaponShadow.weaponController = controller;
         controller.myShadowSpriteRenderer = controller.weaponShadow.mySpriteRenderer = shadow.AddComponent<SpriteRenderer>();
         GameObject rim = Part(Part(weapon, "Rim"), "RimLighting");
+        controller.weaponShadow.fakeRimLight = rim;
+        controller.mySpriteMask = Part(weapon, "Mask").AddComponent<SpriteMask>();
+        controller.minDamage = min;
+        controller.maxDamage = max;
+        controller.weaponMaxRange = range;
+        foreach (SpriteRenderer renderer in weapon.GetComponentsInChildren<SpriteRenderer>(true))
+        {
+            renderer.sprite = Resources.LoadAll<Sprite>("Weapons/long_sword_1_atlas_1")[0];
+        }
+        if (!rimLit)
+        {
+            return weapon;
+        }
         controller.weaponFakeRimLighting = rim.AddComponent<FakeRimLighting>();
         controller.weaponFakeRimLighting.mySpriteRenderer = rim.AddComponent<SpriteRenderer>();
         controller.weaponFakeRimLighting.rimMaskRenderer = rim.AddComponent<SpriteMask>();
@@ -112,15 +162,7 @@ public static partial class Placeholders
         controller.weaponFakeRimLighting.myParentsSpriteRenderer = controller.mySpriteRenderer;
         controller.weaponFakeRimLighting.myParentEntity = weapon;
         controller.weaponFakeRimLighting.weaponController = controller;
-        controller.weaponShadow.fakeRimLight = rim;
-        controller.mySpriteMask = Part(weapon, "Mask").AddComponent<SpriteMask>();
-        foreach (SpriteRenderer renderer in weapon.GetComponentsInChildren<SpriteRenderer>(true))
-        {
-            renderer.sprite = Resources.LoadAll<Sprite>("Weapons/long_sword_1_atlas_1")[0];
-        }
-        controller.minDamage = min;
-        controller.maxDamage = max;
-        controller.weaponMaxRange = range;
+        controller.weaponFakeRimLighting.mySpriteRenderer.sprite = controller.mySpriteRenderer.sprite;
         return weapon;
     }
 }

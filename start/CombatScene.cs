@@ -31,6 +31,10 @@ public static partial class GameScene
         }
         // Each combat music clip (a sound bank: 64 clips) starts at a set time.
         Manager<SoundController>().combatMusicTime = new List<float>(new float[64]);
+        // The loading screen that splits open when a battle begins: its lower and upper halves.
+        UIController ui = Manager<UIController>();
+        ui.loadingScreenSplit = Child("loadingScreenSplit", ui.transform, true).gameObject;
+        Children(ui.loadingScreenSplit, 2);
         // Wards are tilemaps copied from a template, under holders named by ward type.
         WardMasterController wards = Manager<WardMasterController>();
         wards.wardTempalte = Child("WardTemplate", wards.transform, false).gameObject.AddComponent<Tilemap>();

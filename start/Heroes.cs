@@ -103,7 +103,6 @@ public static partial class Placeholders
         FakeRimLighting rimLighting = rim.AddComponent<FakeRimLighting>();
         rimLighting.mySpriteRenderer = rim.AddComponent<SpriteRenderer>();
         rimLighting.rimMaskRenderer = rim.AddComponent<SpriteMask>();
-        rimLighting.rimMask = rim;
         rimLighting.myParentsSpriteRenderer = prefab.GetComponent<SpriteRenderer>();
         rimLighting.myParentEntity = rimLighting.myMoverEntity = prefab;
         GameObject bender = Part(prefab, "ShadowBender");
@@ -115,7 +114,6 @@ public static partial class Placeholders
         shadow.myParentsSpriteRenderer = prefab.GetComponent<SpriteRenderer>();
         shadow.rootGameObject = prefab;
         shadow.fakeRimLight = rim;
-        prefab.GetComponent<EntityController>().myShadowSpriteRenderer = prefab.GetComponent<CombatController>().myShadowSpriteRenderer = shadow.mySpriteRenderer;
         // Its combat part works in battle only: off until a battle turns it on.
         CombatController combat = prefab.GetComponent<CombatController>();
         combat.enabled = false;

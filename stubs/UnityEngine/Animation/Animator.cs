@@ -1,5 +1,9 @@
 // Stand-in for the Unity engine: Animator. Nothing is animated; parameters are held per name hash, and
 // the current state's normalized time runs with the clock (every state lasts one second, scaled by speed).
+// With a controller (RuntimeAnimatorController: the asset's states, which the start makes, as the
+// repository holds no assets), each frame the animator enters the first state whose bool parameter
+// is set (or the one without a parameter), and the state's clip events call their methods on the
+// animator's object, as the engine's animation events do, when the clip time passes them.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -23,6 +27,29 @@ namespace UnityEngine
         int stateHash;
         float normalizedTime;
         float stamp = float.NaN;
+        RuntimeAnimatorController m_Controller;
+        // The controller's state that the parameters last chose, and the clip time up to which its
+        // events have been sent.
+        RuntimeAnimatorController.State chosen;
+        float eventTime;
+
+        static readonly List<Animator> s_All = new List<Animator>();
+
+        static Animator()
+        {
+            EngineLoop.frameHooks.Add(UpdateControlled);
+        }
+
+        public Animator()
+        {
+            s_All.Add(this);
+        }
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return m_Controller; }
+            set { m_Controller = value; }
+        }
 
         public float speed
         {
@@ -84,7 +111,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Advance();
-            return new AnimatorStateInfo(normalizedTime);
+            return new AnimatorStateInfo(normalizedTime, chosen != null && stateHash == StringToHash(chosen.name) ? chosen.tag : null);
         }
 
         // No clips are held.
@@ -102,6 +129,57 @@ namespace UnityEngine
             stateHash = 0;
             normalizedTime = 0f;
             stamp = float.NaN;
+            chosen = null;
+        }
+
+        // Each frame: every animator with a controller, live and playing, enters the state its
+        // parameters choose and sends the events its clip time has passed.
+        static void UpdateControlled()
+        {
+            s_All.RemoveAll(a => ReferenceEquals(a, null) || a.m_Destroyed);
+            foreach (Animator animator in s_All.ToArray())
+            {
+                if (animator.isActiveAndEnabled && animator.m_Controller != null)
+                {
+                    animator.Evaluate();
+                }
+            }
+        }
+
+        void Evaluate()
+        {
+            Advance();
+            RuntimeAnimatorController.State state = null;
+            foreach (RuntimeAnimatorController.State candidate in m_Controller.states)
+            {
+                if (string.IsNullOrEmpty(candidate.parameter) ? state == null : GetBool(candidate.parameter))
+                {
+                    state = candidate;
+                    if (!string.IsNullOrEmpty(candidate.parameter))
+                    {
+                        break;
+                    }
+                }
+            }
+            if (state != chosen)
+            {
+                chosen = state;
+                stateHash = state != null ? StringToHash(state.name) : 0;
+                normalizedTime = 0f;
+                eventTime = -1f;
+            }
+            if (chosen == null)
+            {
+                return;
+            }
+            for (int i = 0; i < chosen.eventTimes.Count; i++)
+            {
+                if (chosen.eventTimes[i] > eventTime && chosen.eventTimes[i] <= normalizedTime)
+                {
+                    SendMessage(chosen.eventFunctions[i], SendMessageOptions.DontRequireReceiver);
+                }
+            }
+            eventTime = normalizedTime;
         }
 
         void Advance()
@@ -118,10 +196,12 @@ namespace UnityEngine
     public partial struct AnimatorStateInfo
     {
         readonly float m_NormalizedTime;
+        readonly string m_Tag;
 
-        internal AnimatorStateInfo(float normalizedTime)
+        internal AnimatorStateInfo(float normalizedTime, string tag)
         {
             m_NormalizedTime = normalizedTime;
+            m_Tag = tag;
         }
 
         public float normalizedTime
@@ -129,10 +209,27 @@ namespace UnityEngine
             get { return m_NormalizedTime; }
         }
 
-        // The stand-in's states carry no tags.
+        // Only a controller's states carry tags.
         public bool IsTag(string tag)
         {
-            return false;
+            return m_Tag != null && m_Tag == tag;
+        }
+    }
+
+    // An animator controller asset. Stand-in only: its states, each playing while its bool
+    // parameter is set (none: the default state), with a tag and clip events (method names at clip
+    // times, 1 = the clip's end).
+    public partial class RuntimeAnimatorController : Object
+    {
+        public readonly List<State> states = new List<State>();
+
+        public sealed class State
+        {
+            public string name;
+            public string tag;
+            public string parameter;
+            public readonly List<float> eventTimes = new List<float>();
+            public readonly List<string> eventFunctions = new List<string>();
         }
     }
 
