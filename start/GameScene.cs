@@ -145,6 +145,7 @@ public static partial class GameScene
         sceneController.sceneName = sceneName;
         sceneController.inMenu = sceneName.StartsWith("menu");
         sceneController.inCombat = sceneName.Contains("combat");
+        sceneController.combatName = CombatNameOf(sceneName);
         Dictionary<Type, Component> local = new Dictionary<Type, Component> { { typeof(SceneController), sceneController } };
         if (firstScene)
         {
@@ -182,7 +183,11 @@ public static partial class GameScene
             service.transform.SetParent(sceneRoot.transform, false);
             local[type] = service.AddComponent(type);
         }
-        if (!sceneController.inMenu)
+        if (sceneController.inCombat)
+        {
+            BuildCombat(sceneRoot.transform, local);
+        }
+        else if (!sceneController.inMenu)
         {
             // A level has a spawner, whose entity container carries the level's spawn rules.
             SpawnEntites spawner = Child("SpawnEntites", sceneRoot.transform, false).gameObject.AddComponent<SpawnEntites>();
@@ -196,6 +201,7 @@ public static partial class GameScene
         if (firstScene)
         {
             WireManagers(root);
+            WireCombatManagers();
             foreach (Component manager in new List<Component>(managers.Values))
             {
                 Fill(manager, local, 0);
