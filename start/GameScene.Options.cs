@@ -5,6 +5,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 public static partial class GameScene
 {
@@ -80,6 +81,7 @@ public static partial class GameScene
             Children(button, 2);
         }
         WireAchievements(database);
+        WireBestiary(ui);
         // The gamepad walks the same slot buttons.
         Manager<ButtonLists>().saveLoadButtons = new List<GameObject>(ui.saveLoadButtons);
         // The gamepad's highlight frame is a UI object that sizes and places itself.
@@ -162,5 +164,50 @@ public static partial class GameScene
             highlighter.AddComponent<Image>();
             EngineLoop.RegisterAsset("Prefabs/Highlighters/item_highlighter", highlighter);
         }
+    }
+
+    // The monster statistics panel (the bestiary): its value boxes are labels; the lore line
+    // template (hidden) has its mark and two edges whose distance makes a line's height; the
+    // progress bar template; the unlockable trait's icon and veil; the filter boxes and the
+    // panel's last buttons, which the pad links to the lines.
+    static void WireBestiary(UIController ui)
+    {
+        foreach (GameObject box in new[] { ui.enemyNameBox, ui.enemyTypeBox, ui.enemyHPBox, ui.enemyMPBox, ui.enemyInitiativeBox, ui.enemyWeaponNameBox,
+            ui.enemyWTypeDTypeBox, ui.enemyDMGBox, ui.enemyRangeBox, ui.enemyDefenseBox, ui.enemyKillsBox, ui.loreBonusBox, ui.monsterCountBox, ui.loreTextBox })
+        {
+            Object.DestroyImmediate(box.GetComponent<Image>());
+            box.AddComponent<Text>();
+        }
+        Children(ui.loreTextBox, 3);
+        ui.loreTextBox.transform.GetChild(2).GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -56);
+        ui.loreTextBox.AddComponent<ButtonTile>();
+        ui.loreTextBox.SetActive(false);
+        ui.loreProgressionBox.AddComponent<Slider>();
+        ui.loreProgressionBox.SetActive(false);
+        Children(ui.monsterTraitUnlock.gameObject, 2);
+        foreach (GameObject checkBox in new[] { ui.showMonsterAllCheckBox, ui.showMonsterSpeciesCheckBox, ui.showMonsterTypeCheckBox, ui.showMonsterBodyCheckBox })
+        {
+            Transform filter = Child(checkBox.name + "Filter", checkBox.transform.parent, true);
+            filter.gameObject.AddComponent<ButtonTile>();
+            checkBox.transform.SetParent(filter, false);
+        }
+        Children(ui.monsterStatisticsUIElements[0], 1);
+        GameObject page = ui.monsterStatisticsUIElements[0].transform.GetChild(0).gameObject;
+        Children(page, 11);
+        page.transform.GetChild(9).gameObject.AddComponent<ButtonTile>();
+        page.transform.GetChild(10).gameObject.AddComponent<ButtonTile>();
+        // The designer's traits of the giant rat species, which the bestiary teaches (passive:
+        // nothing runs them; a species' traits go to its monsters only).
+        List<TraitBase> species = Manager<Database>().traitHolder.speciesTraits;
+        species.Add(LoreTrait(Placeholders.Rat.Replace("_1-1", ""), "Gnawing", 1, "Gnaws through leather."));
+        species.Add(LoreTrait(Placeholders.Rat.Replace("_1-1", ""), "Skittish", 0, "Flees from fire."));
+        // The giant rat is a Vermin only (no second type).
+        Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<FeatController>().m_CreatureTypeSecondary = FeatController.CreatureTypeSecondary.None;
+    }
+
+    static TraitBase LoreTrait(string identifier, string name, int goodOrBad, string info)
+    {
+        return Placeholders.Data(new TraitBase { assignmentIdentifier = identifier, actualName = name, displayName = name, goodOrBad = goodOrBad, traitInfo = info,
+            traitDetail = info, speciesTrait = true, m_ImplimentTime = TraitBase.ImplimentTime.eachRound });
     }
 }

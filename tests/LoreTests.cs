@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 45: browse monster lore, the bestiary (UIController, GenerateMonsterRoster, FeatController).
+public class LoreTests : GameTest
+{
+    public LoreTests()
+    {
+        Assert.True(GameScene.StartNewGame());
+    }
+
+    // A trait as far as the party has learned it (1 and up: learned).
+    static TraitBase Known(string identifier, string name, int goodOrBad, float amount)
+    {
+        return new TraitBase { assignmentIdentifier = identifier, actualName = name, displayName = name, goodOrBad = goodOrBad, amountKnown = amount, traitInfo = name + " info", traitDetail = name + " detail" };
+    }
+
+    // What fights with giant rats taught: three killed, their health seen, a Vermin strength
+    // learned and a weakness half learned, the rats' gnawing as far as given.
+    static void MetRats(float gnawing)
+    {
+        Database database = ST.database;
+        MonsterBase rats = new MonsterBase { monsterName = Placeholders.Rat, monsterLvl = 1, kills = 3, knowHP = true };
+        TraitBase gnaws = new TraitBase();
+        database.MatchTrait(gnaws, database.traitHolder.speciesTraits[0]);
+        gnaws.amountKnown = gnawing;
+        rats.monsterTraits.Add(gnaws);
+        database._knownMonsters.Add(rats);
+        database._knownMonsterTypes.Add(Known("Vermin", "Scurrying", 1, 999));
+        database._knownMonsterTypes.Add(Known("Vermin", "Flimsy", 0, 0.5f));
+    }
+
+    static List<Transform> Lines()
+    {
+        List<Transform> lines = new List<Transform>();
+        foreach (Transform line in ST.uiController.monsterLoreDisplay.transform)
+        {
+            lines.Add(line);
+        }
+        return lines.FindAll(line => line.GetSiblingIndex() > 0);
+    }
+
+    static string Box(GameObject box)
+    {
+        return box.GetComponent<Text>().text;
+    }
+
+    [Fact]
+    public void BestiaryShowsWhatThePartyKnows()
+    {
+        MetRats(999);
+        UIController ui = ST.uiController;
+        // The Lore menu's "Monsters" entry.
+        ui.loreDropdown.value = 0;
+        ui.LoreOption();
+        EngineLoop.RunFrames(1);
+
+        Assert.Equal("Giant Rat", Box(ui.enemyNameBox));
+        Assert.Equal("Vermin", Box(ui.enemyTypeBox));
+        Assert.Equal("6", Box(ui.enemyHPBox));
+        Assert.Equal("???", Box(ui.enemyMPBox));
+        Assert.Equal("3", Box(ui.enemyKillsBox));
+        Assert.Equal("1 / 1", Box(ui.monsterCountBox));
+        Assert.Equal("2 Damage", Box(ui.loreBonusBox));
+        List<Transform> lines = Lines();
+        Assert.Contains(lines, line => line.GetComponent<Text>() != null && line.GetComponent<Text>().text.Contains("Scurrying info"));
+        Transform gnawing = lines.Find(line => line.name.EndsWith("/Gnawing"));
+        Assert.Equal(0.5f, lines.Find(line => line.name == "Flimsy").GetComponent<Slider>().value);
+
+        // Picking a learned line shows its details.
+        ui.FetchMonsterTraitDetails(gnawing.gameObject);
+        Assert.Contains("Gnaws through leather.", ui.skillDetailText.text);
+        Assert.True(ui.skillDetailPanel.activeSelf);
+    }
+
+    [Fact]
+    public void KnowledgeLevelsAndFilters()
+    {
+        MetRats(0.4f);
+        GenerateMonsterRoster roster = ST.generateMonsterRoster;
+        Assert.False(roster.GetSpeciesKnown(Placeholders.Rat));
+        Assert.True(roster.GetSpeciesKnown("unmet_beast_1-1"));
+        Assert.Equal(1, roster.GetLoreBonus(Placeholders.Rat, "Vermin", "None", "Basic"));
+
+        UIController ui = ST.uiController;
+        ui.ToggleMonsterStatistics();
+        // Only the species' lines: the Vermin and body lines go.
+        ui.SetMonsterSortType("showMonsterAll");
+        ui.SetMonsterSortType("showMonsterSpecies");
+        EngineLoop.RunFrames(1);
+        List<Transform> lines = Lines();
+        Assert.Equal(0.4f, lines.Find(line => line.name == "Gnawing").GetComponent<Slider>().value, 3);
+        Assert.NotNull(lines.Find(line => line.name == "Skittish"));
+        Assert.Null(lines.Find(line => line.name == "Flimsy"));
+        Assert.DoesNotContain(lines, line => line.GetComponent<Text>() != null && line.GetComponent<Text>().text.Contains("Scurrying"));
+        // The monster spawned to read its stats is gone again.
+        Assert.True(ui.newMonster == null);
+    }
+}
