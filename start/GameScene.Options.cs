@@ -80,6 +80,16 @@ public static partial class GameScene
             // A stat button's frame and its expand arrow (loading a game resets the arrow).
             Children(button, 2);
         }
+        // The settings' thumbstick panel (hidden with the settings) shows the sticks' dummies,
+        // which are dragged to place the on-screen sticks.
+        ButtonLocationManager sticks = Manager<ButtonLocationManager>();
+        Transform sticksPanel = Child("ThumbstickPanel", sticks.transform, true);
+        foreach (GameObject part in new[] { sticks.thumbStickDisplay, sticks.leftDummyThumbstick, sticks.rightDummyThumbstick })
+        {
+            part.transform.SetParent(sticksPanel, false);
+        }
+        sticks.leftDummyThumbstick.AddComponent<DragThumbstick>().isLeft = true;
+        sticks.rightDummyThumbstick.AddComponent<DragThumbstick>();
         WireAchievements(database);
         WireBestiary(ui);
         // The gamepad walks the same slot buttons.

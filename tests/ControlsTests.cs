@@ -130,4 +130,32 @@ public class ControlsTests : GameTest
         EngineLoop.RunFrames(2);
         Assert.Equal(ST.uiController.saveLoadButtons[1], ST.buttonHighlighter.myTarget);
     }
+
+    [Fact]
+    public void OnScreenSticksResizeAndMove()
+    {
+        ButtonLocationManager sticks = ST.buttonLocManager;
+        PlayerPrefs.SetFloat("LeftThumbStickSizeMod", 1);
+        sticks.ChangeLeftThumbstickSize(0.25f);
+        Assert.Equal(1.25f, ST.uiController.fixedJoystick.transform.localScale.x);
+        sticks.ChangeLeftThumbstickSize(5);
+        Assert.Equal(3f, PlayerPrefs.GetFloat("LeftThumbStickSizeMod"));
+
+        // The thumbstick settings show the dummies; dragging the right one moves the stick there
+        // and keeps the place.
+        sticks.thumbStickDisplay.transform.parent.gameObject.SetActive(true);
+        sticks.rightDummyThumbstick.SetActive(true);
+        DragThumbstick dummy = sticks.rightDummyThumbstick.GetComponent<DragThumbstick>();
+        dummy.MouseDown();
+        EngineInput.mousePosition = new Vector3(700, 150, 0);
+        EngineLoop.RunFrames(1);
+        dummy.MouseUp();
+        Assert.Equal(new Vector3(700, 150, 0), ST.uiController.iaJoyStick.transform.position);
+        Assert.Equal(700f, PlayerPrefs.GetFloat("RightThumbStickX"));
+        Assert.Equal(150f, PlayerPrefs.GetFloat("RightThumbStickY"));
+
+        sticks.ResetThumbstickPositions();
+        Assert.Equal(sticks.startingRightThumbstickPos, ST.uiController.iaJoyStick.transform.position);
+        Assert.Equal(1f, PlayerPrefs.GetFloat("LeftThumbStickSizeMod"));
+    }
 }
