@@ -146,6 +146,7 @@ public static partial class GameScene
         sceneController.sceneName = sceneName;
         sceneController.inMenu = sceneName.StartsWith("menu");
         sceneController.inCombat = sceneName.Contains("combat");
+        sceneController.combatName = CombatNameOf(sceneName);
         Dictionary<Type, Component> local = new Dictionary<Type, Component> { { typeof(SceneController), sceneController } };
         if (firstScene)
         {
@@ -184,18 +185,26 @@ public static partial class GameScene
             local[type] = service.AddComponent(type);
         }
         WireFog(sceneController);
-        if (!sceneController.inMenu)
+        if (sceneController.inCombat)
+        {
+            BuildCombat(sceneRoot.transform, local);
+        }
+        else if (!sceneController.inMenu)
         {
             // A level has a spawner, whose entity container carries the level's spawn rules.
             SpawnEntites spawner = Child("SpawnEntites", sceneRoot.transform, false).gameObject.AddComponent<SpawnEntites>();
             spawner.entityContainer = Child("EntityContainer", sceneRoot.transform, false).gameObject;
             spawner.spawnController = spawner.entityContainer.AddComponent<SpawnController>();
+            // The scene's container data points at that same entity container (SpawnEntites.Awake
+            // takes it from there).
+            ((ContainerDataHandler)local[typeof(ContainerDataHandler)]).entityContainerTransform = spawner.entityContainer.transform;
             local[typeof(SpawnEntites)] = spawner;
         }
         if (firstScene)
         {
             WireManagers(root);
             WireWorldData(sceneController);
+            WireCombatManagers();
             foreach (Component manager in new List<Component>(managers.Values))
             {
                 Fill(manager, local, 0);
@@ -330,6 +339,7 @@ public static partial class GameScene
         }
         Children(sticks.dynamicThumbsticksButton, 2);
         Children(Manager<ButtonLocationManager>().rightDummyThumbstick, 1);
+        WireOptions();
     }
 
     static void Children(Object parent, int count)
