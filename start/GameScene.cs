@@ -61,7 +61,7 @@ public static partial class GameScene
         { "UIController.instructionsUIElements", 1 }, { "UIController.campingUIElements", 1 },
         { "UIController.stashInventoryElements", 12 }, { "UIController.giveItemUIElements", 1 },
         { "UIController.ItemInvSlot", 4 }, { "UIController.stashSlots", 1 }, { "UIController.serviceButtons", 5 },
-        { "UIController.itemMaterialFrames", 10 }, { "UIController.uniqueFrames", 5 },
+        { "UIController.itemMaterialFrames", 22 }, { "UIController.itemEnchantedMaterialFrames", 22 }, { "UIController.uniqueFrames", 5 },
         { "UIController.cycleQuestItemButtons", 2 }, { "UIController.backgroundsToScale", 1 },
         { "UIJoystickController.objectsList", 28 },
     };
@@ -211,6 +211,7 @@ public static partial class GameScene
             WireChildren();
             WireCharacterCreation();
             WireTutorials(local);
+            WireCrafting();
         }
         foreach (Component component in local.Values)
         {

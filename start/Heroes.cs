@@ -108,6 +108,7 @@ public static partial class Placeholders
         EntityStats stats = Body(prefab);
         stats.equipmentHolder = Part(prefab, "EquipmentHolder");
         stats.myCarriedHolder = Part(prefab, "CarriedHolder").transform;
+        stats.myItemsForSaleHolder = Part(prefab, "ItemsForSaleHolder").transform;
         // Its rim light (two levels down, as the rim light expects) and its shadow.
         GameObject rim = Part(Part(prefab, "Rim"), "RimLighting");
         FakeRimLighting rimLighting = rim.AddComponent<FakeRimLighting>();

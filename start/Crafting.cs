@@ -1,0 +1,245 @@
+// The start's part for the crafting jobs (30–33: brewing, forge, enchanting, sharpening): the
+// service panels' parts that the code reaches by child index, and the ores, stones and Manatite
+// they take. Values are made up for the run.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static partial class GameScene
+{
+    // The forge, enchant and sharpen panels as the designer laid them out.
+    static void WireCrafting()
+    {
+        UIController ui = Manager<UIController>();
+        // A service's button (identify, rename, forge, enchant, sharpen) holds its action button
+        // (with the confirm button inside it) and the tab button that selects the service.
+        foreach (Button service in ui.serviceButtons)
+        {
+            Buttons(service.gameObject, 2);
+            Buttons(service.transform.GetChild(0).gameObject, 1);
+        }
+        // A colour for each material's name.
+        GameVariables gameVariables = Manager<GameVariables>();
+        while (gameVariables.materialColor.Count < System.Enum.GetValues(typeof(ItemBase.MaterialType)).Length)
+        {
+            gameVariables.materialColor.Add(Color.white);
+        }
+        // The skill row template, whose parts 3 and 4 space the item's effect icons.
+        Children(ui.skillChoiceTemplate, 5);
+        // An inventory slot's frame: the item's image (part 0), the will-buy mark (1), the chest's
+        // badges (2 to 5), the new-item badge (6), the quality frame (7), the unidentified badge (8).
+        Children(ui.slotTemplate, 9);
+        // The shop's fifteen item slots, each in its frame (part 1 the sale mark, part 2 the
+        // enchanted mark), which the brewing table's panel also fills.
+        while (ui.shopItemSlots.Count < 15)
+        {
+            Transform frame = Child("ShopSlot" + ui.shopItemSlots.Count, ui.shopItemsHolder, true);
+            frame.gameObject.AddComponent<Image>();
+            Children(frame.gameObject, 3);
+            ui.shopItemSlots.Add(frame.GetChild(0).GetComponent<Image>());
+        }
+        // The shop's sell lock shows the unlocked (part 0) or the locked (part 1) padlock.
+        Children(ui.shopSellLock, 2);
+        // The item's icon holds its frame (part 1), in a box of its own that the code hides.
+        Children(ui.itemIcon, 2);
+        // The stand-in slot that a serviced item is shown in sits in the slot grid.
+        Box(ui.itemIcon, ui.dummySlot.transform);
+        // The stash open beside the inventory is a selection: none in the scene.
+        ui.currentStash = null;
+        // The combat resolution text's panel three levels up, which an item's details hide.
+        Nest(ui.combatResolutionTextBox.transform, 3);
+        // The forge's material buttons, their images, ore sprites and counts: one each for iron,
+        // silver and corundum.
+        ForgeController forge = Manager<ForgeController>();
+        while (forge.materialButtons.Count < 3)
+        {
+            Transform button = Child("Material" + forge.materialButtons.Count, forge.transform, true);
+            forge.materialImages.Add(button.gameObject.AddComponent<Image>());
+            forge.materialButtons.Add(button.gameObject.AddComponent<Button>());
+            forge.materialSprites.Add(BlankSprite());
+            forge.materialNumDisplays.Add(Child("Count", button, true).gameObject.AddComponent<Text>());
+        }
+        WireEnchanting(Manager<EnchantController>());
+        WireBrewing(ui, Manager<Database>());
+        // The sharpener's one material: the Elder Stone.
+        SharpenController sharpen = Manager<SharpenController>();
+        if (sharpen.materialButtons.Count == 0)
+        {
+            Transform button = Child("ElderStone", sharpen.transform, true);
+            sharpen.materialImages.Add(button.gameObject.AddComponent<Image>());
+            sharpen.materialButtons.Add(button.gameObject.AddComponent<Button>());
+            sharpen.materialSprites.Add(BlankSprite());
+        }
+    }
+
+    // Puts a part in boxes, one in the other, in its place: the code shows and hides the part's
+    // box that many levels up.
+    static void Nest(Component part, int levels)
+    {
+        Transform parent = part.transform.parent;
+        for (int i = 0; i < levels; i++)
+        {
+            parent = Child(part.name + "Box" + i, parent, true);
+            parent.gameObject.AddComponent<Image>();
+        }
+        part.transform.SetParent(parent, false);
+    }
+
+    // The enchanting panel: a scrolled list (the holder, in its view in its scroll rect) whose
+    // first row is the hidden template that each stripped enchant's row copies. A row is a button
+    // showing the enchant's name (part 0), its price (part 1's label), a bonus line to copy (part
+    // 2, a button with a label) and, as part 5, the place a new row's height comes from.
+    static void WireEnchanting(EnchantController enchant)
+    {
+        Buttons(enchant.enchantButton.gameObject, 1);
+        Transform scroll = Child("EnchantScroll", enchant.transform, true);
+        scroll.gameObject.AddComponent<ScrollRect>();
+        enchant.enchantHolder = Child("EnchantHolder", Child("EnchantView", scroll, true), true);
+        Transform row = Child("EnchantRow", enchant.enchantHolder, true);
+        row.gameObject.AddComponent<Image>();
+        row.gameObject.AddComponent<Button>();
+        row.gameObject.AddComponent<ButtonTile>();
+        enchant.enchantTemplate.transform.SetParent(row, false);
+        Children(row, 6);
+        Child("Price", row.GetChild(1), true).gameObject.AddComponent<Text>();
+        row.GetChild(2).gameObject.AddComponent<Button>();
+        Child("Bonus", row.GetChild(2), true).gameObject.AddComponent<Text>();
+        row.gameObject.SetActive(false);
+    }
+
+    // The brewing panel (its slots for three ingredients, parts 1 to 3, and the potion, part 4,
+    // each showing an image; the stack counts' holder, part 5; the brew and take buttons, parts 6
+    // and 7), the recipe book's parts it opens, and the designer's potion recipes.
+    static void WireBrewing(UIController ui, Database database)
+    {
+        Children(ui.brewSetup, 8);
+        for (int i = 1; i <= 4; i++)
+        {
+            Children(ui.brewSetup.transform.GetChild(i).gameObject, 1);
+        }
+        Buttons(ui.brewSetup, 8);
+        // The recipe list's views, the recipe page's buttons (part 4 brews from the recipe), and an
+        // ingredient row's parts 3 and 4 that space the rows.
+        Children(ui.allRecipeDisplay, 1);
+        Children(ui.allRecipeDisplay.transform.GetChild(0).gameObject, 2);
+        Children(ui.individualRecipeDisplay, 1);
+        Buttons(ui.individualRecipeDisplay.transform.GetChild(0).gameObject, 5);
+        Children(ui.recipeSetup, 5);
+        Object.DestroyImmediate(ui.recipeNameBox.GetComponent<Image>());
+        ui.recipeNameBox.AddComponent<Text>();
+        // Brewing (which forging, enchanting and sharpening also use) grows with the mind.
+        SkillBase brewing = Parser.GetSkillBase(database.defaultSkillsHolder.mySkills, "Brew");
+        if (brewing.helperStats.Count == 0)
+        {
+            brewing.helperStats.Add("totalMND");
+        }
+        // "Type/*" takes any item of that type.
+        List<RecipeList> recipes = database.defaultRecipeHolder.potionRecipes;
+        if (recipes.Count == 0)
+        {
+            recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Healing", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/blue_cap_1-1", thirdIngredient = "Ingredient/*", craftResult = "healing_potion_1-1" }));
+            recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Vigor", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/red_herb_1-1", thirdIngredient = "Food/bread_loaf_1-1", craftResult = "vigor_potion_1-1" }));
+        }
+    }
+
+    // For tests: a brewing table that a level's designer placed (the scene controller points at
+    // it): its table of three ingredient slots, empty at first, and its potion's stash.
+    public static BrewController PlaceBrewingTable()
+    {
+        GameObject table = new GameObject("BrewingTable");
+        table.SetActive(false);
+        table.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+        table.AddComponent<BoxCollider2D>();
+        BrewController brew = table.AddComponent<BrewController>();
+        brew.brewStashHolderC = BrewStash(table, "BrewStashHolder", 3);
+        brew.brewStashC = BrewStash(table, "BrewStash", 0);
+        brew.brewItemHolder = brew.brewStashC.itemContainer;
+        SceneController.sceneController.brewController = brew;
+        table.SetActive(true);
+        // As in a level that has loaded, the table has started.
+        EngineLoop.RunFrames(1);
+        return brew;
+    }
+
+    static StashController BrewStash(GameObject table, string name, int slots)
+    {
+        GameObject part = Child(name, table.transform, false).gameObject;
+        part.AddComponent<SpriteRenderer>();
+        StashController stash = part.AddComponent<StashController>();
+        stash.itemContainer = Child("Items", stash.transform, false);
+        stash.genericItems = new List<string>();
+        stash.alwaysFilledSlots = new List<string>();
+        stash.itemsInContainer = new List<GameObject>();
+        for (int i = 0; i < slots; i++)
+        {
+            stash.genericItems.Add("Blank/blank_item");
+        }
+        return stash;
+    }
+
+    // Buttons as a UI object's first parts.
+    static void Buttons(GameObject parent, int count)
+    {
+        Children(parent, count);
+        for (int i = 0; i < count; i++)
+        {
+            GameObject part = parent.transform.GetChild(i).gameObject;
+            if (part.GetComponent<Button>() == null)
+            {
+                part.AddComponent<Button>();
+            }
+        }
+    }
+}
+
+public static partial class Placeholders
+{
+    static void RegisterCrafting()
+    {
+        // The flash on a changed item.
+        UIPrefab("Prefabs/Spells/item_signal_1-1");
+        // A weapon in a slot shows its controller's icon: the starting crook's too.
+        GameObject crook = (GameObject)Resources.Load("Prefabs/Items/Weapon/shepherds_crook_1-1");
+        if (crook.GetComponent<WeaponController>() == null)
+        {
+            crook.AddComponent<WeaponController>().myDefaultIcon = GameScene.BlankSprite();
+        }
+        // Ores are ingredients; the forge counts them by their material.
+        foreach (ItemBase.MaterialType metal in new[] { ItemBase.MaterialType.Iron, ItemBase.MaterialType.Silver, ItemBase.MaterialType.Corundum })
+        {
+            string name = metal.ToString().ToLower() + "_ore_1-1";
+            Item("Prefabs/Items/Ingredient/" + name, new ItemBase { prefabName = name, identifiedName = metal + " Ore", m_ItemType = ItemBase.ItemType.Ingredient, m_MaterialType = metal, isOre = true });
+        }
+        Item("Prefabs/Items/Ingredient/manatite_1-1", new ItemBase { prefabName = "manatite_1-1", identifiedName = "Manatite", m_ItemType = ItemBase.ItemType.Ingredient, m_MaterialType = ItemBase.MaterialType.Mineral });
+        Item("Prefabs/Items/Ingredient/elder_stone_1-1", new ItemBase { prefabName = "elder_stone_1-1", identifiedName = "Elder Stone", m_ItemType = ItemBase.ItemType.Ingredient, m_MaterialType = ItemBase.MaterialType.Stone });
+        // Brewing's herbs, its potions, and a potion recipe that teaches a recipe not yet known.
+        foreach (string herb in new[] { "Red Herb", "Blue Cap", "White Root" })
+        {
+            string name = herb.ToLower().Replace(' ', '_') + "_1-1";
+            Item("Prefabs/Items/Ingredient/" + name, new ItemBase { prefabName = name, identifiedName = herb, m_ItemType = ItemBase.ItemType.Ingredient, m_MaterialType = ItemBase.MaterialType.Plant });
+        }
+        foreach (string potion in new[] { "healing_potion_1-1", "vigor_potion_1-1" })
+        {
+            Item("Prefabs/Items/Potion/" + potion, new ItemBase { prefabName = potion, identifiedName = potion, m_ItemType = ItemBase.ItemType.Potion, m_MaterialType = ItemBase.MaterialType.Potion, itemTier = 1 });
+        }
+        Item("Prefabs/Items/Recipe/potion_recipe_1-1", new ItemBase { prefabName = "potion_recipe_1-1", m_ItemType = ItemBase.ItemType.Recipe, m_MaterialType = ItemBase.MaterialType.Paper, attributeList = new List<string> { "" } })
+            .AddComponent<RecipeMaker>().potion = true;
+        // An iron sword (tier 2) and iron armour (rating 3).
+        Item("Prefabs/Items/Weapon/short_sword_1-1", new ItemBase { prefabName = "short_sword_1-1", identifiedName = "Short Sword", m_ItemType = ItemBase.ItemType.Weapon, m_WeaponClass = ItemBase.WeaponClass.Sword, m_WeaponType = ItemBase.WeaponType.OneHanded, m_DamageType = ItemBase.DamageType.Slashing, m_MaterialType = ItemBase.MaterialType.Iron, m_BodyPlacement = ItemBase.BodyPlacement.Weapon, itemTier = 2, canBeEquipped = true })
+            .AddComponent<WeaponController>().myDefaultIcon = GameScene.BlankSprite();
+        Item("Prefabs/Items/Armor/chain_mail_1-1", new ItemBase { prefabName = "chain_mail_1-1", identifiedName = "Chain Mail", m_ItemType = ItemBase.ItemType.Armor, m_MaterialType = ItemBase.MaterialType.Iron, m_BodyPlacement = ItemBase.BodyPlacement.Chest, armorRating = 3, canBeEquipped = true });
+    }
+
+    // A UI prefab (an image), unless another part of the start has registered it.
+    public static void UIPrefab(string path)
+    {
+        if (Resources.Load(path) == null)
+        {
+            GameObject prefab = EngineLoop.NewPrefab(path.Substring(path.LastIndexOf('/') + 1));
+            prefab.AddComponent<RectTransform>();
+            prefab.AddComponent<Image>();
+            EngineLoop.RegisterAsset(path, prefab);
+        }
+    }
+}
