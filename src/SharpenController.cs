@@ -55,6 +55,8 @@ public class SharpenController : MonoBehaviour
 		string parentString = "";
 		string itemTypeString = Tracker.ST.uiController.currentItemBase.m_ItemType.ToString();
 		string itemMaterialString = Tracker.ST.uiController.currentItemBase.m_MaterialType.ToString();
+		// The item's material prices the sharpening (a material not listed prices as the first).
+		System.Enum.TryParse(itemMaterialString, out m_ItemMaterialType);
 		// Only weapons get the sharpen heading; any other item type disables the service but still
 		// falls through to the checks below.
 		if(itemTypeString == "Weapon"){

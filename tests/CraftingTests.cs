@@ -126,4 +126,29 @@ public class CraftingTests : GameTest
         Assert.Equal(4f, enchant.modSTR);
         Assert.Equal(7, Count("manatite_1-1"));
     }
+
+    // Job 33: sharpening an iron sword (tier 2): 250 × (iron 2 + 1) × tier × difficulty gold and
+    // an Elder Stone; a sharpened modifier +1/+1, raised again by the next sharpening, which
+    // costs double.
+    [Fact]
+    public void SharpeningAddsASharpenedModifierForGoldAndAnElderStone()
+    {
+        Party.goldCoins = 10000;
+        Give("Weapon/short_sword_1-1", "Ingredient/elder_stone_1-1/Default/2");
+        ItemBase sword = Select("short_sword_1-1");
+        ST.sharpenController.SetMaterialType("Elder Stone");
+        Assert.Equal(1500, ST.sharpenController.goldCost);
+        Assert.True(Interactable(4));
+        ST.sharpenController.SharpenItem();
+        Assert.Equal(8500, Party.goldCoins);
+        Assert.Equal(1, Count("elder_stone_1-1"));
+        ItemAttributeModifier sharpened = Assert.Single(sword.itemAttributeModifiers.FindAll(m => m.sharpened));
+        Assert.Equal(new[] { 1f, 1f }, new[] { sharpened.modMinDamage, sharpened.modMaxDamage });
+
+        ST.sharpenController.SetMaterialType("Elder Stone");
+        Assert.Equal(3000, ST.sharpenController.goldCost);
+        ST.sharpenController.SharpenItem();
+        Assert.Equal(new[] { 2f, 2f }, new[] { sharpened.modMinDamage, sharpened.modMaxDamage });
+        Assert.Equal(0, Count("elder_stone_1-1"));
+    }
 }
