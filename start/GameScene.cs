@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-public static class GameScene
+public static partial class GameScene
 {
     public const string FirstScene = "menu_start";
 
@@ -202,6 +202,7 @@ public static class GameScene
             }
             composed.Clear();
             WireChildren();
+            WireStory();
         }
         foreach (Component component in local.Values)
         {

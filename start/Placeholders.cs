@@ -3,7 +3,7 @@
 // values made up for the run.
 using UnityEngine;
 
-public static class Placeholders
+public static partial class Placeholders
 {
     public static void Register()
     {

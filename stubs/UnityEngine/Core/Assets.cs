@@ -80,7 +80,9 @@ namespace UnityEngine
     {
         public static ScriptableObject CreateInstance(Type type)
         {
-            return (ScriptableObject)Activator.CreateInstance(type, true);
+            ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.Deserialize(instance);
+            return instance;
         }
 
         public static T CreateInstance<T>() where T : ScriptableObject

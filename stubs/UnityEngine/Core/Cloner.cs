@@ -147,9 +147,10 @@ namespace UnityEngine
             return clone;
         }
 
-        // A script added to an object gets its serialized fields as the engine's serializer makes
-        // them: null strings, lists, arrays and [Serializable] class values come out empty.
-        internal static void Deserialize(Component component)
+        // A script added to an object (or a script asset made with CreateInstance) gets its
+        // serialized fields as the engine's serializer makes them: null strings, lists, arrays and
+        // [Serializable] class values come out empty.
+        internal static void Deserialize(Object component)
         {
             if (!IsEngineType(component.GetType()))
             {
