@@ -17,7 +17,5 @@ public static partial class GameScene
         // the copy on, which fires its handler.
         Manager<Tracker>().universalInvoker.SetActive(false);
         Manager<Tracker>().itemInvoker.SetActive(false);
-        // The object that AddQuest copies a quest through.
-        Manager<Database>().sacrificalObject.AddComponent<SacrificialScript>();
     }
 }
