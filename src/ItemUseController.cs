@@ -70,28 +70,27 @@ public class ItemUseController : MonoBehaviour
             {
                 amountToHealHitPoints = amountToHealHitPoints + Mathf.RoundToInt(itemToUse.itemAttributeModifiers[j].modHitPoints);
                 amountToHealManaPoints = amountToHealManaPoints + Mathf.RoundToInt(itemToUse.itemAttributeModifiers[j].modManaPoints);
+            }
 
-                print("amountToHeal: " + amountToHealHitPoints.ToString());
-                // The multiplier is applied inside the modifier loop to the running total and
-                // healing is granted per modifier, so with two modifiers of 10 and multiplier 1.5
-                // the grants are 15 and then (15+10)*1.5 = 37.
-                amountToHealHitPoints = (int)(amountToHealHitPoints * Tracker.ST.uiController.characterStats.modItemMultiplier);
-                amountToHealManaPoints = (int)(amountToHealManaPoints * Tracker.ST.uiController.characterStats.modItemMultiplier);
-                print("amountToHeal: " + amountToHealHitPoints.ToString());
+            print("amountToHeal: " + amountToHealHitPoints.ToString());
+            // The summed modifiers are scaled by the multiplier and granted once, so two
+            // modifiers of 10 with multiplier 1.5 heal 30.
+            amountToHealHitPoints = (int)(amountToHealHitPoints * Tracker.ST.uiController.characterStats.modItemMultiplier);
+            amountToHealManaPoints = (int)(amountToHealManaPoints * Tracker.ST.uiController.characterStats.modItemMultiplier);
+            print("amountToHeal: " + amountToHealHitPoints.ToString());
 
-                GF.GainLifeAndMana(entitiesToEffect[i], amountToHealHitPoints, amountToHealManaPoints, true, true);
+            GF.GainLifeAndMana(entitiesToEffect[i], amountToHealHitPoints, amountToHealManaPoints, true, true);
 
-                // Cyan flash when the heal favours hit points, blue when mana is equal or higher;
-                // the flash is always on the current character, not the target.
-                if (amountToHealHitPoints > amountToHealManaPoints)
-                {
-                    Tracker.ST.gameVariables.StartOutlineFlash(0, tempEntityStats.entityController.combatController, tempEntityStats.entityController.outlinerSpriteRenderer, new Color(0 / 255f, 255f / 255f, 255f / 255f, 0.85f), 15, 1f, 1.75f, true, false, 0, 0,0,false);
-                }
+            // Cyan flash when the heal favours hit points, blue when mana is equal or higher;
+            // the flash is always on the current character, not the target.
+            if (amountToHealHitPoints > amountToHealManaPoints)
+            {
+                Tracker.ST.gameVariables.StartOutlineFlash(0, tempEntityStats.entityController.combatController, tempEntityStats.entityController.outlinerSpriteRenderer, new Color(0 / 255f, 255f / 255f, 255f / 255f, 0.85f), 15, 1f, 1.75f, true, false, 0, 0,0,false);
+            }
 
-                else
-                {
-                    Tracker.ST.gameVariables.StartOutlineFlash(0, tempEntityStats.entityController.combatController, tempEntityStats.entityController.outlinerSpriteRenderer, new Color(0 / 255f, 0 / 255f, 255f / 255f, 0.85f), 15, 1f, 1.75f, true, false, 0, 0, 0, false);
-                }
+            else
+            {
+                Tracker.ST.gameVariables.StartOutlineFlash(0, tempEntityStats.entityController.combatController, tempEntityStats.entityController.outlinerSpriteRenderer, new Color(0 / 255f, 0 / 255f, 255f / 255f, 0.85f), 15, 1f, 1.75f, true, false, 0, 0, 0, false);
             }
 
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.foodSounds[itemToUse.consumeSoundIndex], 1f * Tracker.ST.settingsController.masterSoundVolume);
@@ -122,21 +121,21 @@ public class ItemUseController : MonoBehaviour
             {
                 amountToHealHitPoints = amountToHealHitPoints + Mathf.RoundToInt(itemToUse.itemAttributeModifiers[j].modHitPoints);
                 amountToHealManaPoints = amountToHealManaPoints + Mathf.RoundToInt(itemToUse.itemAttributeModifiers[j].modManaPoints);
+            }
 
-                amountToHealHitPoints = (int)(amountToHealHitPoints * Tracker.ST.uiController.characterStats.modItemMultiplier);
-                amountToHealManaPoints = (int)(amountToHealManaPoints * Tracker.ST.uiController.characterStats.modItemMultiplier);
+            amountToHealHitPoints = (int)(amountToHealHitPoints * Tracker.ST.uiController.characterStats.modItemMultiplier);
+            amountToHealManaPoints = (int)(amountToHealManaPoints * Tracker.ST.uiController.characterStats.modItemMultiplier);
 
-                GF.GainLifeAndMana(entitiesToEffect[i], amountToHealHitPoints, amountToHealManaPoints, true, true);
+            GF.GainLifeAndMana(entitiesToEffect[i], amountToHealHitPoints, amountToHealManaPoints, true, true);
 
-                if (amountToHealHitPoints > amountToHealManaPoints)
-                {
-                    Tracker.ST.gameVariables.StartOutlineFlash(0, tempEntityStats.entityController.combatController, tempEntityStats.entityController.outlinerSpriteRenderer, new Color(0 / 255f, 255f / 255f, 255f / 255f, 0.85f), 15, 1f, 1.75f, true, false, 0, 0, 0, false);
-                }
+            if (amountToHealHitPoints > amountToHealManaPoints)
+            {
+                Tracker.ST.gameVariables.StartOutlineFlash(0, tempEntityStats.entityController.combatController, tempEntityStats.entityController.outlinerSpriteRenderer, new Color(0 / 255f, 255f / 255f, 255f / 255f, 0.85f), 15, 1f, 1.75f, true, false, 0, 0, 0, false);
+            }
 
-                else
-                {
-                    Tracker.ST.gameVariables.StartOutlineFlash(0, tempEntityStats.entityController.combatController, tempEntityStats.entityController.outlinerSpriteRenderer, new Color(0 / 255f, 0 / 255f, 255f / 255f, 0.85f), 15, 1f, 1.75f, true, false, 0, 0, 0, false);
-                }
+            else
+            {
+                Tracker.ST.gameVariables.StartOutlineFlash(0, tempEntityStats.entityController.combatController, tempEntityStats.entityController.outlinerSpriteRenderer, new Color(0 / 255f, 0 / 255f, 255f / 255f, 0.85f), 15, 1f, 1.75f, true, false, 0, 0, 0, false);
             }
 
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.foodSounds[itemToUse.consumeSoundIndex], 1f * Tracker.ST.settingsController.masterSoundVolume);

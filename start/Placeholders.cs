@@ -10,6 +10,7 @@ public static partial class Placeholders
         // The empty inventory slot's item.
         Item("Prefabs/Items/Blank/blank_item", new ItemBase { prefabName = "blank_item" });
         RegisterNewGame();
+        RegisterStory();
     }
 
     // An item prefab: an object holding the item's data.
@@ -23,6 +24,15 @@ public static partial class Placeholders
             itemBase.itemAttributeModifiers = new System.Collections.Generic.List<ItemAttributeModifier> { Data(new ItemAttributeModifier()) };
         }
         prefab.AddComponent<ItemHolder>().itemBase = Data(itemBase);
+        // Weapons and shields carry their controller, which holds their inventory icon.
+        if (itemBase.m_ItemType == ItemBase.ItemType.Weapon)
+        {
+            prefab.AddComponent<WeaponController>().myDefaultIcon = GameScene.BlankSprite();
+        }
+        else if (itemBase.m_ItemType == ItemBase.ItemType.Shield)
+        {
+            prefab.AddComponent<ShieldController>().myDefaultIcon = GameScene.BlankSprite();
+        }
         EngineLoop.RegisterAsset(path, prefab);
         return prefab;
     }

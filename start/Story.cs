@@ -1,6 +1,7 @@
 // The start's part for dialogue, quests, scripted events, items, loot and shops (jobs 21-29): the
 // scene's objects that the designer set up for them.
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class GameScene
 {
@@ -17,5 +18,79 @@ public static partial class GameScene
         // the copy on, which fires its handler.
         Manager<Tracker>().universalInvoker.SetActive(false);
         Manager<Tracker>().itemInvoker.SetActive(false);
+        // The item-choice button template: its icon, a stack badge holding its count label, and
+        // two spacing markers; the character menu's first part is where the buttons start.
+        Children(ui.itemButton, 4);
+        Transform badge = ui.itemButton.transform.GetChild(1);
+        Children(badge.gameObject, 1);
+        Child("Count", badge.GetChild(0), true).gameObject.AddComponent<Text>();
+        Children(ui.charSelectMenu, 1);
+        // The inventory slot template: a frame (its badges are parts 1 to 8, part 7 the quality
+        // frame) holding the slot that shows the item, a button that can be dragged.
+        Children(ui.slotTemplate, 9);
+        GameObject slot = ui.slotTemplate.transform.GetChild(0).gameObject;
+        slot.AddComponent<Button>();
+        DragObject drag = slot.AddComponent<DragObject>();
+        drag.uiController = ui;
+        drag.nonBlockingGroup = ui.nonBlockingGroup;
+        drag.inventoryItem = true;
+        // Parts of the UI the code shows and hides with the box around them (a list's parts share
+        // one box).
+        foreach (string field in boxedParts)
+        {
+            Boxed(ui, field);
+        }
+        Children(ui.statsLineUp[ui.statsLineUp.Count - 1], 2);
+        // The party's portraits, named by their 1-based place.
+        for (int i = 0; i < ui.ui_playerSlots.Count; i++)
+        {
+            ui.ui_playerSlots[i].name = "UI_PlayerSlot_" + (i + 1);
+        }
+    }
+
+    static readonly string[] boxedParts =
+    {
+        "tierInfo", "maxLevelBox", "toNextLevelBox", "dupInventorySlots", "shopItemSlots", "stashGoldText", "returnToTalkButton",
+        "unlockTraitsText", "traitReturnButton", "itemIcon", "campingButtonLineUp", "recipeProductAmount", "questRewardText", "questReward",
+    };
+
+    // Puts the UI parts a field of the script points at into a box of their own on the canvas.
+    static void Boxed(Component script, string fieldName)
+    {
+        object value = script.GetType().GetField(fieldName).GetValue(script);
+        Transform box = null;
+        foreach (object part in value is System.Collections.IList list ? list : new[] { value })
+        {
+            Transform transform = part is GameObject go ? go.transform : ((Component)part).transform;
+            if (transform.parent == script.transform)
+            {
+                box = box ?? Child(fieldName + "Box", script.transform, true);
+                transform.SetParent(box, false);
+            }
+        }
+    }
+}
+
+public static partial class Placeholders
+{
+    // The UI highlighters the inventory, shop and character choices place over their slots.
+    static readonly string[] uiHighlighters = { "item_highlighter", "availability_highlighter", "character_highlighter", "icon_highlighter", "item_ref_highlighter" };
+
+    static void RegisterStory()
+    {
+        // A healing potion: consumed from the item menu, it heals 3 hit points.
+        Item("Prefabs/Items/Potion/healing_1-1", new ItemBase
+        {
+            prefabName = "healing_1-1", m_ItemType = ItemBase.ItemType.Potion, identifiedName = "Healing Potion", consumable = true,
+            onConsume = "HealCharacters", stackMax = 10, value = 40,
+            itemAttributeModifiers = { Data(new ItemAttributeModifier { modHitPoints = 3 }) },
+        });
+        foreach (string name in uiHighlighters)
+        {
+            GameObject prefab = EngineLoop.NewPrefab(name);
+            prefab.AddComponent<RectTransform>();
+            prefab.AddComponent<Image>().sprite = GameScene.BlankSprite();
+            EngineLoop.RegisterAsset("Prefabs/Highlighters/" + name, prefab);
+        }
     }
 }
