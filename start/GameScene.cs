@@ -311,11 +311,6 @@ public static partial class GameScene
         }
         // The camping panel's first part is its camp-or-leave button.
         Children(ui.campingUIElements[0], 1);
-        // The ability-point counters each sit on a badge of their own (shown while points wait).
-        foreach (Text display in ui.abilityPointsDisplays)
-        {
-            display.transform.SetParent(Child(display.name + "Badge", ui.transform, true), false);
-        }
         // The inventory slot template: a frame holding the slot that shows the item.
         Children(ui.slotTemplate, 1);
         foreach (GameObject button in ui.statsLineUp)

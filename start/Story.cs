@@ -2,16 +2,16 @@
 // scene's objects that the designer set up for them.
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 public static partial class GameScene
 {
     static void WireStory()
     {
         UIController ui = Manager<UIController>();
-        // The dialogue scroll, the book and the alert are the objects that carry their controllers.
+        // The dialogue scroll and the book are the objects that carry their controllers.
         ui.dialogueScroll = ui.scrollController.gameObject;
         ui.dialogueBook = ui.bookController.gameObject;
-        ui.alertScroll = ui.alertController.gameObject;
         // The parchment unrolls in 0.8 × fillTime seconds.
         ui.scrollController.fillTime = 2;
         // The invoker and item-use templates wait switched off: the game copies them and switches
@@ -34,39 +34,18 @@ public static partial class GameScene
         drag.uiController = ui;
         drag.nonBlockingGroup = ui.nonBlockingGroup;
         drag.inventoryItem = true;
-        // Parts of the UI the code shows and hides with the box around them (a list's parts share
-        // one box).
-        foreach (string field in boxedParts)
-        {
-            Boxed(ui, field);
-        }
-        Children(ui.statsLineUp[ui.statsLineUp.Count - 1], 2);
+        // Parts of the UI the code shows and hides (or moves) through the part; a list's parts
+        // share one box.
+        Box(ui.maxLevelBox, ui.toNextLevelBox, ui.dupInventorySlots, ui.stashGoldText, ui.returnToTalkButton, ui.itemIcon,
+            ui.recipeProductAmount, ui.questRewardText, ui.questReward);
+        Transform shopSlots = Child("ShopItemSlots", ui.transform, true);
+        ui.shopItemSlots.ForEach(image => image.transform.SetParent(shopSlots, false));
+        // The item picture's second part keeps its size whatever the item's scale.
+        Children(ui.itemIcon, 2);
         // The party's portraits, named by their 1-based place.
         for (int i = 0; i < ui.ui_playerSlots.Count; i++)
         {
             ui.ui_playerSlots[i].name = "UI_PlayerSlot_" + (i + 1);
-        }
-    }
-
-    static readonly string[] boxedParts =
-    {
-        "tierInfo", "maxLevelBox", "toNextLevelBox", "dupInventorySlots", "shopItemSlots", "stashGoldText", "returnToTalkButton",
-        "unlockTraitsText", "traitReturnButton", "itemIcon", "campingButtonLineUp", "recipeProductAmount", "questRewardText", "questReward",
-    };
-
-    // Puts the UI parts a field of the script points at into a box of their own on the canvas.
-    static void Boxed(Component script, string fieldName)
-    {
-        object value = script.GetType().GetField(fieldName).GetValue(script);
-        Transform box = null;
-        foreach (object part in value is System.Collections.IList list ? list : new[] { value })
-        {
-            Transform transform = part is GameObject go ? go.transform : ((Component)part).transform;
-            if (transform.parent == script.transform)
-            {
-                box = box ?? Child(fieldName + "Box", script.transform, true);
-                transform.SetParent(box, false);
-            }
         }
     }
 }
