@@ -27,9 +27,6 @@ public static partial class GameScene
         }
         // The skill row template, whose parts 3 and 4 space the item's effect icons.
         Children(ui.skillChoiceTemplate, 5);
-        // An inventory slot's frame: the item's image (part 0), the will-buy mark (1), the chest's
-        // badges (2 to 5), the new-item badge (6), the quality frame (7), the unidentified badge (8).
-        Children(ui.slotTemplate, 9);
         // The shop's fifteen item slots, each in its frame (part 1 the sale mark, part 2 the
         // enchanted mark), which the brewing table's panel also fills.
         while (ui.shopItemSlots.Count < 15)
@@ -41,10 +38,8 @@ public static partial class GameScene
         }
         // The shop's sell lock shows the unlocked (part 0) or the locked (part 1) padlock.
         Children(ui.shopSellLock, 2);
-        // The item's icon holds its frame (part 1), in a box of its own that the code hides.
-        Children(ui.itemIcon, 2);
         // The stand-in slot that a serviced item is shown in sits in the slot grid.
-        Box(ui.itemIcon, ui.dummySlot.transform);
+        Box(ui.dummySlot.transform);
         // The stash open beside the inventory is a selection: none in the scene.
         ui.currentStash = null;
         // The combat resolution text's panel three levels up, which an item's details hide.
@@ -138,8 +133,8 @@ public static partial class GameScene
         List<RecipeList> recipes = database.defaultRecipeHolder.potionRecipes;
         if (recipes.Count == 0)
         {
-            recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Healing", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/blue_cap_1-1", thirdIngredient = "Ingredient/*", craftResult = "healing_potion_1-1" }));
-            recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Vigor", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/red_herb_1-1", thirdIngredient = "Food/bread_loaf_1-1", craftResult = "vigor_potion_1-1" }));
+            recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Healing", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/blue_cap_1-1", thirdIngredient = "Ingredient/*", craftResult = "healing_1-1" }));
+            recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Vigor", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/red_herb_1-1", thirdIngredient = "Food/bread_loaf_1-1", craftResult = "vigor_1-1" }));
         }
     }
 
@@ -199,12 +194,6 @@ public static partial class Placeholders
     {
         // The flash on a changed item.
         UIPrefab("Prefabs/Spells/item_signal_1-1");
-        // A weapon in a slot shows its controller's icon: the starting crook's too.
-        GameObject crook = (GameObject)Resources.Load("Prefabs/Items/Weapon/shepherds_crook_1-1");
-        if (crook.GetComponent<WeaponController>() == null)
-        {
-            crook.AddComponent<WeaponController>().myDefaultIcon = GameScene.BlankSprite();
-        }
         // Ores are ingredients; the forge counts them by their material.
         foreach (ItemBase.MaterialType metal in new[] { ItemBase.MaterialType.Iron, ItemBase.MaterialType.Silver, ItemBase.MaterialType.Corundum })
         {
@@ -213,21 +202,17 @@ public static partial class Placeholders
         }
         Item("Prefabs/Items/Ingredient/manatite_1-1", new ItemBase { prefabName = "manatite_1-1", identifiedName = "Manatite", m_ItemType = ItemBase.ItemType.Ingredient, m_MaterialType = ItemBase.MaterialType.Mineral });
         Item("Prefabs/Items/Ingredient/elder_stone_1-1", new ItemBase { prefabName = "elder_stone_1-1", identifiedName = "Elder Stone", m_ItemType = ItemBase.ItemType.Ingredient, m_MaterialType = ItemBase.MaterialType.Stone });
-        // Brewing's herbs, its potions, and a potion recipe that teaches a recipe not yet known.
+        // Brewing's herbs, a potion (Healing is the story's), and a potion recipe that teaches a recipe not yet known.
         foreach (string herb in new[] { "Red Herb", "Blue Cap", "White Root" })
         {
             string name = herb.ToLower().Replace(' ', '_') + "_1-1";
             Item("Prefabs/Items/Ingredient/" + name, new ItemBase { prefabName = name, identifiedName = herb, m_ItemType = ItemBase.ItemType.Ingredient, m_MaterialType = ItemBase.MaterialType.Plant });
         }
-        foreach (string potion in new[] { "healing_potion_1-1", "vigor_potion_1-1" })
-        {
-            Item("Prefabs/Items/Potion/" + potion, new ItemBase { prefabName = potion, identifiedName = potion, m_ItemType = ItemBase.ItemType.Potion, m_MaterialType = ItemBase.MaterialType.Potion, itemTier = 1 });
-        }
+        Item("Prefabs/Items/Potion/vigor_1-1", new ItemBase { prefabName = "vigor_1-1", identifiedName = "Vigor Potion", m_ItemType = ItemBase.ItemType.Potion, m_MaterialType = ItemBase.MaterialType.Potion, stackMax = 10 });
         Item("Prefabs/Items/Recipe/potion_recipe_1-1", new ItemBase { prefabName = "potion_recipe_1-1", m_ItemType = ItemBase.ItemType.Recipe, m_MaterialType = ItemBase.MaterialType.Paper, attributeList = new List<string> { "" } })
             .AddComponent<RecipeMaker>().potion = true;
         // An iron sword (tier 2) and iron armour (rating 3).
-        Item("Prefabs/Items/Weapon/short_sword_1-1", new ItemBase { prefabName = "short_sword_1-1", identifiedName = "Short Sword", m_ItemType = ItemBase.ItemType.Weapon, m_WeaponClass = ItemBase.WeaponClass.Sword, m_WeaponType = ItemBase.WeaponType.OneHanded, m_DamageType = ItemBase.DamageType.Slashing, m_MaterialType = ItemBase.MaterialType.Iron, m_BodyPlacement = ItemBase.BodyPlacement.Weapon, itemTier = 2, canBeEquipped = true })
-            .AddComponent<WeaponController>().myDefaultIcon = GameScene.BlankSprite();
+        Item("Prefabs/Items/Weapon/short_sword_1-1", new ItemBase { prefabName = "short_sword_1-1", identifiedName = "Short Sword", m_ItemType = ItemBase.ItemType.Weapon, m_WeaponClass = ItemBase.WeaponClass.Sword, m_WeaponType = ItemBase.WeaponType.OneHanded, m_DamageType = ItemBase.DamageType.Slashing, m_MaterialType = ItemBase.MaterialType.Iron, m_BodyPlacement = ItemBase.BodyPlacement.Weapon, itemTier = 2, canBeEquipped = true });
         Item("Prefabs/Items/Armor/chain_mail_1-1", new ItemBase { prefabName = "chain_mail_1-1", identifiedName = "Chain Mail", m_ItemType = ItemBase.ItemType.Armor, m_MaterialType = ItemBase.MaterialType.Iron, m_BodyPlacement = ItemBase.BodyPlacement.Chest, armorRating = 3, canBeEquipped = true });
     }
 

@@ -211,6 +211,7 @@ public static partial class GameScene
             WireChildren();
             WireCharacterCreation();
             WireTutorials(local);
+            WireStory();
             WireCrafting();
         }
         foreach (Component component in local.Values)

@@ -73,7 +73,7 @@ public class CraftingTests : GameTest
         Assert.Equal(new[] { "red_herb_1-1", "blue_cap_1-1", "red_herb_1-1" }, brew.brewStashHolderC.stashBase.myItems.ConvertAll(i => i.prefabName));
         ST.gameVariables.ActivateBrewController();
         ST.gameVariables.TakePotion();
-        Assert.Equal(4, Count("healing_potion_1-1"));
+        Assert.Equal(4, Count("healing_1-1"));
         Assert.Equal(new[] { 1, 1, 2 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("white_root_1-1") });
         Assert.All(brew.brewStashHolderC.stashBase.myItems, i => Assert.Equal("blank_item", i.prefabName));
         Assert.True(healing.hasMade);
