@@ -2059,17 +2059,6 @@ public class ItemAttributeModifier
             modBrew += amplifier;
         }
         
-        //Recuperation
-        if (modHealthRegen != 0f)
-        {
-            modHealthRegen += amplifier;
-        }
-        
-        if (modManaRegen != 0f)
-        {
-            modManaRegen += amplifier;
-        }
-
         //Type Modifiers
         if (modFindGold != 0f)
         {

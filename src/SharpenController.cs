@@ -37,7 +37,7 @@ public class SharpenController : MonoBehaviour
 		Bone = 1,
 		Iron = 2,
 		Silver = 3,
-		Corundum = 3
+		Corundum = 4
 	}
 
 	public void SetMaterialType(string materialName)

@@ -151,4 +151,123 @@ public class CraftingTests : GameTest
         Assert.Equal(new[] { 2f, 2f }, new[] { sharpened.modMinDamage, sharpened.modMaxDamage });
         Assert.Equal(0, Count("elder_stone_1-1"));
     }
+
+    // Puts one of each of the party's items on the table, as placing the ingredients does.
+    static void OnTable(BrewController brew, params string[] prefabs)
+    {
+        List<GameObject> items = new List<GameObject>();
+        List<ItemBase> bases = new List<ItemBase>();
+        foreach (string prefab in prefabs)
+        {
+            int index = Party.inventoryItems.FindIndex(i => i.prefabName == prefab);
+            items.Add(Party.inventoryHolder.GetChild(index).gameObject);
+            bases.Add(Party.inventoryItems[index]);
+        }
+        brew.AddIngredientsToTable(items, bases);
+    }
+
+    [Fact]
+    public void AFailedBrewUsesOneOfEachAndAWildcardTakesOnlyItsType()
+    {
+        Give("Ingredient/red_herb_1-1/Default/3", "Ingredient/blue_cap_1-1/Default/3", "Ingredient/white_root_1-1/Default/3");
+        BrewController brew = GameScene.PlaceBrewingTable();
+        brew.OpenBrewing();
+        // Healing wants red herb, blue cap and any ingredient: bread is food, so nothing matches.
+        OnTable(brew, "red_herb_1-1", "blue_cap_1-1", "bread_loaf_1-1");
+        ST.gameVariables.ActivateBrewController();
+        Assert.Empty(brew.brewStashC.stashBase.myItems);
+        Assert.All(brew.brewStashHolderC.stashBase.myItems, i => Assert.Equal("blank_item", i.prefabName));
+        Assert.Equal(new[] { 2, 2, 0 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("bread_loaf_1-1") });
+        Assert.Empty(ST.gameVariables.myRecipes);
+        // Any ingredient in the third slot makes it.
+        OnTable(brew, "red_herb_1-1", "blue_cap_1-1", "white_root_1-1");
+        ST.gameVariables.ActivateBrewController();
+        Assert.Equal("healing_1-1", Assert.Single(brew.brewStashC.stashBase.myItems).prefabName);
+        Assert.Equal(2, Count("white_root_1-1"));
+    }
+
+    [Fact]
+    public void ForgingNeedsTheChosenOreAndTheGold()
+    {
+        Party.goldCoins = 59;
+        Give("Weapon/short_sword_1-1", "Ingredient/iron_ore_1-1/Iron/3");
+        Select("short_sword_1-1");
+        ST.forgeController.SetMaterialType("Iron");
+        Assert.False(Interactable(2));
+        Give("Ingredient/iron_ore_1-1/Iron/1");
+        ST.forgeController.SetMaterialType("Iron");
+        Assert.False(Interactable(2));
+        Party.goldCoins = 60;
+        ST.forgeController.SetMaterialType("Iron");
+        Assert.True(Interactable(2));
+        ST.forgeController.SetMaterialType("Silver");
+        Assert.False(Interactable(2));
+    }
+
+    [Fact]
+    public void SharpeningIsPricedByMaterialAndOffersOnlyEdgedWeapons()
+    {
+        Party.goldCoins = 100000;
+        Give("Weapon/short_sword_1-1/Silver", "Weapon/short_sword_1-1/Corundum", "Ingredient/elder_stone_1-1/Default/1");
+        SharpenController sharpen = ST.sharpenController;
+        List<int> prices = new List<int>();
+        foreach (int index in new[] { 3, 4 })
+        {
+            EventSystem.current.SetSelectedGameObject(ST.uiController.ItemInvSlot[index]);
+            ST.uiController.FetchInventoryItemStats();
+            sharpen.SetMaterialType("Elder Stone");
+            prices.Add(sharpen.goldCost);
+        }
+        Assert.Equal(new[] { 2000, 2500 }, prices);
+        Assert.True(Interactable(4));
+        // A blunt weapon (the crook) is not sharpened; nor is anything without an Elder Stone.
+        Item("shepherds_crook_1-1").m_DamageType = ItemBase.DamageType.Blunt;
+        Select("shepherds_crook_1-1");
+        sharpen.SetMaterialType("Elder Stone");
+        Assert.False(Interactable(4));
+        Assert.Equal("", sharpen.goldCostText.text);
+        Select("short_sword_1-1");
+        sharpen.SharpenItem();
+        sharpen.SetMaterialType("Elder Stone");
+        Assert.False(Interactable(4));
+    }
+
+    [Fact]
+    public void EnchantingCostsManatiteAndAmplifyingRaisesEveryBonus()
+    {
+        Give("Armor/chain_mail_1-1", "Armor/chain_mail_1-1/Silver", "Ingredient/manatite_1-1/Default/4");
+        EnchantController enchanting = ST.enchantController;
+        ItemAttributeModifier enchant = new ItemAttributeModifier { enchantment = true, modSTR = 2, modHealthRegen = 1 };
+        ST.gameVariables.myVariables.strippedEnchants.Add(enchant);
+        // Its price: its difficulty (STR 2 + regen 1) less a third of Brew (1) → 2.
+        ItemBase mail = Select("chain_mail_1-1");
+        enchanting.PopulateEnchants();
+        enchanting.SetButtonIndex(enchanting.enchantHolder.GetChild(1).gameObject);
+        Assert.Equal(2, enchanting.manatiteNeeded);
+        Assert.True(enchanting.enchantButton.interactable);
+        enchanting.AddEnchantment();
+        Assert.Equal(2, Count("manatite_1-1"));
+        // Amplifying costs the enchant's difficulty (3): not enough Manatite left.
+        Select("chain_mail_1-1");
+        enchanting.AssessCost();
+        Assert.Equal(3, enchanting.amplifyCost);
+        Assert.False(enchanting.amplifyButton.interactable);
+        Give("Ingredient/manatite_1-1/Default/1");
+        enchanting.AssessCost();
+        Assert.True(enchanting.amplifyButton.interactable);
+        enchanting.AmplifyEnchantment();
+        Assert.Equal(new[] { 4f, 3f }, new[] { enchant.modSTR, enchant.modHealthRegen });
+        Assert.Equal(0, Count("manatite_1-1"));
+        // Stripped again, it costs more to put on the other mail, more than the party has.
+        enchanting.StripEnchant();
+        Assert.Single(ST.gameVariables.myVariables.strippedEnchants);
+        ItemBase silverMail = Party.inventoryItems.Find(i => i.m_MaterialType == ItemBase.MaterialType.Silver);
+        EventSystem.current.SetSelectedGameObject(ST.uiController.ItemInvSlot[Party.inventoryItems.IndexOf(silverMail)]);
+        ST.uiController.FetchInventoryItemStats();
+        enchanting.PopulateEnchants();
+        enchanting.SetButtonIndex(enchanting.enchantHolder.GetChild(1).gameObject);
+        Assert.Equal(6, enchanting.manatiteNeeded);
+        Assert.False(enchanting.enchantButton.interactable);
+        Assert.DoesNotContain(enchant, mail.itemAttributeModifiers);
+    }
 }
