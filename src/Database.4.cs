@@ -265,6 +265,7 @@ public partial class Database : MonoBehaviour {
 		// through gameVariables act on the same lists this class holds.
 		Tracker.ST.gameVariables.myQuests = _myQuests;
 		Tracker.ST.gameVariables.myVariables = _myVariables;
+		Tracker.ST.gameVariables.myRecipes = _myRecipes;
 
 		Tracker.ST.gameVariables.myRecipes.Clear ();
 		Tracker.ST.gameVariables.myVariables.magicWords.Clear ();

@@ -45,10 +45,13 @@ public class CraftingTests : GameTest
         return Tracker.ST.uiController.currentItemBase;
     }
 
-    // The leading hero's trained Brew skill (its level before the mind's factor, 1.3 here).
-    static void BrewSkill(float level)
+    // The leading hero's trained Brew skill: its level (before the mind's factor, 1.3 here) and the
+    // progress that level takes.
+    static void BrewSkill(int level)
     {
-        Parser.SetSkillLvl(Party.allCharacterStats[0].skillsHolder.mySkills, "Brew", level);
+        List<SkillBase> skills = Party.allCharacterStats[0].skillsHolder.mySkills;
+        Parser.SetSkillLvl(skills, "Brew", level);
+        Parser.SetSkillProgress(skills, "Brew", 4 * (level - 1) * (level - 1));
     }
 
     static bool Interactable(int service)
@@ -184,6 +187,34 @@ public class CraftingTests : GameTest
         ST.gameVariables.ActivateBrewController();
         Assert.Equal("healing_1-1", Assert.Single(brew.brewStashC.stashBase.myItems).prefabName);
         Assert.Equal(2, Count("white_root_1-1"));
+    }
+
+    [Fact]
+    public void BrewingTeachesTheRecipeAndAddsBrewFifthToAStack()
+    {
+        BrewSkill(12);
+        Give("Ingredient/red_herb_1-1/Default/9", "Food/bread_loaf_1-1/Default/3");
+        BrewController brew = GameScene.PlaceBrewingTable();
+        brew.OpenBrewing();
+        OnTable(brew, "red_herb_1-1", "red_herb_1-1", "bread_loaf_1-1");
+        ST.gameVariables.ActivateBrewController();
+        // An unknown recipe is learned with an alert; a fresh stack is Brew/4 (16 → 4).
+        RecipeList vigor = Assert.Single(ST.gameVariables.myRecipes);
+        Assert.Equal("Vigor", vigor.recipeName);
+        Assert.Equal("Potion of Vigor", ST.uiController.alertController.displayText.text);
+        Assert.Equal(4, brew.brewStashC.stashBase.myItems[0].numberInStack);
+        // Brewing onto the stack adds Brew/5 (16 → 3), at least 1 (Brew 1).
+        OnTable(brew, "red_herb_1-1", "red_herb_1-1", "bread_loaf_1-1");
+        ST.gameVariables.ActivateBrewController();
+        Assert.Equal(7, brew.brewStashC.stashBase.myItems[0].numberInStack);
+        BrewSkill(1);
+        OnTable(brew, "red_herb_1-1", "red_herb_1-1", "bread_loaf_1-1");
+        ST.gameVariables.ActivateBrewController();
+        Assert.Equal(8, brew.brewStashC.stashBase.myItems[0].numberInStack);
+        Assert.Single(ST.gameVariables.myRecipes);
+        // A recipe found later joins the book; the brewed one stays in it.
+        Give("Recipe/potion_recipe_1-1");
+        Assert.Equal(new[] { "Vigor", "Healing" }, ST.gameVariables.myRecipes.ConvertAll(r => r.recipeName));
     }
 
     [Fact]
