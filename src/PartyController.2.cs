@@ -378,6 +378,8 @@ public partial class PartyController : MonoBehaviour
         float mnMod = thisBase.enhancedMND;
         float rsMod = thisBase.enhancedRES;
         float sdMod = thisBase.enhancedSPD;
+        // The party's average level before the recruit joins (GeneratePlayer adds it at level 1).
+        int partyLevel = AssessPartyLevel(true);
 
         database._heroBase.Add(thisBase);
 
@@ -396,9 +398,9 @@ public partial class PartyController : MonoBehaviour
 
         // Only a first-time recruit is raised to the party's rounded average level; a hero
         // rejoining keeps their own level.
-        if (thisBase.hasJoined == false && Tracker.ST.partyController.AssessPartyLevel(true) > thisEntityStats.startingLVL)
+        if (thisBase.hasJoined == false && partyLevel > thisEntityStats.startingLVL)
         {
-            thisEntityStats.startingLVL = Tracker.ST.partyController.AssessPartyLevel(true);
+            thisEntityStats.startingLVL = partyLevel;
         }
 
         uiController.statSliders.Clear();

@@ -212,6 +212,7 @@ public static partial class GameScene
             WireCharacterCreation();
             WireTutorials(local);
             WireStory();
+            WireProgression();
         }
         foreach (Component component in local.Values)
         {

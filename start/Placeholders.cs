@@ -11,6 +11,7 @@ public static partial class Placeholders
         Item("Prefabs/Items/Blank/blank_item", new ItemBase { prefabName = "blank_item" });
         RegisterNewGame();
         RegisterStory();
+        RegisterProgression();
     }
 
     // An item prefab: an object holding the item's data.

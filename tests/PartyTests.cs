@@ -1,0 +1,85 @@
+using UnityEngine;
+using Xunit;
+
+// Job 9: manage the party: recruit, dismiss, reorder, formation.
+public class PartyTests : GameTest
+{
+    // A dialogue's invoker node recruiting a hero: the game copies its invoker template with the
+    // action and switches the copy on, which fires it.
+    static void Recruit(string hero)
+    {
+        Invoker invoker = Object.Instantiate(ST.invoker.gameObject).GetComponent<Invoker>();
+        invoker.functionToInvoke = "AddNewMemberToParty";
+        invoker.otherName = invoker.substituteName = hero;
+        invoker.genericBool = true;
+        invoker.gameObject.SetActive(true);
+        EngineLoop.RunFrames(1);
+    }
+
+    static string[] Members()
+    {
+        return ST.partyController.partyMembers.ConvertAll(m => m.name).ToArray();
+    }
+
+    [Fact]
+    public void ARecruitJoinsAtThePartysLevelTakesTheLeadAndTheOldLeaderIsDismissed()
+    {
+        Assert.True(GameScene.StartNewGame());
+        PartyController party = ST.partyController;
+        UIController ui = ST.uiController;
+        party.EXPTrigger(100, 0);
+        Recruit("Mira");
+        // She joins at the party's level (5), announced, with a place in the formation.
+        Assert.Equal(new[] { "Lannon", "Arbo", "Mira" }, Members());
+        Assert.Equal(5f, party.allCharacterStats[2].LVL);
+        Assert.Equal("Mira has joined the party!", ui.alertController.displayText.text);
+        ui.alertController.ClickCycle();
+        Assert.Contains("Mira", ST.gameVariables.myVariables.formationNames);
+        // Her portrait dragged onto the leader's: she leads, the party's lists stay in step.
+        ui.itemToSwap1 = ui.ui_playerSlots[2];
+        ui.itemToSwap2 = ui.ui_playerSlots[0];
+        ui.PerformCharacterSwap();
+        Assert.Equal(new[] { "Mira", "Arbo", "Lannon" }, Members());
+        Assert.Equal("Mira", party.allCharacterStats[0].name);
+        Assert.Equal("Mira", ST.database._heroBase[0].originalName);
+        Assert.Same(party.allCharacterControllers[0].mySprites, ST.playerController.mySprites);
+        // The Wanderer dismissed from his portrait: he waits, out of the party and the formation.
+        ui.currentTalker = party.partyMembers[2];
+        party.DismissPopUp();
+        Assert.Equal("Dismiss Wanderer?", ui.dismissController.titleText.text);
+        party.DismissCharacter();
+        Assert.Equal(new[] { "Mira", "Arbo" }, Members());
+        Assert.Equal(2, party.allCharacterStats.Count);
+        Assert.True(ST.database._heroBaseCollection[0].waiting);
+        Assert.DoesNotContain("Lannon", ST.gameVariables.myVariables.formationNames);
+    }
+
+    [Fact]
+    public void FirstTimeRecruitsGetTheAverageLevelBeforeJoiningAndSixIsTheLimit()
+    {
+        Assert.True(GameScene.StartNewGame());
+        PartyController party = ST.partyController;
+        // Levels 8 and 5 (exp 1 + 306, 1 + 100): Mira joins at round(6.5) = 6, not at the
+        // average with herself counted at level 1 (round(14 / 3) = 5).
+        ST.leveler.UpdateLVL(party.partyMembers[0], 306, false);
+        ST.leveler.UpdateLVL(party.partyMembers[1], 100, false);
+        Assert.Equal(new float[] { 8, 5 }, new[] { party.allCharacterStats[0].LVL, party.allCharacterStats[1].LVL });
+        Recruit("Mira");
+        Assert.Equal(6f, party.allCharacterStats[2].LVL);
+        // Dismissed and asked back after the party has grown: she comes back at her own level.
+        ST.uiController.currentTalker = party.partyMembers[2];
+        party.DismissPopUp();
+        party.DismissCharacter();
+        party.EXPTrigger(1000, 0);
+        Recruit("Mira");
+        Assert.Equal(6f, party.allCharacterStats[2].LVL);
+        // Three more fill the party to six; a seventh is turned away.
+        foreach (string hero in new[] { "Oskar", "Rennet", "Tobin", "Wren" })
+        {
+            Recruit(hero);
+        }
+        Assert.Equal(new[] { "Lannon", "Arbo", "Mira", "Oskar", "Rennet", "Tobin" }, Members());
+        Assert.False(Parser.GetHeroBase(ST.database._heroBaseCollection, "Wren").hasJoined);
+        Assert.Equal(6, ST.database._heroBase.Count);
+    }
+}

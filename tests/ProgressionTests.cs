@@ -1,0 +1,116 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// Job 6: gain experience, level up and spend points.
+public class ProgressionTests : GameTest
+{
+    // Picks an entry of the inventory's skill grid the way a click does: selects it and presses it.
+    static void Pick(GameObject entry)
+    {
+        EventSystem.current.SetSelectedGameObject(entry);
+        ExecuteEvents.Execute(entry, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+    }
+
+    [Fact]
+    public void ExperienceLevelsThePartyAndSkillPointsRaiseASkill()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        EntityStats dog = ST.partyController.allCharacterStats[1];
+        // 1 + 100 exp: level floor(√101 / 2.5) + 1 = 5. Each level brings round(span × MND/10 / 4)
+        // skill points, the span being its share of experience (6, 19, 31, 44): MND 13 gets
+        // 2+6+10+14, MND 6 gets 1+3+5+7, on top of the 12 each had; level 3 brings a trait point.
+        ST.partyController.EXPTrigger(100, 0);
+        Assert.Equal(new float[] { 5, 5 }, new[] { hero.LVL, dog.LVL });
+        Assert.Equal(new[] { 44, 28 }, new[] { hero.skillPoints, dog.skillPoints });
+        Assert.Equal(new[] { 1, 0 }, new[] { hero.traitPoints, hero.abilityPoints });
+        // Inventory → skills → Awareness (level 1, no progress): "+" held for half a second.
+        UIController ui = ST.uiController;
+        ui.ToggleInventory();
+        ui.ToggleSkills();
+        Pick(ui.combatSkillsHolder.transform.GetChild(1).gameObject);
+        SkillBase awareness = hero.skillsHolder.mySkills[1];
+        Assert.Equal("Awareness", awareness.skillName);
+        ui.ChangeSkillAmountToImpliment(1);
+        EngineLoop.RunFrames(30);
+        ui.HaltSkillIncrease();
+        Assert.Equal(9, ui.amountToImpliment);
+        ui.IncreaseSelectedSkill();
+        // Level floor(0.5 × √9) + 1 = 2; the next level needs (2 × 2)² = 16 progress.
+        Assert.Equal(35, hero.skillPoints);
+        Assert.Equal(new float[] { 9, 2 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
+        ui.AddEntireSkillLevel();
+        Assert.Equal(28, hero.skillPoints);
+        Assert.Equal(new float[] { 16, 3 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
+    }
+
+    [Fact]
+    public void LevelsFollowTheRootOfExperienceWithATraitEveryThirdAndAnAbilityEverySeventhLevel()
+    {
+        Assert.True(GameScene.StartNewGame(false));
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        // 1 + 223 = 224 exp: √224 / 2.5 = 5.99, level 6 (trait points at 3 and 6, no ability).
+        Assert.True(ST.leveler.UpdateLVL(hero.gameObject, 223, false));
+        Assert.Equal(6f, hero.LVL);
+        Assert.Equal(new[] { 2, 0 }, new[] { hero.traitPoints, hero.abilityPoints });
+        // One more: 225 exp, level 7 and its ability point; HP is refilled to the new maximum,
+        // 7 × (RES 13 − 10 + (STR 15 − 10) / 2, rounded to even) = 7 × 6.
+        hero.hitPoints = 1;
+        Assert.True(ST.leveler.UpdateLVL(hero.gameObject, 1, false));
+        Assert.Equal(7f, hero.LVL);
+        Assert.Equal(new[] { 2, 1 }, new[] { hero.traitPoints, hero.abilityPoints });
+        Assert.Equal(new float[] { 42, 42 }, new[] { hero.maxHP, hero.hitPoints });
+        Assert.False(ST.leveler.UpdateLVL(hero.gameObject, 10, false));
+        Assert.Equal(7f, hero.LVL);
+    }
+
+    [Fact]
+    public void PointsSpentAreCappedByWhatTheHeroHasAndATraitCostsATraitPoint()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        UIController ui = ST.uiController;
+        ui.ToggleInventory();
+        ui.ToggleSkills();
+        Pick(ui.combatSkillsHolder.transform.GetChild(1).gameObject);
+        // 12 points: "+" stops at 12; the preview shows the level that 12 progress gives (2).
+        for (int i = 0; i < 20; i++)
+        {
+            ui.IncreaseSkillFromIE(1);
+        }
+        Assert.Equal(12, ui.amountToImpliment);
+        Assert.Equal("2", ui.skillIncreaseTextBox.text);
+        ui.IncreaseSelectedSkill();
+        // Level 3 needs 16 progress, 4 more points: none left, the whole-level button refuses.
+        ui.AddEntireSkillLevel();
+        Assert.Equal(0, hero.skillPoints);
+        Assert.Equal(new float[] { 12, 2 }, new[] { hero.skillsHolder.mySkills[1].skill_Progress, hero.skillsHolder.mySkills[1].skill_Lvl });
+        Assert.False(ui.addLevelButton.interactable);
+        // The trait list to buy from: "Mighty" (needs STR 14; the hero has 15) with a trait point,
+        // then again without one; the owned "Strong" can't be bought.
+        hero.traitPoints = 1;
+        ui.ToggleTraitsMenu(true);
+        Assert.True(PickTrait(ui, "Mighty"));
+        ui.BuySkill();
+        Assert.Equal(new[] { "Strong", "Mighty" }, hero.skillsHolder.myTraits.ConvertAll(t => t.actualName));
+        Assert.Equal(0, hero.traitPoints);
+        ui.ToggleTraitsMenu(true);
+        Assert.False(PickTrait(ui, "Mighty"));
+        Assert.False(PickTrait(ui, "Strong"));
+    }
+
+    // Picks a trait's row in the trait list; true when its buy button can be pressed.
+    static bool PickTrait(UIController ui, string trait)
+    {
+        foreach (Transform row in ui.newSkillsTabHolder.transform)
+        {
+            if (row.gameObject.activeSelf && row.GetChild(0).name == "Trait_" + trait)
+            {
+                EventSystem.current.SetSelectedGameObject(row.GetChild(0).gameObject);
+                ui.FetchTraitInfo();
+            }
+        }
+        return ui.traitSelected.actualName == trait && ui.buySkillButton.gameObject.activeSelf && ui.buySkillButton.interactable;
+    }
+}
