@@ -83,7 +83,7 @@ public class CraftingTests : GameTest
     }
 
     // Job 31: forging an iron sword (tier 2) with iron: 2 ore a tier, 30 gold × tier × difficulty,
-    // +1 max damage; the sword stays iron.
+    // +1 max damage; the sword stays iron; Brew practice.
     [Fact]
     public void ForgingWithIronAddsDamageForOreAndGold()
     {
@@ -97,6 +97,8 @@ public class CraftingTests : GameTest
         Assert.Equal(6, Count("iron_ore_1-1"));
         Assert.Equal(1f, sword.itemAttributeModifiers[0].modMaxDamage);
         Assert.Equal(ItemBase.MaterialType.Iron, sword.m_MaterialType);
+        // The smith's practice: a Brew check, +1 progress.
+        Assert.Equal(1f, Parser.GetSkillProgress(Party.allCharacterStats[0].skillsHolder.mySkills, "Brew"));
     }
 
     // Job 32: an enchant stripped from a sword goes to the pool; put on chain mail it costs the
@@ -215,6 +217,46 @@ public class CraftingTests : GameTest
         // A recipe found later joins the book; the brewed one stays in it.
         Give("Recipe/potion_recipe_1-1");
         Assert.Equal(new[] { "Vigor", "Healing" }, ST.gameVariables.myRecipes.ConvertAll(r => r.recipeName));
+    }
+
+    [Fact]
+    public void ForgeCostsFollowMaterialTierArmourAndDifficulty()
+    {
+        Party.goldCoins = 5000;
+        Give("Weapon/short_sword_1-1", "Armor/chain_mail_1-1", "Ingredient/iron_ore_1-1/Iron/20", "Ingredient/silver_ore_1-1/Silver/20", "Ingredient/corundum_ore_1-1/Corundum/20");
+        ForgeController forge = ST.forgeController;
+        // Armour: half its rating and boost in ore (3 → 2); gold 30 × (material + 1) × tier.
+        ItemBase mail = Select("chain_mail_1-1");
+        forge.SetMaterialType("Iron");
+        Assert.Equal(new[] { 2, 30 }, new[] { forge.oreCost, forge.goldCost });
+        forge.ForgeItem();
+        Assert.Equal(1, mail.armorBoost);
+        forge.SetMaterialType("Corundum");
+        Assert.Equal(new[] { 2, 90 }, new[] { forge.oreCost, forge.goldCost });
+        // Silver leaves the boost out of the ore (3 → 2) and lightens: no boost, −1 STR needed.
+        forge.SetMaterialType("Silver");
+        Assert.Equal(new[] { 2, 60 }, new[] { forge.oreCost, forge.goldCost });
+        forge.ForgeItem();
+        Assert.Equal(ItemBase.MaterialType.Silver, mail.m_MaterialType);
+        Assert.Equal(new[] { 1f, 1f, 5f }, new[] { mail.armorBoost, mail.strReqMod, mail.itemAttributeModifiers[0].modResistMagic });
+        // Corundum armour gains 2 armour.
+        forge.SetMaterialType("Corundum");
+        forge.ForgeItem();
+        Assert.Equal(3, mail.armorBoost);
+        // A weapon: 2 ore a tier; each +1 damage makes the next forging dearer, Brew/3 cheaper.
+        ItemBase sword = Select("short_sword_1-1");
+        forge.SetMaterialType("Iron");
+        forge.ForgeItem();
+        BrewSkill(1);
+        forge.SetMaterialType("Iron");
+        Assert.Equal(new[] { 4, 120 }, new[] { forge.oreCost, forge.goldCost });
+        BrewSkill(3);
+        forge.SetMaterialType("Iron");
+        Assert.Equal(60, forge.goldCost);
+        forge.SetMaterialType("Corundum");
+        forge.ForgeItem();
+        Assert.Equal(ItemBase.MaterialType.Corundum, sword.m_MaterialType);
+        Assert.Equal(new[] { 1f, 1f, 2f }, new[] { sword.itemAttributeModifiers[0].modMaxDamage, sword.materialDmgBonus, sword.strReqMod });
     }
 
     [Fact]
