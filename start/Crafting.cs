@@ -116,13 +116,22 @@ public static partial class GameScene
             Children(ui.brewSetup.transform.GetChild(i).gameObject, 1);
         }
         Buttons(ui.brewSetup, 8);
-        // The recipe list's views, the recipe page's buttons (part 4 brews from the recipe), and an
+        // The recipe book's panel and its list each show a browsing and a brewing view (their first
+        // part's parts 0 and 1); the recipe page's buttons (part 4 brews from the recipe), and an
         // ingredient row's parts 3 and 4 that space the rows.
+        Children(ui.recipeUIElements[0], 1);
+        Children(ui.recipeUIElements[0].transform.GetChild(0).gameObject, 2);
         Children(ui.allRecipeDisplay, 1);
         Children(ui.allRecipeDisplay.transform.GetChild(0).gameObject, 2);
         Children(ui.individualRecipeDisplay, 1);
         Buttons(ui.individualRecipeDisplay.transform.GetChild(0).gameObject, 5);
         Children(ui.recipeSetup, 5);
+        // A recipe list row: parts 8 and 9 space the rows, part 6 is the row's button, which the
+        // player picks the recipe with.
+        Children(ui.recipeNameSetup, 10);
+        Transform rowButton = ui.recipeNameSetup.transform.GetChild(6);
+        rowButton.gameObject.AddComponent<ButtonTile>();
+        ui.recipeNameButton.transform.SetParent(rowButton, false);
         Object.DestroyImmediate(ui.recipeNameBox.GetComponent<Image>());
         ui.recipeNameBox.AddComponent<Text>();
         // Brewing (which forging, enchanting and sharpening also use) grows with the mind.

@@ -70,8 +70,10 @@ public class CraftingTests : GameTest
         ST.gameVariables.myRecipes.Add(healing);
         Give("Ingredient/red_herb_1-1/Default/3", "Ingredient/blue_cap_1-1/Default/2", "Ingredient/white_root_1-1/Default/2");
         BrewController brew = GameScene.PlaceBrewingTable();
-        brew.OpenBrewing();
-        ST.uiController.recipeNum = 0;
+        brew.OnMouseDown();
+        Assert.True(ST.uiController.brewSetup.activeSelf);
+        ST.uiController.ToggleRecipesWithinBrew();
+        ST.uiController.SetRecipeNum(ST.uiController.recipeNameHolder.GetComponentInChildren<Button>());
         ST.gameVariables.AddPotionIngredientsToCraftTable();
         Assert.Equal(new[] { "red_herb_1-1", "blue_cap_1-1", "red_herb_1-1" }, brew.brewStashHolderC.stashBase.myItems.ConvertAll(i => i.prefabName));
         ST.gameVariables.ActivateBrewController();
@@ -177,6 +179,12 @@ public class CraftingTests : GameTest
         Give("Ingredient/red_herb_1-1/Default/3", "Ingredient/blue_cap_1-1/Default/3", "Ingredient/white_root_1-1/Default/3");
         BrewController brew = GameScene.PlaceBrewingTable();
         brew.OpenBrewing();
+        // Emptying the table puts the ingredients back on their stacks.
+        OnTable(brew, "red_herb_1-1", "blue_cap_1-1", "white_root_1-1");
+        Assert.Equal(new[] { 2, 2, 2 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("white_root_1-1") });
+        ST.gameVariables.EmptyBrewery();
+        Assert.Equal(new[] { 3, 3, 3 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("white_root_1-1") });
+        Assert.All(brew.brewStashHolderC.stashBase.myItems, i => Assert.Equal("blank_item", i.prefabName));
         // Healing wants red herb, blue cap and any ingredient: bread is food, so nothing matches.
         OnTable(brew, "red_herb_1-1", "blue_cap_1-1", "bread_loaf_1-1");
         ST.gameVariables.ActivateBrewController();
