@@ -220,6 +220,9 @@ public static partial class GameScene
             WireChildren();
             WireCharacterCreation();
             WireTutorials(local);
+            WireStory();
+            WireProgression();
+            WireCrafting();
         }
         foreach (Component component in local.Values)
         {
@@ -375,8 +378,9 @@ public static partial class GameScene
     // Fills the null serialized references of a script the way a loaded scene would have them.
     static void Fill(Component script, Dictionary<Type, Component> local, int depth)
     {
-        // The spawner's children are its spawn markers: what it points at stands beside it.
-        Transform holder = script is SpawnEntites ? script.transform.parent : script.transform;
+        // The spawner's children are its spawn markers and the party manager's its heroes (both are
+        // cleared and read as such): what they point at stands beside them.
+        Transform holder = script is SpawnEntites || script is PartyController ? script.transform.parent : script.transform;
         // The script's own classes and the outside packages' base classes (not the engine's).
         for (Type type = script.GetType(); type != null && type != typeof(MonoBehaviour) && (type.Namespace == null || !type.Namespace.StartsWith("UnityEngine")); type = type.BaseType)
         {
