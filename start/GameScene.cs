@@ -210,6 +210,7 @@ public static partial class GameScene
             composed.Clear();
             WireChildren();
             WireCharacterCreation();
+            WireOverworld();
             WireTutorials(local);
         }
         foreach (Component component in local.Values)
@@ -255,6 +256,13 @@ public static partial class GameScene
             GameObject go = i == 0 ? cameraController.gameObject : Child("LayerCamera" + i, cameraController.transform, false).gameObject;
             cameraController.cameras.Add(go.AddComponent<Camera>());
             cameraController.pixelCameras.Add(go.AddComponent<UnityEngine.U2D.PixelPerfectCamera>());
+        }
+        // Each layer's camera field points at its own layer camera (it draws into that layer's
+        // texture; the main camera draws to the screen).
+        string[] layerCameras = { "lightCam", "secondaryLightCam", "shadowCasterCam", "subGlowCam", "entityCam", "glowCam", "topGlowCam", "fogCam", "topsCam", "shadowsCam", "noShadowsCam", "secondFloorShadowCam" };
+        for (int i = 0; i < layerCameras.Length; i++)
+        {
+            typeof(CameraController).GetField(layerCameras[i]).SetValue(cameraController, cameraController.cameras[i + 1]);
         }
         Manager<PlayerController>().mainCamera = cameraController.cameras[0];
         UIController ui = Manager<UIController>();
@@ -310,6 +318,11 @@ public static partial class GameScene
         }
         // The camping panel's first part is its camp-or-leave button.
         Children(ui.campingUIElements[0], 1);
+        // The ability-point counters each sit on a badge of their own (shown while points wait).
+        foreach (Text display in ui.abilityPointsDisplays)
+        {
+            display.transform.SetParent(Child(display.name + "Badge", ui.transform, true), false);
+        }
         // The inventory slot template: a frame holding the slot that shows the item.
         Children(ui.slotTemplate, 1);
         foreach (GameObject button in ui.statsLineUp)

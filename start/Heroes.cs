@@ -112,6 +112,7 @@ public static partial class Placeholders
         shadow.thisShadow = shadowObject;
         shadow.mySpriteRenderer = shadowObject.AddComponent<SpriteRenderer>();
         shadow.myParentsSpriteRenderer = prefab.GetComponent<SpriteRenderer>();
+        prefab.GetComponent<EntityController>().myShadowSpriteRenderer = shadow.mySpriteRenderer;
         shadow.rootGameObject = prefab;
         shadow.fakeRimLight = rim;
         // Its combat part works in battle only: off until a battle turns it on.

@@ -10,6 +10,7 @@ public static partial class Placeholders
         // The empty inventory slot's item.
         Item("Prefabs/Items/Blank/blank_item", new ItemBase { prefabName = "blank_item" });
         RegisterNewGame();
+        RegisterOverworld();
     }
 
     // An item prefab: an object holding the item's data.

@@ -1,5 +1,7 @@
 // Stand-in for the 2D Pixel Perfect package (UnityEngine.U2D): PixelPerfectCamera holds its
-// settings; it does not resize the camera.
+// settings and, while enabled, sizes its camera each frame so that a world unit is assetsPPU
+// pixels times the whole zoom that fits the reference resolution on the screen (cropped to the
+// reference height when cropFrameY is set). No pixel snapping, no upscaled render texture.
 namespace UnityEngine.U2D
 {
     public partial class PixelPerfectCamera : MonoBehaviour
@@ -38,6 +40,18 @@ namespace UnityEngine.U2D
         {
             get { return m_CropFrameY; }
             set { m_CropFrameY = value; }
+        }
+
+        void LateUpdate()
+        {
+            Camera camera = GetComponent<Camera>();
+            if (camera == null || m_AssetsPPU <= 0 || m_RefResolutionX <= 0 || m_RefResolutionY <= 0)
+            {
+                return;
+            }
+            int zoom = System.Math.Max(1, System.Math.Min(camera.pixelHeight / m_RefResolutionY, camera.pixelWidth / m_RefResolutionX));
+            int height = m_CropFrameY ? m_RefResolutionY * zoom : camera.pixelHeight;
+            camera.orthographicSize = height * 0.5f / (zoom * m_AssetsPPU);
         }
     }
 }
