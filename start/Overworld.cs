@@ -12,6 +12,8 @@ public static partial class GameScene
         PlayerController player = Manager<PlayerController>();
         Object.DestroyImmediate(player.targetMatch);
         player.targetMatch = null;
+        // The player finds its own paths (as the hero: hero blockers stop it).
+        player.findPaths = player.gameObject.AddComponent<FindPathing>();
     }
 }
 

@@ -13,6 +13,14 @@ namespace UnityEngine
             EngineLoop.frameHooks.Add(MousePicking.Step);
         }
 
+        // Every collider made as a component, for the queries (destroyed ones are dropped there).
+        internal static readonly List<Collider2D> s_All = new List<Collider2D>();
+
+        protected Collider2D()
+        {
+            s_All.Add(this);
+        }
+
         public bool isTrigger;
 
         public Vector2 offset;

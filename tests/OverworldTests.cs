@@ -1,0 +1,146 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Jobs 11–15: walking and the party's trail, travel, a level's population, sneaking and spotting,
+// field talents and spells — on a new game's party (the Wanderer and the dog) at (15, -35).
+public abstract class OverworldTests : GameTest
+{
+    protected OverworldTests()
+    {
+        Assert.True(GameScene.StartNewGame());
+    }
+
+    protected static PlayerController Player
+    {
+        get { return ST.playerController; }
+    }
+
+    // A collider on a layer, as a level's designer places walls, doors and exits.
+    public static GameObject Block(string layer, Vector2 at, Vector2 size)
+    {
+        GameObject block = new GameObject(layer + at);
+        block.layer = LayerMask.NameToLayer(layer);
+        block.transform.position = at;
+        block.AddComponent<BoxCollider2D>().size = size;
+        return block;
+    }
+
+    // A left click (press and release) on a world point.
+    protected static void Click(Vector2 at)
+    {
+        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(at);
+        EngineInput.SetMouseButton(0, true);
+        EngineLoop.RunFrames(1);
+        EngineInput.SetMouseButton(0, false);
+        EngineLoop.RunFrames(1);
+    }
+
+    protected static bool WalkTo(Vector2 at, int frames = 600)
+    {
+        return EngineLoop.RunUntil(() => (Vector2)ST.player.transform.position == at && !Player.currentlyMoving, frames);
+    }
+}
+
+// Job 11: move the hero and have the party follow.
+public class WalkingTests : OverworldTests
+{
+    [Fact]
+    public void ClickWalksTheHeroAroundAWallWithTheDogOnItsTrail()
+    {
+        // A wall three tiles high stands between the hero (15, -35) and the clicked tile (19, -35).
+        Bounds wall = Block("Obstructions", new Vector2(17, -35), new Vector2(1, 3)).GetComponent<Collider2D>().bounds;
+        ST.partyController.PartyFollow();
+        EntityController dog = ST.partyController.allCharacterControllers[1];
+        Click(new Vector2(19, -35));
+        bool dogOnTrail = true;
+        bool throughWall = false;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            Vector3 at = ST.player.transform.position;
+            throughWall |= wall.Contains(new Vector3(at.x, at.y, 0));
+            // While the hero walks, member n heads for trail point 3n.
+            dogOnTrail &= !Player.currentlyMoving || Player.followList.Count <= 3 || (Vector2)dog.pos == Player.followList[3];
+            return (Vector2)at == new Vector2(19, -35) && !Player.currentlyMoving;
+        }, 600));
+        Assert.False(throughWall);
+        Assert.True(dogOnTrail);
+        // Round the wall's top: 2 diagonal and 4 straight steps (4 + 2√2 tiles).
+        Assert.Equal(4 + 2 * Mathf.Sqrt(2), ST.gameVariables.myVariables.statTracker.tilesTraversed, 2);
+        Assert.InRange(Vector2.Distance(dog.transform.position, ST.player.transform.position), 0.25f, 2f);
+    }
+
+    [Fact]
+    public void KeysWalkTheHeroOffAWallAndTheTrailKeeps25PointsAQuarterTileApart()
+    {
+        // Holding "D" walks right; a wall straight ahead turns the step 30° aside.
+        Bounds wall = Block("Obstructions", new Vector2(17, -35), new Vector2(1, 1)).GetComponent<Collider2D>().bounds;
+        EngineInput.PressKey(KeyCode.D);
+        bool throughWall = false;
+        for (int i = 0; i < 150; i++)
+        {
+            EngineLoop.RunFrames(1);
+            Vector3 at = ST.player.transform.position;
+            throughWall |= wall.Contains(new Vector3(at.x, at.y, 0));
+        }
+        Assert.False(throughWall);
+        Assert.True(ST.player.transform.position.x > 19);
+        // Letting go stops the hero where he stands.
+        EngineInput.ReleaseKey(KeyCode.D);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(Player.pos, ST.player.transform.position);
+        Assert.Empty(Player.movementList);
+        List<Vector2> trail = Player.followList;
+        Assert.Equal(25, trail.Count);
+        for (int i = 1; i < trail.Count; i++)
+        {
+            Assert.InRange(Vector2.Distance(trail[i - 1], trail[i]), 0.25f, 0.31f);
+        }
+    }
+}
+
+// The grid path finding that walking rests on (FindPathing.FindPath, as PlayerController and
+// EntityController call it).
+public class PathFindingTests : GameTest
+{
+    static float Length(List<Vector2> path)
+    {
+        float length = 0;
+        for (int i = 1; i < path.Count; i++)
+        {
+            Assert.True(Vector2.Distance(path[i - 1], path[i]) < 1.5f, "a step skips a tile");
+            length += Vector2.Distance(path[i - 1], path[i]);
+        }
+        return length;
+    }
+
+    [Fact]
+    public void PathsGoRoundWallsStopShortOnRequestAndHeroBlockersStopOnlyTheHero()
+    {
+        // A room (x 0–8, y 0–5) with a divider at x 4 from y 0 up to 3.
+        OverworldTests.Block("Obstructions", new Vector2(4, -1), new Vector2(11, 1));
+        OverworldTests.Block("Obstructions", new Vector2(4, 6), new Vector2(11, 1));
+        OverworldTests.Block("Obstructions", new Vector2(-1, 2.5f), new Vector2(1, 6));
+        OverworldTests.Block("Obstructions", new Vector2(9, 2.5f), new Vector2(1, 6));
+        OverworldTests.Block("Obstructions", new Vector2(4, 1.5f), new Vector2(1, 4));
+        FindPathing hero = ST.playerController.findPaths;
+        EntityStats stats = ST.player.GetComponent<EntityStats>();
+        // Over the divider: up and down two diagonals each, 4 straight steps (no corner cutting).
+        hero.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(7, 1));
+        Assert.Equal(new Vector2(1, 1), hero.closedList[0]);
+        Assert.Equal(new Vector2(7, 1), hero.closedList[hero.closedList.Count - 1]);
+        Assert.Equal(4 + 4 * Mathf.Sqrt(2), Length(hero.closedList), 3);
+        // Outside the room: no path.
+        hero.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(12, 1));
+        Assert.Empty(hero.closedList);
+        // Near mode stops beside a blocked target.
+        hero.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(4, 1), null, null, true);
+        Assert.Equal(new Vector2(3, 1), hero.closedList[hero.closedList.Count - 1]);
+        // A hero blocker across the left half shuts the hero in; the shared path finder walks through.
+        OverworldTests.Block("HeroBlocker", new Vector2(2, 3), new Vector2(5, 1));
+        hero.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(1, 5));
+        Assert.Empty(hero.closedList);
+        ST.testPather.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(1, 5));
+        Assert.Equal(4, Length(ST.testPather.closedList));
+    }
+}
