@@ -113,6 +113,7 @@ public static partial class Placeholders
         FakeRimLighting rimLighting = rim.AddComponent<FakeRimLighting>();
         rimLighting.mySpriteRenderer = rim.AddComponent<SpriteRenderer>();
         rimLighting.rimMaskRenderer = rim.AddComponent<SpriteMask>();
+        rimLighting.rimMask = rim;
         rimLighting.myParentsSpriteRenderer = prefab.GetComponent<SpriteRenderer>();
         rimLighting.myParentEntity = rimLighting.myMoverEntity = prefab;
         GameObject bender = Part(prefab, "ShadowBender");

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Jobs 11–15: walking and the party's trail, travel, a level's population, sneaking and spotting,
@@ -34,6 +35,22 @@ public abstract class OverworldTests : GameTest
         EngineLoop.RunFrames(1);
         EngineInput.SetMouseButton(0, false);
         EngineLoop.RunFrames(1);
+    }
+
+    // An exit as a level's designer places one: its area (none: a spot in this area), where it
+    // puts the player, its click collider on the exit layer.
+    protected static LoadNewArea Exit(Vector2 at, string level, Vector2Int to)
+    {
+        GameObject go = Block("ExitLayers", at, Vector2.one);
+        go.SetActive(false);
+        LoadNewArea exit = go.AddComponent<LoadNewArea>();
+        exit.levelName = level;
+        exit.colliderName = go.GetComponent<Collider2D>();
+        exit.playerNewLocX = to.x;
+        exit.playerNewLocY = to.y;
+        exit.m_locationState = LoadNewArea.LocationState.Indoor;
+        go.SetActive(true);
+        return exit;
     }
 
     protected static bool WalkTo(Vector2 at, int frames = 600)
@@ -142,5 +159,80 @@ public class PathFindingTests : GameTest
         Assert.Empty(hero.closedList);
         ST.testPather.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(1, 5));
         Assert.Equal(4, Length(ST.testPather.closedList));
+    }
+}
+
+// Job 12: travel between areas.
+public class TravelTests : OverworldTests
+{
+    const string Town = "town_Emerisk_indoors";
+
+    [Fact]
+    public void ClickingAFarExitWalksThereAndTravelsToItsArea()
+    {
+        SceneBase firstArea = SceneController.sceneController.thisScene;
+        Exit(new Vector2(19, -35), Town, new Vector2Int(3, 4));
+        Click(new Vector2(19, -35));
+        Assert.True(EngineLoop.RunUntil(() => SceneController.sceneController.sceneName == Town && SceneController.sceneController.finishedLoading, 300));
+        Assert.Equal(new Vector3(3, 4, -1), ST.player.transform.position);
+        Assert.Equal(new Vector3(3.5f, 4.25f, -25), ST.camera.transform.position);
+        Assert.Equal("Indoor", ST.dayNightController.m_locationState.ToString());
+        // The area left keeps its exit; the new area has its own record.
+        Assert.Equal(Town + "/19/-35", Assert.Single(firstArea.exitNames).exitName);
+        Assert.Same(SceneController.sceneController.thisScene, ST.database._lookupScene.Find(s => s.sceneName == Town));
+    }
+
+    [Fact]
+    public void ExitsWantTheirItemsOpenTheirDoorFirstAndSpotsTeleportWithinTheArea()
+    {
+        // A spot within the area: the player and the party are put there.
+        LoadNewArea spot = Exit(new Vector2(16, -35), "", new Vector2Int(40, -20));
+        Click(new Vector2(16, -35));
+        Assert.Equal(new Vector3(40, -20, -1), ST.player.transform.position);
+        Assert.Equal(new Vector3(40, -20, -1), ST.partyController.partyMembers[1].transform.position);
+        // An exit wanting a key the party lacks turns the player back.
+        LoadNewArea locked = Exit(new Vector2(41, -20), Town, new Vector2Int(3, 4));
+        locked.itemReqToPass.Add("silver_key_1-1");
+        Click(new Vector2(41, -20));
+        EngineLoop.RunFrames(5);
+        Assert.True(Vector2.Distance(ST.player.transform.position, new Vector2(40, -20)) < 0.2f);
+        Assert.Empty(Player.movementList);
+        Assert.NotEqual(Town, SceneController.sceneController.sceneName);
+        // An exit through a closed door: the first click opens the door, the second goes through.
+        LoadNewArea doorway = Exit(new Vector2(39, -20), Town, new Vector2Int(3, 4));
+        GameObject door = new GameObject("Door");
+        door.transform.position = new Vector3(39, -20, 0);
+        doorway.doorController = door.AddComponent<DoorController>();
+        EngineLoop.RunFrames(1);
+        Click(new Vector2(39, -20));
+        EngineLoop.RunFrames(5);
+        Assert.True(doorway.doorController.doorBase.open);
+        Assert.NotEqual(Town, SceneController.sceneController.sceneName);
+        Click(new Vector2(39, -20));
+        Assert.True(EngineLoop.RunUntil(() => SceneController.sceneController.sceneName == Town, 10));
+    }
+
+    [Fact]
+    public void TheLoreMenuTeleportsToAnActivatedStone()
+    {
+        SceneBase town = new SceneBase { sceneName = Town };
+        town.summoningStones.Add(new StoneBase { stoneName = "Town Stone", sceneName = Town, stoneX = 5.7f, stoneY = 6, activated = true });
+        town.summoningStones.Add(new StoneBase { stoneName = "Dark Stone", sceneName = Town, activated = false });
+        town.summoningStones.Add(new StoneBase { stoneName = "Key Stone", sceneName = Town, activated = true, keyStone = true });
+        ST.database._lookupScene.Add(town);
+        ST.gameVariables.myVariables.bookTeleportOption = true;
+        // Lore menu → Teleport: a button per activated stone that is no key stone.
+        ST.uiController.loreDropdown.value = 2;
+        Transform menu = ST.uiController.locationSelectMenu.transform;
+        Assert.True(menu.gameObject.activeSelf);
+        Assert.Equal(4, menu.childCount);
+        Transform stone = menu.GetChild(3);
+        Assert.Equal("Town Stone", stone.GetChild(0).GetComponent<Text>().text);
+        stone.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        Assert.False(menu.gameObject.activeSelf);
+        Assert.Equal(Town, SceneController.sceneController.sceneName);
+        // Stones stand on whole tiles.
+        Assert.Equal(new Vector3(5, 6, -1), ST.player.transform.position);
     }
 }

@@ -197,28 +197,36 @@ namespace UnityEngine
             return true;
         }
 
-        // End of frame: the first queued load goes ahead if it may; the ones behind it wait.
+        // End of frame: the first queued load goes ahead if it may; the ones behind it wait. A
+        // LoadScene (not async) forces every load queued before it to complete, held or not, and
+        // then loads, all at this end of frame (as Unity's LoadScene does).
         internal static void ProcessSceneLoad()
         {
-            if (s_Loads.Count == 0)
+            int forcedUpTo = s_Loads.FindLastIndex(r => r.operation == null);
+            do
             {
-                return;
-            }
-            LoadRequest request = s_Loads[0];
-            if (request.operation != null)
-            {
-                request.operation.m_Progress = 0.9f;
-                if (!request.operation.allowSceneActivation)
+                if (s_Loads.Count == 0)
                 {
                     return;
                 }
+                LoadRequest request = s_Loads[0];
+                if (request.operation != null)
+                {
+                    request.operation.m_Progress = 0.9f;
+                    if (!request.operation.allowSceneActivation && forcedUpTo < 0)
+                    {
+                        return;
+                    }
+                }
+                s_Loads.RemoveAt(0);
+                forcedUpTo--;
+                LoadNow(request.name, request.mode);
+                if (request.operation != null)
+                {
+                    request.operation.Complete();
+                }
             }
-            s_Loads.RemoveAt(0);
-            LoadNow(request.name, request.mode);
-            if (request.operation != null)
-            {
-                request.operation.Complete();
-            }
+            while (forcedUpTo >= 0);
         }
 
         static void LoadNow(string name, LoadSceneMode mode)
