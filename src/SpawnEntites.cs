@@ -536,7 +536,6 @@ public class SpawnEntites : MonoBehaviour
                         reserveMonstersEC[sID].entityState._lookup_entityFlipX = reserveMonstersEC[sID].mySpriteRenderer.flipX;
                         entityToSpawn = Instantiate(reserveMonsters[sID], spawnLoc, spawnPrefab.transform.rotation);
                         entityToSpawn.SetActive(true);
-                        monsterName = entityToSpawn.name;
                         gameSplit = monsterName.Split('/'); // 1) name 2) Petrified
                         entityToSpawn.name = gameSplit[0];
                         EntityController tempEC = entityToSpawn.GetComponent<EntityController>();

@@ -192,6 +192,7 @@ public static partial class GameScene
             // takes it from there).
             ((ContainerDataHandler)local[typeof(ContainerDataHandler)]).entityContainerTransform = spawner.entityContainer.transform;
             local[typeof(SpawnEntites)] = spawner;
+            DesignLevel(sceneName, spawner);
         }
         if (firstScene)
         {

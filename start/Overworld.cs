@@ -1,7 +1,9 @@
 // The start's part for the overworld (jobs 11–15: walking and the party's trail, travel between
 // areas, populating a level, sneaking and spotting, field talents and spells): what the first
 // scene's designer set on the player, and the placeholder prefabs these jobs load by name.
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -63,12 +65,68 @@ public static partial class GameScene
     }
 }
 
+public static partial class GameScene
+{
+    // A level laid out for the overworld jobs: a crypt with spiders.
+    public const string Crypt = "underground_Bleak_Halls_lvl1";
+
+    // What a level's designer placed in it: the spawner's markers, the spawn areas.
+    static void DesignLevel(string sceneName, SpawnEntites spawner)
+    {
+        if (sceneName != Crypt)
+        {
+            return;
+        }
+        // Spiders (name/number), one a brute half again as big, one petrified.
+        Marker(spawner, "crypt_spider_1-1/1", new Vector2(6, 0));
+        Marker(spawner, "crypt_spider_1-1/2/Brute/0.5", new Vector2(9, 4));
+        Marker(spawner, "crypt_spider_1-1/3/Petrified", new Vector2(-8, 3));
+        // Spiders may come back, one every game day, up to four, on a patch of floor.
+        SpawnController spawnController = spawner.spawnController;
+        spawnController.maxMonsters = 4;
+        spawnController.dungeonSpawnInterval = 1;
+        GameObject area = new GameObject("SpawnArea", typeof(Tilemap));
+        area.transform.SetParent(spawner.transform.parent, false);
+        Tile floor = ScriptableObject.CreateInstance<Tile>();
+        for (int x = 0; x < 3; x++)
+        {
+            area.GetComponent<Tilemap>().SetTile(new Vector3Int(-20 + x, -20, 0), floor);
+        }
+        SpawnRules rules = area.AddComponent<SpawnRules>();
+        rules.whoCanSpawnHere = new List<string> { "crypt_spider_1-1" };
+        spawnController.spawnRuleAreas.Add(rules);
+    }
+
+    static void Marker(SpawnEntites spawner, string name, Vector2 at)
+    {
+        Transform marker = Child(name, spawner.transform, false);
+        marker.position = at;
+        marker.gameObject.AddComponent<SpriteRenderer>();
+    }
+}
+
 public static partial class Placeholders
 {
     static void RegisterOverworld()
     {
         // The marker left where the player clicked to walk.
         Prefab("Prefabs/Highlighters/position_highlighter");
+        // The crypt's spider: a level 2 monster that wanders, comes in groups of one to three
+        // and spawns twice as often as a monster of rate 1.
+        Sheet("Characters/crypt_spider_1-1_atlas_1");
+        EntityStats spider = Entity("Prefabs/Monsters/crypt_spider_1-1").GetComponent<EntityStats>();
+        spider.isMonster = spider.entityController.isMonster = true;
+        spider.LVL = 2;
+        spider.STR = spider.AGI = spider.MND = spider.SPI = spider.RES = spider.SPD = 8;
+        spider.myBuffer = Part(spider.gameObject, "Buffer");
+        spider.entityController.findPaths = spider.gameObject.AddComponent<FindPathing>();
+        spider.entityController.waterOverlay = Part(spider.gameObject, "WaterOverlay").AddComponent<SpriteRenderer>();
+        spider.entityController.walkSpeed = spider.entityController.animalMoveSpeed = 2;
+        spider.entityController.waitTime = 2;
+        FeatController feats = spider.GetComponent<FeatController>();
+        feats.spawnRate = 2;
+        feats.maxSpawnNumber = 3;
+        feats.defaultSpawnNumber = 1;
     }
 
     // A prefab with nothing but a sprite.

@@ -236,3 +236,52 @@ public class TravelTests : OverworldTests
         Assert.Equal(new Vector3(5, 6, -1), ST.player.transform.position);
     }
 }
+
+// Job 13: populate a scene with monsters (the crypt: spider markers, a patch where spiders come back).
+public class PopulationTests : OverworldTests
+{
+    [Fact]
+    public void ACryptSpawnsItsSpidersFromMarkersAndRebuildsThemFromItsRecord()
+    {
+        SceneController.sceneController.loadNewArea.TeleporTo(0, 0, GameScene.Crypt);
+        EngineLoop.RunFrames(2);
+        SceneController crypt = SceneController.sceneController;
+        Assert.True(crypt.finishedLoading);
+        Assert.Equal(new[] { "crypt_spider_1-1/1", "crypt_spider_1-1/2/Brute/0.5", "crypt_spider_1-1/3/Petrified" }, crypt.thisScene._lookup_entityNames);
+        Dictionary<string, EntityController> spiders = Spiders();
+        Assert.Equal(new Vector2(6, 0), (Vector2)spiders["crypt_spider_1-1/1"].transform.position);
+        Assert.Equal(0.5f, spiders["crypt_spider_1-1/2/Brute/0.5"].entityState.forcedBrute);
+        Assert.True(spiders["crypt_spider_1-1/3/Petrified"].entityState.petrified);
+        // Each spider's group is drawn; the patch's pool holds the spider twice (its spawn rate).
+        Assert.All(spiders.Values, s => Assert.Contains("crypt_spider_1-1", s.entityState.mySpawnables));
+        Assert.Equal(2, crypt.spawnEntities.spawnController.spawnChooser.Count);
+
+        // Spider 1 wanders off, spider 3 is beaten; the party leaves for two and a half days.
+        spiders["crypt_spider_1-1/1"].transform.position = new Vector3(2, 2, -1);
+        crypt.thisScene._lookup_entities[2].removedAfterCombat = true;
+        crypt.loadNewArea.TeleporTo(3, 4, "town_Emerisk_indoors");
+        EngineLoop.RunFrames(2);
+        ST.dayNightController.globalTime += 2.5;
+        SceneController.sceneController.loadNewArea.TeleporTo(0, 0, GameScene.Crypt);
+        EngineLoop.RunFrames(2);
+        // Back from the record: spider 1 where it was left, no spider 3; two days brought two
+        // spiders back on the patch (cells -20..-18 of row -20, a cell up and right).
+        spiders = Spiders();
+        Assert.Equal(new Vector2(2, 2), (Vector2)spiders["crypt_spider_1-1/1"].transform.position);
+        Assert.False(spiders.ContainsKey("crypt_spider_1-1/3/Petrified"));
+        List<EntityController> spawned = new List<EntityController>(spiders.Values).FindAll(s => s.name.EndsWith("/Spawned"));
+        Assert.Equal(2, spawned.Count);
+        Assert.All(spawned, s => Assert.InRange(s.transform.position.x, -19, -17));
+        Assert.All(spawned, s => Assert.Equal(-19, s.transform.position.y));
+    }
+
+    static Dictionary<string, EntityController> Spiders()
+    {
+        Dictionary<string, EntityController> spiders = new Dictionary<string, EntityController>();
+        foreach (Transform spider in SceneController.sceneController.containerDataHandler.entityContainerTransform)
+        {
+            spiders[spider.name] = spider.GetComponent<EntityController>();
+        }
+        return spiders;
+    }
+}
