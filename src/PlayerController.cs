@@ -1072,14 +1072,13 @@ public class PlayerController : MonoBehaviour {
                     withinBounds = true;
                 }
                 List<int> aliveMembers = new List<int>();
-                // Starts at 1 to skip the hero. The next loop starts at index 1 and stops one
-                // short of the end, so the first and last living followers are not tested.
+                // Starts at 1 to skip the hero; every living follower is tested below.
                 for (int d = 1; d < partyController.allCharacterStats.Count; d++) {
                     if (partyController.allCharacterControllers[d].combatController.isDead == false) {
                         aliveMembers.Add(d);
                     }
                 }
-                for (int t = 1; t < aliveMembers.Count-(1); t++) {
+                for (int t = 0; t < aliveMembers.Count; t++) {
                     // Follower colliders are switched on only for the containment test, and their
                     // previous state is restored afterwards.
                     bool tempB = partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled;

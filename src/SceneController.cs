@@ -179,6 +179,8 @@ public class SceneController : MonoBehaviour
         thePlayer = Tracker.ST.player;
         playerController = Tracker.ST.playerController;
         uiController = Tracker.ST.uiController;
+        // The player (kept across loads) spots, meets and triggers what this scene registers.
+        playerController.sceneController = this;
 
         // A scene seen before takes its saved record. A new one gets a fresh record, stored at
         // once so objects registering in their Awake (stashes, stones, kiosks) write into the
@@ -234,6 +236,9 @@ public class SceneController : MonoBehaviour
         if (!inCombat)
         {
             Tracker.ST.uiController.loadingScreen.SetActive(false);
+            // A level holds its battle scene loaded in the background: a fight lets it in
+            // (PlayerController.LoadBattle), leaving the level passes through it.
+            loadNewArea.PreLoadCombat();
         }
     }
 

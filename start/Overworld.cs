@@ -19,6 +19,11 @@ public static partial class GameScene
         CameraController camera = Manager<CameraController>();
         Object.DestroyImmediate(camera.followTarget);
         camera.followTarget = player.gameObject;
+        // The stealth button's looks: walking, sneaking.
+        while (player.stealthSprites.Count < 2)
+        {
+            player.stealthSprites.Add(BlankSprite());
+        }
         // The player finds its own paths (as the hero: hero blockers stop it).
         player.findPaths = player.gameObject.AddComponent<FindPathing>();
 
@@ -31,6 +36,11 @@ public static partial class GameScene
         LoadNewArea loader = location.gameObject.AddComponent<LoadNewArea>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(location.gameObject.AddComponent<Button>().onClick, loader.ActivateOnMouseDown);
         Children(menu.gameObject, 3);
+
+        // The map's own camera, off until the map opens (spot checks pause while it shows).
+        UIController mapUI = Manager<UIController>();
+        mapUI.mapCamera = Child("MapCamera", mapUI.mapController.transform, false).gameObject.AddComponent<Camera>();
+        mapUI.mapCamera.gameObject.SetActive(false);
 
         // The action and lore dropdowns: their picks (the last one blank, shown when nothing is
         // picked) call their handlers.
@@ -61,6 +71,12 @@ public static partial class GameScene
         while (gameVariables.popUpFont.Count < 2)
         {
             gameVariables.popUpFont.Add(new Font());
+        }
+        // Where each battle tune (a bank of 64) starts playing.
+        SoundController sound = Manager<SoundController>();
+        while (sound.combatMusicTime.Count < sound.combatMusic.Count)
+        {
+            sound.combatMusicTime.Add(0);
         }
     }
 }
@@ -111,6 +127,11 @@ public static partial class Placeholders
     {
         // The marker left where the player clicked to walk.
         Prefab("Prefabs/Highlighters/position_highlighter");
+        // The marks over a creature that notices something (?, !, lost, not worth it).
+        for (int i = 1; i <= 4; i++)
+        {
+            Prefab("Prefabs/Highlighters/Attention" + i);
+        }
         // The crypt's spider: a level 2 monster that wanders, comes in groups of one to three
         // and spawns twice as often as a monster of rate 1.
         Sheet("Characters/crypt_spider_1-1_atlas_1");
@@ -123,6 +144,9 @@ public static partial class Placeholders
         spider.entityController.waterOverlay = Part(spider.gameObject, "WaterOverlay").AddComponent<SpriteRenderer>();
         spider.entityController.walkSpeed = spider.entityController.animalMoveSpeed = 2;
         spider.entityController.waitTime = 2;
+        // It keeps watch and never stops to rest or work.
+        spider.entityController.entityState.watching = true;
+        spider.entityController.idles = spider.entityController.works = false;
         FeatController feats = spider.GetComponent<FeatController>();
         feats.spawnRate = 2;
         feats.maxSpawnNumber = 3;

@@ -275,7 +275,8 @@ public class PopulationTests : OverworldTests
         Assert.All(spawned, s => Assert.Equal(-19, s.transform.position.y));
     }
 
-    static Dictionary<string, EntityController> Spiders()
+    // The level's monsters by name (a name holds '/', which Transform.Find reads as a path).
+    public static Dictionary<string, EntityController> Spiders()
     {
         Dictionary<string, EntityController> spiders = new Dictionary<string, EntityController>();
         foreach (Transform spider in SceneController.sceneController.containerDataHandler.entityContainerTransform)
@@ -283,5 +284,95 @@ public class PopulationTests : OverworldTests
             spiders[spider.name] = spider.GetComponent<EntityController>();
         }
         return spiders;
+    }
+}
+
+// Job 14: sneak, spot and get into fights (in the crypt, two tiles from a watchful spider).
+public class SpottingTests : OverworldTests
+{
+    SceneController crypt;
+    EntityController spider;
+
+    public SpottingTests()
+    {
+        SceneController.sceneController.loadNewArea.TeleporTo(2, 0, GameScene.Crypt);
+        EngineLoop.RunFrames(2);
+        crypt = SceneController.sceneController;
+        spider = PopulationTests.Spiders()["crypt_spider_1-1/1"];
+        // The torch: out, then lit (the new game leaves its flag on and its light out).
+        ST.toggleLight.ToggleTorch();
+        ST.toggleLight.ToggleTorch();
+        Assert.Equal(-20, ST.toggleLight.torchLight);
+    }
+
+    [Fact]
+    public void AWatchfulSpiderSpotsTheTorchLitHeroChasesHimAndStartsABattle()
+    {
+        bool chased = false;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            chased |= spider && spider.entityState.pursuing;
+            return SceneController.sceneController != crypt;
+        }, 600));
+        Assert.True(chased);
+        // The battle takes the spider's group and loads the crypt's battle scene, keeping the way back.
+        Assert.Equal("crypt_spider_1-1/1", ST.database._enemyToRemove);
+        Assert.Contains("crypt_spider_1-1", ST.generateMonsterRoster.monsterRoster);
+        Assert.Equal(GameScene.Crypt, ST.database._sceneName);
+        Assert.Equal(crypt.combatName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void ASpiderTouchingTheDogStartsTheBattleToo()
+    {
+        // The spiders stand still, harmless, while the party walks off.
+        foreach (EntityController still in PopulationTests.Spiders().Values)
+        {
+            still.enabled = false;
+            still.entityState.combatSafety = 100;
+        }
+        ST.partyController.PartyFollow();
+        Click(new Vector2(2, -3));
+        Assert.True(WalkTo(new Vector2(2, -3)));
+        // The spider comes upon the dog, trailing behind the hero.
+        Transform dog = ST.partyController.partyMembers[1].transform;
+        Assert.True(Vector2.Distance(dog.position, ST.player.transform.position) > 0.6f);
+        spider.transform.position = dog.position;
+        spider.entityState.combatSafety = -1;
+        EngineLoop.RunFrames(1);
+        Assert.True(Player.enteringBattle);
+        Assert.Equal("crypt_spider_1-1/1", ST.database._enemyToRemove);
+    }
+
+    [Fact]
+    public void SpottingWeighsTheHidersValueAgainstTheSpottersRange()
+    {
+        EntityController hero = Player.myEntityController;
+        // The spider spots 5 tiles far when the torch is lit, 4 when it is out.
+        spider.transform.position = new Vector3(6.5f, 0, -1);
+        Assert.True(spider.SpotCheck(hero));
+        Assert.Equal(-18, hero.hideValue);
+        ST.toggleLight.ToggleTorch();
+        Assert.False(spider.SpotCheck(hero));
+        // Hiding: torch out +10, standing still +2, sneaking + the party's Stealth.
+        Assert.Equal(12, hero.hideValue);
+        Player.ToggleStealth(false);
+        Assert.True(hero.entityState.hidden);
+        hero.CalulateHideValue(true);
+        Assert.Equal(12 + ST.partyController.GetSharedSkill(ST.partyController.partyMembers[0], "Stealth", false), hero.hideValue);
+        // Sneaking halves the walk (1.75 plus the speed bonus, capped at 1).
+        Assert.Equal(1.75f, Player.baseSpeed);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(1.75f + Mathf.Clamp((ST.partyController.allCharacterStats[0].totalSPD - 10) / 10, 0, 1), Player.moveSpeed, 3);
+        // The party spots a hidden monster when d10 + Awareness reaches its hide value + level.
+        spider.entityState.hidden = true;
+        spider.hideValue = 50;
+        spider.entityState.spotAttempted = 0;
+        Player.EnemySpotCheck();
+        Assert.True(spider.entityState.hidden);
+        spider.hideValue = -20;
+        spider.entityState.spotAttempted = 0;
+        Player.EnemySpotCheck();
+        Assert.False(spider.entityState.hidden);
     }
 }
