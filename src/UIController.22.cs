@@ -837,7 +837,7 @@ public partial class UIController : MonoBehaviour
                 buttonLineUp[i].SetActive(false);
             }            
 
-            inputController.OpenInput("Speak");
+            inputController.OpenInput("Speak", false, null, "speak");
 
             ShowMagicWordOptions();
 

@@ -27,14 +27,20 @@ public static partial class GameScene
         // The player finds its own paths (as the hero: hero blockers stop it).
         player.findPaths = player.gameObject.AddComponent<FindPathing>();
 
-        // The teleport menu: a hidden location button (its loader takes the player to the
-        // button's place; a label and two parts that measure a row), then a title and a back part.
+        // The teleport and whisper menu: a hidden location button (its loader takes the player to
+        // the button's place), a hidden magic-word button (each a label and two parts that
+        // measure a row), then a title.
         Transform menu = Manager<UIController>().locationSelectMenu.transform;
         Transform location = Child("LocationButton", menu, true);
-        location.gameObject.SetActive(false);
-        Labels(location.gameObject, 3, 0);
         LoadNewArea loader = location.gameObject.AddComponent<LoadNewArea>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(location.gameObject.AddComponent<Button>().onClick, loader.ActivateOnMouseDown);
+        Transform word = Child("WordButton", menu, true);
+        word.gameObject.AddComponent<Button>();
+        foreach (Transform button in new[] { location, word })
+        {
+            button.gameObject.SetActive(false);
+            Labels(button.gameObject, 3, 0);
+        }
         Children(menu.gameObject, 3);
 
         // The map's own camera, off until the map opens (spot checks pause while it shows).
@@ -55,6 +61,19 @@ public static partial class GameScene
         }
         UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ui.actionDropdown.onValueChanged, ui.ActionOption);
         UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ui.loreDropdown.onValueChanged, ui.LoreOption);
+
+        // What a dig may turn up: a loaf of bread (always).
+        Manager<GameVariables>().stashBuriedPotentials.Add("Food/bread_loaf_1-1/Default/100");
+
+        // A spell a hero may learn: Heal (protection magic, 3 MP and half that more a level, one
+        // hero at a time), and the side buttons that cast a hero's spells (a button, its lock, two
+        // parts spacing the row), cast out of combat.
+        Manager<Database>().defaultSkillsHolder.mySpells.Add(Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Heal", skill_Text = "Heal", skill_Lvl = 1, cappedLevel = 5,
+            skill_Cost = 3, skill_CostMultiplier = 0.5f, m_MagicType = SpellBase.MagicType.Protection, singleTarget = true, displayOnSideBar = true, inSpellBook = true, spellTier = 1 }));
+        GameObject spellButton = ui.spellButton;
+        Children(spellButton, 4);
+        Button cast = spellButton.transform.GetChild(0).gameObject.AddComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(cast.onClick, Manager<SpellDetails>().SpellOutOfCombat, false);
 
         // The floating text shown over the world (a text and an icon, each played by its
         // animator), in the two fonts it is written in.
@@ -132,6 +151,23 @@ public static partial class Placeholders
         {
             Prefab("Prefabs/Highlighters/Attention" + i);
         }
+        // The hole a dig leaves, one for each kind of ground.
+        foreach (string surface in new[] { "dirt", "grass", "grit", "wood", "stone", "water", "path" })
+        {
+            Prefab("Prefabs/Effects/dig_spot_" + surface + "_1-1");
+        }
+        // A stash buried where a dig turned something up: it waits to be filled before it wakes,
+        // holds its items in a container, and shows a highlighter once found.
+        GameObject buried = Prefab("Prefabs/Items/buried_stash_1");
+        StashController stash = buried.AddComponent<StashController>();
+        stash.mySpriteRenderer = buried.GetComponent<SpriteRenderer>();
+        stash.boxCollider = buried.AddComponent<BoxCollider2D>();
+        stash.stashBase.noAwakeUntilReady = stash.stashBase.buried = true;
+        stash.itemContainer = Part(buried, "Items").transform;
+        stash.highlighter = Part(buried, "Highlighter");
+        stash.highlighter.SetActive(false);
+        stash.secretLink = null;
+
         // The crypt's spider: a level 2 monster that wanders, comes in groups of one to three
         // and spawns twice as often as a monster of rate 1.
         Sheet("Characters/crypt_spider_1-1_atlas_1");

@@ -376,3 +376,109 @@ public class SpottingTests : OverworldTests
         Assert.False(spider.entityState.hidden);
     }
 }
+
+// Job 15: field talents, dig, whisper and out-of-combat spells.
+public class FieldActionTests : OverworldTests
+{
+    [Fact]
+    public void TheActionMenusHealMendsTheWandererForItsManaAndTeachesIt()
+    {
+        // The Wanderer holds a spell book with Heal (not yet learned) and is hurt.
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        ST.partyController.AddSpellsToHero(0, new List<string> { "Heal" }, false);
+        hero.myWornEquipmentIB[6].attributeList.Add("Heal");
+        hero.totalHitPoints = 1;
+        float mana = hero.totalManaPoints;
+        // Actions → Spells: a button per castable spell ("hero/spell"); it asks for a target.
+        ST.uiController.actionDropdown.value = 0;
+        GameObject heal = ST.uiController.skillAbilitySpellButtonHolder.GetChild(0).GetChild(0).gameObject;
+        Assert.Equal("0/Heal", heal.name);
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(heal);
+        heal.GetComponent<Button>().onClick.Invoke();
+        Assert.True(ST.spellDetails.castingSpell);
+        Assert.Equal(0f, Time.timeScale);
+        // The Wanderer's portrait takes it: healed (15, more than the wound), 3 MP, a tenth of
+        // MND/10 learned.
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ST.uiController.ui_playerSlots[0]);
+        ST.uiController.ToggleInventory();
+        Assert.Equal(hero.totalMaxHP, hero.totalHitPoints);
+        Assert.Equal(mana - 3, hero.totalManaPoints);
+        Assert.Equal(0.1f * hero.totalMND / 10, hero.skillsHolder.mySpells[0].percentLearned, 4);
+        Assert.False(ST.spellDetails.castingSpell);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void TheWanderersTalentZoomsTheViewOutAndBackAfterItsWait()
+    {
+        CameraController view = ST.cameraController;
+        float size = view.thisCamera.orthographicSize;
+        // Not before ten seconds have passed.
+        ST.abilityDetails.ChooseTalent();
+        EngineLoop.RunFrames(1);
+        Assert.False(view.cameraIsZoomed);
+        Assert.True(EngineLoop.RunUntil(() => Player.abilityTicker >= 10, 700));
+        ST.abilityDetails.ChooseTalent();
+        EngineLoop.RunFrames(150);
+        Assert.True(view.cameraIsZoomed);
+        Assert.Equal(6, ST.abilityDetails.zoomLightRangeBonus);
+        Assert.InRange(view.thisCamera.orthographicSize, size * 1.2f, size * 1.25f);
+        // Half a second later it may zoom back.
+        ST.abilityDetails.ChooseTalent();
+        EngineLoop.RunFrames(150);
+        Assert.False(view.cameraIsZoomed);
+        Assert.Equal(2, ST.abilityDetails.zoomLightRangeBonus);
+        Assert.Equal(size, view.thisCamera.orthographicSize, 2);
+    }
+
+    [Fact]
+    public void DiggingBuriesAStashOnARollOfZeroAndTurnsUpOneUnderfoot()
+    {
+        Transform stashes = SceneController.sceneController.stashContainer.transform;
+        // A roll above zero: a hole, nothing buried.
+        Seed(r => r > 0);
+        ST.uiController.actionDropdown.value = 2;
+        Assert.Equal(0, stashes.childCount);
+        // A roll of zero buries a stash (a loaf of bread) underfoot.
+        Seed(r => r == 0);
+        ST.uiController.actionDropdown.value = 2;
+        StashController stash = Assert.Single(stashes.GetComponentsInChildren<StashController>());
+        Assert.True(stash.stashBase.buried);
+        Assert.Equal("Food/bread_loaf_1-1/Default", Assert.Single(stash.genericItems));
+        // Digging there again turns it up.
+        EngineLoop.RunFrames(1);
+        ST.uiController.actionDropdown.value = 2;
+        Assert.False(stash.stashBase.buried);
+        Assert.True(stash.stashBase.open);
+        Assert.Equal(1, stashes.childCount);
+    }
+
+    [Fact]
+    public void WhisperingTakesALowerCasedWordAndLetsTheGameGoOn()
+    {
+        ST.uiController.actionDropdown.value = 3;
+        InputController input = ST.uiController.inputController;
+        Assert.True(input.gameObject.activeSelf);
+        Assert.True(input.speaking);
+        Assert.Equal(0f, Time.timeScale);
+        input.inputField.text = "Rune-Kal";
+        input.ApplyInputField();
+        Assert.Equal("rune-kal", input.inputEntry);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(SceneController.sceneController.disableAllClicking);
+    }
+
+    // Seeds the random numbers so that the next 0–99 roll passes the test.
+    static void Seed(System.Func<int, bool> roll)
+    {
+        for (int seed = 0; ; seed++)
+        {
+            Random.InitState(seed);
+            if (roll(Random.Range(0, 100)))
+            {
+                Random.InitState(seed);
+                return;
+            }
+        }
+    }
+}
