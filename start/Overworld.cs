@@ -108,6 +108,10 @@ public static partial class GameScene
     // What a level's designer placed in it: the spawner's markers, the spawn areas.
     static void DesignLevel(string sceneName, SpawnEntites spawner)
     {
+        if (sceneName == Town)
+        {
+            DesignTown(spawner.transform.parent);
+        }
         if (sceneName != Crypt)
         {
             return;
@@ -130,6 +134,27 @@ public static partial class GameScene
         SpawnRules rules = area.AddComponent<SpawnRules>();
         rules.whoCanSpawnHere = new List<string> { "crypt_spider_1-1" };
         spawnController.spawnRuleAreas.Add(rules);
+    }
+
+    // A town laid out for the overworld jobs: a townswoman who walks her day along a street.
+    public const string Town = "town_Emerisk";
+
+    static void DesignTown(Transform sceneRoot)
+    {
+        SceneController scene = sceneRoot.GetComponent<SceneController>();
+        ContainerDataHandler containers = sceneRoot.GetComponentInChildren<ContainerDataHandler>();
+        containers.townsfolkContainerTransform = Child("Townsfolk", sceneRoot, false);
+        GameObject ysolde = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Townsfolk/Ysolde"), containers.townsfolkContainerTransform);
+        ysolde.name = "Ysolde";
+        // Her day: forty steps along the street, x 0 to 39.
+        scene.townsfolkPathHolder = Child("TownsfolkPaths", sceneRoot, false);
+        Transform path = Child("YsoldePath", scene.townsfolkPathHolder, false);
+        for (int i = 0; i < 40; i++)
+        {
+            Transform step = Child("Step" + i, path, false);
+            step.position = new Vector3(i, 0, -1);
+            step.gameObject.AddComponent<TownsfolkPaths>();
+        }
     }
 
     static void Marker(SpawnEntites spawner, string name, Vector2 at)
@@ -167,6 +192,16 @@ public static partial class Placeholders
         stash.highlighter = Part(buried, "Highlighter");
         stash.highlighter.SetActive(false);
         stash.secretLink = null;
+
+        // A townswoman who keeps a daily round.
+        Sheet("Characters/Ysolde_atlas_1");
+        GameObject ysolde = Entity("Prefabs/Townsfolk/Ysolde");
+        EntityController townsfolk = ysolde.GetComponent<EntityController>();
+        townsfolk.isTownsfolk = townsfolk.dailyBehaviors = true;
+        townsfolk.findPaths = ysolde.AddComponent<FindPathing>();
+        townsfolk.walkSpeed = townsfolk.animalMoveSpeed = 2;
+        townsfolk.dbController = ysolde.AddComponent<DailyBehaviorController>();
+        townsfolk.dbController.entityController = townsfolk;
 
         // The crypt's spider: a level 2 monster that wanders, comes in groups of one to three
         // and spawns twice as often as a monster of rate 1.

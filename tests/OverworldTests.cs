@@ -275,6 +275,39 @@ public class PopulationTests : OverworldTests
         Assert.All(spawned, s => Assert.Equal(-19, s.transform.position.y));
     }
 
+    [Fact]
+    public void SpidersComeBackOnTheirPatchADayApartUpToFour()
+    {
+        SceneController.sceneController.loadNewArea.TeleporTo(0, 0, GameScene.Crypt);
+        EngineLoop.RunFrames(2);
+        SpawnController patch = SceneController.sceneController.spawnEntities.spawnController;
+        Assert.Equal(3, patch.transform.childCount);
+        // A game day on: a spider on the patch; another day: none, four are about.
+        patch.spawnCounter = 1.01f;
+        EngineLoop.RunFrames(1);
+        EntityController spawned = Spiders()["crypt_spider_1-1/" + (ST.database._numberIterator - 1) + "/Spawned"];
+        Assert.Equal(-19, spawned.transform.position.y);
+        Assert.Equal(0, patch.spawnCounter, 2);
+        patch.spawnCounter = 1.01f;
+        EngineLoop.RunFrames(1);
+        Assert.Equal(4, patch.transform.childCount);
+    }
+
+    [Fact]
+    public void ATownswomanKeepsHerDailyRound()
+    {
+        // Her forty steps span the day: at noon (0.5) she is at step 19 (x 19), floor(0.5 × 39).
+        SceneController.sceneController.loadNewArea.TeleporTo(10, -5, GameScene.Town);
+        EngineLoop.RunFrames(2);
+        EntityController ysolde = SceneController.sceneController.containerDataHandler.townsfolkContainerTransform.GetChild(0).GetComponent<EntityController>();
+        Assert.Contains(ysolde, SceneController.sceneController.allTownsfolk);
+        Assert.Equal(new Vector3(19, 0, -1), ysolde.transform.position);
+        // A 39th of a day later she walks on to step 20.
+        ST.dayNightController.currentTimeOfDay = 0.53f;
+        Assert.True(EngineLoop.RunUntil(() => ysolde.transform.position == new Vector3(20, 0, -1) && !ysolde.currentlyMoving, 120));
+        Assert.Equal(20, ysolde.dbController.currentTimeStep);
+    }
+
     // The level's monsters by name (a name holds '/', which Transform.Find reads as a path).
     public static Dictionary<string, EntityController> Spiders()
     {
