@@ -10,6 +10,8 @@ public abstract class OverworldTests : GameTest
     protected OverworldTests()
     {
         Assert.True(GameScene.StartNewGame());
+        // The same rolls every run (wandering, spot checks, spawns).
+        Random.InitState(1115);
     }
 
     protected static PlayerController Player
