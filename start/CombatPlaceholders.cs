@@ -95,6 +95,9 @@ public static partial class Placeholders
         stats.myBuffer = Part(entity, "Buffer");
         stats.myBuffer.layer = LayerMask.NameToLayer("Obstructions");
         stats.myBuffer.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+        // Off outside battle, where it would block the party's own paths; the battle switches the
+        // buffers on and off (CombatAbilities.EnableEntityBuffers).
+        stats.myBuffer.SetActive(false);
         // The overlay that shows it wading.
         controller.waterOverlay = Part(entity, "WaterOverlay").AddComponent<SpriteRenderer>();
         while (entity.transform.childCount < 12)

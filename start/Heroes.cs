@@ -114,6 +114,7 @@ public static partial class Placeholders
         FakeRimLighting rimLighting = rim.AddComponent<FakeRimLighting>();
         rimLighting.mySpriteRenderer = rim.AddComponent<SpriteRenderer>();
         rimLighting.rimMaskRenderer = rim.AddComponent<SpriteMask>();
+        rimLighting.rimMask = rim;
         rimLighting.myParentsSpriteRenderer = prefab.GetComponent<SpriteRenderer>();
         rimLighting.myParentEntity = rimLighting.myMoverEntity = prefab;
         GameObject bender = Part(prefab, "ShadowBender");
@@ -123,6 +124,7 @@ public static partial class Placeholders
         shadow.thisShadow = shadowObject;
         shadow.mySpriteRenderer = shadowObject.AddComponent<SpriteRenderer>();
         shadow.myParentsSpriteRenderer = prefab.GetComponent<SpriteRenderer>();
+        prefab.GetComponent<EntityController>().myShadowSpriteRenderer = shadow.mySpriteRenderer;
         shadow.rootGameObject = prefab;
         shadow.fakeRimLight = rim;
         // Its combat part works in battle only: off until a battle turns it on.

@@ -14,6 +14,7 @@ public static partial class Placeholders
         RegisterStory();
         RegisterProgression();
         RegisterCrafting();
+        RegisterOverworld();
     }
 
     // An item prefab: an object holding the item's data.
