@@ -833,7 +833,6 @@ public class EntityStats : MonoBehaviour
         resistHoly = ((10 - totalRES) * -1) + Mathf.RoundToInt(modResistHoly + 100);
         resistEvil = ((10 - totalRES) * -1) + Mathf.RoundToInt(modResistEvil);
         resistStaff = Mathf.RoundToInt(modResistStaff); //Tally from armor and items
-        resistPiercing = Mathf.RoundToInt(modResistPiercing); //Tally from armor and items
         resistSword = Mathf.RoundToInt(modResistSword); //Tally from armor and items
         resistAxe = Mathf.RoundToInt(modResistAxe); //Tally from armor and items
         resistBow = Mathf.RoundToInt(modResistBow); //Tally from armor and items

@@ -112,11 +112,28 @@ public static partial class GameScene
         }
         // A trait row's lock (its part 3) is hidden until the trait's monster lock shows it.
         ui.traitChoiceTemplate.GetChild(3).gameObject.SetActive(false);
+        // The iron set's bonus, on each of its pieces worn (three or more).
+        if (gameVariables.setAttributes.Count == 0)
+        {
+            gameVariables.setAttributes.Add(Placeholders.Data(new ItemAttributeModifier { setName = "Ironclad", modSTR = 1 }));
+        }
         // The heroes met on the way, after the starting two.
         foreach (string hero in Placeholders.Recruits)
         {
             Manager<PartyController>().partyCollection.Add(Resources.Load<GameObject>("Prefabs/Characters/" + hero));
         }
+    }
+
+    // For tests: a dialogue's invoker node recruiting a hero, as the game fires it: a copy of the
+    // invoker template with the action, switched on.
+    public static void Recruit(string hero)
+    {
+        Invoker invoker = Object.Instantiate(Tracker.ST.invoker.gameObject).GetComponent<Invoker>();
+        invoker.functionToInvoke = "AddNewMemberToParty";
+        invoker.otherName = invoker.substituteName = hero;
+        invoker.genericBool = true;
+        invoker.gameObject.SetActive(true);
+        EngineLoop.RunFrames(1);
     }
 }
 
@@ -146,6 +163,16 @@ public static partial class Placeholders
 
     static void RegisterProgression()
     {
+        // An iron set (three pieces give each piece the set's bonus) and a hammer too heavy for
+        // most; Oskar comes wearing them, Rennet wears two of the pieces.
+        Item("Prefabs/Items/Armor/iron_helm_1-1", new ItemBase { prefabName = "iron_helm_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Head,
+            identifiedName = "Iron Helm", setName = "Ironclad", armorRating = 2, itemAttributeModifiers = { Data(new ItemAttributeModifier { modRES = 1 }) } });
+        Item("Prefabs/Items/Armor/iron_cuirass_1-1", new ItemBase { prefabName = "iron_cuirass_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Chest,
+            identifiedName = "Iron Cuirass", setName = "Ironclad", armorRating = 4 });
+        Item("Prefabs/Items/Armor/iron_greaves_1-1", new ItemBase { prefabName = "iron_greaves_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Feet,
+            identifiedName = "Iron Greaves", setName = "Ironclad", armorRating = 1 });
+        Item("Prefabs/Items/Weapon/war_hammer_1-1", new ItemBase { prefabName = "war_hammer_1-1", m_ItemType = ItemBase.ItemType.Weapon, m_WeaponType = ItemBase.WeaponType.TwoHanded,
+            m_WeaponClass = ItemBase.WeaponClass.Hammer, identifiedName = "War Hammer", strReq = 16, itemAttributeModifiers = { Data(new ItemAttributeModifier { modToHit = 2 }) } });
         foreach (string hero in Recruits)
         {
             Sheet("Characters/" + hero + "_atlas_1");
@@ -158,6 +185,18 @@ public static partial class Placeholders
             // Its rim light's mask is the mask renderer's object.
             FakeRimLighting rim = stats.GetComponentInChildren<FakeRimLighting>();
             rim.rimMask = rim.rimMask != null ? rim.rimMask : rim.rimMaskRenderer.gameObject;
+            if (hero == "Oskar")
+            {
+                stats.initialItems[1] = "Armor/iron_helm_1-1/Default/Standard";
+                stats.initialItems[3] = "Weapon/war_hammer_1-1/Default/Standard";
+                stats.initialItems[4] = "Armor/iron_cuirass_1-1/Default/Standard";
+                stats.initialItems[10] = "Armor/iron_greaves_1-1/Default/Standard";
+            }
+            if (hero == "Rennet")
+            {
+                stats.initialItems[1] = "Armor/iron_helm_1-1/Default/Standard";
+                stats.initialItems[4] = "Armor/iron_cuirass_1-1/Default/Standard";
+            }
         }
     }
 }

@@ -1,20 +1,10 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 // Job 9: manage the party: recruit, dismiss, reorder, formation.
 public class PartyTests : GameTest
 {
-    // A dialogue's invoker node recruiting a hero: the game copies its invoker template with the
-    // action and switches the copy on, which fires it.
-    static void Recruit(string hero)
-    {
-        Invoker invoker = Object.Instantiate(ST.invoker.gameObject).GetComponent<Invoker>();
-        invoker.functionToInvoke = "AddNewMemberToParty";
-        invoker.otherName = invoker.substituteName = hero;
-        invoker.genericBool = true;
-        invoker.gameObject.SetActive(true);
-        EngineLoop.RunFrames(1);
-    }
 
     static string[] Members()
     {
@@ -28,7 +18,7 @@ public class PartyTests : GameTest
         PartyController party = ST.partyController;
         UIController ui = ST.uiController;
         party.EXPTrigger(100, 0);
-        Recruit("Mira");
+        GameScene.Recruit("Mira");
         // She joins at the party's level (5), announced, with a place in the formation.
         Assert.Equal(new[] { "Lannon", "Arbo", "Mira" }, Members());
         Assert.Equal(5f, party.allCharacterStats[2].LVL);
@@ -64,22 +54,42 @@ public class PartyTests : GameTest
         ST.leveler.UpdateLVL(party.partyMembers[0], 306, false);
         ST.leveler.UpdateLVL(party.partyMembers[1], 100, false);
         Assert.Equal(new float[] { 8, 5 }, new[] { party.allCharacterStats[0].LVL, party.allCharacterStats[1].LVL });
-        Recruit("Mira");
+        GameScene.Recruit("Mira");
         Assert.Equal(6f, party.allCharacterStats[2].LVL);
         // Dismissed and asked back after the party has grown: she comes back at her own level.
         ST.uiController.currentTalker = party.partyMembers[2];
         party.DismissPopUp();
         party.DismissCharacter();
         party.EXPTrigger(1000, 0);
-        Recruit("Mira");
+        GameScene.Recruit("Mira");
         Assert.Equal(6f, party.allCharacterStats[2].LVL);
         // Three more fill the party to six; a seventh is turned away.
         foreach (string hero in new[] { "Oskar", "Rennet", "Tobin", "Wren" })
         {
-            Recruit(hero);
+            GameScene.Recruit(hero);
         }
         Assert.Equal(new[] { "Lannon", "Arbo", "Mira", "Oskar", "Rennet", "Tobin" }, Members());
         Assert.False(Parser.GetHeroBase(ST.database._heroBaseCollection, "Wren").hasJoined);
         Assert.Equal(6, ST.database._heroBase.Count);
+    }
+
+    [Fact]
+    public void FormationPlacesAreSwappedByDraggingPortraits()
+    {
+        Assert.True(GameScene.StartNewGame());
+        UIController ui = ST.uiController;
+        List<string> places = ST.gameVariables.myVariables.formationNames;
+        // The new game put the dog in place 1 and the Wanderer in place 6 (of 12).
+        ui.ToggleFormation();
+        Assert.Equal("Arbo_atlas_1_0", ui.formationSlots[0].sprite.name);
+        Assert.Equal("Lannon_atlas_1_0", ui.formationSlots[5].sprite.name);
+        // The Wanderer dragged to the empty place 4, then the dog onto him: they change places.
+        ui.itemToSwap1 = ui.formationSlots[5].gameObject;
+        ui.itemToSwap2 = ui.formationSlots[3].gameObject;
+        ui.PerformFormationSwap();
+        ui.itemToSwap1 = ui.formationSlots[0].gameObject;
+        ui.PerformFormationSwap();
+        Assert.Equal(new[] { "Lannon", "", "", "Arbo", "", "" }, places.GetRange(0, 6).ToArray());
+        Assert.Equal(new[] { 0, 3 }, new[] { ST.database._heroBase[0].formationIndex, ST.database._heroBase[1].formationIndex });
     }
 }

@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// Job 7: the character sheet and derived stats.
+public class CharacterSheetTests : GameTest
+{
+
+    // Opens the inventory on a party member's portrait and shows the stats page.
+    static UIController OpenSheet(int member)
+    {
+        UIController ui = ST.uiController;
+        EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[member]);
+        ui.ToggleInventory();
+        ui.ToggleShowStats();
+        return ui;
+    }
+
+    [Fact]
+    public void TheSheetTotalsWornGearWithItsSetBonusAndLeavesOutGearTooHeavy()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // Oskar (STR 12, RES 12) wears the iron helm (+1 RES, armour 2), cuirass (4) and greaves
+        // (1), a set of three: each piece gets the set's +1 STR. His war hammer needs STR 16.
+        GameScene.Recruit("Oskar");
+        UIController ui = OpenSheet(2);
+        Assert.Equal("Oskar", ui.currentCharacter.name);
+        Assert.Equal("<color=#00ffffff>15</color>", ui.characterSTRBoxText.text);
+        Assert.Equal("<color=#00ffffff>13</color>", ui.characterRESBoxText.text);
+        Assert.Equal("7", ui.characterArmorRatingBoxText.text);
+        Assert.Equal("1", ui.characterTotalDefenseBoxText.text);
+        // The hammer is put out of use: its +2 to hit is left out ((AGI 11 + SPD 10) / 2 + LVL 1).
+        Assert.True(ui.characterStats.myWornEquipmentIB[3].unableToUse);
+        Assert.Equal("12", ui.characterToHitBoxText.text);
+        Assert.Equal("5 / 6", ui.characterHPBoxText.text);
+        // Weapon resistances grow with RES over 10, piercing like slashing and blunt.
+        ui.ToggleShowResist("Resist");
+        Assert.True(ui.charResistDisplay.activeSelf);
+        Assert.Equal(new[] { "3", "3", "3" }, new[] { ui.characterResistSlashingBoxText.text, ui.characterResistPiercingBoxText.text, ui.characterResistBluntBoxText.text });
+    }
+
+    [Fact]
+    public void TwoPiecesGiveNoSetBonusAndStrengthEnoughPutsTheHammerBackInUse()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GameScene.Recruit("Oskar");
+        GameScene.Recruit("Rennet");
+        // Rennet wears the helm and cuirass only: RES 13 and armour 6, but STR stays 12.
+        UIController ui = OpenSheet(3);
+        Assert.Equal("Rennet", ui.currentCharacter.name);
+        Assert.Equal("12", ui.characterSTRBoxText.text);
+        Assert.Equal("6", ui.characterArmorRatingBoxText.text);
+        // Oskar takes the Strong trait (+2 STR): 17 lifts the hammer's requirement, its +2 to hit
+        // counts again.
+        ui = OpenSheet(2);
+        ST.partyController.AddTraitsToHero(2, new List<string> { "Strong" });
+        ui.characterStats.entityController.combatController.featController.RunTraits("oneTime", "SendMessage");
+        ui.ToggleShowStats();
+        Assert.Equal("<color=#00ffffff>17</color>", ui.characterSTRBoxText.text);
+        Assert.False(ui.characterStats.myWornEquipmentIB[3].unableToUse);
+        Assert.Equal("14", ui.characterToHitBoxText.text);
+    }
+}
