@@ -12,6 +12,7 @@ public static partial class Placeholders
         RegisterNewGame();
         RegisterStory();
         RegisterProgression();
+        RegisterOverworld();
     }
 
     // An item prefab: an object holding the item's data.

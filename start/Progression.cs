@@ -24,15 +24,6 @@ public static partial class GameScene
                 gameVariables.formationPositions.Add(new Vector2Int(-6 + i % 4, 2 - 2 * (i / 4)));
             }
         }
-        // The floating text and icon that pop up over heroes and party slots, in every font.
-        if (gameVariables.popUpGameObject == null)
-        {
-            gameVariables.popUpGameObject = Placeholders.PopUp();
-        }
-        while (gameVariables.popUpFont.Count < 2)
-        {
-            gameVariables.popUpFont.Add(new Font());
-        }
         UIController ui = Manager<UIController>();
         // The inventory's twelve body slots in the equipment holder's order, each in a frame that
         // holds an overlay; a frame for every material.
@@ -142,25 +133,6 @@ public static partial class Placeholders
     // Heroes who can be met and recruited (after the starting two in the party's collection).
     public static readonly string[] Recruits = { "Mira", "Oskar", "Rennet", "Tobin", "Wren" };
 
-    // The pop-up: a rising text (part 0) and icon (part 1), each played by its animator.
-    public static CombatTextRiser PopUp()
-    {
-        GameObject prefab = EngineLoop.NewPrefab("PopUpText");
-        prefab.AddComponent<RectTransform>();
-        CombatTextRiser riser = prefab.AddComponent<CombatTextRiser>();
-        GameObject text = new GameObject("Text", typeof(RectTransform));
-        text.transform.SetParent(prefab.transform, false);
-        riser.combatText = text.AddComponent<Text>();
-        riser.combatText.font = new Font();
-        text.AddComponent<Outline>();
-        riser.combatTextAnimator = text.AddComponent<Animator>();
-        GameObject icon = new GameObject("Icon", typeof(RectTransform));
-        icon.transform.SetParent(prefab.transform, false);
-        icon.AddComponent<Image>();
-        riser.combatIconAnimator = icon.AddComponent<Animator>();
-        return riser;
-    }
-
     static void RegisterProgression()
     {
         // An iron set (three pieces give each piece the set's bonus) and a hammer too heavy for
@@ -182,9 +154,6 @@ public static partial class Placeholders
             stats.naturalWeapon = "fists_1-1";
             // The marker an entity in the world shows to keep others off its tile.
             stats.myBuffer = Part(stats.gameObject, "Buffer");
-            // Its rim light's mask is the mask renderer's object.
-            FakeRimLighting rim = stats.GetComponentInChildren<FakeRimLighting>();
-            rim.rimMask = rim.rimMask != null ? rim.rimMask : rim.rimMaskRenderer.gameObject;
             if (hero == "Oskar")
             {
                 stats.initialItems[1] = "Armor/iron_helm_1-1/Default/Standard";

@@ -1,0 +1,287 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Jobs 11–15: walking and the party's trail, travel, a level's population, sneaking and spotting,
+// field talents and spells — on a new game's party (the Wanderer and the dog) at (15, -35).
+public abstract class OverworldTests : GameTest
+{
+    protected OverworldTests()
+    {
+        Assert.True(GameScene.StartNewGame());
+    }
+
+    protected static PlayerController Player
+    {
+        get { return ST.playerController; }
+    }
+
+    // A collider on a layer, as a level's designer places walls, doors and exits.
+    public static GameObject Block(string layer, Vector2 at, Vector2 size)
+    {
+        GameObject block = new GameObject(layer + at);
+        block.layer = LayerMask.NameToLayer(layer);
+        block.transform.position = at;
+        block.AddComponent<BoxCollider2D>().size = size;
+        return block;
+    }
+
+    // A left click (press and release) on a world point.
+    protected static void Click(Vector2 at)
+    {
+        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(at);
+        EngineInput.SetMouseButton(0, true);
+        EngineLoop.RunFrames(1);
+        EngineInput.SetMouseButton(0, false);
+        EngineLoop.RunFrames(1);
+    }
+
+    // An exit as a level's designer places one: its area (none: a spot in this area), where it
+    // puts the player, its click collider on the exit layer.
+    protected static LoadNewArea Exit(Vector2 at, string level, Vector2Int to)
+    {
+        GameObject go = Block("ExitLayers", at, Vector2.one);
+        go.SetActive(false);
+        LoadNewArea exit = go.AddComponent<LoadNewArea>();
+        exit.levelName = level;
+        exit.colliderName = go.GetComponent<Collider2D>();
+        exit.playerNewLocX = to.x;
+        exit.playerNewLocY = to.y;
+        exit.m_locationState = LoadNewArea.LocationState.Indoor;
+        go.SetActive(true);
+        return exit;
+    }
+
+    protected static bool WalkTo(Vector2 at, int frames = 600)
+    {
+        return EngineLoop.RunUntil(() => (Vector2)ST.player.transform.position == at && !Player.currentlyMoving, frames);
+    }
+}
+
+// Job 11: move the hero and have the party follow.
+public class WalkingTests : OverworldTests
+{
+    [Fact]
+    public void ClickWalksTheHeroAroundAWallWithTheDogOnItsTrail()
+    {
+        // A wall three tiles high stands between the hero (15, -35) and the clicked tile (19, -35).
+        Bounds wall = Block("Obstructions", new Vector2(17, -35), new Vector2(1, 3)).GetComponent<Collider2D>().bounds;
+        ST.partyController.PartyFollow();
+        EntityController dog = ST.partyController.allCharacterControllers[1];
+        Click(new Vector2(19, -35));
+        bool dogOnTrail = true;
+        bool throughWall = false;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            Vector3 at = ST.player.transform.position;
+            throughWall |= wall.Contains(new Vector3(at.x, at.y, 0));
+            // While the hero walks, member n heads for trail point 3n.
+            dogOnTrail &= !Player.currentlyMoving || Player.followList.Count <= 3 || (Vector2)dog.pos == Player.followList[3];
+            return (Vector2)at == new Vector2(19, -35) && !Player.currentlyMoving;
+        }, 600));
+        Assert.False(throughWall);
+        Assert.True(dogOnTrail);
+        // Round the wall's top: 2 diagonal and 4 straight steps (4 + 2√2 tiles).
+        Assert.Equal(4 + 2 * Mathf.Sqrt(2), ST.gameVariables.myVariables.statTracker.tilesTraversed, 2);
+        Assert.InRange(Vector2.Distance(dog.transform.position, ST.player.transform.position), 0.25f, 2f);
+    }
+
+    [Fact]
+    public void KeysWalkTheHeroOffAWallAndTheTrailKeeps25PointsAQuarterTileApart()
+    {
+        // Holding "D" walks right; a wall straight ahead turns the step 30° aside.
+        Bounds wall = Block("Obstructions", new Vector2(17, -35), new Vector2(1, 1)).GetComponent<Collider2D>().bounds;
+        EngineInput.PressKey(KeyCode.D);
+        bool throughWall = false;
+        for (int i = 0; i < 150; i++)
+        {
+            EngineLoop.RunFrames(1);
+            Vector3 at = ST.player.transform.position;
+            throughWall |= wall.Contains(new Vector3(at.x, at.y, 0));
+        }
+        Assert.False(throughWall);
+        Assert.True(ST.player.transform.position.x > 19);
+        // Letting go stops the hero where he stands.
+        EngineInput.ReleaseKey(KeyCode.D);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(Player.pos, ST.player.transform.position);
+        Assert.Empty(Player.movementList);
+        List<Vector2> trail = Player.followList;
+        Assert.Equal(25, trail.Count);
+        for (int i = 1; i < trail.Count; i++)
+        {
+            Assert.InRange(Vector2.Distance(trail[i - 1], trail[i]), 0.25f, 0.31f);
+        }
+    }
+}
+
+// The grid path finding that walking rests on (FindPathing.FindPath, as PlayerController and
+// EntityController call it).
+public class PathFindingTests : GameTest
+{
+    static float Length(List<Vector2> path)
+    {
+        float length = 0;
+        for (int i = 1; i < path.Count; i++)
+        {
+            Assert.True(Vector2.Distance(path[i - 1], path[i]) < 1.5f, "a step skips a tile");
+            length += Vector2.Distance(path[i - 1], path[i]);
+        }
+        return length;
+    }
+
+    [Fact]
+    public void PathsGoRoundWallsStopShortOnRequestAndHeroBlockersStopOnlyTheHero()
+    {
+        // A room (x 0–8, y 0–5) with a divider at x 4 from y 0 up to 3.
+        OverworldTests.Block("Obstructions", new Vector2(4, -1), new Vector2(11, 1));
+        OverworldTests.Block("Obstructions", new Vector2(4, 6), new Vector2(11, 1));
+        OverworldTests.Block("Obstructions", new Vector2(-1, 2.5f), new Vector2(1, 6));
+        OverworldTests.Block("Obstructions", new Vector2(9, 2.5f), new Vector2(1, 6));
+        OverworldTests.Block("Obstructions", new Vector2(4, 1.5f), new Vector2(1, 4));
+        FindPathing hero = ST.playerController.findPaths;
+        EntityStats stats = ST.player.GetComponent<EntityStats>();
+        // Over the divider: up and down two diagonals each, 4 straight steps (no corner cutting).
+        hero.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(7, 1));
+        Assert.Equal(new Vector2(1, 1), hero.closedList[0]);
+        Assert.Equal(new Vector2(7, 1), hero.closedList[hero.closedList.Count - 1]);
+        Assert.Equal(4 + 4 * Mathf.Sqrt(2), Length(hero.closedList), 3);
+        // Outside the room: no path.
+        hero.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(12, 1));
+        Assert.Empty(hero.closedList);
+        // Near mode stops beside a blocked target.
+        hero.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(4, 1), null, null, true);
+        Assert.Equal(new Vector2(3, 1), hero.closedList[hero.closedList.Count - 1]);
+        // A hero blocker across the left half shuts the hero in; the shared path finder walks through.
+        OverworldTests.Block("HeroBlocker", new Vector2(2, 3), new Vector2(5, 1));
+        hero.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(1, 5));
+        Assert.Empty(hero.closedList);
+        ST.testPather.FindPath(false, stats, new Vector3(1, 1, -1), new Vector2(1, 5));
+        Assert.Equal(4, Length(ST.testPather.closedList));
+    }
+}
+
+// Job 12: travel between areas.
+public class TravelTests : OverworldTests
+{
+    const string Town = "town_Emerisk_indoors";
+
+    [Fact]
+    public void ClickingAFarExitWalksThereAndTravelsToItsArea()
+    {
+        SceneBase firstArea = SceneController.sceneController.thisScene;
+        Exit(new Vector2(19, -35), Town, new Vector2Int(3, 4));
+        Click(new Vector2(19, -35));
+        Assert.True(EngineLoop.RunUntil(() => SceneController.sceneController.sceneName == Town && SceneController.sceneController.finishedLoading, 300));
+        Assert.Equal(new Vector3(3, 4, -1), ST.player.transform.position);
+        Assert.Equal(new Vector3(3.5f, 4.25f, -25), ST.camera.transform.position);
+        Assert.Equal("Indoor", ST.dayNightController.m_locationState.ToString());
+        // The area left keeps its exit; the new area has its own record.
+        Assert.Equal(Town + "/19/-35", Assert.Single(firstArea.exitNames).exitName);
+        Assert.Same(SceneController.sceneController.thisScene, ST.database._lookupScene.Find(s => s.sceneName == Town));
+    }
+
+    [Fact]
+    public void ExitsWantTheirItemsOpenTheirDoorFirstAndSpotsTeleportWithinTheArea()
+    {
+        // A spot within the area: the player and the party are put there.
+        LoadNewArea spot = Exit(new Vector2(16, -35), "", new Vector2Int(40, -20));
+        Click(new Vector2(16, -35));
+        Assert.Equal(new Vector3(40, -20, -1), ST.player.transform.position);
+        Assert.Equal(new Vector3(40, -20, -1), ST.partyController.partyMembers[1].transform.position);
+        // An exit wanting a key the party lacks turns the player back.
+        LoadNewArea locked = Exit(new Vector2(41, -20), Town, new Vector2Int(3, 4));
+        locked.itemReqToPass.Add("silver_key_1-1");
+        Click(new Vector2(41, -20));
+        EngineLoop.RunFrames(5);
+        Assert.True(Vector2.Distance(ST.player.transform.position, new Vector2(40, -20)) < 0.2f);
+        Assert.Empty(Player.movementList);
+        Assert.NotEqual(Town, SceneController.sceneController.sceneName);
+        // An exit through a closed door: the first click opens the door, the second goes through.
+        LoadNewArea doorway = Exit(new Vector2(39, -20), Town, new Vector2Int(3, 4));
+        GameObject door = new GameObject("Door");
+        door.transform.position = new Vector3(39, -20, 0);
+        doorway.doorController = door.AddComponent<DoorController>();
+        EngineLoop.RunFrames(1);
+        Click(new Vector2(39, -20));
+        EngineLoop.RunFrames(5);
+        Assert.True(doorway.doorController.doorBase.open);
+        Assert.NotEqual(Town, SceneController.sceneController.sceneName);
+        Click(new Vector2(39, -20));
+        Assert.True(EngineLoop.RunUntil(() => SceneController.sceneController.sceneName == Town, 10));
+    }
+
+    [Fact]
+    public void TheLoreMenuTeleportsToAnActivatedStone()
+    {
+        SceneBase town = new SceneBase { sceneName = Town };
+        town.summoningStones.Add(new StoneBase { stoneName = "Town Stone", sceneName = Town, stoneX = 5.7f, stoneY = 6, activated = true });
+        town.summoningStones.Add(new StoneBase { stoneName = "Dark Stone", sceneName = Town, activated = false });
+        town.summoningStones.Add(new StoneBase { stoneName = "Key Stone", sceneName = Town, activated = true, keyStone = true });
+        ST.database._lookupScene.Add(town);
+        ST.gameVariables.myVariables.bookTeleportOption = true;
+        // Lore menu → Teleport: a button per activated stone that is no key stone.
+        ST.uiController.loreDropdown.value = 2;
+        Transform menu = ST.uiController.locationSelectMenu.transform;
+        Assert.True(menu.gameObject.activeSelf);
+        Assert.Equal(4, menu.childCount);
+        Transform stone = menu.GetChild(3);
+        Assert.Equal("Town Stone", stone.GetChild(0).GetComponent<Text>().text);
+        stone.GetComponent<Button>().onClick.Invoke();
+        EngineLoop.RunFrames(2);
+        Assert.False(menu.gameObject.activeSelf);
+        Assert.Equal(Town, SceneController.sceneController.sceneName);
+        // Stones stand on whole tiles.
+        Assert.Equal(new Vector3(5, 6, -1), ST.player.transform.position);
+    }
+}
+
+// Job 13: populate a scene with monsters (the crypt: spider markers, a patch where spiders come back).
+public class PopulationTests : OverworldTests
+{
+    [Fact]
+    public void ACryptSpawnsItsSpidersFromMarkersAndRebuildsThemFromItsRecord()
+    {
+        SceneController.sceneController.loadNewArea.TeleporTo(0, 0, GameScene.Crypt);
+        EngineLoop.RunFrames(2);
+        SceneController crypt = SceneController.sceneController;
+        Assert.True(crypt.finishedLoading);
+        Assert.Equal(new[] { "crypt_spider_1-1/1", "crypt_spider_1-1/2/Brute/0.5", "crypt_spider_1-1/3/Petrified" }, crypt.thisScene._lookup_entityNames);
+        Dictionary<string, EntityController> spiders = Spiders();
+        Assert.Equal(new Vector2(6, 0), (Vector2)spiders["crypt_spider_1-1/1"].transform.position);
+        Assert.Equal(0.5f, spiders["crypt_spider_1-1/2/Brute/0.5"].entityState.forcedBrute);
+        Assert.True(spiders["crypt_spider_1-1/3/Petrified"].entityState.petrified);
+        // Each spider's group is drawn; the patch's pool holds the spider twice (its spawn rate).
+        Assert.All(spiders.Values, s => Assert.Contains("crypt_spider_1-1", s.entityState.mySpawnables));
+        Assert.Equal(2, crypt.spawnEntities.spawnController.spawnChooser.Count);
+
+        // Spider 1 wanders off, spider 3 is beaten; the party leaves for two and a half days.
+        spiders["crypt_spider_1-1/1"].transform.position = new Vector3(2, 2, -1);
+        crypt.thisScene._lookup_entities[2].removedAfterCombat = true;
+        crypt.loadNewArea.TeleporTo(3, 4, "town_Emerisk_indoors");
+        EngineLoop.RunFrames(2);
+        ST.dayNightController.globalTime += 2.5;
+        SceneController.sceneController.loadNewArea.TeleporTo(0, 0, GameScene.Crypt);
+        EngineLoop.RunFrames(2);
+        // Back from the record: spider 1 where it was left, no spider 3; two days brought two
+        // spiders back on the patch (cells -20..-18 of row -20, a cell up and right).
+        spiders = Spiders();
+        Assert.Equal(new Vector2(2, 2), (Vector2)spiders["crypt_spider_1-1/1"].transform.position);
+        Assert.False(spiders.ContainsKey("crypt_spider_1-1/3/Petrified"));
+        List<EntityController> spawned = new List<EntityController>(spiders.Values).FindAll(s => s.name.EndsWith("/Spawned"));
+        Assert.Equal(2, spawned.Count);
+        Assert.All(spawned, s => Assert.InRange(s.transform.position.x, -19, -17));
+        Assert.All(spawned, s => Assert.Equal(-19, s.transform.position.y));
+    }
+
+    static Dictionary<string, EntityController> Spiders()
+    {
+        Dictionary<string, EntityController> spiders = new Dictionary<string, EntityController>();
+        foreach (Transform spider in SceneController.sceneController.containerDataHandler.entityContainerTransform)
+        {
+            spiders[spider.name] = spider.GetComponent<EntityController>();
+        }
+        return spiders;
+    }
+}
