@@ -108,6 +108,26 @@ public static partial class GameScene
         {
             gameVariables.setAttributes.Add(Placeholders.Data(new ItemAttributeModifier { setName = "Ironclad", modSTR = 1 }));
         }
+        // The camera shakes (a respec's burst shakes it).
+        if (Manager<CameraController>().GetComponent<CameraShake>() == null)
+        {
+            Manager<CameraController>().gameObject.AddComponent<CameraShake>();
+        }
+        // The respec menu waits hidden until a station opens it. Its stat rows (STR, AGI, SPI, MND,
+        // RES, SPD, as the menu orders them) show their help text; a row's part 7 is its value,
+        // named after the UI controller's temp field (the rows' + and − buttons pass the row).
+        RespecController respec = Manager<RespecController>();
+        respec.gameObject.SetActive(false);
+        string[] respecStats = { "STR", "AGI", "SPI", "MND", "RES", "SPD" };
+        for (int i = 0; i < respecStats.Length && respec.statDisplays[i].transform.parent == respec.transform; i++)
+        {
+            Transform row = Child(respecStats[i], respec.transform, true);
+            row.gameObject.AddComponent<Text>().text = respecStats[i] + " help";
+            Children(row.gameObject, 7);
+            respec.statDisplays[i].name = respecStats[i] + "_Value";
+            respec.statDisplays[i].transform.SetParent(row, false);
+            Children(row.gameObject, 9);
+        }
         // The heroes met on the way, after the starting two.
         foreach (string hero in Placeholders.Recruits)
         {
@@ -135,6 +155,8 @@ public static partial class Placeholders
 
     static void RegisterProgression()
     {
+        // The burst that a level-up or a respec plays: a sprite that grows and turns.
+        Prefab("Prefabs/Effects/lvl_up_1-1").AddComponent<LevelUpEffect>();
         // An iron set (three pieces give each piece the set's bonus) and a hammer too heavy for
         // most; Oskar comes wearing them, Rennet wears two of the pieces.
         Item("Prefabs/Items/Armor/iron_helm_1-1", new ItemBase { prefabName = "iron_helm_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Head,
