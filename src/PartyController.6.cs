@@ -49,14 +49,11 @@ public partial class PartyController : MonoBehaviour
                     for (var i = 0; i < SceneController.sceneController.allKiosks.Count; i++)
                     {
                         print("Checking: " + SceneController.sceneController.allKiosks[i].mySkillDisplayName);
-                        if (currentKiosk.kioskBase.characterAssigned !=
-                            null &&
-                            currentKiosk.kioskBase
-                                .characterAssigned !=
-                            "" && SceneController.sceneController.allKiosks[i].kioskBase.characterAssigned != "")
+                        if (SceneController.sceneController.allKiosks[i].kioskBase.characterAssigned !=
+                            null && SceneController.sceneController.allKiosks[i].kioskBase.characterAssigned != "")
                         {
-                            // Progress is checked only while both currentKiosk and the scanned
-                            // kiosk have someone assigned, so empty kiosks never advance.
+                            // Each kiosk with a hero is settled before any is freed, so a hero
+                            // moved to another kiosk keeps the progress made at this one.
                             SceneController.sceneController.allKiosks[i].CheckForSkillAdvancement();
                         }
 

@@ -191,6 +191,9 @@ public static partial class GameScene
             // The scene's container data points at that same entity container (SpawnEntites.Awake
             // takes it from there).
             ((ContainerDataHandler)local[typeof(ContainerDataHandler)]).entityContainerTransform = spawner.entityContainer.transform;
+            // The heroes it places go in the scene's hero container.
+            spawner.heroContainer = Child("HeroContainer", sceneRoot.transform, false).gameObject;
+            ((ContainerDataHandler)local[typeof(ContainerDataHandler)]).heroContainerTransform = spawner.heroContainer.transform;
             local[typeof(SpawnEntites)] = spawner;
             DesignLevel(sceneName, spawner);
         }

@@ -128,6 +128,18 @@ public static partial class GameScene
             respec.statDisplays[i].transform.SetParent(row, false);
             Children(row.gameObject, 9);
         }
+        // The character picker (a kiosk's, a swap's) waits hidden. Its part 0 is the choice
+        // template, a button showing the hero (its part 0; parts 1 and 2 space the rows); part 3
+        // holds the kiosk's training text.
+        ui.charSelectMenu.SetActive(false);
+        Children(ui.charSelectMenu, 4);
+        GameObject choice = ui.charSelectMenu.transform.GetChild(0).gameObject;
+        if (choice.GetComponent<Button>() == null)
+        {
+            choice.AddComponent<Button>();
+        }
+        Children(choice, 3);
+        Children(ui.charSelectMenu.transform.GetChild(3).gameObject, 1);
         // The heroes met on the way, after the starting two.
         foreach (string hero in Placeholders.Recruits)
         {

@@ -14,15 +14,6 @@ public class RespecTests : GameTest
         return station;
     }
 
-    // A left click on a world point.
-    static void Click(Vector3 at)
-    {
-        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(at);
-        EngineInput.SetMouseButton(0, true);
-        EngineLoop.RunFrames(1);
-        EngineInput.SetMouseButton(0, false);
-        EngineLoop.RunFrames(1);
-    }
 
     // The menu's row of a stat (its + and − buttons pass the row).
     static GameObject Row(int stat)
@@ -36,7 +27,7 @@ public class RespecTests : GameTest
         Assert.True(GameScene.StartNewGame());
         ST.partyController.goldCoins = 1200;
         EntityStats hero = ST.partyController.allCharacterStats[0];
-        Click(Station(1).transform.position);
+        WorldClick.On(Station(1).transform.position);
         RespecController menu = ST.respecMenu;
         Assert.True(menu.gameObject.activeSelf);
         Assert.Equal(0f, Time.timeScale);
@@ -65,9 +56,9 @@ public class RespecTests : GameTest
         UIController ui = ST.uiController;
         RespecController menu = ST.respecMenu;
         // A station out of reach (2 tiles) does not open.
-        Click(Station(6).transform.position);
+        WorldClick.On(Station(6).transform.position);
         Assert.False(menu.gameObject.activeSelf);
-        Click(Station(1).transform.position);
+        WorldClick.On(Station(1).transform.position);
         // STR 13 → 11 frees 2 + 1, AGI 13 → 14 takes 2: a point is left, 3 moved (1500 gold).
         ui.ChangeStatAmountMinus(Row(0));
         ui.ChangeStatAmountMinus(Row(0));
@@ -85,7 +76,7 @@ public class RespecTests : GameTest
         Assert.Equal(900, ST.partyController.goldCoins);
         Assert.False(ST.gameVariables.myVariables.usedRespecc);
         // One point moved costs 1000 of the 900: no accept; closing leaves the hero as he was.
-        Click(Station(1).transform.position);
+        WorldClick.On(Station(1).transform.position);
         ui.ChangeStatAmountMinus(Row(0));
         ui.ChangeStatAmountPlus(Row(1));
         Assert.False(menu.acceptButton.interactable);
