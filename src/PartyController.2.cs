@@ -797,12 +797,12 @@ public partial class PartyController : MonoBehaviour
             string[] thisSplitString = thisAbility.Split('/');
 
             realCharStatsSkills.myAbilities.Add(defaultSkillsHolder.myAbilities[Parser.GetAbilityNum(database.defaultSkillsHolder.myAbilities, thisSplitString[0])]);
-            realCharStatsSkills.myAbilities[skillsAdded].doIHaveThisSkill = true;
+            realCharStatsSkills.myAbilities[realCharStatsSkills.myAbilities.Count - 1].doIHaveThisSkill = true;
             if (thisSplitString.Length > 1)
             {
                 // An optional "/level" suffix sets the starting level and must parse as an
                 // integer.
-                realCharStatsSkills.myAbilities[skillsAdded].skill_Lvl = int.Parse(thisSplitString[1]);
+                realCharStatsSkills.myAbilities[realCharStatsSkills.myAbilities.Count - 1].skill_Lvl = int.Parse(thisSplitString[1]);
             }
 
             skillsAdded++;

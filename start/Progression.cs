@@ -76,8 +76,10 @@ public static partial class GameScene
         }
         // The skills tab: the selected entry's icon (its third part the skills' icon) and the grid
         // of sixteen entries, each an icon button holding its parts (progress slider 1, level 2,
-        // markers 3 to 6).
+        // mastery slider 3, markers 4 to 6).
         Children(ui.abilitySpellIcon, 3);
+        // The abilities tab's talent slot: its icon (part 0) and label (part 2).
+        Labels(ui.specialAbilitySlot, 3, 2);
         Children(ui.skillPointsDisplayGroup, 1);
         Children(ui.increaseSkillMenuGroup, 1);
         while (ui.combatSkillsHolder.transform.childCount < 16)
@@ -87,8 +89,11 @@ public static partial class GameScene
             // Picking an entry shows its details (and, for a skill, the panel to spend points on it).
             UnityEditor.Events.UnityEventTools.AddPersistentListener(entry.AddComponent<Button>().onClick, ui.FetchAbilityStats);
             Children(entry, 7);
-            Object.DestroyImmediate(entry.transform.GetChild(1).GetComponent<Image>());
-            entry.transform.GetChild(1).gameObject.AddComponent<Slider>();
+            foreach (int slider in new[] { 1, 3 })
+            {
+                Object.DestroyImmediate(entry.transform.GetChild(slider).GetComponent<Image>());
+                entry.transform.GetChild(slider).gameObject.AddComponent<Slider>();
+            }
             Object.DestroyImmediate(entry.transform.GetChild(2).GetComponent<Image>());
             entry.transform.GetChild(2).gameObject.AddComponent<Text>();
         }
@@ -100,6 +105,11 @@ public static partial class GameScene
             {
                 buttonLists.abilitySpellSkillButtons.Add(entry.gameObject);
             }
+        }
+        // The abilities a hero may learn with an ability point (every seventh level).
+        if (gameVariables.upgradeAbilities.Count == 0)
+        {
+            gameVariables.upgradeAbilities.AddRange(new[] { "Strike", "Wallop" });
         }
         // A trait row's lock (its part 3) is hidden until the trait's monster lock shows it.
         ui.traitChoiceTemplate.GetChild(3).gameObject.SetActive(false);

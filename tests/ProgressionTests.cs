@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 6: gain experience, level up and spend points.
@@ -91,26 +92,49 @@ public class ProgressionTests : GameTest
         // then again without one; the owned "Strong" can't be bought.
         hero.traitPoints = 1;
         ui.ToggleTraitsMenu(true);
-        Assert.True(PickTrait(ui, "Mighty"));
+        Assert.True(PickRow(ui, "Trait_Mighty", ui.FetchTraitInfo));
         ui.BuySkill();
         Assert.Equal(new[] { "Strong", "Mighty" }, hero.skillsHolder.myTraits.ConvertAll(t => t.actualName));
         Assert.Equal(0, hero.traitPoints);
         ui.ToggleTraitsMenu(true);
-        Assert.False(PickTrait(ui, "Mighty"));
-        Assert.False(PickTrait(ui, "Strong"));
+        Assert.False(PickRow(ui, "Trait_Mighty", ui.FetchTraitInfo));
+        Assert.False(PickRow(ui, "Trait_Strong", ui.FetchTraitInfo));
     }
 
-    // Picks a trait's row in the trait list; true when its buy button can be pressed.
-    static bool PickTrait(UIController ui, string trait)
+    [Fact]
+    public void AnAbilityPointBuysANewAbilityThatTheAbilitiesTabShows()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        ST.leveler.UpdateLVL(hero.gameObject, 224, false);
+        Assert.Equal(1, hero.abilityPoints);
+        // The abilities a hero may learn: Strike (owned: no buy) and Wallop.
+        UIController ui = ST.uiController;
+        ui.ToggleInventory();
+        ui.ToggleAddSkillsMenu(false);
+        Assert.False(PickRow(ui, "NewAbility_Strike", ui.FetchAbilityInfo));
+        Assert.True(PickRow(ui, "NewAbility_Wallop", ui.FetchAbilityInfo));
+        ui.BuySkill();
+        Assert.Equal(0, hero.abilityPoints);
+        // The hero had four; the fifth is his: the tab lists it (and StunningBlow, which it gives).
+        ui.ToggleAbilities();
+        Assert.Equal("Wallop", ui.combatSkillsHolder.transform.GetChild(4).GetComponent<Image>().sprite.name);
+        Assert.Equal("StunningBlow", ui.combatSkillsHolder.transform.GetChild(5).GetComponent<Image>().sprite.name);
+    }
+
+    // Picks a row of the list of traits or of new abilities by its button's name; true when the
+    // buy button can then be pressed.
+    static bool PickRow(UIController ui, string button, System.Action fetch)
     {
         foreach (Transform row in ui.newSkillsTabHolder.transform)
         {
-            if (row.gameObject.activeSelf && row.GetChild(0).name == "Trait_" + trait)
+            if (row.gameObject.activeSelf && row.GetChild(0).name == button)
             {
                 EventSystem.current.SetSelectedGameObject(row.GetChild(0).gameObject);
-                ui.FetchTraitInfo();
+                fetch();
+                return ui.buySkillButton.gameObject.activeSelf && ui.buySkillButton.interactable;
             }
         }
-        return ui.traitSelected.actualName == trait && ui.buySkillButton.gameObject.activeSelf && ui.buySkillButton.interactable;
+        return false;
     }
 }
