@@ -25,6 +25,7 @@ public static partial class Placeholders
         EntityStats lannon = Entity("Prefabs/Characters/Lannon").GetComponent<EntityStats>();
         Stats(lannon, 10, 10, 10, 10, 10, 10);
         lannon.entityController.isHero = true;
+        lannon.isHumanoid = true;
         EntityStats arbo = Entity("Prefabs/Characters/Arbo").GetComponent<EntityStats>();
         Stats(arbo, 8, 12, 6, 8, 10, 12);
         arbo.entityController.isHero = true;

@@ -6,6 +6,9 @@ using Object = UnityEngine.Object;
 
 public static partial class GameScene
 {
+    // The body places of the twelve worn-item slots, in the equipment holder's order.
+    static readonly string[] bodyPlaces = { "Back", "Head", "Neck", "Weapon", "Chest", "Shield", "Book", "Waist", "Hands", "Trinket", "Feet", "Finger" };
+
     static void WireStory()
     {
         UIController ui = Manager<UIController>();
@@ -40,6 +43,39 @@ public static partial class GameScene
             ui.recipeProductAmount, ui.questRewardText, ui.questReward);
         Transform shopSlots = Child("ShopItemSlots", ui.transform, true);
         ui.shopItemSlots.ForEach(image => image.transform.SetParent(shopSlots, false));
+        // A worn-item slot per body place, in the equipment holder's order (its name gives the
+        // place and its 1-based number), each on a frame with an overlay.
+        for (int i = 0; i < bodyPlaces.Length; i++)
+        {
+            Transform frame = Child("BodyFrame" + bodyPlaces[i], ui.transform, true);
+            frame.gameObject.AddComponent<Image>();
+            Children(frame.gameObject, 1);
+            ui.bodySlotFrames.Add(frame.GetComponent<Image>());
+            Transform body = Child("Body" + bodyPlaces[i] + "_Slot-" + (i + 1), frame, true);
+            body.gameObject.AddComponent<Image>().sprite = BlankSprite();
+            body.gameObject.AddComponent<Button>();
+            DragObject bodyDrag = body.gameObject.AddComponent<DragObject>();
+            bodyDrag.uiController = ui;
+            bodyDrag.nonBlockingGroup = ui.nonBlockingGroup;
+            bodyDrag.inventoryItem = true;
+            Children(body.gameObject, 1);
+            ui.bodySlots.Add(body.GetComponent<Image>());
+        }
+        // A frame for each material (the lists are indexed by the material's number).
+        foreach (System.Collections.Generic.List<Sprite> frames in new[] { ui.itemMaterialFrames, ui.itemEnchantedMaterialFrames })
+        {
+            while (frames.Count < System.Enum.GetValues(typeof(ItemBase.MaterialType)).Length)
+            {
+                frames.Add(BlankSprite());
+            }
+        }
+        // The shop's service buttons wait hidden until a shop offers them.
+        ui.serviceButtons.ForEach(service => service.gameObject.SetActive(false));
+        // The item panel's action buttons also answer the pad's keys.
+        foreach (GameObject button in new[] { ui.equipButton.gameObject, ui.unequipButton.gameObject, ui.identifyButton, ui.readButton })
+        {
+            button.AddComponent<JoystickKeyController>().buttonNeeded = button.GetComponent<Button>();
+        }
         // The item picture's second part keeps its size whatever the item's scale.
         Children(ui.itemIcon, 2);
         // The party's portraits, named by their 1-based place.
