@@ -12,6 +12,7 @@ public static partial class Placeholders
         RegisterNewGame();
         RegisterStory();
         RegisterCrafting();
+        RegisterOverworld();
     }
 
     // An item prefab: an object holding the item's data.
