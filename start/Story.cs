@@ -76,6 +76,32 @@ public static partial class GameScene
         {
             button.AddComponent<JoystickKeyController>().buttonNeeded = button.GetComponent<Button>();
         }
+        // The open stash's panel: for a chest (parts 0 to 5) and a drop stash (6 to 11) the take
+        // button (3), the coins with their count (4) and the mine button (5); then its slots, a
+        // chest's fourteen and a drop stash's after them, each a frame holding the item's button
+        // (named by its 1-based place) and an overlay.
+        foreach (int i in new[] { 3, 5, 9, 11 })
+        {
+            ui.stashInventoryElements[i].AddComponent<Button>();
+        }
+        foreach (int i in new[] { 4, 10 })
+        {
+            Child("Count", ui.stashInventoryElements[i].transform, true).gameObject.AddComponent<Text>();
+        }
+        ui.stashSlots.ForEach(frame => Object.DestroyImmediate(frame.gameObject));
+        ui.stashSlots.Clear();
+        Transform stashPanel = Child("StashSlots", ui.transform, true);
+        for (int i = 0; i < 28; i++)
+        {
+            Transform frame = Child("StashSlot" + i, stashPanel, true);
+            ui.stashSlots.Add(frame.gameObject.AddComponent<Image>());
+            Transform item = Child(i < 14 ? "ItemStash-" + (i + 1) : "ItemDrop-" + (i - 13), frame, true);
+            item.gameObject.AddComponent<Image>();
+            item.gameObject.AddComponent<Button>();
+            Children(frame.gameObject, 2);
+        }
+        // The item directories that random loot is drawn from ("Gem/Random/…" finds the gems').
+        Manager<GameVariables>().listOfDirectories.Add(new GameVariables.DirectoryArray { itemDirectory = new System.Collections.Generic.List<string> { "Gem" } });
         // The item picture's second part keeps its size whatever the item's scale.
         Children(ui.itemIcon, 2);
         // The party's portraits, named by their 1-based place.
@@ -100,6 +126,16 @@ public static partial class Placeholders
             onConsume = "HealCharacters", stackMax = 10, value = 40,
             itemAttributeModifiers = { Data(new ItemAttributeModifier { modHitPoints = 3 }) },
         });
+        // The gems, a tier each, plain (no special, superior or enchanted rolls).
+        string[] gems = { "amethyst", "emerald", "sapphire", "ruby", "diamond" };
+        for (int i = 0; i < gems.Length; i++)
+        {
+            Item("Prefabs/Items/Gem/" + gems[i] + "_1-1", new ItemBase
+            {
+                prefabName = gems[i] + "_1-1", identifiedName = gems[i].Substring(0, 1).ToUpper() + gems[i].Substring(1), m_ItemType = ItemBase.ItemType.Gem,
+                m_MaterialType = ItemBase.MaterialType.Gem, itemTier = i + 1, canBeSpecial = false, canBeSuperior = false, value = 100 * (i + 1),
+            });
+        }
         foreach (string name in uiHighlighters)
         {
             GameObject prefab = EngineLoop.NewPrefab(name);

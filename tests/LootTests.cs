@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Job 27: loot chests.
+public class LootTests : GameTest
+{
+    // A chest the level's designer placed beside the player, holding the given items and coins.
+    static StashController Chest(string name, int coins, params string[] items)
+    {
+        StashController chest = GameScene.Place<StashController>(name, Tracker.ST.player.transform.position + Vector3.right, s =>
+        {
+            s.mySpriteRenderer = s.GetComponent<SpriteRenderer>();
+            s.emptySprite = GameScene.BlankSprite();
+            s.changeOnEmpty = true;
+            s.itemContainer = new GameObject("Items").transform;
+            s.itemContainer.SetParent(s.transform);
+            s.genericItems = new List<string>(items);
+            s.stashBase.goldCoins = coins;
+        });
+        return chest;
+    }
+
+    // A click on the chest (a click on a fresh level waits half a second).
+    static void Click(StashController chest)
+    {
+        EngineLoop.RunFrames(40);
+        EngineInput.mousePosition = Tracker.ST.cameraController.thisCamera.WorldToScreenPoint(chest.transform.position);
+        chest.OnMouseDown();
+    }
+
+    [Fact]
+    public void TakingAllFromAChestGivesThePartyItsItemsAndCoinsAndEmptiesIt()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GF.AddWeakItem("Potion/healing_1-1");
+        StashController chest = Chest("Chest_1", 25, "Potion/healing_1-1/Default/|/2", "Weapon/short_sword_1-1");
+        int gold = ST.partyController.goldCoins;
+        Click(chest);
+        Assert.True(ST.uiController.stashIsOpen);
+        ST.uiController.TakeAllItems();
+        Assert.Equal(gold + 25, ST.partyController.goldCoins);
+        // The potions join the party's potion.
+        List<ItemBase> potions = ST.partyController.inventoryItems.FindAll(i => i.prefabName == "healing_1-1");
+        Assert.Equal(3, Assert.Single(potions).numberInStack);
+        Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "short_sword_1-1");
+        Assert.True(chest.stashBase.empty);
+        Assert.False(ST.uiController.stashIsOpen);
+    }
+
+    [Fact]
+    public void ARandomItemIsNeverAboveTheChestsTier()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Random.InitState(7);
+        HashSet<string> found = new HashSet<string>();
+        for (int i = 0; i < 12; i++)
+        {
+            StashController chest = Chest("GemChest_" + i, 0, "Gem/Random/Default/2");
+            found.Add(Assert.Single(chest.stashBase.myItems).prefabName);
+        }
+        Assert.Equal(new HashSet<string> { "amethyst_1-1", "emerald_1-1" }, found);
+    }
+}
