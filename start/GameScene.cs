@@ -217,6 +217,7 @@ public static partial class GameScene
             WireTutorials(local);
             WireStory();
             WireCrafting();
+            WireProgression();
         }
         foreach (Component component in local.Values)
         {

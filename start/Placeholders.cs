@@ -13,6 +13,7 @@ public static partial class Placeholders
         RegisterStory();
         RegisterCrafting();
         RegisterOverworld();
+        RegisterProgression();
     }
 
     // An item prefab: an object holding the item's data.

@@ -6,9 +6,6 @@ using Object = UnityEngine.Object;
 
 public static partial class GameScene
 {
-    // The body places of the twelve worn-item slots, in the equipment holder's order.
-    static readonly string[] bodyPlaces = { "Back", "Head", "Neck", "Weapon", "Chest", "Shield", "Book", "Waist", "Hands", "Trinket", "Feet", "Finger" };
-
     static void WireStory()
     {
         UIController ui = Manager<UIController>();
@@ -43,31 +40,14 @@ public static partial class GameScene
             ui.recipeProductAmount, ui.questRewardText, ui.questReward);
         Transform shopSlots = Child("ShopItemSlots", ui.transform, true);
         ui.shopItemSlots.ForEach(image => image.transform.SetParent(shopSlots, false));
-        // A worn-item slot per body place, in the equipment holder's order (its name gives the
-        // place and its 1-based number), each on a frame with an overlay.
-        for (int i = 0; i < bodyPlaces.Length; i++)
+        // The worn-item slots are named by their body place and 1-based place in the equipment
+        // holder ("BodyWeapon_Slot-4"), each holding an overlay.
+        Image[] worn = { ui.ItemBackSlot, ui.ItemHeadSlot, ui.ItemNeckSlot, ui.ItemWeaponSlot, ui.ItemChestSlot, ui.ItemShieldSlot,
+            ui.ItemBookSlot, ui.ItemWaistSlot, ui.ItemHandsSlot, ui.ItemTrinketSlot, ui.ItemFeetSlot, ui.ItemFingerSlot };
+        for (int i = 0; i < worn.Length; i++)
         {
-            Transform frame = Child("BodyFrame" + bodyPlaces[i], ui.transform, true);
-            frame.gameObject.AddComponent<Image>();
-            Children(frame.gameObject, 1);
-            ui.bodySlotFrames.Add(frame.GetComponent<Image>());
-            Transform body = Child("Body" + bodyPlaces[i] + "_Slot-" + (i + 1), frame, true);
-            body.gameObject.AddComponent<Image>().sprite = BlankSprite();
-            body.gameObject.AddComponent<Button>();
-            DragObject bodyDrag = body.gameObject.AddComponent<DragObject>();
-            bodyDrag.uiController = ui;
-            bodyDrag.nonBlockingGroup = ui.nonBlockingGroup;
-            bodyDrag.inventoryItem = true;
-            Children(body.gameObject, 1);
-            ui.bodySlots.Add(body.GetComponent<Image>());
-        }
-        // A frame for each material (the lists are indexed by the material's number).
-        foreach (System.Collections.Generic.List<Sprite> frames in new[] { ui.itemMaterialFrames, ui.itemEnchantedMaterialFrames })
-        {
-            while (frames.Count < System.Enum.GetValues(typeof(ItemBase.MaterialType)).Length)
-            {
-                frames.Add(BlankSprite());
-            }
+            worn[i].name = "Body" + worn[i].name.Replace("Item", "").Replace("Slot", "") + "_Slot-" + (i + 1);
+            Children(worn[i].gameObject, 1);
         }
         // The shop's service buttons wait hidden until a shop offers them.
         ui.serviceButtons.ForEach(service => service.gameObject.SetActive(false));
