@@ -3,6 +3,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
+using XNode.Examples.DialogueGraph;
 
 public static partial class GameScene
 {
@@ -84,11 +85,82 @@ public static partial class GameScene
         Manager<GameVariables>().listOfDirectories.Add(new GameVariables.DirectoryArray { itemDirectory = new System.Collections.Generic.List<string> { "Gem" } });
         // The item picture's second part keeps its size whatever the item's scale.
         Children(ui.itemIcon, 2);
+        // The conversation book: its topic button templates (a label, then two corners that space
+        // the rows and columns), the topic list (its first part the template kept), the asker
+        // tabs (one per party place, a frame and a portrait each; the holder's label carries the
+        // word asked), and the give and take buttons showing their item as part 2.
+        BookController book = ui.bookController;
+        foreach (GameObject template in new[] { book.topicButton, book.topicButtonShort, book.topicButtonLong })
+        {
+            Children(template, 3);
+            Object.DestroyImmediate(template.transform.GetChild(0).GetComponent<Image>());
+            template.transform.GetChild(0).gameObject.AddComponent<Text>();
+            template.SetActive(false);
+        }
+        Children(book.buttonHolder.gameObject, 1);
+        book.buttonHolder.GetChild(0).name = "Button_template";
+        book.askerTabsHolder.gameObject.AddComponent<Text>();
+        for (int i = 0; i < 6; i++)
+        {
+            Transform tab = Child("AskerTab" + i, book.askerTabsHolder, true);
+            tab.gameObject.AddComponent<Image>();
+            Children(tab.gameObject, 2);
+            book.askerTabs.Add(tab.gameObject);
+        }
+        Children(book.giveItemButton, 3);
+        Children(book.takeItemButton, 3);
+        // The interaction menu (its first part the talk choice) opens when asked for.
+        Children(ui.interactionMenu, 1);
+        ui.interactionMenu.SetActive(false);
         // The party's portraits, named by their 1-based place.
         for (int i = 0; i < ui.ui_playerSlots.Count; i++)
         {
             ui.ui_playerSlots[i].name = "UI_PlayerSlot_" + (i + 1);
         }
+    }
+
+    // For tests: a townsperson that a level's designer placed (a copy of the Townsfolk prefab),
+    // its dialogue and its other Inspector values set by design before it wakes with the level.
+    public static EntityController PlaceTownsfolk(string name, Vector3 position, DialogueGraph dialogue, System.Action<EntityController> design = null)
+    {
+        GameObject prefab = (GameObject)Resources.Load("Prefabs/Townsfolk/Townsfolk");
+        prefab.SetActive(false);
+        GameObject townsperson = Object.Instantiate(prefab, position, Quaternion.identity);
+        prefab.SetActive(true);
+        townsperson.name = name;
+        EntityController entity = townsperson.GetComponent<EntityController>();
+        entity.myDialogue = dialogue;
+        entity.isTownsfolk = true;
+        entity.interactable = true;
+        design?.Invoke(entity);
+        townsperson.SetActive(true);
+        return entity;
+    }
+
+    // For tests: a conversation as the dialogue editor builds it: the greeting node (the start),
+    // whose exit leads to the node of topic words, each word's option leading to its answer.
+    public static DialogueGraph Conversation(string greeting, params string[] wordsAndAnswers)
+    {
+        DialogueGraph graph = ScriptableObject.CreateInstance<DialogueGraph>();
+        graph.startingNode = Say(graph, "greet", greeting);
+        graph.keywordsNode = Say(graph, "keywords");
+        graph.startingNode.GetOutputPort("exit").Connect(graph.keywordsNode.GetInputPort("enter"));
+        for (int i = 0; i + 1 < wordsAndAnswers.Length; i += 2)
+        {
+            graph.keywordsNode.options.Add(Placeholders.Data(new DialogueNode.Options { text = wordsAndAnswers[i], showInMainTopicArea = true }));
+            DialogueNode answer = Say(graph, wordsAndAnswers[i], wordsAndAnswers[i + 1]);
+            graph.keywordsNode.GetOutputPort("options " + (graph.keywordsNode.options.Count - 1)).Connect(answer.GetInputPort("enter"));
+        }
+        return graph;
+    }
+
+    // A node of a conversation saying its lines.
+    public static DialogueNode Say(DialogueGraph graph, string name, params string[] lines)
+    {
+        DialogueNode node = graph.AddNode<DialogueNode>();
+        node.nodeName = node.name = name;
+        node.whatIHaveToSay.AddRange(lines);
+        return node;
     }
 }
 
@@ -99,6 +171,13 @@ public static partial class Placeholders
 
     static void RegisterStory()
     {
+        // A townsperson: an entity whose shop (if the designer gives it goods or services) sells
+        // from its for-sale holder.
+        Sheet("Characters/Townsfolk_atlas_1");
+        GameObject townsfolk = Entity("Prefabs/Townsfolk/Townsfolk");
+        ShopController shop = townsfolk.AddComponent<ShopController>();
+        shop.entityStats = townsfolk.GetComponent<EntityStats>();
+        townsfolk.GetComponent<EntityController>().shopController = shop;
         // A healing potion: consumed from the item menu, it heals 3 hit points.
         Item("Prefabs/Items/Potion/healing_1-1", new ItemBase
         {
