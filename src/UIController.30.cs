@@ -25,9 +25,8 @@ public partial class UIController : MonoBehaviour
         }
         selectNumberGroup.SetActive(false);
 
-        // The gold check covers the whole stack, but the charge below covers only the clamped
-        // amount. A party that can afford a partial buy but not the full stack is refused.
-        if (partyController.CheckGoldAmount(currentItemBase.currentBarterPrice * currentItemBase.numberInStack))
+        // The gold check covers the amount bought, the same clamped amount charged below.
+        if (partyController.CheckGoldAmount(currentItemBase.currentBarterPrice * Mathf.Clamp(amountToImpliment, 1, currentItemBase.numberInStack)))
         {
             int multiplier = currentItemBase.currentBarterPrice;
             // The amount is clamped to 1..numberInStack, so a zero or oversized amount is charged

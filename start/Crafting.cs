@@ -35,6 +35,8 @@ public static partial class GameScene
             frame.gameObject.AddComponent<Image>();
             Children(frame.gameObject, 3);
             ui.shopItemSlots.Add(frame.GetChild(0).GetComponent<Image>());
+            // Named by its 1-based place, which a click on it reads.
+            frame.GetChild(0).name = "ShopItem-" + ui.shopItemSlots.Count;
         }
         // The shop's sell lock shows the unlocked (part 0) or the locked (part 1) padlock.
         Children(ui.shopSellLock, 2);

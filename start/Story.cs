@@ -39,8 +39,6 @@ public static partial class GameScene
         // share one box.
         Box(ui.maxLevelBox, ui.toNextLevelBox, ui.dupInventorySlots, ui.stashGoldText, ui.returnToTalkButton, ui.itemIcon,
             ui.recipeProductAmount, ui.questRewardText, ui.questReward);
-        Transform shopSlots = Child("ShopItemSlots", ui.transform, true);
-        ui.shopItemSlots.ForEach(image => image.transform.SetParent(shopSlots, false));
         // The worn-item slots are named by their body place and 1-based place in the equipment
         // holder ("BodyWeapon_Slot-4"), each holding an overlay.
         Image[] worn = { ui.ItemBackSlot, ui.ItemHeadSlot, ui.ItemNeckSlot, ui.ItemWeaponSlot, ui.ItemChestSlot, ui.ItemShieldSlot,
@@ -109,6 +107,18 @@ public static partial class GameScene
         }
         Children(book.giveItemButton, 3);
         Children(book.takeItemButton, 3);
+        // The shop's mode buttons show their "selected" mark as part 0; the camping buttons share
+        // the panel that the shop hides.
+        Children(ui.buySellButton.gameObject, 1);
+        Children(ui.servicesButton.gameObject, 1);
+        Transform campButtons = Child("CampingButtons", ui.transform, true);
+        ui.campingButtonLineUp.ForEach(button => button.transform.SetParent(campButtons, false));
+        // Bartering grows with the mind.
+        SkillBase barter = Parser.GetSkillBase(Manager<Database>().defaultSkillsHolder.mySkills, "Barter");
+        if (barter.helperStats.Count == 0)
+        {
+            barter.helperStats.Add("totalMND");
+        }
         // The interaction menu (its first part the talk choice) opens when asked for.
         Children(ui.interactionMenu, 1);
         ui.interactionMenu.SetActive(false);
@@ -138,13 +148,16 @@ public static partial class GameScene
     }
 
     // For tests: a conversation as the dialogue editor builds it: the greeting node (the start),
-    // whose exit leads to the node of topic words, each word's option leading to its answer.
+    // whose exit leads to the node of topic words (the greeting first), each other word's option
+    // leading to its answer.
     public static DialogueGraph Conversation(string greeting, params string[] wordsAndAnswers)
     {
         DialogueGraph graph = ScriptableObject.CreateInstance<DialogueGraph>();
         graph.startingNode = Say(graph, "greet", greeting);
         graph.keywordsNode = Say(graph, "keywords");
         graph.startingNode.GetOutputPort("exit").Connect(graph.keywordsNode.GetInputPort("enter"));
+        // The greeting is a topic too (the party knows the word from the start).
+        graph.keywordsNode.options.Add(Placeholders.Data(new DialogueNode.Options { text = "greet", showInMainTopicArea = true }));
         for (int i = 0; i + 1 < wordsAndAnswers.Length; i += 2)
         {
             graph.keywordsNode.options.Add(Placeholders.Data(new DialogueNode.Options { text = wordsAndAnswers[i], showInMainTopicArea = true }));
@@ -177,6 +190,8 @@ public static partial class Placeholders
         GameObject townsfolk = Entity("Prefabs/Townsfolk/Townsfolk");
         ShopController shop = townsfolk.AddComponent<ShopController>();
         shop.entityStats = townsfolk.GetComponent<EntityStats>();
+        // Its services, none unless the designer ticks them: identify, rename, forge, enchant, sharpen.
+        shop.servicesBools = new System.Collections.Generic.List<bool>(new bool[System.Enum.GetValues(typeof(ShopBase.Services)).Length]);
         townsfolk.GetComponent<EntityController>().shopController = shop;
         // A healing potion: consumed from the item menu, it heals 3 hit points.
         Item("Prefabs/Items/Potion/healing_1-1", new ItemBase

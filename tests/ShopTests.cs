@@ -1,0 +1,102 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// Job 28: buy, sell and use shop services.
+public class ShopTests : GameTest
+{
+    // A merchant beside the player selling the stock given (a potion) and buying weapons; talking to them and
+    // pressing the book's shop button opens the shop.
+    static EntityController OpenShop(string stock = "Potion/healing_1-1/Default/1/1")
+    {
+        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", Tracker.ST.player.transform.position + Vector3.right, GameScene.Conversation("Welcome."), e =>
+        {
+            e.shopController.offersGoods = true;
+            e.shopController.shopBase.alwaysMakeOne.Add(stock);
+            e.shopController.shopBase.typeLimitationAcception.Add("Weapon");
+        });
+        EngineLoop.RunFrames(5);
+        EngineInput.mousePosition = Tracker.ST.cameraController.thisCamera.WorldToScreenPoint(merchant.transform.position);
+        merchant.OnMouseDown();
+        Tracker.ST.uiController.GiveToggle();
+        return merchant;
+    }
+
+    // A click on a slot: the shop's (its first item) or the shared inventory's.
+    static ItemBase Pick(GameObject slot, bool shopSlot)
+    {
+        UIController ui = Tracker.ST.uiController;
+        EventSystem.current.SetSelectedGameObject(slot);
+        if (shopSlot)
+        {
+            ui.FetchShopItemStats();
+        }
+        else
+        {
+            ui.FetchInventoryItemStats();
+        }
+        return ui.currentItemBase;
+    }
+
+    [Fact]
+    public void BuyingFromAMerchantChargesItsPriceAndHandsOverTheItem()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityController merchant = OpenShop();
+        ST.partyController.goldCoins = 100;
+        ItemBase potion = Pick(ST.uiController.shopItemSlots[0].gameObject, true);
+        Assert.Equal("healing_1-1", potion.prefabName);
+        int price = potion.currentBarterPrice;
+        Assert.InRange(price, 1, potion.value);
+        ST.uiController.BuySelectedItem();
+        Assert.Equal(100 - price, ST.partyController.goldCoins);
+        Assert.Contains(potion, ST.partyController.inventoryItems);
+        Assert.Empty(merchant.shopController.shopBase.myShopItems);
+    }
+
+    [Fact]
+    public void PricesFollowThePartysBarterAndWhatTheShopBuys()
+    {
+        Assert.True(GameScene.StartNewGame());
+        foreach (EntityStats hero in ST.partyController.allCharacterStats)
+        {
+            Parser.GetSkillBase(hero.skillsHolder.mySkills, "Barter").skill_Lvl = 10;
+        }
+        GF.AddWeakItem("Weapon/short_sword_1-1");
+        GF.AddWeakItem("Potion/healing_1-1");
+        OpenShop("Armor/chain_mail_1-1");
+        // The party's barter: the leader's level (scaled by the mind) and the others' average.
+        float barter = ST.partyController.GetSharedSkill(ST.partyController.partyMembers[0], "Barter", true);
+        Assert.True(barter >= 10);
+        // Buying: the value less the barter percent.
+        ItemBase mail = Pick(ST.uiController.shopItemSlots[0].gameObject, true);
+        Assert.Equal(Mathf.RoundToInt(mail.value - mail.value * barter / 100), mail.currentBarterPrice);
+        // Selling: half the value plus the barter percent; halved again for what the shop does not buy.
+        int sword = ST.partyController.inventoryItems.FindIndex(i => i.prefabName == "short_sword_1-1");
+        ItemBase sold = Pick(ST.uiController.ItemInvSlot[sword], false);
+        Assert.Equal(Mathf.RoundToInt(sold.value / 2 + sold.value * barter / 100), sold.currentBarterPrice);
+        int mine = ST.partyController.inventoryItems.FindIndex(i => i.prefabName == "healing_1-1");
+        ItemBase refused = Pick(ST.uiController.ItemInvSlot[mine], false);
+        Assert.Equal(Mathf.RoundToInt((refused.value / 2 + refused.value * barter / 100) * 0.5f), refused.currentBarterPrice);
+        // Selling the sword pays its price.
+        int gold = ST.partyController.goldCoins;
+        Pick(ST.uiController.ItemInvSlot[sword], false);
+        ST.uiController.SellSelectedItem();
+        Assert.Equal(gold + sold.currentBarterPrice, ST.partyController.goldCoins);
+        Assert.Equal("blank_item", ST.partyController.inventoryItems[sword].prefabName);
+    }
+
+    [Fact]
+    public void BuyingPartOfAStackNeedsTheGoldForThatPartOnly()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityController merchant = OpenShop("Potion/healing_1-1/Default/1/5");
+        ItemBase potions = Pick(ST.uiController.shopItemSlots[0].gameObject, true);
+        ST.partyController.goldCoins = potions.currentBarterPrice * 2;
+        ST.uiController.ChangeAmountToImpliment(1);
+        ST.uiController.BuySelectedItem();
+        Assert.Equal(0, ST.partyController.goldCoins);
+        Assert.Equal(3, potions.numberInStack);
+        Assert.Equal(2, ST.partyController.inventoryItems.Find(i => i.prefabName == "healing_1-1").numberInStack);
+    }
+}
