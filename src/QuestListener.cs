@@ -256,8 +256,12 @@ public class QuestListener : MonoBehaviour
         for (int n = 0; n < thisPhase.entitiesToTarget.Count; n++)
         {
             // Kills of every listed monster count toward one shared total, e.g. 10 needed with 4
-            // and 3 kills leaves 3.
-            remainingNumTrigger -= database._knownMonsters[Parser.GetMonsterNum(thisPhase.entitiesToTarget[n])].kills;
+            // and 3 kills leaves 3. A target not met yet (99, not found) has no kills.
+            int monsterNum = Parser.GetMonsterNum(thisPhase.entitiesToTarget[n]);
+            if (monsterNum != 99)
+            {
+                remainingNumTrigger -= database._knownMonsters[monsterNum].kills;
+            }
         }
         print("-KILLS: " + remainingNumTrigger);
         // Clamped so the displayed remainder never goes negative.

@@ -113,6 +113,24 @@ public static partial class GameScene
         Children(ui.servicesButton.gameObject, 1);
         Transform campButtons = Child("CampingButtons", ui.transform, true);
         ui.campingButtonLineUp.ForEach(button => button.transform.SetParent(campButtons, false));
+        // A side quest a townsperson gives: find a lost amethyst (found when the party holds one),
+        // then hand it to the merchant; 50 experience and a potion for it.
+        QuestBase lostGem = Placeholders.Data(new QuestBase
+        {
+            questName = "Lost Gem", description = "The merchant lost an amethyst.", sideQuest = true, orderDependant = true, expReward = 50,
+            itemRewards = new System.Collections.Generic.List<string> { "Potion/healing_1-1" },
+        });
+        lostGem.phases.Add(Placeholders.Data(new QuestPhaseBase
+        {
+            phaseName = "Find the gem", parentQuestName = "Lost Gem", solveMethod = "Acquire", itemToAcquire = "Amethyst", numberNeeded = 1,
+            needsListener = true, known = true, hidden = false, entitiesToTarget = new System.Collections.Generic.List<string>(),
+        }));
+        lostGem.phases.Add(Placeholders.Data(new QuestPhaseBase
+        {
+            phaseName = "Return the gem", parentQuestName = "Lost Gem", solveMethod = "Give", itemToAcquire = "Amethyst", numberNeeded = 1,
+            needsListener = true, entitiesToTarget = new System.Collections.Generic.List<string> { "Merchant" },
+        }));
+        Manager<Database>().defaultQuestHolder.myQuests.Add(lostGem);
         // Bartering grows with the mind.
         SkillBase barter = Parser.GetSkillBase(Manager<Database>().defaultSkillsHolder.mySkills, "Barter");
         if (barter.helperStats.Count == 0)
@@ -149,7 +167,7 @@ public static partial class GameScene
 
     // For tests: a conversation as the dialogue editor builds it: the greeting node (the start),
     // whose exit leads to the node of topic words (the greeting first), each other word's option
-    // leading to its answer.
+    // leading to its answer, whose exit leads back to the words.
     public static DialogueGraph Conversation(string greeting, params string[] wordsAndAnswers)
     {
         DialogueGraph graph = ScriptableObject.CreateInstance<DialogueGraph>();
@@ -163,6 +181,7 @@ public static partial class GameScene
             graph.keywordsNode.options.Add(Placeholders.Data(new DialogueNode.Options { text = wordsAndAnswers[i], showInMainTopicArea = true }));
             DialogueNode answer = Say(graph, wordsAndAnswers[i], wordsAndAnswers[i + 1]);
             graph.keywordsNode.GetOutputPort("options " + (graph.keywordsNode.options.Count - 1)).Connect(answer.GetInputPort("enter"));
+            answer.GetOutputPort("exit").Connect(graph.keywordsNode.GetInputPort("enter"));
         }
         return graph;
     }

@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using XNode.Examples.DialogueGraph;
+
+// Job 23: take, track and complete quests.
+public class QuestTests : GameTest
+{
+    // The merchant's conversation: asked about the gem, they offer the "Lost Gem" quest; once it
+    // is taken they wait for the gem (option 0), and thank the party when it is done (option 1).
+    static DialogueGraph GemTalk()
+    {
+        DialogueGraph talk = GameScene.Conversation("Hello.", "gem", "I lost an amethyst. Will you find it?");
+        DialogueNode offer = talk.nodes.Find(n => ((DialogueNode)n).nodeName == "gem") as DialogueNode;
+        offer.questsToAdd.Add("Lost Gem");
+        foreach (string line in new[] { "Any luck with the gem?", "Thank you!" })
+        {
+            offer.options.Add(Placeholders.Data(new DialogueNode.Options { text = line }));
+            DialogueNode reply = GameScene.Say(talk, line, line);
+            offer.GetOutputPort("options " + (offer.options.Count - 1)).Connect(reply.GetInputPort("enter"));
+            reply.GetOutputPort("exit").Connect(talk.keywordsNode.GetInputPort("enter"));
+        }
+        return talk;
+    }
+
+    static void Ask(string topic)
+    {
+        BookController book = Tracker.ST.uiController.bookController;
+        book.FollowTopic(book.buttonHolder.Find(topic).GetChild(0).GetComponent<Text>());
+    }
+
+    [Fact]
+    public void AQuestTakenFromATownspersonIsDoneByFindingAndHandingOverTheGem()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", ST.player.transform.position + Vector3.right, GemTalk(), e => e.wordsToAdd.Add("gem"));
+        EngineLoop.RunFrames(1);
+        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(merchant.transform.position);
+        merchant.OnMouseDown();
+        BookController book = ST.uiController.bookController;
+        Ask("gem");
+        Assert.True(book.acceptQuestButton.activeSelf);
+        book.AddQuest();
+        QuestBase quest = Parser.GetQuest(ST.database._myQuests, "Lost Gem");
+        Assert.NotNull(quest);
+        Assert.Equal("Any luck with the gem?", book.displayText.text);
+        Assert.False(quest.phases[0].completed);
+        // The party finds an amethyst: the first phase is done, the second comes to light.
+        GF.AddWeakItem("Gem/amethyst_1-1");
+        ST.uiController.CheckForQuestCompletion();
+        Assert.True(quest.phases[0].completed);
+        Assert.True(quest.phases[1].known);
+        // Asked again, the merchant takes the gem.
+        float exp = ST.partyController.allCharacterStats[0].experiencePoints;
+        Ask("gem");
+        Assert.True(book.giveItemButton.activeSelf);
+        book.GiveQuestItem();
+        Assert.True(quest.phases[1].completed);
+        Assert.True(quest.completed);
+        Assert.Null(Parser.FindItemInGroupInv("Amethyst", 0));
+        Assert.Contains(merchant.entityStats.heroBase.myCarriedItems, i => i.prefabName == "amethyst_1-1");
+        Assert.True(ST.partyController.allCharacterStats[0].experiencePoints > exp);
+        Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "healing_1-1");
+    }
+}
+
+public class QuestRuleTests : GameTest
+{
+    [Fact]
+    public void AKillGoalCountsTheKillsOfEveryTargetTheBestiaryKnows()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // Five spiders of either kind; the party has met only crypt spiders, and killed three.
+        MonsterBase crypt = Placeholders.Data(new MonsterBase { monsterName = "Crypt Spider", kills = 3 });
+        ST.database._knownMonsters.Add(crypt);
+        QuestBase hunt = Placeholders.Data(new QuestBase { questName = "Spider Hunt", expReward = 10 });
+        hunt.phases.Add(Placeholders.Data(new QuestPhaseBase
+        {
+            phaseName = "Kill spiders", parentQuestName = "Spider Hunt", solveMethod = "Kill", numberNeeded = 5, needsListener = true, known = true,
+            entitiesToTarget = new List<string> { "Crypt Spider", "Cave Spider" },
+        }));
+        QuestBase quest = ST.uiController.AddQuest(hunt, true, false);
+        Assert.Equal(2, quest.phases[0].remainingNumber);
+        Assert.False(quest.completed);
+        crypt.kills = 5;
+        ST.uiController.CheckForQuestCompletion();
+        Assert.True(quest.phases[0].completed);
+        Assert.True(quest.completed);
+    }
+}
