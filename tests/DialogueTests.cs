@@ -48,7 +48,7 @@ public class DialogueTests : GameTest
         BookController book = ST.uiController.bookController;
         Assert.True(book.gameObject.activeSelf);
         Assert.Contains("wares", ST.database._knownTopicWords);
-        Assert.Equal(new[] { "wares" }, Topics());
+        Assert.Equal(new[] { "greet", "wares" }, Topics());
         int heard = ST.gameVariables.myVariables.statTracker.uniqueConversations;
         Ask("wares");
         Assert.Equal("Finest goods in town.", book.displayText.text);
@@ -64,8 +64,52 @@ public class DialogueTests : GameTest
         // The party knows "treasure" from the start, not the dragon.
         DialogueGraph talk = GameScene.Conversation("Hm?", "treasures", "Buried deep.", "dragon", "Don't ask.", "wares", "Fine goods.");
         TalkTo(talk, "wares");
-        Assert.Equal(new[] { "treasures", "wares" }, Topics().ToArray());
+        Assert.Equal(new[] { "greet", "treasures", "wares" }, Topics());
         Ask("treasures");
         Assert.Equal("Buried deep.", ST.uiController.bookController.displayText.text);
+    }
+
+    // A scripted scene's conversation on the scroll, line by line: the narration names the hero
+    // by the name the player gave, an invoker node sets a world flag, and a bool node takes its
+    // second branch when its check holds (room in the party).
+    [Fact]
+    public void AScrollConversationNamesTheHeroFiresItsInvokerAndBranchesOnItsCheck()
+    {
+        Assert.True(GameScene.StartNewGame());
+        DialogueGraph scene = ScriptableObject.CreateInstance<DialogueGraph>();
+        DialogueNode wake = GameScene.Say(scene, "wake", "@ wakes in the dark.");
+        wake.referencedCharacterName = "Lannon";
+        InvokerNode flag = scene.AddNode<InvokerNode>();
+        flag.whatIHaveToSay.Add("A light flickers.");
+        flag.invokeFunction = "SetBool";
+        flag.invokeString = "foundFairy";
+        flag.invokeBool = true;
+        BoolNode room = scene.AddNode<BoolNode>();
+        room.invokeFunction = "IsThereRoomInParty";
+        DialogueNode full = GameScene.Say(scene, "full", "No room.");
+        DialogueNode join = GameScene.Say(scene, "join", "Join us!");
+        scene.startingNode = wake;
+        wake.GetOutputPort("exit").Connect(flag.GetInputPort("enter"));
+        flag.GetOutputPort("exit").Connect(room.GetInputPort("enter"));
+        foreach (DialogueNode branch in new[] { full, join })
+        {
+            room.options.Add(Placeholders.Data(new DialogueNode.Options()));
+            room.GetOutputPort("options " + (room.options.Count - 1)).Connect(branch.GetInputPort("enter"));
+        }
+        foreach (DialogueNode node in scene.nodes)
+        {
+            node.characterInt = 100;
+        }
+        // The scene's trigger opens the scroll.
+        TriggerController trigger = GameScene.Place<TriggerController>("Waking", Vector3.zero, t => t.dialogue = scene);
+        trigger.OpenDialogue();
+        ScrollController scroll = ST.uiController.scrollController;
+        Assert.True(EngineLoop.RunUntil(() => scroll.displayText.text.Contains("dark.") && !scroll.animatingText, 300));
+        Assert.Contains("Wanderer wakes in the dark.", scroll.displayText.text);
+        scroll.ClickCycle();
+        Assert.True(ST.gameVariables.myVariables.foundFairy);
+        Assert.True(EngineLoop.RunUntil(() => !scroll.animatingText, 300));
+        scroll.ClickCycle();
+        Assert.Same(join, scene.current);
     }
 }
