@@ -105,6 +105,8 @@ public static partial class GameScene
             Children(tab.gameObject, 2);
             book.askerTabs.Add(tab.gameObject);
         }
+        // The controller steps through the book's own buttons after the topics.
+        Manager<ButtonLists>().talkDialogueButtons.AddRange(new[] { book.closeButtonUnder.gameObject, book.pageButtonForward, book.pageButtonBack });
         Children(book.giveItemButton, 3);
         Children(book.takeItemButton, 3);
         // The shop's mode buttons show their "selected" mark as part 0; the camping buttons share
@@ -131,6 +133,19 @@ public static partial class GameScene
             needsListener = true, entitiesToTarget = new System.Collections.Generic.List<string> { "Merchant" },
         }));
         Manager<Database>().defaultQuestHolder.myQuests.Add(lostGem);
+        // The banner texts fade away after showing.
+        Tracker tracker = Manager<Tracker>();
+        foreach (Text banner in new[] { tracker.overTopText, tracker.alertText, tracker.endingText })
+        {
+            if (banner.GetComponent<FadeToNothing>() == null)
+            {
+                banner.gameObject.AddComponent<FadeToNothing>().enabled = false;
+            }
+        }
+        // The magic-word maker beside the database, with its syllables.
+        MagicWordGenerator words = Manager<Database>().GetComponent<MagicWordGenerator>() ?? Manager<Database>().gameObject.AddComponent<MagicWordGenerator>();
+        words.prefixWord = new System.Collections.Generic.List<string> { "Ka", "Vel", "Mor", "Tis", "Ru", "Ael", "Dun", "Syl", "Or", "Bex", "Quo", "Ith" };
+        words.suffixWord = new System.Collections.Generic.List<string> { "ran", "dos", "mir", "eth", "ul", "ica", "bar", "on", "ys", "ath", "em", "ok" };
         // Bartering grows with the mind.
         SkillBase barter = Parser.GetSkillBase(Manager<Database>().defaultSkillsHolder.mySkills, "Barter");
         if (barter.helperStats.Count == 0)
@@ -219,6 +234,26 @@ public static partial class Placeholders
             onConsume = "HealCharacters", stackMax = 10, value = 40,
             itemAttributeModifiers = { Data(new ItemAttributeModifier { modHitPoints = 3 }) },
         });
+        // A note whose words name a place and teach a magic word, and which wakes a fairy flag
+        // when first read; a primer that teaches Identify.
+        GameObject note = Item("Prefabs/Items/Note/old_note_1-1", new ItemBase
+        {
+            prefabName = "old_note_1-1", identifiedName = "Old Note", unidentifiedName = "Old Note", m_ItemType = ItemBase.ItemType.Note,
+            m_MaterialType = ItemBase.MaterialType.Paper, canBeNoteRead = true, keyword = "crypt", activateTriggerOnRead = true,
+        });
+        note.AddComponent<UnityEngine.UI.Text>().text = "Say @1 at the crypt.";
+        TriggerController onRead = note.AddComponent<TriggerController>();
+        onRead.invokeFunction = "SetBool";
+        onRead.inputName = "foundFairy";
+        onRead.genericBool = true;
+        GameObject primer = Item("Prefabs/Items/Book/identify_primer_1-1", new ItemBase
+        {
+            prefabName = "identify_primer_1-1", identifiedName = "Identify Primer", unidentifiedName = "Identify Primer", m_ItemType = ItemBase.ItemType.Book,
+            m_MaterialType = ItemBase.MaterialType.Book, canBeBookRead = true, invokeOnGenerate = "LearnSkill_Identify_5", setName = "Identify",
+        });
+        DialogueGraph pages = ScriptableObject.CreateInstance<DialogueGraph>();
+        pages.startingNode = GameScene.Say(pages, "primer", "Look closely.", "Then look again.");
+        primer.GetComponent<ItemHolder>().thisBook = pages;
         // The gems, a tier each, plain (no special, superior or enchanted rolls).
         string[] gems = { "amethyst", "emerald", "sapphire", "ruby", "diamond" };
         for (int i = 0; i < gems.Length; i++)

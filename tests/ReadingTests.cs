@@ -1,0 +1,62 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// Job 22: read books, notes and lore.
+public class ReadingTests : GameTest
+{
+    // Adds the item to the shared inventory, opens the inventory, picks it and presses Read.
+    static ItemBase Read(string item)
+    {
+        UIController ui = Tracker.ST.uiController;
+        if (Parser.FindItemIndexInGroupInv(((GameObject)Resources.Load("Prefabs/Items/" + item)).GetComponent<ItemHolder>().itemBase.identifiedName) == 999999)
+        {
+            GF.AddWeakItem(item);
+        }
+        if (!ui.inventoryToggle)
+        {
+            EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[0]);
+            ui.ToggleInventory();
+        }
+        int index = Tracker.ST.partyController.inventoryItems.FindIndex(i => item.EndsWith(i.prefabName));
+        EventSystem.current.SetSelectedGameObject(ui.ItemInvSlot[index]);
+        ui.FetchInventoryItemStats();
+        ui.ReadNote();
+        EngineLoop.RunFrames(1);
+        return Tracker.ST.partyController.inventoryItems[index];
+    }
+
+    [Fact]
+    public void ReadingANoteTeachesItsWordAndMagicWordAndFiresItsTriggerOnce()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Read("Note/old_note_1-1");
+        string magicWord = ST.gameVariables.myVariables.magicWords[1];
+        Assert.NotEqual("unlearned", magicWord);
+        Assert.Equal("Say " + magicWord + " at the crypt.", ST.uiController.noteController.displayText.text);
+        Assert.Contains("crypt", ST.database._knownTopicWords);
+        Assert.True(ST.gameVariables.myVariables.foundFairy);
+        // Read again: the same word, and the trigger stays spent.
+        ST.gameVariables.myVariables.foundFairy = false;
+        Read("Note/old_note_1-1");
+        Assert.Equal(magicWord, ST.gameVariables.myVariables.magicWords[1]);
+        Assert.False(ST.gameVariables.myVariables.foundFairy);
+    }
+
+    [Fact]
+    public void APrimerTeachesItsSkillOncePerHeroButNotToAnimals()
+    {
+        Assert.True(GameScene.StartNewGame());
+        SkillBase hero = Parser.GetSkillBase(ST.partyController.allCharacterStats[0].skillsHolder.mySkills, "Identify");
+        SkillBase dog = Parser.GetSkillBase(ST.partyController.allCharacterStats[1].skillsHolder.mySkills, "Identify");
+        float heroProgress = hero.skill_Progress, dogProgress = dog.skill_Progress;
+        ItemBase primer = Read("Book/identify_primer_1-1");
+        Assert.True(ST.uiController.bookController.gameObject.activeSelf);
+        Assert.Equal(heroProgress + 5, hero.skill_Progress);
+        Assert.Equal(dogProgress, dog.skill_Progress);
+        Assert.Contains("Lannon", primer.charactersWhoUsed);
+        ST.uiController.bookController.CloseBook();
+        Read("Book/identify_primer_1-1");
+        Assert.Equal(heroProgress + 5, hero.skill_Progress);
+    }
+}
