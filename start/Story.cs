@@ -254,6 +254,10 @@ public static partial class Placeholders
         DialogueGraph pages = ScriptableObject.CreateInstance<DialogueGraph>();
         pages.startingNode = GameScene.Say(pages, "primer", "Look closely.", "Then look again.");
         primer.GetComponent<ItemHolder>().thisBook = pages;
+        // A goat's follow token (the pet's item), a bucket and the milk it holds.
+        Item("Prefabs/Items/FollowIcon/goat_follow_1-1", new ItemBase { prefabName = "goat_follow_1-1", identifiedName = "Goat", m_ItemType = ItemBase.ItemType.FollowIcon, canBeSold = false });
+        Item("Prefabs/Items/Special/bucket_1-1", new ItemBase { prefabName = "bucket_1-1", identifiedName = "Bucket", m_ItemType = ItemBase.ItemType.Special, m_MaterialType = ItemBase.MaterialType.Wood, stackMax = 5 });
+        Item("Prefabs/Items/Food/milk_bucket_1-1", new ItemBase { prefabName = "milk_bucket_1-1", identifiedName = "Milk Bucket", m_ItemType = ItemBase.ItemType.Food, itemToReplace = "Special/bucket_1-1" });
         // The gems, a tier each, plain (no special, superior or enchanted rolls).
         string[] gems = { "amethyst", "emerald", "sapphire", "ruby", "diamond" };
         for (int i = 0; i < gems.Length; i++)

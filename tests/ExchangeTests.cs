@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Job 29: give items to creatures; keep a pet; harvest.
+public class ExchangeTests : GameTest
+{
+    // A goat in the town's pasture, beside the player: it follows whoever gives it bread, and
+    // gives milk to a bucket.
+    static EntityController Goat()
+    {
+        SceneController.sceneController.loadNewArea.TeleporTo(3, 4, "town_Emerisk_outdoors");
+        EngineLoop.RunFrames(2);
+        EntityController goat = GameScene.PlaceTownsfolk("Goat", Tracker.ST.player.transform.position + Vector3.right, null, e =>
+        {
+            e.giveReactors = new List<string> { "Food/bread_loaf_1-1" };
+            e.giveReactions = new List<string> { "Follow" };
+            e.recieveReactors = new List<string> { "FollowIcon/goat_follow_1-1" };
+            e.harvestMethod = "Bucket";
+            e.harvestItem = "Food/milk_bucket_1-1";
+        });
+        EngineLoop.RunFrames(1);
+        EngineInput.mousePosition = Tracker.ST.cameraController.thisCamera.WorldToScreenPoint(goat.transform.position);
+        goat.OnMouseDown();
+        return goat;
+    }
+
+    [Fact]
+    public void GivingBreadToAGoatMakesItThePartysPetAndGivingAgainReleasesIt()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityController goat = Goat();
+        ExchangeController exchange = ST.uiController.exchangeController;
+        Assert.True(exchange.gameObject.activeSelf);
+        Assert.True(exchange.giveButton.interactable);
+        exchange.GiveItem();
+        Assert.Equal("Goat", ST.gameVariables.myVariables.petName);
+        Assert.Same(goat, ST.playerController.petController);
+        Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "goat_follow_1-1");
+        Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "bread_loaf_1-1");
+        Assert.Contains(goat.entityStats.heroBase.myCarriedItems, i => i.prefabName == "bread_loaf_1-1");
+        // Its pet goes: the token is dropped.
+        exchange.GiveItem();
+        Assert.False(ST.gameVariables.myVariables.hasPet);
+        Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "goat_follow_1-1");
+    }
+
+    [Fact]
+    public void ABucketHarvestsMilkAndIsUsedUp()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GF.AddWeakItem("Special/bucket_1-1");
+        Goat();
+        ExchangeController exchange = ST.uiController.exchangeController;
+        Assert.True(exchange.toolButton.interactable);
+        exchange.UseHarvestTool();
+        Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "milk_bucket_1-1");
+        Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "bucket_1-1");
+        Assert.False(exchange.toolButton.interactable);
+    }
+}
