@@ -30,7 +30,7 @@ public static partial class GameScene
         { "ButtonLists.introButtons", 6 }, { "ButtonLists.saveLoadButtons", 13 },
         { "ButtonLists.preferencesButtons", 1 }, { "ButtonLists.creditsButtons", 1 },
         { "ButtonLists.settingsButtons", 1 }, { "ButtonLists.achievementButtons", 1 },
-        { "ButtonLists.playerButtons", 1 }, { "ButtonLists.individualQuestButtons", 1 },
+        { "ButtonLists.playerButtons", 6 }, { "ButtonLists.individualQuestButtons", 1 },
         { "ButtonLists.individualRecipeButtons", 1 }, { "ButtonLists.disarmButtons", 2 },
         { "ButtonLists.shopInventoryButtons", 22 }, { "ButtonLists.stashButtons", 1 },
         { "ButtonLists.sortButtons", 2 }, { "ButtonLists.formationButtons", 2 },
@@ -61,7 +61,7 @@ public static partial class GameScene
         { "UIController.instructionsUIElements", 1 }, { "UIController.campingUIElements", 1 },
         { "UIController.stashInventoryElements", 12 }, { "UIController.giveItemUIElements", 1 },
         { "UIController.ItemInvSlot", 4 }, { "UIController.stashSlots", 1 }, { "UIController.serviceButtons", 5 },
-        { "UIController.itemMaterialFrames", 10 }, { "UIController.uniqueFrames", 5 },
+        { "UIController.itemMaterialFrames", 22 }, { "UIController.itemEnchantedMaterialFrames", 22 }, { "UIController.uniqueFrames", 5 },
         { "UIController.cycleQuestItemButtons", 2 }, { "UIController.backgroundsToScale", 1 },
         { "UIJoystickController.objectsList", 28 },
     };
@@ -76,6 +76,7 @@ public static partial class GameScene
     {
         EngineLoop.sceneBuilder = Build;
         Placeholders.Register();
+        RegisterWorldPrefabs();
         SceneManager.LoadScene(FirstScene);
         EngineLoop.RunFrames(1);
     }
@@ -182,6 +183,7 @@ public static partial class GameScene
             service.transform.SetParent(sceneRoot.transform, false);
             local[type] = service.AddComponent(type);
         }
+        WireFog(sceneController);
         if (!sceneController.inMenu)
         {
             // A level has a spawner, whose entity container carries the level's spawn rules.
@@ -200,6 +202,7 @@ public static partial class GameScene
         if (firstScene)
         {
             WireManagers(root);
+            WireWorldData(sceneController);
             foreach (Component manager in new List<Component>(managers.Values))
             {
                 Fill(manager, local, 0);
@@ -217,6 +220,7 @@ public static partial class GameScene
             WireOverworld();
             WireTutorials(local);
             WireStory();
+            WireCrafting();
             WireProgression();
         }
         foreach (Component component in local.Values)

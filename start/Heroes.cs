@@ -25,6 +25,7 @@ public static partial class Placeholders
         EntityStats lannon = Entity("Prefabs/Characters/Lannon").GetComponent<EntityStats>();
         Stats(lannon, 10, 10, 10, 10, 10, 10);
         lannon.entityController.isHero = true;
+        lannon.isHumanoid = true;
         EntityStats arbo = Entity("Prefabs/Characters/Arbo").GetComponent<EntityStats>();
         Stats(arbo, 8, 12, 6, 8, 10, 12);
         arbo.entityController.isHero = true;
@@ -108,6 +109,7 @@ public static partial class Placeholders
         EntityStats stats = Body(prefab);
         stats.equipmentHolder = Part(prefab, "EquipmentHolder");
         stats.myCarriedHolder = Part(prefab, "CarriedHolder").transform;
+        stats.myItemsForSaleHolder = Part(prefab, "ItemsForSaleHolder").transform;
         // Its rim light (two levels down, as the rim light expects) and its shadow.
         GameObject rim = Part(Part(prefab, "Rim"), "RimLighting");
         FakeRimLighting rimLighting = rim.AddComponent<FakeRimLighting>();
@@ -134,6 +136,7 @@ public static partial class Placeholders
         combat.healthBarLoc = Part(prefab, "HealthBarLocation").transform;
         // Its look: the first sheet of its name, cached on it.
         EntityController controller = prefab.GetComponent<EntityController>();
+        controller.myShadowSpriteRenderer = shadow.mySpriteRenderer;
         controller.mySprites = Resources.LoadAll<Sprite>("Characters/" + prefab.name + "_atlas_1");
         controller.myTexture = Resources.Load<Texture2D>("Characters/" + prefab.name + "_atlas_1");
         foreach (SpriteRenderer renderer in prefab.GetComponentsInChildren<SpriteRenderer>(true))

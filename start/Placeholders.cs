@@ -11,8 +11,9 @@ public static partial class Placeholders
         Item("Prefabs/Items/Blank/blank_item", new ItemBase { prefabName = "blank_item" });
         RegisterNewGame();
         RegisterStory();
-        RegisterProgression();
+        RegisterCrafting();
         RegisterOverworld();
+        RegisterProgression();
     }
 
     // An item prefab: an object holding the item's data.
