@@ -150,6 +150,31 @@ public static partial class GameScene
         }
         Children(choice, 3);
         Children(ui.charSelectMenu.transform.GetChild(3).gameObject, 1);
+        // A shop's services panel: its holder keeps two parts, the generated rows follow; a
+        // service row and a trainable skill's row are labelled buttons (parts 1 and 2 space the
+        // rows); the training page shows the skill's icon (part 1).
+        Children(ui.serviceButtonHolder, 2);
+        foreach (Button template in new[] { ui.dynamicServiceButton, ui.dynamicTrainButton })
+        {
+            if (template.transform.childCount < 3)
+            {
+                Labels(template.gameObject, 3, 0);
+            }
+            // The controller steps from row to row, the first row from and to the shop's last
+            // button.
+            if (template.GetComponent<ButtonTile>() == null)
+            {
+                template.gameObject.AddComponent<ButtonTile>();
+            }
+        }
+        foreach (GameObject button in buttonLists.shopInventoryButtons)
+        {
+            if (button.GetComponent<ButtonTile>() == null)
+            {
+                button.AddComponent<ButtonTile>();
+            }
+        }
+        Children(ui.trainSetup, 2);
         // The heroes met on the way, after the starting two.
         foreach (string hero in Placeholders.Recruits)
         {

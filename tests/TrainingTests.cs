@@ -112,4 +112,55 @@ public class TrainingTests : GameTest
         hide.CheckForSkillAdvancement();
         Assert.Equal(1f, stealth.skill_Progress);
     }
+
+    [Fact]
+    public void ATrainerSellsTenProgressForItsPriceTimesTheLevelWithinItsLevelRange()
+    {
+        Assert.True(GameScene.StartNewGame());
+        ST.partyController.goldCoins = 200;
+        // A trainer beside the player teaching Awareness from level 1 below 3 and Stealth from 2
+        // below 5, at 20 gold a level; talking and pressing the book's shop button opens the shop.
+        EntityController trainer = GameScene.PlaceTownsfolk("Trainer", ST.player.transform.position + Vector3.right, GameScene.Conversation("Welcome."), e =>
+        {
+            e.shopController.trainSkills.AddRange(new[] { "Awareness/1/3", "Stealth/2/5" });
+            e.shopController.costToTrain = 20;
+        });
+        EngineLoop.RunFrames(5);
+        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(trainer.transform.position);
+        trainer.OnMouseDown();
+        UIController ui = ST.uiController;
+        ui.GiveToggle();
+        ui.ServicesToggleProxy();
+        SkillBase awareness = Parser.GetSkillBase(ui.characterStats.skillsHolder.mySkills, "Awareness");
+        // The Wanderer's Awareness (level 1, no progress): 20 gold for 10 progress, level 2; 40 for
+        // the next 10, level 3, which is the trainer's limit.
+        Assert.True(PickTraining(ui, "Awareness/1/3"));
+        Assert.Equal("<color=#FFFFFF>Cost: 20 </color>", ui.trainGolReq.text);
+        ui.TrainSkill();
+        Assert.Equal(180, ST.partyController.goldCoins);
+        Assert.Equal(new float[] { 10, 2 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
+        Assert.Equal("<color=#FFFFFF>Cost: 40 </color>", ui.trainGolReq.text);
+        ui.TrainSkill();
+        Assert.Equal(140, ST.partyController.goldCoins);
+        Assert.Equal(3f, awareness.skill_Lvl);
+        Assert.False(ui.trainButton.interactable);
+        // Stealth at level 1 is below the trainer's level 2.
+        Assert.False(PickTraining(ui, "Stealth/2/5"));
+        Assert.Equal("<color=#FFFFFF>Cost: 20 </color>", ui.trainGolReq.text);
+    }
+
+    // Picks a skill's row in the shop's services and sets its training up; true when the train
+    // button can be pressed.
+    static bool PickTraining(UIController ui, string row)
+    {
+        foreach (Transform service in ui.serviceButtonHolder)
+        {
+            if (service.name == row)
+            {
+                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(service.gameObject);
+                ui.TrainSkillSetup("");
+            }
+        }
+        return ui.trainButton.interactable;
+    }
 }
