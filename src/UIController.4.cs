@@ -313,12 +313,12 @@ public partial class UIController : MonoBehaviour
             upperSkillLeftInterface.transform.GetChild(5).GetComponent<Button>().interactable = !characterCreationUI.activeSelf;
             upperSkillLeftInterface.transform.GetChild(6).GetComponent<Button>().interactable = false;
             Tracker.ST.gameVariables.tutorialObject = database.selectTraitButton.gameObject;
-            // monsterUnlocked still holds the value from the last monster-locked row in the loop.
-            // This pass can only set it to true, based on the first trait, and it does not apply
-            // the length check.
+            // The selected trait is unlocked without a monster lock, or, as the rows test it, when
+            // a known monster of a known species carries the lock's name.
+            monsterUnlocked = trait0.lockedByMonster == "";
             for (int i = 0; i < database._knownMonsters.Count; i++)
             {
-                if (!database.initiatingNewGame && database._knownMonsters[i].monsterName.Contains(traitList[0].lockedByMonster) && generateMonsterRoster.GetSpeciesKnown(database._knownMonsters[i].monsterName))
+                if (!database.initiatingNewGame && database._knownMonsters[i].monsterName.Contains(trait0.lockedByMonster) && Mathf.Abs(database._knownMonsters[i].monsterName.Length - trait0.lockedByMonster.Length) <= 4 && generateMonsterRoster.GetSpeciesKnown(database._knownMonsters[i].monsterName))
                 {
                     monsterUnlocked = true;
                 }

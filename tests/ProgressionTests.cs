@@ -88,11 +88,13 @@ public class ProgressionTests : GameTest
         Assert.Equal(0, hero.skillPoints);
         Assert.Equal(new float[] { 12, 2 }, new[] { hero.skillsHolder.mySkills[1].skill_Progress, hero.skillsHolder.mySkills[1].skill_Lvl });
         Assert.False(ui.addLevelButton.interactable);
-        // The trait list to buy from: "Mighty" (needs STR 14; the hero has 15) with a trait point,
-        // then again without one; the owned "Strong" can't be bought.
+        // The trait list to buy from opens on "Mighty" (needs STR 14; the hero has 15), which a
+        // trait point buys (past the monster-locked "Venomous" listed after it); then again
+        // without one; the owned "Strong" can't be bought.
         hero.traitPoints = 1;
         ui.ToggleTraitsMenu(true);
-        Assert.True(PickRow(ui, "Trait_Mighty", ui.FetchTraitInfo));
+        Assert.Equal("Mighty", ui.traitSelected.actualName);
+        Assert.True(ui.buySkillButton.gameObject.activeSelf && ui.buySkillButton.interactable);
         ui.BuySkill();
         Assert.Equal(new[] { "Strong", "Mighty" }, hero.skillsHolder.myTraits.ConvertAll(t => t.actualName));
         Assert.Equal(0, hero.traitPoints);
