@@ -198,6 +198,7 @@ public static partial class GameScene
             ((ContainerDataHandler)local[typeof(ContainerDataHandler)]).heroContainerTransform = spawner.heroContainer.transform;
             local[typeof(SpawnEntites)] = spawner;
             DesignLevel(sceneName, spawner);
+            DesignTrainingGrounds(sceneName, spawner);
         }
         if (firstScene)
         {

@@ -182,6 +182,41 @@ public static partial class GameScene
         }
     }
 
+    // A town laid out for training: a spot for each hero to wait at and two skill kiosks.
+    public const string TrainingGrounds = "town_Training_Grounds";
+
+    static void DesignTrainingGrounds(string sceneName, SpawnEntites spawner)
+    {
+        if (sceneName != TrainingGrounds)
+        {
+            return;
+        }
+        Transform scene = spawner.transform.parent;
+        foreach (string hero in new[] { "Lannon", "Arbo", "Mira", "Oskar", "Rennet", "Tobin", "Wren" })
+        {
+            Transform spot = Child(hero, scene, false);
+            spot.position = new Vector3(10, 4, 0);
+            scene.GetComponent<SceneController>().characterLocations.Add(spot.gameObject);
+        }
+        Kiosk(scene, "Awareness", new Vector2(4, 4));
+        Kiosk(scene, "Stealth", new Vector2(3, 5));
+    }
+
+    // A skill kiosk: its slider and the pictures of its hero and of the training.
+    static void Kiosk(Transform scene, string skill, Vector2 at)
+    {
+        Transform go = Child(skill + "Kiosk", scene, false);
+        go.position = at;
+        go.gameObject.AddComponent<BoxCollider2D>();
+        KioskController kiosk = go.gameObject.AddComponent<KioskController>();
+        kiosk.skillToAdvance = kiosk.mySkillDisplayName = skill;
+        kiosk.trainingTitle = skill + " Kiosk";
+        kiosk.trainingText = "A hero left here trains " + skill + ".";
+        kiosk.mySlider = Child("Slider", go, true).gameObject.AddComponent<Slider>();
+        kiosk.charImage = Child("Hero", go, true).gameObject.AddComponent<Image>();
+        kiosk.trainingImage = Child("Training", go, true).gameObject.AddComponent<Image>();
+    }
+
     // For tests: a dialogue's invoker node recruiting a hero, as the game fires it: a copy of the
     // invoker template with the action, switched on.
     public static void Recruit(string hero)

@@ -83,9 +83,12 @@ public class ProgressionTests : GameTest
         Assert.Equal(12, ui.amountToImpliment);
         Assert.Equal("2", ui.skillIncreaseTextBox.text);
         ui.IncreaseSelectedSkill();
-        // Level 3 needs 16 progress, 4 more points: none left, the whole-level button refuses.
+        // Level 3 needs 16 progress, 4 more points: none left, the whole-level button refuses;
+        // a reward of 3 points for the whole party is still short of it.
+        ST.partyController.SkillPointTrigger(3, 0);
+        Assert.Equal(new[] { 3, 15 }, new[] { hero.skillPoints, ST.partyController.allCharacterStats[1].skillPoints });
         ui.AddEntireSkillLevel();
-        Assert.Equal(0, hero.skillPoints);
+        Assert.Equal(3, hero.skillPoints);
         Assert.Equal(new float[] { 12, 2 }, new[] { hero.skillsHolder.mySkills[1].skill_Progress, hero.skillsHolder.mySkills[1].skill_Lvl });
         Assert.False(ui.addLevelButton.interactable);
         // The trait list to buy from opens on "Mighty" (needs STR 14; the hero has 15), which a

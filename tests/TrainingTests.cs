@@ -1,46 +1,29 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // Job 10: train skills at a kiosk or a trainer.
 public class TrainingTests : GameTest
 {
-    // A new game's party with Mira, in a town whose designer gave each hero a spot to wait at.
+    // A new game's party with Mira, in the training grounds (a waiting spot for each hero, an
+    // Awareness kiosk beside the player, a Stealth kiosk).
     static PartyController PartyInTown()
     {
         Assert.True(GameScene.StartNewGame());
         GameScene.Recruit("Mira");
         ST.uiController.alertController.ClickCycle();
-        SceneController.sceneController.loadNewArea.TeleporTo(3, 4, "town_Emerisk_indoors");
-        EngineLoop.RunFrames(2);
-        foreach (string hero in new[] { "Lannon", "Arbo", "Mira" })
-        {
-            GameObject spot = new GameObject(hero);
-            spot.transform.position = new Vector3(10, 4, 0);
-            SceneController.sceneController.characterLocations.Add(spot);
-        }
+        Travel(GameScene.TrainingGrounds);
         return ST.partyController;
     }
 
-    // A skill kiosk as a level's designer places one, with its slider and its hero's picture.
-    static KioskController Kiosk(string skill, Vector2 offset)
+    static void Travel(string level)
     {
-        GameObject go = new GameObject(skill + "Kiosk");
-        go.SetActive(false);
-        go.transform.position = ST.player.transform.position + (Vector3)offset;
-        go.AddComponent<BoxCollider2D>();
-        KioskController kiosk = go.AddComponent<KioskController>();
-        kiosk.skillToAdvance = kiosk.mySkillDisplayName = skill;
-        kiosk.trainingTitle = skill + " Kiosk";
-        kiosk.mySlider = new GameObject("Slider", typeof(RectTransform)).AddComponent<Slider>();
-        kiosk.charImage = new GameObject("Hero", typeof(RectTransform)).AddComponent<Image>();
-        kiosk.trainingImage = new GameObject("Training", typeof(RectTransform)).AddComponent<Image>();
-        foreach (Component part in new Component[] { kiosk.mySlider, kiosk.charImage, kiosk.trainingImage })
-        {
-            part.transform.SetParent(go.transform, false);
-        }
-        go.SetActive(true);
-        return kiosk;
+        SceneController.sceneController.loadNewArea.TeleporTo(3, 4, level);
+        EngineLoop.RunFrames(32);
+    }
+
+    static KioskController Kiosk(string skill)
+    {
+        return SceneController.sceneController.allKiosks.Find(k => k.skillToAdvance == skill);
     }
 
     // Clicks a kiosk and picks a hero from its character picker; the picker's choices' names.
@@ -66,8 +49,7 @@ public class TrainingTests : GameTest
         PartyController party = PartyInTown();
         HeroBase mira = party.allCharacterStats[2].heroBase;
         SkillBase awareness = Parser.GetSkillBase(mira.mySkills, "Awareness");
-        KioskController kiosk = Kiosk("Awareness", new Vector2(1, 0));
-        EngineLoop.RunFrames(30);
+        KioskController kiosk = Kiosk("Awareness");
         // The kiosk's picker offers the party (the leader not yet recorded) and takes Mira.
         Assert.Equal(new[] { "Arbo", "Mira" }, Station(kiosk, "Mira"));
         Assert.Equal("Mira", kiosk.kioskBase.characterAssigned);
@@ -93,9 +75,8 @@ public class TrainingTests : GameTest
     {
         PartyController party = PartyInTown();
         HeroBase mira = party.allCharacterStats[2].heroBase;
-        KioskController watch = Kiosk("Awareness", new Vector2(1, 0));
-        KioskController hide = Kiosk("Stealth", new Vector2(0, 1));
-        EngineLoop.RunFrames(30);
+        KioskController watch = Kiosk("Awareness");
+        KioskController hide = Kiosk("Stealth");
         Station(watch, "Mira");
         // Ten hours at the first kiosk, then to the second: the ten are settled there first.
         ST.dayNightController.globalTime += 10 / 24.0;
@@ -111,6 +92,27 @@ public class TrainingTests : GameTest
         ST.dayNightController.globalTime += 0.5 / 24;
         hide.CheckForSkillAdvancement();
         Assert.Equal(1f, stealth.skill_Progress);
+    }
+
+    [Fact]
+    public void AHeroLeftAtAKioskHasTrainedWhenThePartyComesBack()
+    {
+        PartyController party = PartyInTown();
+        HeroBase mira = party.allCharacterStats[2].heroBase;
+        Station(Kiosk("Awareness"), "Mira");
+        // A day away: back in town, the kiosk has her again, hidden at it, and 24 sessions more
+        // (level floor(0.5 × √24) + 1 = 3).
+        Travel("town_Emerisk_indoors");
+        ST.dayNightController.globalTime += 1;
+        Travel(GameScene.TrainingGrounds);
+        KioskController kiosk = Kiosk("Awareness");
+        Assert.Equal("Mira", kiosk.kioskBase.characterAssigned);
+        Assert.Equal("Mira_atlas_1_0", kiosk.charImage.sprite.name);
+        Transform waiting = SceneController.sceneController.containerDataHandler.heroContainerTransform.Find("Mira");
+        Assert.Equal(kiosk.transform.position, waiting.position);
+        Assert.False(waiting.gameObject.activeSelf);
+        SkillBase awareness = Parser.GetSkillBase(mira.mySkills, "Awareness");
+        Assert.Equal(new float[] { 24, 3 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
     }
 
     [Fact]
