@@ -12,9 +12,9 @@ public static partial class Placeholders
         RegisterNewGame();
         RegisterCombat();
         RegisterStory();
-        RegisterProgression();
         RegisterCrafting();
         RegisterOverworld();
+        RegisterProgression();
     }
 
     // An item prefab: an object holding the item's data.

@@ -24,15 +24,6 @@ public static partial class GameScene
                 gameVariables.formationPositions.Add(new Vector2Int(-6 + i % 4, 2 - 2 * (i / 4)));
             }
         }
-        // The floating text and icon that pop up over heroes and party slots, in every font.
-        if (gameVariables.popUpGameObject == null)
-        {
-            gameVariables.popUpGameObject = Placeholders.PopUp();
-        }
-        while (gameVariables.popUpFont.Count < 2)
-        {
-            gameVariables.popUpFont.Add(new Font());
-        }
         UIController ui = Manager<UIController>();
         // The inventory's twelve body slots in the equipment holder's order, each in a frame that
         // holds an overlay; a frame for every material.
@@ -85,8 +76,10 @@ public static partial class GameScene
         }
         // The skills tab: the selected entry's icon (its third part the skills' icon) and the grid
         // of sixteen entries, each an icon button holding its parts (progress slider 1, level 2,
-        // markers 3 to 6).
+        // mastery slider 3, markers 4 to 6).
         Children(ui.abilitySpellIcon, 3);
+        // The abilities tab's talent slot: its icon (part 0) and label (part 2).
+        Labels(ui.specialAbilitySlot, 3, 2);
         Children(ui.skillPointsDisplayGroup, 1);
         Children(ui.increaseSkillMenuGroup, 1);
         while (ui.combatSkillsHolder.transform.childCount < 16)
@@ -96,8 +89,11 @@ public static partial class GameScene
             // Picking an entry shows its details (and, for a skill, the panel to spend points on it).
             UnityEditor.Events.UnityEventTools.AddPersistentListener(entry.AddComponent<Button>().onClick, ui.FetchAbilityStats);
             Children(entry, 7);
-            Object.DestroyImmediate(entry.transform.GetChild(1).GetComponent<Image>());
-            entry.transform.GetChild(1).gameObject.AddComponent<Slider>();
+            foreach (int slider in new[] { 1, 3 })
+            {
+                Object.DestroyImmediate(entry.transform.GetChild(slider).GetComponent<Image>());
+                entry.transform.GetChild(slider).gameObject.AddComponent<Slider>();
+            }
             Object.DestroyImmediate(entry.transform.GetChild(2).GetComponent<Image>());
             entry.transform.GetChild(2).gameObject.AddComponent<Text>();
         }
@@ -110,13 +106,127 @@ public static partial class GameScene
                 buttonLists.abilitySpellSkillButtons.Add(entry.gameObject);
             }
         }
+        // The abilities a hero may learn with an ability point (every seventh level).
+        if (gameVariables.upgradeAbilities.Count == 0)
+        {
+            gameVariables.upgradeAbilities.AddRange(new[] { "Strike", "Wallop" });
+        }
         // A trait row's lock (its part 3) is hidden until the trait's monster lock shows it.
         ui.traitChoiceTemplate.GetChild(3).gameObject.SetActive(false);
+        // The iron set's bonus, on each of its pieces worn (three or more).
+        if (gameVariables.setAttributes.Count == 0)
+        {
+            gameVariables.setAttributes.Add(Placeholders.Data(new ItemAttributeModifier { setName = "Ironclad", modSTR = 1 }));
+        }
+        // The camera shakes (a respec's burst shakes it).
+        if (Manager<CameraController>().GetComponent<CameraShake>() == null)
+        {
+            Manager<CameraController>().gameObject.AddComponent<CameraShake>();
+        }
+        // The respec menu waits hidden until a station opens it. Its stat rows (STR, AGI, SPI, MND,
+        // RES, SPD, as the menu orders them) show their help text; a row's part 7 is its value,
+        // named after the UI controller's temp field (the rows' + and − buttons pass the row).
+        RespecController respec = Manager<RespecController>();
+        respec.gameObject.SetActive(false);
+        string[] respecStats = { "STR", "AGI", "SPI", "MND", "RES", "SPD" };
+        for (int i = 0; i < respecStats.Length && respec.statDisplays[i].transform.parent == respec.transform; i++)
+        {
+            Transform row = Child(respecStats[i], respec.transform, true);
+            row.gameObject.AddComponent<Text>().text = respecStats[i] + " help";
+            Children(row.gameObject, 7);
+            respec.statDisplays[i].name = respecStats[i] + "_Value";
+            respec.statDisplays[i].transform.SetParent(row, false);
+            Children(row.gameObject, 9);
+        }
+        // The character picker (a kiosk's, a swap's) waits hidden. Its part 0 is the choice
+        // template, a button showing the hero (its part 0; parts 1 and 2 space the rows); part 3
+        // holds the kiosk's training text.
+        ui.charSelectMenu.SetActive(false);
+        Children(ui.charSelectMenu, 4);
+        GameObject choice = ui.charSelectMenu.transform.GetChild(0).gameObject;
+        if (choice.GetComponent<Button>() == null)
+        {
+            choice.AddComponent<Button>();
+        }
+        Children(choice, 3);
+        Children(ui.charSelectMenu.transform.GetChild(3).gameObject, 1);
+        // A shop's services panel: its holder keeps two parts, the generated rows follow; a
+        // service row and a trainable skill's row are labelled buttons (parts 1 and 2 space the
+        // rows); the training page shows the skill's icon (part 1).
+        Children(ui.serviceButtonHolder, 2);
+        foreach (Button template in new[] { ui.dynamicServiceButton, ui.dynamicTrainButton })
+        {
+            if (template.transform.childCount < 3)
+            {
+                Labels(template.gameObject, 3, 0);
+            }
+            // The controller steps from row to row, the first row from and to the shop's last
+            // button.
+            if (template.GetComponent<ButtonTile>() == null)
+            {
+                template.gameObject.AddComponent<ButtonTile>();
+            }
+        }
+        foreach (GameObject button in buttonLists.shopInventoryButtons)
+        {
+            if (button.GetComponent<ButtonTile>() == null)
+            {
+                button.AddComponent<ButtonTile>();
+            }
+        }
+        Children(ui.trainSetup, 2);
         // The heroes met on the way, after the starting two.
         foreach (string hero in Placeholders.Recruits)
         {
             Manager<PartyController>().partyCollection.Add(Resources.Load<GameObject>("Prefabs/Characters/" + hero));
         }
+    }
+
+    // A town laid out for training: a spot for each hero to wait at and two skill kiosks.
+    public const string TrainingGrounds = "town_Training_Grounds";
+
+    static void DesignTrainingGrounds(string sceneName, SpawnEntites spawner)
+    {
+        if (sceneName != TrainingGrounds)
+        {
+            return;
+        }
+        Transform scene = spawner.transform.parent;
+        foreach (string hero in new[] { "Lannon", "Arbo", "Mira", "Oskar", "Rennet", "Tobin", "Wren" })
+        {
+            Transform spot = Child(hero, scene, false);
+            spot.position = new Vector3(10, 4, 0);
+            scene.GetComponent<SceneController>().characterLocations.Add(spot.gameObject);
+        }
+        Kiosk(scene, "Awareness", new Vector2(4, 4));
+        Kiosk(scene, "Stealth", new Vector2(3, 5));
+    }
+
+    // A skill kiosk: its slider and the pictures of its hero and of the training.
+    static void Kiosk(Transform scene, string skill, Vector2 at)
+    {
+        Transform go = Child(skill + "Kiosk", scene, false);
+        go.position = at;
+        go.gameObject.AddComponent<BoxCollider2D>();
+        KioskController kiosk = go.gameObject.AddComponent<KioskController>();
+        kiosk.skillToAdvance = kiosk.mySkillDisplayName = skill;
+        kiosk.trainingTitle = skill + " Kiosk";
+        kiosk.trainingText = "A hero left here trains " + skill + ".";
+        kiosk.mySlider = Child("Slider", go, true).gameObject.AddComponent<Slider>();
+        kiosk.charImage = Child("Hero", go, true).gameObject.AddComponent<Image>();
+        kiosk.trainingImage = Child("Training", go, true).gameObject.AddComponent<Image>();
+    }
+
+    // For tests: a dialogue's invoker node recruiting a hero, as the game fires it: a copy of the
+    // invoker template with the action, switched on.
+    public static void Recruit(string hero)
+    {
+        Invoker invoker = Object.Instantiate(Tracker.ST.invoker.gameObject).GetComponent<Invoker>();
+        invoker.functionToInvoke = "AddNewMemberToParty";
+        invoker.otherName = invoker.substituteName = hero;
+        invoker.genericBool = true;
+        invoker.gameObject.SetActive(true);
+        EngineLoop.RunFrames(1);
     }
 }
 
@@ -125,27 +235,20 @@ public static partial class Placeholders
     // Heroes who can be met and recruited (after the starting two in the party's collection).
     public static readonly string[] Recruits = { "Mira", "Oskar", "Rennet", "Tobin", "Wren" };
 
-    // The pop-up: a rising text (part 0) and icon (part 1), each played by its animator.
-    public static CombatTextRiser PopUp()
-    {
-        GameObject prefab = EngineLoop.NewPrefab("PopUpText");
-        prefab.AddComponent<RectTransform>();
-        CombatTextRiser riser = prefab.AddComponent<CombatTextRiser>();
-        GameObject text = new GameObject("Text", typeof(RectTransform));
-        text.transform.SetParent(prefab.transform, false);
-        riser.combatText = text.AddComponent<Text>();
-        riser.combatText.font = new Font();
-        text.AddComponent<Outline>();
-        riser.combatTextAnimator = text.AddComponent<Animator>();
-        GameObject icon = new GameObject("Icon", typeof(RectTransform));
-        icon.transform.SetParent(prefab.transform, false);
-        icon.AddComponent<Image>();
-        riser.combatIconAnimator = icon.AddComponent<Animator>();
-        return riser;
-    }
-
     static void RegisterProgression()
     {
+        // The burst that a level-up or a respec plays: a sprite that grows and turns.
+        Prefab("Prefabs/Effects/lvl_up_1-1").AddComponent<LevelUpEffect>();
+        // An iron set (three pieces give each piece the set's bonus) and a hammer too heavy for
+        // most; Oskar comes wearing them, Rennet wears two of the pieces.
+        Item("Prefabs/Items/Armor/iron_helm_1-1", new ItemBase { prefabName = "iron_helm_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Head,
+            identifiedName = "Iron Helm", setName = "Ironclad", armorRating = 2, itemAttributeModifiers = { Data(new ItemAttributeModifier { modRES = 1 }) } });
+        Item("Prefabs/Items/Armor/iron_cuirass_1-1", new ItemBase { prefabName = "iron_cuirass_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Chest,
+            identifiedName = "Iron Cuirass", setName = "Ironclad", armorRating = 4 });
+        Item("Prefabs/Items/Armor/iron_greaves_1-1", new ItemBase { prefabName = "iron_greaves_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Feet,
+            identifiedName = "Iron Greaves", setName = "Ironclad", armorRating = 1 });
+        Item("Prefabs/Items/Weapon/war_hammer_1-1", new ItemBase { prefabName = "war_hammer_1-1", m_ItemType = ItemBase.ItemType.Weapon, m_WeaponType = ItemBase.WeaponType.TwoHanded,
+            m_WeaponClass = ItemBase.WeaponClass.Hammer, identifiedName = "War Hammer", strReq = 16, itemAttributeModifiers = { Data(new ItemAttributeModifier { modToHit = 2 }) } });
         foreach (string hero in Recruits)
         {
             Sheet("Characters/" + hero + "_atlas_1");
@@ -155,9 +258,18 @@ public static partial class Placeholders
             stats.naturalWeapon = "fists_1-1";
             // The marker an entity in the world shows to keep others off its tile.
             stats.myBuffer = Part(stats.gameObject, "Buffer");
-            // Its rim light's mask is the mask renderer's object.
-            FakeRimLighting rim = stats.GetComponentInChildren<FakeRimLighting>();
-            rim.rimMask = rim.rimMask != null ? rim.rimMask : rim.rimMaskRenderer.gameObject;
+            if (hero == "Oskar")
+            {
+                stats.initialItems[1] = "Armor/iron_helm_1-1/Default/Standard";
+                stats.initialItems[3] = "Weapon/war_hammer_1-1/Default/Standard";
+                stats.initialItems[4] = "Armor/iron_cuirass_1-1/Default/Standard";
+                stats.initialItems[10] = "Armor/iron_greaves_1-1/Default/Standard";
+            }
+            if (hero == "Rennet")
+            {
+                stats.initialItems[1] = "Armor/iron_helm_1-1/Default/Standard";
+                stats.initialItems[4] = "Armor/iron_cuirass_1-1/Default/Standard";
+            }
         }
     }
 }

@@ -3,6 +3,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
+using XNode.Examples.DialogueGraph;
 
 public static partial class GameScene
 {
@@ -38,15 +39,175 @@ public static partial class GameScene
         // share one box.
         Box(ui.maxLevelBox, ui.toNextLevelBox, ui.dupInventorySlots, ui.stashGoldText, ui.returnToTalkButton, ui.itemIcon,
             ui.recipeProductAmount, ui.questRewardText, ui.questReward);
-        Transform shopSlots = Child("ShopItemSlots", ui.transform, true);
-        ui.shopItemSlots.ForEach(image => image.transform.SetParent(shopSlots, false));
+        // The worn-item slots are named by their body place and 1-based place in the equipment
+        // holder ("BodyWeapon_Slot-4"), each holding an overlay.
+        Image[] worn = { ui.ItemBackSlot, ui.ItemHeadSlot, ui.ItemNeckSlot, ui.ItemWeaponSlot, ui.ItemChestSlot, ui.ItemShieldSlot,
+            ui.ItemBookSlot, ui.ItemWaistSlot, ui.ItemHandsSlot, ui.ItemTrinketSlot, ui.ItemFeetSlot, ui.ItemFingerSlot };
+        for (int i = 0; i < worn.Length; i++)
+        {
+            worn[i].name = "Body" + worn[i].name.Replace("Item", "").Replace("Slot", "") + "_Slot-" + (i + 1);
+            Children(worn[i].gameObject, 1);
+        }
+        // The shop's service buttons wait hidden until a shop offers them.
+        ui.serviceButtons.ForEach(service => service.gameObject.SetActive(false));
+        // The item panel's action buttons also answer the pad's keys.
+        foreach (GameObject button in new[] { ui.equipButton.gameObject, ui.unequipButton.gameObject, ui.identifyButton, ui.readButton })
+        {
+            button.AddComponent<JoystickKeyController>().buttonNeeded = button.GetComponent<Button>();
+        }
+        // The open stash's panel: for a chest (parts 0 to 5) and a drop stash (6 to 11) the take
+        // button (3), the coins with their count (4) and the mine button (5); then its slots, a
+        // chest's fourteen and a drop stash's after them, each a frame holding the item's button
+        // (named by its 1-based place) and an overlay.
+        foreach (int i in new[] { 3, 5, 9, 11 })
+        {
+            ui.stashInventoryElements[i].AddComponent<Button>();
+        }
+        foreach (int i in new[] { 4, 10 })
+        {
+            Child("Count", ui.stashInventoryElements[i].transform, true).gameObject.AddComponent<Text>();
+        }
+        ui.stashSlots.ForEach(frame => Object.DestroyImmediate(frame.gameObject));
+        ui.stashSlots.Clear();
+        Transform stashPanel = Child("StashSlots", ui.transform, true);
+        for (int i = 0; i < 28; i++)
+        {
+            Transform frame = Child("StashSlot" + i, stashPanel, true);
+            ui.stashSlots.Add(frame.gameObject.AddComponent<Image>());
+            Transform item = Child(i < 14 ? "ItemStash-" + (i + 1) : "ItemDrop-" + (i - 13), frame, true);
+            item.gameObject.AddComponent<Image>();
+            item.gameObject.AddComponent<Button>();
+            Children(frame.gameObject, 2);
+        }
+        // The item directories that random loot is drawn from ("Gem/Random/…" finds the gems').
+        Manager<GameVariables>().listOfDirectories.Add(new GameVariables.DirectoryArray { itemDirectory = new System.Collections.Generic.List<string> { "Gem" } });
         // The item picture's second part keeps its size whatever the item's scale.
         Children(ui.itemIcon, 2);
+        // The conversation book: its topic button templates (a label, then two corners that space
+        // the rows and columns), the topic list (its first part the template kept), the asker
+        // tabs (one per party place, a frame and a portrait each; the holder's label carries the
+        // word asked), and the give and take buttons showing their item as part 2.
+        BookController book = ui.bookController;
+        foreach (GameObject template in new[] { book.topicButton, book.topicButtonShort, book.topicButtonLong })
+        {
+            Children(template, 3);
+            Object.DestroyImmediate(template.transform.GetChild(0).GetComponent<Image>());
+            template.transform.GetChild(0).gameObject.AddComponent<Text>();
+            template.SetActive(false);
+        }
+        Children(book.buttonHolder.gameObject, 1);
+        book.buttonHolder.GetChild(0).name = "Button_template";
+        book.askerTabsHolder.gameObject.AddComponent<Text>();
+        for (int i = 0; i < 6; i++)
+        {
+            Transform tab = Child("AskerTab" + i, book.askerTabsHolder, true);
+            tab.gameObject.AddComponent<Image>();
+            Children(tab.gameObject, 2);
+            book.askerTabs.Add(tab.gameObject);
+        }
+        // The controller steps through the book's own buttons after the topics.
+        Manager<ButtonLists>().talkDialogueButtons.AddRange(new[] { book.closeButtonUnder.gameObject, book.pageButtonForward, book.pageButtonBack });
+        Children(book.giveItemButton, 3);
+        Children(book.takeItemButton, 3);
+        // The shop's mode buttons show their "selected" mark as part 0; the camping buttons share
+        // the panel that the shop hides.
+        Children(ui.buySellButton.gameObject, 1);
+        Children(ui.servicesButton.gameObject, 1);
+        Transform campButtons = Child("CampingButtons", ui.transform, true);
+        ui.campingButtonLineUp.ForEach(button => button.transform.SetParent(campButtons, false));
+        // A side quest a townsperson gives: find a lost amethyst (found when the party holds one),
+        // then hand it to the merchant; 50 experience and a potion for it.
+        QuestBase lostGem = Placeholders.Data(new QuestBase
+        {
+            questName = "Lost Gem", description = "The merchant lost an amethyst.", sideQuest = true, orderDependant = true, expReward = 50,
+            itemRewards = new System.Collections.Generic.List<string> { "Potion/healing_1-1" },
+        });
+        lostGem.phases.Add(Placeholders.Data(new QuestPhaseBase
+        {
+            phaseName = "Find the gem", parentQuestName = "Lost Gem", solveMethod = "Acquire", itemToAcquire = "Amethyst", numberNeeded = 1,
+            needsListener = true, known = true, hidden = false, entitiesToTarget = new System.Collections.Generic.List<string>(),
+        }));
+        lostGem.phases.Add(Placeholders.Data(new QuestPhaseBase
+        {
+            phaseName = "Return the gem", parentQuestName = "Lost Gem", solveMethod = "Give", itemToAcquire = "Amethyst", numberNeeded = 1,
+            needsListener = true, entitiesToTarget = new System.Collections.Generic.List<string> { "Merchant" },
+        }));
+        Manager<Database>().defaultQuestHolder.myQuests.Add(lostGem);
+        // The banner texts fade away after showing.
+        Tracker tracker = Manager<Tracker>();
+        foreach (Text banner in new[] { tracker.overTopText, tracker.alertText, tracker.endingText })
+        {
+            if (banner.GetComponent<FadeToNothing>() == null)
+            {
+                banner.gameObject.AddComponent<FadeToNothing>().enabled = false;
+            }
+        }
+        // The magic-word maker beside the database, with its syllables.
+        MagicWordGenerator words = Manager<Database>().GetComponent<MagicWordGenerator>() ?? Manager<Database>().gameObject.AddComponent<MagicWordGenerator>();
+        words.prefixWord = new System.Collections.Generic.List<string> { "Ka", "Vel", "Mor", "Tis", "Ru", "Ael", "Dun", "Syl", "Or", "Bex", "Quo", "Ith" };
+        words.suffixWord = new System.Collections.Generic.List<string> { "ran", "dos", "mir", "eth", "ul", "ica", "bar", "on", "ys", "ath", "em", "ok" };
+        // Bartering grows with the mind.
+        SkillBase barter = Parser.GetSkillBase(Manager<Database>().defaultSkillsHolder.mySkills, "Barter");
+        if (barter.helperStats.Count == 0)
+        {
+            barter.helperStats.Add("totalMND");
+        }
+        // The interaction menu (its first part the talk choice) opens when asked for.
+        Children(ui.interactionMenu, 1);
+        ui.interactionMenu.SetActive(false);
         // The party's portraits, named by their 1-based place.
         for (int i = 0; i < ui.ui_playerSlots.Count; i++)
         {
             ui.ui_playerSlots[i].name = "UI_PlayerSlot_" + (i + 1);
         }
+    }
+
+    // For tests: a townsperson that a level's designer placed (a copy of the Townsfolk prefab),
+    // its dialogue and its other Inspector values set by design before it wakes with the level.
+    public static EntityController PlaceTownsfolk(string name, Vector3 position, DialogueGraph dialogue, System.Action<EntityController> design = null)
+    {
+        GameObject prefab = (GameObject)Resources.Load("Prefabs/Townsfolk/Townsfolk");
+        prefab.SetActive(false);
+        GameObject townsperson = Object.Instantiate(prefab, position, Quaternion.identity);
+        prefab.SetActive(true);
+        townsperson.name = name;
+        EntityController entity = townsperson.GetComponent<EntityController>();
+        entity.myDialogue = dialogue;
+        entity.isTownsfolk = true;
+        entity.interactable = true;
+        design?.Invoke(entity);
+        townsperson.SetActive(true);
+        return entity;
+    }
+
+    // For tests: a conversation as the dialogue editor builds it: the greeting node (the start),
+    // whose exit leads to the node of topic words (the greeting first), each other word's option
+    // leading to its answer, whose exit leads back to the words.
+    public static DialogueGraph Conversation(string greeting, params string[] wordsAndAnswers)
+    {
+        DialogueGraph graph = ScriptableObject.CreateInstance<DialogueGraph>();
+        graph.startingNode = Say(graph, "greet", greeting);
+        graph.keywordsNode = Say(graph, "keywords");
+        graph.startingNode.GetOutputPort("exit").Connect(graph.keywordsNode.GetInputPort("enter"));
+        // The greeting is a topic too (the party knows the word from the start).
+        graph.keywordsNode.options.Add(Placeholders.Data(new DialogueNode.Options { text = "greet", showInMainTopicArea = true }));
+        for (int i = 0; i + 1 < wordsAndAnswers.Length; i += 2)
+        {
+            graph.keywordsNode.options.Add(Placeholders.Data(new DialogueNode.Options { text = wordsAndAnswers[i], showInMainTopicArea = true }));
+            DialogueNode answer = Say(graph, wordsAndAnswers[i], wordsAndAnswers[i + 1]);
+            graph.keywordsNode.GetOutputPort("options " + (graph.keywordsNode.options.Count - 1)).Connect(answer.GetInputPort("enter"));
+            answer.GetOutputPort("exit").Connect(graph.keywordsNode.GetInputPort("enter"));
+        }
+        return graph;
+    }
+
+    // A node of a conversation saying its lines.
+    public static DialogueNode Say(DialogueGraph graph, string name, params string[] lines)
+    {
+        DialogueNode node = graph.AddNode<DialogueNode>();
+        node.nodeName = node.name = name;
+        node.whatIHaveToSay.AddRange(lines);
+        return node;
     }
 }
 
@@ -57,6 +218,15 @@ public static partial class Placeholders
 
     static void RegisterStory()
     {
+        // A townsperson: an entity whose shop (if the designer gives it goods or services) sells
+        // from its for-sale holder.
+        Sheet("Characters/Townsfolk_atlas_1");
+        GameObject townsfolk = Entity("Prefabs/Townsfolk/Townsfolk");
+        ShopController shop = townsfolk.AddComponent<ShopController>();
+        shop.entityStats = townsfolk.GetComponent<EntityStats>();
+        // Its services, none unless the designer ticks them: identify, rename, forge, enchant, sharpen.
+        shop.servicesBools = new System.Collections.Generic.List<bool>(new bool[System.Enum.GetValues(typeof(ShopBase.Services)).Length]);
+        townsfolk.GetComponent<EntityController>().shopController = shop;
         // A healing potion: consumed from the item menu, it heals 3 hit points.
         Item("Prefabs/Items/Potion/healing_1-1", new ItemBase
         {
@@ -64,6 +234,40 @@ public static partial class Placeholders
             onConsume = "HealCharacters", stackMax = 10, value = 40,
             itemAttributeModifiers = { Data(new ItemAttributeModifier { modHitPoints = 3 }) },
         });
+        // A note whose words name a place and teach a magic word, and which wakes a fairy flag
+        // when first read; a primer that teaches Identify.
+        GameObject note = Item("Prefabs/Items/Note/old_note_1-1", new ItemBase
+        {
+            prefabName = "old_note_1-1", identifiedName = "Old Note", unidentifiedName = "Old Note", m_ItemType = ItemBase.ItemType.Note,
+            m_MaterialType = ItemBase.MaterialType.Paper, canBeNoteRead = true, keyword = "crypt", activateTriggerOnRead = true,
+        });
+        note.AddComponent<UnityEngine.UI.Text>().text = "Say @1 at the crypt.";
+        TriggerController onRead = note.AddComponent<TriggerController>();
+        onRead.invokeFunction = "SetBool";
+        onRead.inputName = "foundFairy";
+        onRead.genericBool = true;
+        GameObject primer = Item("Prefabs/Items/Book/identify_primer_1-1", new ItemBase
+        {
+            prefabName = "identify_primer_1-1", identifiedName = "Identify Primer", unidentifiedName = "Identify Primer", m_ItemType = ItemBase.ItemType.Book,
+            m_MaterialType = ItemBase.MaterialType.Book, canBeBookRead = true, invokeOnGenerate = "LearnSkill_Identify_5", setName = "Identify",
+        });
+        DialogueGraph pages = ScriptableObject.CreateInstance<DialogueGraph>();
+        pages.startingNode = GameScene.Say(pages, "primer", "Look closely.", "Then look again.");
+        primer.GetComponent<ItemHolder>().thisBook = pages;
+        // A goat's follow token (the pet's item), a bucket and the milk it holds.
+        Item("Prefabs/Items/FollowIcon/goat_follow_1-1", new ItemBase { prefabName = "goat_follow_1-1", identifiedName = "Goat", m_ItemType = ItemBase.ItemType.FollowIcon, canBeSold = false });
+        Item("Prefabs/Items/Special/bucket_1-1", new ItemBase { prefabName = "bucket_1-1", identifiedName = "Bucket", m_ItemType = ItemBase.ItemType.Special, m_MaterialType = ItemBase.MaterialType.Wood, stackMax = 5 });
+        Item("Prefabs/Items/Food/milk_bucket_1-1", new ItemBase { prefabName = "milk_bucket_1-1", identifiedName = "Milk Bucket", m_ItemType = ItemBase.ItemType.Food, itemToReplace = "Special/bucket_1-1" });
+        // The gems, a tier each, plain (no special, superior or enchanted rolls).
+        string[] gems = { "amethyst", "emerald", "sapphire", "ruby", "diamond" };
+        for (int i = 0; i < gems.Length; i++)
+        {
+            Item("Prefabs/Items/Gem/" + gems[i] + "_1-1", new ItemBase
+            {
+                prefabName = gems[i] + "_1-1", identifiedName = gems[i].Substring(0, 1).ToUpper() + gems[i].Substring(1), m_ItemType = ItemBase.ItemType.Gem,
+                m_MaterialType = ItemBase.MaterialType.Gem, itemTier = i + 1, canBeSpecial = false, canBeSuperior = false, value = 100 * (i + 1),
+            });
+        }
         foreach (string name in uiHighlighters)
         {
             GameObject prefab = EngineLoop.NewPrefab(name);

@@ -151,7 +151,7 @@ public class SaveTests : GameTest
     {
         Database database = ST.database;
         database.defaultQuestHolder.myQuests.Add(new QuestBase { questName = "Delicate Palette", phases = new System.Collections.Generic.List<QuestPhaseBase> { new QuestPhaseBase { phaseName = "Taste" } } });
-        ST.uiController.AddQuest(database.defaultQuestHolder.myQuests[1], false, false);
+        ST.uiController.AddQuest(database.defaultQuestHolder.myQuests[database.defaultQuestHolder.myQuests.Count - 1], false, false);
         database._knownTopicWords.Add("Delicate Palatte");
         database._knownTopicWords.Add("mushroom");
         database._knownTopicWords.Add("mushrooms");

@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using XNode.Examples.DialogueGraph;
+
+// Job 21: talk to NPCs.
+public class DialogueTests : GameTest
+{
+    // A townsperson beside the player, talking along the given conversation; a click on them.
+    static EntityController TalkTo(DialogueGraph conversation, params string[] theirWords)
+    {
+        EntityController townsperson = GameScene.PlaceTownsfolk("Merchant", Tracker.ST.player.transform.position + Vector3.right, conversation,
+            e => e.wordsToAdd.AddRange(theirWords));
+        EngineLoop.RunFrames(1);
+        EngineInput.mousePosition = Tracker.ST.cameraController.thisCamera.WorldToScreenPoint(townsperson.transform.position);
+        townsperson.OnMouseDown();
+        return townsperson;
+    }
+
+    // The topic buttons the book lists (its first part is the template).
+    static List<string> Topics()
+    {
+        List<string> topics = new List<string>();
+        Transform holder = Tracker.ST.uiController.bookController.buttonHolder;
+        for (int i = 1; i < holder.childCount; i++)
+        {
+            if (holder.GetChild(i).name != "_")
+            {
+                topics.Add(holder.GetChild(i).name);
+            }
+        }
+        return topics;
+    }
+
+    static void Ask(string topic)
+    {
+        Transform holder = Tracker.ST.uiController.bookController.buttonHolder;
+        Tracker.ST.uiController.bookController.FollowTopic(holder.Find(topic).GetChild(0).GetComponent<Text>());
+    }
+
+    [Fact]
+    public void TalkingToATownspersonTeachesTheirWordsAndAnswersWhatIsAsked()
+    {
+        Assert.True(GameScene.StartNewGame());
+        DialogueGraph talk = GameScene.Conversation("Welcome, traveller.", "wares", "Finest goods in town.");
+        TalkTo(talk, "wares");
+        BookController book = ST.uiController.bookController;
+        Assert.True(book.gameObject.activeSelf);
+        Assert.Contains("wares", ST.database._knownTopicWords);
+        Assert.Equal(new[] { "greet", "wares" }, Topics());
+        int heard = ST.gameVariables.myVariables.statTracker.uniqueConversations;
+        Ask("wares");
+        Assert.Equal("Finest goods in town.", book.displayText.text);
+        Assert.Contains("wares", book.thisSpeakerHeroBase.beenAskedTheseWords);
+        Assert.Equal(heard + 1, ST.gameVariables.myVariables.statTracker.uniqueConversations);
+        Assert.Contains("Merchant", ST.gameVariables.myVariables.statTracker.peopleTalkedTo);
+    }
+
+    [Fact]
+    public void OnlyTopicsThePartyKnowsAreListedSingularOrPlural()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // The party knows "treasure" from the start, not the dragon.
+        DialogueGraph talk = GameScene.Conversation("Hm?", "treasures", "Buried deep.", "dragon", "Don't ask.", "wares", "Fine goods.");
+        TalkTo(talk, "wares");
+        Assert.Equal(new[] { "greet", "treasures", "wares" }, Topics());
+        Ask("treasures");
+        Assert.Equal("Buried deep.", ST.uiController.bookController.displayText.text);
+    }
+
+    // A scripted scene's conversation on the scroll, line by line: the narration names the hero
+    // by the name the player gave, an invoker node sets a world flag, and a bool node takes its
+    // second branch when its check holds (room in the party).
+    [Fact]
+    public void AScrollConversationNamesTheHeroFiresItsInvokerAndBranchesOnItsCheck()
+    {
+        Assert.True(GameScene.StartNewGame());
+        DialogueGraph scene = ScriptableObject.CreateInstance<DialogueGraph>();
+        DialogueNode wake = GameScene.Say(scene, "wake", "@ wakes in the dark.");
+        wake.referencedCharacterName = "Lannon";
+        InvokerNode flag = scene.AddNode<InvokerNode>();
+        flag.whatIHaveToSay.Add("A light flickers.");
+        flag.invokeFunction = "SetBool";
+        flag.invokeString = "foundFairy";
+        flag.invokeBool = true;
+        BoolNode room = scene.AddNode<BoolNode>();
+        room.invokeFunction = "IsThereRoomInParty";
+        DialogueNode full = GameScene.Say(scene, "full", "No room.");
+        DialogueNode join = GameScene.Say(scene, "join", "Join us!");
+        scene.startingNode = wake;
+        wake.GetOutputPort("exit").Connect(flag.GetInputPort("enter"));
+        flag.GetOutputPort("exit").Connect(room.GetInputPort("enter"));
+        foreach (DialogueNode branch in new[] { full, join })
+        {
+            room.options.Add(Placeholders.Data(new DialogueNode.Options()));
+            room.GetOutputPort("options " + (room.options.Count - 1)).Connect(branch.GetInputPort("enter"));
+        }
+        foreach (DialogueNode node in scene.nodes)
+        {
+            node.characterInt = 100;
+        }
+        // The scene's trigger opens the scroll.
+        TriggerController trigger = GameScene.Place<TriggerController>("Waking", Vector3.zero, t => t.dialogue = scene);
+        trigger.OpenDialogue();
+        ScrollController scroll = ST.uiController.scrollController;
+        Assert.True(EngineLoop.RunUntil(() => scroll.displayText.text.Contains("dark.") && !scroll.animatingText, 300));
+        Assert.Contains("Wanderer wakes in the dark.", scroll.displayText.text);
+        scroll.ClickCycle();
+        Assert.True(ST.gameVariables.myVariables.foundFairy);
+        Assert.True(EngineLoop.RunUntil(() => !scroll.animatingText, 300));
+        scroll.ClickCycle();
+        Assert.Same(join, scene.current);
+    }
+}
