@@ -1006,7 +1006,6 @@ public class ItemAttributeModifier
         diff += modEvasion;
         diff += modHandToHandWeapons;
         diff += modAwareness;
-        diff += modHandToHandWeapons;
         diff += modOneHandedWeapons;
         diff += modTwoHandedWeapons;
         diff += modRangedWeapons;

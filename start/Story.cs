@@ -146,6 +146,25 @@ public static partial class GameScene
         MagicWordGenerator words = Manager<Database>().GetComponent<MagicWordGenerator>() ?? Manager<Database>().gameObject.AddComponent<MagicWordGenerator>();
         words.prefixWord = new System.Collections.Generic.List<string> { "Ka", "Vel", "Mor", "Tis", "Ru", "Ael", "Dun", "Syl", "Or", "Bex", "Quo", "Ith" };
         words.suffixWord = new System.Collections.Generic.List<string> { "ran", "dos", "mir", "eth", "ul", "ica", "bar", "on", "ys", "ath", "em", "ok" };
+        // The service list: two fixed parts first, then a row per service the shop offers, each a
+        // copy of the hidden row template (its label, then two corners that space the rows).
+        Children(ui.serviceButtonHolder.gameObject, 2);
+        GameObject serviceRow = ui.dynamicServiceButton.gameObject;
+        Children(serviceRow, 3);
+        Object.DestroyImmediate(serviceRow.transform.GetChild(0).GetComponent<Image>());
+        serviceRow.transform.GetChild(0).gameObject.AddComponent<Text>();
+        serviceRow.AddComponent<ButtonTile>();
+        // Picking a service's row shows that service's buttons.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(serviceRow.GetComponent<Button>().onClick, ui.ServicesToggle);
+        serviceRow.SetActive(false);
+        // The shop's buttons are tiles the controller steps between.
+        foreach (GameObject button in Manager<ButtonLists>().shopInventoryButtons)
+        {
+            if (button.GetComponent<ButtonTile>() == null)
+            {
+                button.AddComponent<ButtonTile>();
+            }
+        }
         // Bartering grows with the mind.
         SkillBase barter = Parser.GetSkillBase(Manager<Database>().defaultSkillsHolder.mySkills, "Barter");
         if (barter.helperStats.Count == 0)

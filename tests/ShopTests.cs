@@ -7,11 +7,12 @@ public class ShopTests : GameTest
 {
     // A merchant beside the player selling the stock given (a potion) and buying weapons; talking to them and
     // pressing the book's shop button opens the shop.
-    static EntityController OpenShop(string stock = "Potion/healing_1-1/Default/1/1")
+    static EntityController OpenShop(string stock = "Potion/healing_1-1/Default/1/1", bool identifies = false)
     {
         EntityController merchant = GameScene.PlaceTownsfolk("Merchant", Tracker.ST.player.transform.position + Vector3.right, GameScene.Conversation("Welcome."), e =>
         {
             e.shopController.offersGoods = true;
+            e.shopController.offersServices = e.shopController.servicesBools[(int)ShopBase.Services.Identify] = identifies;
             e.shopController.shopBase.alwaysMakeOne.Add(stock);
             e.shopController.shopBase.typeLimitationAcception.Add("Weapon");
         });
@@ -98,5 +99,62 @@ public class ShopTests : GameTest
         Assert.Equal(0, ST.partyController.goldCoins);
         Assert.Equal(3, potions.numberInStack);
         Assert.Equal(2, ST.partyController.inventoryItems.Find(i => i.prefabName == "healing_1-1").numberInStack);
+    }
+
+    // Two swords alike but for their skill bonus: +2 one-handed or +2 hand-to-hand.
+    static ItemBase[] Swords()
+    {
+        ItemBase[] swords = new ItemBase[2];
+        for (int i = 0; i < 2; i++)
+        {
+            GF.AddWeakItem("Weapon/short_sword_1-1");
+            swords[i] = Tracker.ST.partyController.inventoryItems.FindLast(item => item.prefabName == "short_sword_1-1");
+        }
+        swords[0].itemAttributeModifiers[0].modOneHandedWeapons = 2;
+        swords[1].itemAttributeModifiers[0].modHandToHandWeapons = 2;
+        return swords;
+    }
+
+    [Fact]
+    public void EverySkillBonusWeighsTheSameInAnItemsWorth()
+    {
+        Assert.True(GameScene.StartNewGame());
+        ItemBase[] swords = Swords();
+        OpenShop();
+        int[] prices = new int[2];
+        for (int i = 0; i < 2; i++)
+        {
+            prices[i] = Pick(ST.uiController.ItemInvSlot[ST.partyController.inventoryItems.IndexOf(swords[i])], false).currentBarterPrice;
+        }
+        Assert.Equal(prices[0], prices[1]);
+    }
+
+    [Fact]
+    public void TheIdentifyServiceNamesAnItemOrAfterAFailureMakesItHarder()
+    {
+        Assert.True(GameScene.StartNewGame());
+        ItemBase[] swords = Swords();
+        foreach (ItemBase sword in swords)
+        {
+            sword.needsIdentification = true;
+        }
+        // One beyond any roll, one below any.
+        swords[0].identifyDifficulty = 100;
+        swords[1].identifyDifficulty = -100;
+        OpenShop(identifies: true);
+        // The service list's first row (after its two fixed parts) is Identify.
+        ST.uiController.serviceButtonHolder.GetChild(2).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(ST.uiController.servicing);
+        Assert.True(ST.uiController.serviceButtons[(int)ShopBase.Services.Identify].gameObject.activeSelf);
+        Random.InitState(3);
+        foreach (ItemBase sword in swords)
+        {
+            Pick(ST.uiController.ItemInvSlot[ST.partyController.inventoryItems.IndexOf(sword)], false);
+            Assert.True(ST.uiController.serviceButtons[(int)ShopBase.Services.Identify].interactable);
+            ST.uiController.IdentifyItem(false);
+        }
+        Assert.False(swords[0].identified);
+        Assert.Equal(30, swords[0].identifyCounter);
+        Assert.True(swords[1].identified);
     }
 }
