@@ -275,7 +275,41 @@ public class PopulationTests : OverworldTests
         Assert.All(spawned, s => Assert.Equal(-19, s.transform.position.y));
     }
 
-    static Dictionary<string, EntityController> Spiders()
+    [Fact]
+    public void SpidersComeBackOnTheirPatchADayApartUpToFour()
+    {
+        SceneController.sceneController.loadNewArea.TeleporTo(0, 0, GameScene.Crypt);
+        EngineLoop.RunFrames(2);
+        SpawnController patch = SceneController.sceneController.spawnEntities.spawnController;
+        Assert.Equal(3, patch.transform.childCount);
+        // A game day on: a spider on the patch; another day: none, four are about.
+        patch.spawnCounter = 1.01f;
+        EngineLoop.RunFrames(1);
+        EntityController spawned = Spiders()["crypt_spider_1-1/" + (ST.database._numberIterator - 1) + "/Spawned"];
+        Assert.Equal(-19, spawned.transform.position.y);
+        Assert.Equal(0, patch.spawnCounter, 2);
+        patch.spawnCounter = 1.01f;
+        EngineLoop.RunFrames(1);
+        Assert.Equal(4, patch.transform.childCount);
+    }
+
+    [Fact]
+    public void ATownswomanKeepsHerDailyRound()
+    {
+        // Her forty steps span the day: at noon (0.5) she is at step 19 (x 19), floor(0.5 × 39).
+        SceneController.sceneController.loadNewArea.TeleporTo(10, -5, GameScene.Town);
+        EngineLoop.RunFrames(2);
+        EntityController ysolde = SceneController.sceneController.containerDataHandler.townsfolkContainerTransform.GetChild(0).GetComponent<EntityController>();
+        Assert.Contains(ysolde, SceneController.sceneController.allTownsfolk);
+        Assert.Equal(new Vector3(19, 0, -1), ysolde.transform.position);
+        // A 39th of a day later she walks on to step 20.
+        ST.dayNightController.currentTimeOfDay = 0.53f;
+        Assert.True(EngineLoop.RunUntil(() => ysolde.transform.position == new Vector3(20, 0, -1) && !ysolde.currentlyMoving, 120));
+        Assert.Equal(20, ysolde.dbController.currentTimeStep);
+    }
+
+    // The level's monsters by name (a name holds '/', which Transform.Find reads as a path).
+    public static Dictionary<string, EntityController> Spiders()
     {
         Dictionary<string, EntityController> spiders = new Dictionary<string, EntityController>();
         foreach (Transform spider in SceneController.sceneController.containerDataHandler.entityContainerTransform)
@@ -283,5 +317,201 @@ public class PopulationTests : OverworldTests
             spiders[spider.name] = spider.GetComponent<EntityController>();
         }
         return spiders;
+    }
+}
+
+// Job 14: sneak, spot and get into fights (in the crypt, two tiles from a watchful spider).
+public class SpottingTests : OverworldTests
+{
+    SceneController crypt;
+    EntityController spider;
+
+    public SpottingTests()
+    {
+        SceneController.sceneController.loadNewArea.TeleporTo(2, 0, GameScene.Crypt);
+        EngineLoop.RunFrames(2);
+        crypt = SceneController.sceneController;
+        spider = PopulationTests.Spiders()["crypt_spider_1-1/1"];
+        // The torch: out, then lit (the new game leaves its flag on and its light out).
+        ST.toggleLight.ToggleTorch();
+        ST.toggleLight.ToggleTorch();
+        Assert.Equal(-20, ST.toggleLight.torchLight);
+    }
+
+    [Fact]
+    public void AWatchfulSpiderSpotsTheTorchLitHeroChasesHimAndStartsABattle()
+    {
+        bool chased = false;
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            chased |= spider && spider.entityState.pursuing;
+            return SceneController.sceneController != crypt;
+        }, 600));
+        Assert.True(chased);
+        // The battle takes the spider's group and loads the crypt's battle scene, keeping the way back.
+        Assert.Equal("crypt_spider_1-1/1", ST.database._enemyToRemove);
+        Assert.Contains("crypt_spider_1-1", ST.generateMonsterRoster.monsterRoster);
+        Assert.Equal(GameScene.Crypt, ST.database._sceneName);
+        Assert.Equal(crypt.combatName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void ASpiderTouchingTheDogStartsTheBattleToo()
+    {
+        // The spiders stand still, harmless, while the party walks off.
+        foreach (EntityController still in PopulationTests.Spiders().Values)
+        {
+            still.enabled = false;
+            still.entityState.combatSafety = 100;
+        }
+        ST.partyController.PartyFollow();
+        Click(new Vector2(2, -3));
+        Assert.True(WalkTo(new Vector2(2, -3)));
+        // The spider comes upon the dog, trailing behind the hero.
+        Transform dog = ST.partyController.partyMembers[1].transform;
+        Assert.True(Vector2.Distance(dog.position, ST.player.transform.position) > 0.6f);
+        spider.transform.position = dog.position;
+        spider.entityState.combatSafety = -1;
+        EngineLoop.RunFrames(1);
+        Assert.True(Player.enteringBattle);
+        Assert.Equal("crypt_spider_1-1/1", ST.database._enemyToRemove);
+    }
+
+    [Fact]
+    public void SpottingWeighsTheHidersValueAgainstTheSpottersRange()
+    {
+        EntityController hero = Player.myEntityController;
+        // The spider spots 5 tiles far when the torch is lit, 4 when it is out.
+        spider.transform.position = new Vector3(6.5f, 0, -1);
+        Assert.True(spider.SpotCheck(hero));
+        Assert.Equal(-18, hero.hideValue);
+        ST.toggleLight.ToggleTorch();
+        Assert.False(spider.SpotCheck(hero));
+        // Hiding: torch out +10, standing still +2, sneaking + the party's Stealth.
+        Assert.Equal(12, hero.hideValue);
+        Player.ToggleStealth(false);
+        Assert.True(hero.entityState.hidden);
+        hero.CalulateHideValue(true);
+        Assert.Equal(12 + ST.partyController.GetSharedSkill(ST.partyController.partyMembers[0], "Stealth", false), hero.hideValue);
+        // Sneaking halves the walk (1.75 plus the speed bonus, capped at 1).
+        Assert.Equal(1.75f, Player.baseSpeed);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(1.75f + Mathf.Clamp((ST.partyController.allCharacterStats[0].totalSPD - 10) / 10, 0, 1), Player.moveSpeed, 3);
+        // The party spots a hidden monster when d10 + Awareness reaches its hide value + level.
+        spider.entityState.hidden = true;
+        spider.hideValue = 50;
+        spider.entityState.spotAttempted = 0;
+        Player.EnemySpotCheck();
+        Assert.True(spider.entityState.hidden);
+        spider.hideValue = -20;
+        spider.entityState.spotAttempted = 0;
+        Player.EnemySpotCheck();
+        Assert.False(spider.entityState.hidden);
+    }
+}
+
+// Job 15: field talents, dig, whisper and out-of-combat spells.
+public class FieldActionTests : OverworldTests
+{
+    [Fact]
+    public void TheActionMenusHealMendsTheWandererForItsManaAndTeachesIt()
+    {
+        // The Wanderer holds a spell book with Heal (not yet learned) and is hurt.
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        ST.partyController.AddSpellsToHero(0, new List<string> { "Heal" }, false);
+        hero.myWornEquipmentIB[6].attributeList.Add("Heal");
+        hero.totalHitPoints = 1;
+        float mana = hero.totalManaPoints;
+        // Actions → Spells: a button per castable spell ("hero/spell"); it asks for a target.
+        ST.uiController.actionDropdown.value = 0;
+        GameObject heal = ST.uiController.skillAbilitySpellButtonHolder.GetChild(0).GetChild(0).gameObject;
+        Assert.Equal("0/Heal", heal.name);
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(heal);
+        heal.GetComponent<Button>().onClick.Invoke();
+        Assert.True(ST.spellDetails.castingSpell);
+        Assert.Equal(0f, Time.timeScale);
+        // The Wanderer's portrait takes it: healed (15, more than the wound), 3 MP, a tenth of
+        // MND/10 learned.
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ST.uiController.ui_playerSlots[0]);
+        ST.uiController.ToggleInventory();
+        Assert.Equal(hero.totalMaxHP, hero.totalHitPoints);
+        Assert.Equal(mana - 3, hero.totalManaPoints);
+        Assert.Equal(0.1f * hero.totalMND / 10, hero.skillsHolder.mySpells[0].percentLearned, 4);
+        Assert.False(ST.spellDetails.castingSpell);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void TheWanderersTalentZoomsTheViewOutAndBackAfterItsWait()
+    {
+        CameraController view = ST.cameraController;
+        float size = view.thisCamera.orthographicSize;
+        // Not before ten seconds have passed.
+        ST.abilityDetails.ChooseTalent();
+        EngineLoop.RunFrames(1);
+        Assert.False(view.cameraIsZoomed);
+        Assert.True(EngineLoop.RunUntil(() => Player.abilityTicker >= 10, 700));
+        ST.abilityDetails.ChooseTalent();
+        EngineLoop.RunFrames(150);
+        Assert.True(view.cameraIsZoomed);
+        Assert.Equal(6, ST.abilityDetails.zoomLightRangeBonus);
+        Assert.InRange(view.thisCamera.orthographicSize, size * 1.2f, size * 1.25f);
+        // Half a second later it may zoom back.
+        ST.abilityDetails.ChooseTalent();
+        EngineLoop.RunFrames(150);
+        Assert.False(view.cameraIsZoomed);
+        Assert.Equal(2, ST.abilityDetails.zoomLightRangeBonus);
+        Assert.Equal(size, view.thisCamera.orthographicSize, 2);
+    }
+
+    [Fact]
+    public void DiggingBuriesAStashOnARollOfZeroAndTurnsUpOneUnderfoot()
+    {
+        Transform stashes = SceneController.sceneController.stashContainer.transform;
+        // A roll above zero: a hole, nothing buried.
+        Seed(r => r > 0);
+        ST.uiController.actionDropdown.value = 2;
+        Assert.Equal(0, stashes.childCount);
+        // A roll of zero buries a stash (a loaf of bread) underfoot.
+        Seed(r => r == 0);
+        ST.uiController.actionDropdown.value = 2;
+        StashController stash = Assert.Single(stashes.GetComponentsInChildren<StashController>());
+        Assert.True(stash.stashBase.buried);
+        Assert.Equal("Food/bread_loaf_1-1/Default", Assert.Single(stash.genericItems));
+        // Digging there again turns it up.
+        EngineLoop.RunFrames(1);
+        ST.uiController.actionDropdown.value = 2;
+        Assert.False(stash.stashBase.buried);
+        Assert.True(stash.stashBase.open);
+        Assert.Equal(1, stashes.childCount);
+    }
+
+    [Fact]
+    public void WhisperingTakesALowerCasedWordAndLetsTheGameGoOn()
+    {
+        ST.uiController.actionDropdown.value = 3;
+        InputController input = ST.uiController.inputController;
+        Assert.True(input.gameObject.activeSelf);
+        Assert.True(input.speaking);
+        Assert.Equal(0f, Time.timeScale);
+        input.inputField.text = "Rune-Kal";
+        input.ApplyInputField();
+        Assert.Equal("rune-kal", input.inputEntry);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(SceneController.sceneController.disableAllClicking);
+    }
+
+    // Seeds the random numbers so that the next 0–99 roll passes the test.
+    static void Seed(System.Func<int, bool> roll)
+    {
+        for (int seed = 0; ; seed++)
+        {
+            Random.InitState(seed);
+            if (roll(Random.Range(0, 100)))
+            {
+                Random.InitState(seed);
+                return;
+            }
+        }
     }
 }
