@@ -45,10 +45,13 @@ public class CraftingTests : GameTest
         return Tracker.ST.uiController.currentItemBase;
     }
 
-    // The leading hero's trained Brew skill (its level before the mind's factor, 1.3 here).
-    static void BrewSkill(float level)
+    // The leading hero's trained Brew skill: its level (before the mind's factor, 1.3 here) and the
+    // progress that level takes.
+    static void BrewSkill(int level)
     {
-        Parser.SetSkillLvl(Party.allCharacterStats[0].skillsHolder.mySkills, "Brew", level);
+        List<SkillBase> skills = Party.allCharacterStats[0].skillsHolder.mySkills;
+        Parser.SetSkillLvl(skills, "Brew", level);
+        Parser.SetSkillProgress(skills, "Brew", 4 * (level - 1) * (level - 1));
     }
 
     static bool Interactable(int service)
@@ -67,8 +70,10 @@ public class CraftingTests : GameTest
         ST.gameVariables.myRecipes.Add(healing);
         Give("Ingredient/red_herb_1-1/Default/3", "Ingredient/blue_cap_1-1/Default/2", "Ingredient/white_root_1-1/Default/2");
         BrewController brew = GameScene.PlaceBrewingTable();
-        brew.OpenBrewing();
-        ST.uiController.recipeNum = 0;
+        brew.OnMouseDown();
+        Assert.True(ST.uiController.brewSetup.activeSelf);
+        ST.uiController.ToggleRecipesWithinBrew();
+        ST.uiController.SetRecipeNum(ST.uiController.recipeNameHolder.GetComponentInChildren<Button>());
         ST.gameVariables.AddPotionIngredientsToCraftTable();
         Assert.Equal(new[] { "red_herb_1-1", "blue_cap_1-1", "red_herb_1-1" }, brew.brewStashHolderC.stashBase.myItems.ConvertAll(i => i.prefabName));
         ST.gameVariables.ActivateBrewController();
@@ -80,7 +85,7 @@ public class CraftingTests : GameTest
     }
 
     // Job 31: forging an iron sword (tier 2) with iron: 2 ore a tier, 30 gold × tier × difficulty,
-    // +1 max damage; the sword stays iron.
+    // +1 max damage; the sword stays iron; Brew practice.
     [Fact]
     public void ForgingWithIronAddsDamageForOreAndGold()
     {
@@ -94,6 +99,8 @@ public class CraftingTests : GameTest
         Assert.Equal(6, Count("iron_ore_1-1"));
         Assert.Equal(1f, sword.itemAttributeModifiers[0].modMaxDamage);
         Assert.Equal(ItemBase.MaterialType.Iron, sword.m_MaterialType);
+        // The smith's practice: a Brew check, +1 progress.
+        Assert.Equal(1f, Parser.GetSkillProgress(Party.allCharacterStats[0].skillsHolder.mySkills, "Brew"));
     }
 
     // Job 32: an enchant stripped from a sword goes to the pool; put on chain mail it costs the
@@ -150,5 +157,198 @@ public class CraftingTests : GameTest
         ST.sharpenController.SharpenItem();
         Assert.Equal(new[] { 2f, 2f }, new[] { sharpened.modMinDamage, sharpened.modMaxDamage });
         Assert.Equal(0, Count("elder_stone_1-1"));
+    }
+
+    // Puts one of each of the party's items on the table, as placing the ingredients does.
+    static void OnTable(BrewController brew, params string[] prefabs)
+    {
+        List<GameObject> items = new List<GameObject>();
+        List<ItemBase> bases = new List<ItemBase>();
+        foreach (string prefab in prefabs)
+        {
+            int index = Party.inventoryItems.FindIndex(i => i.prefabName == prefab);
+            items.Add(Party.inventoryHolder.GetChild(index).gameObject);
+            bases.Add(Party.inventoryItems[index]);
+        }
+        brew.AddIngredientsToTable(items, bases);
+    }
+
+    [Fact]
+    public void AFailedBrewUsesOneOfEachAndAWildcardTakesOnlyItsType()
+    {
+        Give("Ingredient/red_herb_1-1/Default/3", "Ingredient/blue_cap_1-1/Default/3", "Ingredient/white_root_1-1/Default/3");
+        BrewController brew = GameScene.PlaceBrewingTable();
+        brew.OpenBrewing();
+        // Emptying the table puts the ingredients back on their stacks.
+        OnTable(brew, "red_herb_1-1", "blue_cap_1-1", "white_root_1-1");
+        Assert.Equal(new[] { 2, 2, 2 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("white_root_1-1") });
+        ST.gameVariables.EmptyBrewery();
+        Assert.Equal(new[] { 3, 3, 3 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("white_root_1-1") });
+        Assert.All(brew.brewStashHolderC.stashBase.myItems, i => Assert.Equal("blank_item", i.prefabName));
+        // Healing wants red herb, blue cap and any ingredient: bread is food, so nothing matches.
+        OnTable(brew, "red_herb_1-1", "blue_cap_1-1", "bread_loaf_1-1");
+        ST.gameVariables.ActivateBrewController();
+        Assert.Empty(brew.brewStashC.stashBase.myItems);
+        Assert.All(brew.brewStashHolderC.stashBase.myItems, i => Assert.Equal("blank_item", i.prefabName));
+        Assert.Equal(new[] { 2, 2, 0 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("bread_loaf_1-1") });
+        Assert.Empty(ST.gameVariables.myRecipes);
+        // Any ingredient in the third slot makes it.
+        OnTable(brew, "red_herb_1-1", "blue_cap_1-1", "white_root_1-1");
+        ST.gameVariables.ActivateBrewController();
+        Assert.Equal("healing_1-1", Assert.Single(brew.brewStashC.stashBase.myItems).prefabName);
+        Assert.Equal(2, Count("white_root_1-1"));
+    }
+
+    [Fact]
+    public void BrewingTeachesTheRecipeAndAddsBrewFifthToAStack()
+    {
+        BrewSkill(12);
+        Give("Ingredient/red_herb_1-1/Default/9", "Food/bread_loaf_1-1/Default/3");
+        BrewController brew = GameScene.PlaceBrewingTable();
+        brew.OpenBrewing();
+        OnTable(brew, "red_herb_1-1", "red_herb_1-1", "bread_loaf_1-1");
+        ST.gameVariables.ActivateBrewController();
+        // An unknown recipe is learned with an alert; a fresh stack is Brew/4 (16 → 4).
+        RecipeList vigor = Assert.Single(ST.gameVariables.myRecipes);
+        Assert.Equal("Vigor", vigor.recipeName);
+        Assert.Equal("Potion of Vigor", ST.uiController.alertController.displayText.text);
+        Assert.Equal(4, brew.brewStashC.stashBase.myItems[0].numberInStack);
+        // Brewing onto the stack adds Brew/5 (16 → 3), at least 1 (Brew 1).
+        OnTable(brew, "red_herb_1-1", "red_herb_1-1", "bread_loaf_1-1");
+        ST.gameVariables.ActivateBrewController();
+        Assert.Equal(7, brew.brewStashC.stashBase.myItems[0].numberInStack);
+        BrewSkill(1);
+        OnTable(brew, "red_herb_1-1", "red_herb_1-1", "bread_loaf_1-1");
+        ST.gameVariables.ActivateBrewController();
+        Assert.Equal(8, brew.brewStashC.stashBase.myItems[0].numberInStack);
+        Assert.Single(ST.gameVariables.myRecipes);
+        // A recipe found later joins the book; the brewed one stays in it.
+        Give("Recipe/potion_recipe_1-1");
+        Assert.Equal(new[] { "Vigor", "Healing" }, ST.gameVariables.myRecipes.ConvertAll(r => r.recipeName));
+    }
+
+    [Fact]
+    public void ForgeCostsFollowMaterialTierArmourAndDifficulty()
+    {
+        Party.goldCoins = 5000;
+        Give("Weapon/short_sword_1-1", "Armor/chain_mail_1-1", "Ingredient/iron_ore_1-1/Iron/20", "Ingredient/silver_ore_1-1/Silver/20", "Ingredient/corundum_ore_1-1/Corundum/20");
+        ForgeController forge = ST.forgeController;
+        // Armour: half its rating and boost in ore (3 → 2); gold 30 × (material + 1) × tier.
+        ItemBase mail = Select("chain_mail_1-1");
+        forge.SetMaterialType("Iron");
+        Assert.Equal(new[] { 2, 30 }, new[] { forge.oreCost, forge.goldCost });
+        forge.ForgeItem();
+        Assert.Equal(1, mail.armorBoost);
+        forge.SetMaterialType("Corundum");
+        Assert.Equal(new[] { 2, 90 }, new[] { forge.oreCost, forge.goldCost });
+        // Silver leaves the boost out of the ore (3 → 2) and lightens: no boost, −1 STR needed.
+        forge.SetMaterialType("Silver");
+        Assert.Equal(new[] { 2, 60 }, new[] { forge.oreCost, forge.goldCost });
+        forge.ForgeItem();
+        Assert.Equal(ItemBase.MaterialType.Silver, mail.m_MaterialType);
+        Assert.Equal(new[] { 1f, 1f, 5f }, new[] { mail.armorBoost, mail.strReqMod, mail.itemAttributeModifiers[0].modResistMagic });
+        // Corundum armour gains 2 armour.
+        forge.SetMaterialType("Corundum");
+        forge.ForgeItem();
+        Assert.Equal(3, mail.armorBoost);
+        // A weapon: 2 ore a tier; each +1 damage makes the next forging dearer, Brew/3 cheaper.
+        ItemBase sword = Select("short_sword_1-1");
+        forge.SetMaterialType("Iron");
+        forge.ForgeItem();
+        BrewSkill(1);
+        forge.SetMaterialType("Iron");
+        Assert.Equal(new[] { 4, 120 }, new[] { forge.oreCost, forge.goldCost });
+        BrewSkill(3);
+        forge.SetMaterialType("Iron");
+        Assert.Equal(60, forge.goldCost);
+        forge.SetMaterialType("Corundum");
+        forge.ForgeItem();
+        Assert.Equal(ItemBase.MaterialType.Corundum, sword.m_MaterialType);
+        Assert.Equal(new[] { 1f, 1f, 2f }, new[] { sword.itemAttributeModifiers[0].modMaxDamage, sword.materialDmgBonus, sword.strReqMod });
+    }
+
+    [Fact]
+    public void ForgingNeedsTheChosenOreAndTheGold()
+    {
+        Party.goldCoins = 59;
+        Give("Weapon/short_sword_1-1", "Ingredient/iron_ore_1-1/Iron/3");
+        Select("short_sword_1-1");
+        ST.forgeController.SetMaterialType("Iron");
+        Assert.False(Interactable(2));
+        Give("Ingredient/iron_ore_1-1/Iron/1");
+        ST.forgeController.SetMaterialType("Iron");
+        Assert.False(Interactable(2));
+        Party.goldCoins = 60;
+        ST.forgeController.SetMaterialType("Iron");
+        Assert.True(Interactable(2));
+        ST.forgeController.SetMaterialType("Silver");
+        Assert.False(Interactable(2));
+    }
+
+    [Fact]
+    public void SharpeningIsPricedByMaterialAndOffersOnlyEdgedWeapons()
+    {
+        Party.goldCoins = 100000;
+        Give("Weapon/short_sword_1-1/Silver", "Weapon/short_sword_1-1/Corundum", "Ingredient/elder_stone_1-1/Default/1");
+        SharpenController sharpen = ST.sharpenController;
+        List<int> prices = new List<int>();
+        foreach (int index in new[] { 3, 4 })
+        {
+            EventSystem.current.SetSelectedGameObject(ST.uiController.ItemInvSlot[index]);
+            ST.uiController.FetchInventoryItemStats();
+            sharpen.SetMaterialType("Elder Stone");
+            prices.Add(sharpen.goldCost);
+        }
+        Assert.Equal(new[] { 2000, 2500 }, prices);
+        Assert.True(Interactable(4));
+        // A blunt weapon (the crook) is not sharpened; nor is anything without an Elder Stone.
+        Item("shepherds_crook_1-1").m_DamageType = ItemBase.DamageType.Blunt;
+        Select("shepherds_crook_1-1");
+        sharpen.SetMaterialType("Elder Stone");
+        Assert.False(Interactable(4));
+        Assert.Equal("", sharpen.goldCostText.text);
+        Select("short_sword_1-1");
+        sharpen.SharpenItem();
+        sharpen.SetMaterialType("Elder Stone");
+        Assert.False(Interactable(4));
+    }
+
+    [Fact]
+    public void EnchantingCostsManatiteAndAmplifyingRaisesEveryBonus()
+    {
+        Give("Armor/chain_mail_1-1", "Armor/chain_mail_1-1/Silver", "Ingredient/manatite_1-1/Default/4");
+        EnchantController enchanting = ST.enchantController;
+        ItemAttributeModifier enchant = new ItemAttributeModifier { enchantment = true, modSTR = 2, modHealthRegen = 1 };
+        ST.gameVariables.myVariables.strippedEnchants.Add(enchant);
+        // Its price: its difficulty (STR 2 + regen 1) less a third of Brew (1) → 2.
+        ItemBase mail = Select("chain_mail_1-1");
+        enchanting.PopulateEnchants();
+        enchanting.SetButtonIndex(enchanting.enchantHolder.GetChild(1).gameObject);
+        Assert.Equal(2, enchanting.manatiteNeeded);
+        Assert.True(enchanting.enchantButton.interactable);
+        enchanting.AddEnchantment();
+        Assert.Equal(2, Count("manatite_1-1"));
+        // Amplifying costs the enchant's difficulty (3): not enough Manatite left.
+        Select("chain_mail_1-1");
+        enchanting.AssessCost();
+        Assert.Equal(3, enchanting.amplifyCost);
+        Assert.False(enchanting.amplifyButton.interactable);
+        Give("Ingredient/manatite_1-1/Default/1");
+        enchanting.AssessCost();
+        Assert.True(enchanting.amplifyButton.interactable);
+        enchanting.AmplifyEnchantment();
+        Assert.Equal(new[] { 4f, 3f }, new[] { enchant.modSTR, enchant.modHealthRegen });
+        Assert.Equal(0, Count("manatite_1-1"));
+        // Stripped again, it costs more to put on the other mail, more than the party has.
+        enchanting.StripEnchant();
+        Assert.Single(ST.gameVariables.myVariables.strippedEnchants);
+        ItemBase silverMail = Party.inventoryItems.Find(i => i.m_MaterialType == ItemBase.MaterialType.Silver);
+        EventSystem.current.SetSelectedGameObject(ST.uiController.ItemInvSlot[Party.inventoryItems.IndexOf(silverMail)]);
+        ST.uiController.FetchInventoryItemStats();
+        enchanting.PopulateEnchants();
+        enchanting.SetButtonIndex(enchanting.enchantHolder.GetChild(1).gameObject);
+        Assert.Equal(6, enchanting.manatiteNeeded);
+        Assert.False(enchanting.enchantButton.interactable);
+        Assert.DoesNotContain(enchant, mail.itemAttributeModifiers);
     }
 }
