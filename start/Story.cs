@@ -133,13 +133,24 @@ public static partial class GameScene
             needsListener = true, entitiesToTarget = new System.Collections.Generic.List<string> { "Merchant" },
         }));
         Manager<Database>().defaultQuestHolder.myQuests.Add(lostGem);
+        // The party manager holds only the heroes (a new game or a load clears it): the parts made
+        // for the party controller's references (the shared inventory's holder…) sit beside it.
+        Transform party = Manager<PartyController>().transform;
+        Transform partyParts = Child("PartyParts", party.parent, false);
+        while (party.childCount > 0)
+        {
+            party.GetChild(0).SetParent(partyParts, false);
+        }
         // The banner texts fade away after showing.
         Tracker tracker = Manager<Tracker>();
         foreach (Text banner in new[] { tracker.overTopText, tracker.alertText, tracker.endingText })
         {
             if (banner.GetComponent<FadeToNothing>() == null)
             {
-                banner.gameObject.AddComponent<FadeToNothing>().enabled = false;
+                FadeToNothing fader = banner.gameObject.AddComponent<FadeToNothing>();
+                fader.thisText = banner;
+                fader.fadeSpeed = 1;
+                fader.turnOffOnFade = true;
             }
         }
         // The magic-word maker beside the database, with its syllables.
