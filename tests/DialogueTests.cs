@@ -112,4 +112,26 @@ public class DialogueTests : GameTest
         scroll.ClickCycle();
         Assert.Same(join, scene.current);
     }
+
+    // Party banter: a trigger on the way has the dog remark on the place.
+    [Fact]
+    public void ATriggersBanterHasTheNamedHeroSayTheirLine()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // A day on (banter keeps quiet in the game's first moments).
+        ST.dayNightController.globalTime += 1;
+        TriggerController trigger = GameScene.Place<TriggerController>("Banter", (Vector2)ST.player.transform.position, t =>
+        {
+            t.colliderBounds = t.GetComponent<BoxCollider2D>();
+            t.invokeFunction = "ChooseChatter";
+            t.listOfStrings = new List<string> { "Arbo" };
+            CharacterChatChooser chatter = t.gameObject.AddComponent<CharacterChatChooser>();
+            chatter.characterList.characterList.Add(Placeholders.Data(new CharacaterText { m_CharacterChoice = CharacaterText.CharacterChoice.Lannon, myFeelings = new List<string> { "Cold here." } }));
+            chatter.characterList.characterList.Add(Placeholders.Data(new CharacaterText { m_CharacterChoice = CharacaterText.CharacterChoice.Arbo, myFeelings = new List<string> { "Woof." } }));
+        });
+        TutorialManager bubble = ST.tutorialManager;
+        Assert.True(EngineLoop.RunUntil(() => bubble.displayText.text.Contains("Woof."), 200));
+        Assert.DoesNotContain("Cold", bubble.displayText.text);
+        Assert.Same(ST.partyController.allCharacterControllers[1].mySprites[0], bubble.speakerImage.sprite);
+    }
 }
