@@ -58,4 +58,23 @@ public class ExchangeTests : GameTest
         Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "bucket_1-1");
         Assert.False(exchange.toolButton.interactable);
     }
+
+    [Fact]
+    public void ThrowingAwayThePetsTokenReleasesThePet()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Goat();
+        ST.uiController.exchangeController.GiveItem();
+        ST.uiController.exchangeController.CloseExchangeController();
+        UIController ui = ST.uiController;
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[0]);
+        ui.ToggleInventory();
+        int token = ST.partyController.inventoryItems.FindIndex(i => i.prefabName == "goat_follow_1-1");
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ui.ItemInvSlot[token]);
+        ui.FetchInventoryItemStats();
+        ui.TrashItem();
+        Assert.False(ST.gameVariables.myVariables.hasPet);
+        Assert.Null(ST.playerController.petController);
+        Assert.Equal("blank_item", ST.partyController.inventoryItems[token].prefabName);
+    }
 }

@@ -61,4 +61,17 @@ public class LootTests : GameTest
         }
         Assert.Equal(new HashSet<string> { "amethyst_1-1", "emerald_1-1" }, found);
     }
+
+    [Fact]
+    public void ALockedChestOpensTheLockPanelInstead()
+    {
+        Assert.True(GameScene.StartNewGame());
+        StashController chest = Chest("LockedChest_1", 10, "Potion/healing_1-1");
+        chest.stashBase.locked = true;
+        Click(chest);
+        Assert.False(ST.uiController.stashIsOpen);
+        Assert.True(ST.uiController.disarmController.gameObject.activeSelf);
+        Assert.Same(chest, ST.uiController.disarmController.stashController);
+        Assert.Equal(0f, Time.timeScale);
+    }
 }
