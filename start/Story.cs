@@ -1,5 +1,7 @@
-// The start's part for dialogue, quests, scripted events, items, loot and shops (jobs 21-29): the
-// scene's objects that the designer set up for them.
+// The start's part for dialogue, quests, scripted events, items, loot and shops (jobs 21–29): the
+// scene's objects and the designer's data that the code reaches for them, the townsfolk, items and
+// quest they use (values made up for the run), and test helpers that place a townsperson and build
+// a conversation as the dialogue editor would.
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -243,9 +245,6 @@ public static partial class GameScene
 
 public static partial class Placeholders
 {
-    // The UI highlighters the inventory, shop and character choices place over their slots.
-    static readonly string[] uiHighlighters = { "item_highlighter", "availability_highlighter", "character_highlighter", "icon_highlighter", "item_ref_highlighter" };
-
     static void RegisterStory()
     {
         // A townsperson: an entity whose shop (if the designer gives it goods or services) sells
@@ -297,13 +296,6 @@ public static partial class Placeholders
                 prefabName = gems[i] + "_1-1", identifiedName = gems[i].Substring(0, 1).ToUpper() + gems[i].Substring(1), m_ItemType = ItemBase.ItemType.Gem,
                 m_MaterialType = ItemBase.MaterialType.Gem, itemTier = i + 1, canBeSpecial = false, canBeSuperior = false, value = 100 * (i + 1),
             });
-        }
-        foreach (string name in uiHighlighters)
-        {
-            GameObject prefab = EngineLoop.NewPrefab(name);
-            prefab.AddComponent<RectTransform>();
-            prefab.AddComponent<Image>().sprite = GameScene.BlankSprite();
-            EngineLoop.RegisterAsset("Prefabs/Highlighters/" + name, prefab);
         }
     }
 }
