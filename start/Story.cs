@@ -1,5 +1,7 @@
-// The start's part for dialogue, quests, scripted events, items, loot and shops (jobs 21-29): the
-// scene's objects that the designer set up for them.
+// The start's part for dialogue, quests, scripted events, items, loot and shops (jobs 21–29): the
+// scene's objects and the designer's data that the code reaches for them, the townsfolk, items and
+// quest they use (values made up for the run), and test helpers that place a townsperson and build
+// a conversation as the dialogue editor would.
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -133,19 +135,49 @@ public static partial class GameScene
             needsListener = true, entitiesToTarget = new System.Collections.Generic.List<string> { "Merchant" },
         }));
         Manager<Database>().defaultQuestHolder.myQuests.Add(lostGem);
+        // The party manager holds only the heroes (a new game or a load clears it): the parts made
+        // for the party controller's references (the shared inventory's holder…) sit beside it.
+        Transform party = Manager<PartyController>().transform;
+        Transform partyParts = Child("PartyParts", party.parent, false);
+        while (party.childCount > 0)
+        {
+            party.GetChild(0).SetParent(partyParts, false);
+        }
         // The banner texts fade away after showing.
         Tracker tracker = Manager<Tracker>();
         foreach (Text banner in new[] { tracker.overTopText, tracker.alertText, tracker.endingText })
         {
             if (banner.GetComponent<FadeToNothing>() == null)
             {
-                banner.gameObject.AddComponent<FadeToNothing>().enabled = false;
+                FadeToNothing fader = banner.gameObject.AddComponent<FadeToNothing>();
+                fader.thisText = banner;
+                fader.fadeSpeed = 1;
+                fader.turnOffOnFade = true;
             }
         }
         // The magic-word maker beside the database, with its syllables.
         MagicWordGenerator words = Manager<Database>().GetComponent<MagicWordGenerator>() ?? Manager<Database>().gameObject.AddComponent<MagicWordGenerator>();
         words.prefixWord = new System.Collections.Generic.List<string> { "Ka", "Vel", "Mor", "Tis", "Ru", "Ael", "Dun", "Syl", "Or", "Bex", "Quo", "Ith" };
         words.suffixWord = new System.Collections.Generic.List<string> { "ran", "dos", "mir", "eth", "ul", "ica", "bar", "on", "ys", "ath", "em", "ok" };
+        // The service list: two fixed parts first, then a row per service the shop offers, each a
+        // copy of the hidden row template (its label, then two corners that space the rows).
+        Children(ui.serviceButtonHolder.gameObject, 2);
+        GameObject serviceRow = ui.dynamicServiceButton.gameObject;
+        Children(serviceRow, 3);
+        Object.DestroyImmediate(serviceRow.transform.GetChild(0).GetComponent<Image>());
+        serviceRow.transform.GetChild(0).gameObject.AddComponent<Text>();
+        serviceRow.AddComponent<ButtonTile>();
+        // Picking a service's row shows that service's buttons.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(serviceRow.GetComponent<Button>().onClick, ui.ServicesToggle);
+        serviceRow.SetActive(false);
+        // The shop's buttons are tiles the controller steps between.
+        foreach (GameObject button in Manager<ButtonLists>().shopInventoryButtons)
+        {
+            if (button.GetComponent<ButtonTile>() == null)
+            {
+                button.AddComponent<ButtonTile>();
+            }
+        }
         // Bartering grows with the mind.
         SkillBase barter = Parser.GetSkillBase(Manager<Database>().defaultSkillsHolder.mySkills, "Barter");
         if (barter.helperStats.Count == 0)
@@ -213,9 +245,6 @@ public static partial class GameScene
 
 public static partial class Placeholders
 {
-    // The UI highlighters the inventory, shop and character choices place over their slots.
-    static readonly string[] uiHighlighters = { "item_highlighter", "availability_highlighter", "character_highlighter", "icon_highlighter", "item_ref_highlighter" };
-
     static void RegisterStory()
     {
         // A townsperson: an entity whose shop (if the designer gives it goods or services) sells
@@ -267,13 +296,6 @@ public static partial class Placeholders
                 prefabName = gems[i] + "_1-1", identifiedName = gems[i].Substring(0, 1).ToUpper() + gems[i].Substring(1), m_ItemType = ItemBase.ItemType.Gem,
                 m_MaterialType = ItemBase.MaterialType.Gem, itemTier = i + 1, canBeSpecial = false, canBeSuperior = false, value = 100 * (i + 1),
             });
-        }
-        foreach (string name in uiHighlighters)
-        {
-            GameObject prefab = EngineLoop.NewPrefab(name);
-            prefab.AddComponent<RectTransform>();
-            prefab.AddComponent<Image>().sprite = GameScene.BlankSprite();
-            EngineLoop.RegisterAsset("Prefabs/Highlighters/" + name, prefab);
         }
     }
 }
