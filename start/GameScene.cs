@@ -214,6 +214,7 @@ public static partial class GameScene
             WireChildren();
             WireCharacterCreation();
             WireOverworld();
+            WireWorldState();
             WireTutorials(local);
         }
         foreach (Component component in local.Values)

@@ -4,6 +4,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
+using Object = UnityEngine.Object;
 
 public static partial class GameScene
 {
@@ -13,12 +14,23 @@ public static partial class GameScene
     static void WireWorldData(SceneController sceneController)
     {
         sceneController.fogBlockerTilemap.GetComponent<FogInteractionController>().playerCollider = PlayerCollider();
+        // The collider that clears the fog it touches is a body (fog tiles are static).
+        PlayerCollider().AddComponent<Rigidbody2D>();
+        WireMap();
         GameVariables gameVariables = Manager<GameVariables>();
         Ring(gameVariables.fogRingTestLocationsDark, DarkSight);
         Ring(gameVariables.fogRingTestLocationsNight, NightSight);
         Ring(gameVariables.fogRingTestLocationsDay, DaySight);
         // A random camp effect raises one of the six stats.
         Manager<RandomEffectController>().campingEffects.AddRange(new[] { "modSTR", "modAGI", "modMND", "modSPI", "modRES", "modSPD" });
+    }
+
+    // What the world jobs' managers hold when the scene opens: the map has no waypoint dropped.
+    static void WireWorldState()
+    {
+        MapController map = Manager<MapController>();
+        Object.DestroyImmediate(map.wayPoint);
+        map.wayPoint = null;
     }
 
     // The cells on a circle of the given radius around the origin.
@@ -50,6 +62,55 @@ public static partial class GameScene
         fog.AddComponent<TilemapRenderer>();
         fog.AddComponent<TilemapCollider2D>();
         fog.AddComponent<FogInteractionController>().playerCollider = PlayerCollider();
+        // The map's pins are drawn on two tilemaps under the fog: the pins and their colours.
+        Child("MapPins", fog.transform, false).gameObject.AddComponent<Tilemap>();
+        Child("MapPinColours", fog.transform, false).gameObject.AddComponent<Tilemap>();
+    }
+
+    // The map: its own camera (off until the map opens) and canvas (hidden), the pins' tiles, the
+    // waypoint marker and the trail templates.
+    static void WireMap()
+    {
+        UIController ui = Manager<UIController>();
+        MapController map = Manager<MapController>();
+        GameObject mapCamera = Child("MapCamera", map.transform, false).gameObject;
+        ui.mapCamera = mapCamera.AddComponent<Camera>();
+        mapCamera.SetActive(false);
+        ui.mainCanvasComp = ui.GetComponent<Canvas>();
+        ui.mapCanvasComp = Child("MapCanvas", map.transform, true).gameObject.AddComponent<Canvas>();
+        ui.mapCanvasComp.enabled = false;
+        ui.playerPositionTile = PinTile("player");
+        ui.charPositionTile = PinTile("hero");
+        ui.greenHighLightTile = PinTile("door");
+        foreach (LoadNewArea.ExitDirection direction in System.Enum.GetValues(typeof(LoadNewArea.ExitDirection)))
+        {
+            ui.exitTiles.Add(PinTile("exit_" + direction));
+        }
+        for (int i = 0; i < 8; i++)
+        {
+            ui.stashTiles.Add(PinTile("stash_" + i));
+        }
+        map.wayPointMarker = Prefab("waypoint_marker", typeof(SpriteRenderer), typeof(WaypointChecker));
+        map.dropTrail = Trail("map_trail");
+        map.dropTrack = Trail("track_trail");
+    }
+
+    static Tile PinTile(string name)
+    {
+        Tile tile = ScriptableObject.CreateInstance<Tile>();
+        tile.name = name;
+        tile.sprite = BlankSprite();
+        return tile;
+    }
+
+    // A trail mark: a sprite that fades once the player has passed it.
+    static WaypointChecker Trail(string name)
+    {
+        GameObject trail = Prefab(name, typeof(SpriteRenderer), typeof(FadeToNothing), typeof(WaypointChecker));
+        WaypointChecker checker = trail.GetComponent<WaypointChecker>();
+        checker.ftn = trail.GetComponent<FadeToNothing>();
+        checker.ftn.thisSpriteR = trail.GetComponent<SpriteRenderer>();
+        return checker;
     }
 
     // The collider that the camera carries around the player (its fourth child), once it is made.

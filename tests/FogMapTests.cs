@@ -1,0 +1,81 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Tilemaps;
+using Xunit;
+
+// Job 18: explore with fog of war and the map.
+public class FogMapTests : GameTest
+{
+    // The fog cell over a world tile (cells are centred one cell up and right of their index).
+    static Vector3Int Cell(int x, int y)
+    {
+        return new Vector3Int(x - 1, y - 1, 0);
+    }
+
+    // The designer's fog over the world tiles from (x0, y0) to (x1, y1).
+    static Tilemap Fog(int x0, int x1, int y0, int y1)
+    {
+        Tilemap fog = SceneController.sceneController.fogBlockerTilemap;
+        Tile tile = ScriptableObject.CreateInstance<Tile>();
+        for (int x = x0; x <= x1; x++)
+        {
+            for (int y = y0; y <= y1; y++)
+            {
+                fog.SetTile(Cell(x, y), tile);
+            }
+        }
+        return fog;
+    }
+
+    // A left click (clickCount 2: a double click) on the map at a world tile.
+    static void ClickMap(Vector3Int tile, int clickCount)
+    {
+        EngineInput.mousePosition = ST.uiController.mapCamera.WorldToScreenPoint(tile);
+        PointerEventData click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = clickCount };
+        if (clickCount == 2)
+        {
+            ST.mapController.OnPointerClick(click);
+        }
+        else
+        {
+            ST.mapController.OnPointerUp(click);
+        }
+    }
+
+    [Fact]
+    public void TheMapTakesAWaypointOutsideTheFogOnlyAndTheWalkThereClearsTheFogInSight()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Vector3Int at = Vector3Int.RoundToInt((Vector2)ST.player.transform.position);
+        // The cave east of the player lies in fog from three tiles on.
+        Tilemap fog = Fog(at.x + 3, at.x + 14, at.y - 8, at.y + 8);
+        MapController map = ST.mapController;
+        ST.uiController.ToggleMap();
+        Assert.True(map.inMap);
+        Assert.Equal(0f, Time.timeScale);
+        // The marker button, then a click in the fog: refused.
+        map.PrepareToDropMarker();
+        ClickMap(at + new Vector3Int(5, 0, 0), 1);
+        Assert.True(map.wayPoint == null);
+        // A double click on clear ground drops the marker and walks there.
+        Vector3Int target = at + new Vector3Int(2, 0, 0);
+        ClickMap(target, 2);
+        Assert.Equal((Vector3)target, map.wayPoint.transform.position);
+        Assert.True(EngineLoop.RunUntil(() => (Vector2)ST.player.transform.position == (Vector2Int)target && !ST.playerController.currentlyMoving, 300));
+        Assert.False(map.inMap);
+        Assert.Equal(1f, Time.timeScale);
+        // The fog in sight (up to six tiles from where the player looked) is gone and recorded.
+        for (int x = at.x + 3; x <= at.x + 5; x++)
+        {
+            Assert.Null(fog.GetTile(Cell(x, at.y)));
+            Assert.Contains(Cell(x, at.y), SceneController.sceneController.fogBlockerRemovedList);
+        }
+        Assert.NotNull(fog.GetTile(Cell(at.x + 9, at.y)));
+        // The map again: the player's pin where it stands; the spot refused before is now taken.
+        ST.uiController.ToggleMap();
+        Assert.Same(ST.uiController.playerPositionTile, fog.transform.GetChild(0).GetComponent<Tilemap>().GetTile(Cell(target.x, target.y)));
+        map.PrepareToDropMarker();
+        ClickMap(at + new Vector3Int(5, 0, 0), 1);
+        Assert.Equal(at + new Vector3Int(5, 0, 0), Vector3Int.RoundToInt(map.wayPoint.transform.position));
+    }
+}
