@@ -48,7 +48,7 @@ public class FogMapTests : GameTest
         Assert.True(GameScene.StartNewGame());
         Vector3Int at = Vector3Int.RoundToInt((Vector2)ST.player.transform.position);
         // The cave east of the player lies in fog from three tiles on.
-        Tilemap fog = Fog(at.x + 3, at.x + 14, at.y - 8, at.y + 8);
+        Tilemap fog = Fog(at.x + 3, at.x + 10, at.y - 6, at.y + 6);
         MapController map = ST.mapController;
         ST.uiController.ToggleMap();
         Assert.True(map.inMap);
@@ -77,5 +77,34 @@ public class FogMapTests : GameTest
         map.PrepareToDropMarker();
         ClickMap(at + new Vector3Int(5, 0, 0), 1);
         Assert.Equal(at + new Vector3Int(5, 0, 0), Vector3Int.RoundToInt(map.wayPoint.transform.position));
+    }
+
+    [Fact]
+    public void OpeningADoorClearsTheFogInSightRingByRingAndAWallHidesWhatLiesBehindIt()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Vector3Int at = Vector3Int.RoundToInt((Vector2)ST.player.transform.position);
+        // The player stands in a cleared room: fog from three tiles east, and over the wall two
+        // tiles thick three tiles north and what lies beyond.
+        Tilemap fog = Fog(at.x + 3, at.x + 14, at.y - 8, at.y + 8);
+        Fog(at.x - 8, at.x + 2, at.y + 3, at.y + 8);
+        GameObject wall = new GameObject("Ceiling");
+        wall.layer = LayerMask.NameToLayer("Ceiling");
+        wall.transform.position = new Vector3(at.x - 3, at.y + 3.5f, 0);
+        wall.AddComponent<BoxCollider2D>().size = new Vector2(11, 2);
+        DoorController door = GameScene.Place<DoorController>("Door", ST.player.transform.position + Vector3.left, d => d.thisDoor.Add(d.GetComponent<SpriteRenderer>()));
+        EngineLoop.RunFrames(10);
+        door.OpenCloseDoor();
+        EngineLoop.RunFrames(10);
+        // East the night ring clears the first fogged tile, the day ring the next; north the wall's
+        // face shows. Each is recorded for the save.
+        foreach (Vector3Int cell in new[] { Cell(at.x + 3, at.y), Cell(at.x + 4, at.y), Cell(at.x, at.y + 3) })
+        {
+            Assert.Null(fog.GetTile(cell));
+            Assert.Contains(cell, SceneController.sceneController.fogBlockerRemovedList);
+        }
+        Assert.NotNull(fog.GetTile(Cell(at.x + 5, at.y)));
+        // Behind the wall the fog stays.
+        Assert.NotNull(fog.GetTile(Cell(at.x, at.y + 4)));
     }
 }

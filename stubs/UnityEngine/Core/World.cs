@@ -14,6 +14,10 @@ namespace UnityEngine
         // Every attached MonoBehaviour not yet destroyed, in the order they were added.
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
 
+        // Changes whenever a 2D collider may have been added or destroyed (Physics2D keeps its list of
+        // colliders until then).
+        internal static int s_Collider2DVersion;
+
         struct PendingDestroy
         {
             public Object target;
@@ -144,6 +148,10 @@ namespace UnityEngine
             }
             component.m_GameObject = go;
             go.m_Components.Add(component);
+            if (component is Collider2D)
+            {
+                s_Collider2DVersion++;
+            }
             MonoBehaviour behaviour = component as MonoBehaviour;
             if (behaviour != null)
             {
@@ -398,6 +406,7 @@ namespace UnityEngine
                 }
                 component.m_Destroyed = true;
                 component.m_GameObject.m_Components.Remove(component);
+                s_Collider2DVersion++;
                 return;
             }
             obj.m_Destroyed = true;
@@ -448,6 +457,7 @@ namespace UnityEngine
             GameObject go = t.m_GameObject;
             go.m_Destroyed = true;
             s_Objects.Remove(go);
+            s_Collider2DVersion++;
             foreach (Component c in go.m_Components)
             {
                 c.m_Destroyed = true;
@@ -480,6 +490,7 @@ namespace UnityEngine
             }
             s_Objects.RemoveAll(go => go.m_Destroyed);
             s_Behaviours.RemoveAll(b => b.m_Destroyed);
+            s_Collider2DVersion++;
         }
 
         internal static void Clear()
@@ -497,6 +508,7 @@ namespace UnityEngine
             }
             s_Objects.RemoveAll(go => go.m_Destroyed);
             s_Behaviours.RemoveAll(b => b.m_Destroyed);
+            s_Collider2DVersion++;
             s_DestroyQueue.Clear();
             s_Created.Clear();
             s_Deferring = false;

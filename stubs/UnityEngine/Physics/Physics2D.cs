@@ -78,13 +78,23 @@ namespace UnityEngine
             return hits;
         }
 
+        // Every 2D collider of the scene objects, active or not, as FindObjectsOfType lists them; made
+        // again when one may have been added or destroyed.
+        static List<Object> s_AllColliders;
+        static int s_AllCollidersVersion;
+
         // Colliders that queries can see: enabled, on an active object, layer in the mask, z within the depths.
         internal static List<Collider2D> Colliders(int layerMask, float minDepth, float maxDepth, bool withTriggers)
         {
-            List<Collider2D> result = new List<Collider2D>();
-            foreach (Collider2D collider in Object.FindObjectsOfType<Collider2D>())
+            if (s_AllColliders == null || s_AllCollidersVersion != World.s_Collider2DVersion)
             {
-                if (!collider.enabled || !collider.gameObject.activeInHierarchy)
+                s_AllColliders = World.FindObjects(typeof(Collider2D), true, false);
+                s_AllCollidersVersion = World.s_Collider2DVersion;
+            }
+            List<Collider2D> result = new List<Collider2D>();
+            foreach (Collider2D collider in s_AllColliders)
+            {
+                if (collider.m_Destroyed || !collider.enabled || !collider.gameObject.activeInHierarchy || collider.gameObject.IsAsset)
                 {
                     continue;
                 }
