@@ -419,7 +419,7 @@ public class DoorController : MonoBehaviour
                 disableOnOpen.SetActive(true);
             for (int i = 0; i < disableTheseOnOpen.Count; i++)
             {
-                disableTheseOnOpen[i].SetActive(false);
+                disableTheseOnOpen[i].SetActive(true);
             }
             for (int i = 0; i < thisDoor.Count; i++)
             {

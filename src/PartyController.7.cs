@@ -496,9 +496,7 @@ public partial class PartyController : MonoBehaviour
     {
 
         Tracker.ST.uiJoystickController.objectsList = new List<GameObject>();
-        // objectsList refers to disarmButtons itself, so the AddRange below grows that shared list
-        // on every call.
-        Tracker.ST.uiJoystickController.objectsList = Tracker.ST.buttonLists.disarmButtons;
+        Tracker.ST.uiJoystickController.objectsList.AddRange(Tracker.ST.buttonLists.disarmButtons);
 
         Tracker.ST.uiJoystickController.objectsList.AddRange(GF.AddValidPlayerButtons());
 

@@ -36,4 +36,73 @@ public class DoorTrapTests : GameTest
         Assert.Equal(LayerMask.NameToLayer("Holding"), door.gameObject.layer);
         Assert.Equal(1f, Time.timeScale);
     }
+
+    // A click on the door with the pointer on it; the panel's timer runs a frame.
+    static DisarmController ClickDoor(DoorController door)
+    {
+        EngineInput.mousePosition = Tracker.ST.cameraController.thisCamera.WorldToScreenPoint(door.transform.position);
+        door.OnMouseDown();
+        EngineLoop.RunFrames(1);
+        return Tracker.ST.uiController.disarmController;
+    }
+
+    static void PickLock(DisarmController panel)
+    {
+        panel.PickLock();
+        Assert.True(EngineLoop.RunUntil(() => !panel.gameObject.activeSelf, 200));
+    }
+
+    [Fact]
+    public void AFailedPickMakesTheLockThirtyHarderForThirtySecondsOfPlay()
+    {
+        Assert.True(GameScene.StartNewGame());
+        DayNightController clock = ST.dayNightController;
+        clock.playTime = 600;
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        int skill = (int)Parser.GetSkillLvl(hero, hero.skillsHolder.mySkills, "Disarm");
+        // An easy lock (the lowest roll opens it) that the party failed to pick 5 s ago.
+        DoorController door = Door("CellDoor", skill - 1);
+        door.doorBase.unlockTimeLog = 595;
+        EngineLoop.RunFrames(1);
+        DisarmController panel = ClickDoor(door);
+        Assert.InRange(door.doorBase.unlockCounter, 24.9f, 25f);
+        PickLock(panel);
+        Assert.True(door.doorBase.locked);
+        Assert.Equal(30f, door.doorBase.unlockCounter);
+        Assert.InRange(door.doorBase.unlockTimeLog, 601f, 601.1f);
+        // 12 s on, the panel's timer shows 18 of the 30 s left; the panel lists each button once.
+        clock.playTime += 12;
+        ClickDoor(door);
+        Assert.InRange(panel.unlockTimer.thisSlider.value, 0.59f, 0.6f);
+        Assert.Equal(ST.uiJoystickController.objectsList.Count, new System.Collections.Generic.HashSet<GameObject>(ST.uiJoystickController.objectsList).Count);
+        // Once 30 s have passed, the lock is back to its own difficulty.
+        clock.playTime += 18;
+        EngineLoop.RunFrames(1);
+        Assert.Equal(0f, door.doorBase.unlockCounter);
+        PickLock(panel);
+        Assert.True(door.doorBase.open);
+    }
+
+    [Fact]
+    public void AClickOpensAnUnlockedDoorAndASecondClosesItBringingBackWhatItHid()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GameObject shadow = new GameObject("DoorShadow");
+        GameObject frame = new GameObject("DoorFrame");
+        DoorController door = GameScene.Place<DoorController>("Door", ST.player.transform.position + Vector3.right, d =>
+        {
+            d.thisDoor.Add(d.GetComponent<SpriteRenderer>());
+            d.disableOnOpen = shadow;
+            d.disableTheseOnOpen.Add(frame);
+        });
+        EngineLoop.RunFrames(1);
+        ClickDoor(door);
+        Assert.True(door.doorBase.open);
+        Assert.Equal(LayerMask.NameToLayer("Holding"), door.gameObject.layer);
+        Assert.False(shadow.activeSelf || frame.activeSelf);
+        ClickDoor(door);
+        Assert.False(door.doorBase.open);
+        Assert.Equal(LayerMask.NameToLayer("Gates"), door.gameObject.layer);
+        Assert.True(shadow.activeSelf && frame.activeSelf);
+    }
 }
