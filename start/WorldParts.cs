@@ -151,6 +151,41 @@ public static partial class GameScene
         return script;
     }
 
+    // A trap that a level's designer placed: the trap (its save, difficulty and damage set by
+    // design), the trigger the player steps on (it fires the trap at once) and the secret that
+    // hides it. The trap's parent holds the three; a spent trap hides it.
+    public static TrapController PlaceTrap(string name, Vector3 position, System.Action<TrapController> design)
+    {
+        GameObject holder = new GameObject(name);
+        holder.SetActive(false);
+        holder.transform.position = position;
+        SecretController secret = Part<SecretController>(name + "Secret", holder.transform);
+        secret.m_SecretType = SecretController.SecretType.Trap;
+        secret.highlighter = Child("Highlighter", secret.transform, false).gameObject;
+        TriggerController trigger = Part<TriggerController>(name + "Trigger", holder.transform);
+        trigger.invokeFunction = "ActivateThisTrap";
+        trigger.makeInstant = true;
+        trigger.colliderBounds = trigger.GetComponent<BoxCollider2D>();
+        trigger.secretLink = secret;
+        secret.triggerController = trigger;
+        TrapController trap = Part<TrapController>(name + "Spikes", holder.transform);
+        trap.thisCollider = trap.GetComponent<BoxCollider2D>();
+        trap.triggerController = trigger;
+        trigger.trapLink = trap;
+        design(trap);
+        holder.SetActive(true);
+        return trap;
+    }
+
+    // A part of a placed object: its sprite, its collider and its script.
+    static T Part<T>(string name, Transform parent) where T : Component
+    {
+        GameObject go = Child(name, parent, false).gameObject;
+        go.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+        go.AddComponent<BoxCollider2D>();
+        return go.AddComponent<T>();
+    }
+
     static GameObject Prefab(string name, params System.Type[] parts)
     {
         GameObject prefab = EngineLoop.NewPrefab(name);

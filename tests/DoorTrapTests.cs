@@ -105,4 +105,43 @@ public class DoorTrapTests : GameTest
         Assert.Equal(LayerMask.NameToLayer("Gates"), door.gameObject.layer);
         Assert.True(shadow.activeSelf && frame.activeSelf);
     }
+
+    [Fact]
+    public void ASteppedOnTrapHurtsUnlessTheSaveMeetsItsDifficultyAndAnUnseenTrapCostsTen()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        // The save's roll: the trap's first draw from the seeded generator.
+        Random.InitState(7);
+        int roll = Random.Range(0, 20);
+        var cases = new[]
+        {
+            // A seen trap whose difficulty the save just meets: no harm.
+            (TrapController.SaveType.Reflex, hero.reflex, true, 0, false, 0),
+            // Unseen, the same save falls 10 short of a difficulty 9 lower.
+            (TrapController.SaveType.Reflex, hero.reflex, false, -9, false, 2),
+            (TrapController.SaveType.Will, hero.willpower, true, 1, false, 2),
+            // A save against a half-damage trap halves it.
+            (TrapController.SaveType.Fear, hero.resistFear, true, 0, true, 1),
+        };
+        foreach (var (save, stat, seen, offset, half, damage) in cases)
+        {
+            TrapController trap = GameScene.PlaceTrap("Trap" + save + offset, ST.player.transform.position, t =>
+            {
+                t.m_SaveType = save;
+                t.difficulty = (int)stat + roll + offset;
+                t.dmgMin = t.dmgMax = 2;
+                t.numberToDamage = 1;
+                t.damageInOrder = true;
+                t.halfDamageOnSave = half;
+                t.triggerController.secretLink.thisSecret.found = seen;
+            });
+            float hp = hero.hitPoints;
+            Random.InitState(7);
+            trap.triggerController.TriggerInitiate();
+            Assert.Equal(damage, hp - hero.hitPoints);
+            Assert.True(trap.disabled);
+            Assert.False(trap.transform.parent.gameObject.activeSelf);
+        }
+    }
 }
