@@ -52,17 +52,34 @@ public static partial class Placeholders
         AnimationState("Waking", "Waking", null).eventTimes.Add(1);
         fighterAnimation.states[3].eventFunctions.Add("ResetWeaponOffset");
         AnimationState("Idle", null, "Idling");
+        // The heroes stand in their formation places and reach a tile with bare hands, for 1–2.
         foreach (string hero in Heroes)
         {
-            Fighter(Resources.Load<GameObject>("Prefabs/Characters/" + hero)).GetComponent<EntityStats>().m_FormationType = EntityStats.NaturalFormationType.Set;
+            EntityStats heroStats = Fighter(Resources.Load<GameObject>("Prefabs/Characters/" + hero)).GetComponent<EntityStats>();
+            heroStats.m_FormationType = EntityStats.NaturalFormationType.Set;
+            heroStats.naturalRange = 1;
+            heroStats.minDamage = 1;
+            heroStats.maxDamage = 2;
         }
         Fighter(rat);
 
-        foreach (string highlighter in new[] { "movement_highlighter", "turn_cycle_highlighter" })
+        // The marks a battle puts on the field: highlighters, the blockers that keep a tile
+        // free while paths are tested, and the animated move marks.
+        foreach (string highlighter in new[] { "Highlighters/movement_highlighter", "Highlighters/turn_cycle_highlighter", "Highlighters/attack_options_highlighter",
+            "Highlighters/path_highlighter", "Highlighters/path_blocker1", "Highlighters/movement_blocker2", "Effects/movement_highlighter_1-1", "Effects/potential_movement_highlighter_1-1" })
         {
-            GameObject prefab = EngineLoop.NewPrefab(highlighter);
+            GameObject prefab = EngineLoop.NewPrefab(highlighter.Substring(highlighter.IndexOf('/') + 1));
             prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
-            EngineLoop.RegisterAsset("Prefabs/Highlighters/" + highlighter, prefab);
+            if (highlighter.Contains("blocker"))
+            {
+                prefab.layer = LayerMask.NameToLayer("Obstructions");
+                prefab.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+            }
+            if (highlighter.StartsWith("Effects"))
+            {
+                prefab.AddComponent<Animator>();
+            }
+            EngineLoop.RegisterAsset("Prefabs/" + highlighter, prefab);
         }
     }
 

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 public static partial class GameScene
@@ -22,19 +23,53 @@ public static partial class GameScene
     static void WireCombatManagers()
     {
         GameVariables gameVariables = Manager<GameVariables>();
-        // The twelve formation places: four rows from the back (x -6) to the front (x -3), three
+        // The twelve formation places: four rows from the back (x -3) to the front (x 0), three
         // files (y 2, 0, -2); slot 4n+3 is a front place, 4n a back place.
         gameVariables.formationPositions = new List<Vector2Int>();
         for (int i = 0; i < 12; i++)
         {
-            gameVariables.formationPositions.Add(new Vector2Int(-6 + i % 4, 2 - 2 * (i / 4)));
+            gameVariables.formationPositions.Add(new Vector2Int(-3 + i % 4, 2 - 2 * (i / 4)));
         }
+        // The pop-up colours of the ten damage kinds (index 9 is a defence break).
+        gameVariables.damageColor = new List<Color> { Color.white, Color.gray, Color.red, Color.cyan, Color.yellow, Color.green, Color.magenta, Color.blue, Color.white, Color.gray };
         // Each combat music clip (a sound bank: 64 clips) starts at a set time.
         Manager<SoundController>().combatMusicTime = new List<float>(new float[64]);
         // The loading screen that splits open when a battle begins: its lower and upper halves.
         UIController ui = Manager<UIController>();
         ui.loadingScreenSplit = Child("loadingScreenSplit", ui.transform, true).gameObject;
         Children(ui.loadingScreenSplit, 2);
+        // The battle's quick bar: eight slots (Slot_1 … Slot_8, each pressing the quick-slot
+        // handler, which reads the slot's number from its name) and the button for the full list.
+        GameObject bar = Child("CombatQuickSlots", ui.transform, true).gameObject;
+        ui.quickSlotLineUp = new List<GameObject> { bar };
+        for (int i = 1; i <= 9; i++)
+        {
+            GameObject slot = Child(i < 9 ? "Slot_" + i : "FullList", bar.transform, true).gameObject;
+            QuickSlotButton button = slot.AddComponent<QuickSlotButton>();
+            button.buttonImage = slot.AddComponent<Image>();
+            button.buttonImage.sprite = BlankSprite();
+            button.thisButton = slot.AddComponent<Button>();
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(button.thisButton.onClick, Manager<QuickSlotButton>().invokeAbility);
+        }
+        // The turn order: a row of icons cloned from the frame template (its portrait first;
+        // the gap between its parts 1 and 2 spaces the icons) into the holder.
+        ui.turnOrderHolder = Child("TurnOrderHolder", ui.transform, true);
+        ui.turnOrderHolder.gameObject.AddComponent<Image>().sprite = BlankSprite();
+        ui.turnOrderFrame = Child("TurnOrderFrame", ui.turnOrderHolder, true).gameObject;
+        ui.turnOrderFrame.AddComponent<Image>();
+        Children(ui.turnOrderFrame, 3);
+        ui.turnOrderFrame.transform.GetChild(2).localPosition = new Vector3(0, -40, 0);
+        ui.turnOrderFrame.SetActive(false);
+        // The turn's movement panel: its count and buttons (the code reaches parts 2 and 3).
+        ui.movementDisplay = Child("MovementDisplay", ui.transform, true).gameObject;
+        Children(ui.movementDisplay, 4);
+        // The message column: new lines are placed at the last line's text (its first part).
+        MessageQueuer messages = Manager<MessageQueuer>();
+        messages.messageHolder = Child("MessageHolder", ui.transform, true);
+        Children(Child("FirstLine", messages.messageHolder, true).gameObject, 1);
+        messages.messageTemplate = Child("MessageTemplate", ui.transform, true).gameObject.AddComponent<Text>();
+        messages.messageTemplate.font = new Font();
+        messages.messageTemplate.gameObject.SetActive(false);
         // Wards are tilemaps copied from a template, under holders named by ward type.
         WardMasterController wards = Manager<WardMasterController>();
         wards.wardTempalte = Child("WardTemplate", wards.transform, false).gameObject.AddComponent<Tilemap>();
@@ -60,15 +95,25 @@ public static partial class GameScene
         field.gameObject.AddComponent<Grid>();
         cycler.combatGrid = Tiles("CombatGrid", field, -8, 6, -5, 3).gameObject;
         cycler.entireSpawnField = Tiles("EntireSpawnField", field, -8, 6, -5, 3);
-        // Monsters stand right of the middle, allies of the party left of it; an ambush puts
-        // everyone in the middle.
-        cycler.allSpotsTile = Tiles("EnemySpots", field, 1, 5, -4, 2);
+        // Monsters stand just right of the middle (x 1..2), allies of the party left of it; an
+        // ambush puts everyone in the middle.
+        cycler.allSpotsTile = Tiles("EnemySpots", field, 0, 1, -3, 1);
         cycler.allySpots = Tiles("AllySpots", field, -7, -3, -4, 2);
         cycler.ambushedLineSpotsTile = Tiles("AmbushedSpots", field, -4, 2, -3, 1);
         cycler.frontLineSpotsTile = Tiles("FrontLineSpots", field, -4, -4, -4, 2);
         cycler.midLineSpotsTile = Tiles("MidLineSpots", field, -5, -5, -4, 2);
         cycler.rearLineSpotsTile = Tiles("RearLineSpots", field, -6, -6, -4, 2);
         cycler.noStaticSpawns = Tiles("NoStaticSpawns", field, 0, -1, 0, -1);
+        // The walls round the field (x -8 and 8, y -5 and 5), raised when the round begins.
+        cycler.arenaBarrier = Child("ArenaBarrier", field, false).gameObject;
+        cycler.arenaBarrier.layer = LayerMask.NameToLayer("Obstructions");
+        foreach (Rect wall in new[] { new Rect(-8, 0, 1, 11), new Rect(8, 0, 1, 11), new Rect(0, 5, 17, 1), new Rect(0, -5, 17, 1) })
+        {
+            BoxCollider2D collider = cycler.arenaBarrier.AddComponent<BoxCollider2D>();
+            collider.offset = wall.position;
+            collider.size = wall.size;
+        }
+        cycler.arenaBarrier.SetActive(false);
         // Heroes flee over the left edge.
         cycler.fleeTiles = Tiles("FleeTiles", field, -8, -8, -5, 3);
         // The ground: strips of tiles that the battle pans sideways ("perm" strips always show).
@@ -87,7 +132,35 @@ public static partial class GameScene
         Children(cycler.combatTorchImage, 2);
         cycler.combatStashObj = Child("CombatStash", manager.transform, false).gameObject;
         cycler.combatStashObj.AddComponent<StashController>().dropStash = true;
+
+        // The rest as a loaded scene has it; what the battle picks as it goes (whose turn, the
+        // target, the highlighters it makes, a swapped hero...) starts empty.
+        foreach (Component part in new Component[] { cycler, calculator, abilities })
+        {
+            Fill(part, local, 0);
+            foreach (System.Reflection.FieldInfo selection in part.GetType().GetFields())
+            {
+                if (Array.IndexOf(combatSelections, selection.Name) >= 0)
+                {
+                    selection.SetValue(part, null);
+                }
+            }
+        }
+        local.Remove(typeof(CombatCycler));
+        local.Remove(typeof(CombatCalculator));
+        local.Remove(typeof(CombatAbilities));
+        SceneController sceneController = (SceneController)local[typeof(SceneController)];
+        sceneController.combatCycler = cycler;
+        sceneController.combatCalculator = calculator;
     }
+
+    static readonly string[] combatSelections =
+    {
+        "currentEntity", "currentTarget", "swappedCharacter", "originalSwap", "campFire", "combatTorchDup", "mainLightWard",
+        "dummyLightObj", "cascader", "animated_movement_highlighter", "final_animated_movement_highlighter", "prefab",
+        "turnCycleHighlighter", "pathHighlighter", "areaOfEffectHighlighter", "areaOfEffectHighlighter1", "areaOfEffectHighlighter2",
+        "attacker", "currentDefender", "attackerWeapon", "lastHitEntity", "alternateItemBaseObj", "lastEffect", "waterSwap", "tempBlockers",
+    };
 
     // A tilemap under the field's grid holding tiles on cells x0..x1, y0..y1.
     static Tilemap Tiles(string name, Transform parent, int x0, int x1, int y0, int y1)

@@ -6,11 +6,19 @@ namespace UnityEngine
 {
     public abstract partial class Collider2D : Behaviour
     {
+        // Every collider made (scene copies and prefab parts alike), for the queries to look through.
+        internal static readonly List<Collider2D> s_All = new List<Collider2D>();
+
         // The first collider made starts the per-frame contact and mouse messages.
         static Collider2D()
         {
             EngineLoop.frameHooks.Add(Contacts2D.Step);
             EngineLoop.frameHooks.Add(MousePicking.Step);
+        }
+
+        protected Collider2D()
+        {
+            s_All.Add(this);
         }
 
         public bool isTrigger;

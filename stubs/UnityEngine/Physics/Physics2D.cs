@@ -82,9 +82,10 @@ namespace UnityEngine
         internal static List<Collider2D> Colliders(int layerMask, float minDepth, float maxDepth, bool withTriggers)
         {
             List<Collider2D> result = new List<Collider2D>();
-            foreach (Collider2D collider in Object.FindObjectsOfType<Collider2D>())
+            Collider2D.s_All.RemoveAll(c => c.m_Destroyed || !ReferenceEquals(c.gameObject, null) && c.gameObject.m_Destroyed);
+            foreach (Collider2D collider in Collider2D.s_All)
             {
-                if (!collider.enabled || !collider.gameObject.activeInHierarchy)
+                if (!collider.IsAlive() || collider.gameObject.IsAsset || !collider.enabled || !collider.gameObject.activeInHierarchy)
                 {
                     continue;
                 }
