@@ -94,7 +94,7 @@ public static partial class Placeholders
 
     // An entity's parts for battle, as its designer laid them out: the shadow first (weapons find
     // their wielder's shadow at child 0), the weapon's holding place at child 1, twelve parts in
-    // all; the buffer that makes its tile solid while others test the field; its path finder; its
+    // all; the buffer (off until a battle's tests want its tile solid); its path finder; its
     // weapon and shield poses (every pose's frames at their first sprite); entering by walking.
     static GameObject Fighter(GameObject entity)
     {
@@ -112,6 +112,7 @@ public static partial class Placeholders
         stats.myBuffer = Part(entity, "Buffer");
         stats.myBuffer.layer = LayerMask.NameToLayer("Obstructions");
         stats.myBuffer.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.8f);
+        stats.myBuffer.SetActive(false);
         // The overlay that shows it wading.
         controller.waterOverlay = Part(entity, "WaterOverlay").AddComponent<SpriteRenderer>();
         while (entity.transform.childCount < 12)

@@ -1,0 +1,140 @@
+// The start's part for the overworld (jobs 11–15: walking and the party's trail, travel between
+// areas, populating a level, sneaking and spotting, field talents and spells): what the first
+// scene's designer set on the player, and the placeholder prefabs these jobs load by name.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static partial class GameScene
+{
+    static void WireOverworld()
+    {
+        // The player follows an object only when a cutscene gives it one: none in the scene.
+        PlayerController player = Manager<PlayerController>();
+        Object.DestroyImmediate(player.targetMatch);
+        player.targetMatch = null;
+        // The camera follows the player.
+        CameraController camera = Manager<CameraController>();
+        Object.DestroyImmediate(camera.followTarget);
+        camera.followTarget = player.gameObject;
+        // The player finds its own paths (as the hero: hero blockers stop it).
+        player.findPaths = player.gameObject.AddComponent<FindPathing>();
+
+        // The teleport menu: a hidden location button (its loader takes the player to the
+        // button's place; a label and two parts that measure a row), then a title and a back part.
+        Transform menu = Manager<UIController>().locationSelectMenu.transform;
+        Transform location = Child("LocationButton", menu, true);
+        location.gameObject.SetActive(false);
+        Labels(location.gameObject, 3, 0);
+        LoadNewArea loader = location.gameObject.AddComponent<LoadNewArea>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(location.gameObject.AddComponent<Button>().onClick, loader.ActivateOnMouseDown);
+        Children(menu.gameObject, 3);
+
+        // The action and lore dropdowns: their picks (the last one blank, shown when nothing is
+        // picked) call their handlers.
+        UIController ui = Manager<UIController>();
+        foreach (Dropdown dropdown in new[] { ui.actionDropdown, ui.loreDropdown })
+        {
+            while (dropdown.options.Count < 6)
+            {
+                dropdown.options.Add(new Dropdown.OptionData(dropdown.name + dropdown.options.Count));
+            }
+            dropdown.value = 5;
+        }
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ui.actionDropdown.onValueChanged, ui.ActionOption);
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ui.loreDropdown.onValueChanged, ui.LoreOption);
+
+        // The floating text shown over the world (a text and an icon, each played by its
+        // animator), in the two fonts it is written in.
+        GameVariables gameVariables = Manager<GameVariables>();
+        GameObject popUp = EngineLoop.NewPrefab("PopUpText");
+        popUp.AddComponent<RectTransform>();
+        CombatTextRiser riser = popUp.AddComponent<CombatTextRiser>();
+        riser.combatText = Child("Text", popUp.transform, true).gameObject.AddComponent<Text>();
+        riser.combatText.gameObject.AddComponent<Outline>();
+        riser.combatTextAnimator = riser.combatText.gameObject.AddComponent<Animator>();
+        riser.combatIconAnimator = Child("Icon", popUp.transform, true).gameObject.AddComponent<Animator>();
+        riser.combatIconAnimator.gameObject.AddComponent<Image>();
+        gameVariables.popUpGameObject = riser;
+        while (gameVariables.popUpFont.Count < 2)
+        {
+            gameVariables.popUpFont.Add(new Font());
+        }
+    }
+}
+
+public static partial class GameScene
+{
+    // A level laid out for the overworld jobs: a crypt with spiders.
+    public const string Crypt = "underground_Bleak_Halls_lvl1";
+
+    // What a level's designer placed in it: the spawner's markers, the spawn areas.
+    static void DesignLevel(string sceneName, SpawnEntites spawner)
+    {
+        if (sceneName != Crypt)
+        {
+            return;
+        }
+        // Spiders (name/number), one a brute half again as big, one petrified.
+        Marker(spawner, "crypt_spider_1-1/1", new Vector2(6, 0));
+        Marker(spawner, "crypt_spider_1-1/2/Brute/0.5", new Vector2(9, 4));
+        Marker(spawner, "crypt_spider_1-1/3/Petrified", new Vector2(-8, 3));
+        // Spiders may come back, one every game day, up to four, on a patch of floor.
+        SpawnController spawnController = spawner.spawnController;
+        spawnController.maxMonsters = 4;
+        spawnController.dungeonSpawnInterval = 1;
+        GameObject area = new GameObject("SpawnArea", typeof(Tilemap));
+        area.transform.SetParent(spawner.transform.parent, false);
+        Tile floor = ScriptableObject.CreateInstance<Tile>();
+        for (int x = 0; x < 3; x++)
+        {
+            area.GetComponent<Tilemap>().SetTile(new Vector3Int(-20 + x, -20, 0), floor);
+        }
+        SpawnRules rules = area.AddComponent<SpawnRules>();
+        rules.whoCanSpawnHere = new List<string> { "crypt_spider_1-1" };
+        spawnController.spawnRuleAreas.Add(rules);
+    }
+
+    static void Marker(SpawnEntites spawner, string name, Vector2 at)
+    {
+        Transform marker = Child(name, spawner.transform, false);
+        marker.position = at;
+        marker.gameObject.AddComponent<SpriteRenderer>();
+    }
+}
+
+public static partial class Placeholders
+{
+    static void RegisterOverworld()
+    {
+        // The marker left where the player clicked to walk.
+        Prefab("Prefabs/Highlighters/position_highlighter");
+        // The crypt's spider: a level 2 monster that wanders, comes in groups of one to three
+        // and spawns twice as often as a monster of rate 1.
+        Sheet("Characters/crypt_spider_1-1_atlas_1");
+        EntityStats spider = Entity("Prefabs/Monsters/crypt_spider_1-1").GetComponent<EntityStats>();
+        spider.isMonster = spider.entityController.isMonster = true;
+        spider.LVL = 2;
+        spider.STR = spider.AGI = spider.MND = spider.SPI = spider.RES = spider.SPD = 8;
+        spider.myBuffer = Part(spider.gameObject, "Buffer");
+        spider.entityController.findPaths = spider.gameObject.AddComponent<FindPathing>();
+        spider.entityController.waterOverlay = Part(spider.gameObject, "WaterOverlay").AddComponent<SpriteRenderer>();
+        spider.entityController.walkSpeed = spider.entityController.animalMoveSpeed = 2;
+        spider.entityController.waitTime = 2;
+        FeatController feats = spider.GetComponent<FeatController>();
+        feats.spawnRate = 2;
+        feats.maxSpawnNumber = 3;
+        feats.defaultSpawnNumber = 1;
+    }
+
+    // A prefab with nothing but a sprite.
+    public static GameObject Prefab(string path)
+    {
+        GameObject prefab = EngineLoop.NewPrefab(path.Substring(path.LastIndexOf('/') + 1));
+        prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
+        EngineLoop.RegisterAsset(path, prefab);
+        return prefab;
+    }
+}
