@@ -146,6 +146,7 @@ public static partial class GameScene
         sceneController.sceneName = sceneName;
         sceneController.inMenu = sceneName.StartsWith("menu");
         sceneController.inCombat = sceneName.Contains("combat");
+        sceneController.combatName = CombatNameOf(sceneName);
         Dictionary<Type, Component> local = new Dictionary<Type, Component> { { typeof(SceneController), sceneController } };
         if (firstScene)
         {
@@ -184,7 +185,11 @@ public static partial class GameScene
             local[type] = service.AddComponent(type);
         }
         WireFog(sceneController);
-        if (!sceneController.inMenu)
+        if (sceneController.inCombat)
+        {
+            BuildCombat(sceneRoot.transform, local);
+        }
+        else if (!sceneController.inMenu)
         {
             // A level has a spawner, whose entity container carries the level's spawn rules.
             SpawnEntites spawner = Child("SpawnEntites", sceneRoot.transform, false).gameObject.AddComponent<SpawnEntites>();
@@ -200,6 +205,7 @@ public static partial class GameScene
         {
             WireManagers(root);
             WireWorldData(sceneController);
+            WireCombatManagers();
             foreach (Component manager in new List<Component>(managers.Values))
             {
                 Fill(manager, local, 0);
@@ -346,6 +352,7 @@ public static partial class GameScene
         }
         Children(sticks.dynamicThumbsticksButton, 2);
         Children(Manager<ButtonLocationManager>().rightDummyThumbstick, 1);
+        WireOptions();
     }
 
     static void Children(Object parent, int count)
