@@ -34,7 +34,7 @@ public static partial class GameScene
         { "ButtonLists.individualRecipeButtons", 1 }, { "ButtonLists.disarmButtons", 2 },
         { "ButtonLists.shopInventoryButtons", 22 }, { "ButtonLists.stashButtons", 1 },
         { "ButtonLists.sortButtons", 2 }, { "ButtonLists.formationButtons", 2 },
-        { "ButtonLists.combatEndButtons", 13 }, { "ButtonLists.campingButtons", 27 },
+        { "ButtonLists.combatEndButtons", 13 }, { "ButtonLists.campingButtons", 28 }, { "ButtonLists.characterButtons", 6 },
         { "ButtonLists.trainButtons", 1 }, { "ButtonLists.brewButtons", 8 }, { "ButtonLists.inputButtons", 1 },
         { "ButtonLists.combatButtons", 15 }, { "ButtonLocationManager.simplerUIDisbale", 3 }, { "ButtonLists.informationButtons", 2 },
         { "ButtonLists.thumbStickButtons", 1 }, { "CardController.allCards", 1 }, { "Database.introButtons", 6 },

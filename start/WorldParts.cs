@@ -25,12 +25,20 @@ public static partial class GameScene
         Manager<RandomEffectController>().campingEffects.AddRange(new[] { "modSTR", "modAGI", "modMND", "modSPI", "modRES", "modSPD" });
     }
 
-    // What the world jobs' managers hold when the scene opens: the map has no waypoint dropped.
+    // What the world jobs' managers hold when the scene opens (the map has no waypoint dropped),
+    // and the camp panel's parts.
     static void WireWorldState()
     {
         MapController map = Manager<MapController>();
         Object.DestroyImmediate(map.wayPoint);
         map.wayPoint = null;
+        // The camp panel: its centre, the tiredness display (holding the tiredness text) and the
+        // display beside it.
+        UIController ui = Manager<UIController>();
+        Transform campPanel = Child("CampPanel", ui.transform, true);
+        ui.campCenter.transform.SetParent(campPanel, false);
+        Children(campPanel.gameObject, 3);
+        Manager<ToggleLight>().tiredText.transform.SetParent(campPanel.GetChild(1), false);
     }
 
     // The cells on a circle of the given radius around the origin.

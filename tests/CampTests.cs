@@ -20,4 +20,38 @@ public class CampTests : GameTest
         Assert.True(ST.dayNightController.dayTime);
         Assert.Equal(1f, Time.timeScale);
     }
+
+    [Fact]
+    public void AnInnStayChargesItsPriceOnceForTheNightsChosenHealsThePartyAndNeedsTheGold()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // The level is an inn with a price of 25; the party has 30 gold and a hurt leader.
+        SceneController scene = SceneController.sceneController;
+        scene.thisScene.m_CampStatus = SceneBase.CampStatus.Inn;
+        scene.innCost = 25;
+        ST.partyController.goldCoins = 30;
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        hero.hitPoints = 1;
+        // Asked to stay, yes: the party sits at the inn's rest spots round a lantern.
+        ST.uiController.SuggestInnStay();
+        ST.uiController.alertController.YesButton();
+        Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.campFire.name == "lantern_1-1", 300));
+        for (int i = 0; i < ST.partyController.partyMembers.Count; i++)
+        {
+            Assert.Equal(scene.innRestSpots[i].position, ST.partyController.partyMembers[i].transform.position);
+        }
+        // Two nights: one price, two days on, the party healed.
+        double day = ST.dayNightController.globalTime;
+        ST.uiController.ChangeAmountToImpliment(2);
+        ST.timeController.AdvanceTimeXDays();
+        Assert.Equal(5, ST.partyController.goldCoins);
+        Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 600));
+        Assert.Equal(day + 2, ST.dayNightController.globalTime, 3);
+        Assert.Equal(hero.totalMaxHP, hero.hitPoints);
+        // Another night wants 25 gold more than the party has.
+        ST.uiController.ChangeAmountToImpliment(1);
+        ST.timeController.AdvanceTimeXDays();
+        Assert.False(ST.timeController.timeAdvancing);
+        Assert.Equal(5, ST.partyController.goldCoins);
+    }
 }

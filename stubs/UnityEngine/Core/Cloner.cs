@@ -18,6 +18,9 @@ namespace UnityEngine
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         const int MaxDepth = 10;
 
+        // The classes whose defaults are being made, outermost first.
+        static readonly HashSet<Type> s_Making = new HashSet<Type>();
+
         sealed class IdentityComparer : IEqualityComparer<object>
         {
             public new bool Equals(object x, object y)
@@ -311,7 +314,17 @@ namespace UnityEngine
             }
             if (value == null)
             {
-                return engine ? null : New(type);
+                // A missing script value comes out as the class's defaults, its own values as the
+                // serializer makes them (a class met again inside itself stays missing).
+                if (engine || s_Making.Contains(type))
+                {
+                    return null;
+                }
+                object made = New(type);
+                s_Making.Add(type);
+                CopyFields(made, made, map, depth + 1);
+                s_Making.Remove(type);
+                return made;
             }
             object result = New(type);
             if (result != null)

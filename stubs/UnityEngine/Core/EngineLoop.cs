@@ -3,7 +3,7 @@
 //
 // Frame order: Starts pending -> FixedUpdate steps (and WaitForFixedUpdate) -> Update ->
 // coroutines (null, WaitForSeconds, custom instructions, nested routines, AsyncOperation) ->
-// Invokes due -> LateUpdate -> frameHooks -> WaitForEndOfFrame -> Destroy takes effect ->
+// Invokes due -> Starts pending -> LateUpdate -> frameHooks -> WaitForEndOfFrame -> Destroy takes effect ->
 // a queued scene load.
 using System;
 using System.Collections.Generic;
@@ -54,6 +54,8 @@ namespace UnityEngine
             World.RunMessage("Update");
             World.ResumeCoroutines(false, false);
             World.RunInvokes();
+            // Scripts made or enabled during the frame start before its end.
+            World.RunStarts();
             World.RunMessage("LateUpdate");
             foreach (Action hook in frameHooks.ToArray())
             {
