@@ -19,18 +19,34 @@ public static partial class GameScene
         CameraController camera = Manager<CameraController>();
         Object.DestroyImmediate(camera.followTarget);
         camera.followTarget = player.gameObject;
+        // The stealth button's looks: walking, sneaking.
+        while (player.stealthSprites.Count < 2)
+        {
+            player.stealthSprites.Add(BlankSprite());
+        }
         // The player finds its own paths (as the hero: hero blockers stop it).
         player.findPaths = player.gameObject.AddComponent<FindPathing>();
 
-        // The teleport menu: a hidden location button (its loader takes the player to the
-        // button's place; a label and two parts that measure a row), then a title and a back part.
+        // The teleport and whisper menu: a hidden location button (its loader takes the player to
+        // the button's place), a hidden magic-word button (each a label and two parts that
+        // measure a row), then a title.
         Transform menu = Manager<UIController>().locationSelectMenu.transform;
         Transform location = Child("LocationButton", menu, true);
-        location.gameObject.SetActive(false);
-        Labels(location.gameObject, 3, 0);
         LoadNewArea loader = location.gameObject.AddComponent<LoadNewArea>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(location.gameObject.AddComponent<Button>().onClick, loader.ActivateOnMouseDown);
+        Transform word = Child("WordButton", menu, true);
+        word.gameObject.AddComponent<Button>();
+        foreach (Transform button in new[] { location, word })
+        {
+            button.gameObject.SetActive(false);
+            Labels(button.gameObject, 3, 0);
+        }
         Children(menu.gameObject, 3);
+
+        // The map's own camera, off until the map opens (spot checks pause while it shows).
+        UIController mapUI = Manager<UIController>();
+        mapUI.mapCamera = Child("MapCamera", mapUI.mapController.transform, false).gameObject.AddComponent<Camera>();
+        mapUI.mapCamera.gameObject.SetActive(false);
 
         // The action and lore dropdowns: their picks (the last one blank, shown when nothing is
         // picked) call their handlers.
@@ -45,6 +61,19 @@ public static partial class GameScene
         }
         UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ui.actionDropdown.onValueChanged, ui.ActionOption);
         UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ui.loreDropdown.onValueChanged, ui.LoreOption);
+
+        // What a dig may turn up: a loaf of bread (always).
+        Manager<GameVariables>().stashBuriedPotentials.Add("Food/bread_loaf_1-1/Default/100");
+
+        // A spell a hero may learn: Heal (protection magic, 3 MP and half that more a level, one
+        // hero at a time), and the side buttons that cast a hero's spells (a button, its lock, two
+        // parts spacing the row), cast out of combat.
+        Manager<Database>().defaultSkillsHolder.mySpells.Add(Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Heal", skill_Text = "Heal", skill_Lvl = 1, cappedLevel = 5,
+            skill_Cost = 3, skill_CostMultiplier = 0.5f, m_MagicType = SpellBase.MagicType.Protection, singleTarget = true, displayOnSideBar = true, inSpellBook = true, spellTier = 1 }));
+        GameObject spellButton = ui.spellButton;
+        Children(spellButton, 4);
+        Button cast = spellButton.transform.GetChild(0).gameObject.AddComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(cast.onClick, Manager<SpellDetails>().SpellOutOfCombat, false);
 
         // The floating text shown over the world (a text and an icon, each played by its
         // animator), in the two fonts it is written in.
@@ -61,6 +90,12 @@ public static partial class GameScene
         while (gameVariables.popUpFont.Count < 2)
         {
             gameVariables.popUpFont.Add(new Font());
+        }
+        // Where each battle tune (a bank of 64) starts playing.
+        SoundController sound = Manager<SoundController>();
+        while (sound.combatMusicTime.Count < sound.combatMusic.Count)
+        {
+            sound.combatMusicTime.Add(0);
         }
     }
 }
@@ -111,6 +146,28 @@ public static partial class Placeholders
     {
         // The marker left where the player clicked to walk.
         Prefab("Prefabs/Highlighters/position_highlighter");
+        // The marks over a creature that notices something (?, !, lost, not worth it).
+        for (int i = 1; i <= 4; i++)
+        {
+            Prefab("Prefabs/Highlighters/Attention" + i);
+        }
+        // The hole a dig leaves, one for each kind of ground.
+        foreach (string surface in new[] { "dirt", "grass", "grit", "wood", "stone", "water", "path" })
+        {
+            Prefab("Prefabs/Effects/dig_spot_" + surface + "_1-1");
+        }
+        // A stash buried where a dig turned something up: it waits to be filled before it wakes,
+        // holds its items in a container, and shows a highlighter once found.
+        GameObject buried = Prefab("Prefabs/Items/buried_stash_1");
+        StashController stash = buried.AddComponent<StashController>();
+        stash.mySpriteRenderer = buried.GetComponent<SpriteRenderer>();
+        stash.boxCollider = buried.AddComponent<BoxCollider2D>();
+        stash.stashBase.noAwakeUntilReady = stash.stashBase.buried = true;
+        stash.itemContainer = Part(buried, "Items").transform;
+        stash.highlighter = Part(buried, "Highlighter");
+        stash.highlighter.SetActive(false);
+        stash.secretLink = null;
+
         // The crypt's spider: a level 2 monster that wanders, comes in groups of one to three
         // and spawns twice as often as a monster of rate 1.
         Sheet("Characters/crypt_spider_1-1_atlas_1");
@@ -123,6 +180,9 @@ public static partial class Placeholders
         spider.entityController.waterOverlay = Part(spider.gameObject, "WaterOverlay").AddComponent<SpriteRenderer>();
         spider.entityController.walkSpeed = spider.entityController.animalMoveSpeed = 2;
         spider.entityController.waitTime = 2;
+        // It keeps watch and never stops to rest or work.
+        spider.entityController.entityState.watching = true;
+        spider.entityController.idles = spider.entityController.works = false;
         FeatController feats = spider.GetComponent<FeatController>();
         feats.spawnRate = 2;
         feats.maxSpawnNumber = 3;
