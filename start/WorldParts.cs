@@ -75,15 +75,12 @@ public static partial class GameScene
         Child("MapPinColours", fog.transform, false).gameObject.AddComponent<Tilemap>();
     }
 
-    // The map: its own camera (off until the map opens) and canvas (hidden), the pins' tiles, the
-    // waypoint marker and the trail templates.
+    // The map: its canvas (hidden until the map opens), the pins' tiles, the waypoint marker and
+    // the trail templates (its camera is the overworld's).
     static void WireMap()
     {
         UIController ui = Manager<UIController>();
         MapController map = Manager<MapController>();
-        GameObject mapCamera = Child("MapCamera", map.transform, false).gameObject;
-        ui.mapCamera = mapCamera.AddComponent<Camera>();
-        mapCamera.SetActive(false);
         ui.mainCanvasComp = ui.GetComponent<Canvas>();
         ui.mapCanvasComp = Child("MapCanvas", map.transform, true).gameObject.AddComponent<Canvas>();
         ui.mapCanvasComp.enabled = false;
