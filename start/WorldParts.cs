@@ -125,10 +125,12 @@ public static partial class GameScene
         return camera.childCount > 3 ? camera.GetChild(3).gameObject : null;
     }
 
-    // The prefabs the world jobs instantiate: the coin that pops from a pot, the campfire (its
-    // light first, its flame's sprite fourth) and the inn's lantern.
+    // The prefabs the world jobs instantiate: a butterfly caught, the coin that pops from a pot,
+    // the campfire (its light first, its flame's sprite fourth) and the inn's lantern.
     static void RegisterWorldPrefabs()
     {
+        // What a caught butterfly gives.
+        Placeholders.Item("Prefabs/Items/Ingredient/butterfly_1-1", new ItemBase { prefabName = "butterfly_1-1", m_ItemType = ItemBase.ItemType.Ingredient, identifiedName = "Butterfly", numberInStack = 1 });
         EngineLoop.RegisterAsset("Prefabs/Effects/coin_pop_1-1", Prefab("coin_pop_1-1", typeof(SpriteRenderer)));
         foreach (string name in new[] { "campfire_1-1", "lantern_1-1" })
         {

@@ -59,4 +59,38 @@ public class InteractionTests : GameTest
         Assert.True(reachable.toggleBase.toggleState);
         Assert.False(gate.activeSelf);
     }
+
+    // A butterfly the level's designer set fluttering off from beside the player.
+    static FleeController Butterfly(float distance)
+    {
+        return GameScene.Place<FleeController>("Butterfly", Tracker.ST.player.transform.position + Vector3.right * distance, f =>
+        {
+            f.catchable = true;
+            f.giveItemName = "Ingredient/butterfly_1-1";
+            f.speed = 0.1f;
+            f.destPos = f.transform.position + new Vector3(10, 10, 0);
+        });
+    }
+
+    [Fact]
+    public void AButterflyClickedInReachIsCaughtIntoTheSharedInventoryAndTheNextStacksOnIt()
+    {
+        Assert.True(GameScene.StartNewGame());
+        PartyController party = ST.partyController;
+        AchievementBase tally = Parser.GetAchievementBase(ST.gameVariables.myVariables.allAchievements, "ACH_COLLECT_50_BUTTERFLIES");
+        float caught = tally.tallyRecieved;
+        FleeController far = Butterfly(3);
+        far.OnMouseDown();
+        FleeController near = Butterfly(1);
+        near.OnMouseDown();
+        EngineLoop.RunFrames(1);
+        Assert.True(far != null);
+        Assert.True(near == null);
+        ItemBase item = Assert.Single(party.inventoryItems, i => i.prefabName == "butterfly_1-1");
+        Assert.Equal(1, item.numberInStack);
+        Butterfly(1).OnMouseDown();
+        Assert.Equal(2, item.numberInStack);
+        Assert.Single(party.inventoryItems, i => i.prefabName == "butterfly_1-1");
+        Assert.Equal(caught + 2, tally.tallyRecieved);
+    }
 }
