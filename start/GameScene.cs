@@ -277,7 +277,8 @@ public static partial class GameScene
         }
         Manager<PlayerController>().mainCamera = cameraController.cameras[0];
         UIController ui = Manager<UIController>();
-        ui.fogMaskRenderer = Child("FogMask", cameraController.transform, false).gameObject.AddComponent<SpriteRenderer>();
+        // The fog mask sits on a holder that is sized to the view (the camera keeps its own scale).
+        ui.fogMaskRenderer = Child("FogMask", Child("FogMaskHolder", cameraController.transform, false), false).gameObject.AddComponent<SpriteRenderer>();
         Children(ui.fogMaskRenderer, 4);
 
         GameVariables gameVariables = Manager<GameVariables>();

@@ -14,8 +14,10 @@ public static partial class GameScene
     static void WireWorldData(SceneController sceneController)
     {
         sceneController.fogBlockerTilemap.GetComponent<FogInteractionController>().playerCollider = PlayerCollider();
-        // The collider that clears the fog it touches is a body (fog tiles are static).
+        // The collider that clears the fog it touches is a body (fog tiles are static), on the
+        // layer that clicks and queries pass through.
         PlayerCollider().AddComponent<Rigidbody2D>();
+        PlayerCollider().layer = LayerMask.NameToLayer("Ignore Raycast");
         WireMap();
         GameVariables gameVariables = Manager<GameVariables>();
         Ring(gameVariables.fogRingTestLocationsDark, DarkSight);

@@ -107,4 +107,23 @@ public class FogMapTests : GameTest
         // Behind the wall the fog stays.
         Assert.NotNull(fog.GetTile(Cell(at.x, at.y + 4)));
     }
+
+    [Fact]
+    public void FogTouchingTheColliderThatFollowsThePlayerClears()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // The player is put down in the fog with the camera over him, as a teleport does (no sight
+        // check runs).
+        Vector3Int at = Vector3Int.RoundToInt((Vector2)ST.player.transform.position) + new Vector3Int(20, 0, 0);
+        Tilemap fog = Fog(at.x - 3, at.x + 3, at.y - 3, at.y + 3);
+        ST.player.transform.position = ST.playerController.pos = new Vector3(at.x, at.y, -1);
+        ST.cameraController.transform.position = new Vector3(at.x + 0.5f, at.y + 0.25f, -25);
+        Transform collider = ST.cameraController.transform.GetChild(3);
+        Vector3Int under = fog.WorldToCell((Vector2)collider.position);
+        Assert.NotNull(fog.GetTile(under));
+        // It touches the fog one frame and stays on it the next.
+        EngineLoop.RunFrames(2);
+        Assert.Null(fog.GetTile(under));
+        Assert.NotNull(fog.GetTile(Cell(at.x - 3, at.y)));
+    }
 }
