@@ -49,6 +49,9 @@ public class FogMapTests : GameTest
         Vector3Int at = Vector3Int.RoundToInt((Vector2)ST.player.transform.position);
         // The cave east of the player lies in fog from three tiles on.
         Tilemap fog = Fog(at.x + 3, at.x + 10, at.y - 6, at.y + 6);
+        // A door in view, and one hidden in the wall.
+        GameScene.Place<DoorController>("Door", new Vector3(at.x - 2, at.y + 1, 0), d => d.thisDoor.Add(d.GetComponent<SpriteRenderer>()));
+        GameScene.Place<DoorController>("SecretDoor", new Vector3(at.x - 2, at.y - 1, 0), d => d.doorBase.hidden = true);
         MapController map = ST.mapController;
         ST.uiController.ToggleMap();
         Assert.True(map.inMap);
@@ -71,9 +74,13 @@ public class FogMapTests : GameTest
             Assert.Contains(Cell(x, at.y), SceneController.sceneController.fogBlockerRemovedList);
         }
         Assert.NotNull(fog.GetTile(Cell(at.x + 9, at.y)));
-        // The map again: the player's pin where it stands; the spot refused before is now taken.
+        // The map again: pins where the player stands and on the door seen; the spot refused
+        // before is now taken.
         ST.uiController.ToggleMap();
-        Assert.Same(ST.uiController.playerPositionTile, fog.transform.GetChild(0).GetComponent<Tilemap>().GetTile(Cell(target.x, target.y)));
+        Tilemap pins = fog.transform.GetChild(0).GetComponent<Tilemap>();
+        Assert.Same(ST.uiController.playerPositionTile, pins.GetTile(Cell(target.x, target.y)));
+        Assert.Same(ST.uiController.greenHighLightTile, pins.GetTile(Cell(at.x - 2, at.y + 1)));
+        Assert.Null(pins.GetTile(Cell(at.x - 2, at.y - 1)));
         map.PrepareToDropMarker();
         ClickMap(at + new Vector3Int(5, 0, 0), 1);
         Assert.Equal(at + new Vector3Int(5, 0, 0), Vector3Int.RoundToInt(map.wayPoint.transform.position));
