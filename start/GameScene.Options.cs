@@ -5,6 +5,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 public static partial class GameScene
 {
@@ -23,14 +24,76 @@ public static partial class GameScene
         KeyMapperController keyMapper = Manager<KeyMapperController>();
         // The on-screen keyboard shows only while a text prompt is open.
         Manager<OnScreenKeyboard>().gameObject.SetActive(false);
-        foreach (GameObject slot in Manager<UIController>().saveLoadButtons)
+        UIController ui = Manager<UIController>();
+        Tracker tracker = Manager<Tracker>();
+        // What a save gathers from and a load rebuilds: the player, the party under its manager.
+        Database database = Manager<Database>();
+        database.thePlayer = tracker.player;
+        database.partyManager = tracker.partyManager;
+        database.gameManager = tracker.gameManager;
+        // The game's version, stamped on saves (made up: later than every version the code
+        // migrates saves from).
+        database.currentVersion = "1.2.3.1";
+        // The messages that flash up and fade ("QuickSaving...", "AutoSaving...", alerts).
+        foreach (Text message in new[] { tracker.saveText, tracker.alertText, tracker.overTopText, tracker.endingText })
+        {
+            if (message.GetComponent<FadeToNothing>() == null)
+            {
+                FadeToNothing fader = message.gameObject.AddComponent<FadeToNothing>();
+                fader.thisText = message;
+                fader.fadeSpeed = 1;
+                fader.turnOffOnFade = true;
+            }
+        }
+        // A load sets the stealth button's picture (walking, sneaking).
+        List<Sprite> stealthSprites = Manager<PlayerController>().stealthSprites;
+        while (stealthSprites.Count < 2)
+        {
+            stealthSprites.Add(BlankSprite());
+        }
+        // A load unlocks the alert's fifth part, its tutorial button.
+        GameObject alert = ui.alertController.gameObject;
+        Children(alert, 5);
+        if (alert.transform.GetChild(4).GetComponent<Button>() == null)
+        {
+            alert.transform.GetChild(4).gameObject.AddComponent<Button>();
+        }
+        // The save window: its slots in a scrolled list, the last-used save (slot button 12) with
+        // its time beside it, and last the marker put on the last-used slot.
+        Transform marker = ui.saveLoadTab.transform.GetChild(0);
+        Transform list = Child("SlotList", Child("Viewport", ui.saveLoadTab.transform, true), true);
+        Transform lastSave = Child("LastSave", ui.saveLoadTab.transform, true);
+        marker.SetAsLastSibling();
+        for (int i = 0; i < ui.saveLoadButtons.Count; i++)
         {
             // A save slot: its frame and icon, the picture of the saved game, the time it was saved.
+            GameObject slot = ui.saveLoadButtons[i];
+            slot.transform.SetParent(i < 12 ? list : lastSave, false);
             Children(slot, 3);
             Child("SaveTime", slot.transform, true).gameObject.AddComponent<Text>();
         }
+        Child("LastSaveTime", lastSave, true).gameObject.AddComponent<Text>();
+        // The window's frame, tinted for restoring and deleting.
+        Children(ui.saveLoadRect, 1);
+        foreach (GameObject button in ui.statsLineUp)
+        {
+            // A stat button's frame and its expand arrow (loading a game resets the arrow).
+            Children(button, 2);
+        }
+        // The settings' thumbstick panel (hidden with the settings) shows the sticks' dummies,
+        // which are dragged to place the on-screen sticks.
+        ButtonLocationManager sticks = Manager<ButtonLocationManager>();
+        Transform sticksPanel = Child("ThumbstickPanel", sticks.transform, true);
+        foreach (GameObject part in new[] { sticks.thumbStickDisplay, sticks.leftDummyThumbstick, sticks.rightDummyThumbstick })
+        {
+            part.transform.SetParent(sticksPanel, false);
+        }
+        sticks.leftDummyThumbstick.AddComponent<DragThumbstick>().isLeft = true;
+        sticks.rightDummyThumbstick.AddComponent<DragThumbstick>();
+        WireAchievements(database);
+        WireBestiary(ui);
         // The gamepad walks the same slot buttons.
-        Manager<ButtonLists>().saveLoadButtons = new List<GameObject>(Manager<UIController>().saveLoadButtons);
+        Manager<ButtonLists>().saveLoadButtons = new List<GameObject>(ui.saveLoadButtons);
         // The gamepad's highlight frame is a UI object that sizes and places itself.
         ButtonHighlighter highlighter = Manager<ButtonHighlighter>();
         highlighter.thisRT = highlighter.gameObject.AddComponent<RectTransform>();
@@ -71,5 +134,90 @@ public static partial class GameScene
     {
         slider.maxValue = max;
         slider.minValue = min;
+    }
+
+    // The achievements window: an icon per achievement, the boxes that show the picked one, the
+    // pop-up template that is copied when one is earned, and their pictures (blank, named as the
+    // code looks them up: the earned one and the "_UF" one).
+    static void WireAchievements(Database database)
+    {
+        database.useAchievements = true;
+        AchievementController achievements = Manager<AchievementController>();
+        Transform window = achievements.transform;
+        Transform grid = Child("Icons", window, true);
+        while (achievements.achievementImages.Count < achievementIds.Length)
+        {
+            achievements.achievementImages.Add(Child("Icon" + achievements.achievementImages.Count, grid, true).gameObject.AddComponent<Image>());
+        }
+        foreach (Graphic shown in new Graphic[] { achievements.displayImage, achievements.achievementNameText, achievements.descriptionText, achievements.numbersText })
+        {
+            shown.transform.SetParent(Child(shown.name + "Box", window, true), false);
+        }
+        Transform popUp = Child("PopUp", window, true);
+        popUp.gameObject.SetActive(false);
+        achievements.popUpImage.transform.SetParent(popUp, false);
+        achievements.popUpText.transform.SetParent(popUp, false);
+        foreach (string id in achievementIds)
+        {
+            foreach (string name in new[] { id, id + "_UF" })
+            {
+                Sprite art = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
+                art.name = name;
+                EngineLoop.RegisterAsset("Achievements/" + name, art);
+            }
+        }
+        if (Resources.Load<GameObject>("Prefabs/Highlighters/item_highlighter") == null)
+        {
+            // The frame put on a picked icon.
+            GameObject highlighter = EngineLoop.NewPrefab("item_highlighter");
+            highlighter.AddComponent<RectTransform>();
+            highlighter.AddComponent<Image>();
+            EngineLoop.RegisterAsset("Prefabs/Highlighters/item_highlighter", highlighter);
+        }
+    }
+
+    // The monster statistics panel (the bestiary): its value boxes are labels; the lore line
+    // template (hidden) has its mark and two edges whose distance makes a line's height; the
+    // progress bar template; the unlockable trait's icon and veil; the filter boxes and the
+    // panel's last buttons, which the pad links to the lines.
+    static void WireBestiary(UIController ui)
+    {
+        foreach (GameObject box in new[] { ui.enemyNameBox, ui.enemyTypeBox, ui.enemyHPBox, ui.enemyMPBox, ui.enemyInitiativeBox, ui.enemyWeaponNameBox,
+            ui.enemyWTypeDTypeBox, ui.enemyDMGBox, ui.enemyRangeBox, ui.enemyDefenseBox, ui.enemyKillsBox, ui.loreBonusBox, ui.monsterCountBox, ui.loreTextBox })
+        {
+            Object.DestroyImmediate(box.GetComponent<Image>());
+            box.AddComponent<Text>();
+        }
+        Children(ui.loreTextBox, 3);
+        ui.loreTextBox.transform.GetChild(2).GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -56);
+        ui.loreTextBox.AddComponent<ButtonTile>();
+        ui.loreTextBox.SetActive(false);
+        ui.loreProgressionBox.AddComponent<Slider>();
+        ui.loreProgressionBox.SetActive(false);
+        Children(ui.monsterTraitUnlock.gameObject, 2);
+        foreach (GameObject checkBox in new[] { ui.showMonsterAllCheckBox, ui.showMonsterSpeciesCheckBox, ui.showMonsterTypeCheckBox, ui.showMonsterBodyCheckBox })
+        {
+            Transform filter = Child(checkBox.name + "Filter", checkBox.transform.parent, true);
+            filter.gameObject.AddComponent<ButtonTile>();
+            checkBox.transform.SetParent(filter, false);
+        }
+        Children(ui.monsterStatisticsUIElements[0], 1);
+        GameObject page = ui.monsterStatisticsUIElements[0].transform.GetChild(0).gameObject;
+        Children(page, 11);
+        page.transform.GetChild(9).gameObject.AddComponent<ButtonTile>();
+        page.transform.GetChild(10).gameObject.AddComponent<ButtonTile>();
+        // The designer's traits of the giant rat species, which the bestiary teaches (passive:
+        // nothing runs them; a species' traits go to its monsters only).
+        List<TraitBase> species = Manager<Database>().traitHolder.speciesTraits;
+        species.Add(LoreTrait(Placeholders.Rat.Replace("_1-1", ""), "Gnawing", 1, "Gnaws through leather."));
+        species.Add(LoreTrait(Placeholders.Rat.Replace("_1-1", ""), "Skittish", 0, "Flees from fire."));
+        // The giant rat is a Vermin only (no second type).
+        Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<FeatController>().m_CreatureTypeSecondary = FeatController.CreatureTypeSecondary.None;
+    }
+
+    static TraitBase LoreTrait(string identifier, string name, int goodOrBad, string info)
+    {
+        return Placeholders.Data(new TraitBase { assignmentIdentifier = identifier, actualName = name, displayName = name, goodOrBad = goodOrBad, traitInfo = info,
+            traitDetail = info, speciesTrait = true, m_ImplimentTime = TraitBase.ImplimentTime.eachRound });
     }
 }

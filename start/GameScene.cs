@@ -223,6 +223,9 @@ public static partial class GameScene
             WireOverworld();
             WireWorldState();
             WireTutorials(local);
+            WireStory();
+            WireProgression();
+            WireCrafting();
         }
         foreach (Component component in local.Values)
         {
@@ -389,8 +392,9 @@ public static partial class GameScene
     // Fills the null serialized references of a script the way a loaded scene would have them.
     static void Fill(Component script, Dictionary<Type, Component> local, int depth)
     {
-        // The spawner's children are its spawn markers: what it points at stands beside it.
-        Transform holder = script is SpawnEntites ? script.transform.parent : script.transform;
+        // The spawner's children are its spawn markers and the party manager's its heroes (both are
+        // cleared and read as such): what they point at stands beside them.
+        Transform holder = script is SpawnEntites || script is PartyController ? script.transform.parent : script.transform;
         // The script's own classes and the outside packages' base classes (not the engine's).
         for (Type type = script.GetType(); type != null && type != typeof(MonoBehaviour) && (type.Namespace == null || !type.Namespace.StartsWith("UnityEngine")); type = type.BaseType)
         {
