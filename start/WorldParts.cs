@@ -41,6 +41,19 @@ public static partial class GameScene
         ui.campCenter.transform.SetParent(campPanel, false);
         Children(campPanel.gameObject, 3);
         Manager<ToggleLight>().tiredText.transform.SetParent(campPanel.GetChild(1), false);
+        // The camp duties: the hero button template (an icon), and per duty (aid, watch, music)
+        // its holder, whose first part is the empty seat, and the icon template of the hero on it.
+        foreach (GameObject template in new[] { ui.playerButton, ui.assignedFAHero, ui.assignedKWHero, ui.assignedPMHero })
+        {
+            Children(template, 1);
+            template.SetActive(false);
+        }
+        foreach (Transform holder in new[] { ui.fAHeroHolder, ui.kWHeroHolder, ui.pMHeroHolder })
+        {
+            Children(holder, 1);
+        }
+        // Music is helped by SPI.
+        Manager<Database>().defaultSkillsHolder.mySkills.Find(skill => skill.skillName == "Music").helperStats.Add("totalSPI");
     }
 
     // The cells on a circle of the given radius around the origin.

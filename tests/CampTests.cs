@@ -4,13 +4,19 @@ using Xunit;
 // Job 20: camp, rest, stay at an inn, use the torch.
 public class CampTests : GameTest
 {
+    // A new game; at the given time of day the player makes camp.
+    static void MakeCampAt(float timeOfDay)
+    {
+        Assert.True(GameScene.StartNewGame());
+        ST.dayNightController.currentTimeOfDay = timeOfDay;
+        EngineLoop.RunFrames(1);
+        ST.toggleLight.ToggleCampFire();
+    }
+
     [Fact]
     public void MakingCampSeatsThePartyAroundAFireAndRestingRunsToMorning()
     {
-        Assert.True(GameScene.StartNewGame());
-        ST.dayNightController.currentTimeOfDay = 0.9f;
-        EngineLoop.RunFrames(1);
-        ST.toggleLight.ToggleCampFire();
+        MakeCampAt(0.9f);
         Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.camping, 300));
         Assert.Equal("campfire_1-1", ST.toggleLight.campFire.name);
         Assert.Equal(ST.partyController.partyMembers.Count, ST.toggleLight.sittingTiles.Count);
@@ -53,5 +59,33 @@ public class CampTests : GameTest
         ST.timeController.AdvanceTimeXDays();
         Assert.False(ST.timeController.timeAdvancing);
         Assert.Equal(5, ST.partyController.goldCoins);
+    }
+
+    [Fact]
+    public void AMusicianPlayingThroughANightsRestGivesThePartyOneRandomStatBuff()
+    {
+        MakeCampAt(0.8f);
+        UIController ui = ST.uiController;
+        Assert.True(EngineLoop.RunUntil(() => ui.campingUIElements[0].activeSelf, 300));
+        // The Wanderer, a trained musician (Music 10), takes up the music.
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        hero.skillsHolder.mySkills.Find(skill => skill.skillName == "Music").skill_Lvl = 10;
+        ui.GeneratePlayerButtons("Music");
+        ui.SelectCharacter(ui.playerButtonHolder.GetChild(0).GetChild(0).gameObject);
+        ui.SetPlayerRole();
+        Assert.Same(hero.gameObject, ui.musicPlayer);
+        ST.timeController.RestUntilMorning();
+        Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 3000));
+        // Each hero: one stat of the six, the same for all, +10/3 rounded, for the night's ticks.
+        string raised = null;
+        foreach (EntityStats member in ST.partyController.allCharacterStats)
+        {
+            StatChangeBase buff = Assert.Single(member.statChange, change => change.SB.statChangeTitle == "CampMusicEnhancement").SB;
+            string stat = Assert.Single(new[] { "modSTR", "modAGI", "modMND", "modSPI", "modRES", "modSPD" }, name => (float)typeof(StatChangeBase).GetField(name).GetValue(buff) != 0);
+            Assert.Equal(3f, (float)typeof(StatChangeBase).GetField(stat).GetValue(buff));
+            Assert.True(raised == null || raised == stat);
+            raised = stat;
+            Assert.InRange(buff.statTimer, 0.35f * ST.dayNightController.cyclerPerDay, ST.dayNightController.cyclerPerDay);
+        }
     }
 }
