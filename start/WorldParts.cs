@@ -1,6 +1,7 @@
 // The start's part for the world jobs (interaction, doors and traps, fog of war, the clock, camp):
 // the designer's data that the managers carry (the fog-of-war test rings, the camp music effects),
-// the fog of war that every level holds, and the placeholder prefabs those jobs instantiate.
+// the fog of war that every level holds, the map's and the camp panel's parts, objects a level's
+// designer places (a trap among them), and the placeholder prefabs those jobs instantiate.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
