@@ -1,9 +1,11 @@
 // The start's part for the world jobs (interaction, doors and traps, fog of war, the clock, camp):
 // the designer's data that the managers carry (the fog-of-war test rings, the camp music effects),
-// the fog of war that every level holds, and the placeholder prefabs those jobs instantiate.
+// the fog of war that every level holds, the map's and the camp panel's parts, objects a level's
+// designer places (a trap among them), and the placeholder prefabs those jobs instantiate.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
+using Object = UnityEngine.Object;
 
 public static partial class GameScene
 {
@@ -13,12 +15,46 @@ public static partial class GameScene
     static void WireWorldData(SceneController sceneController)
     {
         sceneController.fogBlockerTilemap.GetComponent<FogInteractionController>().playerCollider = PlayerCollider();
+        // The collider that clears the fog it touches is a body (fog tiles are static), on the
+        // layer that clicks and queries pass through.
+        PlayerCollider().AddComponent<Rigidbody2D>();
+        PlayerCollider().layer = LayerMask.NameToLayer("Ignore Raycast");
+        WireMap();
         GameVariables gameVariables = Manager<GameVariables>();
         Ring(gameVariables.fogRingTestLocationsDark, DarkSight);
         Ring(gameVariables.fogRingTestLocationsNight, NightSight);
         Ring(gameVariables.fogRingTestLocationsDay, DaySight);
         // A random camp effect raises one of the six stats.
         Manager<RandomEffectController>().campingEffects.AddRange(new[] { "modSTR", "modAGI", "modMND", "modSPI", "modRES", "modSPD" });
+    }
+
+    // What the world jobs' managers hold when the scene opens (the map has no waypoint dropped),
+    // and the camp panel's parts.
+    static void WireWorldState()
+    {
+        MapController map = Manager<MapController>();
+        Object.DestroyImmediate(map.wayPoint);
+        map.wayPoint = null;
+        // The camp panel: its centre, the tiredness display (holding the tiredness text) and the
+        // display beside it.
+        UIController ui = Manager<UIController>();
+        Transform campPanel = Child("CampPanel", ui.transform, true);
+        ui.campCenter.transform.SetParent(campPanel, false);
+        Children(campPanel.gameObject, 3);
+        Manager<ToggleLight>().tiredText.transform.SetParent(campPanel.GetChild(1), false);
+        // The camp duties: the hero button template (an icon), and per duty (aid, watch, music)
+        // its holder, whose first part is the empty seat, and the icon template of the hero on it.
+        foreach (GameObject template in new[] { ui.playerButton, ui.assignedFAHero, ui.assignedKWHero, ui.assignedPMHero })
+        {
+            Children(template, 1);
+            template.SetActive(false);
+        }
+        foreach (Transform holder in new[] { ui.fAHeroHolder, ui.kWHeroHolder, ui.pMHeroHolder })
+        {
+            Children(holder, 1);
+        }
+        // Music is helped by SPI.
+        Manager<Database>().defaultSkillsHolder.mySkills.Find(skill => skill.skillName == "Music").helperStats.Add("totalSPI");
     }
 
     // The cells on a circle of the given radius around the origin.
@@ -50,6 +86,52 @@ public static partial class GameScene
         fog.AddComponent<TilemapRenderer>();
         fog.AddComponent<TilemapCollider2D>();
         fog.AddComponent<FogInteractionController>().playerCollider = PlayerCollider();
+        // The map's pins are drawn on two tilemaps under the fog: the pins and their colours.
+        Child("MapPins", fog.transform, false).gameObject.AddComponent<Tilemap>();
+        Child("MapPinColours", fog.transform, false).gameObject.AddComponent<Tilemap>();
+    }
+
+    // The map: its canvas (hidden until the map opens), the pins' tiles, the waypoint marker and
+    // the trail templates (its camera is the overworld's).
+    static void WireMap()
+    {
+        UIController ui = Manager<UIController>();
+        MapController map = Manager<MapController>();
+        ui.mainCanvasComp = ui.GetComponent<Canvas>();
+        ui.mapCanvasComp = Child("MapCanvas", map.transform, true).gameObject.AddComponent<Canvas>();
+        ui.mapCanvasComp.enabled = false;
+        ui.playerPositionTile = PinTile("player");
+        ui.charPositionTile = PinTile("hero");
+        ui.greenHighLightTile = PinTile("door");
+        foreach (LoadNewArea.ExitDirection direction in System.Enum.GetValues(typeof(LoadNewArea.ExitDirection)))
+        {
+            ui.exitTiles.Add(PinTile("exit_" + direction));
+        }
+        for (int i = 0; i < 8; i++)
+        {
+            ui.stashTiles.Add(PinTile("stash_" + i));
+        }
+        map.wayPointMarker = Prefab("waypoint_marker", typeof(SpriteRenderer), typeof(WaypointChecker));
+        map.dropTrail = Trail("map_trail");
+        map.dropTrack = Trail("track_trail");
+    }
+
+    static Tile PinTile(string name)
+    {
+        Tile tile = ScriptableObject.CreateInstance<Tile>();
+        tile.name = name;
+        tile.sprite = BlankSprite();
+        return tile;
+    }
+
+    // A trail mark: a sprite that fades once the player has passed it.
+    static WaypointChecker Trail(string name)
+    {
+        GameObject trail = Prefab(name, typeof(SpriteRenderer), typeof(FadeToNothing), typeof(WaypointChecker));
+        WaypointChecker checker = trail.GetComponent<WaypointChecker>();
+        checker.ftn = trail.GetComponent<FadeToNothing>();
+        checker.ftn.thisSpriteR = trail.GetComponent<SpriteRenderer>();
+        return checker;
     }
 
     // The collider that the camera carries around the player (its fourth child), once it is made.
@@ -59,10 +141,12 @@ public static partial class GameScene
         return camera.childCount > 3 ? camera.GetChild(3).gameObject : null;
     }
 
-    // The prefabs the world jobs instantiate: the coin that pops from a pot, the campfire (its
-    // light first, its flame's sprite fourth) and the inn's lantern.
+    // The prefabs the world jobs instantiate: a butterfly caught, the coin that pops from a pot,
+    // the campfire (its light first, its flame's sprite fourth) and the inn's lantern.
     static void RegisterWorldPrefabs()
     {
+        // What a caught butterfly gives.
+        Placeholders.Item("Prefabs/Items/Ingredient/butterfly_1-1", new ItemBase { prefabName = "butterfly_1-1", m_ItemType = ItemBase.ItemType.Ingredient, identifiedName = "Butterfly", numberInStack = 1 });
         EngineLoop.RegisterAsset("Prefabs/Effects/coin_pop_1-1", Prefab("coin_pop_1-1", typeof(SpriteRenderer)));
         foreach (string name in new[] { "campfire_1-1", "lantern_1-1" })
         {
@@ -88,6 +172,41 @@ public static partial class GameScene
         design(script);
         go.SetActive(true);
         return script;
+    }
+
+    // A trap that a level's designer placed: the trap (its save, difficulty and damage set by
+    // design), the trigger the player steps on (it fires the trap at once) and the secret that
+    // hides it. The trap's parent holds the three; a spent trap hides it.
+    public static TrapController PlaceTrap(string name, Vector3 position, System.Action<TrapController> design)
+    {
+        GameObject holder = new GameObject(name);
+        holder.SetActive(false);
+        holder.transform.position = position;
+        SecretController secret = Part<SecretController>(name + "Secret", holder.transform);
+        secret.m_SecretType = SecretController.SecretType.Trap;
+        secret.highlighter = Child("Highlighter", secret.transform, false).gameObject;
+        TriggerController trigger = Part<TriggerController>(name + "Trigger", holder.transform);
+        trigger.invokeFunction = "ActivateThisTrap";
+        trigger.makeInstant = true;
+        trigger.colliderBounds = trigger.GetComponent<BoxCollider2D>();
+        trigger.secretLink = secret;
+        secret.triggerController = trigger;
+        TrapController trap = Part<TrapController>(name + "Spikes", holder.transform);
+        trap.thisCollider = trap.GetComponent<BoxCollider2D>();
+        trap.triggerController = trigger;
+        trigger.trapLink = trap;
+        design(trap);
+        holder.SetActive(true);
+        return trap;
+    }
+
+    // A part of a placed object: its sprite, its collider and its script.
+    static T Part<T>(string name, Transform parent) where T : Component
+    {
+        GameObject go = Child(name, parent, false).gameObject;
+        go.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+        go.AddComponent<BoxCollider2D>();
+        return go.AddComponent<T>();
     }
 
     static GameObject Prefab(string name, params System.Type[] parts)

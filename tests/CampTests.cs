@@ -4,13 +4,19 @@ using Xunit;
 // Job 20: camp, rest, stay at an inn, use the torch.
 public class CampTests : GameTest
 {
+    // A new game; at the given time of day the player makes camp.
+    static void MakeCampAt(float timeOfDay)
+    {
+        Assert.True(GameScene.StartNewGame());
+        ST.dayNightController.currentTimeOfDay = timeOfDay;
+        EngineLoop.RunFrames(1);
+        ST.toggleLight.ToggleCampFire();
+    }
+
     [Fact]
     public void MakingCampSeatsThePartyAroundAFireAndRestingRunsToMorning()
     {
-        Assert.True(GameScene.StartNewGame());
-        ST.dayNightController.currentTimeOfDay = 0.9f;
-        EngineLoop.RunFrames(1);
-        ST.toggleLight.ToggleCampFire();
+        MakeCampAt(0.9f);
         Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.camping, 300));
         Assert.Equal("campfire_1-1", ST.toggleLight.campFire.name);
         Assert.Equal(ST.partyController.partyMembers.Count, ST.toggleLight.sittingTiles.Count);
@@ -19,5 +25,67 @@ public class CampTests : GameTest
         Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 3000));
         Assert.True(ST.dayNightController.dayTime);
         Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void AnInnStayChargesItsPriceOnceForTheNightsChosenHealsThePartyAndNeedsTheGold()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // The level is an inn with a price of 25; the party has 30 gold and a hurt leader.
+        SceneController scene = SceneController.sceneController;
+        scene.thisScene.m_CampStatus = SceneBase.CampStatus.Inn;
+        scene.innCost = 25;
+        ST.partyController.goldCoins = 30;
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        hero.hitPoints = 1;
+        // Asked to stay, yes: the party sits at the inn's rest spots round a lantern.
+        ST.uiController.SuggestInnStay();
+        ST.uiController.alertController.YesButton();
+        Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.campFire.name == "lantern_1-1", 300));
+        for (int i = 0; i < ST.partyController.partyMembers.Count; i++)
+        {
+            Assert.Equal(scene.innRestSpots[i].position, ST.partyController.partyMembers[i].transform.position);
+        }
+        // Two nights: one price, two days on, the party healed.
+        double day = ST.dayNightController.globalTime;
+        ST.uiController.ChangeAmountToImpliment(2);
+        ST.timeController.AdvanceTimeXDays();
+        Assert.Equal(5, ST.partyController.goldCoins);
+        Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 600));
+        Assert.Equal(day + 2, ST.dayNightController.globalTime, 3);
+        Assert.Equal(hero.totalMaxHP, hero.hitPoints);
+        // Another night wants 25 gold more than the party has.
+        ST.uiController.ChangeAmountToImpliment(1);
+        ST.timeController.AdvanceTimeXDays();
+        Assert.False(ST.timeController.timeAdvancing);
+        Assert.Equal(5, ST.partyController.goldCoins);
+    }
+
+    [Fact]
+    public void AMusicianPlayingThroughANightsRestGivesThePartyOneRandomStatBuff()
+    {
+        MakeCampAt(0.8f);
+        UIController ui = ST.uiController;
+        Assert.True(EngineLoop.RunUntil(() => ui.campingUIElements[0].activeSelf, 300));
+        // The Wanderer, a trained musician (Music 10), takes up the music.
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        hero.skillsHolder.mySkills.Find(skill => skill.skillName == "Music").skill_Lvl = 10;
+        ui.GeneratePlayerButtons("Music");
+        ui.SelectCharacter(ui.playerButtonHolder.GetChild(0).GetChild(0).gameObject);
+        ui.SetPlayerRole();
+        Assert.Same(hero.gameObject, ui.musicPlayer);
+        ST.timeController.RestUntilMorning();
+        Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 3000));
+        // Each hero: one stat of the six, the same for all, +10/3 rounded, for the night's ticks.
+        string raised = null;
+        foreach (EntityStats member in ST.partyController.allCharacterStats)
+        {
+            StatChangeBase buff = Assert.Single(member.statChange, change => change.SB.statChangeTitle == "CampMusicEnhancement").SB;
+            string stat = Assert.Single(new[] { "modSTR", "modAGI", "modMND", "modSPI", "modRES", "modSPD" }, name => (float)typeof(StatChangeBase).GetField(name).GetValue(buff) != 0);
+            Assert.Equal(3f, (float)typeof(StatChangeBase).GetField(stat).GetValue(buff));
+            Assert.True(raised == null || raised == stat);
+            raised = stat;
+            Assert.InRange(buff.statTimer, 0.35f * ST.dayNightController.cyclerPerDay, ST.dayNightController.cyclerPerDay);
+        }
     }
 }
