@@ -30,6 +30,8 @@ public static partial class GameScene
         {
             gameVariables.formationPositions.Add(new Vector2Int(-3 + i % 4, 2 - 2 * (i / 4)));
         }
+        // The camera shakes when a blow lands.
+        Manager<CameraController>().gameObject.AddComponent<CameraShake>();
         // The pop-up colours of the ten damage kinds (index 9 is a defence break).
         gameVariables.damageColor = new List<Color> { Color.white, Color.gray, Color.red, Color.cyan, Color.yellow, Color.green, Color.magenta, Color.blue, Color.white, Color.gray };
         // Each combat music clip (a sound bank: 64 clips) starts at a set time.
@@ -63,12 +65,12 @@ public static partial class GameScene
         // The turn's movement panel: its count and buttons (the code reaches parts 2 and 3).
         ui.movementDisplay = Child("MovementDisplay", ui.transform, true).gameObject;
         Children(ui.movementDisplay, 4);
-        // The message column: new lines are placed at the last line's text (its first part).
+        // The message column: a new line is placed at the last line's anchor (its first part).
         MessageQueuer messages = Manager<MessageQueuer>();
         messages.messageHolder = Child("MessageHolder", ui.transform, true);
-        Children(Child("FirstLine", messages.messageHolder, true).gameObject, 1);
-        messages.messageTemplate = Child("MessageTemplate", ui.transform, true).gameObject.AddComponent<Text>();
+        messages.messageTemplate = Child("MessageTemplate", messages.messageHolder, true).gameObject.AddComponent<Text>();
         messages.messageTemplate.font = new Font();
+        Child("Anchor", messages.messageTemplate.transform, true);
         messages.messageTemplate.gameObject.SetActive(false);
         // Wards are tilemaps copied from a template, under holders named by ward type.
         WardMasterController wards = Manager<WardMasterController>();
@@ -195,5 +197,21 @@ public static partial class GameScene
         controller.entityState.mySpawnables = new List<string>(roster);
         Tracker.ST.playerController.TriggerCombatFromOtherSource(controller, null);
         return EngineLoop.RunUntil(() => SceneController.sceneController.combatCycler != null && SceneController.sceneController.combatCycler.roundBegun, 3000);
+    }
+
+    // Runs the battle until a hero's next turn waits for the player (true), or the battle is over
+    // (false).
+    public static bool NextHeroTurn(int maxFrames = 3000)
+    {
+        CombatCycler cycler = SceneController.sceneController.combatCycler;
+        int turn = cycler.entityCycleNum;
+        int round = cycler.roundCounter;
+        EngineLoop.RunUntil(() => cycler.roundOverPreEmpt || (cycler.entityCycleNum != turn || cycler.roundCounter != round) && HeroWaits(cycler), maxFrames);
+        return !cycler.roundOverPreEmpt && HeroWaits(cycler);
+    }
+
+    static bool HeroWaits(CombatCycler cycler)
+    {
+        return cycler.currentEntity != null && cycler.heroesList.Contains(cycler.currentEntity) && !cycler.turnCycleStarted && !SceneController.sceneController.disableAllClicking && cycler.quickSlots.activeSelf;
     }
 }
