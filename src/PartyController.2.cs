@@ -378,6 +378,8 @@ public partial class PartyController : MonoBehaviour
         float mnMod = thisBase.enhancedMND;
         float rsMod = thisBase.enhancedRES;
         float sdMod = thisBase.enhancedSPD;
+        // The party's average level before the recruit joins (GeneratePlayer adds it at level 1).
+        int partyLevel = AssessPartyLevel(true);
 
         database._heroBase.Add(thisBase);
 
@@ -396,9 +398,9 @@ public partial class PartyController : MonoBehaviour
 
         // Only a first-time recruit is raised to the party's rounded average level; a hero
         // rejoining keeps their own level.
-        if (thisBase.hasJoined == false && Tracker.ST.partyController.AssessPartyLevel(true) > thisEntityStats.startingLVL)
+        if (thisBase.hasJoined == false && partyLevel > thisEntityStats.startingLVL)
         {
-            thisEntityStats.startingLVL = Tracker.ST.partyController.AssessPartyLevel(true);
+            thisEntityStats.startingLVL = partyLevel;
         }
 
         uiController.statSliders.Clear();
@@ -795,12 +797,12 @@ public partial class PartyController : MonoBehaviour
             string[] thisSplitString = thisAbility.Split('/');
 
             realCharStatsSkills.myAbilities.Add(defaultSkillsHolder.myAbilities[Parser.GetAbilityNum(database.defaultSkillsHolder.myAbilities, thisSplitString[0])]);
-            realCharStatsSkills.myAbilities[skillsAdded].doIHaveThisSkill = true;
+            realCharStatsSkills.myAbilities[realCharStatsSkills.myAbilities.Count - 1].doIHaveThisSkill = true;
             if (thisSplitString.Length > 1)
             {
                 // An optional "/level" suffix sets the starting level and must parse as an
                 // integer.
-                realCharStatsSkills.myAbilities[skillsAdded].skill_Lvl = int.Parse(thisSplitString[1]);
+                realCharStatsSkills.myAbilities[realCharStatsSkills.myAbilities.Count - 1].skill_Lvl = int.Parse(thisSplitString[1]);
             }
 
             skillsAdded++;

@@ -196,6 +196,9 @@ public static partial class GameScene
             // The scene's container data points at that same entity container (SpawnEntites.Awake
             // takes it from there).
             ((ContainerDataHandler)local[typeof(ContainerDataHandler)]).entityContainerTransform = spawner.entityContainer.transform;
+            // The heroes it places go in the scene's hero container.
+            spawner.heroContainer = Child("HeroContainer", sceneRoot.transform, false).gameObject;
+            ((ContainerDataHandler)local[typeof(ContainerDataHandler)]).heroContainerTransform = spawner.heroContainer.transform;
             local[typeof(SpawnEntites)] = spawner;
             DesignLevel(sceneName, spawner);
         }
@@ -219,6 +222,8 @@ public static partial class GameScene
             WireCharacterCreation();
             WireOverworld();
             WireTutorials(local);
+            WireStory();
+            WireProgression();
         }
         foreach (Component component in local.Values)
         {

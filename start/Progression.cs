@@ -1,0 +1,215 @@
+// The start's part for the party's progression (jobs 6–10): experience and levels, the character
+// sheet, respec, party management and skill training. Values the designer set in the Inspector
+// are made up for the run.
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+public static partial class GameScene
+{
+    static void WireProgression()
+    {
+        // Level = floor(√exp / levelMult) + 1. SetCharacterLvl inverts it as exp = ((level − 1) / 0.4)²,
+        // which is levelMult 2.5 (1 / 0.4).
+        Manager<Leveler>().levelMult = 2.5f;
+        // The twelve formation places: four rows from the back (x -6) to the front (x -3), three
+        // files (y 2, 0, -2).
+        GameVariables gameVariables = Manager<GameVariables>();
+        if (gameVariables.formationPositions == null || gameVariables.formationPositions.Count == 0)
+        {
+            gameVariables.formationPositions = new List<Vector2Int>();
+            for (int i = 0; i < 12; i++)
+            {
+                gameVariables.formationPositions.Add(new Vector2Int(-6 + i % 4, 2 - 2 * (i / 4)));
+            }
+        }
+        UIController ui = Manager<UIController>();
+        // The inventory's twelve body slots in the equipment holder's order, each in a frame that
+        // holds an overlay; a frame for every material.
+        if (ui.bodySlots.Count == 0)
+        {
+            ui.bodySlots.AddRange(new[] { ui.ItemBackSlot, ui.ItemHeadSlot, ui.ItemNeckSlot, ui.ItemWeaponSlot, ui.ItemChestSlot, ui.ItemShieldSlot,
+                ui.ItemBookSlot, ui.ItemWaistSlot, ui.ItemHandsSlot, ui.ItemTrinketSlot, ui.ItemFeetSlot, ui.ItemFingerSlot });
+        }
+        while (ui.bodySlotFrames.Count < ui.bodySlots.Count)
+        {
+            Image frame = Child("BodySlotFrame" + ui.bodySlotFrames.Count, ui.transform, true).gameObject.AddComponent<Image>();
+            Children(frame, 1);
+            ui.bodySlotFrames.Add(frame);
+        }
+        foreach (List<Sprite> frames in new[] { ui.itemMaterialFrames, ui.itemEnchantedMaterialFrames })
+        {
+            while (frames.Count < System.Enum.GetValues(typeof(ItemBase.MaterialType)).Length)
+            {
+                frames.Add(BlankSprite());
+            }
+        }
+        // The formation panel: its button's marker and the twelve places, named by their 1-based
+        // number; an empty place shows the empty slot, a UI sprite (read as no hero).
+        if (ui.blankSlot == BlankSprite())
+        {
+            ui.blankSlot = Sprite.Create(BlankSprite().texture, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
+            ui.blankSlot.name = "UI_EmptySlot";
+        }
+        Children(ui.formationButton, 1);
+        while (ui.formationSlots.Count < 12)
+        {
+            ui.formationSlots.Add(Child("FormationSlot-" + (ui.formationSlots.Count + 1), ui.transform, true).gameObject.AddComponent<Image>());
+        }
+        // Each skill's, ability's, spell's and trait's icon, named after it (the menus read the
+        // name back from the icon).
+        SkillsHolder holder = Manager<Database>().defaultSkillsHolder;
+        List<string> names = holder.mySkills.ConvertAll(s => s.skillName);
+        names.AddRange(holder.myAbilities.ConvertAll(a => a.skillName));
+        names.AddRange(holder.mySpells.ConvertAll(a => a.skillName));
+        names.AddRange(holder.myTraits.ConvertAll(t => t.actualName));
+        names.Add("Blank");
+        foreach (string name in names)
+        {
+            if (Resources.Load<Sprite>("Abilities/" + name) == null)
+            {
+                Sprite icon = Sprite.Create(BlankSprite().texture, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
+                icon.name = name;
+                EngineLoop.RegisterAsset("Abilities/" + name, icon);
+            }
+        }
+        // The skills tab: the selected entry's icon (its third part the skills' icon) and the grid
+        // of sixteen entries, each an icon button holding its parts (progress slider 1, level 2,
+        // mastery slider 3, markers 4 to 6).
+        Children(ui.abilitySpellIcon, 3);
+        // The abilities tab's talent slot: its icon (part 0) and label (part 2).
+        Labels(ui.specialAbilitySlot, 3, 2);
+        Children(ui.skillPointsDisplayGroup, 1);
+        Children(ui.increaseSkillMenuGroup, 1);
+        while (ui.combatSkillsHolder.transform.childCount < 16)
+        {
+            GameObject entry = Child("SkillEntry" + ui.combatSkillsHolder.transform.childCount, ui.combatSkillsHolder.transform, true).gameObject;
+            entry.AddComponent<Image>();
+            // Picking an entry shows its details (and, for a skill, the panel to spend points on it).
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(entry.AddComponent<Button>().onClick, ui.FetchAbilityStats);
+            Children(entry, 7);
+            foreach (int slider in new[] { 1, 3 })
+            {
+                Object.DestroyImmediate(entry.transform.GetChild(slider).GetComponent<Image>());
+                entry.transform.GetChild(slider).gameObject.AddComponent<Slider>();
+            }
+            Object.DestroyImmediate(entry.transform.GetChild(2).GetComponent<Image>());
+            entry.transform.GetChild(2).gameObject.AddComponent<Text>();
+        }
+        // The controller steps through the grid's entries.
+        ButtonLists buttonLists = Manager<ButtonLists>();
+        if (buttonLists.abilitySpellSkillButtons.Count == 0)
+        {
+            foreach (Transform entry in ui.combatSkillsHolder.transform)
+            {
+                buttonLists.abilitySpellSkillButtons.Add(entry.gameObject);
+            }
+        }
+        // The abilities a hero may learn with an ability point (every seventh level).
+        if (gameVariables.upgradeAbilities.Count == 0)
+        {
+            gameVariables.upgradeAbilities.AddRange(new[] { "Strike", "Wallop" });
+        }
+        // A trait row's lock (its part 3) is hidden until the trait's monster lock shows it.
+        ui.traitChoiceTemplate.GetChild(3).gameObject.SetActive(false);
+        // The iron set's bonus, on each of its pieces worn (three or more).
+        if (gameVariables.setAttributes.Count == 0)
+        {
+            gameVariables.setAttributes.Add(Placeholders.Data(new ItemAttributeModifier { setName = "Ironclad", modSTR = 1 }));
+        }
+        // The camera shakes (a respec's burst shakes it).
+        if (Manager<CameraController>().GetComponent<CameraShake>() == null)
+        {
+            Manager<CameraController>().gameObject.AddComponent<CameraShake>();
+        }
+        // The respec menu waits hidden until a station opens it. Its stat rows (STR, AGI, SPI, MND,
+        // RES, SPD, as the menu orders them) show their help text; a row's part 7 is its value,
+        // named after the UI controller's temp field (the rows' + and − buttons pass the row).
+        RespecController respec = Manager<RespecController>();
+        respec.gameObject.SetActive(false);
+        string[] respecStats = { "STR", "AGI", "SPI", "MND", "RES", "SPD" };
+        for (int i = 0; i < respecStats.Length && respec.statDisplays[i].transform.parent == respec.transform; i++)
+        {
+            Transform row = Child(respecStats[i], respec.transform, true);
+            row.gameObject.AddComponent<Text>().text = respecStats[i] + " help";
+            Children(row.gameObject, 7);
+            respec.statDisplays[i].name = respecStats[i] + "_Value";
+            respec.statDisplays[i].transform.SetParent(row, false);
+            Children(row.gameObject, 9);
+        }
+        // The character picker (a kiosk's, a swap's) waits hidden. Its part 0 is the choice
+        // template, a button showing the hero (its part 0; parts 1 and 2 space the rows); part 3
+        // holds the kiosk's training text.
+        ui.charSelectMenu.SetActive(false);
+        Children(ui.charSelectMenu, 4);
+        GameObject choice = ui.charSelectMenu.transform.GetChild(0).gameObject;
+        if (choice.GetComponent<Button>() == null)
+        {
+            choice.AddComponent<Button>();
+        }
+        Children(choice, 3);
+        Children(ui.charSelectMenu.transform.GetChild(3).gameObject, 1);
+        // The heroes met on the way, after the starting two.
+        foreach (string hero in Placeholders.Recruits)
+        {
+            Manager<PartyController>().partyCollection.Add(Resources.Load<GameObject>("Prefabs/Characters/" + hero));
+        }
+    }
+
+    // For tests: a dialogue's invoker node recruiting a hero, as the game fires it: a copy of the
+    // invoker template with the action, switched on.
+    public static void Recruit(string hero)
+    {
+        Invoker invoker = Object.Instantiate(Tracker.ST.invoker.gameObject).GetComponent<Invoker>();
+        invoker.functionToInvoke = "AddNewMemberToParty";
+        invoker.otherName = invoker.substituteName = hero;
+        invoker.genericBool = true;
+        invoker.gameObject.SetActive(true);
+        EngineLoop.RunFrames(1);
+    }
+}
+
+public static partial class Placeholders
+{
+    // Heroes who can be met and recruited (after the starting two in the party's collection).
+    public static readonly string[] Recruits = { "Mira", "Oskar", "Rennet", "Tobin", "Wren" };
+
+    static void RegisterProgression()
+    {
+        // The burst that a level-up or a respec plays: a sprite that grows and turns.
+        Prefab("Prefabs/Effects/lvl_up_1-1").AddComponent<LevelUpEffect>();
+        // An iron set (three pieces give each piece the set's bonus) and a hammer too heavy for
+        // most; Oskar comes wearing them, Rennet wears two of the pieces.
+        Item("Prefabs/Items/Armor/iron_helm_1-1", new ItemBase { prefabName = "iron_helm_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Head,
+            identifiedName = "Iron Helm", setName = "Ironclad", armorRating = 2, itemAttributeModifiers = { Data(new ItemAttributeModifier { modRES = 1 }) } });
+        Item("Prefabs/Items/Armor/iron_cuirass_1-1", new ItemBase { prefabName = "iron_cuirass_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Chest,
+            identifiedName = "Iron Cuirass", setName = "Ironclad", armorRating = 4 });
+        Item("Prefabs/Items/Armor/iron_greaves_1-1", new ItemBase { prefabName = "iron_greaves_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Feet,
+            identifiedName = "Iron Greaves", setName = "Ironclad", armorRating = 1 });
+        Item("Prefabs/Items/Weapon/war_hammer_1-1", new ItemBase { prefabName = "war_hammer_1-1", m_ItemType = ItemBase.ItemType.Weapon, m_WeaponType = ItemBase.WeaponType.TwoHanded,
+            m_WeaponClass = ItemBase.WeaponClass.Hammer, identifiedName = "War Hammer", strReq = 16, itemAttributeModifiers = { Data(new ItemAttributeModifier { modToHit = 2 }) } });
+        foreach (string hero in Recruits)
+        {
+            Sheet("Characters/" + hero + "_atlas_1");
+            EntityStats stats = Entity("Prefabs/Characters/" + hero).GetComponent<EntityStats>();
+            Stats(stats, 12, 11, 10, 9, 12, 10);
+            stats.entityController.isHero = true;
+            stats.naturalWeapon = "fists_1-1";
+            // The marker an entity in the world shows to keep others off its tile.
+            stats.myBuffer = Part(stats.gameObject, "Buffer");
+            if (hero == "Oskar")
+            {
+                stats.initialItems[1] = "Armor/iron_helm_1-1/Default/Standard";
+                stats.initialItems[3] = "Weapon/war_hammer_1-1/Default/Standard";
+                stats.initialItems[4] = "Armor/iron_cuirass_1-1/Default/Standard";
+                stats.initialItems[10] = "Armor/iron_greaves_1-1/Default/Standard";
+            }
+            if (hero == "Rennet")
+            {
+                stats.initialItems[1] = "Armor/iron_helm_1-1/Default/Standard";
+                stats.initialItems[4] = "Armor/iron_cuirass_1-1/Default/Standard";
+            }
+        }
+    }
+}
