@@ -30,8 +30,6 @@ public static partial class GameScene
         {
             gameVariables.formationPositions.Add(new Vector2Int(-3 + i % 4, 2 - 2 * (i / 4)));
         }
-        // The camera shakes when a blow lands.
-        Manager<CameraController>().gameObject.AddComponent<CameraShake>();
         // The pop-up colours of the ten damage kinds (index 9 is a defence break).
         gameVariables.damageColor = new List<Color> { Color.white, Color.gray, Color.red, Color.cyan, Color.yellow, Color.green, Color.magenta, Color.blue, Color.white, Color.gray };
         // Each combat music clip (a sound bank: 64 clips) starts at a set time.
