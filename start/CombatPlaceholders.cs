@@ -4,6 +4,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 public static partial class Placeholders
 {
@@ -23,13 +24,15 @@ public static partial class Placeholders
         stats.LVL = 1;
         stats.STR = stats.AGI = stats.MND = stats.SPI = stats.RES = stats.SPD = 8;
         stats.hitPointBase = 6;
+        stats.experienceValue = 10;
+        stats.extraGoldCarried = 4;
         stats.naturalWeapon = "teeth_1-1";
         stats.minDamage = 1;
         stats.maxDamage = 3;
         stats.naturalRange = 1;
         stats.potentialActions.Add("Attack Nearest Weapon Basic");
         rat.GetComponent<EntityController>().isMonster = true;
-        Weapon(Item("Prefabs/Items/Weapon/teeth_1-1", new ItemBase { prefabName = "teeth_1-1", m_ItemType = ItemBase.ItemType.Weapon, identifiedName = "Teeth", charNaturalWeapon = true,
+        Weapon(Item("Prefabs/Items/Weapon/teeth_1-1", new ItemBase { prefabName = "teeth_1-1", m_ItemType = ItemBase.ItemType.Weapon, identifiedName = "Teeth", charNaturalWeapon = true, tempWeapon = true,
             m_WeaponType = ItemBase.WeaponType.Teeth, m_WeaponClass = ItemBase.WeaponClass.Natural, m_DamageType = ItemBase.DamageType.Piercing }), 1, 3, 1, false);
 
         // The heroes' weapons: bare hands, teeth, and the crook a new game gives.
@@ -100,6 +103,8 @@ public static partial class Placeholders
     {
         entity.transform.Find("ShadowBender").SetSiblingIndex(0);
         entity.GetComponent<Animator>().runtimeAnimatorController = fighterAnimation;
+        // Its look is drawn through the palette-swap shader (the look's sheet as its second texture).
+        entity.GetComponent<SwappedTextures>()._swapShader = Shader.Find("Sprites/Default");
         // Its rim light's mask, and its shadow's renderer that its controllers flip.
         FakeRimLighting rim = entity.GetComponentInChildren<FakeRimLighting>(true);
         if (rim.rimMask == null)
@@ -152,7 +157,13 @@ public static partial class Placeholders
     // the mask it cuts into its wielder; its damage and reach.
     static GameObject Weapon(GameObject weapon, float min, float max, float range, bool rimLit = true)
     {
-        WeaponController controller = weapon.GetComponent<WeaponController>() ?? weapon.AddComponent<WeaponController>();
+        // One controller (a prefab given one twice keeps the first).
+        WeaponController[] controllers = weapon.GetComponents<WeaponController>();
+        for (int i = 1; i < controllers.Length; i++)
+        {
+            Object.DestroyImmediate(controllers[i], true);
+        }
+        WeaponController controller = controllers.Length > 0 ? controllers[0] : weapon.AddComponent<WeaponController>();
         weapon.AddComponent<SwappedTextures>().isWeapon = true;
         controller.mySpriteRenderer = weapon.GetComponent<SpriteRenderer>();
         GameObject shadow = Part(Part(weapon, "ShadowBender"), "Shadow");

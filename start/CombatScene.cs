@@ -70,6 +70,33 @@ public static partial class GameScene
         messages.messageTemplate.font = new Font();
         Child("Anchor", messages.messageTemplate.transform, true);
         messages.messageTemplate.gameObject.SetActive(false);
+        // The loot of a battle gathers in the game manager's third part, which the results
+        // panel lists as the combat items.
+        Transform loot = Child("CombatItems", Manager<Database>().transform, false);
+        loot.SetSiblingIndex(2);
+        ui.combatItemsHolder = loot.gameObject;
+        // The results panel's four loot slots, each in its frame with a quality mark.
+        ui.combatInventorySlots = new List<GameObject>();
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject frame = Child("CombatSlotFrame" + i, ui.transform, true).gameObject;
+            frame.AddComponent<Image>();
+            Children(frame, 2);
+            ui.combatInventorySlots.Add(frame.transform.GetChild(0).gameObject);
+        }
+        // The battle's results panel: its report is a text in a scroll (scroll, viewport,
+        // content), and a line break is read from its own text box.
+        ui.combatResolutionUIElements = new List<GameObject> { Child("CombatResolution", ui.transform, true).gameObject };
+        Transform content = Child("Content", Child("Viewport", Child("ResultsScroll", ui.combatResolutionUIElements[0].transform, true), true), true);
+        ui.combatResolutionTextBox = Child("ResultsText", content, true).gameObject;
+        ui.combatResolutionTextBox.AddComponent<Text>().font = new Font();
+        ui.newLineTextBox = Child("NewLine", ui.combatResolutionUIElements[0].transform, true).gameObject;
+        ui.newLineTextBox.AddComponent<Text>().text = "\n";
+        // Its continue button leaves the battle (asking first while loot is left).
+        ui.combatContinue = Child("CombatContinue", ui.combatResolutionUIElements[0].transform, true).gameObject.AddComponent<Button>();
+        ui.combatContinue.gameObject.AddComponent<Image>();
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.combatContinue.onClick, ui.UnloadCombat, true);
+        ui.combatResolutionUIElements[0].SetActive(false);
         // Wards are tilemaps copied from a template, under holders named by ward type.
         WardMasterController wards = Manager<WardMasterController>();
         wards.wardTempalte = Child("WardTemplate", wards.transform, false).gameObject.AddComponent<Tilemap>();
