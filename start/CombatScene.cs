@@ -60,6 +60,10 @@ public static partial class GameScene
         Children(ui.turnOrderFrame, 3);
         ui.turnOrderFrame.transform.GetChild(2).localPosition = new Vector3(0, -40, 0);
         ui.turnOrderFrame.SetActive(false);
+        // The skip-turn button.
+        ui.skipTurnButton = Child("SkipTurnButton", ui.transform, true).gameObject;
+        ui.skipTurnButton.AddComponent<Image>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.skipTurnButton.AddComponent<Button>().onClick, ui.SkipTurnProxy);
         // The turn's movement panel: its count and buttons (the code reaches parts 2 and 3).
         ui.movementDisplay = Child("MovementDisplay", ui.transform, true).gameObject;
         Children(ui.movementDisplay, 4);
@@ -103,6 +107,15 @@ public static partial class GameScene
         wards.wardTempalte.gameObject.AddComponent<WardController>();
         wards.wardTempalte.gameObject.SetActive(false);
         wards.blockingTile = Tile("WardTile");
+    }
+
+    // The first scene as its designer left it: no chest open (a battle's loot is taken from its
+    // holder only then).
+    static void WireCombat()
+    {
+        UIController ui = Manager<UIController>();
+        Object.DestroyImmediate(ui.currentStash);
+        ui.currentStash = null;
     }
 
     // A combat scene: the combat manager and the field.
@@ -214,14 +227,25 @@ public static partial class GameScene
 
     // A battle as the game starts one from another source (Invoker.StartCombatWithMonster): a
     // monster in the world beside the player, whose spawn list is the roster, fights the party.
-    // Runs until every fighter has entered the field and the first turn is dealt.
+    // Runs until every fighter has entered the field and the round has begun (the first battle
+    // after a new game is the intro's, which offers the tutorial: the player declines), then until
+    // a hero's turn waits for the player or the battle is over.
     public static bool StartBattle(params string[] roster)
     {
         GameObject monster = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Monsters/" + roster[0]), Tracker.ST.player.transform.position + Vector3.right, Quaternion.identity);
         EntityController controller = monster.GetComponent<EntityController>();
         controller.entityState.mySpawnables = new List<string>(roster);
         Tracker.ST.playerController.TriggerCombatFromOtherSource(controller, null);
-        return EngineLoop.RunUntil(() => SceneController.sceneController.combatCycler != null && SceneController.sceneController.combatCycler.roundBegun, 3000);
+        if (!EngineLoop.RunUntil(() => SceneController.sceneController.combatCycler != null && SceneController.sceneController.combatCycler.roundBegun, 3000))
+        {
+            return false;
+        }
+        if (Tracker.ST.binaryChoiceController.gameObject.activeSelf)
+        {
+            Tracker.ST.binaryChoiceController.NoButton();
+        }
+        CombatCycler cycler = SceneController.sceneController.combatCycler;
+        return EngineLoop.RunUntil(() => cycler.roundOverPreEmpt || HeroWaits(cycler), 3000);
     }
 
     // Runs the battle until a hero's next turn waits for the player (true), or the battle is over

@@ -224,6 +224,7 @@ public static partial class GameScene
             WireTutorials(local);
             WireStory();
             WireProgression();
+            WireCombat();
         }
         foreach (Component component in local.Values)
         {

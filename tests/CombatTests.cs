@@ -1,0 +1,269 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Battles (jobs 34–40) after a new game (the party: the Wanderer and the dog), against giant rats.
+public abstract class CombatTest : GameTest
+{
+    protected CombatTest()
+    {
+        Random.InitState(11);
+        Assert.True(GameScene.StartNewGame());
+    }
+
+    protected static CombatCycler Cycler
+    {
+        get { return SceneController.sceneController.combatCycler; }
+    }
+
+    protected static EntityStats Stats(GameObject fighter)
+    {
+        return fighter.GetComponent<EntityStats>();
+    }
+
+    // Skips heroes' turns (the skip button) until the named hero's turn waits.
+    protected static CombatController TurnOf(string hero)
+    {
+        for (int i = 0; i < 6 && Cycler.currentEntity.name != hero; i++)
+        {
+            ST.uiController.skipTurnButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(GameScene.NextHeroTurn());
+        }
+        Assert.Equal(hero, Cycler.currentEntity.name);
+        return Cycler.currentEntityController;
+    }
+
+    protected static void Press(KeyCode key)
+    {
+        EngineInput.PressKey(key);
+        EngineLoop.RunFrames(1);
+        EngineInput.ReleaseKey(key);
+        EngineLoop.RunFrames(1);
+    }
+
+    // The formation bonus to initiative: back row −3, then −1, +1, front row +3.
+    protected static float FormationBonus(GameObject hero)
+    {
+        int index = ST.gameVariables.myVariables.formationNames.IndexOf(hero.name);
+        return new[] { -3f, -1f, 1f, 3f }[index % 4];
+    }
+}
+
+// Job 34: start a battle.
+public class BattleStartTests : CombatTest
+{
+    [Fact]
+    public void TheBattleFieldsThePartyAndTheRosterInInitiativeOrder()
+    {
+        Vector3 world = ST.player.transform.position;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat, Placeholders.Rat));
+        CombatCycler cycler = Cycler;
+        Assert.True(SceneController.sceneController.inCombat);
+        Assert.Equal(ST.partyController.partyMembers, cycler.heroesList);
+        Assert.Equal(new[] { "giant_rat_1-10", "giant_rat_1-11" }, cycler.enemiesList.ConvertAll(e => e.name));
+        // The level, the spot to return to, and a day that stands still.
+        Assert.Equal("underground_Undermoor_Caverns_lvl1", ST.database._sceneName);
+        Assert.Equal(world.x, ST.database._myVariables._playerLocationX);
+        Assert.Equal(10000000, ST.dayNightController.secondsInDay);
+        // Heroes stand in their formation places, the rats right of the middle.
+        foreach (GameObject hero in cycler.heroesList)
+        {
+            Vector2Int place = ST.gameVariables.formationPositions[Stats(hero).heroBase.formationIndex];
+            Assert.Equal(new Vector3(place.x, place.y, -1), hero.transform.position);
+        }
+        Assert.All(cycler.enemiesList, e => Assert.True(e.transform.position.x > 0));
+        // Initiative: rolled ±5 round the stat, a hero's shifted by its formation row; highest first.
+        List<float> order = cycler.allEntityStats.ConvertAll(s => s.rolledInitiative);
+        for (int i = 1; i < order.Count; i++)
+        {
+            Assert.True(order[i - 1] >= order[i]);
+        }
+        foreach (EntityStats fighter in cycler.allEntityStats)
+        {
+            float bonus = fighter.isMonster ? 0 : FormationBonus(fighter.gameObject);
+            Assert.InRange(fighter.rolledInitiative - bonus, fighter.initiative - 5, fighter.initiative + 5);
+        }
+        Assert.True(cycler.roundBegun);
+    }
+
+    [Fact]
+    public void AnAmbushGivesTheMonstersElevenInitiative()
+    {
+        // The rat was unnoticed: the party is ambushed.
+        Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityController>().entityState.unnoticed = true;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        Assert.True(ST.gameVariables.ambushed);
+        EntityStats rat = Stats(Cycler.enemiesList[0]);
+        Assert.InRange(rat.rolledInitiative, rat.initiative + 6, rat.initiative + 16);
+        foreach (GameObject hero in Cycler.heroesList)
+        {
+            Assert.InRange(Stats(hero).rolledInitiative - FormationBonus(hero), Stats(hero).initiative - 5, Stats(hero).initiative + 5);
+        }
+    }
+}
+
+// Job 35: a hero's turn.
+public class HeroTurnTests : CombatTest
+{
+    [Fact]
+    public void ClickingTheRatWalksTheHeroUpAndStrikesIt()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController hero = Cycler.currentEntityController;
+        GameObject rat = Cycler.enemiesList[0];
+        Vector3 from = hero.transform.position;
+        float hp = Stats(rat).totalHitPoints;
+        rat.GetComponent<CombatController>().OnMouseDown();
+        GameScene.NextHeroTurn();
+        // It walked next to the rat (its moves spent), swung, and its turn passed.
+        Assert.InRange(Vector2.Distance(hero.transform.position, rat.transform.position), 1f, 1.5f);
+        Assert.Equal(Stats(hero.gameObject).movementRate - GF.CalculateChebyshevDistance((int)from.x, (int)hero.transform.position.x, (int)from.y, (int)hero.transform.position.y), hero.moveLimit);
+        string report = ST.messageQueuer.logBook.Find(line => line.StartsWith(Stats(hero.gameObject).displayName + " attacked Giant Rat"));
+        Assert.Equal(Stats(hero.gameObject).displayName + " attacked Giant Rat and hit for " + (hp - Stats(rat).totalHitPoints) + ".", report);
+        Assert.NotEqual(hero, Cycler.currentEntityController);
+    }
+}
+
+// Job 36: abilities in combat; job 38: the bleed it leaves.
+public class AbilityTests : CombatTest
+{
+    [Fact]
+    public void GougeFromAQuickSlotStrikesTheRatAndLeavesItBleeding()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        // The player put Gouge in the third quick slot (a melee ability, up to level 10).
+        AbilityBase gouge = lannon.entityStats.skillsHolder.myAbilities.Find(a => a.skillName == "Gouge");
+        gouge.usableWithMelee = true;
+        gouge.cappedLevel = 10;
+        lannon.entityStats.myQuickChoices[2] = "Gouge";
+        GameObject rat = Cycler.enemiesList[0];
+        float hp = Stats(rat).totalHitPoints;
+        Press(KeyCode.Alpha3);
+        Assert.Equal("Gouge", Cycler.activeAbilityName);
+        // The first click walks Lannon up to the rat, the second strikes.
+        rat.GetComponent<CombatController>().OnMouseDown();
+        Assert.True(EngineLoop.RunUntil(() => !lannon.isMoving, 300));
+        EngineLoop.RunFrames(2);
+        rat.GetComponent<CombatController>().OnMouseDown();
+        Assert.True(GameScene.NextHeroTurn());
+        float hit = hp - Stats(rat).totalHitPoints;
+        StatChange bleed = Stats(rat).statChange.Find(s => s != null && s.SB.statChangeTitle == "Bleeding");
+        Assert.True(hit > 0);
+        Assert.Equal(hit, bleed.SB.minDamagePerTurn);
+        // On the rat's own turn the bleed takes half the last wound (a 1 ends it).
+        TurnOf("Lannon");
+        Assert.Equal(hp - hit - Mathf.RoundToInt(hit / 2), Stats(rat).totalHitPoints);
+        Assert.DoesNotContain(bleed, Stats(rat).statChange);
+    }
+}
+
+// Job 37: hits, damage and deaths (CombatCalculator), on the Wanderer's bare-handed blows.
+public class HitTests : CombatTest
+{
+    // One blow of the current hero on the rat as MakeAnAttack deals it; the rat's wound.
+    static float Blow(GameObject rat, int seed)
+    {
+        CombatCalculator calculator = SceneController.sceneController.combatCalculator;
+        Stats(rat).hitPoints = Stats(rat).totalHitPoints = 1000;
+        calculator.attackers.Clear();
+        calculator.attackers.Add(Cycler.currentEntity);
+        calculator.defenders.Clear();
+        calculator.defenders.Add(rat);
+        Random.InitState(seed);
+        calculator.AttemptToHit(null, false, false);
+        return 1000 - Stats(rat).totalHitPoints;
+    }
+
+    [Fact]
+    public void BlowsRollAgainstDodgeAndDamageTakesCritsResistancesAndArmour()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        EntityStats ratStats = Stats(rat);
+        ratStats.defense = 0;
+        // Bare hands: the strength share, 4.
+        float blow = Blow(rat, 1);
+        Assert.Equal(4, blow);
+        // A critical doubles it; half physical resistance halves it.
+        lannon.weaponIB.criticalChance = 1;
+        Assert.Equal(2 * blow, Blow(rat, 1));
+        lannon.weaponIB.criticalChance = 0;
+        ratStats.resistPhysicalDamage = 50;
+        Assert.Equal(blow / 2, Blow(rat, 1));
+        // Armour blocks none of the strength share.
+        ratStats.resistPhysicalDamage = 0;
+        ratStats.armorRating = 2;
+        Assert.Equal(blow, Blow(rat, 1));
+        // A blow that cannot beat the dodge still lands on a d21 roll of 20: about 1 in 21.
+        int hits = 0;
+        for (int i = 0; i < 210; i++)
+        {
+            lannon.entityStats.toHit = 0;
+            ratStats.dodge = 10000;
+            hits += Blow(rat, 100 + i) > 0 ? 1 : 0;
+        }
+        Assert.InRange(hits, 4, 18);
+    }
+}
+
+// Job 39: the monsters' turns.
+public class MonsterTurnTests : CombatTest
+{
+    [Fact]
+    public void ARatToldToGoForTheWeakestPassesTheNearerHero()
+    {
+        // The dog, in the back row, is hurt; the Wanderer stands nearer the rat.
+        Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>().potentialActions[0] = "Attack Weakest Weapon Basic";
+        EntityStats dog = ST.partyController.allCharacterStats[1];
+        dog.hitPoints = dog.totalHitPoints = 2;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        GameObject rat = Cycler.enemiesList[0];
+        Assert.True(Vector2.Distance(rat.transform.position, dog.transform.position) > Vector2.Distance(rat.transform.position, ST.partyController.partyMembers[0].transform.position));
+        while (rat.GetComponent<CombatController>().turnsTaken == 0 && !Cycler.roundOverPreEmpt)
+        {
+            ST.uiController.skipTurnButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            GameScene.NextHeroTurn();
+        }
+        Assert.Equal(rat.name, ST.partyController.allCharacterCC[1].lastAttackedMe[0]);
+        Assert.Empty(ST.partyController.allCharacterCC[0].lastAttackedMe);
+        Assert.True(Vector2.Distance(rat.transform.position, dog.transform.position) < 1.5f);
+    }
+}
+
+// Job 40: end a battle.
+public class BattleEndTests : CombatTest
+{
+    [Fact]
+    public void WinningSharesTheExperienceAndTheLootThenReturnsToTheLevel()
+    {
+        // A rat with one hit point that always carries a loaf.
+        EntityStats ratData = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
+        ratData.hitPointBase = 1;
+        ratData.alwaysItemDrops.Add("Food/bread_loaf_1-1");
+        List<float> experience = ST.partyController.allCharacterStats.ConvertAll(s => s.experiencePoints);
+        int gold = ST.partyController.goldCoins;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        Cycler.enemiesList[0].GetComponent<CombatController>().OnMouseDown();
+        Assert.False(GameScene.NextHeroTurn());
+        Assert.True(EngineLoop.RunUntil(() => ST.uiController.combatResolutionUIElements[0].activeSelf, 600));
+        // 10 experience (value 10 × level 1) shared by the two heroes standing.
+        Assert.Equal(experience.ConvertAll(e => e + 5), ST.partyController.allCharacterStats.ConvertAll(s => s.experiencePoints));
+        // The rat's gold: up to its level plus 1.25 × 4 carried; its loaf.
+        StashBase loot = Cycler.combatStash;
+        Assert.InRange(loot.goldCoins, 5, 6);
+        Assert.Equal(new[] { "bread_loaf_1-1" }, loot.myItems.ConvertAll(i => i.prefabName));
+        // Take all: the gold and the loaf go to the party.
+        int coins = loot.goldCoins;
+        ST.uiController.TakeAllItems();
+        Assert.Equal(gold + coins, ST.partyController.goldCoins);
+        // The loaf joins the one in the pack.
+        Assert.Equal(2, ST.partyController.inventoryItems.Find(i => i.prefabName == "bread_loaf_1-1").numberInStack);
+        // Continue: back in the level, the player walking again.
+        ST.uiController.combatContinue.onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => !SceneController.sceneController.inCombat && ST.player.activeSelf, 600));
+        Assert.Equal("underground_Undermoor_Caverns_lvl1", SceneController.sceneController.sceneName);
+        Assert.Equal(450, ST.dayNightController.secondsInDay);
+    }
+}
