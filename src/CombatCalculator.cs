@@ -775,6 +775,10 @@ public class CombatCalculator : MonoBehaviour
                     {
                         hitAttempt += 20;
                     }
+                    if (defenderController.isFlanked)
+                    {
+                        hitAttempt += attackerEntityStats.flanking + Mathf.RoundToInt(attackerEntityStats.totalAGI/2);
+                    }
                     print("TOOO GHIT: " + attackerEntityStats.toHit);
                     // The roll runs from half of toHit up to, but not including, hitAttempt. If
                     // hitAttempt is at or below that lower bound, Unity returns the lower bound.
@@ -812,11 +816,6 @@ public class CombatCalculator : MonoBehaviour
                                     defenderEntityStats.statChange[j].ReturnStatsToNormal();
                                 }
                             }
-                        }
-
-                        if (defenderController.isFlanked)
-                        {
-                            hitAttempt += attackerEntityStats.flanking + Mathf.RoundToInt(attackerEntityStats.totalAGI/2);
                         }
 
                         // A roll of 20 out of 0–20, a 1-in-21 chance, hits regardless of dodge.

@@ -208,6 +208,51 @@ public class HitTests : CombatTest
     }
 }
 
+// Job 37: flanking.
+public class FlankingTests : CombatTest
+{
+    // Blows the Wanderer (little to hit with, much flanking) lands on a rat with 500 dodge.
+    static int Hits(CombatController lannon, GameObject rat)
+    {
+        CombatCalculator calculator = SceneController.sceneController.combatCalculator;
+        int hits = 0;
+        for (int i = 0; i < 60; i++)
+        {
+            lannon.entityStats.toHit = 0;
+            lannon.entityStats.flanking = 1000;
+            Stats(rat).dodge = 500;
+            Stats(rat).hitPoints = Stats(rat).totalHitPoints = 10000;
+            calculator.attackers.Clear();
+            calculator.attackers.Add(lannon.gameObject);
+            calculator.defenders.Clear();
+            calculator.defenders.Add(rat);
+            Random.InitState(200 + i);
+            calculator.AttemptToHit(null, false, false);
+            hits += Stats(rat).totalHitPoints < 10000 ? 1 : 0;
+        }
+        return hits;
+    }
+
+    [Fact]
+    public void AnAllyBehindTheRatFlanksItAndTheBlowsGoHome()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        GameObject dog = ST.partyController.partyMembers[1];
+        rat.transform.position = new Vector3(0, 0, -1);
+        lannon.transform.position = new Vector3(-1, 0, -1);
+        dog.transform.position = new Vector3(-3, 3, -1);
+        int alone = Hits(lannon, rat);
+        // The dog steps behind the rat: the Wanderer's blows pass through the rat to it.
+        dog.transform.position = new Vector3(1, 0, -1);
+        int flanked = Hits(lannon, rat);
+        Assert.True(rat.GetComponent<CombatController>().isFlanked);
+        Assert.InRange(alone, 0, 10);
+        Assert.InRange(flanked, 40, 60);
+    }
+}
+
 // Job 39: the monsters' turns.
 public class MonsterTurnTests : CombatTest
 {
