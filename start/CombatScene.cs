@@ -60,22 +60,62 @@ public static partial class GameScene
         Children(ui.turnOrderFrame, 3);
         ui.turnOrderFrame.transform.GetChild(2).localPosition = new Vector3(0, -40, 0);
         ui.turnOrderFrame.SetActive(false);
+        // The skip-turn button.
+        ui.skipTurnButton = Child("SkipTurnButton", ui.transform, true).gameObject;
+        ui.skipTurnButton.AddComponent<Image>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.skipTurnButton.AddComponent<Button>().onClick, ui.SkipTurnProxy);
         // The turn's movement panel: its count and buttons (the code reaches parts 2 and 3).
         ui.movementDisplay = Child("MovementDisplay", ui.transform, true).gameObject;
         Children(ui.movementDisplay, 4);
-        // The message column: new lines are placed at the last line's text (its first part).
+        // The message column: a new line is placed at the last line's anchor (its first part).
         MessageQueuer messages = Manager<MessageQueuer>();
         messages.messageHolder = Child("MessageHolder", ui.transform, true);
-        Children(Child("FirstLine", messages.messageHolder, true).gameObject, 1);
-        messages.messageTemplate = Child("MessageTemplate", ui.transform, true).gameObject.AddComponent<Text>();
+        messages.messageTemplate = Child("MessageTemplate", messages.messageHolder, true).gameObject.AddComponent<Text>();
         messages.messageTemplate.font = new Font();
+        Child("Anchor", messages.messageTemplate.transform, true);
         messages.messageTemplate.gameObject.SetActive(false);
+        // The loot of a battle gathers in the game manager's third part, which the results
+        // panel lists as the combat items.
+        Transform loot = Child("CombatItems", Manager<Database>().transform, false);
+        loot.SetSiblingIndex(2);
+        ui.combatItemsHolder = loot.gameObject;
+        // The results panel's four loot slots, each in its frame with a quality mark.
+        ui.combatInventorySlots = new List<GameObject>();
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject frame = Child("CombatSlotFrame" + i, ui.transform, true).gameObject;
+            frame.AddComponent<Image>();
+            Children(frame, 2);
+            ui.combatInventorySlots.Add(frame.transform.GetChild(0).gameObject);
+        }
+        // The battle's results panel: its report is a text in a scroll (scroll, viewport,
+        // content), and a line break is read from its own text box.
+        ui.combatResolutionUIElements = new List<GameObject> { Child("CombatResolution", ui.transform, true).gameObject };
+        Transform content = Child("Content", Child("Viewport", Child("ResultsScroll", ui.combatResolutionUIElements[0].transform, true), true), true);
+        ui.combatResolutionTextBox = Child("ResultsText", content, true).gameObject;
+        ui.combatResolutionTextBox.AddComponent<Text>().font = new Font();
+        ui.newLineTextBox = Child("NewLine", ui.combatResolutionUIElements[0].transform, true).gameObject;
+        ui.newLineTextBox.AddComponent<Text>().text = "\n";
+        // Its continue button leaves the battle (asking first while loot is left).
+        ui.combatContinue = Child("CombatContinue", ui.combatResolutionUIElements[0].transform, true).gameObject.AddComponent<Button>();
+        ui.combatContinue.gameObject.AddComponent<Image>();
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.combatContinue.onClick, ui.UnloadCombat, true);
+        ui.combatResolutionUIElements[0].SetActive(false);
         // Wards are tilemaps copied from a template, under holders named by ward type.
         WardMasterController wards = Manager<WardMasterController>();
         wards.wardTempalte = Child("WardTemplate", wards.transform, false).gameObject.AddComponent<Tilemap>();
         wards.wardTempalte.gameObject.AddComponent<WardController>();
         wards.wardTempalte.gameObject.SetActive(false);
         wards.blockingTile = Tile("WardTile");
+    }
+
+    // The first scene as its designer left it: no chest open (a battle's loot is taken from its
+    // holder only then).
+    static void WireCombat()
+    {
+        UIController ui = Manager<UIController>();
+        Object.DestroyImmediate(ui.currentStash);
+        ui.currentStash = null;
     }
 
     // A combat scene: the combat manager and the field.
@@ -187,13 +227,40 @@ public static partial class GameScene
 
     // A battle as the game starts one from another source (Invoker.StartCombatWithMonster): a
     // monster in the world beside the player, whose spawn list is the roster, fights the party.
-    // Runs until every fighter has entered the field and the first turn is dealt.
+    // Runs until every fighter has entered the field and the round has begun (the first battle
+    // after a new game is the intro's, which offers the tutorial: the player declines), then until
+    // a hero's turn waits for the player or the battle is over.
     public static bool StartBattle(params string[] roster)
     {
         GameObject monster = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Monsters/" + roster[0]), Tracker.ST.player.transform.position + Vector3.right, Quaternion.identity);
         EntityController controller = monster.GetComponent<EntityController>();
         controller.entityState.mySpawnables = new List<string>(roster);
         Tracker.ST.playerController.TriggerCombatFromOtherSource(controller, null);
-        return EngineLoop.RunUntil(() => SceneController.sceneController.combatCycler != null && SceneController.sceneController.combatCycler.roundBegun, 3000);
+        if (!EngineLoop.RunUntil(() => SceneController.sceneController.combatCycler != null && SceneController.sceneController.combatCycler.roundBegun, 3000))
+        {
+            return false;
+        }
+        if (Tracker.ST.binaryChoiceController.gameObject.activeSelf)
+        {
+            Tracker.ST.binaryChoiceController.NoButton();
+        }
+        CombatCycler cycler = SceneController.sceneController.combatCycler;
+        return EngineLoop.RunUntil(() => cycler.roundOverPreEmpt || HeroWaits(cycler), 3000);
+    }
+
+    // Runs the battle until a hero's next turn waits for the player (true), or the battle is over
+    // (false).
+    public static bool NextHeroTurn(int maxFrames = 3000)
+    {
+        CombatCycler cycler = SceneController.sceneController.combatCycler;
+        int turn = cycler.entityCycleNum;
+        int round = cycler.roundCounter;
+        EngineLoop.RunUntil(() => cycler.roundOverPreEmpt || (cycler.entityCycleNum != turn || cycler.roundCounter != round) && HeroWaits(cycler), maxFrames);
+        return !cycler.roundOverPreEmpt && HeroWaits(cycler);
+    }
+
+    static bool HeroWaits(CombatCycler cycler)
+    {
+        return cycler.currentEntity != null && cycler.heroesList.Contains(cycler.currentEntity) && !cycler.turnCycleStarted && !SceneController.sceneController.disableAllClicking && cycler.quickSlots.activeSelf;
     }
 }

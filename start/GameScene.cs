@@ -230,6 +230,7 @@ public static partial class GameScene
             WireStory();
             WireProgression();
             WireCrafting();
+            WireCombat();
         }
         foreach (Component component in local.Values)
         {
