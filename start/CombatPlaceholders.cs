@@ -159,13 +159,7 @@ public static partial class Placeholders
     // the mask it cuts into its wielder; its damage and reach.
     static GameObject Weapon(GameObject weapon, float min, float max, float range, bool rimLit = true)
     {
-        // One controller (a prefab given one twice keeps the first).
-        WeaponController[] controllers = weapon.GetComponents<WeaponController>();
-        for (int i = 1; i < controllers.Length; i++)
-        {
-            Object.DestroyImmediate(controllers[i], true);
-        }
-        WeaponController controller = controllers.Length > 0 ? controllers[0] : weapon.AddComponent<WeaponController>();
+        WeaponController controller = weapon.GetComponent<WeaponController>() ?? weapon.AddComponent<WeaponController>();
         weapon.AddComponent<SwappedTextures>().isWeapon = true;
         controller.mySpriteRenderer = weapon.GetComponent<SpriteRenderer>();
         GameObject shadow = Part(Part(weapon, "ShadowBender"), "Shadow");

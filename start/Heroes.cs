@@ -35,8 +35,7 @@ public static partial class Placeholders
         arbo.naturalWeapon = "fangs_1-1";
         foreach (string weapon in new[] { "fists_1-1", "fangs_1-1" })
         {
-            Item("Prefabs/Items/Weapon/" + weapon, new ItemBase { prefabName = weapon, m_ItemType = ItemBase.ItemType.Weapon, identifiedName = weapon })
-                .AddComponent<WeaponController>();
+            Item("Prefabs/Items/Weapon/" + weapon, new ItemBase { prefabName = weapon, m_ItemType = ItemBase.ItemType.Weapon, identifiedName = weapon });
         }
 
         // The empty buff icon that a buff without its own art shows.
