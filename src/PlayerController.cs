@@ -1873,9 +1873,7 @@ public class PlayerController : MonoBehaviour {
                 sceneController.nearbyEntityController[i].entityState.spotAttempted += 5;
                 if (testToBeat >= sceneController.nearbyEntityController[i].hideValue+sceneController.nearbyEntityController[i].entityStats.LVL) {
                     if (sceneController.nearbyEntityController[i].isMonster == false) {
-                        // A non-monster that is spotted ends the whole loop, not just its own
-                        // turn.
-                        break;
+                        continue;
                     }
                     StartCoroutine(sceneController.nearbyEntityController[i].Fade(2f, 1f, sceneController.nearbyEntityController[i].mySpriteRenderer.material.GetFloat(Tracker.ST.gameVariables.fade_ShaderAlpha)));
                     sceneController.nearbyEntityController[i].entityShadows.mySpriteRenderer.enabled = true;

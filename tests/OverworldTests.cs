@@ -410,6 +410,24 @@ public class SpottingTests : OverworldTests
         Player.EnemySpotCheck();
         Assert.False(spider.entityState.hidden);
     }
+
+    [Fact]
+    public void ATownspersonSpottedFirstDoesNotHideTheSpiderBehind()
+    {
+        // The spider comes into view after a guard: both easy to spot.
+        spider.transform.position = new Vector3(60, 0, -1);
+        EngineLoop.RunFrames(1);
+        EntityController guard = GameScene.PlaceTownsfolk("Guard", new Vector3(3, 1, -1), GameScene.Conversation("Halt."));
+        EngineLoop.RunFrames(1);
+        spider.transform.position = new Vector3(5, 0, -1);
+        EngineLoop.RunFrames(1);
+        Assert.True(crypt.nearbyEntityController.IndexOf(guard) < crypt.nearbyEntityController.IndexOf(spider));
+        guard.hideValue = spider.hideValue = -20;
+        guard.entityState.spotAttempted = spider.entityState.spotAttempted = 0;
+        spider.entityState.hidden = true;
+        Player.EnemySpotCheck();
+        Assert.False(spider.entityState.hidden);
+    }
 }
 
 // Job 15: field talents, dig, whisper and out-of-combat spells.
