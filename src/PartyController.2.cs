@@ -858,19 +858,17 @@ public partial class PartyController : MonoBehaviour
             if (Parser.FindSpell(realCharStatsSkills.mySpells, splitSpell[0]) == false)
             {
                 realCharStatsSkills.mySpells.Add(defaultSkillsHolder.mySpells[Parser.GetSpellNum(database.defaultSkillsHolder.mySpells, splitSpell[0])]);
-                // mySpells[skillsAdded] assumes the hero started with no spells; existing ones
-                // would be indexed instead.
-                realCharStatsSkills.mySpells[skillsAdded].doIHaveThisSkill = true;
+                realCharStatsSkills.mySpells[realCharStatsSkills.mySpells.Count - 1].doIHaveThisSkill = true;
 
                 if (fullKnowledge == true)
                 {
-                    realCharStatsSkills.mySpells[skillsAdded].isLearned = true;
-                    realCharStatsSkills.mySpells[skillsAdded].percentLearned = 1f;
+                    realCharStatsSkills.mySpells[realCharStatsSkills.mySpells.Count - 1].isLearned = true;
+                    realCharStatsSkills.mySpells[realCharStatsSkills.mySpells.Count - 1].percentLearned = 1f;
                 }
 
                 if (splitSpell.Length > 1)
                 {
-                    realCharStatsSkills.mySpells[skillsAdded].skill_Lvl = int.Parse(splitSpell[1]);
+                    realCharStatsSkills.mySpells[realCharStatsSkills.mySpells.Count - 1].skill_Lvl = int.Parse(splitSpell[1]);
                 }
 
                 skillsAdded++;

@@ -97,6 +97,14 @@ public static partial class GameScene
             Object.DestroyImmediate(entry.transform.GetChild(2).GetComponent<Image>());
             entry.transform.GetChild(2).gameObject.AddComponent<Text>();
         }
+        // The grid's entries are its buttons (the spells tab dims a locked spell's).
+        if (ui.combatSkillsButtons.Count == 0)
+        {
+            foreach (Transform entry in ui.combatSkillsHolder.transform)
+            {
+                ui.combatSkillsButtons.Add(entry.GetComponent<Button>());
+            }
+        }
         // The controller steps through the grid's entries.
         ButtonLists buttonLists = Manager<ButtonLists>();
         if (buttonLists.abilitySpellSkillButtons.Count == 0)

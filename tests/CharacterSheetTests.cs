@@ -61,4 +61,18 @@ public class CharacterSheetTests : GameTest
         Assert.False(ui.characterStats.myWornEquipmentIB[3].unableToUse);
         Assert.Equal("14", ui.characterToHitBoxText.text);
     }
+
+    [Fact]
+    public void ASpellTheBookAddsToAHeroWithSpellsShowsOnHisSpellsTab()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // The Wanderer knows Heal; his book lists Heal and Light.
+        ST.database.defaultSkillsHolder.mySpells.Add(Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Light", skill_Lvl = 1, cappedLevel = 5, inSpellBook = true }));
+        ST.partyController.AddSpellsToHero(0, new List<string> { "Heal" }, false);
+        ST.partyController.allCharacterStats[0].myWornEquipmentIB[6].attributeList.AddRange(new[] { "Heal", "Light" });
+        UIController ui = OpenSheet(0);
+        ui.ToggleSpells();
+        Transform grid = ui.combatSkillsHolder.transform;
+        Assert.Equal(new[] { "Heal/", "Light/" }, new[] { grid.GetChild(0).GetChild(5).name, grid.GetChild(1).GetChild(5).name });
+    }
 }
