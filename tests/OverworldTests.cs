@@ -310,6 +310,20 @@ public class PopulationTests : OverworldTests
         Assert.Equal(20, ysolde.dbController.currentTimeStep);
     }
 
+    [Fact]
+    public void ATownspersonCarriesEachItemTheDesignerGaveHerOnce()
+    {
+        // A miller with a sword worn and three loaves carried.
+        EntityController miller = GameScene.PlaceTownsfolk("Miller", ST.player.transform.position + Vector3.right, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Weapon/short_sword_1-1/Default/Standard", "Food/bread_loaf_1-1/Default/Carried/3" };
+        });
+        EngineLoop.RunFrames(2);
+        Assert.Equal("short_sword_1-1", Assert.Single(miller.entityStats.heroBase.myStandardItems).prefabName);
+        Assert.Equal(3, Assert.Single(miller.entityStats.heroBase.myCarriedItems).numberInStack);
+        Assert.Equal("bread_loaf_1-1", Assert.Single(miller.entityStats.myCarriedHolder.GetComponentsInChildren<ItemHolder>(true)).name);
+    }
+
     // The level's monsters by name (a name holds '/', which Transform.Find reads as a path).
     public static Dictionary<string, EntityController> Spiders()
     {
