@@ -723,7 +723,7 @@ public partial class UIController : MonoBehaviour
         {
             musicPlayer = null;
             Tracker.ST.gameVariables.myVariables.musicIndex = 9999;
-            cE.entityState.watching = false;  
+            Tracker.ST.timeController.PlayMusicCharacter(currentTalker, false);
             for (int i = 1; i < pMHeroHolder.childCount; i++)
             {
                 Destroy(pMHeroHolder.GetChild(i).gameObject);

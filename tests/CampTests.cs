@@ -61,18 +61,25 @@ public class CampTests : GameTest
         Assert.Equal(5, ST.partyController.goldCoins);
     }
 
-    [Fact]
-    public void AMusicianPlayingThroughANightsRestGivesThePartyOneRandomStatBuff()
+    // Camp at dusk; the Wanderer is picked for the music duty.
+    static UIController CampWithMusician()
     {
         MakeCampAt(0.8f);
         UIController ui = ST.uiController;
         Assert.True(EngineLoop.RunUntil(() => ui.campingUIElements[0].activeSelf, 300));
-        // The Wanderer, a trained musician (Music 10), takes up the music.
-        EntityStats hero = ST.partyController.allCharacterStats[0];
-        hero.skillsHolder.mySkills.Find(skill => skill.skillName == "Music").skill_Lvl = 10;
         ui.GeneratePlayerButtons("Music");
         ui.SelectCharacter(ui.playerButtonHolder.GetChild(0).GetChild(0).gameObject);
         ui.SetPlayerRole();
+        return ui;
+    }
+
+    [Fact]
+    public void AMusicianPlayingThroughANightsRestGivesThePartyOneRandomStatBuff()
+    {
+        // The Wanderer, a trained musician (Music 10), takes up the music.
+        UIController ui = CampWithMusician();
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        hero.skillsHolder.mySkills.Find(skill => skill.skillName == "Music").skill_Lvl = 10;
         Assert.Same(hero.gameObject, ui.musicPlayer);
         ST.timeController.RestUntilMorning();
         Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 3000));
@@ -87,5 +94,21 @@ public class CampTests : GameTest
             raised = stat;
             Assert.InRange(buff.statTimer, 0.35f * ST.dayNightController.cyclerPerDay, ST.dayNightController.cyclerPerDay);
         }
+    }
+
+    [Fact]
+    public void TurningTheMusicianOffStopsTheMusic()
+    {
+        UIController ui = CampWithMusician();
+        EntityController hero = ST.partyController.allCharacterControllers[0];
+        Assert.True(hero.entityState.playingMusic);
+        Assert.True(ui.musicParticles.gameObject.activeSelf);
+        // Talking to the musician, the Music button again: no musician, the hero sits, no notes.
+        ui.currentTalker = hero.gameObject;
+        ui.MusicToggle();
+        Assert.Null(ui.musicPlayer);
+        Assert.False(hero.entityState.playingMusic);
+        Assert.False(hero.anim.GetBool("PlayingMusic"));
+        Assert.False(ui.musicParticles.gameObject.activeSelf);
     }
 }
