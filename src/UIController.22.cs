@@ -766,9 +766,9 @@ public partial class UIController : MonoBehaviour
             print("Use Shovel");
 
             // Range(0, 100) with int arguments gives 0 to 99, so a stash is buried only on a roll
-            // of 0 with no dig bonus, and a negative modDigChance raises the odds.
+            // of 0 with no dig bonus, and each point of modDigChance adds a 1% chance.
             float digChance = UnityEngine.Random.Range(0, 100);
-            digChance += Tracker.ST.partyController.allCharacterStats[0].modDigChance;
+            digChance -= Tracker.ST.partyController.allCharacterStats[0].modDigChance;
 
             // by having the new stash be a buried stash, new stash takes care of itself
             bool areAnyStashesHere = Tracker.ST.abilityDetails.CheckForBuriedStash();

@@ -489,6 +489,16 @@ public class FieldActionTests : OverworldTests
     }
 
     [Fact]
+    public void ADigBonusRaisesTheChanceOfBuryingAStash()
+    {
+        // The leader's gear gives +5 to find buried items: a roll of 3 now buries a stash.
+        ST.partyController.allCharacterStats[0].modDigChance = 5;
+        Seed(r => r == 3);
+        ST.uiController.actionDropdown.value = 2;
+        Assert.Single(SceneController.sceneController.stashContainer.GetComponentsInChildren<StashController>());
+    }
+
+    [Fact]
     public void WhisperingTakesALowerCasedWordAndLetsTheGameGoOn()
     {
         ST.uiController.actionDropdown.value = 3;
