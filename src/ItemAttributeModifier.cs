@@ -1618,17 +1618,6 @@ public class ItemAttributeModifier
             modBrew += amplifier;
         }
 
-        //Recuperation
-        if (modHealthRegen != 0)
-        {
-            modHealthRegen += amplifier;
-        }
-
-        if (modManaRegen != 0)
-        {
-            modManaRegen += amplifier;
-        }
-
         //Type Modifiers
         if (modFindGold != 0)
         {
@@ -2119,9 +2108,9 @@ public class ItemAttributeModifier
         {
             if (modMonsterTypeMult[i] != 0)
             {
-                // Adding the amplifier to a multiplier, then rounding, leaves a whole number: 0.4
-                // + 1 gives 1.
-                modMonsterTypeMult[i] = Mathf.RoundToInt(modMonsterTypeMult[i] + amplifier);
+                // Creature multipliers are fractions, so the amplifier is divided by 10: an
+                // amplifier of 2 adds 0.2.
+                modMonsterTypeMult[i] += amplifier / 10f;
             }
         }
     }

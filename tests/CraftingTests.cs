@@ -351,4 +351,40 @@ public class CraftingTests : GameTest
         Assert.False(enchanting.enchantButton.interactable);
         Assert.DoesNotContain(enchant, mail.itemAttributeModifiers);
     }
+
+    // Job 31 rule: a superior forging (Brew 99 always earns the quality roll; seed 4 rolls
+    // superior) raises every bonus the sword already has by one and the same amount.
+    [Fact]
+    public void ASuperiorForgingRaisesEachBonusByTheSameAmount()
+    {
+        BrewSkill(99);
+        Party.goldCoins = 1000;
+        Give("Weapon/short_sword_1-1", "Ingredient/iron_ore_1-1/Iron/10");
+        ItemAttributeModifier bonuses = Select("short_sword_1-1").itemAttributeModifiers[0];
+        bonuses.modSTR = bonuses.modHealthRegen = bonuses.modManaRegen = 1;
+        ST.forgeController.SetMaterialType("Iron");
+        Random.InitState(4);
+        ST.forgeController.ForgeItem();
+        Assert.True(bonuses.superior);
+        Assert.InRange(bonuses.modSTR, 2f, 4f);
+        Assert.Equal(new[] { bonuses.modSTR, bonuses.modSTR }, new[] { bonuses.modHealthRegen, bonuses.modManaRegen });
+    }
+
+    // Job 32 rule: amplifying raises a creature-type multiplier by a tenth of the amplifier (2),
+    // as a superior roll does: +40% against rats becomes +60%, and the next amplify still costs
+    // Ceil(0.6 × 3) = 2 Manatite.
+    [Fact]
+    public void AmplifyingRaisesACreatureMultiplierByATenthOfTheAmplifier()
+    {
+        Give("Armor/chain_mail_1-1", "Ingredient/manatite_1-1/Default/10");
+        ItemAttributeModifier enchant = new ItemAttributeModifier { enchantment = true, modMonsterType = { "Rat" }, modMonsterTypeMult = { 0.4f } };
+        Item("chain_mail_1-1").itemAttributeModifiers.Add(enchant);
+        Select("chain_mail_1-1");
+        ST.enchantController.AssessCost();
+        Assert.Equal(2, ST.enchantController.amplifyCost);
+        ST.enchantController.AmplifyEnchantment();
+        Assert.Equal(0.6f, enchant.modMonsterTypeMult[0], 4);
+        Assert.Equal(2, ST.enchantController.amplifyCost);
+        Assert.Equal(8, Count("manatite_1-1"));
+    }
 }
