@@ -638,6 +638,11 @@ public class GF : MonoBehaviour
             else
             {
                 tierReached = true;
+                // Rolls and bonuses are applied to a copy, not the loaded prefab.
+                GameObject itemCopy = Instantiate(itemObj, Vector3.zero, Quaternion.identity);
+                itemCopy.SetActive(false);
+                thisItemBase = itemCopy.GetComponent<ItemHolder>().itemBase;
+                Destroy(itemCopy);
                 chosenTierStart = thisItemBase.itemTier;
 
                 int enchantAttempt = UnityEngine.Random.Range(0, 100);

@@ -74,4 +74,25 @@ public class LootTests : GameTest
         Assert.Same(chest, ST.uiController.disarmController.stashController);
         Assert.Equal(0f, Time.timeScale);
     }
+
+    // A chest whose record an older save kept without its random results rolls its random gem
+    // again when the level loads it (a second chest of that name stands for the reload) and adds
+    // it to the recorded one. The roll's bonus (+1 STR, every amethyst special here) goes on that
+    // gem alone: an amethyst given afterwards is the plain prefab's.
+    [Fact]
+    public void ARandomGemRolledForASavedChestLeavesTheGemPrefabPlain()
+    {
+        Assert.True(GameScene.StartNewGame());
+        ItemBase amethyst = Resources.Load<GameObject>("Prefabs/Items/Gem/amethyst_1-1").GetComponent<ItemHolder>().itemBase;
+        amethyst.canBeSpecial = true;
+        amethyst.enchantDifficulty = 0;
+        ST.gameVariables.specialAttributes.Add("modSTR");
+        Chest("GemChest_1", 0, "Gem/Random/Default/1").stashBase.randomItems.Clear();
+        StashController chest = Chest("GemChest_1", 0, "Gem/Random/Default/1");
+        Assert.Equal(1f, chest.stashBase.myItems[^1].itemAttributeModifiers[0].modSTR);
+        ST.partyController.GiveRewards(new List<string> { "Gem/amethyst_1-1" });
+        ItemBase given = ST.partyController.inventoryItems.Find(i => i.prefabName == "amethyst_1-1");
+        Assert.Equal(0f, given.itemAttributeModifiers[0].modSTR);
+        Assert.False(given.needsIdentification);
+    }
 }
