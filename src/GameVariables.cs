@@ -529,11 +529,12 @@ public class GameVariables : MonoBehaviour
         int rollToBeat = UnityEngine.Random.Range(0, 500);
         print("gemRoll: " + rollToBeat);
         print("findGemValue: " + findGemValue);
-        // The base roll is 0–499, and it is raised by the tool's gem value plus every character's
-        // findGems, truncated to int. A success needs a total of at least 480. With no bonuses
-        // that is 20 of 500 rolls (4%). Bonuses of 100 make it 120 of 500 (24%).
+        // The base roll is 0–499, and it is raised by findGemValue (the leader's findGems with the
+        // tool's or rock's boost) plus every other character's findGems, truncated to int. A
+        // success needs a total of at least 480. With no bonuses that is 20 of 500 rolls (4%).
+        // Bonuses of 100 make it 120 of 500 (24%).
         rollToBeat += Mathf.RoundToInt(findGemValue);
-        for (int i = 0; i < Tracker.ST.partyController.allCharacterStats.Count; i++)
+        for (int i = 1; i < Tracker.ST.partyController.allCharacterStats.Count; i++)
         {
             rollToBeat += (int)Tracker.ST.partyController.allCharacterStats[i].findGems;
         }

@@ -53,6 +53,8 @@ public static partial class GameScene
         {
             Children(holder, 1);
         }
+        // The pop-up of a gem found shows the gem as its first part.
+        Children(ui.popUpGem, 1);
         // Music is helped by SPI.
         Manager<Database>().defaultSkillsHolder.mySkills.Find(skill => skill.skillName == "Music").helperStats.Add("totalSPI");
     }

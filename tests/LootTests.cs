@@ -95,4 +95,34 @@ public class LootTests : GameTest
         Assert.Equal(0f, given.itemAttributeModifiers[0].modSTR);
         Assert.False(given.needsIdentification);
     }
+
+    // Breaking a gem-bearing rock (a job 16 toggle) rolls for a gem (GF.CheckForGemChange): one
+    // is found when the d500 roll, the rock's boost (−20 when left at 0) and the party's find-gems
+    // reach 480; the leader's counts once. Seed 1 rolls 124, then 3 (an amethyst): find-gems 375
+    // make 479, nothing; 376 make 480, an amethyst.
+    [Fact]
+    public void ARockGivesAGemWhenRollBoostAndFindGemsReach480()
+    {
+        Assert.True(GameScene.StartNewGame());
+        int mined = ST.gameVariables.myVariables.statTracker.gemsMined;
+        foreach (int findGems in new[] { 375, 376 })
+        {
+            ST.partyController.allCharacterStats[0].findGems = findGems;
+            ToggleController rock = GameScene.Place<ToggleController>("Rock" + findGems, ST.player.transform.position + Vector3.right, t =>
+            {
+                t.rangeToReach = 1.65f;
+                // Gems come with coins (none in this rock).
+                t.hasCoins = true;
+                t.toggleBase.oneTime = true;
+                t.mySpriteRenderer = t.GetComponent<SpriteRenderer>();
+            });
+            Random.InitState(1);
+            rock.OnMouseDown();
+            EngineLoop.RunFrames(1);
+            Assert.True(rock.toggleBase.used);
+        }
+        ItemBase gem = Assert.Single(ST.partyController.inventoryItems, i => i.m_ItemType == ItemBase.ItemType.Gem);
+        Assert.Equal(new object[] { "amethyst_1-1", 1 }, new object[] { gem.prefabName, gem.numberInStack });
+        Assert.Equal(mined + 1, ST.gameVariables.myVariables.statTracker.gemsMined);
+    }
 }
