@@ -49,7 +49,7 @@ public class SwappedTextures : MonoBehaviour
             {
                 texture = "Spells/" + splitName[0] + "_atlas_1";
             }
-            else if (!isEffect && !isWeapon && !isSpell)
+            else if (!isEffect && !isWeapon && !isSpell && !isPlant)
             {
                 texture = "Characters/" + splitName[0] + "_atlas_1";
             }

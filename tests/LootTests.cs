@@ -125,4 +125,23 @@ public class LootTests : GameTest
         Assert.Equal(new object[] { "amethyst_1-1", 1 }, new object[] { gem.prefabName, gem.numberInStack });
         Assert.Equal(mined + 1, ST.gameVariables.myVariables.statTracker.gemsMined);
     }
+
+    // A plant stash draws through the swap shader from its animated sheet (Items/Animated/
+    // <name>_atlas_1), not from a character's.
+    [Fact]
+    public void APlantIsDrawnFromItsAnimatedSheet()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Texture2D sheet = new Texture2D(32, 32);
+        EngineLoop.RegisterAsset("Items/Animated/blue_cap_plant_atlas_1", sheet);
+        StashController plant = Chest("blue_cap_plant-1", 0, "Ingredient/blue_cap_1-1");
+        plant.stashBase.isPlant = true;
+        SwappedTextures look = plant.gameObject.AddComponent<SwappedTextures>();
+        look.isPlant = true;
+        look.thisRenderer = plant.mySpriteRenderer;
+        look._swapShader = Shader.Find("Sprites/Default");
+        EngineLoop.RunFrames(1);
+        Assert.Same(sheet, look.inputTexture);
+        Assert.Same(sheet, plant.mySpriteRenderer.sharedMaterial.GetTexture("_MainTex2"));
+    }
 }
