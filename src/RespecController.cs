@@ -235,7 +235,7 @@ public class RespecController : MonoBehaviour
 
         Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.menuSounds[18], 1.0f * Tracker.ST.settingsController.masterSoundVolume);
         CameraShake.Shake(2, .075f);
-        Tracker.ST.soundController.PlayDelayedOneShot(Tracker.ST.soundController.menuSounds[11], 1.0f * Tracker.ST.settingsController.masterSoundVolume, 2);
+        Tracker.ST.soundController.StartCoroutine(Tracker.ST.soundController.PlayDelayedOneShot(Tracker.ST.soundController.menuSounds[11], 1.0f * Tracker.ST.settingsController.masterSoundVolume, 2));
 
         // goldCost is always a multiple of 500 here, so the int cast drops nothing.
         Tracker.ST.partyController.goldCoins -= (int)goldCost;

@@ -84,4 +84,27 @@ public class RespecTests : GameTest
         Assert.Equal(new float[] { 13, 13 }, new[] { ST.partyController.allCharacterStats[0].STR, ST.partyController.allCharacterStats[0].AGI });
         Assert.Equal(1f, Time.timeScale);
     }
+
+    // Accepting plays the level-up chime two seconds later (the game logs it as it plays).
+    [Fact]
+    public void AcceptingPlaysTheDelayedChime()
+    {
+        Assert.True(GameScene.StartNewGame());
+        ST.partyController.goldCoins = 1000;
+        WorldClick.On(Station(1).transform.position);
+        ST.uiController.ChangeStatAmountMinus(Row(0));
+        ST.uiController.ChangeStatAmountPlus(Row(1));
+        System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+        Debug.logHook = (text, type) => log.Add(text);
+        try
+        {
+            ST.respecMenu.AcceptStats();
+            EngineLoop.RunFrames(150);
+        }
+        finally
+        {
+            Debug.logHook = null;
+        }
+        Assert.Contains("Playing   Delayed SOund", log);
+    }
 }
