@@ -235,7 +235,7 @@ public class TrapController : MonoBehaviour
 
                 // Roll a d20      
 
-                saveAttempt += Mathf.RoundToInt(UnityEngine.Random.Range(0, 20));
+                saveAttempt += Mathf.RoundToInt(UnityEngine.Random.Range(1, 21));
 
                 print("Save Attempt: " + saveAttempt);
                 print("Difficulty: " + difficulty);

@@ -113,7 +113,7 @@ public class DoorTrapTests : GameTest
         EntityStats hero = ST.partyController.allCharacterStats[0];
         // The save's roll: the trap's first draw from the seeded generator.
         Random.InitState(7);
-        int roll = Random.Range(0, 20);
+        int roll = Random.Range(1, 21);
         var cases = new[]
         {
             // A seen trap whose difficulty the save just meets: no harm.
@@ -143,5 +143,33 @@ public class DoorTrapTests : GameTest
             Assert.True(trap.disabled);
             Assert.False(trap.transform.parent.gameObject.activeSelf);
         }
+    }
+
+    [Fact]
+    public void ATrapsSaveRollIsADTwentyThatCanComeUpTwenty()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        // Seen traps that only a roll of 20 (or of 21) would save against, stepped on 60 times each.
+        Random.InitState(20);
+        int[] saved = new int[2];
+        for (int i = 0; i < 120; i++)
+        {
+            int need = 20 + i % 2;
+            TrapController trap = GameScene.PlaceTrap("Trap" + i, ST.player.transform.position, t =>
+            {
+                t.m_SaveType = TrapController.SaveType.Reflex;
+                t.difficulty = (int)hero.reflex + need;
+                t.dmgMin = t.dmgMax = 1;
+                t.numberToDamage = 1;
+                t.damageInOrder = true;
+                t.triggerController.secretLink.thisSecret.found = true;
+            });
+            float hp = hero.hitPoints = hero.totalHitPoints = 50;
+            trap.triggerController.TriggerInitiate();
+            saved[need - 20] += hero.hitPoints == hp ? 1 : 0;
+        }
+        Assert.InRange(saved[0], 1, 10);
+        Assert.Equal(0, saved[1]);
     }
 }
