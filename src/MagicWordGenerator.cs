@@ -83,9 +83,10 @@ public class MagicWordGenerator : MonoBehaviour
             }
             genSuffix = suffixWord[UnityEngine.Random.Range(0, suffixWord.Count)];
         }
-        // The prefix is recorded before the separator is chosen, so it is stored exactly as
-        // picked.
+        // The prefix and suffix are recorded before the separator is chosen, so they are stored
+        // exactly as picked.
         Tracker.ST.gameVariables.myVariables.usedPrefix.Add(genPrefix);
+        Tracker.ST.gameVariables.myVariables.usedSuffix.Add(genSuffix);
         print("Generated Prefix: " + genPrefix);
 
         //we have a prefix and a suffix
@@ -111,9 +112,6 @@ public class MagicWordGenerator : MonoBehaviour
             }
         }
 
-        // The suffix is stored after capitalization, e.g. "mor" is saved as "Mor" when a separator
-        // was chosen.
-        Tracker.ST.gameVariables.myVariables.usedSuffix.Add(genSuffix);
         // e.g. "Zal" + "'" + "Mor" gives "Zal'Mor"; with no separator it gives "Zalmor".
         Tracker.ST.gameVariables.myVariables.magicWords[newWordIndex] = genPrefix + symbolInMiddle + genSuffix;
         print("Generated Symbol: " + symbolInMiddle);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -58,5 +59,20 @@ public class ReadingTests : GameTest
         ST.uiController.bookController.CloseBook();
         Read("Book/identify_primer_1-1");
         Assert.Equal(heroProgress + 5, hero.skill_Progress);
+    }
+
+    [Fact]
+    public void EachNewMagicWordEndsInASyllableNotUsedBefore()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // Twelve words from the maker's twelve endings (capitalised after a ' or a -).
+        MagicWordGenerator maker = ST.database.GetComponent<MagicWordGenerator>();
+        Random.InitState(3);
+        for (int slot = 10; slot < 22; slot++)
+        {
+            maker.AddNewMagicWord(slot);
+        }
+        List<string> endings = ST.gameVariables.myVariables.magicWords.GetRange(10, 12).ConvertAll(w => maker.suffixWord.Find(s => w.ToLower().EndsWith(s)));
+        Assert.Equal(12, new HashSet<string>(endings).Count);
     }
 }
