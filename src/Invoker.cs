@@ -2492,7 +2492,6 @@ public class Invoker : MonoBehaviour
             Destroy(Tracker.ST.uiController.combatItemsHolder.transform.GetChild(0).gameObject);
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.treasureSounds[(int)myItemBase.m_MaterialType], 1 * Tracker.ST.settingsController.masterSoundVolume);
 
-            Tracker.ST.partyController.imagesToDisplay.Add(myItem.GetComponent<SpriteRenderer>().sprite);
             Tracker.ST.uiController.alertController.OpenAlert("A new quest has been added!", 0, false, "New Item Recieved", true, true, false, null, true);
             Tracker.ST.uiJoystickController.ShakeGamePad(.1f, .5f, .5f);
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.menuSounds[19], 1 * Tracker.ST.settingsController.masterSoundVolume);

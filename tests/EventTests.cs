@@ -46,4 +46,25 @@ public class EventTests : GameTest
         MovePlayer(start);
         Assert.True(ST.gameVariables.myVariables.foundFairy);
     }
+
+    // A townswoman's invoker gives the party one of her three loaves: the alert shows it once.
+    [Fact]
+    public void AnInvokedGiftTakesOneLoafAndTheAlertPicturesItOnce()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityController miller = GameScene.PlaceTownsfolk("Miller", ST.player.transform.position + Vector3.right, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Food/bread_loaf_1-1/Default/Carried/3" };
+        });
+        miller.transform.SetParent(SceneController.sceneController.containerDataHandler.townsfolkContainerTransform);
+        EngineLoop.RunFrames(2);
+        GameObject gift = new GameObject("Gift");
+        gift.SetActive(false);
+        Invoker invoker = gift.AddComponent<Invoker>();
+        invoker.functionToInvoke = "GiveItem";
+        invoker.listOfThings = new List<string> { "Miller", "bread_loaf_1-1" };
+        gift.SetActive(true);
+        Assert.Equal(2, miller.entityStats.heroBase.myCarriedItems[0].numberInStack);
+        Assert.Equal(1, ST.uiController.alertController.itemInstanceHolder.childCount);
+    }
 }
