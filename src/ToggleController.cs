@@ -315,8 +315,6 @@ public class ToggleController : MonoBehaviour
                 this.onTriggerController.TriggerInitiate();
             }
         }
-        // With triggerIE off, each entry in triggers instead reruns PerformSwapNoIE, which flips
-        // the group again and calls every trigger, once per entry.
         for (int j = 0; j < this.triggers.Count; j++)
         {
             if (this.triggerIE)
@@ -325,7 +323,7 @@ public class ToggleController : MonoBehaviour
             }
             else
             {
-                this.PerformSwapNoIE();
+                this.triggers[j].TriggerInitiate();
             }
         }
         yield break;

@@ -60,6 +60,31 @@ public class InteractionTests : GameTest
         Assert.False(gate.activeSelf);
     }
 
+    // A lever that opens a gate and runs its two triggers (each counting a pull) at once rather
+    // than after its swap: the gate flips once and each trigger runs once.
+    [Fact]
+    public void ALeverRunningItsTriggersAtOnceRunsEachOnce()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GameObject gate = new GameObject("Gate");
+        ToggleController lever = Pot("Lever", gate, 1, t => t.hasCoins = t.toggleBase.oneTime = t.triggerIE = false);
+        for (int i = 0; i < 2; i++)
+        {
+            lever.triggers.Add(GameScene.Place<TriggerController>("Count" + i, new Vector3(50, 50, 0), t =>
+            {
+                t.invokeFunction = "AddNonGoldCounter";
+                t.inputName = "LeverPulls";
+                t.triggerByUse = true;
+                t.listOfInts.Add(99);
+            }));
+        }
+        ST.uiController.inputController.inputNum = 1;
+        lever.OnMouseDown();
+        EngineLoop.RunFrames(1);
+        Assert.Contains("LeverPulls/2", ST.gameVariables.myVariables.numberCounters);
+        Assert.False(gate.activeSelf);
+    }
+
     // A butterfly the level's designer set fluttering off from beside the player.
     static FleeController Butterfly(float distance)
     {
