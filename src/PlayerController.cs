@@ -2697,8 +2697,10 @@ public class PlayerController : MonoBehaviour {
         }
         while (count > 0) {
             for (int i = Tracker.ST.uiController.transform.GetChild(0).transform.childCount - 1; i > Tracker.ST.uiController.transform.GetChild(0).transform.childCount - 5; i--) {
-                Destroy(Tracker.ST.uiController.transform.GetChild(0).transform.GetChild(Tracker.ST.uiController.transform.GetChild(0).transform.childCount - 1).gameObject);
-                count--;
+                if (Tracker.ST.uiController.transform.GetChild(0).transform.GetChild(i).name == "Blocker") {
+                    Destroy(Tracker.ST.uiController.transform.GetChild(0).transform.GetChild(i).gameObject);
+                    count--;
+                }
             }
         }
     }

@@ -38,4 +38,22 @@ public class MenuTests : GameTest
         Assert.False(ui.aMenuIsOpen);
         Assert.Equal(6f, Time.timeScale);
     }
+
+    // Two blockers that closed dropdowns left on the canvas under a panel opened since: when the
+    // last dropdown closes, both blockers go and the panel stays.
+    [Fact]
+    public void LeftoverDropdownBlockersAreRemovedAndNothingElse()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Transform canvas = ST.uiController.transform.GetChild(0);
+        GameObject[] parts = { new GameObject("Blocker"), new GameObject("Blocker"), new GameObject("Panel") };
+        foreach (GameObject part in parts)
+        {
+            part.transform.SetParent(canvas);
+        }
+        ST.playerController.RemoveExtraBlockers();
+        EngineLoop.RunFrames(1);
+        Assert.False(parts[2] == null);
+        Assert.True(parts[0] == null && parts[1] == null);
+    }
 }
