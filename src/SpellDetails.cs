@@ -1669,9 +1669,9 @@ public class SpellDetails : MonoBehaviour
                         else
                         {
                             print("Can go to " + monstersInRange[i].name + ": " + Tracker.ST.testPather.closedList.Count);
-                            // The stored distance becomes the pathfinder's closed-list size, which
-                            // is used for the sort below.
-                            monsterRanges[i] = Tracker.ST.testPather.closedList.Count;
+                            // The stored distance becomes the path's length, which is used for
+                            // the sort below.
+                            monsterRanges[i] = newPath.Count;
                         }
                         yield return new WaitForEndOfFrame();
                     }

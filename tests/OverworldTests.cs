@@ -545,6 +545,32 @@ public class FieldActionTests : OverworldTests
         Assert.False(SceneController.sceneController.disableAllClicking);
     }
 
+    // Seeking Lights cast in the crypt, its first spider moved 14 tiles off: the one orb (level 1)
+    // follows the spider the shortest path reaches, the brute 8 tiles away.
+    [Fact]
+    public void SeekingLightsSendsItsOrbToTheNearestSpider()
+    {
+        SceneController.sceneController.loadNewArea.TeleporTo(2, 0, GameScene.Crypt);
+        EngineLoop.RunFrames(2);
+        PopulationTests.Spiders()["crypt_spider_1-1/1"].transform.position = new Vector3(-12, 0, -1);
+        Placeholders.Sheet("Characters/seeking_lights_1-1_atlas_1");
+        GameObject orb = Placeholders.Entity("Prefabs/Spells/seeking_lights_1-1");
+        orb.GetComponent<EntityController>().addToEntityList = false;
+        orb.AddComponent<FollowerController>().neutralOrbiter = true;
+        ST.database.defaultSkillsHolder.mySpells.Add(Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "SeekingLights", skill_Lvl = 1, cappedLevel = 5,
+            skill_Cost = 3, m_MagicType = SpellBase.MagicType.Protection, allTarget = true, displayOnSideBar = true, inSpellBook = true, spellTier = 1 }));
+        ST.partyController.AddSpellsToHero(0, new List<string> { "SeekingLights" }, false);
+        ST.partyController.allCharacterStats[0].myWornEquipmentIB[6].attributeList.Add("SeekingLights");
+        List<string> log = new List<string>();
+        Debug.logHook = (message, type) => log.Add(message);
+        ST.uiController.actionDropdown.value = 0;
+        GameObject cast = ST.uiController.skillAbilitySpellButtonHolder.GetChild(0).GetChild(0).gameObject;
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(cast);
+        cast.GetComponent<Button>().onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => log.Exists(l => l.StartsWith("Choosing to Follow")), 600));
+        Assert.Equal("Choosing to Follow: crypt_spider_1-1/2/Brute/0.5/0", log.Find(l => l.StartsWith("Choosing to Follow")));
+    }
+
     // Seeds the random numbers so that the next 0–99 roll passes the test.
     static void Seed(System.Func<int, bool> roll)
     {
