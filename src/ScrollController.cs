@@ -556,7 +556,7 @@ public class ScrollController : MonoBehaviour
         if (currentDialogue.current.referencedCharacterName != "")
         {
             string nameString = "";
-            nameString = database._heroBaseCollection[Parser.GetUniversalHeroNum(Tracker.ST.partyController.partyCollection, currentDialogue.current.referencedCharacterName)].renamedName;
+            nameString = database._heroBaseCollection[Parser.GetHeroNum(database._heroBaseCollection, currentDialogue.current.referencedCharacterName)].renamedName;
             strComplete = strComplete.Replace("@", nameString);
             
         }

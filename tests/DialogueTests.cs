@@ -113,6 +113,42 @@ public class DialogueTests : GameTest
         Assert.Same(join, scene.current);
     }
 
+    // A save from before a later version added Wren to the heroes, made after a miller's record
+    // was kept: loaded, Wren's record comes after the miller's. Wren joins; the scroll's "@"
+    // for her gives her name.
+    [Fact]
+    public void AScrollNamesAHeroAVersionAddedAfterTheSaveByHerOwnRecord()
+    {
+        List<Object> heroes = ST.partyController.partyCollection;
+        Object wren = heroes.Find(h => h.name == "Wren");
+        heroes.Remove(wren);
+        Assert.True(GameScene.StartNewGame());
+        GameScene.PlaceTownsfolk("Miller", ST.player.transform.position + Vector3.right * 3, GameScene.Conversation("Hello."));
+        EngineLoop.RunFrames(2);
+        ST.database._myVariables.versionNumber = "1.0.0.0";
+        void UseSlot(string saveOrLoad)
+        {
+            ST.uiController.ToggleSettings();
+            ST.database.EnablePopUp(saveOrLoad);
+            ST.database.SetSaveIndex(0);
+            EngineLoop.RunFrames(2);
+        }
+        UseSlot("Save");
+        heroes.Add(wren);
+        UseSlot("Load");
+        GameScene.Recruit("Wren");
+        ST.uiController.alertController.ClickCycle();
+        DialogueGraph scene = ScriptableObject.CreateInstance<DialogueGraph>();
+        DialogueNode line = GameScene.Say(scene, "meet", "@ waves.");
+        line.referencedCharacterName = "Wren";
+        line.characterInt = 100;
+        scene.startingNode = line;
+        GameScene.Place<TriggerController>("Meeting", Vector3.zero, t => t.dialogue = scene).OpenDialogue();
+        ScrollController scroll = ST.uiController.scrollController;
+        Assert.True(EngineLoop.RunUntil(() => scroll.displayText.text.Contains("waves.") && !scroll.animatingText, 300));
+        Assert.Contains("Wren waves.", scroll.displayText.text);
+    }
+
     // Party banter: a trigger on the way has the dog remark on the place.
     [Fact]
     public void ATriggersBanterHasTheNamedHeroSayTheirLine()
