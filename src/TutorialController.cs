@@ -518,7 +518,7 @@ public class TutorialController : MonoBehaviour
         if (tutorialObject[currentIndex].characterReference != "")
         {
             string refname = "";
-            refname = Tracker.ST.database._heroBaseCollection[Parser.GetUniversalHeroNum(Tracker.ST.partyController.partyCollection, tutorialObject[currentIndex].characterReference)].renamedName;
+            refname = Tracker.ST.database._heroBaseCollection[Parser.GetHeroNum(Tracker.ST.database._heroBaseCollection, tutorialObject[currentIndex].characterReference)].renamedName;
             strComplete = strComplete.Replace("@", refname);
         }
         string tempString = "";

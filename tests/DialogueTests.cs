@@ -115,7 +115,7 @@ public class DialogueTests : GameTest
 
     // A save from before a later version added Wren to the heroes, made after a miller's record
     // was kept: loaded, Wren's record comes after the miller's. Wren joins; the scroll's "@"
-    // for her gives her name.
+    // for her, and a tutorial step's, give her name.
     [Fact]
     public void AScrollNamesAHeroAVersionAddedAfterTheSaveByHerOwnRecord()
     {
@@ -147,6 +147,14 @@ public class DialogueTests : GameTest
         ScrollController scroll = ST.uiController.scrollController;
         Assert.True(EngineLoop.RunUntil(() => scroll.displayText.text.Contains("waves.") && !scroll.animatingText, 300));
         Assert.Contains("Wren waves.", scroll.displayText.text);
+        // A tutorial's step that names her (job 4).
+        scroll.ClickCycle();
+        TutorialController tutorial = ST.GMTutorialHolder.Find("FormationTutorial").GetComponent<TutorialController>();
+        tutorial.tutorialObject[0].dialogue = "@ waits.";
+        tutorial.tutorialObject[0].characterReference = "Wren";
+        ST.tutorialManager.EnalbeTutorial("FormationTutorial");
+        EngineLoop.RunFrames(120);
+        Assert.Contains("Wren waits.", ST.tutorialManager.displayText.text);
     }
 
     // Party banter: a trigger on the way has the dog remark on the place.
