@@ -60,19 +60,9 @@ public partial class CombatAbilities : MonoBehaviour
         mySpells[spellNum].usedThisTurn = true;
         Tracker.ST.uiController.delayTurnButton.SetActive(false);
         //Record the analyzed monster and its level.
-        for (int i = 0; i < combatCycler.analyzedMonsters.Count; i++)
-        {
-            // Contains does a substring match on "name/level" entries. A prefab name that is part
-            // of another name counts as already recorded.
-            if (!combatCycler.analyzedMonsters[i].Contains(cc.featController.myPrefabName))
-            {
-                combatCycler.analyzedMonsters.Add(cc.featController.myPrefabName + "/" + Mathf.Clamp(mySpells[spellNum].skill_Lvl + mySpells[spellNum].bonusLevels, 1, mySpells[spellNum].cappedLevel).ToString());
-            }
-        }
-
-        // With an empty list the loop above never runs, so the first analyzed monster is only
-        // recorded here.
-        if (combatCycler.analyzedMonsters.Count == 0)
+        // Contains does a substring match on "name/level" entries. A prefab name that is part of
+        // another name counts as already recorded.
+        if (!combatCycler.analyzedMonsters.Exists(m => m.Contains(cc.featController.myPrefabName)))
         {
             combatCycler.analyzedMonsters.Add(cc.featController.myPrefabName + "/" + Mathf.Clamp(mySpells[spellNum].skill_Lvl + mySpells[spellNum].bonusLevels, 1, mySpells[spellNum].cappedLevel).ToString());
         }

@@ -479,12 +479,12 @@ public partial class CombatAbilities : MonoBehaviour
     //Ability 4 - Split Shot
     private void SplitShot() // The button function
     {
-        // The reset runs when there is at most one enemy, but the method goes on afterwards
-        // because there is no return.
+        // With at most one enemy there is no second target: the button is reset.
         if (combatCycler.enemiesList.Count <= 1)
         {
             ResetButton(true);
             ResetMods();
+            return;
         }
         EmptyHighlightHolder();
         EmptySecondaryHighlightHolder();
@@ -594,6 +594,7 @@ public partial class CombatAbilities : MonoBehaviour
         {
             ResetButton(true);
             ResetMods();
+            return;
         }
         EmptyHighlightHolder();
         EmptySecondaryHighlightHolder();

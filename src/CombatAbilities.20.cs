@@ -264,9 +264,8 @@ public partial class CombatAbilities : MonoBehaviour
         float maxMPDrain = minMPDrain + (Mathf.Clamp(mySpells[abilityNum].skill_Lvl + mySpells[abilityNum].bonusLevels, 1, mySpells[abilityNum].cappedLevel) - 1) * mySpells[abilityNum].magicMult;
 
         float mpDrainAmount = Mathf.Clamp(maxMPDrain, 0, originEntityStats.totalManaPoints);
-        // This clamp overwrites the previous one, so the drain is capped by the caster's total
-        // mana, not the defender's.
-        mpDrainAmount = Mathf.Clamp(maxMPDrain, 0, combatCycler.currentEntityStats.totalManaPoints);
+        // The drain is capped by the defender's total mana, then by the caster's.
+        mpDrainAmount = Mathf.Clamp(mpDrainAmount, 0, combatCycler.currentEntityStats.totalManaPoints);
         // magicMult is set to 0 for the AttemptMagic call, and the drain is passed in explicitly
         // instead. Afterwards it is set to 3, whatever value it held before.
         mySpells[abilityNum].magicMult = 0;
@@ -549,7 +548,8 @@ public partial class CombatAbilities : MonoBehaviour
             yield return new WaitForEndOfFrame();
             List<GameObject> itemsToDestroy = ProjectSprite(combatCalculator.defenders[0], 1.5f, GF.GetDirectionBetweenPoints(combatCycler.currentEntity.transform.position, combatCalculator.defenders[0].transform.position));
             // Holy damage equals the defender's maximum HP, so a failed resist destroys it
-            // outright.
+            // outright. The spell's own value is put back after the blow.
+            float holyDmg = mySpells[abilityNum].holyDmg;
             mySpells[abilityNum].holyDmg = defenderCC.entityStats.maxHP;
             List<SpellBase> spellList = new List<SpellBase>();
             spellList.Add(mySpells[abilityNum]);
@@ -572,6 +572,7 @@ public partial class CombatAbilities : MonoBehaviour
                 // false.
                 StartCoroutine(EndSpellCasting(0.6f, true));
             }
+            mySpells[abilityNum].holyDmg = holyDmg;
 
 
             // A defender that survives is afflicted with fear.

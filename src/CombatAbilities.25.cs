@@ -332,10 +332,6 @@ public partial class CombatAbilities : UnityEngine.MonoBehaviour {
 
                 GF.CalcualteMPLoss(eStats, Mathf.RoundToInt(totalDamage));
 
-                // Writes the capped amount back into the stored ability, so the next target's base
-                // amount is this value, not the original.
-                abilitiesHolder[abilityNum].magicDmg = totalDamage;
-
                 combatCalculator.AttemptAbility(abilityAttX1, true, false, totalDamage);
             }
             else if (combatCycler.heroesList.Contains(nearbyEnmiesOrHeroes[i])&& eStats.totalHitPoints > 0)

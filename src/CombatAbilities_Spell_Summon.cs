@@ -485,12 +485,12 @@ public partial class CombatAbilities
 
         yield return new WaitForSeconds(0.25f);
 
-        // Resistance is the target's total HP; above 100 max HP it becomes the HP ratio instead.
-        // Both operands may be integers, which would make that ratio 0 unless HP is full.
+        // Resistance is the target's total HP; above 100 max HP it becomes the HP percentage
+        // instead.
         float checkMod = Mathf.RoundToInt(getCC.entityStats.totalHitPoints * summonerMod);
         if (getCC.entityStats.totalMaxHP > 100)
         {
-            checkMod = Mathf.RoundToInt(getCC.entityStats.totalHitPoints / getCC.entityStats.totalMaxHP * summonerMod);
+            checkMod = Mathf.RoundToInt(getCC.entityStats.totalHitPoints / getCC.entityStats.totalMaxHP * 100 * summonerMod);
         }
 
 

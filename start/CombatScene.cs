@@ -192,6 +192,7 @@ public static partial class GameScene
         SceneController sceneController = (SceneController)local[typeof(SceneController)];
         sceneController.combatCycler = cycler;
         sceneController.combatCalculator = calculator;
+        WireCombatSpells(cycler);
     }
 
     static readonly string[] combatSelections =
