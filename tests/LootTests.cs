@@ -74,4 +74,74 @@ public class LootTests : GameTest
         Assert.Same(chest, ST.uiController.disarmController.stashController);
         Assert.Equal(0f, Time.timeScale);
     }
+
+    // A chest whose record an older save kept without its random results rolls its random gem
+    // again when the level loads it (a second chest of that name stands for the reload) and adds
+    // it to the recorded one. The roll's bonus (+1 STR, every amethyst special here) goes on that
+    // gem alone: an amethyst given afterwards is the plain prefab's.
+    [Fact]
+    public void ARandomGemRolledForASavedChestLeavesTheGemPrefabPlain()
+    {
+        Assert.True(GameScene.StartNewGame());
+        ItemBase amethyst = Resources.Load<GameObject>("Prefabs/Items/Gem/amethyst_1-1").GetComponent<ItemHolder>().itemBase;
+        amethyst.canBeSpecial = true;
+        amethyst.enchantDifficulty = 0;
+        ST.gameVariables.specialAttributes.Add("modSTR");
+        Chest("GemChest_1", 0, "Gem/Random/Default/1").stashBase.randomItems.Clear();
+        StashController chest = Chest("GemChest_1", 0, "Gem/Random/Default/1");
+        Assert.Equal(1f, chest.stashBase.myItems[^1].itemAttributeModifiers[0].modSTR);
+        ST.partyController.GiveRewards(new List<string> { "Gem/amethyst_1-1" });
+        ItemBase given = ST.partyController.inventoryItems.Find(i => i.prefabName == "amethyst_1-1");
+        Assert.Equal(0f, given.itemAttributeModifiers[0].modSTR);
+        Assert.False(given.needsIdentification);
+    }
+
+    // Breaking a gem-bearing rock (a job 16 toggle) rolls for a gem (GF.CheckForGemChange): one
+    // is found when the d500 roll, the rock's boost (−20 when left at 0) and the party's find-gems
+    // reach 480; the leader's counts once. Seed 1 rolls 124, then 3 (an amethyst): find-gems 375
+    // make 479, nothing; 376 make 480, an amethyst.
+    [Fact]
+    public void ARockGivesAGemWhenRollBoostAndFindGemsReach480()
+    {
+        Assert.True(GameScene.StartNewGame());
+        int mined = ST.gameVariables.myVariables.statTracker.gemsMined;
+        foreach (int findGems in new[] { 375, 376 })
+        {
+            ST.partyController.allCharacterStats[0].findGems = findGems;
+            ToggleController rock = GameScene.Place<ToggleController>("Rock" + findGems, ST.player.transform.position + Vector3.right, t =>
+            {
+                t.rangeToReach = 1.65f;
+                // Gems come with coins (none in this rock).
+                t.hasCoins = true;
+                t.toggleBase.oneTime = true;
+                t.mySpriteRenderer = t.GetComponent<SpriteRenderer>();
+            });
+            Random.InitState(1);
+            rock.OnMouseDown();
+            EngineLoop.RunFrames(1);
+            Assert.True(rock.toggleBase.used);
+        }
+        ItemBase gem = Assert.Single(ST.partyController.inventoryItems, i => i.m_ItemType == ItemBase.ItemType.Gem);
+        Assert.Equal(new object[] { "amethyst_1-1", 1 }, new object[] { gem.prefabName, gem.numberInStack });
+        Assert.Equal(mined + 1, ST.gameVariables.myVariables.statTracker.gemsMined);
+    }
+
+    // A plant stash draws through the swap shader from its animated sheet (Items/Animated/
+    // <name>_atlas_1), not from a character's.
+    [Fact]
+    public void APlantIsDrawnFromItsAnimatedSheet()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Texture2D sheet = new Texture2D(32, 32);
+        EngineLoop.RegisterAsset("Items/Animated/blue_cap_plant_atlas_1", sheet);
+        StashController plant = Chest("blue_cap_plant-1", 0, "Ingredient/blue_cap_1-1");
+        plant.stashBase.isPlant = true;
+        SwappedTextures look = plant.gameObject.AddComponent<SwappedTextures>();
+        look.isPlant = true;
+        look.thisRenderer = plant.mySpriteRenderer;
+        look._swapShader = Shader.Find("Sprites/Default");
+        EngineLoop.RunFrames(1);
+        Assert.Same(sheet, look.inputTexture);
+        Assert.Same(sheet, plant.mySpriteRenderer.sharedMaterial.GetTexture("_MainTex2"));
+    }
 }
