@@ -201,9 +201,9 @@ public partial class CombatAbilities : MonoBehaviour
                 }
 
 
-                GameObject summonG = combatCycler.AddEntity(monsterNames[randMon], tilesToUse[i], tilesToUse[i], "hero", 9999, combatCycler.currentEntityStats.modSummoningMagic);
+                GameObject summonG = combatCycler.AddEntity(monsterNames[randMon], summonLoc, summonLoc, "hero", 9999, combatCycler.currentEntityStats.modSummoningMagic);
                 CombatController cc = summonG.GetComponent<CombatController>();
-                cc.pos = tilesToUse[i];
+                cc.pos = summonLoc;
                 cc.entityController.myCollider.enabled = true;
                 cc.fullAuto = true;
                 combatCycler.tempHeroesList.Add(summonG);

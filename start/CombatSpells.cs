@@ -1,8 +1,11 @@
 // The start's part for spells in battle (job 36): the area markers that follow the pointer while a
 // hero holds a spell over its target (the combat manager's two marker prefabs, small and large);
-// the designer's offsets of the two rings of tiles round one, which area spells search.
+// the designer's offsets of the two rings of tiles round one, which area spells search; the health
+// bar template a summoned fighter's bar is copied from (its fill image under its second part, its
+// fourth part showing the hit points).
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class GameScene
 {
@@ -14,6 +17,14 @@ public static partial class GameScene
         foreach (Vector2 offset in GF.GetSpiralNum(2, 0, 0, 0, true))
         {
             cycler.surroundingTilesTwoLayers.Add(offset);
+        }
+        GameObject bar = Manager<UIController>().combatStatSlider;
+        if (bar.GetComponent<Slider>() == null)
+        {
+            bar.AddComponent<Slider>();
+            Children(bar, 4);
+            Children(bar.transform.GetChild(1), 1);
+            bar.transform.GetChild(3).gameObject.AddComponent<Text>();
         }
     }
 
@@ -31,7 +42,7 @@ public static partial class Placeholders
     // creature after it dies (a buff icon carries its fader).
     static void RegisterSpells()
     {
-        foreach (string effect in new[] { "Spells/destabilize_1-1" })
+        foreach (string effect in new[] { "Spells/destabilize_1-1", "Effects/summon_beams_1-1" })
         {
             GameObject prefab = EngineLoop.NewPrefab(effect.Substring(effect.IndexOf('/') + 1));
             prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
@@ -43,6 +54,21 @@ public static partial class Placeholders
             prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
             prefab.AddComponent<FadeToNothing>();
             EngineLoop.RegisterAsset("Prefabs/Effects/Buffs/" + icon, prefab);
+        }
+        // The critters SummonDistraction calls up: level 1, biting like the rat.
+        foreach (string critter in new[] { "squirrel_1-1", "rabbit_1-1" })
+        {
+            Sheet("Characters/" + critter + "_atlas_1");
+            EntityStats stats = Fighter(Entity("Prefabs/Monsters/" + critter)).GetComponent<EntityStats>();
+            stats.isMonster = stats.isAnimal = true;
+            stats.displayName = critter;
+            stats.LVL = 1;
+            stats.STR = stats.AGI = stats.MND = stats.SPI = stats.RES = stats.SPD = 6;
+            stats.hitPointBase = 4;
+            stats.naturalWeapon = "teeth_1-1";
+            stats.minDamage = stats.maxDamage = stats.naturalRange = 1;
+            stats.potentialActions.Add("Attack Nearest Weapon Basic");
+            stats.GetComponent<EntityController>().isMonster = true;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -141,5 +142,29 @@ public class SplitShotTests : CastingTest
         rat.GetComponent<CombatController>().OnMouseDown();
         GameScene.NextHeroTurn();
         Assert.NotEqual(hp, Stats(rat).totalHitPoints);
+    }
+}
+
+public class SummonTests : CastingTest
+{
+    [Fact]
+    public void SummonDistractionCallsUpEachCritterNextToTheOneBefore()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        // Level 9: three critters, the first on the tile clicked two to Lannon's right.
+        Learn("SummonDistraction", SpellBase.MagicType.Summoning, 9);
+        Vector3 at = lannon.transform.position + 2 * Vector3.right;
+        Random.InitState(1);
+        Cast("SummonDistraction", at);
+        List<GameObject> critters = Cycler.heroesList.FindAll(h => h.GetComponent<CombatController>().heroSummoned);
+        Assert.Equal(3, critters.Count);
+        Assert.Equal(at, critters[0].transform.position);
+        // (They stood on random tiles of the two rings round the click.)
+        for (int i = 1; i < critters.Count; i++)
+        {
+            Vector3 step = critters[i].transform.position - critters[i - 1].transform.position;
+            Assert.Equal(1, Mathf.Max(Mathf.Abs(step.x), Mathf.Abs(step.y)));
+        }
     }
 }
