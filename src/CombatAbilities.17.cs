@@ -197,7 +197,7 @@ public partial class CombatAbilities : MonoBehaviour
                     // An AI caster aiming at an already rooted target marks it as failed, clears
                     // the cast state, logs the action, and goes back to choosing a turn instead of
                     // wasting the spell.
-                    if (es.statChange[i].SB.statChangeTitle == "rooted")
+                    if (es.statChange[i].SB.statChangeTitle == "Rooted")
                     {
                         combatCycler.failedTargets.Add(combatCycler.currentTarget);
                         combatCalculator.defenders.Clear();

@@ -55,6 +55,13 @@ public static partial class Placeholders
             prefab.AddComponent<FadeToNothing>();
             EngineLoop.RegisterAsset("Prefabs/Effects/Buffs/" + icon, prefab);
         }
+        // Bonds of Zakerunda's chains, held still on the bound creature.
+        GameObject chains = EngineLoop.NewPrefab("chains_1-1");
+        SpriteRenderer look = chains.AddComponent<SpriteRenderer>();
+        look.sprite = GameScene.BlankSprite();
+        chains.AddComponent<ProjectileController>().nullSpell = true;
+        chains.AddComponent<LayerPositionMatcher>().mySpriteRenderer = look;
+        EngineLoop.RegisterAsset("Prefabs/Spells/chains_1-1", chains);
         // The critters SummonDistraction calls up: level 1, biting like the rat.
         foreach (string critter in new[] { "squirrel_1-1", "rabbit_1-1" })
         {

@@ -168,3 +168,26 @@ public class SummonTests : CastingTest
         }
     }
 }
+
+public class MonsterSpellTests : CastingTest
+{
+    [Fact]
+    public void ARatBindsTheDogWhenTheNearerLannonIsAlreadyRooted()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        // The rat's one action: Bonds of Zakerunda on the nearest hero; Lannon is rooted already.
+        EntityStats rat = Stats(Cycler.enemiesList[0]);
+        rat.potentialActions[0] = "Spell Nearest Spell BondsOfZakerunda";
+        rat.freeMagic = true;
+        rat.skillsHolder.mySpells.Add(Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "BondsOfZakerunda", skill_Lvl = 1, cappedLevel = 10, maxRange = 20, m_MagicType = SpellBase.MagicType.Transmutation }));
+        Cycler.combatAbilities.CalculateStatChanges(1, "Rooted", "debuff_mark_1-1", "rooted", lannon.gameObject, 1, 1, 9999);
+        for (int i = 0; i < 3 && GameObject.Find("chains_1-1(Clone)") == null; i++)
+        {
+            ST.uiController.skipTurnButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            EngineLoop.RunUntil(() => GameObject.Find("chains_1-1(Clone)") != null || GameScene.NextHeroTurn(1), 3000);
+        }
+        // The chains go to the dog (they bound Lannon again: the check looked for a "rooted" title).
+        Assert.Equal("Arbo", GameObject.Find("chains_1-1(Clone)").GetComponent<LayerPositionMatcher>().myHost.name);
+    }
+}
