@@ -408,7 +408,7 @@ public partial class CombatAbilities : MonoBehaviour
             if (combatCycler.allLivingEntitiesList[x] != combatCycler.currentEntity)
             {
                 // Entities with no controller, or that have fled, are removed from the candidates.
-                if (!combatCycler.allCombatController[x] || combatCycler.allCombatController[x].fled)
+                if (!combatCycler.allLivingEntitiesList[x].GetComponent<CombatController>() || combatCycler.allLivingEntitiesList[x].GetComponent<CombatController>().fled)
                 {
                     checkPosition = combatCycler.allLivingEntitiesList[x].transform.position;
                     // z is zeroed so positions compare equal with the z-0 input tiles. Contains

@@ -191,3 +191,33 @@ public class MonsterSpellTests : CastingTest
         Assert.Equal("Arbo", GameObject.Find("chains_1-1(Clone)").GetComponent<LayerPositionMatcher>().myHost.name);
     }
 }
+
+public class HopTests : CastingTest
+{
+    [Fact]
+    public void AfterARatDiesHopStillLeavesOutTheTileTheDogFledFrom()
+    {
+        // Turn order: Lannon, a rat, the dog, the other rat.
+        Random.InitState(2);
+        Assert.True(GameScene.StartBattle(Placeholders.Rat, Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.allCombatController[1].gameObject;
+        rat.transform.position = lannon.transform.position + Vector3.right;
+        Pools(rat, 1, 0);
+        rat.GetComponent<CombatController>().OnMouseDown();
+        Assert.True(GameScene.NextHeroTurn());
+        // The dog flees from the left edge beside Lannon.
+        Cycler.currentEntity.transform.position = new Vector3(-7, 0, -1);
+        lannon.transform.position = new Vector3(-6, 0, -1);
+        ST.uiController.FleeProxy();
+        Assert.True(GameScene.NextHeroTurn());
+        LearnAbility(new AbilityBase { skillName = "Hop", skill_Lvl = 1 });
+        Cycler.currentEntityStats.myQuickChoices[2] = "Hop";
+        Press(KeyCode.Alpha3);
+        // The tiles within two are offered but the dog's (the dead rat's place in the turn order
+        // was read for the dog, which had not fled).
+        List<Vector3> tiles = Cycler.combatAbilities.GetHighlightedPositions();
+        Assert.Contains(new Vector3(-7, 1, -1), tiles);
+        Assert.DoesNotContain(new Vector3(-7, 0, -1), tiles);
+    }
+}
