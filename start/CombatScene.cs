@@ -186,6 +186,7 @@ public static partial class GameScene
                 }
             }
         }
+        WireAreaMarkers(cycler);
         local.Remove(typeof(CombatCycler));
         local.Remove(typeof(CombatCalculator));
         local.Remove(typeof(CombatAbilities));
