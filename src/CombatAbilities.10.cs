@@ -504,7 +504,7 @@ public partial class CombatAbilities : MonoBehaviour
 
             if (leveler.AbilityCheck(combatCycler.currentEntity, entityStats.resistPhysical, "Belch", 0, 1, true))
             {
-                CalculateStatChanges(1 + GF.GetLevelingCurve(1.25f, (int)((1) * Mathf.Clamp(currentAb.skill_Lvl, 1, currentAb.cappedLevel)), 1, 9999), "Belch", "debuff_defense", "modDefense", combatCalculator.defenders[i], belchDebuffStrength, 1, 1, 0f, "debuff_effect_1-1", false, true, false);
+                CalculateStatChanges(1 + GF.GetLevelingCurve(1.25f, (int)((1) * Mathf.Clamp(currentAb.skill_Lvl, 1, currentAb.cappedLevel)), 1, 9999), "Belch", "debuff_defense", "modDefense", combatCalculator.defenders[i], -belchDebuffStrength, -100, 100, 0f, "debuff_effect_1-1", false, true, false);
             }
             else if (entityStats.cannotBeStunned) //target is effectively resistant to stuns
             {

@@ -43,7 +43,7 @@ public partial class CombatAbilities : MonoBehaviour
             statChange.attachedTo = defender;
             // Mind drops by one per skill level, clamped to 1..cappedLevel. A level of 0 still
             // counts as 1.
-            statChange.SB.modMND = 1 * Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1, abilityBase[abilityNum].cappedLevel);
+            statChange.SB.modMND = -1 * Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1, abilityBase[abilityNum].cappedLevel);
             // Duration is 1 plus the leveling curve of the clamped level, e.g. level 1 gives 1 +
             // GetLevelingCurve(1.25, 1, 1, 9999).
             statChange.SB.statTimer = 1 + GF.GetLevelingCurve(1.25f, (int)(1 * Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1, abilityBase[abilityNum].cappedLevel)), 1, 9999);

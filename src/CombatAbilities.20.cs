@@ -493,7 +493,6 @@ public partial class CombatAbilities : MonoBehaviour
         for(int i = 0; i < combatCalculator.defenders.Count; i++) {
             StartCoroutine(AttachSpellEffectIE(tempSpell[0], combatCycler.currentEntityStats, combatCalculator.defenders[i], "Ice"));
         }
-        CalculateMPLoss(combatCycler.currentEntityStats, null, mySpells, "IcyGrip");
         print("I've been Icy Gripped!");
 
         StartCoroutine(EndSpellCasting(1.25f, false));

@@ -615,8 +615,6 @@ public partial class CombatAbilities : MonoBehaviour
         print("Damage: " + damageFinalCalc);
         combatCalculator.AttemptAbility(tempList, true, false, damageFinalCalc);
 
-        // CalculateMPLoss is called a second time for VoidBurst on the same cast.
-        CalculateMPLoss(combatCycler.currentEntityStats, heroAbilities, null, "VoidBurst");
         print("I've been VoidBursted!");
 
         StartCoroutine(EndSpellCasting(1.25f, true));

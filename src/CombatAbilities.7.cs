@@ -424,7 +424,7 @@ public partial class CombatAbilities : MonoBehaviour
                 if (leveler.AbilityCheck(combatCycler.currentEntity, defenderEntityStats.resistPhysical - Mathf.Clamp(currentEntityAbilities[abilityNum].skill_Lvl, 1, currentEntityAbilities[abilityNum].cappedLevel), "Hamstring", combatCycler.currentEntityStats.toHit, 1) == true)
                 {
                     // The speed is lowered by speedLoss through modSPD.
-                    CalculateStatChanges((int)Mathf.Clamp(currentEntityAbilities[abilityNum].skill_Lvl, 1, currentEntityAbilities[abilityNum].cappedLevel), "Hamstring", "debuff_speed", "modSPD", defenderTarget, -speedLoss, 1, 10, 0, "debuff_effect_1-1", false, true, false);
+                    CalculateStatChanges((int)Mathf.Clamp(currentEntityAbilities[abilityNum].skill_Lvl, 1, currentEntityAbilities[abilityNum].cappedLevel), "Hamstring", "debuff_speed", "modSPD", defenderTarget, -speedLoss, -10, -1, 0, "debuff_effect_1-1", false, true, false);
                 }
             }
         }
