@@ -517,9 +517,8 @@ public partial class CombatAbilities : MonoBehaviour
         // that marker.
         float holder = 9999; int newEnemy = 99;
 
-        // The flat bonus is 0 at level 1 and rises by 1 per level. It is set on combatCalculator
-        // directly, unlike the other abilities, which use the local addDamageMod.
-        combatCalculator.addDamageMod = 1 * (Mathf.Clamp(abilityBase[abilityNum].skill_Lvl,1,abilityBase[abilityNum].cappedLevel)-1);
+        // The flat bonus is 0 at level 1 and rises by 1 per level.
+        addDamageMod = 1 * (Mathf.Clamp(abilityBase[abilityNum].skill_Lvl,1,abilityBase[abilityNum].cappedLevel)-1);
         //Checks for closest opponent
         for (int i = 0; i < combatCycler.allEnemiesList.Count; i++)
         {

@@ -458,6 +458,8 @@ public partial class CombatAbilities : MonoBehaviour
         combatCycler.attackAbilityResponse = true;
         combatCycler.waitingForResponse = true;
         combatCycler.performAbCheckInCalc = true;
+        List<AbilityBase> abilityBase = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
+        addDamageMod += DmgModCalc(abilityBase, Parser.GetAbilityNum(abilityBase, "Knockback"));
 
         ShowAttackOptions(combatCycler.currentEntity.transform.position, combatCycler.currentEntityController, true, false, false);
 
@@ -485,7 +487,6 @@ public partial class CombatAbilities : MonoBehaviour
         int abNum = Parser.GetAbilityNum(abilityBase, "Knockback");
         CalculateMPLoss(combatCycler.currentEntityStats, abilityBase, null, "Knockback");
 
-        addDamageMod += DmgModCalc(abilityBase, abNum);
         GameObject target = combatCalculator.defenders[0];
         Vector3 knockDirection = target.transform.position - thisEntityStats.gameObject.transform.position;
         knockDirection.x = Mathf.Clamp(knockDirection.x, -1f, 1f);

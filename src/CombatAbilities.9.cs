@@ -288,6 +288,12 @@ public partial class CombatAbilities : MonoBehaviour
 
             List<AbilityBase> abilityBase = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
             int abilityNum = Parser.GetAbilityNum(abilityBase, "ShieldBash");
+            // Bash damage is a share of total strength: 10% at level 1, plus bluntMult for each
+            // later level. With STR 20, level 3 and bluntMult 0.05, this gives 20 * 0.2 = 4. Min
+            // and max are equal, so there is no spread.
+            combatCycler.currentEntityController.weaponController.minDamage = combatCycler.currentEntityStats.totalSTR * (0.1f + (Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1, abilityBase[abilityNum].cappedLevel) - 1) * abilityBase[abilityNum].bluntMult);
+            combatCycler.currentEntityController.weaponController.maxDamage = combatCycler.currentEntityController.weaponController.minDamage;
+            addDamageMod += DmgModCalc(abilityBase, abilityNum);
             combatCalculator.AttemptToHit(abilityBase[abilityNum], true, true, 0);
 
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.abilitySounds[2], 1 * Tracker.ST.settingsController.masterSoundVolume);
@@ -314,14 +320,8 @@ public partial class CombatAbilities : MonoBehaviour
                 }
             }
             StartCoroutine(MoveToAndBack(combatCycler.currentEntityController, combatCycler.currentEntity, combatCycler.currentEntity.transform.position, Vector3.Lerp(combatCycler.currentEntity.transform.position, target.transform.position, 0.45f), null, 0.2f, 0.475f));
-            // Bash damage is a share of total strength: 10% at level 1, plus bluntMult for each
-            // later level. With STR 20, level 3 and bluntMult 0.05, this gives 20 * 0.2 = 4. Min
-            // and max are equal, so there is no spread.
-            combatCycler.currentEntityController.weaponController.minDamage = combatCycler.currentEntityStats.totalSTR * (0.1f + (Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1, abilityBase[abilityNum].cappedLevel) - 1) * abilityBase[abilityNum].bluntMult);
-            combatCycler.currentEntityController.weaponController.maxDamage = combatCycler.currentEntityController.weaponController.minDamage;
             CalculateMPLoss(combatCycler.currentEntityStats, abilityBase, null, "ShieldBash");
             leveler.AbilityCheck(combatCycler.currentEntity, 0, "ShieldBash", 0, 1, true);
-            addDamageMod += DmgModCalc(abilityBase, abilityNum);
             // KnockDirection should find the direction that is furthest away, then round it up to "1".
             knockDirection[0] = Mathf.Clamp(knockDirection[0], -1, 1);
             if (knockDirection[0] % 1 != 0)

@@ -21,3 +21,28 @@ public static partial class GameScene
         return fade;
     }
 }
+
+public static partial class Placeholders
+{
+    // The spell effects the abilities load by name: a sprite (Split Shot's puncture line), a
+    // projectile that only shows (Wall of Force's wall; Plasma Burst's beam, on its first part).
+    static void RegisterAbilities()
+    {
+        GameObject puncture = EngineLoop.NewPrefab("puncture_effect_1-1");
+        puncture.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
+        EngineLoop.RegisterAsset("Prefabs/Spells/puncture_effect_1-1", puncture);
+        EngineLoop.RegisterAsset("Prefabs/Spells/wall_of_force_1-1", Projectile(EngineLoop.NewPrefab("wall_of_force_1-1")));
+        GameObject plasma = EngineLoop.NewPrefab("plasma_burst_1-1");
+        Projectile(Part(plasma, "Beam"));
+        EngineLoop.RegisterAsset("Prefabs/Spells/plasma_burst_1-1", plasma);
+    }
+
+    static GameObject Projectile(GameObject effect)
+    {
+        ProjectileController projectile = effect.AddComponent<ProjectileController>();
+        projectile.nullSpell = true;
+        projectile.myRenderer = projectile.mySpriteRenderer = effect.AddComponent<SpriteRenderer>();
+        projectile.mySpriteRenderer.sprite = GameScene.BlankSprite();
+        return effect;
+    }
+}

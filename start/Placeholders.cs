@@ -15,6 +15,7 @@ public static partial class Placeholders
         RegisterCrafting();
         RegisterOverworld();
         RegisterProgression();
+        RegisterAbilities();
     }
 
     // An item prefab: an object holding the item's data.

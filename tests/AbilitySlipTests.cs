@@ -6,14 +6,22 @@ using Xunit.Abstractions;
 // Job 36: abilities and spells from a quick slot, on the Wanderer (Lannon) facing a giant rat.
 public abstract class QuickSlotAbilityTest : CombatTest
 {
-    // The battle, at Lannon's turn: he stands at (-1, 1), the rat (100 hit points) at x.
+    // A battle of a tough Lannon against tough rats (100 hit points each), at Lannon's turn.
+    protected static CombatController Battle(params string[] rats)
+    {
+        Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>().hitPointBase = 100;
+        EntityStats lannon = ST.partyController.allCharacterStats[0];
+        lannon.hitPointBase = lannon.hitPoints = 100;
+        Assert.True(GameScene.StartBattle(rats));
+        return TurnOf("Lannon");
+    }
+
+    // Lannon stands at (-1, 1), the rat at (x, 1).
     protected static CombatController Face(float ratX)
     {
-        Assert.True(GameScene.StartBattle(Placeholders.Rat));
-        CombatController lannon = TurnOf("Lannon");
+        CombatController lannon = Battle(Placeholders.Rat);
         lannon.transform.position = lannon.pos = new Vector3(-1, 1, -1);
         Rat.transform.position = Rat.GetComponent<CombatController>().pos = new Vector3(ratX, 1, -1);
-        Stats(Rat).hitPoints = Stats(Rat).totalHitPoints = 100;
         return lannon;
     }
 
@@ -113,5 +121,61 @@ public class AbilityManaTests : QuickSlotAbilityTest
         Aim(Rat);
         Assert.True(GameScene.NextHeroTurn());
         Assert.Equal(mana - 1, stats.totalManaPoints);
+    }
+}
+
+public class AbilityDamageTests : QuickSlotAbilityTest
+{
+    // The rat's wound from a strike on Lannon's turn: Lannon at (-1, 1), the rats beside him at
+    // (0, 1) and (0, 0), taking no physical damage unless told (only a flat bonus wounds them).
+    static float Wound(GameObject rat, System.Action strike, float resistPhysical = 100)
+    {
+        CombatController lannon = TurnOf("Lannon");
+        lannon.transform.position = lannon.pos = new Vector3(-1, 1, -1);
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject each = Cycler.enemiesList[i];
+            each.transform.position = each.GetComponent<CombatController>().pos = new Vector3(0, 1 - i, -1);
+            Stats(each).dodge = Stats(each).defense = 0;
+            Stats(each).resistPhysicalDamage = resistPhysical;
+        }
+        float hp = Stats(rat).totalHitPoints;
+        strike();
+        Assert.True(GameScene.NextHeroTurn());
+        return hp - Stats(rat).totalHitPoints;
+    }
+
+    [Fact]
+    public void KnockbackSplitShotAndShieldBashAddTheirBonusesToTheBlow()
+    {
+        CombatController lannon = Battle(Placeholders.Rat, Placeholders.Rat);
+        GameObject rat = Cycler.enemiesList[0], other = Cycler.enemiesList[1];
+        // Knockback with a damage mod of 5.
+        Assert.Equal(5, Wound(rat, () =>
+        {
+            Use(lannon, new AbilityBase { skillName = "Knockback", skill_Lvl = 1, cappedLevel = 10, dmgMod = 5 });
+            rat.GetComponent<CombatController>().OnMouseDown();
+        }));
+        // Split Shot at level 3: +2 to each of the two rats it strikes.
+        float otherHp = Stats(other).totalHitPoints;
+        Assert.Equal(2, Wound(rat, () =>
+        {
+            Use(lannon, new AbilityBase { skillName = "SplitShot", skill_Lvl = 3, cappedLevel = 10 });
+            Aim(rat);
+        }));
+        Assert.Equal(otherHp - 2, Stats(other).totalHitPoints);
+        // Shield Bash (damage mod 5) with a buckler at STR 50, on a rat that takes physical damage:
+        // the bash's tenth of the strength, 5 (+1 for standing still), the strength share of
+        // those 6 (6 x 50/10) and the 5 (bare hands would give 2 + 2 x 5).
+        GameObject buckler = Object.Instantiate(Placeholders.Item("Prefabs/Items/Shield/buckler_1-1", new ItemBase { prefabName = "buckler_1-1", m_ItemType = ItemBase.ItemType.Shield, m_DamageType = ItemBase.DamageType.Blunt }));
+        buckler.SetActive(false);
+        Assert.Equal(6 + 30 + 5, Wound(rat, () =>
+        {
+            lannon.entityStats._ItemShield = buckler;
+            lannon.shieldController = buckler.GetComponent<ShieldController>();
+            lannon.entityStats.totalSTR = 50;
+            Use(lannon, new AbilityBase { skillName = "ShieldBash", skill_Lvl = 1, cappedLevel = 10, dmgMod = 5 });
+            Aim(rat);
+        }, 0));
     }
 }
