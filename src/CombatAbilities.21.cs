@@ -571,9 +571,9 @@ public partial class CombatAbilities : MonoBehaviour
         projectileController.destination = newPos;
 
         EntityStats defenderStats = combatCalculator.defenders[0].GetComponent<EntityStats>();
-        // The push only happens when the target does not resist knockback and a blocker was met
-        // before the step cap.
-        if (!defenderStats.resistKnockback && x < 19)
+        // The push only happens when the target does not resist knockback, the roll above succeeds
+        // and a blocker was met before the step cap.
+        if (!defenderStats.resistKnockback && !decoy && x < 19)
         {
             print("Moving " + defenderStats.name + " to: " + newPos.ToString());
             //wall with push target - swoosh, then move the poor bastard. Wall has a count > 20 limitation

@@ -25,16 +25,13 @@ public static partial class GameScene
 public static partial class Placeholders
 {
     // The spell effects the abilities load by name: a sprite (Split Shot's puncture line), a
-    // projectile that only shows (Wall of Force's wall; Plasma Burst's beam, on its first part).
+    // projectile that only shows (Wall of Force's wall).
     static void RegisterAbilities()
     {
         GameObject puncture = EngineLoop.NewPrefab("puncture_effect_1-1");
         puncture.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
         EngineLoop.RegisterAsset("Prefabs/Spells/puncture_effect_1-1", puncture);
         EngineLoop.RegisterAsset("Prefabs/Spells/wall_of_force_1-1", Projectile(EngineLoop.NewPrefab("wall_of_force_1-1")));
-        GameObject plasma = EngineLoop.NewPrefab("plasma_burst_1-1");
-        Projectile(Part(plasma, "Beam"));
-        EngineLoop.RegisterAsset("Prefabs/Spells/plasma_burst_1-1", plasma);
     }
 
     static GameObject Projectile(GameObject effect)

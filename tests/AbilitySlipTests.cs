@@ -179,3 +179,25 @@ public class AbilityDamageTests : QuickSlotAbilityTest
         }, 0));
     }
 }
+
+public class PushSpellTests : QuickSlotAbilityTest
+{
+    [Fact]
+    public void WallOfForcePushesTheRatOnlyWhenItFailsToResist()
+    {
+        CombatController lannon = Face(0);
+        // The rat beside Lannon resists (its push roll fails) and stays; then it doesn't, and the
+        // wall drives it right up to the arena's edge.
+        foreach (float resist in new float[] { 1000, -1000 })
+        {
+            TurnOf("Lannon");
+            lannon.transform.position = lannon.pos = new Vector3(-1, 1, -1);
+            Rat.transform.position = Rat.GetComponent<CombatController>().pos = new Vector3(0, 1, -1);
+            Stats(Rat).resistPhysical = resist;
+            Use(lannon, spell: new SpellBase { skillName = "WallOfForce", skill_Lvl = 1, cappedLevel = 10, maxRange = 9, magicDmg = 2, m_MagicType = SpellBase.MagicType.Destruction });
+            Aim(Rat);
+            EngineLoop.RunFrames(120);
+            Assert.Equal(resist > 0 ? 0 : 7, Rat.transform.position.x);
+        }
+    }
+}
