@@ -186,13 +186,13 @@ public static partial class GameScene
                 }
             }
         }
-        WireAreaMarkers(cycler);
         local.Remove(typeof(CombatCycler));
         local.Remove(typeof(CombatCalculator));
         local.Remove(typeof(CombatAbilities));
         SceneController sceneController = (SceneController)local[typeof(SceneController)];
         sceneController.combatCycler = cycler;
         sceneController.combatCalculator = calculator;
+        WireCombatSpells(cycler);
     }
 
     static readonly string[] combatSelections =

@@ -16,6 +16,7 @@ public static partial class Placeholders
         RegisterOverworld();
         RegisterProgression();
         RegisterAbilities();
+        RegisterSpells();
     }
 
     // An item prefab: an object holding the item's data.
