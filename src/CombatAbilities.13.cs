@@ -480,7 +480,7 @@ public partial class CombatAbilities : MonoBehaviour
         // The arrived unit faces the first party member.
         monsterCc.CheckFlipWWeapon(monsterCc, Tracker.ST.partyController.partyMembers[0]);
         // Make sure to calculate the mana cost!
-        CalculateMPLoss(combatCycler.currentEntityStats, currentAbilities, null, "Release");
+        CalculateMPLoss(combatCycler.currentEntityStats, currentAbilities, null, "Remnant");
 
         StartCoroutine(EndSpellCasting(0.65f, true));
         print("SUMMONED Undead!");

@@ -1,4 +1,4 @@
-// The start's part for abilities in battle (job 36): the spell prefabs the abilities load by name.
+// The start's part for abilities in battle (job 36): the prefabs the abilities load by name.
 // Values are made up for the run.
 using UnityEngine;
 
@@ -12,6 +12,11 @@ public static partial class Placeholders
         puncture.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
         EngineLoop.RegisterAsset("Prefabs/Spells/puncture_effect_1-1", puncture);
         EngineLoop.RegisterAsset("Prefabs/Spells/wall_of_force_1-1", Projectile(EngineLoop.NewPrefab("wall_of_force_1-1")));
+        // The undead Remnant raises (a skeleton or a crypt knight), stood in by the rat.
+        foreach (string undead in new[] { "skeleton_1-1", "crypt_knight_1-1" })
+        {
+            EngineLoop.RegisterAsset("Prefabs/Monsters/" + undead, Resources.Load<GameObject>("Prefabs/Monsters/" + Rat));
+        }
     }
 
     static GameObject Projectile(GameObject effect)

@@ -103,7 +103,7 @@ public class DebuffAbilityTests : QuickSlotAbilityTest
 public class AbilityManaTests : QuickSlotAbilityTest
 {
     [Fact]
-    public void VoidBurstAndIcyGripChargeTheirManaOnce()
+    public void VoidBurstIcyGripAndRemnantChargeTheirOwnManaOnce()
     {
         CombatController lannon = Face(1);
         EntityStats stats = lannon.entityStats;
@@ -121,6 +121,16 @@ public class AbilityManaTests : QuickSlotAbilityTest
         Aim(Rat);
         Assert.True(GameScene.NextHeroTurn());
         Assert.Equal(mana - 1, stats.totalManaPoints);
+        // Remnant (cost 2, and Lannon knows no Release) raises an undead at his side: its own cost
+        // is paid and its own mastery grows.
+        TurnOf("Lannon");
+        mana = stats.totalManaPoints;
+        AbilityBase remnant = new AbilityBase { skillName = "Remnant", skill_Lvl = 1, cappedLevel = 10, skill_Cost = 2 };
+        Use(lannon, remnant);
+        Assert.True(GameScene.NextHeroTurn());
+        Assert.Single(Cycler.tempHeroesList);
+        Assert.Equal(mana - 2, stats.totalManaPoints);
+        Assert.True(remnant.mastery > 0);
     }
 }
 
