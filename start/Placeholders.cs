@@ -15,6 +15,8 @@ public static partial class Placeholders
         RegisterCrafting();
         RegisterOverworld();
         RegisterProgression();
+        RegisterAbilities();
+        RegisterSpells();
     }
 
     // An item prefab: an object holding the item's data.
