@@ -3457,7 +3457,7 @@ public class CombatController : MonoBehaviour
         ItemBase itemPopulate = myArmor.GetComponent<ItemHolder>().itemBase;
         // "Armor" items go into the EntityStats field named "_Item" plus the placement, found by
         // reflection. Renaming that field breaks this lookup silently until run time.
-        if (itemPopulate.m_BodyPlacement.ToString() == "Armor")
+        if (itemPopulate.m_ItemType.ToString() == "Armor")
         {
             entityStats.GetType().GetField("_Item" + itemPopulate.m_BodyPlacement.ToString()).SetValue(entityStats, myArmor);
         }

@@ -100,6 +100,19 @@ public class BattleStartTests : CombatTest
             Assert.InRange(Stats(hero).rolledInitiative - FormationBonus(hero), Stats(hero).initiative - 5, Stats(hero).initiative + 5);
         }
     }
+
+    [Fact]
+    public void AMonsterPutsOnTheArmourItRolls()
+    {
+        Placeholders.Item("Prefabs/Items/Armor/hide_vest_1-1", new ItemBase { prefabName = "hide_vest_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Chest, armorRating = 3 });
+        EntityStats ratData = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
+        ratData.armorSelection.Add("Armor/hide_vest_1-1");
+        ratData.armorChance = 100;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        EntityStats rat = Stats(Cycler.enemiesList[0]);
+        Assert.Equal("hide_vest_1-1", rat._ItemChest.name);
+        Assert.Equal(3, rat.armorRating);
+    }
 }
 
 // Job 35: a hero's turn.
