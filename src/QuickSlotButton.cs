@@ -215,10 +215,10 @@ public class QuickSlotButton : MonoBehaviour {
                 List<AbilityBase> myAbilitiesLocal = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
                 List<SpellBase> mySpellsLocal = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().mySpells;
 
-                int num = Parser.GetAbilityNum(myAbilitiesLocal, "abilitySpellName");
+                int num = Parser.GetAbilityNum(myAbilitiesLocal, abilityName);
                 if (myAbilitiesLocal[Mathf.Clamp(num, 0, myAbilitiesLocal.Count - 1)] == null)
                 {
-                    num = Parser.GetSpellNum(mySpellsLocal, "abilitySpellName");//It may not show here...
+                    num = Parser.GetSpellNum(mySpellsLocal, abilityName);//It may not show here...
                     if (mySpellsLocal[Mathf.Clamp(num, 0, mySpellsLocal.Count - 1)].usedThisTurn)
                     {
                         //Can't use it

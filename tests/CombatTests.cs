@@ -169,6 +169,27 @@ public class AbilityTests : CombatTest
         Assert.Equal(hp - hit - Mathf.RoundToInt(hit / 2), Stats(rat).totalHitPoints);
         Assert.DoesNotContain(bleed, Stats(rat).statChange);
     }
+
+    [Fact]
+    public void AnAbilityUsedThisTurnCannotBePickedAgain()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        List<AbilityBase> abilities = lannon.entityStats.skillsHolder.myAbilities;
+        AbilityBase gouge = abilities.Find(a => a.skillName == "Gouge");
+        gouge.usableWithMelee = true;
+        lannon.entityStats.myQuickChoices[2] = "Gouge";
+        // Gouge was used once this turn: its quick slot does nothing.
+        Cycler.usedAbilities.Add("Gouge");
+        gouge.usedThisTurn = true;
+        Press(KeyCode.Alpha3);
+        Assert.Equal("", Cycler.activeAbilityName);
+        // Another ability used this turn does not hold Gouge back.
+        gouge.usedThisTurn = false;
+        abilities[0].usedThisTurn = true;
+        Press(KeyCode.Alpha3);
+        Assert.Equal("Gouge", Cycler.activeAbilityName);
+    }
 }
 
 // Job 37: hits, damage and deaths (CombatCalculator), on the Wanderer's bare-handed blows.
