@@ -3703,7 +3703,7 @@ public class CombatCalculator : MonoBehaviour
                     {
                         string thisMonsterType = itemsToCheck[j].itemAttributeModifiers[i].modMonsterType[z];
                         if (thisMonsterType == defenderType || thisMonsterType == defenderSecondaryType || thisMonsterType == defenderName
-                            || thisMonsterType == defenderBody || thisMonsterType == defenderSize || thisMonsterType == flyingOrWalking || thisMonsterType == "Summoned")
+                            || thisMonsterType == defenderBody || thisMonsterType == defenderSize || thisMonsterType == flyingOrWalking || (thisMonsterType == "Summoned" && isSummoned))
                         {
                             typeMult += itemsToCheck[j].itemAttributeModifiers[i].modMonsterTypeMult[z];
                         }
@@ -3724,7 +3724,7 @@ public class CombatCalculator : MonoBehaviour
                     {
                         string thisMonsterType = attackerEntityStats.statChange[j].SB.modMonsterType;
                         if (thisMonsterType == defenderType || thisMonsterType == defenderSecondaryType || thisMonsterType == defenderName
-                            || thisMonsterType == defenderBody || thisMonsterType == defenderSize || thisMonsterType == flyingOrWalking || thisMonsterType == "Summoned")
+                            || thisMonsterType == defenderBody || thisMonsterType == defenderSize || thisMonsterType == flyingOrWalking || (thisMonsterType == "Summoned" && isSummoned))
                         {
                             typeMult += attackerEntityStats.statChange[j].SB.modMonsterTypeMult;
                         }

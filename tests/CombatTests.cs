@@ -240,6 +240,22 @@ public class HitTests : CombatTest
         }
         Assert.InRange(hits, 4, 18);
     }
+
+    [Fact]
+    public void ABaneAgainstSummonedFoesDoublesOnlyBlowsOnThem()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        Stats(rat).defense = 0;
+        // The Wanderer's fists deal +100% to summoned creatures.
+        ItemAttributeModifier bane = lannon.entityStats.myWornEquipment[3].GetComponent<ItemHolder>().itemBase.itemAttributeModifiers[0];
+        bane.modMonsterType.Add("Summoned");
+        bane.modMonsterTypeMult.Add(1);
+        Assert.Equal(4, Blow(rat, 1));
+        rat.GetComponent<CombatController>().summoned = true;
+        Assert.Equal(8, Blow(rat, 1));
+    }
 }
 
 // Job 37: flanking.
