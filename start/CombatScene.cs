@@ -64,6 +64,7 @@ public static partial class GameScene
         ui.skipTurnButton = Child("SkipTurnButton", ui.transform, true).gameObject;
         ui.skipTurnButton.AddComponent<Image>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.skipTurnButton.AddComponent<Button>().onClick, ui.SkipTurnProxy);
+        WireTurnButtons(ui);
         // The turn's movement panel: its count and buttons (the code reaches parts 2 and 3).
         ui.movementDisplay = Child("MovementDisplay", ui.transform, true).gameObject;
         Children(ui.movementDisplay, 4);

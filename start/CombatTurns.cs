@@ -1,0 +1,15 @@
+// The start's part for a hero's turn commands (job 35): the delay and flee buttons as the
+// designer wired them to the UI's turn handlers.
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class GameScene
+{
+    static void WireTurnButtons(UIController ui)
+    {
+        ui.delayTurnButton = Child("DelayTurnButton", ui.transform, true).gameObject;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.delayTurnButton.AddComponent<Button>().onClick, ui.DelayTurnProxy);
+        ui.fleeButton = Child("FleeButton", ui.transform, true).gameObject;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.fleeButton.AddComponent<Button>().onClick, ui.FleeProxy);
+    }
+}
