@@ -187,6 +187,7 @@ public static partial class GameScene
                 }
             }
         }
+        WireAreaMarkers(cycler);
         local.Remove(typeof(CombatCycler));
         local.Remove(typeof(CombatCalculator));
         local.Remove(typeof(CombatAbilities));
@@ -199,7 +200,7 @@ public static partial class GameScene
     {
         "currentEntity", "currentTarget", "swappedCharacter", "originalSwap", "campFire", "combatTorchDup", "mainLightWard",
         "dummyLightObj", "cascader", "animated_movement_highlighter", "final_animated_movement_highlighter", "prefab",
-        "turnCycleHighlighter", "pathHighlighter", "areaOfEffectHighlighter", "areaOfEffectHighlighter1", "areaOfEffectHighlighter2",
+        "turnCycleHighlighter", "pathHighlighter", "areaOfEffectHighlighter",
         "attacker", "currentDefender", "attackerWeapon", "lastHitEntity", "alternateItemBaseObj", "lastEffect", "waterSwap", "tempBlockers",
     };
 

@@ -190,6 +190,29 @@ public class AbilityTests : CombatTest
         Press(KeyCode.Alpha3);
         Assert.Equal("Gouge", Cycler.activeAbilityName);
     }
+
+    [Fact]
+    public void HealFromAQuickSlotMendsTheDogForTheWanderersMana()
+    {
+        // The Wanderer knows Heal (in his spell book, reaching 4 tiles) in the third slot; the dog is hurt.
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        ST.partyController.AddSpellsToHero(0, new List<string> { "Heal" }, false);
+        hero.myWornEquipmentIB[6].attributeList.Add("Heal");
+        hero.skillsHolder.mySpells[0].maxRange = 4;
+        hero.myQuickChoices[2] = "Heal";
+        EntityStats dog = ST.partyController.allCharacterStats[1];
+        dog.hitPointBase = 60;
+        dog.hitPoints = dog.totalHitPoints = 1;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        TurnOf("Lannon");
+        float mana = hero.totalManaPoints;
+        Press(KeyCode.Alpha3);
+        WorldClick.On(dog.transform.position);
+        Assert.True(GameScene.NextHeroTurn());
+        // 15 at level 1, times SPI/10; 3 MP.
+        Assert.Equal(1 + Mathf.RoundToInt(15 * hero.totalSPI / 10f), dog.totalHitPoints);
+        Assert.Equal(mana - 3, hero.totalManaPoints);
+    }
 }
 
 // Job 37: hits, damage and deaths (CombatCalculator), on the Wanderer's bare-handed blows.
