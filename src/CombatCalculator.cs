@@ -1509,23 +1509,23 @@ public class CombatCalculator : MonoBehaviour
                     print("Holy Damage:" + holyDmg);
                 }
             }
-            for (int j = 0; j < attackerEntityStats.statChange.Count; j++)
-            {
-                earthDmg += attackerEntityStats.statChange[j].SB.modEarthDamage;
-                print("Earth Damage:" + earthDmg);
-                fireDmg += attackerEntityStats.statChange[j].SB.modFireDamage;
-                print("Fire Damage:" + fireDmg);
-                iceDmg += attackerEntityStats.statChange[j].SB.modIceDamage;
-                print("Ice Damage:" + iceDmg);
-                shockDmg += attackerEntityStats.statChange[j].SB.modShockDamage;
-                print("Shock Damage:" + shockDmg);
-                acidDmg += attackerEntityStats.statChange[j].SB.modAcidDamage;
-                print("Acid Damage:" + acidDmg);
-                poisonDmg += attackerEntityStats.statChange[j].SB.modPoisonDamage;
-                print("Poison Damage:" + poisonDmg);
-                holyDmg += attackerEntityStats.statChange[j].SB.modHolyDamage;
-                print("Holy Damage:" + holyDmg);
-            }
+        }
+        for (int j = 0; j < attackerEntityStats.statChange.Count; j++)
+        {
+            earthDmg += attackerEntityStats.statChange[j].SB.modEarthDamage;
+            print("Earth Damage:" + earthDmg);
+            fireDmg += attackerEntityStats.statChange[j].SB.modFireDamage;
+            print("Fire Damage:" + fireDmg);
+            iceDmg += attackerEntityStats.statChange[j].SB.modIceDamage;
+            print("Ice Damage:" + iceDmg);
+            shockDmg += attackerEntityStats.statChange[j].SB.modShockDamage;
+            print("Shock Damage:" + shockDmg);
+            acidDmg += attackerEntityStats.statChange[j].SB.modAcidDamage;
+            print("Acid Damage:" + acidDmg);
+            poisonDmg += attackerEntityStats.statChange[j].SB.modPoisonDamage;
+            print("Poison Damage:" + poisonDmg);
+            holyDmg += attackerEntityStats.statChange[j].SB.modHolyDamage;
+            print("Holy Damage:" + holyDmg);
         }
 
     }

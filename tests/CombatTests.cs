@@ -221,6 +221,11 @@ public class HitTests : CombatTest
     // One blow of the current hero on the rat as MakeAnAttack deals it; the rat's wound.
     static float Blow(GameObject rat, int seed)
     {
+        return Wound(rat, seed, calculator => calculator.AttemptToHit(null, false, false));
+    }
+
+    static float Wound(GameObject rat, int seed, System.Action<CombatCalculator> strike)
+    {
         CombatCalculator calculator = SceneController.sceneController.combatCalculator;
         Stats(rat).hitPoints = Stats(rat).totalHitPoints = 1000;
         calculator.attackers.Clear();
@@ -228,7 +233,7 @@ public class HitTests : CombatTest
         calculator.defenders.Clear();
         calculator.defenders.Add(rat);
         Random.InitState(seed);
-        calculator.AttemptToHit(null, false, false);
+        strike(calculator);
         return 1000 - Stats(rat).totalHitPoints;
     }
 
@@ -278,6 +283,29 @@ public class HitTests : CombatTest
         Assert.Equal(4, Blow(rat, 1));
         rat.GetComponent<CombatController>().summoned = true;
         Assert.Equal(8, Blow(rat, 1));
+    }
+
+    [Fact]
+    public void AFireStatusAddsToAFireSpellWithoutAnOrb()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        SpellBase bolt = Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Firebolt", skill_Text = "Firebolt", skill_Lvl = 1, cappedLevel = 5, fireDmg = 10, singleTarget = true, m_MagicType = SpellBase.MagicType.Destruction });
+        lannon.entityStats.skillsHolder.mySpells.Add(bolt);
+        List<float> plain = new List<float> { Bolt(rat, bolt, 1), Bolt(rat, bolt, 2), Bolt(rat, bolt, 3) };
+        // A status giving +5 fire damage (the Wanderer holds no orb, staff or wand).
+        lannon.gameObject.AddComponent<StatChange>().SB.modFireDamage = 5;
+        for (int seed = 1; seed <= 3; seed++)
+        {
+            Assert.InRange(Bolt(rat, bolt, seed) - plain[seed - 1], 2, 6);
+        }
+    }
+
+    // A spell of the current hero on the rat as AttemptMagic casts it; the rat's wound.
+    static float Bolt(GameObject rat, SpellBase spell, int seed)
+    {
+        return Wound(rat, seed, calculator => calculator.AttemptMagic(new List<SpellBase> { spell }, false, "", false, 1, false, false, 0, 0));
     }
 }
 
