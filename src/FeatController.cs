@@ -1234,7 +1234,7 @@ public class FeatController : MonoBehaviour
 
     private void DamageTypeTaken()
     {
-        if ((float) combatCalculator.GetType().GetField(effectStringX + "Dmg").GetValue(combatCalculator) > 0)
+        if ((float) combatCalculator.GetType().GetField(effectStringX.ToLower() + "Dmg").GetValue(combatCalculator) > 0)
         {
             print(secondaryStringX);
             print("Am I Enabled?: " + gameObject.activeSelf.ToString());

@@ -302,6 +302,24 @@ public class HitTests : CombatTest
         }
     }
 
+    [Fact]
+    public void ARatHardenedByFireIsStunProofOnlyAfterAFireSpell()
+    {
+        // The rat's trait: after taking fire damage, it can no longer be stunned.
+        TraitBase hardened = new TraitBase { m_ImplimentTime = TraitBase.ImplimentTime.postDamage, invokeFunction = "DamageTypeTaken", invokeString = "Fire", secondInvokeString = "CannotBeStunned" };
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        rat.GetComponent<CombatController>().featController.allTraits.Add(hardened);
+        SpellBase frost = Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Frostbolt", skill_Text = "Frostbolt", skill_Lvl = 1, cappedLevel = 5, iceDmg = 10, singleTarget = true, m_MagicType = SpellBase.MagicType.Destruction });
+        SpellBase fire = Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Firebolt", skill_Text = "Firebolt", skill_Lvl = 1, cappedLevel = 5, fireDmg = 10, singleTarget = true, m_MagicType = SpellBase.MagicType.Destruction });
+        lannon.entityStats.skillsHolder.mySpells.AddRange(new[] { frost, fire });
+        Assert.True(Bolt(rat, frost, 1) > 0);
+        Assert.False(Stats(rat).cannotBeStunned);
+        Assert.True(Bolt(rat, fire, 1) > 0);
+        Assert.True(Stats(rat).cannotBeStunned);
+    }
+
     // A spell of the current hero on the rat as AttemptMagic casts it; the rat's wound.
     static float Bolt(GameObject rat, SpellBase spell, int seed)
     {
