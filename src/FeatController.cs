@@ -1681,12 +1681,13 @@ public class FeatController : MonoBehaviour
             {
                 // amountX is reused to hold the damage for each hero. The original value is kept
                 // in amount.
-                amountX = Mathf.RoundToInt(Parser.GetSkillLvl(combatCycler.allEntityStats[p], combatCycler.allEntityStats[p].skillsHolder.mySkills, effectStringX)) * amount;
+                EntityStats heroStats = combatCycler.allLivingEntitiesList[p].GetComponent<EntityStats>();
+                amountX = Mathf.RoundToInt(Parser.GetSkillLvl(heroStats, heroStats.skillsHolder.mySkills, effectStringX)) * amount;
                 print("Dealing " + amountX.ToString() + " damage for IgniteSkill");
                 if(amountX > 0)
                 {
-                    GF.CalcualteHPLoss(combatCycler.allEntityStats[p], (int)amountX);
-                    PopUpDamage(combatCycler.allEntityStats[p], (int)amountX);
+                    GF.CalcualteHPLoss(heroStats, (int)amountX);
+                    PopUpDamage(heroStats, (int)amountX);
                 }
             }
         }

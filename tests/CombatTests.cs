@@ -394,6 +394,35 @@ public class MonsterTurnTests : CombatTest
         Assert.Empty(ST.partyController.allCharacterCC[0].lastAttackedMe);
         Assert.True(Vector2.Distance(rat.transform.position, dog.transform.position) < 1.5f);
     }
+
+    [Fact]
+    public void AnIgnitingRatBurnsTheHeroStillStandingAfterTheOtherFalls()
+    {
+        // A fast, hard-biting rat whose trait burns each hero by 5 x its Survival level at its
+        // turn's start. The Wanderer (Survival 0) has 1 HP; the dog (Survival 2, helped by MND) 150.
+        EntityStats ratData = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
+        ratData.SPD = 60;
+        ratData.minDamage = ratData.maxDamage = 50;
+        ratData.GetComponent<FeatController>().allTraits.Add(new TraitBase { m_ImplimentTime = TraitBase.ImplimentTime.turnStart, invokeFunction = "IgniteSkill", invokeString = "Survival", traitValue = 5 });
+        EntityStats lannon = ST.partyController.allCharacterStats[0], dog = ST.partyController.allCharacterStats[1];
+        lannon.hitPoints = lannon.totalHitPoints = 1;
+        lannon.skillsHolder.mySkills.Find(k => k.skillName == "Survival").skill_Lvl = 0;
+        SkillBase survival = dog.skillsHolder.mySkills.Find(k => k.skillName == "Survival");
+        survival.skill_Lvl = 2;
+        survival.helperStats.Add("totalMND");
+        dog.hitPointBase = 200;
+        dog.hitPoints = dog.totalHitPoints = 150;
+        int burn = 5 * Mathf.RoundToInt(2 * dog.totalMND / 10f);
+        // Round 1: the rat burns the dog and fells the Wanderer; round 2: it burns the dog again.
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        Assert.True(lannon.entityController.combatController.isDead);
+        Assert.Equal(150 - burn, dog.totalHitPoints);
+        ST.uiController.skipTurnButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(GameScene.NextHeroTurn());
+        string bite = ST.messageQueuer.logBook[ST.messageQueuer.logBook.Count - 1];
+        Assert.StartsWith("Giant Rat attacked Dog and hit for ", bite);
+        Assert.Equal(150 - 2 * burn - int.Parse(bite.Substring(35).TrimEnd('.')), dog.totalHitPoints);
+    }
 }
 
 // Job 40: end a battle.
