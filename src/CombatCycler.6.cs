@@ -58,8 +58,7 @@ public partial class CombatCycler : MonoBehaviour
             print("============================================== " + strToCut2 + " =============================================");
             if (strCut2[0] == "Attack")
             {
-                // "Random" is resolved to a real skill name here, but the usability test below
-                // still receives strCut2[3], not the resolved name.
+                // "Random" is resolved to a real skill name here.
                 string name = strCut2[3];
                 if ( name == "Random" ) {
                     // Random.Range with int arguments excludes the upper bound, so any index is
@@ -77,10 +76,10 @@ public partial class CombatCycler : MonoBehaviour
                 {
                     
                     temp = Parser.GetAbilityBase(currentEntityStats.skillsHolder.myAbilities, name);
-                    if (TestIfAbilityCanBeUsed(strCut2[3]))
+                    if (TestIfAbilityCanBeUsed(name))
                     {
                         needToUseAttackAbility = true;
-                        abilityActionName = strCut2[3];
+                        abilityActionName = name;
                         actionSelected = true;
                         print("Using a Attack ability action");
                     }
@@ -138,10 +137,10 @@ public partial class CombatCycler : MonoBehaviour
                 {
 
                     temp = Parser.GetAbilityBase(currentEntityStats.skillsHolder.myAbilities, name);
-                    if (TestIfAbilityCanBeUsed(strCut2[3]))
+                    if (TestIfAbilityCanBeUsed(name))
                     {
                         needToUseMoveAbility = true;
-                        abilityActionName = strCut2[3];
+                        abilityActionName = name;
                         actionSelected = true;
                         print("Using a Move ability action");
                     }
@@ -191,8 +190,7 @@ public partial class CombatCycler : MonoBehaviour
                 if( name == "Random") {
                      name = currentEntityStats.skillsHolder.myAbilities[UnityEngine.Random.Range( 0, currentEntityStats.skillsHolder.myAbilities.Count )].skillName;
                 }
-                // The repeat check and the usability test both use the resolved name, unlike the
-                // Attack and Move branches.
+                // The repeat check and the usability test both use the resolved name.
                 bool doIHaveRepeat = CanIStillUseThisAbility(name);
                 if (TestIfAbilityCanBeUsed(name))
                 {

@@ -423,6 +423,39 @@ public class MonsterTurnTests : CombatTest
         Assert.StartsWith("Giant Rat attacked Dog and hit for ", bite);
         Assert.Equal(150 - 2 * burn - int.Parse(bite.Substring(35).TrimEnd('.')), dog.totalHitPoints);
     }
+
+    [Theory]
+    [InlineData("Attack")]
+    [InlineData("Move")]
+    public void ARatDrawingARandomAbilityItCannotPayForLeavesIt(string kind)
+    {
+        // The rat's action: one of its abilities at random; its only one, Gouge, costs 5 MP and
+        // the rat has 2.
+        EntityStats ratData = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
+        ratData.potentialActions[0] = kind + " Nearest Ability Random";
+        ratData.magicPointBase = 2;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        GameObject rat = Cycler.enemiesList[0];
+        Stats(rat).skillsHolder.myAbilities.Add(Placeholders.Data(new AbilityBase { skillName = "Gouge", skill_Cost = 5, skill_Lvl = 1, cappedLevel = 10 }));
+        List<string> errors = new List<string>();
+        Debug.logHook = (text, type) => { if (type == LogType.Error) { errors.Add(text.ToString()); } };
+        try
+        {
+            while (rat.GetComponent<CombatController>().turnsTaken == 0)
+            {
+                ST.uiController.skipTurnButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                GameScene.NextHeroTurn();
+            }
+        }
+        finally
+        {
+            Debug.logHook = null;
+        }
+        // It calls on no ability; an attack falls back to its bite.
+        Assert.Empty(errors);
+        Assert.Equal(kind == "Attack", ST.messageQueuer.logBook.Exists(line => line.StartsWith("Giant Rat attacked")));
+        Assert.Equal(2, Stats(rat).totalManaPoints);
+    }
 }
 
 // Job 40: end a battle.
