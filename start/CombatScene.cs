@@ -64,6 +64,7 @@ public static partial class GameScene
         ui.skipTurnButton = Child("SkipTurnButton", ui.transform, true).gameObject;
         ui.skipTurnButton.AddComponent<Image>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.skipTurnButton.AddComponent<Button>().onClick, ui.SkipTurnProxy);
+        WireTurnButtons(ui);
         // The turn's movement panel: its count and buttons (the code reaches parts 2 and 3).
         ui.movementDisplay = Child("MovementDisplay", ui.transform, true).gameObject;
         Children(ui.movementDisplay, 4);
@@ -186,6 +187,7 @@ public static partial class GameScene
                 }
             }
         }
+        WireAreaMarkers(cycler);
         local.Remove(typeof(CombatCycler));
         local.Remove(typeof(CombatCalculator));
         local.Remove(typeof(CombatAbilities));
@@ -199,7 +201,7 @@ public static partial class GameScene
     {
         "currentEntity", "currentTarget", "swappedCharacter", "originalSwap", "campFire", "combatTorchDup", "mainLightWard",
         "dummyLightObj", "cascader", "animated_movement_highlighter", "final_animated_movement_highlighter", "prefab",
-        "turnCycleHighlighter", "pathHighlighter", "areaOfEffectHighlighter", "areaOfEffectHighlighter1", "areaOfEffectHighlighter2",
+        "turnCycleHighlighter", "pathHighlighter", "areaOfEffectHighlighter",
         "attacker", "currentDefender", "attackerWeapon", "lastHitEntity", "alternateItemBaseObj", "lastEffect", "waterSwap", "tempBlockers",
     };
 

@@ -100,6 +100,19 @@ public class BattleStartTests : CombatTest
             Assert.InRange(Stats(hero).rolledInitiative - FormationBonus(hero), Stats(hero).initiative - 5, Stats(hero).initiative + 5);
         }
     }
+
+    [Fact]
+    public void AMonsterPutsOnTheArmourItRolls()
+    {
+        Placeholders.Item("Prefabs/Items/Armor/hide_vest_1-1", new ItemBase { prefabName = "hide_vest_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Chest, armorRating = 3 });
+        EntityStats ratData = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
+        ratData.armorSelection.Add("Armor/hide_vest_1-1");
+        ratData.armorChance = 100;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        EntityStats rat = Stats(Cycler.enemiesList[0]);
+        Assert.Equal("hide_vest_1-1", rat._ItemChest.name);
+        Assert.Equal(3, rat.armorRating);
+    }
 }
 
 // Job 35: a hero's turn.
@@ -156,6 +169,50 @@ public class AbilityTests : CombatTest
         Assert.Equal(hp - hit - Mathf.RoundToInt(hit / 2), Stats(rat).totalHitPoints);
         Assert.DoesNotContain(bleed, Stats(rat).statChange);
     }
+
+    [Fact]
+    public void AnAbilityUsedThisTurnCannotBePickedAgain()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        List<AbilityBase> abilities = lannon.entityStats.skillsHolder.myAbilities;
+        AbilityBase gouge = abilities.Find(a => a.skillName == "Gouge");
+        gouge.usableWithMelee = true;
+        lannon.entityStats.myQuickChoices[2] = "Gouge";
+        // Gouge was used once this turn: its quick slot does nothing.
+        Cycler.usedAbilities.Add("Gouge");
+        gouge.usedThisTurn = true;
+        Press(KeyCode.Alpha3);
+        Assert.Equal("", Cycler.activeAbilityName);
+        // Another ability used this turn does not hold Gouge back.
+        gouge.usedThisTurn = false;
+        abilities[0].usedThisTurn = true;
+        Press(KeyCode.Alpha3);
+        Assert.Equal("Gouge", Cycler.activeAbilityName);
+    }
+
+    [Fact]
+    public void HealFromAQuickSlotMendsTheDogForTheWanderersMana()
+    {
+        // The Wanderer knows Heal (in his spell book, reaching 4 tiles) in the third slot; the dog is hurt.
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        ST.partyController.AddSpellsToHero(0, new List<string> { "Heal" }, false);
+        hero.myWornEquipmentIB[6].attributeList.Add("Heal");
+        hero.skillsHolder.mySpells[0].maxRange = 4;
+        hero.myQuickChoices[2] = "Heal";
+        EntityStats dog = ST.partyController.allCharacterStats[1];
+        dog.hitPointBase = 60;
+        dog.hitPoints = dog.totalHitPoints = 1;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        TurnOf("Lannon");
+        float mana = hero.totalManaPoints;
+        Press(KeyCode.Alpha3);
+        WorldClick.On(dog.transform.position);
+        Assert.True(GameScene.NextHeroTurn());
+        // 15 at level 1, times SPI/10; 3 MP.
+        Assert.Equal(1 + Mathf.RoundToInt(15 * hero.totalSPI / 10f), dog.totalHitPoints);
+        Assert.Equal(mana - 3, hero.totalManaPoints);
+    }
 }
 
 // Job 37: hits, damage and deaths (CombatCalculator), on the Wanderer's bare-handed blows.
@@ -164,6 +221,11 @@ public class HitTests : CombatTest
     // One blow of the current hero on the rat as MakeAnAttack deals it; the rat's wound.
     static float Blow(GameObject rat, int seed)
     {
+        return Wound(rat, seed, calculator => calculator.AttemptToHit(null, false, false));
+    }
+
+    static float Wound(GameObject rat, int seed, System.Action<CombatCalculator> strike)
+    {
         CombatCalculator calculator = SceneController.sceneController.combatCalculator;
         Stats(rat).hitPoints = Stats(rat).totalHitPoints = 1000;
         calculator.attackers.Clear();
@@ -171,7 +233,7 @@ public class HitTests : CombatTest
         calculator.defenders.Clear();
         calculator.defenders.Add(rat);
         Random.InitState(seed);
-        calculator.AttemptToHit(null, false, false);
+        strike(calculator);
         return 1000 - Stats(rat).totalHitPoints;
     }
 
@@ -205,6 +267,63 @@ public class HitTests : CombatTest
             hits += Blow(rat, 100 + i) > 0 ? 1 : 0;
         }
         Assert.InRange(hits, 4, 18);
+    }
+
+    [Fact]
+    public void ABaneAgainstSummonedFoesDoublesOnlyBlowsOnThem()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        Stats(rat).defense = 0;
+        // The Wanderer's fists deal +100% to summoned creatures.
+        ItemAttributeModifier bane = lannon.entityStats.myWornEquipment[3].GetComponent<ItemHolder>().itemBase.itemAttributeModifiers[0];
+        bane.modMonsterType.Add("Summoned");
+        bane.modMonsterTypeMult.Add(1);
+        Assert.Equal(4, Blow(rat, 1));
+        rat.GetComponent<CombatController>().summoned = true;
+        Assert.Equal(8, Blow(rat, 1));
+    }
+
+    [Fact]
+    public void AFireStatusAddsToAFireSpellWithoutAnOrb()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        SpellBase bolt = Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Firebolt", skill_Text = "Firebolt", skill_Lvl = 1, cappedLevel = 5, fireDmg = 10, singleTarget = true, m_MagicType = SpellBase.MagicType.Destruction });
+        lannon.entityStats.skillsHolder.mySpells.Add(bolt);
+        List<float> plain = new List<float> { Bolt(rat, bolt, 1), Bolt(rat, bolt, 2), Bolt(rat, bolt, 3) };
+        // A status giving +5 fire damage (the Wanderer holds no orb, staff or wand).
+        lannon.gameObject.AddComponent<StatChange>().SB.modFireDamage = 5;
+        for (int seed = 1; seed <= 3; seed++)
+        {
+            Assert.InRange(Bolt(rat, bolt, seed) - plain[seed - 1], 2, 6);
+        }
+    }
+
+    [Fact]
+    public void ARatHardenedByFireIsStunProofOnlyAfterAFireSpell()
+    {
+        // The rat's trait: after taking fire damage, it can no longer be stunned.
+        TraitBase hardened = new TraitBase { m_ImplimentTime = TraitBase.ImplimentTime.postDamage, invokeFunction = "DamageTypeTaken", invokeString = "Fire", secondInvokeString = "CannotBeStunned" };
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        rat.GetComponent<CombatController>().featController.allTraits.Add(hardened);
+        SpellBase frost = Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Frostbolt", skill_Text = "Frostbolt", skill_Lvl = 1, cappedLevel = 5, iceDmg = 10, singleTarget = true, m_MagicType = SpellBase.MagicType.Destruction });
+        SpellBase fire = Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Firebolt", skill_Text = "Firebolt", skill_Lvl = 1, cappedLevel = 5, fireDmg = 10, singleTarget = true, m_MagicType = SpellBase.MagicType.Destruction });
+        lannon.entityStats.skillsHolder.mySpells.AddRange(new[] { frost, fire });
+        Assert.True(Bolt(rat, frost, 1) > 0);
+        Assert.False(Stats(rat).cannotBeStunned);
+        Assert.True(Bolt(rat, fire, 1) > 0);
+        Assert.True(Stats(rat).cannotBeStunned);
+    }
+
+    // A spell of the current hero on the rat as AttemptMagic casts it; the rat's wound.
+    static float Bolt(GameObject rat, SpellBase spell, int seed)
+    {
+        return Wound(rat, seed, calculator => calculator.AttemptMagic(new List<SpellBase> { spell }, false, "", false, 1, false, false, 0, 0));
     }
 }
 
@@ -274,6 +393,68 @@ public class MonsterTurnTests : CombatTest
         Assert.Equal(rat.name, ST.partyController.allCharacterCC[1].lastAttackedMe[0]);
         Assert.Empty(ST.partyController.allCharacterCC[0].lastAttackedMe);
         Assert.True(Vector2.Distance(rat.transform.position, dog.transform.position) < 1.5f);
+    }
+
+    [Fact]
+    public void AnIgnitingRatBurnsTheHeroStillStandingAfterTheOtherFalls()
+    {
+        // A fast, hard-biting rat whose trait burns each hero by 5 x its Survival level at its
+        // turn's start. The Wanderer (Survival 0) has 1 HP; the dog (Survival 2, helped by MND) 150.
+        EntityStats ratData = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
+        ratData.SPD = 60;
+        ratData.minDamage = ratData.maxDamage = 50;
+        ratData.GetComponent<FeatController>().allTraits.Add(new TraitBase { m_ImplimentTime = TraitBase.ImplimentTime.turnStart, invokeFunction = "IgniteSkill", invokeString = "Survival", traitValue = 5 });
+        EntityStats lannon = ST.partyController.allCharacterStats[0], dog = ST.partyController.allCharacterStats[1];
+        lannon.hitPoints = lannon.totalHitPoints = 1;
+        lannon.skillsHolder.mySkills.Find(k => k.skillName == "Survival").skill_Lvl = 0;
+        SkillBase survival = dog.skillsHolder.mySkills.Find(k => k.skillName == "Survival");
+        survival.skill_Lvl = 2;
+        survival.helperStats.Add("totalMND");
+        dog.hitPointBase = 200;
+        dog.hitPoints = dog.totalHitPoints = 150;
+        int burn = 5 * Mathf.RoundToInt(2 * dog.totalMND / 10f);
+        // Round 1: the rat burns the dog and fells the Wanderer; round 2: it burns the dog again.
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        Assert.True(lannon.entityController.combatController.isDead);
+        Assert.Equal(150 - burn, dog.totalHitPoints);
+        ST.uiController.skipTurnButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Assert.True(GameScene.NextHeroTurn());
+        string bite = ST.messageQueuer.logBook[ST.messageQueuer.logBook.Count - 1];
+        Assert.StartsWith("Giant Rat attacked Dog and hit for ", bite);
+        Assert.Equal(150 - 2 * burn - int.Parse(bite.Substring(35).TrimEnd('.')), dog.totalHitPoints);
+    }
+
+    [Theory]
+    [InlineData("Attack")]
+    [InlineData("Move")]
+    public void ARatDrawingARandomAbilityItCannotPayForLeavesIt(string kind)
+    {
+        // The rat's action: one of its abilities at random; its only one, Gouge, costs 5 MP and
+        // the rat has 2.
+        EntityStats ratData = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
+        ratData.potentialActions[0] = kind + " Nearest Ability Random";
+        ratData.magicPointBase = 2;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        GameObject rat = Cycler.enemiesList[0];
+        Stats(rat).skillsHolder.myAbilities.Add(Placeholders.Data(new AbilityBase { skillName = "Gouge", skill_Cost = 5, skill_Lvl = 1, cappedLevel = 10 }));
+        List<string> errors = new List<string>();
+        Debug.logHook = (text, type) => { if (type == LogType.Error) { errors.Add(text.ToString()); } };
+        try
+        {
+            while (rat.GetComponent<CombatController>().turnsTaken == 0)
+            {
+                ST.uiController.skipTurnButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                GameScene.NextHeroTurn();
+            }
+        }
+        finally
+        {
+            Debug.logHook = null;
+        }
+        // It calls on no ability; an attack falls back to its bite.
+        Assert.Empty(errors);
+        Assert.Equal(kind == "Attack", ST.messageQueuer.logBook.Exists(line => line.StartsWith("Giant Rat attacked")));
+        Assert.Equal(2, Stats(rat).totalManaPoints);
     }
 }
 
