@@ -187,7 +187,6 @@ public static partial class GameScene
                 }
             }
         }
-        WireAreaMarkers(cycler);
         local.Remove(typeof(CombatCycler));
         local.Remove(typeof(CombatCalculator));
         local.Remove(typeof(CombatAbilities));

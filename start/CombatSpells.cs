@@ -1,5 +1,6 @@
 // The start's part for spells in battle (job 36): the area markers that follow the pointer while a
-// hero holds a spell over its target (the combat manager's two marker prefabs, small and large);
+// hero holds a spell over its target (the combat manager's two marker prefabs, small and large,
+// whose copies fade out and go when released);
 // the designer's offsets of the two rings of tiles round one, which area spells search; the health
 // bar template a summoned fighter's bar is copied from (its fill image under its second part, its
 // fourth part showing the hit points).
@@ -32,7 +33,9 @@ public static partial class GameScene
     {
         GameObject marker = EngineLoop.NewPrefab(name);
         marker.AddComponent<SpriteRenderer>().sprite = BlankSprite();
-        return marker.AddComponent<FadeToNothing>();
+        FadeToNothing fade = marker.AddComponent<FadeToNothing>();
+        fade.destroyOnFade = true;
+        return fade;
     }
 }
 
