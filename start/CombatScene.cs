@@ -171,6 +171,7 @@ public static partial class GameScene
         // The torch that lights the field, and the stash that collects the loot.
         cycler.combatTorchImage = Child("CombatTorch", manager.transform, false).gameObject;
         Children(cycler.combatTorchImage, 2);
+        cycler.combatTorchImage.transform.GetChild(1).gameObject.AddComponent<SpriteRenderer>();
         cycler.combatStashObj = Child("CombatStash", manager.transform, false).gameObject;
         cycler.combatStashObj.AddComponent<StashController>().dropStash = true;
 

@@ -159,6 +159,7 @@ public static partial class GameScene
             Child("Flame", fire.transform, false).gameObject.AddComponent<SpriteRenderer>();
             EngineLoop.RegisterAsset("Prefabs/Effects/" + name, fire);
         }
+        WireCampfireProp(Resources.Load<GameObject>("Prefabs/Effects/campfire_1-1"));
     }
 
     // An object that a level's designer placed: its sprite and collider, the script with the values
