@@ -99,7 +99,7 @@ public partial class CombatCycler : MonoBehaviour
                 else
                 {
                     //ambushed party formation
-                    if(Tracker.ST.partyController.campPlacement.Count > 0)
+                    if(Tracker.ST.partyController.campPlacement.Count > i)
                         entityStartPosition = Tracker.ST.partyController.campPlacement[i];
                     else
                         entityStartPosition = surroundingTiles[i];

@@ -33,4 +33,29 @@ public class CampBattleTests : CombatTest
         Assert.False(Cycler.combatTorchImage.transform.GetChild(1).GetComponent<SpriteRenderer>().enabled);
         Assert.Equal("CampFireLightWard_3x3", Cycler.mainLightWard.name);
     }
+
+    [Fact]
+    public void AnAmbushWithTooFewFreeTilesRoundTheMiddleStillFieldsEveryHero()
+    {
+        // A combat scene whose designer set boulders on all but one tile round its middle.
+        System.Action<string> build = EngineLoop.sceneBuilder;
+        EngineLoop.sceneBuilder = name =>
+        {
+            build(name);
+            foreach (Vector2 tile in GF.GetSpiralNum(1, 0, 0, 0, true))
+            {
+                if (name.Contains("combat") && tile != new Vector2(-1, -1))
+                {
+                    GameObject boulder = new GameObject("Boulder");
+                    boulder.layer = LayerMask.NameToLayer("Obstructions");
+                    boulder.transform.position = tile;
+                    boulder.AddComponent<BoxCollider2D>().size = new Vector2(0.9f, 0.9f);
+                }
+            }
+        };
+        Ambush();
+        // The leader takes the free tile; the dog, with none left, the fallback tile by his place.
+        Assert.Equal(new Vector3(-1, -1, -1), Cycler.heroesList[0].transform.position);
+        Assert.Equal(Cycler.surroundingTiles[1] - Vector3.forward, Cycler.heroesList[1].transform.position);
+    }
 }
