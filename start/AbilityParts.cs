@@ -8,9 +8,7 @@ public static partial class Placeholders
     // projectile that only shows (Wall of Force's wall).
     static void RegisterAbilities()
     {
-        GameObject puncture = EngineLoop.NewPrefab("puncture_effect_1-1");
-        puncture.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
-        EngineLoop.RegisterAsset("Prefabs/Spells/puncture_effect_1-1", puncture);
+        Prefab("Prefabs/Spells/puncture_effect_1-1");
         EngineLoop.RegisterAsset("Prefabs/Spells/wall_of_force_1-1", Projectile(EngineLoop.NewPrefab("wall_of_force_1-1")));
         // The undead Remnant raises (a skeleton or a crypt knight), stood in by the rat.
         foreach (string undead in new[] { "skeleton_1-1", "crypt_knight_1-1" })

@@ -71,8 +71,7 @@ public static partial class Placeholders
         foreach (string highlighter in new[] { "Highlighters/movement_highlighter", "Highlighters/turn_cycle_highlighter", "Highlighters/attack_options_highlighter",
             "Highlighters/path_highlighter", "Highlighters/path_blocker1", "Highlighters/movement_blocker2", "Effects/movement_highlighter_1-1", "Effects/potential_movement_highlighter_1-1" })
         {
-            GameObject prefab = EngineLoop.NewPrefab(highlighter.Substring(highlighter.IndexOf('/') + 1));
-            prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
+            GameObject prefab = Prefab("Prefabs/" + highlighter);
             if (highlighter.Contains("blocker"))
             {
                 prefab.layer = LayerMask.NameToLayer("Obstructions");
@@ -82,7 +81,6 @@ public static partial class Placeholders
             {
                 prefab.AddComponent<Animator>();
             }
-            EngineLoop.RegisterAsset("Prefabs/" + highlighter, prefab);
         }
     }
 

@@ -47,24 +47,13 @@ public static partial class Placeholders
     {
         foreach (string effect in new[] { "Spells/destabilize_1-1", "Effects/summon_beams_1-1" })
         {
-            GameObject prefab = EngineLoop.NewPrefab(effect.Substring(effect.IndexOf('/') + 1));
-            prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
-            EngineLoop.RegisterAsset("Prefabs/" + effect, prefab);
+            Prefab("Prefabs/" + effect);
         }
-        foreach (string icon in new[] { "debuff_mark_1-1" })
-        {
-            GameObject prefab = EngineLoop.NewPrefab(icon);
-            prefab.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
-            prefab.AddComponent<FadeToNothing>();
-            EngineLoop.RegisterAsset("Prefabs/Effects/Buffs/" + icon, prefab);
-        }
+        Prefab("Prefabs/Effects/Buffs/debuff_mark_1-1").AddComponent<FadeToNothing>();
         // Bonds of Zakerunda's chains, held still on the bound creature.
-        GameObject chains = EngineLoop.NewPrefab("chains_1-1");
-        SpriteRenderer look = chains.AddComponent<SpriteRenderer>();
-        look.sprite = GameScene.BlankSprite();
+        GameObject chains = Prefab("Prefabs/Spells/chains_1-1");
         chains.AddComponent<ProjectileController>().nullSpell = true;
-        chains.AddComponent<LayerPositionMatcher>().mySpriteRenderer = look;
-        EngineLoop.RegisterAsset("Prefabs/Spells/chains_1-1", chains);
+        chains.AddComponent<LayerPositionMatcher>().mySpriteRenderer = chains.GetComponent<SpriteRenderer>();
         // The critters SummonDistraction calls up: level 1, biting like the rat.
         foreach (string critter in new[] { "squirrel_1-1", "rabbit_1-1" })
         {

@@ -39,9 +39,7 @@ public static partial class Placeholders
         }
 
         // The empty buff icon that a buff without its own art shows.
-        GameObject buff = EngineLoop.NewPrefab("buff_null_1-1");
-        buff.AddComponent<SpriteRenderer>().sprite = GameScene.BlankSprite();
-        EngineLoop.RegisterAsset("Prefabs/Effects/Buffs/buff_null_1-1", buff);
+        Prefab("Prefabs/Effects/Buffs/buff_null_1-1");
 
         // The frames the UI puts over a picked slot, portrait or icon.
         foreach (string highlighter in new[] { "item_highlighter", "availability_highlighter", "character_highlighter", "levelUp_highlighter", "icon_highlighter", "item_ref_highlighter", "fail_highlighter" })
