@@ -484,7 +484,6 @@ public partial class CombatAbilities : MonoBehaviour
     private IEnumerator Knockback_Phase3()
     {
         List<AbilityBase> abilityBase = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
-        int abNum = Parser.GetAbilityNum(abilityBase, "Knockback");
         CalculateMPLoss(combatCycler.currentEntityStats, abilityBase, null, "Knockback");
 
         GameObject target = combatCalculator.defenders[0];

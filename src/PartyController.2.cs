@@ -575,12 +575,12 @@ public partial class PartyController : MonoBehaviour
             if (splitItem[3] == "Standard")
             {
                 database._heroBaseCollection[thisNum].myStandardItems.Add(newItemBase);
-                database._heroBaseCollection[thisNum].myStandardItems[database._heroBaseCollection[thisNum].myStandardItems.Count - 1].prefabName = splitItem[1];
+                newItemBase.prefabName = splitItem[1];
             }
             else if (splitItem[3] == "Carried")
             {
                 database._heroBaseCollection[thisNum].myCarriedItems.Add(newItemBase);
-                database._heroBaseCollection[thisNum].myCarriedItems[database._heroBaseCollection[thisNum].myCarriedItems.Count - 1].prefabName = splitItem[1];
+                newItemBase.prefabName = splitItem[1];
             }
 
             database._heroBaseCollection[thisNum].itemsMadeSoFar.Add(newItemBase.prefabName);
