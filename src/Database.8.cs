@@ -150,7 +150,7 @@ public partial class Database : MonoBehaviour
             acceptButton.interactable = false;
         }
         if (startingAbilitiesSelected != null && startingAbilitiesSelected.Count == 2 && startingAbilitiesSelected[0] != null
-            && startingAbilitiesSelected[0].skillName != null && startingAbilitiesSelected[1] != null && startingAbilitiesSelected[1].skillName != null)
+            && startingAbilitiesSelected[0].skillName != "" && startingAbilitiesSelected[1] != null && startingAbilitiesSelected[1].skillName != "")
         {
             print("llll " + startingAbilitiesSelected[0].skillName);
             print("llll " + startingAbilitiesSelected[1].skillName);

@@ -93,18 +93,18 @@ public class CharacterCreationTests : GameTest
         UIController ui = ST.uiController;
         Database database = ST.database;
         Transform rows = OpenCreation();
+        for (int i = 0; ui.statPoints > 0; i++)
+        {
+            ui.ChangeStatAmountPlus(rows.GetChild(2 + i % 6).gameObject);
+        }
+        // Points spent and a trait, but both ability slots still empty.
         database.startingTrait = Parser.GetTraitBase(database.defaultSkillsHolder.myTraits, "Strong");
         database.SelectTrait();
+        Assert.False(database.acceptButton.interactable);
         for (int i = 0; i < 2; i++)
         {
             database.startingAbility = Parser.GetAbilityBase(database.defaultSkillsHolder.myAbilities, GameScene.StartingAbilities[i]);
             database.SelectAbility(i);
-        }
-        database.CheckAcceptConditions();
-        Assert.False(database.acceptButton.interactable);
-        for (int i = 0; ui.statPoints > 0; i++)
-        {
-            ui.ChangeStatAmountPlus(rows.GetChild(2 + i % 6).gameObject);
         }
         database.CheckAcceptConditions();
         Assert.True(database.acceptButton.interactable);
