@@ -343,7 +343,7 @@ public partial class Database : MonoBehaviour {
 		toggleLight.avoidConditions = true;
 		toggleLight.torchStatus = false;
 		// With both flags false, ToggleTorch takes its third branch, so the new game starts with
-		// toggleLight.torchStatus set to true.
+		// the torch out (the flag set to true is flipped back by toggleLight.ToggleTorch).
 		_myVariables._torchStatus = false;
 		ToggleTorch ();
 		toggleLight.avoidConditions = false;
@@ -567,7 +567,7 @@ public partial class Database : MonoBehaviour {
 		Tracker.ST.cameraController.thisCamera.transform.position = new Vector3 (15.5f, -34.75f, -25f);
 		SceneController.sceneController.disableAllClicking = false;
 		Tracker.ST.gameVariables.passThroughScene = false;
-		Tracker.ST.toggleLight.torchStatus = true;
+		if (!Tracker.ST.toggleLight.torchStatus) Tracker.ST.toggleLight.ToggleTorch (false);
 		Tracker.ST.uiController.aMenuIsOpen = false;
 
 

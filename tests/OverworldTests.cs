@@ -348,9 +348,8 @@ public class SpottingTests : OverworldTests
         EngineLoop.RunFrames(2);
         crypt = SceneController.sceneController;
         spider = PopulationTests.Spiders()["crypt_spider_1-1/1"];
-        // The torch: out, then lit (the new game leaves its flag on and its light out).
-        ST.toggleLight.ToggleTorch();
-        ST.toggleLight.ToggleTorch();
+        // The new game's torch is lit: its flag and its light.
+        Assert.True(ST.toggleLight.torchStatus);
         Assert.Equal(-20, ST.toggleLight.torchLight);
     }
 
