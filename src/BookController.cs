@@ -521,7 +521,7 @@ public class BookController : MonoBehaviour
         }
 
         string searchName = topicToFollow.transform.parent.gameObject.name;
-        if (topicToFollow.text == "greet")
+        if (currentWord == "greet")
         {
             displayText.text = CheckforHighlightWords(currentDialogue.current.whatIHaveToSay[0], currentDialogue.current.highlightWords, popType);
         }

@@ -47,6 +47,7 @@ public class DialogueTests : GameTest
         TalkTo(talk, "wares");
         BookController book = ST.uiController.bookController;
         Assert.True(book.gameObject.activeSelf);
+        Assert.Equal("Welcome, traveller.", book.displayText.text);
         Assert.Contains("wares", ST.database._knownTopicWords);
         Assert.Equal(new[] { "greet", "wares" }, Topics());
         int heard = ST.gameVariables.myVariables.statTracker.uniqueConversations;
