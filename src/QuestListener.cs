@@ -230,7 +230,8 @@ public class QuestListener : MonoBehaviour
     }
 
     /// <summary>
-    /// Experience is granted only when positive; item rewards are always passed on, even if empty.
+    /// Experience is granted only when positive; the phase's items come from
+    /// Parser.CheckQuestCompletion, which every completion calls next.
     /// </summary>
     public void GiveRewards(QuestPhaseBase currentPhase)
     {
@@ -238,7 +239,6 @@ public class QuestListener : MonoBehaviour
         {
             Tracker.ST.partyController.EXPTrigger(currentPhase.expReward, 0f);
         }
-        Tracker.ST.partyController.GiveRewards(currentPhase.itemRewards);
     }
 
     public bool ReachedKillGoal()

@@ -118,7 +118,7 @@ public static partial class GameScene
         Transform campButtons = Child("CampingButtons", ui.transform, true);
         ui.campingButtonLineUp.ForEach(button => button.transform.SetParent(campButtons, false));
         // A side quest a townsperson gives: find a lost amethyst (found when the party holds one),
-        // then hand it to the merchant; 50 experience and a potion for it.
+        // then hand it to the merchant; a loaf for finding it, 50 experience and a potion for it all.
         QuestBase lostGem = Placeholders.Data(new QuestBase
         {
             questName = "Lost Gem", description = "The merchant lost an amethyst.", sideQuest = true, orderDependant = true, expReward = 50,
@@ -128,6 +128,7 @@ public static partial class GameScene
         {
             phaseName = "Find the gem", parentQuestName = "Lost Gem", solveMethod = "Acquire", itemToAcquire = "Amethyst", numberNeeded = 1,
             needsListener = true, known = true, hidden = false, entitiesToTarget = new System.Collections.Generic.List<string>(),
+            itemRewards = new System.Collections.Generic.List<string> { "Food/bread_loaf_1-1" },
         }));
         lostGem.phases.Add(Placeholders.Data(new QuestPhaseBase
         {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -30,6 +31,11 @@ public class QuestTests : GameTest
         book.FollowTopic(book.buttonHolder.Find(topic).GetChild(0).GetComponent<Text>());
     }
 
+    static int Loaves()
+    {
+        return ST.partyController.inventoryItems.FindAll(i => i.prefabName == "bread_loaf_1-1").Sum(i => i.numberInStack);
+    }
+
     [Fact]
     public void AQuestTakenFromATownspersonIsDoneByFindingAndHandingOverTheGem()
     {
@@ -46,10 +52,12 @@ public class QuestTests : GameTest
         Assert.NotNull(quest);
         Assert.Equal("Any luck with the gem?", book.displayText.text);
         Assert.False(quest.phases[0].completed);
-        // The party finds an amethyst: the first phase is done, the second comes to light.
+        // The party finds an amethyst: the first phase is done (a loaf for it), the second comes to light.
+        int loavesBefore = Loaves();
         GF.AddWeakItem("Gem/amethyst_1-1");
         ST.uiController.CheckForQuestCompletion();
         Assert.True(quest.phases[0].completed);
+        Assert.Equal(loavesBefore + 1, Loaves());
         Assert.True(quest.phases[1].known);
         // Asked again, the merchant takes the gem.
         float exp = ST.partyController.allCharacterStats[0].experiencePoints;
