@@ -48,7 +48,7 @@ public class CharacterChatChooser : MonoBehaviour
                         myMessage = characterList.characterList[j].myFeelings[0];
                     }
                 }
-                Tracker.ST.gameVariables.StartChatter(myCharIndex, myMessage, 0.5f);
+                Tracker.ST.gameVariables.StartChatter(myCharIndex, myMessage, 0.5f + i * 1.5f);
             }
 
             return;

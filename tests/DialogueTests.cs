@@ -158,9 +158,9 @@ public class DialogueTests : GameTest
         Assert.Contains("Wren waits.", ST.tutorialManager.displayText.text);
     }
 
-    // Party banter: a trigger on the way has the dog remark on the place.
+    // Party banter: a trigger on the way has the dog remark on the place, then Lannon.
     [Fact]
-    public void ATriggersBanterHasTheNamedHeroSayTheirLine()
+    public void ATriggersBanterHasTheNamedHeroesSayTheirLinesInTurn()
     {
         Assert.True(GameScene.StartNewGame());
         // A day on (banter keeps quiet in the game's first moments).
@@ -169,7 +169,7 @@ public class DialogueTests : GameTest
         {
             t.colliderBounds = t.GetComponent<BoxCollider2D>();
             t.invokeFunction = "ChooseChatter";
-            t.listOfStrings = new List<string> { "Arbo" };
+            t.listOfStrings = new List<string> { "Arbo", "Lannon" };
             CharacterChatChooser chatter = t.gameObject.AddComponent<CharacterChatChooser>();
             chatter.characterList.characterList.Add(Placeholders.Data(new CharacaterText { m_CharacterChoice = CharacaterText.CharacterChoice.Lannon, myFeelings = new List<string> { "Cold here." } }));
             chatter.characterList.characterList.Add(Placeholders.Data(new CharacaterText { m_CharacterChoice = CharacaterText.CharacterChoice.Arbo, myFeelings = new List<string> { "Woof." } }));
@@ -178,5 +178,7 @@ public class DialogueTests : GameTest
         Assert.True(EngineLoop.RunUntil(() => bubble.displayText.text.Contains("Woof."), 200));
         Assert.DoesNotContain("Cold", bubble.displayText.text);
         Assert.Same(ST.partyController.allCharacterControllers[1].mySprites[0], bubble.speakerImage.sprite);
+        Assert.True(EngineLoop.RunUntil(() => bubble.displayText.text.Contains("Cold here."), 200));
+        Assert.Same(ST.partyController.allCharacterControllers[0].mySprites[0], bubble.speakerImage.sprite);
     }
 }
