@@ -1,5 +1,6 @@
 // The start's part for abilities in battle (job 36): the prefabs the abilities load by name.
 // Values are made up for the run.
+using System.Linq;
 using UnityEngine;
 
 public static partial class Placeholders
@@ -10,6 +11,12 @@ public static partial class Placeholders
     {
         Prefab("Prefabs/Spells/puncture_effect_1-1");
         EngineLoop.RegisterAsset("Prefabs/Spells/wall_of_force_1-1", Projectile(EngineLoop.NewPrefab("wall_of_force_1-1")));
+        // The hit a charging or leaping ability lands shows its weapon's damage type, or a natural
+        // weapon's own kind (bare fists: none).
+        foreach (string hit in System.Enum.GetNames(typeof(ItemBase.DamageType)).Concat(new[] { "Teeth", "Claws", "Slime", "Suck" }))
+        {
+            Prefab("Prefabs/Effects/" + hit.ToLower() + "_attack_1-1");
+        }
         // The undead Remnant raises (a skeleton or a crypt knight), stood in by the rat.
         foreach (string undead in new[] { "skeleton_1-1", "crypt_knight_1-1" })
         {

@@ -141,8 +141,10 @@ public class HeroTurnTests : CombatTest
 public class AbilityTests : CombatTest
 {
     [Fact]
-    public void GougeFromAQuickSlotStrikesTheRatAndLeavesItBleeding()
+    public void GougeFromAQuickSlotLeavesTheRatBleedingAndStrikeChargesUpToIt()
     {
+        // A rat tough enough for both.
+        Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>().hitPointBase = 100;
         Assert.True(GameScene.StartBattle(Placeholders.Rat));
         CombatController lannon = TurnOf("Lannon");
         // The player put Gouge in the third quick slot (a melee ability, up to level 10).
@@ -168,6 +170,17 @@ public class AbilityTests : CombatTest
         TurnOf("Lannon");
         Assert.Equal(hp - hit - Mathf.RoundToInt(hit / 2), Stats(rat).totalHitPoints);
         Assert.DoesNotContain(bleed, Stats(rat).statChange);
+        // Strike (which gave Gouge) on the rat four tiles off: Lannon charges to the tile beside it
+        // and hits.
+        lannon.transform.position = lannon.pos = new Vector3(-2, 0, -1);
+        rat.transform.position = rat.GetComponent<CombatController>().pos = new Vector3(2, 0, -1);
+        hp = Stats(rat).totalHitPoints;
+        lannon.entityStats.myQuickChoices[2] = "Strike";
+        Press(KeyCode.Alpha3);
+        WorldClick.On(rat.transform.position);
+        Assert.True(GameScene.NextHeroTurn());
+        Assert.True(Stats(rat).totalHitPoints < hp);
+        Assert.Equal(new Vector3(1, 0, -1), lannon.transform.position);
     }
 
     [Fact]
