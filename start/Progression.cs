@@ -247,8 +247,9 @@ public static partial class Placeholders
     {
         // The burst that a level-up or a respec plays: a sprite that grows and turns.
         Prefab("Prefabs/Effects/lvl_up_1-1").AddComponent<LevelUpEffect>();
-        // An iron set (three pieces give each piece the set's bonus) and a hammer too heavy for
-        // most; Oskar comes wearing them, Rennet wears two of the pieces.
+        // An iron set (three pieces give each piece the set's bonus) and a two-handed hammer too
+        // heavy for most, held in the weapon slot; Oskar comes wearing them, Rennet wears two of
+        // the pieces.
         Item("Prefabs/Items/Armor/iron_helm_1-1", new ItemBase { prefabName = "iron_helm_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Head,
             identifiedName = "Iron Helm", setName = "Ironclad", armorRating = 2, itemAttributeModifiers = { Data(new ItemAttributeModifier { modRES = 1 }) } });
         Item("Prefabs/Items/Armor/iron_cuirass_1-1", new ItemBase { prefabName = "iron_cuirass_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Chest,
@@ -256,13 +257,16 @@ public static partial class Placeholders
         Item("Prefabs/Items/Armor/iron_greaves_1-1", new ItemBase { prefabName = "iron_greaves_1-1", m_ItemType = ItemBase.ItemType.Armor, m_BodyPlacement = ItemBase.BodyPlacement.Feet,
             identifiedName = "Iron Greaves", setName = "Ironclad", armorRating = 1 });
         Item("Prefabs/Items/Weapon/war_hammer_1-1", new ItemBase { prefabName = "war_hammer_1-1", m_ItemType = ItemBase.ItemType.Weapon, m_WeaponType = ItemBase.WeaponType.TwoHanded,
-            m_WeaponClass = ItemBase.WeaponClass.Hammer, identifiedName = "War Hammer", strReq = 16, itemAttributeModifiers = { Data(new ItemAttributeModifier { modToHit = 2 }) } });
+            m_WeaponClass = ItemBase.WeaponClass.Hammer, m_BodyPlacement = ItemBase.BodyPlacement.Weapon, identifiedName = "War Hammer", strReq = 16, strReqTwoHanded = 16, itemAttributeModifiers = { Data(new ItemAttributeModifier { modToHit = 2 }) } });
         foreach (string hero in Recruits)
         {
             Sheet("Characters/" + hero + "_atlas_1");
             EntityStats stats = Entity("Prefabs/Characters/" + hero).GetComponent<EntityStats>();
             Stats(stats, 12, 11, 10, 9, 12, 10);
             stats.entityController.isHero = true;
+            // People: humanoid, of the human kind.
+            stats.isHumanoid = true;
+            stats.GetComponent<FeatController>().m_CreatureType = FeatController.CreatureType.Human;
             stats.naturalWeapon = "fists_1-1";
             // The marker an entity in the world shows to keep others off its tile.
             stats.myBuffer = Part(stats.gameObject, "Buffer");

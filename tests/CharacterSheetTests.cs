@@ -60,6 +60,15 @@ public class CharacterSheetTests : GameTest
         Assert.Equal("<color=#00ffffff>17</color>", ui.characterSTRBoxText.text);
         Assert.False(ui.characterStats.myWornEquipmentIB[3].unableToUse);
         Assert.Equal("14", ui.characterToHitBoxText.text);
+        // Rennet puts on the greaves from the shared inventory: three pieces, each +1 STR.
+        ui = OpenSheet(3);
+        GF.AddWeakItem("Armor/iron_greaves_1-1");
+        EventSystem.current.SetSelectedGameObject(ui.ItemInvSlot[ST.partyController.inventoryItems.FindLastIndex(i => i.prefabName == "iron_greaves_1-1")]);
+        ui.FetchInventoryItemStats();
+        ui.EquipItem();
+        ui.ToggleShowStats();
+        Assert.Equal("iron_greaves_1-1", ui.characterStats.myWornEquipmentIB[10].prefabName);
+        Assert.Equal("<color=#00ffffff>15</color>", ui.characterSTRBoxText.text);
     }
 
     [Fact]

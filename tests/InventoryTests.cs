@@ -48,6 +48,13 @@ public class InventoryTests : GameTest
         sword.strReq = sword.strReqTwoHanded = 0;
         SelectNewItem("Weapon/short_sword_1-1", 1);
         Assert.False(ST.uiController.equipButton.interactable);
+        // The war hammer (two-handed, STR 16) goes to the weapon slot of the Wanderer made strong
+        // enough (14, +2 from his trait).
+        EntityStats hero = ST.partyController.allCharacterStats[0];
+        hero.STR = 14;
+        SelectNewItem("Weapon/war_hammer_1-1", 0);
+        ST.uiController.EquipItem();
+        Assert.Equal("war_hammer_1-1", hero.myWornEquipmentIB[3].prefabName);
     }
 
     [Fact]
