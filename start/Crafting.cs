@@ -136,12 +136,6 @@ public static partial class GameScene
         ui.recipeNameButton.transform.SetParent(rowButton, false);
         Object.DestroyImmediate(ui.recipeNameBox.GetComponent<Image>());
         ui.recipeNameBox.AddComponent<Text>();
-        // Brewing (which forging, enchanting and sharpening also use) grows with the mind.
-        SkillBase brewing = Parser.GetSkillBase(database.defaultSkillsHolder.mySkills, "Brew");
-        if (brewing.helperStats.Count == 0)
-        {
-            brewing.helperStats.Add("totalMND");
-        }
         // "Type/*" takes any item of that type.
         List<RecipeList> recipes = database.defaultRecipeHolder.potionRecipes;
         if (recipes.Count == 0)

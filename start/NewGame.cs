@@ -21,6 +21,15 @@ public static partial class GameScene
         "FirstAid", "Music", "Disarm", "Stealth", "Identify", "Barter", "Brew",
     };
 
+    // The stat each skill grows with (its helper stat): fighting with weapons and fists with the
+    // strength, the nimble skills (dodging, shooting, disarming, sneaking) with the agility, music
+    // with the spirit, the skills of knowing and caring with the mind.
+    static readonly string[] skillHelpers =
+    {
+        "totalSTR", "totalMND", "totalAGI", "totalSTR", "totalSTR", "totalAGI", "totalMND", "totalMND",
+        "totalMND", "totalSPI", "totalAGI", "totalAGI", "totalMND", "totalMND", "totalMND",
+    };
+
     // The weapon abilities offered at creation, each with the ability it gives.
     public static readonly string[] StartingAbilities = { "Strike", "Volley", "Wallop" };
     static readonly string[] givenAbilities = { "Gouge", "PointBlank", "StunningBlow" };
@@ -30,10 +39,10 @@ public static partial class GameScene
     static void WireStartingData(Database database)
     {
         SkillsHolder holder = database.defaultSkillsHolder;
-        foreach (string skill in SkillNames)
+        for (int i = 0; i < SkillNames.Length; i++)
         {
-            holder.mySkills.Add(Placeholders.Data(new SkillBase { iAmSkill = true, skillName = skill, skill_Text = skill, skill_Lvl = 1 }));
-            database.availableSkills.Add(skill);
+            holder.mySkills.Add(Placeholders.Data(new SkillBase { iAmSkill = true, skillName = SkillNames[i], skill_Text = SkillNames[i], skill_Lvl = 1, helperStats = new List<string> { skillHelpers[i] } }));
+            database.availableSkills.Add(SkillNames[i]);
         }
         for (int i = 0; i < StartingAbilities.Length; i++)
         {

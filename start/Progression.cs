@@ -78,6 +78,14 @@ public static partial class GameScene
         // of sixteen entries, each an icon button holding its parts (progress slider 1, level 2,
         // mastery slider 3, markers 4 to 6).
         Children(ui.abilitySpellIcon, 3);
+        // A skill's helper stats show with the character sheet's stat icons: the fill icon sits in
+        // the stats panel, whose first part is the row of the six (STR, AGI, MND, SPI, RES, SPD).
+        if (ui.fillIcon.transform.parent == ui.transform)
+        {
+            Transform panel = Child("StatsPanel", ui.transform, true);
+            Children(Child("StatIcons", panel, true), 6);
+            ui.fillIcon.transform.SetParent(panel, false);
+        }
         // The abilities tab's talent slot: its icon (part 0) and label (part 2).
         Labels(ui.specialAbilitySlot, 3, 2);
         Children(ui.skillPointsDisplayGroup, 1);

@@ -178,12 +178,6 @@ public static partial class GameScene
                 button.AddComponent<ButtonTile>();
             }
         }
-        // Bartering grows with the mind.
-        SkillBase barter = Parser.GetSkillBase(Manager<Database>().defaultSkillsHolder.mySkills, "Barter");
-        if (barter.helperStats.Count == 0)
-        {
-            barter.helperStats.Add("totalMND");
-        }
         // The interaction menu (its first part the talk choice) opens when asked for.
         Children(ui.interactionMenu, 1);
         ui.interactionMenu.SetActive(false);

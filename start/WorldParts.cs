@@ -55,8 +55,6 @@ public static partial class GameScene
         }
         // The pop-up of a gem found shows the gem as its first part.
         Children(ui.popUpGem, 1);
-        // Music is helped by SPI.
-        Manager<Database>().defaultSkillsHolder.mySkills.Find(skill => skill.skillName == "Music").helperStats.Add("totalSPI");
     }
 
     // The cells on a circle of the given radius around the origin.

@@ -422,7 +422,6 @@ public class MonsterTurnTests : CombatTest
         lannon.skillsHolder.mySkills.Find(k => k.skillName == "Survival").skill_Lvl = 0;
         SkillBase survival = dog.skillsHolder.mySkills.Find(k => k.skillName == "Survival");
         survival.skill_Lvl = 2;
-        survival.helperStats.Add("totalMND");
         dog.hitPointBase = 200;
         dog.hitPoints = dog.totalHitPoints = 150;
         int burn = 5 * Mathf.RoundToInt(2 * dog.totalMND / 10f);
