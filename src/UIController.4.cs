@@ -299,7 +299,7 @@ public partial class UIController : MonoBehaviour
             // The index is clamped into the range of the new rows, so the first new row is
             // selected and the trait shown in the detail panel is read from its name.
             string[] traitname = newSkillsTabHolder.transform.GetChild(Mathf.Clamp(traitIndex + totalChilds, 0, traitList.Count - 1 + totalChilds)).transform.GetChild(0).name.Split('_');
-            TraitBase trait0 = Parser.GetTraitBase(database.defaultSkillsHolder.myTraits,traitname[1]);
+            TraitBase trait0 = Parser.GetTraitBase(traitList,traitname[1]);
             database.startingTrait = trait0;
             EventSystem.current.SetSelectedGameObject(newSkillsTabHolder.transform.GetChild(Mathf.Clamp(traitIndex + totalChilds, 0, traitList.Count - 1 + totalChilds)).transform.GetChild(0).gameObject);
             if (traitList.Count > 0)

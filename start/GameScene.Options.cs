@@ -206,18 +206,21 @@ public static partial class GameScene
         Children(page, 11);
         page.transform.GetChild(9).gameObject.AddComponent<ButtonTile>();
         page.transform.GetChild(10).gameObject.AddComponent<ButtonTile>();
-        // The designer's traits of the giant rat species, which the bestiary teaches (passive:
-        // nothing runs them; a species' traits go to its monsters only).
-        List<TraitBase> species = Manager<Database>().traitHolder.speciesTraits;
-        species.Add(LoreTrait(Placeholders.Rat.Replace("_1-1", ""), "Gnawing", 1, "Gnaws through leather."));
-        species.Add(LoreTrait(Placeholders.Rat.Replace("_1-1", ""), "Skittish", 0, "Flees from fire."));
-        // The giant rat is a Vermin only (no second type).
-        Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<FeatController>().m_CreatureTypeSecondary = FeatController.CreatureTypeSecondary.None;
+        // The designer's traits of the giant rat species, of its kind (Vermin) and of its body
+        // (Basic), which the bestiary teaches (passive: nothing runs them; a species' traits go to
+        // its monsters only, a kind's and a body's to every creature of that kind or body).
+        TraitHolder traits = Manager<Database>().traitHolder;
+        LoreTrait(traits.speciesTraits, Placeholders.Rat.Replace("_1-1", ""), "Gnawing", 1, "Gnaws through leather.");
+        LoreTrait(traits.speciesTraits, Placeholders.Rat.Replace("_1-1", ""), "Skittish", 0, "Flees from fire.");
+        LoreTrait(traits.typeTraits, "Vermin", "Teeming", 1, "Never comes alone.");
+        LoreTrait(traits.bodyTraits, "Basic", "Flesh and Blood", 0, "Bleeds and sickens like any living body.");
     }
 
-    static TraitBase LoreTrait(string identifier, string name, int goodOrBad, string info)
+    static void LoreTrait(List<TraitBase> group, string identifier, string name, int goodOrBad, string info)
     {
-        return Placeholders.Data(new TraitBase { assignmentIdentifier = identifier, actualName = name, displayName = name, goodOrBad = goodOrBad, traitInfo = info,
-            traitDetail = info, speciesTrait = true, m_ImplimentTime = TraitBase.ImplimentTime.eachRound });
+        TraitHolder traits = Manager<Database>().traitHolder;
+        group.Add(Placeholders.Data(new TraitBase { assignmentIdentifier = identifier, actualName = name, displayName = name, goodOrBad = goodOrBad, traitInfo = info,
+            traitDetail = info, speciesTrait = group == traits.speciesTraits, typeTrait = group == traits.typeTraits, bodyTrait = group == traits.bodyTraits,
+            m_ImplimentTime = TraitBase.ImplimentTime.eachRound }));
     }
 }

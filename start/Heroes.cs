@@ -26,10 +26,12 @@ public static partial class Placeholders
         Stats(lannon, 10, 10, 10, 10, 10, 10);
         lannon.entityController.isHero = true;
         lannon.isHumanoid = true;
+        lannon.GetComponent<FeatController>().m_CreatureType = FeatController.CreatureType.Human;
         EntityStats arbo = Entity("Prefabs/Characters/Arbo").GetComponent<EntityStats>();
         Stats(arbo, 8, 12, 6, 8, 10, 12);
         arbo.entityController.isHero = true;
         arbo.isAnimal = true;
+        arbo.GetComponent<FeatController>().m_CreatureType = FeatController.CreatureType.Animal;
         // Bare hands and teeth: the weapons of a hero with none in hand.
         lannon.naturalWeapon = "fists_1-1";
         arbo.naturalWeapon = "fangs_1-1";
@@ -103,6 +105,8 @@ public static partial class Placeholders
         {
             prefab.AddComponent(script);
         }
+        // Of one kind only (a second kind is the designer's exception).
+        prefab.GetComponent<FeatController>().m_CreatureTypeSecondary = FeatController.CreatureTypeSecondary.None;
         EntityStats stats = Body(prefab);
         stats.equipmentHolder = Part(prefab, "EquipmentHolder");
         stats.myCarriedHolder = Part(prefab, "CarriedHolder").transform;

@@ -17,7 +17,8 @@ public class CharacterCreationTests : GameTest
         Assert.Equal(new float[] { 13, 13, 13, 13, 13, 13 }, new[] { hero.STR, hero.AGI, hero.MND, hero.SPI, hero.RES, hero.SPD });
         Assert.Equal(15, hero.totalSTR);
         Assert.Equal(new[] { "Strike", "Gouge", "Volley", "PointBlank" }, hero.skillsHolder.myAbilities.ConvertAll(a => a.skillName));
-        Assert.Equal("Strong", Assert.Single(hero.skillsHolder.myTraits).actualName);
+        // His body's trait (he is of the basic body) comes before the picked one.
+        Assert.Equal(new[] { "Flesh and Blood", "Strong" }, hero.skillsHolder.myTraits.ConvertAll(t => t.actualName));
         Assert.Equal(new[] { "Strike", "Volley" }, hero.myQuickChoices.GetRange(0, 2));
         Assert.Equal(new[] { "shepherds_crook_1-1", "bread_loaf_1-1", "satchel_1-1" }, ST.partyController.inventoryItems.GetRange(0, 3).ConvertAll(i => i.prefabName));
         Assert.Equal("Dog", database._heroBaseCollection[1].renamedName);

@@ -76,6 +76,38 @@ public class LoreTests : GameTest
     }
 
     [Fact]
+    public void TwoWonFightsTeachTheRatsHealthAndSomeOfItsTraits()
+    {
+        // Rats of one hit point, felled by the heroes' blows; the loot taken, the party goes on.
+        Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>().hitPointBase = 1;
+        for (int fight = 0; fight < 2; fight++)
+        {
+            Assert.True(GameScene.StartBattle(Placeholders.Rat));
+            do
+            {
+                SceneController.sceneController.combatCycler.enemiesList[0].GetComponent<CombatController>().OnMouseDown();
+            }
+            while (GameScene.NextHeroTurn());
+            Assert.True(EngineLoop.RunUntil(() => ST.uiController.combatResolutionUIElements[0].activeSelf, 600));
+            ST.uiController.TakeAllItems();
+            ST.uiController.combatContinue.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => !SceneController.sceneController.inCombat && ST.player.activeSelf, 600));
+        }
+        // The first fight makes the entry, the second teaches: MonsterLore 1 helped by MND (13 and
+        // the dog's 6 both give 1), shared 1 + 1 = 2, over the rat's level 1 and 10: 0.2 a roll, two
+        // rolls a trait for a rat of level 5 or less; a kind's and a body's line an eighth of one.
+        UIController ui = ST.uiController;
+        ui.loreDropdown.value = 0;
+        ui.LoreOption();
+        EngineLoop.RunFrames(1);
+        Assert.Equal("1", Box(ui.enemyHPBox));
+        List<Transform> lines = Lines();
+        Assert.Equal(0.4f, lines.Find(line => line.name == "Gnawing").GetComponent<Slider>().value, 3);
+        Assert.Equal(0.025f, lines.Find(line => line.name == "Teeming").GetComponent<Slider>().value, 3);
+        Assert.Equal(0.025f, lines.Find(line => line.name == "Flesh and Blood").GetComponent<Slider>().value, 3);
+    }
+
+    [Fact]
     public void KnowledgeLevelsAndFilters()
     {
         MetRats(0.4f);

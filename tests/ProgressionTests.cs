@@ -99,7 +99,7 @@ public class ProgressionTests : GameTest
         Assert.Equal("Mighty", ui.traitSelected.actualName);
         Assert.True(ui.buySkillButton.gameObject.activeSelf && ui.buySkillButton.interactable);
         ui.BuySkill();
-        Assert.Equal(new[] { "Strong", "Mighty" }, hero.skillsHolder.myTraits.ConvertAll(t => t.actualName));
+        Assert.Equal(new[] { "Flesh and Blood", "Strong", "Mighty" }, hero.skillsHolder.myTraits.ConvertAll(t => t.actualName));
         Assert.Equal(0, hero.traitPoints);
         ui.ToggleTraitsMenu(true);
         Assert.False(PickRow(ui, "Trait_Mighty", ui.FetchTraitInfo));
