@@ -47,14 +47,13 @@ public static partial class GameScene
             GameObject slot = Child(i < 9 ? "Slot_" + i : "FullList", bar.transform, true).gameObject;
             QuickSlotButton button = slot.AddComponent<QuickSlotButton>();
             button.buttonImage = slot.AddComponent<Image>();
-            button.buttonImage.sprite = BlankSprite();
             button.thisButton = slot.AddComponent<Button>();
             UnityEditor.Events.UnityEventTools.AddPersistentListener(button.thisButton.onClick, Manager<QuickSlotButton>().invokeAbility);
         }
         // The turn order: a row of icons cloned from the frame template (its portrait first;
         // the gap between its parts 1 and 2 spaces the icons) into the holder.
         ui.turnOrderHolder = Child("TurnOrderHolder", ui.transform, true);
-        ui.turnOrderHolder.gameObject.AddComponent<Image>().sprite = BlankSprite();
+        ui.turnOrderHolder.gameObject.AddComponent<Image>();
         ui.turnOrderFrame = Child("TurnOrderFrame", ui.turnOrderHolder, true).gameObject;
         ui.turnOrderFrame.AddComponent<Image>();
         Children(ui.turnOrderFrame, 3);

@@ -136,6 +136,8 @@ public static partial class GameScene
     {
         bool firstScene = Tracker.ST == null;
         GameObject root = null;
+        // Images kept from an earlier scene show what the game has put on them.
+        HashSet<Image> kept = new HashSet<Image>(Object.FindObjectsOfType<Image>(true));
         if (firstScene)
         {
             managers.Clear();
@@ -235,6 +237,14 @@ public static partial class GameScene
         foreach (Component component in local.Values)
         {
             Fill(component, local, 0);
+        }
+        // Missing art is a blank placeholder: an image that the designer placed shows a sprite.
+        foreach (Image image in Object.FindObjectsOfType<Image>(true))
+        {
+            if (image.sprite == null && !kept.Contains(image))
+            {
+                image.sprite = BlankSprite();
+            }
         }
     }
 

@@ -71,12 +71,7 @@ public static partial class GameScene
         // The credits panel's page with its parts.
         Children(ui.creditsUIElements[0], 1);
         Children(ui.creditsUIElements[0].transform.GetChild(0).gameObject, 4);
-        // The party slots show their frames; the controller steps through them as the player
-        // buttons.
-        foreach (GameObject slot in ui.ui_playerSlots)
-        {
-            slot.GetComponent<Image>().sprite = BlankSprite();
-        }
+        // The controller steps through the party slots as the player buttons.
         Manager<ButtonLists>().playerButtons.Clear();
         Manager<ButtonLists>().playerButtons.AddRange(ui.ui_playerSlots);
         Children(ui.statIconHolder, 2);
@@ -87,10 +82,6 @@ public static partial class GameScene
         }
         // The eight quick slots, each showing its choice's icon.
         Children(ui.quickSlotHolder, 8);
-        foreach (Transform slot in ui.quickSlotHolder.transform)
-        {
-            slot.GetComponent<Image>().sprite = BlankSprite();
-        }
         // Parts whose box the code shows and hides (or moves) through the part.
         Box(ui.abilityPointsDisplays[2], ui.unlockTraitsText, ui.traitReturnButton, ui.tierInfo, database.versionNumber);
         // The character sheet's values each hold the icons of their sources.

@@ -57,6 +57,22 @@ public static partial class GameScene
         {
             button.AddComponent<JoystickKeyController>().buttonNeeded = button.GetComponent<Button>();
         }
+        // The item panel's buttons press their handlers.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.equipButton.onClick, ui.EquipItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.unequipButton.onClick, ui.UnequipItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.wieldTwoHandedButton.GetComponent<Button>().onClick, ui.ToggleWeildTowHanded);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.collectItemsButton.GetComponent<Button>().onClick, ui.CollectItems);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.completeSplitButton.GetComponent<Button>().onClick, ui.SplitItems);
+        // The trash icon asks "Destroy this item?" (part 0) with Yes (1) and No (2), which the
+        // controller steps between.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.trashIcon.AddComponent<Button>().onClick, ui.TrashPrep);
+        ui.trashText.transform.SetParent(ui.trashOptions.transform, false);
+        Children(ui.trashOptions, 3);
+        GameObject yes = ui.trashOptions.transform.GetChild(1).gameObject, no = ui.trashOptions.transform.GetChild(2).gameObject;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(yes.AddComponent<Button>().onClick, ui.TrashItem);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(no.AddComponent<Button>().onClick, ui.trashOptions.SetActive, false);
+        Manager<ButtonLists>().trashButtons.AddRange(new[] { yes, no });
+        ui.trashOptions.SetActive(false);
         // The open stash's panel: for a chest (parts 0 to 5) and a drop stash (6 to 11) the take
         // button (3), the coins with their count (4) and the mine button (5); then its slots, a
         // chest's fourteen and a drop stash's after them, each a frame holding the item's button

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 25: manage inventory and equipment.
@@ -26,10 +27,13 @@ public class InventoryTests : GameTest
         EntityStats hero = ST.partyController.allCharacterStats[0];
         int index = SelectNewItem("Weapon/short_sword_1-1", 0);
         Assert.True(ST.uiController.equipButton.interactable);
-        ST.uiController.EquipItem();
+        ST.uiController.equipButton.onClick.Invoke();
         Assert.Equal("short_sword_1-1", hero.myWornEquipmentIB[3].prefabName);
         Assert.Equal("short_sword_1-1", hero.equipmentHolder.transform.GetChild(3).name);
         Assert.Equal("blank_item", ST.partyController.inventoryItems[index].prefabName);
+        // The forge's material button (a picture) is left selected; the inventory still closes.
+        ST.uiController.ToggleInventory();
+        Assert.False(ST.uiController.inventoryToggle);
     }
 
     [Fact]
@@ -51,7 +55,7 @@ public class InventoryTests : GameTest
     }
 
     [Fact]
-    public void SplittingAStackPutsHalfInTheFirstEmptySlot()
+    public void SplittingAStackPutsHalfInTheFirstEmptySlotAndTheTrashTakesTheRest()
     {
         Assert.True(GameScene.StartNewGame());
         int index = SelectNewItem("Potion/healing_1-1", 0);
@@ -63,5 +67,14 @@ public class InventoryTests : GameTest
         Assert.Equal(3, potions.numberInStack);
         Assert.Equal(2, ST.partyController.inventoryItems[split].numberInStack);
         Assert.NotSame(potions, ST.partyController.inventoryItems[split]);
+        // The trash icon asks first; Yes, with all three chosen, throws the rest of the stack away.
+        EventSystem.current.SetSelectedGameObject(ST.uiController.ItemInvSlot[index]);
+        ST.uiController.FetchInventoryItemStats();
+        ST.uiController.amountToImpliment = 3;
+        ST.uiController.trashIcon.GetComponent<Button>().onClick.Invoke();
+        Assert.True(ST.uiController.trashOptions.activeSelf);
+        ST.uiController.trashOptions.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("blank_item", ST.partyController.inventoryItems[index].prefabName);
+        Assert.Equal(2, ST.partyController.inventoryItems[split].numberInStack);
     }
 }
