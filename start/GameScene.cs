@@ -179,6 +179,8 @@ public static partial class GameScene
             }
             // The key mapper is a part of its window in the settings UI (it hides that window).
             managers[typeof(KeyMapperController)].transform.SetParent(Child("KeyMappingWindow", Manager<UIController>().transform, false), false);
+            // The info tips panel is a window of the UI: its parts are UI objects.
+            managers[typeof(InfoController)].gameObject.AddComponent<RectTransform>().SetParent(Manager<UIController>().transform, false);
         }
         foreach (Type type in sceneServices)
         {

@@ -1,9 +1,11 @@
 // The start's part for the UI tutorials (job 4): the tutorials that the designer placed under the
 // game manager's tutorial holder, each a TutorialController over its steps (TutorialObjects, its
 // children), hidden until the game launches one by name or by index. Steps are made up: a line of
-// text each, the character creation tutorial's first step done when the trait is picked.
+// text each, the character creation tutorial's first step done when the trait is picked. Also the
+// info tips panel, whose pages the game builds from the tips a scene gives it.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class GameScene
 {
@@ -40,10 +42,16 @@ public static partial class GameScene
                 Step(tutorial, name + ": a first step.");
             }
             Fill(tutorial, local, 2);
+            // The arrow put over the world: its head is its part.
+            Children(tutorial.nonUIPointer, 1);
             // The pointer a step puts up is made as the step runs: none yet.
             Object.DestroyImmediate(tutorial.tempPointer);
             tutorial.tempPointer = null;
         }
+        // The arrow put over the UI (its head and its base) and the button that goes on with a
+        // step waiting for the player.
+        Children(manager.uiPointer, 2);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(manager.continueTutorialButton.onClick, manager.ReEnableTutorial);
         foreach (int i in uiTutorialChildren)
         {
             TutorialController tutorial = tracker.GMTutorialHolder.GetChild(i).GetComponent<TutorialController>();
@@ -51,6 +59,17 @@ public static partial class GameScene
             // A UI tutorial's steps talk over the open menus.
             tutorial.tutorialObject.ForEach(step => step.inUITutorial = true);
         }
+        // The info tips panel: a row template (hidden: its background, the tip's picture and its
+        // text), copied one under the other into the page area between the parchment's two edges
+        // (the left one holds a seal); the tips' pictures are frames of a sheet.
+        InfoController info = Manager<InfoController>();
+        foreach (Graphic part in new Graphic[] { info.backgroundImage, info.infoImage, info.infoText })
+        {
+            part.transform.SetParent(info.infoTemplate.transform, false);
+        }
+        info.infoTemplate.SetActive(false);
+        Children(info.leftParchment, 1);
+        Placeholders.Sheet("UI/info_tips");
     }
 
     // A tutorial's next step: its text, shown a second after the step starts.

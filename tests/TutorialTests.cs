@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 4: follow tutorials, tooltips and info tips.
@@ -27,5 +29,18 @@ public class TutorialTests : GameTest
         Assert.Equal(1, tutorial.tutorialBase.currentIndex);
         Assert.True(tutorial.tutorialObject[1].gameObject.activeSelf);
         Assert.False(tutorial.tutorialObject[0].gameObject.activeSelf);
+        // Two tip areas give the info panel a page each (a row a tip, its picture a frame of the
+        // tips sheet); the panel's arrows page through them.
+        InfoController info = ST.infoController;
+        info.CreateInfoBoxes(new List<string> { "UI/info_tips_1", "UI/info_tips_2" }, new List<Sprite> { null, null }, new List<bool> { true, false }, new List<string> { "Rest at camp.", "Mind the fog." });
+        info.CreateInfoBoxes(new List<string> { "UI/info_tips_3" }, new List<Sprite> { null }, new List<bool> { false }, new List<string> { "Read what you find." });
+        info.CycleRight();
+        EngineLoop.RunFrames(1);
+        Assert.True(info.gameObject.activeSelf);
+        Assert.Equal("Read what you find.", Assert.Single(info.infoHolder.GetComponentsInChildren<Text>()).text);
+        info.CycleLeft();
+        EngineLoop.RunFrames(1);
+        Assert.Equal(new[] { "Rest at camp.", "Mind the fog." }, System.Array.ConvertAll(info.infoHolder.GetComponentsInChildren<Text>(), t => t.text));
+        Assert.Equal("info_tips_2", info.infoHolder.GetChild(1).GetChild(1).GetComponent<Image>().sprite.name);
     }
 }
