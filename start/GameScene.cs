@@ -39,6 +39,7 @@ public static partial class GameScene
         { "ButtonLists.combatButtons", 15 }, { "ButtonLocationManager.simplerUIDisbale", 3 }, { "ButtonLists.informationButtons", 2 },
         { "ButtonLists.thumbStickButtons", 1 }, { "CardController.allCards", 1 }, { "Database.introButtons", 6 },
         { "Database.selectAbilityButtons", 2 }, { "DayNightController.rotationControllers", 4 },
+        { "Database.charImages", 2 },
         { "DayNightController.moonGems", 3 }, { "ExchangeController.toolSprites", 2 },
         { "GameVariables.chatBubbleSprites", 4 }, { "InteractionJoystick.characterMenus", 2 },
         { "KeyMapperController.textForJoystickReassignment", 8 }, { "RadialController.icons", 8 },

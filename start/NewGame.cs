@@ -96,6 +96,13 @@ public static partial class GameScene
         }
         Children(panel.gameObject, 4);
         database.acceptButton.transform.SetParent(panel, false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(database.acceptButton.onClick, database.NewGame);
+        // The hero's picture (one look per sex) in its frame, a button tinted by the sex chosen
+        // that switches it.
+        GameObject frame = Child("CharacterFrame", panel, true).gameObject;
+        frame.AddComponent<Image>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(frame.AddComponent<Button>().onClick, ui.ChangeCharacterSex);
+        database.chooseCharImage.transform.SetParent(frame.transform, false);
         // Slot buttons: icons at 0 and 1, labels at 3 and 5; the trait's icon at 0 and label at 2.
         Labels(database.selectAbilitiesButton.gameObject, 6, 3, 5);
         Labels(database.selectTraitButton.gameObject, 3, 2);
@@ -152,7 +159,7 @@ public static partial class GameScene
             database.startingAbility = Parser.GetAbilityBase(database.defaultSkillsHolder.myAbilities, StartingAbilities[i]);
             database.SelectAbility(i);
         }
-        database.NewGame();
+        database.acceptButton.onClick.Invoke();
         PartyController party = Tracker.ST.partyController;
         if (!EngineLoop.RunUntil(() => party.partyMembers.Count > 0 && !Tracker.ST.fullScreenBlocker.activeSelf, 60))
         {

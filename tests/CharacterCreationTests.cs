@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 5: create a character and start a new game.
@@ -93,6 +94,12 @@ public class CharacterCreationTests : GameTest
         UIController ui = ST.uiController;
         Database database = ST.database;
         Transform rows = OpenCreation();
+        // The picture's frame switches the hero's look and its own tint.
+        Image picture = database.chooseCharImage;
+        picture.transform.parent.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(2, database.charSexIndex);
+        Assert.Same(database.charImages[1], picture.sprite);
+        Assert.Equal(new Color(0.45f, 0.65f, 0.6f, 1), picture.transform.parent.GetComponent<Image>().color);
         database.startingTrait = Parser.GetTraitBase(database.defaultSkillsHolder.myTraits, "Strong");
         database.SelectTrait();
         for (int i = 0; i < 2; i++)
