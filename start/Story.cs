@@ -12,9 +12,11 @@ public static partial class GameScene
     static void WireStory()
     {
         UIController ui = Manager<UIController>();
-        // The dialogue scroll and the book are the objects that carry their controllers.
+        // The dialogue scroll, the book and the note are the objects that carry their controllers.
         ui.dialogueScroll = ui.scrollController.gameObject;
         ui.dialogueBook = ui.bookController.gameObject;
+        Object.DestroyImmediate(ui.noteScroll);
+        ui.noteScroll = ui.noteController.gameObject;
         // The parchment unrolls in 0.8 × fillTime seconds.
         ui.scrollController.fillTime = 2;
         // The invoker and item-use templates wait switched off: the game copies them and switches
@@ -60,6 +62,7 @@ public static partial class GameScene
         // The item panel's buttons press their handlers.
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.equipButton.onClick, ui.EquipItem);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.unequipButton.onClick, ui.UnequipItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.readButton.GetComponent<Button>().onClick, ui.ReadNote);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.wieldTwoHandedButton.GetComponent<Button>().onClick, ui.ToggleWeildTowHanded);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.collectItemsButton.GetComponent<Button>().onClick, ui.CollectItems);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.completeSplitButton.GetComponent<Button>().onClick, ui.SplitItems);
@@ -123,6 +126,12 @@ public static partial class GameScene
             Children(tab.gameObject, 2);
             book.askerTabs.Add(tab.gameObject);
         }
+        // The book's page and chapter buttons turn its pages; the button under it closes it.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.closeButtonUnder.onClick, book.CloseBook);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.pageButtonForward.GetComponent<Button>().onClick, book.FlipPageForward);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.pageButtonBack.GetComponent<Button>().onClick, book.FlipPageBack);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.chapterButtonForward.GetComponent<Button>().onClick, book.FlipChapterForward);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.chapterButtonBack.GetComponent<Button>().onClick, book.FlipChapterBack);
         // The controller steps through the book's own buttons after the topics.
         Manager<ButtonLists>().talkDialogueButtons.AddRange(new[] { book.closeButtonUnder.gameObject, book.pageButtonForward, book.pageButtonBack });
         Children(book.giveItemButton, 3);

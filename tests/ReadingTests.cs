@@ -22,7 +22,7 @@ public class ReadingTests : GameTest
         int index = Tracker.ST.partyController.inventoryItems.FindIndex(i => item.EndsWith(i.prefabName));
         EventSystem.current.SetSelectedGameObject(ui.ItemInvSlot[index]);
         ui.FetchInventoryItemStats();
-        ui.ReadNote();
+        ui.readButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         EngineLoop.RunFrames(1);
         return Tracker.ST.partyController.inventoryItems[index];
     }
@@ -34,7 +34,11 @@ public class ReadingTests : GameTest
         Read("Note/old_note_1-1");
         string magicWord = ST.gameVariables.myVariables.magicWords[1];
         Assert.NotEqual("unlearned", magicWord);
-        Assert.Equal("Say " + magicWord + " at the crypt.", ST.uiController.noteController.displayText.text);
+        NoteController note = ST.uiController.noteController;
+        Assert.Equal("Say " + magicWord + " at the crypt.", note.displayText.text);
+        Assert.True(note.displayText.gameObject.activeInHierarchy);
+        note.CloseScroll();
+        Assert.False(note.displayText.gameObject.activeInHierarchy);
         Assert.Contains("crypt", ST.database._knownTopicWords);
         Assert.True(ST.gameVariables.myVariables.foundFairy);
         // Read again: the same word, and the trigger stays spent.
@@ -56,7 +60,8 @@ public class ReadingTests : GameTest
         Assert.Equal(heroProgress + 5, hero.skill_Progress);
         Assert.Equal(dogProgress, dog.skill_Progress);
         Assert.Contains("Lannon", primer.charactersWhoUsed);
-        ST.uiController.bookController.CloseBook();
+        ST.uiController.bookController.closeButtonUnder.onClick.Invoke();
+        Assert.False(ST.uiController.bookController.gameObject.activeSelf);
         Read("Book/identify_primer_1-1");
         Assert.Equal(heroProgress + 5, hero.skill_Progress);
     }
