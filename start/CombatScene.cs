@@ -116,6 +116,7 @@ public static partial class GameScene
         UIController ui = Manager<UIController>();
         Object.DestroyImmediate(ui.currentStash);
         ui.currentStash = null;
+        WireCancelCasting();
     }
 
     // A combat scene: the combat manager and the field.
@@ -167,8 +168,10 @@ public static partial class GameScene
         {
             cycler.surroundingTiles.Add(offset);
         }
-        // The torch that lights the field, and the stash that collects the loot.
+        // The torch that lights the field (its picture, shown where a hero drops it; part 1 its
+        // flame), and the stash that collects the loot.
         cycler.combatTorchImage = Child("CombatTorch", manager.transform, false).gameObject;
+        cycler.combatTorchImage.AddComponent<SpriteRenderer>().sprite = BlankSprite();
         Children(cycler.combatTorchImage, 2);
         cycler.combatTorchImage.transform.GetChild(1).gameObject.AddComponent<SpriteRenderer>();
         cycler.combatStashObj = Child("CombatStash", manager.transform, false).gameObject;

@@ -1,5 +1,6 @@
 // The start's part for a hero's turn commands (job 35): the delay and flee
-// buttons as the designer wired them to the UI's turn handlers.
+// buttons as the designer wired them to the UI's turn handlers, and the button
+// that cancels a cast.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,5 +12,13 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.delayTurnButton.AddComponent<Button>().onClick, ui.DelayTurnProxy);
         ui.fleeButton = Child("FleeButton", ui.transform, true).gameObject;
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.fleeButton.AddComponent<Button>().onClick, ui.FleeProxy);
+    }
+
+    // The button that backs out of an ability or spell waiting for its target (a quick-slot key
+    // presses it too).
+    static void WireCancelCasting()
+    {
+        SpellDetails spellDetails = Manager<SpellDetails>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(spellDetails.cancelCastingButton.GetComponent<Button>().onClick, spellDetails.CancelSpellsCasting);
     }
 }

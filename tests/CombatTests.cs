@@ -189,6 +189,10 @@ public class AbilityTests : CombatTest
         abilities[0].usedThisTurn = true;
         Press(KeyCode.Alpha3);
         Assert.Equal("Gouge", Cycler.activeAbilityName);
+        // Its key again, while Gouge waits for its target, cancels the cast.
+        Press(KeyCode.Alpha3);
+        Assert.Equal("", Cycler.activeAbilityName);
+        Assert.True(Cycler.quickSlots.activeSelf);
     }
 
     [Fact]
