@@ -47,14 +47,13 @@ public static partial class GameScene
             GameObject slot = Child(i < 9 ? "Slot_" + i : "FullList", bar.transform, true).gameObject;
             QuickSlotButton button = slot.AddComponent<QuickSlotButton>();
             button.buttonImage = slot.AddComponent<Image>();
-            button.buttonImage.sprite = BlankSprite();
             button.thisButton = slot.AddComponent<Button>();
             UnityEditor.Events.UnityEventTools.AddPersistentListener(button.thisButton.onClick, Manager<QuickSlotButton>().invokeAbility);
         }
         // The turn order: a row of icons cloned from the frame template (its portrait first;
         // the gap between its parts 1 and 2 spaces the icons) into the holder.
         ui.turnOrderHolder = Child("TurnOrderHolder", ui.transform, true);
-        ui.turnOrderHolder.gameObject.AddComponent<Image>().sprite = BlankSprite();
+        ui.turnOrderHolder.gameObject.AddComponent<Image>();
         ui.turnOrderFrame = Child("TurnOrderFrame", ui.turnOrderHolder, true).gameObject;
         ui.turnOrderFrame.AddComponent<Image>();
         Children(ui.turnOrderFrame, 3);
@@ -117,6 +116,7 @@ public static partial class GameScene
         UIController ui = Manager<UIController>();
         Object.DestroyImmediate(ui.currentStash);
         ui.currentStash = null;
+        WireCancelCasting();
     }
 
     // A combat scene: the combat manager and the field.
@@ -168,8 +168,10 @@ public static partial class GameScene
         {
             cycler.surroundingTiles.Add(offset);
         }
-        // The torch that lights the field, and the stash that collects the loot.
+        // The torch that lights the field (its picture, shown where a hero drops it; part 1 its
+        // flame), and the stash that collects the loot.
         cycler.combatTorchImage = Child("CombatTorch", manager.transform, false).gameObject;
+        cycler.combatTorchImage.AddComponent<SpriteRenderer>().sprite = BlankSprite();
         Children(cycler.combatTorchImage, 2);
         cycler.combatTorchImage.transform.GetChild(1).gameObject.AddComponent<SpriteRenderer>();
         cycler.combatStashObj = Child("CombatStash", manager.transform, false).gameObject;

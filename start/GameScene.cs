@@ -39,6 +39,7 @@ public static partial class GameScene
         { "ButtonLists.combatButtons", 15 }, { "ButtonLocationManager.simplerUIDisbale", 3 }, { "ButtonLists.informationButtons", 2 },
         { "ButtonLists.thumbStickButtons", 1 }, { "CardController.allCards", 1 }, { "Database.introButtons", 6 },
         { "Database.selectAbilityButtons", 2 }, { "DayNightController.rotationControllers", 4 },
+        { "Database.charImages", 2 },
         { "DayNightController.moonGems", 3 }, { "ExchangeController.toolSprites", 2 },
         { "GameVariables.chatBubbleSprites", 4 }, { "InteractionJoystick.characterMenus", 2 },
         { "KeyMapperController.textForJoystickReassignment", 8 }, { "RadialController.icons", 8 },
@@ -136,6 +137,8 @@ public static partial class GameScene
     {
         bool firstScene = Tracker.ST == null;
         GameObject root = null;
+        // Images kept from an earlier scene show what the game has put on them.
+        HashSet<Image> kept = new HashSet<Image>(Object.FindObjectsOfType<Image>(true));
         if (firstScene)
         {
             managers.Clear();
@@ -177,6 +180,8 @@ public static partial class GameScene
             }
             // The key mapper is a part of its window in the settings UI (it hides that window).
             managers[typeof(KeyMapperController)].transform.SetParent(Child("KeyMappingWindow", Manager<UIController>().transform, false), false);
+            // The info tips panel is a window of the UI: its parts are UI objects.
+            managers[typeof(InfoController)].gameObject.AddComponent<RectTransform>().SetParent(Manager<UIController>().transform, false);
         }
         foreach (Type type in sceneServices)
         {
@@ -235,6 +240,14 @@ public static partial class GameScene
         foreach (Component component in local.Values)
         {
             Fill(component, local, 0);
+        }
+        // Missing art is a blank placeholder: an image that the designer placed shows a sprite.
+        foreach (Image image in Object.FindObjectsOfType<Image>(true))
+        {
+            if (image.sprite == null && !kept.Contains(image))
+            {
+                image.sprite = BlankSprite();
+            }
         }
     }
 

@@ -12,9 +12,11 @@ public static partial class GameScene
     static void WireStory()
     {
         UIController ui = Manager<UIController>();
-        // The dialogue scroll and the book are the objects that carry their controllers.
+        // The dialogue scroll, the book and the note are the objects that carry their controllers.
         ui.dialogueScroll = ui.scrollController.gameObject;
         ui.dialogueBook = ui.bookController.gameObject;
+        Object.DestroyImmediate(ui.noteScroll);
+        ui.noteScroll = ui.noteController.gameObject;
         // The parchment unrolls in 0.8 × fillTime seconds.
         ui.scrollController.fillTime = 2;
         // The invoker and item-use templates wait switched off: the game copies them and switches
@@ -57,6 +59,23 @@ public static partial class GameScene
         {
             button.AddComponent<JoystickKeyController>().buttonNeeded = button.GetComponent<Button>();
         }
+        // The item panel's buttons press their handlers.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.equipButton.onClick, ui.EquipItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.unequipButton.onClick, ui.UnequipItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.readButton.GetComponent<Button>().onClick, ui.ReadNote);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.wieldTwoHandedButton.GetComponent<Button>().onClick, ui.ToggleWeildTowHanded);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.collectItemsButton.GetComponent<Button>().onClick, ui.CollectItems);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.completeSplitButton.GetComponent<Button>().onClick, ui.SplitItems);
+        // The trash icon asks "Destroy this item?" (part 0) with Yes (1) and No (2), which the
+        // controller steps between.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.trashIcon.AddComponent<Button>().onClick, ui.TrashPrep);
+        ui.trashText.transform.SetParent(ui.trashOptions.transform, false);
+        Children(ui.trashOptions, 3);
+        GameObject yes = ui.trashOptions.transform.GetChild(1).gameObject, no = ui.trashOptions.transform.GetChild(2).gameObject;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(yes.AddComponent<Button>().onClick, ui.TrashItem);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(no.AddComponent<Button>().onClick, ui.trashOptions.SetActive, false);
+        Manager<ButtonLists>().trashButtons.AddRange(new[] { yes, no });
+        ui.trashOptions.SetActive(false);
         // The open stash's panel: for a chest (parts 0 to 5) and a drop stash (6 to 11) the take
         // button (3), the coins with their count (4) and the mine button (5); then its slots, a
         // chest's fourteen and a drop stash's after them, each a frame holding the item's button
@@ -107,6 +126,12 @@ public static partial class GameScene
             Children(tab.gameObject, 2);
             book.askerTabs.Add(tab.gameObject);
         }
+        // The book's page and chapter buttons turn its pages; the button under it closes it.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.closeButtonUnder.onClick, book.CloseBook);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.pageButtonForward.GetComponent<Button>().onClick, book.FlipPageForward);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.pageButtonBack.GetComponent<Button>().onClick, book.FlipPageBack);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.chapterButtonForward.GetComponent<Button>().onClick, book.FlipChapterForward);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.chapterButtonBack.GetComponent<Button>().onClick, book.FlipChapterBack);
         // The controller steps through the book's own buttons after the topics.
         Manager<ButtonLists>().talkDialogueButtons.AddRange(new[] { book.closeButtonUnder.gameObject, book.pageButtonForward, book.pageButtonBack });
         Children(book.giveItemButton, 3);

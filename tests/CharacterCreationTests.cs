@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 5: create a character and start a new game.
@@ -94,6 +95,12 @@ public class CharacterCreationTests : GameTest
         UIController ui = ST.uiController;
         Database database = ST.database;
         Transform rows = OpenCreation();
+        // The picture's frame switches the hero's look and its own tint.
+        Image picture = database.chooseCharImage;
+        picture.transform.parent.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(2, database.charSexIndex);
+        Assert.Same(database.charImages[1], picture.sprite);
+        Assert.Equal(new Color(0.45f, 0.65f, 0.6f, 1), picture.transform.parent.GetComponent<Image>().color);
         for (int i = 0; ui.statPoints > 0; i++)
         {
             ui.ChangeStatAmountPlus(rows.GetChild(2 + i % 6).gameObject);
