@@ -134,8 +134,6 @@ public static partial class GameScene
         Transform rowButton = ui.recipeNameSetup.transform.GetChild(6);
         rowButton.gameObject.AddComponent<ButtonTile>();
         ui.recipeNameButton.transform.SetParent(rowButton, false);
-        Object.DestroyImmediate(ui.recipeNameBox.GetComponent<Image>());
-        ui.recipeNameBox.AddComponent<Text>();
         // Brewing (which forging, enchanting and sharpening also use) grows with the mind.
         SkillBase brewing = Parser.GetSkillBase(database.defaultSkillsHolder.mySkills, "Brew");
         if (brewing.helperStats.Count == 0)

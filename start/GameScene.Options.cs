@@ -176,18 +176,12 @@ public static partial class GameScene
         }
     }
 
-    // The monster statistics panel (the bestiary): its value boxes are labels; the lore line
-    // template (hidden) has its mark and two edges whose distance makes a line's height; the
-    // progress bar template; the unlockable trait's icon and veil; the filter boxes and the
-    // panel's last buttons, which the pad links to the lines.
+    // The monster statistics panel (the bestiary): the lore line template (hidden) has its mark
+    // and two edges whose distance makes a line's height; the progress bar template; the
+    // unlockable trait's icon and veil; the filter boxes and the panel's last buttons, which the
+    // pad links to the lines.
     static void WireBestiary(UIController ui)
     {
-        foreach (GameObject box in new[] { ui.enemyNameBox, ui.enemyTypeBox, ui.enemyHPBox, ui.enemyMPBox, ui.enemyInitiativeBox, ui.enemyWeaponNameBox,
-            ui.enemyWTypeDTypeBox, ui.enemyDMGBox, ui.enemyRangeBox, ui.enemyDefenseBox, ui.enemyKillsBox, ui.loreBonusBox, ui.monsterCountBox, ui.loreTextBox })
-        {
-            Object.DestroyImmediate(box.GetComponent<Image>());
-            box.AddComponent<Text>();
-        }
         Children(ui.loreTextBox, 3);
         ui.loreTextBox.transform.GetChild(2).GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -56);
         ui.loreTextBox.AddComponent<ButtonTile>();

@@ -469,7 +469,12 @@ public static partial class GameScene
         if (type == typeof(GameObject))
         {
             GameObject go = Child(name, parent, false).gameObject;
-            if (go.transform is RectTransform)
+            if (go.transform is RectTransform && name.EndsWith("Box") && !name.ToLower().EndsWith("checkbox"))
+            {
+                // A box (not a check box) is a label that the code writes into.
+                go.AddComponent<Text>().font = new Font();
+            }
+            else if (go.transform is RectTransform)
             {
                 // Most parts of the UI are images; the ones named buttons are buttons.
                 go.AddComponent<Image>();

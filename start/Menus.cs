@@ -106,6 +106,33 @@ public static partial class GameScene
         // The highlighter is made when a row is picked: none at start.
         Object.DestroyImmediate(ui.itemHighlighter);
         ui.itemHighlighter = null;
+        WireQuestPanel(ui);
+    }
+
+    // The quest panel opens on its list (the quest's page hidden). A list row (a hidden template):
+    // parts 0 and 1 its ends, part 4 the row's button with its label, mark and new-quest badge,
+    // parts 6 and 7 edges whose distance makes a row's size. A phase row (hidden): its label, its
+    // circle and two edges. The quest giver's picture shares a box with the phase details (part
+    // 2: two labels and two arrows, hidden).
+    static void WireQuestPanel(UIController ui)
+    {
+        ui.individualQuestDisplay.SetActive(false);
+        Children(ui.questNameSetup, 8);
+        Transform rowButton = ui.questNameSetup.transform.GetChild(4);
+        rowButton.gameObject.AddComponent<ButtonTile>();
+        foreach (Component part in new Component[] { ui.questNameButton, ui.questNameImage, ui.allQuestsNewIndicator.transform })
+        {
+            part.transform.SetParent(rowButton, false);
+        }
+        ui.questNameText.transform.SetParent(ui.questNameButton.transform, false);
+        ui.questNameSetup.SetActive(false);
+        Labels(ui.phaseSetup, 4, 0);
+        ui.phaseSetup.SetActive(false);
+        Box(ui.questGiverImage);
+        Children(ui.questGiverImage.transform.parent.gameObject, 3);
+        GameObject details = ui.questGiverImage.transform.parent.GetChild(2).gameObject;
+        Labels(details, 4, 0, 1);
+        details.SetActive(false);
     }
 
     // Puts each part in a box of its own in its place (a part made for a script's field sits

@@ -41,8 +41,10 @@ public static partial class GameScene
             holder.myAbilities.Add(Placeholders.Data(new AbilityBase { iAmAbility = true, skillName = givenAbilities[i], skill_Text = givenAbilities[i], skill_Lvl = 1 }));
             Manager<GameVariables>().startingAbilityOptions.Add(StartingAbilities[i]);
         }
-        // The first quest (a skipped intro gives it).
-        database.defaultQuestHolder.myQuests.Add(Placeholders.Data(new QuestBase { questName = "Seeking The Light", description = "Find a way out.", mainQuest = true }));
+        // The first quest (a skipped intro gives it), its one phase known from the start.
+        QuestBase firstQuest = Placeholders.Data(new QuestBase { questName = "Seeking The Light", description = "Find a way out.", mainQuest = true });
+        firstQuest.phases.Add(Placeholders.Data(new QuestPhaseBase { phaseName = "Leave the crypt", description = "Leave the crypt.", parentQuestName = "Seeking The Light", solveMethod = "Confirm", known = true }));
+        database.defaultQuestHolder.myQuests.Add(firstQuest);
         // The prefab the code instantiates to copy a data value.
         Object.DestroyImmediate(database.sacrificalObject);
         database.sacrificalObject = EngineLoop.NewPrefab("SacrificialObject");

@@ -6,14 +6,6 @@ using Xunit;
 // Job 43: rebind keys and play with a gamepad or keyboard (KeyMapperController, UIJoystickController).
 public class ControlsTests : GameTest
 {
-    static void Tap(KeyCode key)
-    {
-        EngineInput.PressKey(key);
-        EngineLoop.RunFrames(2);
-        EngineInput.ReleaseKey(key);
-        EngineLoop.RunFrames(2);
-    }
-
     static Text KeyLabel(string binding)
     {
         return ST.keyMapperController.textForKeyboardReassignment.Find(t => t.name == binding);

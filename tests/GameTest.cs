@@ -27,4 +27,13 @@ public abstract class GameTest
     {
         get { return Tracker.ST; }
     }
+
+    // A key pressed and let go, two frames each.
+    protected static void Tap(KeyCode key)
+    {
+        EngineInput.PressKey(key);
+        EngineLoop.RunFrames(2);
+        EngineInput.ReleaseKey(key);
+        EngineLoop.RunFrames(2);
+    }
 }

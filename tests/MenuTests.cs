@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 2: open and close menu panels; pause the game.
@@ -23,6 +25,16 @@ public class MenuTests : GameTest
         Assert.False(ui.creditsUIElements[0].activeSelf);
         Assert.False(ui.aMenuIsOpen);
         Assert.Equal(1f, Time.timeScale);
+        // With a quest taken, J opens the quests on their list (the first quest, then the new
+        // one); a row shows its quest's page.
+        ui.AddQuest(ST.database.defaultQuestHolder.myQuests.Find(q => q.questName == "Lost Gem"), true, true);
+        Tap(KeyCode.J);
+        Assert.True(ui.questUIElements[0].activeSelf);
+        Transform row = ui.questNameHolder.GetChild(1);
+        Assert.Equal("<color=#FFFFFF>Lost Gem</color>", row.GetComponentInChildren<Text>().text);
+        ui.SetQuestNum(row.GetComponentInChildren<Button>());
+        Assert.Equal(new[] { "Lost Gem", "The merchant lost an amethyst.", "2 / 2" },
+            new[] { ui.questNameBox, ui.questDescriptionBox, ui.questCountBox }.Select(box => box.GetComponent<Text>().text));
     }
 
     [Fact]
