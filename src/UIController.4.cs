@@ -489,6 +489,7 @@ public partial class UIController : MonoBehaviour
         skillsPanelToggle = false;
         formationToggle = false;
         monsterStatisticsToggle = false;
+        questsToggle = false;
         giveItemToggle = false;
 
 

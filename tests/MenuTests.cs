@@ -35,6 +35,11 @@ public class MenuTests : GameTest
         ui.SetQuestNum(row.GetComponentInChildren<Button>());
         Assert.Equal(new[] { "Lost Gem", "The merchant lost an amethyst.", "2 / 2" },
             new[] { ui.questNameBox, ui.questDescriptionBox, ui.questCountBox }.Select(box => box.GetComponent<Text>().text));
+        // Opening the recipes closes the quests.
+        ui.ToggleRecipes();
+        Assert.True(ui.recipeUIElements[0].activeSelf);
+        Assert.False(ui.questsToggle);
+        Assert.False(ui.questUIElements[0].activeSelf);
     }
 
     [Fact]
