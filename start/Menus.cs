@@ -33,10 +33,12 @@ public static partial class GameScene
         intro.AddComponent<EnterController>().thisButton = skip;
         // The second menu button's fifth part marks where the review request shows.
         Children(database.introButtons[1], 5);
-        foreach (GameObject panel in new[] { database.changeLogDsisplay, database.musicSoundDisplay, Manager<Tracker>().leaveReviewRequest.gameObject, ui.characterCreationUI })
+        foreach (GameObject panel in new[] { database.changeLogDsisplay, database.musicSoundDisplay, Manager<Tracker>().leaveReviewRequest.gameObject, ui.characterCreationUI, ui.locationSelectMenu })
         {
             panel.SetActive(false);
         }
+        // The open stash's panel is shut until a stash opens.
+        ui.stashInventoryElements.ForEach(part => part.SetActive(false));
         // The universal invoker's children are the invokers items call; its own target entity is
         // a selection in the world, none in this scene.
         Invoker invoker = Manager<Invoker>();
@@ -71,11 +73,12 @@ public static partial class GameScene
         // The credits panel's page with its parts.
         Children(ui.creditsUIElements[0], 1);
         Children(ui.creditsUIElements[0].transform.GetChild(0).gameObject, 4);
-        // The party slots show their frames; the controller steps through them as the player
-        // buttons.
+        // The party slots show their frames, and a click on one opens (or closes) that hero's
+        // inventory; the controller steps through them as the player buttons.
         foreach (GameObject slot in ui.ui_playerSlots)
         {
             slot.GetComponent<Image>().sprite = BlankSprite();
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(slot.AddComponent<Button>().onClick, ui.ToggleInventory);
         }
         Manager<ButtonLists>().playerButtons.Clear();
         Manager<ButtonLists>().playerButtons.AddRange(ui.ui_playerSlots);
@@ -107,6 +110,15 @@ public static partial class GameScene
         Object.DestroyImmediate(ui.itemHighlighter);
         ui.itemHighlighter = null;
         WireQuestPanel(ui);
+        WireButtonLineUps(ui);
+    }
+
+    // The buttons of a level's screen: the menu button (the first upper left button) opens the
+    // settings; the inventory's first tab shows the inventory alone.
+    static void WireButtonLineUps(UIController ui)
+    {
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.upperLeftButtons[0].GetComponent<Button>().onClick, ui.ToggleSettings);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.statsLineUp[0].AddComponent<Button>().onClick, ui.SetInventoryOnlyState, true);
     }
 
     // The quest panel opens on its list (the quest's page hidden). A list row (a hidden template):

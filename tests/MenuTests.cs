@@ -6,12 +6,20 @@ using Xunit;
 // Job 2: open and close menu panels; pause the game.
 public class MenuTests : GameTest
 {
+    // In a level: I opens the leader's inventory and closes it; Escape opens the settings.
     [Fact]
     public void PanelsOpenOneAtATimeAndPauseTheGame()
     {
         Assert.True(GameScene.StartNewGame());
         UIController ui = ST.uiController;
-        ui.ToggleSettings();
+        Tap(KeyCode.I);
+        Assert.True(ui.inventoryUIElements[0].activeSelf);
+        Assert.Equal(ST.partyController.partyMembers[0].name, ui.currentCharacterName);
+        Assert.Equal(0f, Time.timeScale);
+        Tap(KeyCode.I);
+        Assert.False(ui.inventoryUIElements[0].activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+        Tap(KeyCode.Escape);
         Assert.True(ui.settingsUIElements[0].activeSelf);
         Assert.True(ui.aMenuIsOpen);
         Assert.Equal(0f, Time.timeScale);
