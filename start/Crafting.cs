@@ -42,10 +42,11 @@ public static partial class GameScene
         Children(ui.shopSellLock, 2);
         // The stand-in slot that a serviced item is shown in sits in the slot grid.
         Box(ui.dummySlot.transform);
-        // The stash open beside the inventory and the one talked to are selections: none in the
-        // scene.
+        // The stash open beside the inventory, the one talked to and the item clicked are
+        // selections: none in the scene.
         ui.currentStash = null;
         ui.currentTalker = null;
+        ui.currentItem = null;
         // The combat resolution text's panel three levels up, which an item's details hide.
         Nest(ui.combatResolutionTextBox.transform, 3);
         // The forge's material buttons, their images, ore sprites and counts: one each for iron,

@@ -103,12 +103,20 @@ public class CraftingTests : GameTest
         Assert.Equal(1f, Parser.GetSkillProgress(Party.allCharacterStats[0].skillsHolder.mySkills, "Brew"));
     }
 
-    // Job 32: an enchant stripped from a sword goes to the pool; put on chain mail it costs the
-    // mail's base (0) plus its difficulty less a third of Brew (STR 2, Brew 1 → 1) Manatite;
-    // amplifying it adds 2 for the enchant's difficulty (2) in Manatite.
+    // Job 32: at an enchanter's (talked to, services asked for) the panel waits for an item; an
+    // enchant stripped from a sword goes to the pool; put on chain mail it costs the mail's base
+    // (0) plus its difficulty less a third of Brew (STR 2, Brew 1 → 1) Manatite; amplifying it
+    // adds 2 for the enchant's difficulty (2) in Manatite.
     [Fact]
     public void EnchantMovesFromItemToPoolToItemAndAmplifies()
     {
+        EntityController enchanter = GameScene.PlaceTownsfolk("Enchanter", ST.player.transform.position + Vector3.right, GameScene.Conversation("Welcome."),
+            e => e.shopController.offersServices = e.shopController.servicesBools[(int)ShopBase.Services.Enchant] = true);
+        EngineLoop.RunFrames(5);
+        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(enchanter.transform.position);
+        enchanter.OnMouseDown();
+        ST.uiController.GiveToggle();
+        Assert.Equal("Select an item to Enchant", ST.enchantController.infoText.text);
         Give("Weapon/short_sword_1-1", "Armor/chain_mail_1-1", "Ingredient/manatite_1-1/Default/10");
         ItemAttributeModifier enchant = new ItemAttributeModifier { enchantment = true, modSTR = 2 };
         Item("short_sword_1-1").itemAttributeModifiers.Add(enchant);
