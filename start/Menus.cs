@@ -1,6 +1,7 @@
 // The start's part for the menus and panels of a running game (jobs 1–3): the panels' parts
 // that the code reaches by child index, the party slots and quick slots, the achievements, and
 // the references that a scene leaves empty until the game fills them.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -113,12 +114,48 @@ public static partial class GameScene
         WireButtonLineUps(ui);
     }
 
-    // The buttons of a level's screen: the menu button (the first upper left button) opens the
-    // settings; the inventory's first tab shows the inventory alone.
+    // The buttons of a level's screen: the menu button (its first upper left button) opens the
+    // settings, the second is the lore dropdown; the action bar's buttons light the torch (0),
+    // search (1, a dropdown), camp (2), act (3, a dropdown), use the leader's talent (4), open
+    // the map (5) and sneak (6), part 7 marks a place; the inventory's first tab shows the
+    // inventory alone. The hotkeys press these buttons.
     static void WireButtonLineUps(UIController ui)
     {
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.upperLeftButtons[0].GetComponent<Button>().onClick, ui.ToggleSettings);
+        Dropdown(ui.upperLeftButtons, 1, ui.loreDropdown, "LoreOption");
+        Dropdown(ui.buttonLineUp, 1, ui.searchDropdown, "SearchOption");
+        Dropdown(ui.buttonLineUp, 3, ui.actionDropdown, "ActionOption");
+        Button[] bar = new Button[7];
+        foreach (int i in new[] { 0, 2, 4, 5, 6 })
+        {
+            bar[i] = ui.buttonLineUp[i].AddComponent<Button>();
+        }
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(bar[0].onClick, Manager<ToggleLight>().ToggleTorch, true);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(bar[2].onClick, Manager<ToggleLight>().ToggleCampFire);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(bar[4].onClick, Manager<AbilityDetails>().ChooseTalent);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(bar[5].onClick, ui.ToggleMap);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(bar[6].onClick, Manager<PlayerController>().ToggleStealth, true);
         UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.statsLineUp[0].AddComponent<Button>().onClick, ui.SetInventoryOnlyState, true);
+        // The recipe book's back button: from a recipe to the list, from the list out.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.recipeBackButton.GetComponent<Button>().onClick, ui.RecipesBackButton);
+    }
+
+    // A dropdown in its line-up, named for its handler: its one part is the hidden template of
+    // its list (a viewport, its content and an item, a toggle with its label), which carries the
+    // detector that pauses the game while the list shows.
+    static void Dropdown(List<GameObject> lineUp, int place, Dropdown dropdown, string name)
+    {
+        Object.DestroyImmediate(lineUp[place]);
+        lineUp[place] = dropdown.gameObject;
+        dropdown.name = name;
+        Transform template = Child("Template", dropdown.transform, true);
+        template.gameObject.AddComponent<Image>();
+        template.gameObject.AddComponent<DropDownDetector>().self = dropdown.gameObject;
+        Transform item = Child("Item", Child("Content", Child("Viewport", template, true), true), true);
+        item.gameObject.AddComponent<Toggle>();
+        dropdown.itemText = Child("ItemLabel", item, true).gameObject.AddComponent<Text>();
+        dropdown.template = (RectTransform)template;
+        template.gameObject.SetActive(false);
     }
 
     // The quest panel opens on its list (the quest's page hidden). A list row (a hidden template):

@@ -61,6 +61,14 @@ public static partial class GameScene
         }
         UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ui.actionDropdown.onValueChanged, ui.ActionOption);
         UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ui.loreDropdown.onValueChanged, ui.LoreOption);
+        // The search dropdown: what to look for (ore, ingredients, monsters, secrets, items,
+        // traps), the last pick blank.
+        while (ui.searchDropdown.options.Count < 7)
+        {
+            ui.searchDropdown.options.Add(new Dropdown.OptionData("Search" + ui.searchDropdown.options.Count));
+        }
+        ui.searchDropdown.value = 6;
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(ui.searchDropdown.onValueChanged, ui.SearchOption);
 
         // What a dig may turn up: a loaf of bread (always).
         Manager<GameVariables>().stashBuriedPotentials.Add("Food/bread_loaf_1-1/Default/100");

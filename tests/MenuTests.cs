@@ -64,21 +64,30 @@ public class MenuTests : GameTest
         Assert.Equal(6f, Time.timeScale);
     }
 
-    // Two blockers that closed dropdowns left on the canvas under a panel opened since: when the
-    // last dropdown closes, both blockers go and the panel stays.
+    // The search list (R) pauses the game while it shows. Two blockers that closed dropdowns left
+    // on the canvas under a panel opened since: when the list closes on a pick (ore), both
+    // blockers go, the panel stays and the game runs again.
     [Fact]
     public void LeftoverDropdownBlockersAreRemovedAndNothingElse()
     {
         Assert.True(GameScene.StartNewGame());
+        ST.gameVariables.myVariables.searchEnabled = true;
+        ST.database.SetMenuButtonsAvailable();
+        Tap(KeyCode.R);
+        Transform list = ST.uiController.searchDropdown.transform.GetChild(1);
+        Assert.Equal(0f, Time.timeScale);
         Transform canvas = ST.uiController.transform.GetChild(0);
         GameObject[] parts = { new GameObject("Blocker"), new GameObject("Blocker"), new GameObject("Panel") };
         foreach (GameObject part in parts)
         {
             part.transform.SetParent(canvas);
         }
-        ST.playerController.RemoveExtraBlockers();
-        EngineLoop.RunFrames(1);
+        list.GetChild(0).GetChild(0).GetChild(1).GetComponent<Toggle>().isOn = true;
+        EngineLoop.RunFrames(20);
+        Assert.True(list == null);
+        Assert.Equal(10f, ST.partyController.spotOre);
         Assert.False(parts[2] == null);
         Assert.True(parts[0] == null && parts[1] == null);
+        Assert.Equal(1f, Time.timeScale);
     }
 }
