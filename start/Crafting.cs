@@ -128,6 +128,8 @@ public static partial class GameScene
         Children(ui.allRecipeDisplay.transform.GetChild(0).gameObject, 2);
         Children(ui.individualRecipeDisplay, 1);
         Buttons(ui.individualRecipeDisplay.transform.GetChild(0).gameObject, 5);
+        // The book opens on its list (a recipe's page hidden until one is picked).
+        ui.individualRecipeDisplay.SetActive(false);
         Children(ui.recipeSetup, 5);
         // A recipe list row: parts 8 and 9 space the rows, part 6 is the row's button, which the
         // player picks the recipe with.

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -48,6 +49,10 @@ public class MenuTests : GameTest
         Assert.True(ui.recipeUIElements[0].activeSelf);
         Assert.False(ui.questsToggle);
         Assert.False(ui.questUIElements[0].activeSelf);
+        // The book's back button closes it from its list.
+        ExecuteEvents.Execute(ui.recipeBackButton, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+        Assert.False(ui.recipeUIElements[0].activeSelf);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
