@@ -42,10 +42,11 @@ public static partial class GameScene
         Children(ui.shopSellLock, 2);
         // The stand-in slot that a serviced item is shown in sits in the slot grid.
         Box(ui.dummySlot.transform);
-        // The stash open beside the inventory and the one talked to are selections: none in the
-        // scene.
+        // The stash open beside the inventory, the one talked to and the item clicked are
+        // selections: none in the scene.
         ui.currentStash = null;
         ui.currentTalker = null;
+        ui.currentItem = null;
         // The combat resolution text's panel three levels up, which an item's details hide.
         Nest(ui.combatResolutionTextBox.transform, 3);
         // The forge's material buttons, their images, ore sprites and counts: one each for iron,
@@ -127,6 +128,8 @@ public static partial class GameScene
         Children(ui.allRecipeDisplay.transform.GetChild(0).gameObject, 2);
         Children(ui.individualRecipeDisplay, 1);
         Buttons(ui.individualRecipeDisplay.transform.GetChild(0).gameObject, 5);
+        // The book opens on its list (a recipe's page hidden until one is picked).
+        ui.individualRecipeDisplay.SetActive(false);
         Children(ui.recipeSetup, 5);
         // A recipe list row: parts 8 and 9 space the rows, part 6 is the row's button, which the
         // player picks the recipe with.
@@ -134,8 +137,6 @@ public static partial class GameScene
         Transform rowButton = ui.recipeNameSetup.transform.GetChild(6);
         rowButton.gameObject.AddComponent<ButtonTile>();
         ui.recipeNameButton.transform.SetParent(rowButton, false);
-        Object.DestroyImmediate(ui.recipeNameBox.GetComponent<Image>());
-        ui.recipeNameBox.AddComponent<Text>();
         // "Type/*" takes any item of that type.
         List<RecipeList> recipes = database.defaultRecipeHolder.potionRecipes;
         if (recipes.Count == 0)

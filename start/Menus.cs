@@ -1,6 +1,7 @@
 // The start's part for the menus and panels of a running game (jobs 1–3): the panels' parts
 // that the code reaches by child index, the party slots and quick slots, the achievements, and
 // the references that a scene leaves empty until the game fills them.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -33,10 +34,12 @@ public static partial class GameScene
         intro.AddComponent<EnterController>().thisButton = skip;
         // The second menu button's fifth part marks where the review request shows.
         Children(database.introButtons[1], 5);
-        foreach (GameObject panel in new[] { database.changeLogDsisplay, database.musicSoundDisplay, Manager<Tracker>().leaveReviewRequest.gameObject, ui.characterCreationUI })
+        foreach (GameObject panel in new[] { database.changeLogDsisplay, database.musicSoundDisplay, Manager<Tracker>().leaveReviewRequest.gameObject, ui.characterCreationUI, ui.locationSelectMenu })
         {
             panel.SetActive(false);
         }
+        // The open stash's panel is shut until a stash opens.
+        ui.stashInventoryElements.ForEach(part => part.SetActive(false));
         // The universal invoker's children are the invokers items call; its own target entity is
         // a selection in the world, none in this scene.
         Invoker invoker = Manager<Invoker>();
@@ -71,7 +74,12 @@ public static partial class GameScene
         // The credits panel's page with its parts.
         Children(ui.creditsUIElements[0], 1);
         Children(ui.creditsUIElements[0].transform.GetChild(0).gameObject, 4);
-        // The controller steps through the party slots as the player buttons.
+        // A click on a party slot opens (or closes) that hero's inventory; the controller steps
+        // through the slots as the player buttons.
+        foreach (GameObject slot in ui.ui_playerSlots)
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(slot.AddComponent<Button>().onClick, ui.ToggleInventory);
+        }
         Manager<ButtonLists>().playerButtons.Clear();
         Manager<ButtonLists>().playerButtons.AddRange(ui.ui_playerSlots);
         Children(ui.statIconHolder, 2);
@@ -97,6 +105,78 @@ public static partial class GameScene
         // The highlighter is made when a row is picked: none at start.
         Object.DestroyImmediate(ui.itemHighlighter);
         ui.itemHighlighter = null;
+        WireQuestPanel(ui);
+        WireButtonLineUps(ui);
+    }
+
+    // The buttons of a level's screen: the menu button (its first upper left button) opens the
+    // settings, the second is the lore dropdown; the action bar's buttons light the torch (0),
+    // search (1, a dropdown), camp (2), act (3, a dropdown), use the leader's talent (4), open
+    // the map (5) and sneak (6), part 7 marks a place; the inventory's first tab shows the
+    // inventory alone. The hotkeys press these buttons.
+    static void WireButtonLineUps(UIController ui)
+    {
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.upperLeftButtons[0].GetComponent<Button>().onClick, ui.ToggleSettings);
+        Dropdown(ui.upperLeftButtons, 1, ui.loreDropdown, "LoreOption");
+        Dropdown(ui.buttonLineUp, 1, ui.searchDropdown, "SearchOption");
+        Dropdown(ui.buttonLineUp, 3, ui.actionDropdown, "ActionOption");
+        Button[] bar = new Button[7];
+        foreach (int i in new[] { 0, 2, 4, 5, 6 })
+        {
+            bar[i] = ui.buttonLineUp[i].AddComponent<Button>();
+        }
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(bar[0].onClick, Manager<ToggleLight>().ToggleTorch, true);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(bar[2].onClick, Manager<ToggleLight>().ToggleCampFire);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(bar[4].onClick, Manager<AbilityDetails>().ChooseTalent);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(bar[5].onClick, ui.ToggleMap);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(bar[6].onClick, Manager<PlayerController>().ToggleStealth, true);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.statsLineUp[0].AddComponent<Button>().onClick, ui.SetInventoryOnlyState, true);
+        // The recipe book's back button: from a recipe to the list, from the list out.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.recipeBackButton.GetComponent<Button>().onClick, ui.RecipesBackButton);
+    }
+
+    // A dropdown in its line-up, named for its handler: its one part is the hidden template of
+    // its list (a viewport, its content and an item, a toggle with its label), which carries the
+    // detector that pauses the game while the list shows.
+    static void Dropdown(List<GameObject> lineUp, int place, Dropdown dropdown, string name)
+    {
+        Object.DestroyImmediate(lineUp[place]);
+        lineUp[place] = dropdown.gameObject;
+        dropdown.name = name;
+        Transform template = Child("Template", dropdown.transform, true);
+        template.gameObject.AddComponent<Image>();
+        template.gameObject.AddComponent<DropDownDetector>().self = dropdown.gameObject;
+        Transform item = Child("Item", Child("Content", Child("Viewport", template, true), true), true);
+        item.gameObject.AddComponent<Toggle>();
+        dropdown.itemText = Child("ItemLabel", item, true).gameObject.AddComponent<Text>();
+        dropdown.template = (RectTransform)template;
+        template.gameObject.SetActive(false);
+    }
+
+    // The quest panel opens on its list (the quest's page hidden). A list row (a hidden template):
+    // parts 0 and 1 its ends, part 4 the row's button with its label, mark and new-quest badge,
+    // parts 6 and 7 edges whose distance makes a row's size. A phase row (hidden): its label, its
+    // circle and two edges. The quest giver's picture shares a box with the phase details (part
+    // 2: two labels and two arrows, hidden).
+    static void WireQuestPanel(UIController ui)
+    {
+        ui.individualQuestDisplay.SetActive(false);
+        Children(ui.questNameSetup, 8);
+        Transform rowButton = ui.questNameSetup.transform.GetChild(4);
+        rowButton.gameObject.AddComponent<ButtonTile>();
+        foreach (Component part in new Component[] { ui.questNameButton, ui.questNameImage, ui.allQuestsNewIndicator.transform })
+        {
+            part.transform.SetParent(rowButton, false);
+        }
+        ui.questNameText.transform.SetParent(ui.questNameButton.transform, false);
+        ui.questNameSetup.SetActive(false);
+        Labels(ui.phaseSetup, 4, 0);
+        ui.phaseSetup.SetActive(false);
+        Box(ui.questGiverImage);
+        Children(ui.questGiverImage.transform.parent.gameObject, 3);
+        GameObject details = ui.questGiverImage.transform.parent.GetChild(2).gameObject;
+        Labels(details, 4, 0, 1);
+        details.SetActive(false);
     }
 
     // Puts each part in a box of its own in its place (a part made for a script's field sits
