@@ -55,6 +55,17 @@ public static partial class GameScene
         }
         // The pop-up of a gem found shows the gem as its first part.
         Children(ui.popUpGem, 1);
+        // The interaction disc's node: the button standing for one object in reach, whose first part
+        // is the object's icon and whose second the mark of a trap on it (hidden).
+        Object.DestroyImmediate(ui.interactionJoystick.proxyTest);
+        GameObject node = Prefab("ProxyNode", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(InteractionProxy));
+        InteractionProxy proxy = node.GetComponent<InteractionProxy>();
+        proxy.thisRect = (RectTransform)node.transform;
+        proxy.mySprite = node.GetComponent<UnityEngine.UI.Image>();
+        Children(node, 2);
+        proxy.myChildsImage = node.transform.GetChild(0).GetComponent<UnityEngine.UI.Image>();
+        node.transform.GetChild(1).gameObject.SetActive(false);
+        ui.interactionJoystick.proxyTest = node;
         // Music is helped by SPI.
         Manager<Database>().defaultSkillsHolder.mySkills.Find(skill => skill.skillName == "Music").helperStats.Add("totalSPI");
     }

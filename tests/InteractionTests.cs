@@ -61,7 +61,8 @@ public class InteractionTests : GameTest
     }
 
     // A lever that opens a gate and runs its two triggers (each counting a pull) at once rather
-    // than after its swap: the gate flips once and each trigger runs once.
+    // than after its swap, pulled with the interact key (the disc lists it and fires it): the gate
+    // flips once and each trigger runs once.
     [Fact]
     public void ALeverRunningItsTriggersAtOnceRunsEachOnce()
     {
@@ -79,8 +80,10 @@ public class InteractionTests : GameTest
             }));
         }
         ST.uiController.inputController.inputNum = 1;
-        lever.OnMouseDown();
         EngineLoop.RunFrames(1);
+        EngineInput.PressKey(KeyCode.F);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(new[] { lever.gameObject }, ST.uiController.interactionJoystick.interactives);
         Assert.Contains("LeverPulls/2", ST.gameVariables.myVariables.numberCounters);
         Assert.False(gate.activeSelf);
     }
