@@ -29,7 +29,7 @@ public static partial class GameScene
     }
 
     // What the world jobs' managers hold when the scene opens (the map has no waypoint dropped),
-    // and the camp panel's parts.
+    // the camp panel's parts, the retry timers' warnings and the interaction disc's node.
     static void WireWorldState()
     {
         MapController map = Manager<MapController>();
@@ -55,6 +55,13 @@ public static partial class GameScene
         }
         // The pop-up of a gem found shows the gem as its first part.
         Children(ui.popUpGem, 1);
+        // A retry timer's warning (shown while the timer runs) is a text in a box of its own.
+        foreach (ButtonTimer timer in Object.FindObjectsOfType<ButtonTimer>(true))
+        {
+            Transform box = Child(timer.name + "Warning", timer.transform, true);
+            box.gameObject.AddComponent<UnityEngine.UI.Image>();
+            timer.warningText.transform.SetParent(box, false);
+        }
         // The interaction disc's node: the button standing for one object in reach, whose first part
         // is the object's icon and whose second the mark of a trap on it (hidden).
         Object.DestroyImmediate(ui.interactionJoystick.proxyTest);

@@ -60,6 +60,11 @@ public class DoorTrapTests : GameTest
         clock.playTime = 600;
         EntityStats hero = ST.partyController.allCharacterStats[0];
         int skill = (int)Parser.GetSkillLvl(hero, hero.skillsHolder.mySkills, "Disarm");
+        // The party picked a lock it never failed: the panel's timer showed no countdown.
+        DoorController store = Door("StoreDoor", skill - 1);
+        EngineLoop.RunFrames(1);
+        PickLock(ClickDoor(store));
+        clock.playTime = 600;
         // An easy lock (the lowest roll opens it) that the party failed to pick 5 s ago.
         DoorController door = Door("CellDoor", skill - 1);
         door.doorBase.unlockTimeLog = 595;
