@@ -189,9 +189,10 @@ public static partial class GameScene
         {
             BuildCombat(sceneRoot.transform, local);
         }
-        else if (!sceneController.inMenu)
+        else if (!sceneController.inMenu || sceneName == FirstScene)
         {
-            // A level has a spawner, whose entity container carries the level's spawn rules.
+            // A level has a spawner, whose entity container carries the level's spawn rules. The
+            // first scene is the first level too: a new game goes on in it under the level's name.
             SpawnEntites spawner = Child("SpawnEntites", sceneRoot.transform, false).gameObject.AddComponent<SpawnEntites>();
             spawner.entityContainer = Child("EntityContainer", sceneRoot.transform, false).gameObject;
             spawner.spawnController = spawner.entityContainer.AddComponent<SpawnController>();

@@ -5,7 +5,7 @@ using Xunit;
 public class ClockTests : GameTest
 {
     [Fact]
-    public void EveryTickTheClockCrossesHealsThePartyOnceAndNightFalls()
+    public void EveryTickTheClockCrossesHealsThePartyOnceAndNightfallWakesWhatSleepsByDay()
     {
         Assert.True(GameScene.StartNewGame());
         DayNightController clock = ST.dayNightController;
@@ -13,6 +13,10 @@ public class ClockTests : GameTest
         float slept = hero.consecutiveTimeSlept;
         float tired = ST.gameVariables.myVariables.tiredness;
         int tick = clock.currentTimeTracker;
+        // A spider of the first level asleep by day, awake by night.
+        EntityController spider = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Monsters/crypt_spider_1-1"), new Vector3(3, 3, 0), Quaternion.identity).GetComponent<EntityController>();
+        spider.entityState.dayNightSleepWake = 2;
+        spider.entityState.sleeping = true;
         // A trigger shifts the time to the evening.
         clock.StartCoroutine(clock.RapidTimeShift(0.8001f, 1f));
         Assert.True(EngineLoop.RunUntil(() => clock.currentTimeOfDay >= 0.8f, 600));
@@ -23,5 +27,6 @@ public class ClockTests : GameTest
         Assert.True(ST.gameVariables.myVariables.tiredness > tired || tired == 1f);
         Assert.Equal("Night", clock.dayNightLog);
         Assert.True(clock.nightTime && !clock.dayTime);
+        Assert.True(spider.anim.GetBool(ST.gameVariables.waking));
     }
 }

@@ -5,11 +5,10 @@ using Xunit;
 // Job 29: give items to creatures; keep a pet; harvest.
 public class ExchangeTests : GameTest
 {
-    // A goat in the town's pasture, beside the player: it follows whoever gives it bread, and
+    // A goat in the first level, beside the player: it follows whoever gives it bread, and
     // gives milk to a bucket.
     static EntityController Goat()
     {
-        SceneController.sceneController.loadNewArea.TeleporTo(3, 4, "town_Emerisk_outdoors");
         EngineLoop.RunFrames(2);
         EntityController goat = GameScene.PlaceTownsfolk("Goat", Tracker.ST.player.transform.position + Vector3.right, null, e =>
         {
