@@ -318,9 +318,9 @@ public class DayNightController : MonoBehaviour {
 		// The step grows with elapsed time, so the shift speeds up. It moves by exact steps to the
 		// target and ends on equality. The first step is zero, because currentTime starts at 0.
 		while (currentTimeOfDay != progressTime) {
+			yield return new WaitForSeconds (.05f);
 			currentTimeOfDay = Mathf.MoveTowards (currentTimeOfDay, progressTime, currentTime / speed);
 			currentTime += Time.deltaTime;
-			yield return new WaitForSeconds (.05f);
 		}
 		yield return null;
 	}

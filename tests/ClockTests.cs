@@ -18,7 +18,13 @@ public class ClockTests : GameTest
         spider.entityState.dayNightSleepWake = 2;
         spider.entityState.sleeping = true;
         // A trigger shifts the time to the evening.
-        clock.StartCoroutine(clock.RapidTimeShift(0.8001f, 1f));
+        GameScene.Place<TriggerController>("Dusk", new Vector3(40, 40, 0), t =>
+        {
+            t.invokeFunction = "ShiftTimeOfDay";
+            t.amount = 0.8001f;
+            t.amount2 = 1f;
+            t.makeInstant = true;
+        }).TriggerInitiate();
         Assert.True(EngineLoop.RunUntil(() => clock.currentTimeOfDay >= 0.8f, 600));
         EngineLoop.RunFrames(1);
         // 48 ticks a day: 0.8 of the day is tick 38; each tick crossed heals the party once.
@@ -28,5 +34,8 @@ public class ClockTests : GameTest
         Assert.Equal("Night", clock.dayNightLog);
         Assert.True(clock.nightTime && !clock.dayTime);
         Assert.True(spider.anim.GetBool(ST.gameVariables.waking));
+        // The shift is over: 10 s of play on, the clock has gone on by 10/450 of a day.
+        EngineLoop.RunFrames(600);
+        Assert.InRange(clock.currentTimeOfDay, 0.822f, 0.823f);
     }
 }
