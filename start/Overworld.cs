@@ -108,6 +108,14 @@ public static partial class GameScene
     // What a level's designer placed in it: the spawner's markers, the spawn areas.
     static void DesignLevel(string sceneName, SpawnEntites spawner)
     {
+        if (sceneName == FirstScene)
+        {
+            // The first level is readied by the new game itself (Database.NewGame makes its record
+            // and preloads its battle): its spawner is kept switched off, as a level's spawner is
+            // once it has spawned, and its spawn controller points at the clock.
+            spawner.gameObject.SetActive(false);
+            spawner.spawnController.dnController = Manager<DayNightController>();
+        }
         if (sceneName == Town)
         {
             DesignTown(spawner.transform.parent);
