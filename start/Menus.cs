@@ -57,6 +57,17 @@ public static partial class GameScene
         // The controller steps through the alert's buttons.
         AlertController alert = ui.alertController;
         Manager<ButtonLists>().alertButtons.AddRange(new[] { alert.continueButton, alert.continueButton2, alert.yesButton.gameObject, alert.noButton.gameObject });
+        // The alert's continue, close and no buttons close it, its yes runs what it asks; the
+        // yes/no prompt's buttons and the input prompt's OK press their handlers.
+        foreach (GameObject close in new[] { alert.continueButton, alert.continueButton2, alert.largeCloseButton.gameObject, alert.smallCloseButton.gameObject, alert.noButton.gameObject })
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(close.GetComponent<Button>().onClick, alert.ClickCycle);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(alert.yesButton.onClick, alert.YesButton);
+        BinaryChoiceController choice = Manager<BinaryChoiceController>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(choice.yesButton.onClick, choice.YesButton);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(choice.noButton.onClick, choice.NoButton);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.inputController.okButton.onClick, ui.inputController.ApplyInputField);
         // The input field shows a placeholder text until something is typed.
         ui.inputController.inputField.placeholder = Child("Placeholder", ui.inputController.inputField.transform, true).gameObject.AddComponent<Text>();
         // A party member's bars: health and mana.

@@ -157,7 +157,7 @@ public static partial class GameScene
         Database database = Tracker.ST.database;
         UIController ui = Tracker.ST.uiController;
         database.ShowCharacterCreationUI(false);
-        Tracker.ST.binaryChoiceController.NoButton();
+        Tracker.ST.binaryChoiceController.noButton.onClick.Invoke();
         Transform stats = ui.characterCreationUI.transform.GetChild(0).GetChild(0);
         for (int i = 0; ui.statPoints > 0 && i < 100; i++)
         {

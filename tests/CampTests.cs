@@ -40,7 +40,7 @@ public class CampTests : GameTest
         hero.hitPoints = 1;
         // Asked to stay, yes: the party sits at the inn's rest spots round a lantern.
         ST.uiController.SuggestInnStay();
-        ST.uiController.alertController.YesButton();
+        Press(ST.uiController.alertController.yesButton.gameObject);
         Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.campFire.name == "lantern_1-1", 300));
         for (int i = 0; i < ST.partyController.partyMembers.Count; i++)
         {

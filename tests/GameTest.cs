@@ -28,6 +28,13 @@ public abstract class GameTest
         get { return Tracker.ST; }
     }
 
+    // A button of the UI picked and pressed (a disabled or inactive one does nothing).
+    protected static void Press(GameObject button)
+    {
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(button, new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.submitHandler);
+    }
+
     // A key pressed and let go, two frames each.
     protected static void Tap(KeyCode key)
     {

@@ -7,6 +7,11 @@ public class PromptTests : GameTest
     [Fact]
     public void RenamingAHeroThroughTheInputPrompt()
     {
+        // The new game's tutorial offer is a yes/no prompt: its No closes it and lets clicks through.
+        ST.database.ShowCharacterCreationUI(false);
+        Assert.True(SceneController.sceneController.disableAllClicking);
+        Press(ST.binaryChoiceController.noButton.gameObject);
+        Assert.False(ST.binaryChoiceController.gameObject.activeSelf || SceneController.sceneController.disableAllClicking);
         Assert.True(GameScene.StartNewGame());
         InputController input = ST.uiController.inputController;
         // The party slot's rename: the prompt opens on the dog with its name as placeholder.
@@ -14,7 +19,7 @@ public class PromptTests : GameTest
         Assert.True(input.gameObject.activeSelf);
         Assert.Equal(0f, Time.timeScale);
         input.inputField.text = "rex";
-        input.ApplyInputField();
+        Press(input.okButton.gameObject);
         Assert.False(input.gameObject.activeSelf);
         Assert.Equal("Rex", ST.database._heroBase[1].renamedName);
         Assert.Equal("Rex", ST.partyController.allCharacterStats[1].displayName);
@@ -22,7 +27,7 @@ public class PromptTests : GameTest
         AlertController alert = ST.uiController.alertController;
         Assert.True(alert.gameObject.activeSelf);
         Assert.Equal("Rex has joined the party!", alert.displayText.text);
-        alert.ClickCycle();
+        Press(alert.continueButton);
         Assert.Equal(1f, Time.timeScale);
     }
 

@@ -14,7 +14,7 @@ public class TutorialTests : GameTest
         database.ShowCharacterCreationUI(false);
         // "Would you like to complete the Tutorial?" — Yes starts the creation tutorial.
         Assert.True(ST.binaryChoiceController.gameObject.activeSelf);
-        ST.binaryChoiceController.YesButton();
+        Press(ST.binaryChoiceController.yesButton.gameObject);
         TutorialController tutorial = ST.GMTutorialHolder.GetChild(5).GetComponent<TutorialController>();
         Assert.True(tutorial.gameObject.activeSelf);
         Assert.Same(tutorial, manager.activeTutorial);
