@@ -32,8 +32,11 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(skip.onClick, database.SkipIntroAnimation);
         intro.AddComponent<EscController>().thisButton = skip;
         intro.AddComponent<EnterController>().thisButton = skip;
-        // The second menu button's fifth part marks where the review request shows.
+        // The second menu button's fifth part marks where the review request shows. The
+        // controller steps through the menu's buttons.
         Children(database.introButtons[1], 5);
+        Manager<ButtonLists>().introButtons.Clear();
+        Manager<ButtonLists>().introButtons.AddRange(database.introButtons);
         foreach (GameObject panel in new[] { database.changeLogDsisplay, database.musicSoundDisplay, Manager<Tracker>().leaveReviewRequest.gameObject, ui.characterCreationUI, ui.locationSelectMenu })
         {
             panel.SetActive(false);

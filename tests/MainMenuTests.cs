@@ -26,6 +26,7 @@ public class MainMenuTests : GameTest
         Assert.Equal("v1.0.0: the first release.", database.changeLogText.text);
         database.ToggleChangeLog();
         Assert.False(database.changeLogDsisplay.activeSelf);
+        Assert.Same(database.introButtons[5], ST.buttonHighlighter.myTarget);
         database.ToggleMusicSoundAttribution();
         Assert.True(database.musicSoundDisplay.activeSelf);
         Assert.Equal("Music and sounds: made up for the run.", database.attributionText.text);
