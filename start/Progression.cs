@@ -90,6 +90,29 @@ public static partial class GameScene
         Labels(ui.specialAbilitySlot, 3, 2);
         Children(ui.skillPointsDisplayGroup, 1);
         Children(ui.increaseSkillMenuGroup, 1);
+        // The skill menu's buttons: its tabs, the whole-level button, the buy button and its back
+        // button, the abilities tab's button to buy new ones, and the arrows that scroll the list
+        // of traits or abilities a row up or down.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.skillsButton.GetComponent<Button>().onClick, ui.ToggleSkills);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.abilitiesButton.GetComponent<Button>().onClick, ui.ToggleAbilities);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.spellsButton.GetComponent<Button>().onClick, ui.ToggleSpells);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.addLevelButton.onClick, ui.AddEntireSkillLevel);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.buySkillButton.onClick, ui.BuySkill);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.buySkillBackButton.onClick, ui.NewSkillsBackButton);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.buyAbilitiesButton.onClick, ui.ToggleAddSkillsMenu, false);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.upButtonTrait.onClick, ui.MoveSkillHolder, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.downButtonTrait.onClick, ui.MoveSkillHolder, 1);
+        // That list scrolls: its holder is the third part of a view, the first part of a scroll
+        // rect with a vertical scroll bar.
+        if (ui.newSkillsTabHolder.parent == ui.transform)
+        {
+            ScrollRect scroll = Child("NewSkillsScroll", ui.transform, true).gameObject.AddComponent<ScrollRect>();
+            scroll.viewport = (RectTransform)Child("NewSkillsView", scroll.transform, true);
+            Children(scroll.viewport.gameObject, 2);
+            ui.newSkillsTabHolder.SetParent(scroll.viewport, false);
+            scroll.content = (RectTransform)ui.newSkillsTabHolder;
+            scroll.verticalScrollbar = Child("Scrollbar", scroll.transform, true).gameObject.AddComponent<Scrollbar>();
+        }
         while (ui.combatSkillsHolder.transform.childCount < 16)
         {
             GameObject entry = Child("SkillEntry" + ui.combatSkillsHolder.transform.childCount, ui.combatSkillsHolder.transform, true).gameObject;
@@ -129,6 +152,12 @@ public static partial class GameScene
         }
         // A trait row's lock (its part 3) is hidden until the trait's monster lock shows it.
         ui.traitChoiceTemplate.GetChild(3).gameObject.SetActive(false);
+        // Picking a row shows its trait's or ability's details.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.traitChoiceTemplate.GetChild(0).GetComponent<Button>().onClick, ui.FetchTraitInfo);
+        foreach (Transform template in new[] { ui.skillChoiceTemplate, ui.secondarySkillChoiceTemplate })
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(template.GetChild(0).GetComponent<Button>().onClick, ui.FetchAbilityInfo);
+        }
         // The iron set's bonus, on each of its pieces worn (three or more).
         if (gameVariables.setAttributes.Count == 0)
         {

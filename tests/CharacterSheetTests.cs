@@ -80,7 +80,7 @@ public class CharacterSheetTests : GameTest
         ST.partyController.AddSpellsToHero(0, new List<string> { "Heal" }, false);
         ST.partyController.allCharacterStats[0].myWornEquipmentIB[6].attributeList.AddRange(new[] { "Heal", "Light" });
         UIController ui = OpenSheet(0);
-        ui.ToggleSpells();
+        Press(ui.spellsButton);
         Transform grid = ui.combatSkillsHolder.transform;
         Assert.Equal(new[] { "Heal/", "Light/" }, new[] { grid.GetChild(0).GetChild(5).name, grid.GetChild(1).GetChild(5).name });
     }

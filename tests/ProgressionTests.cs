@@ -29,7 +29,7 @@ public class ProgressionTests : GameTest
         // Inventory → skills → Awareness (level 1, no progress): "+" held for half a second.
         UIController ui = ST.uiController;
         ui.ToggleInventory();
-        ui.ToggleSkills();
+        Press(ui.skillsButton);
         Pick(ui.combatSkillsHolder.transform.GetChild(1).gameObject);
         SkillBase awareness = hero.skillsHolder.mySkills[1];
         Assert.Equal("Awareness", awareness.skillName);
@@ -41,7 +41,7 @@ public class ProgressionTests : GameTest
         // Level floor(0.5 × √9) + 1 = 2; the next level needs (2 × 2)² = 16 progress.
         Assert.Equal(35, hero.skillPoints);
         Assert.Equal(new float[] { 9, 2 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
-        ui.AddEntireSkillLevel();
+        Press(ui.addLevelButton.gameObject);
         Assert.Equal(28, hero.skillPoints);
         Assert.Equal(new float[] { 16, 3 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
     }
@@ -93,17 +93,25 @@ public class ProgressionTests : GameTest
         Assert.False(ui.addLevelButton.interactable);
         // The trait list to buy from opens on "Mighty" (needs STR 14; the hero has 15), which a
         // trait point buys (past the monster-locked "Venomous" listed after it); then again
-        // without one; the owned "Strong" can't be bought.
+        // without one; the owned "Strong" can't be bought. Its down arrow scrolls the four rows
+        // a row (one row more than the three shown), which is to the list's end.
         hero.traitPoints = 1;
         ui.ToggleTraitsMenu(true);
         Assert.Equal("Mighty", ui.traitSelected.actualName);
-        Assert.True(ui.buySkillButton.gameObject.activeSelf && ui.buySkillButton.interactable);
-        ui.BuySkill();
+        EngineLoop.RunFrames(1);
+        Press(ui.downButtonTrait.gameObject);
+        EngineLoop.RunFrames(60);
+        Assert.Equal(1, ui.traitIndex);
+        Assert.Equal(0f, ui.newSkillsTabHolder.parent.parent.GetComponent<ScrollRect>().verticalScrollbar.value);
+        Assert.False(PickRow(ui, "Trait_Strong"));
+        Assert.True(PickRow(ui, "Trait_Mighty"));
+        Press(ui.buySkillButton.gameObject);
         Assert.Equal(new[] { "Flesh and Blood", "Strong", "Mighty" }, hero.skillsHolder.myTraits.ConvertAll(t => t.actualName));
         Assert.Equal(0, hero.traitPoints);
         ui.ToggleTraitsMenu(true);
-        Assert.False(PickRow(ui, "Trait_Mighty", ui.FetchTraitInfo));
-        Assert.False(PickRow(ui, "Trait_Strong", ui.FetchTraitInfo));
+        Assert.False(PickRow(ui, "Trait_Mighty"));
+        Press(ui.buySkillBackButton.gameObject);
+        Assert.False(ui.skillSelectionMenu.activeSelf);
     }
 
     [Fact]
@@ -116,27 +124,27 @@ public class ProgressionTests : GameTest
         // The abilities a hero may learn: Strike (owned: no buy) and Wallop.
         UIController ui = ST.uiController;
         ui.ToggleInventory();
-        ui.ToggleAddSkillsMenu(false);
-        Assert.False(PickRow(ui, "NewAbility_Strike", ui.FetchAbilityInfo));
-        Assert.True(PickRow(ui, "NewAbility_Wallop", ui.FetchAbilityInfo));
-        ui.BuySkill();
+        Press(ui.abilitiesButton);
+        Press(ui.buyAbilitiesButton.gameObject);
+        Assert.False(PickRow(ui, "NewAbility_Strike"));
+        Assert.True(PickRow(ui, "NewAbility_Wallop"));
+        Press(ui.buySkillButton.gameObject);
         Assert.Equal(0, hero.abilityPoints);
         // The hero had four; the fifth is his: the tab lists it (and StunningBlow, which it gives).
-        ui.ToggleAbilities();
+        Press(ui.abilitiesButton);
         Assert.Equal("Wallop", ui.combatSkillsHolder.transform.GetChild(4).GetComponent<Image>().sprite.name);
         Assert.Equal("StunningBlow", ui.combatSkillsHolder.transform.GetChild(5).GetComponent<Image>().sprite.name);
     }
 
-    // Picks a row of the list of traits or of new abilities by its button's name; true when the
+    // Presses a row of the list of traits or of new abilities by its button's name; true when the
     // buy button can then be pressed.
-    static bool PickRow(UIController ui, string button, System.Action fetch)
+    static bool PickRow(UIController ui, string button)
     {
         foreach (Transform row in ui.newSkillsTabHolder.transform)
         {
             if (row.gameObject.activeSelf && row.GetChild(0).name == button)
             {
-                EventSystem.current.SetSelectedGameObject(row.GetChild(0).gameObject);
-                fetch();
+                Press(row.GetChild(0).gameObject);
                 return ui.buySkillButton.gameObject.activeSelf && ui.buySkillButton.interactable;
             }
         }
