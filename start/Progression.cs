@@ -173,6 +173,7 @@ public static partial class GameScene
         // named after the UI controller's temp field (the rows' + and − buttons pass the row).
         RespecController respec = Manager<RespecController>();
         respec.gameObject.SetActive(false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(respec.acceptButton.onClick, respec.AcceptStats);
         string[] respecStats = { "STR", "AGI", "SPI", "MND", "RES", "SPD" };
         for (int i = 0; i < respecStats.Length && respec.statDisplays[i].transform.parent == respec.transform; i++)
         {

@@ -38,7 +38,7 @@ public class RespecTests : GameTest
         ui.ChangeStatAmountPlus(Row(1));
         Assert.Equal("1000", menu.goldCostText.text);
         Assert.True(menu.acceptButton.interactable);
-        menu.AcceptStats();
+        Press(menu.acceptButton.gameObject);
         Assert.Equal(new float[] { 12, 14 }, new[] { hero.STR, hero.AGI });
         Assert.Equal(200, ST.partyController.goldCoins);
         // Max HP per level: RES 13 − 10 + (STR 12 + 2 from "Strong" − 10) / 2 = 5.
