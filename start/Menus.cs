@@ -96,6 +96,12 @@ public static partial class GameScene
         }
         Manager<ButtonLists>().playerButtons.Clear();
         Manager<ButtonLists>().playerButtons.AddRange(ui.ui_playerSlots);
+        // The six slots by name are those slots (the first is the leader's).
+        for (int i = 0; i < 6; i++)
+        {
+            Object.DestroyImmediate((GameObject)typeof(UIController).GetField("ui_playerSlot_" + (i + 1)).GetValue(ui));
+            typeof(UIController).GetField("ui_playerSlot_" + (i + 1)).SetValue(ui, ui.ui_playerSlots[i]);
+        }
         Children(ui.statIconHolder, 2);
         // The menu's stat buttons: their point markers and the last one's two extra parts.
         foreach (GameObject button in ui.statsLineUp)

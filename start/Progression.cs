@@ -53,6 +53,7 @@ public static partial class GameScene
             ui.blankSlot.name = "UI_EmptySlot";
         }
         Children(ui.formationButton, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.formationButton.onClick, ui.ToggleFormation);
         while (ui.formationSlots.Count < 12)
         {
             ui.formationSlots.Add(Child("FormationSlot-" + (ui.formationSlots.Count + 1), ui.transform, true).gameObject.AddComponent<Image>());
@@ -221,6 +222,10 @@ public static partial class GameScene
             }
         }
         Children(ui.trainSetup, 2);
+        // A hero met in talk is asked to join, or renamed, with the book's buttons.
+        BookController book = ui.bookController;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.inviteButton.onClick, book.InviteToParty);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.renameButton.onClick, book.ManualRenameHero);
         // The heroes met on the way, after the starting two.
         foreach (string hero in Placeholders.Recruits)
         {

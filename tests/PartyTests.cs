@@ -42,6 +42,10 @@ public class PartyTests : GameTest
         Assert.Equal(2, party.allCharacterStats.Count);
         Assert.True(ST.database._heroBaseCollection[0].waiting);
         Assert.DoesNotContain("Lannon", ST.gameVariables.myVariables.formationNames);
+        // Mira falls: the first member standing takes the lead.
+        party.allCharacterStats[0].hitPoints = 0;
+        party.PromoteLeader();
+        Assert.Equal(new[] { "Arbo", "Mira" }, Members());
     }
 
     [Fact]
@@ -74,13 +78,41 @@ public class PartyTests : GameTest
     }
 
     [Fact]
+    public void AWaitingHeroAskedInTalkJoinsAgain()
+    {
+        Assert.True(GameScene.StartNewGame());
+        PartyController party = ST.partyController;
+        GameScene.Recruit("Mira");
+        ST.uiController.alertController.ClickCycle();
+        SceneController.sceneController.loadNewArea.TeleporTo(3, 4, GameScene.TrainingGrounds);
+        EngineLoop.RunFrames(32);
+        // Dismissed in town, she waits there; talked to, she is renamed with the book's rename
+        // button (the name prompt) and asked back with its invite button.
+        ST.uiController.currentTalker = party.partyMembers[2];
+        party.DismissPopUp();
+        party.DismissCharacter();
+        EntityController mira = SceneController.sceneController.containerDataHandler.heroContainerTransform.Find("Mira").GetComponent<EntityController>();
+        mira.myDialogue = GameScene.Conversation("Hello again.");
+        ST.uiController.currentTalker = mira.gameObject;
+        ST.uiController.TalkToggle();
+        Press(ST.uiController.bookController.renameButton.gameObject);
+        ST.uiController.inputController.inputField.text = "Mirabel";
+        Press(ST.uiController.inputController.okButton.gameObject);
+        Assert.Equal("Mirabel", Parser.GetHeroBase(ST.database._heroBaseCollection, "Mira").renamedName);
+        ST.uiController.TalkToggle();
+        Press(ST.uiController.bookController.inviteButton.gameObject);
+        Assert.Equal(new[] { "Lannon", "Arbo", "Mira" }, Members());
+        Assert.False(ST.uiController.bookController.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void FormationPlacesAreSwappedByDraggingPortraits()
     {
         Assert.True(GameScene.StartNewGame());
         UIController ui = ST.uiController;
         List<string> places = ST.gameVariables.myVariables.formationNames;
         // The new game put the dog in place 1 and the Wanderer in place 6 (of 12).
-        ui.ToggleFormation();
+        Press(ui.formationButton.gameObject);
         Assert.Equal("Arbo_atlas_1_0", ui.formationSlots[0].sprite.name);
         Assert.Equal("Lannon_atlas_1_0", ui.formationSlots[5].sprite.name);
         // The Wanderer dragged to the empty place 4, then the dog onto him: they change places.
