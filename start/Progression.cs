@@ -186,16 +186,17 @@ public static partial class GameScene
             Children(row.gameObject, 9);
         }
         // The character picker (a kiosk's, a swap's) waits hidden. Its part 0 is the choice
-        // template, a button showing the hero (its part 0; parts 1 and 2 space the rows); part 3
-        // holds the kiosk's training text.
+        // template, a button showing the hero (its part 0; parts 1 and 2 space the rows), part 1
+        // a spell kiosk's spell choice laid out the same way (its picture names the hero and the
+        // spell); a choice sends the hero its picture names. Part 3 holds the kiosk's training text.
         ui.charSelectMenu.SetActive(false);
         Children(ui.charSelectMenu, 4);
-        GameObject choice = ui.charSelectMenu.transform.GetChild(0).gameObject;
-        if (choice.GetComponent<Button>() == null)
+        for (int i = 0; i < 2; i++)
         {
-            choice.AddComponent<Button>();
+            GameObject choice = ui.charSelectMenu.transform.GetChild(i).gameObject;
+            Children(choice, 3);
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener((choice.GetComponent<Button>() ?? choice.AddComponent<Button>()).onClick, Manager<PartyController>().AssignCharacterToKiosk, choice.transform.GetChild(0).gameObject);
         }
-        Children(choice, 3);
         Children(ui.charSelectMenu.transform.GetChild(3).gameObject, 1);
         // A shop's services panel: its holder keeps two parts, the generated rows follow; a
         // service row and a trainable skill's row are labelled buttons (parts 1 and 2 space the
@@ -222,6 +223,10 @@ public static partial class GameScene
             }
         }
         Children(ui.trainSetup, 2);
+        // A trainable skill's row sets its training up (the row's name gives the skill and the
+        // levels); the train button buys it.
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(ui.dynamicTrainButton.onClick, ui.TrainSkillSetup, "");
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.trainButton.onClick, ui.TrainSkill);
         // A hero met in talk is asked to join, or renamed, with the book's buttons.
         BookController book = ui.bookController;
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.inviteButton.onClick, book.InviteToParty);
@@ -233,7 +238,8 @@ public static partial class GameScene
         }
     }
 
-    // A town laid out for training: a spot for each hero to wait at and two skill kiosks.
+    // A town laid out for training: a spot for each hero to wait at, two skill kiosks and a spell
+    // kiosk (a hero left there trains the spell picked for him).
     public const string TrainingGrounds = "town_Training_Grounds";
 
     static void DesignTrainingGrounds(string sceneName, SpawnEntites spawner)
@@ -251,10 +257,11 @@ public static partial class GameScene
         }
         Kiosk(scene, "Awareness", new Vector2(4, 4));
         Kiosk(scene, "Stealth", new Vector2(3, 5));
+        Kiosk(scene, "Spell", new Vector2(4, 3)).setSpell = true;
     }
 
     // A skill kiosk: its slider and the pictures of its hero and of the training.
-    static void Kiosk(Transform scene, string skill, Vector2 at)
+    static KioskController Kiosk(Transform scene, string skill, Vector2 at)
     {
         Transform go = Child(skill + "Kiosk", scene, false);
         go.position = at;
@@ -266,6 +273,7 @@ public static partial class GameScene
         kiosk.mySlider = Child("Slider", go, true).gameObject.AddComponent<Slider>();
         kiosk.charImage = Child("Hero", go, true).gameObject.AddComponent<Image>();
         kiosk.trainingImage = Child("Training", go, true).gameObject.AddComponent<Image>();
+        return kiosk;
     }
 
     // For tests: a dialogue's invoker node recruiting a hero, as the game fires it: a copy of the

@@ -36,9 +36,9 @@ public class TrainingTests : GameTest
         for (int i = 4; i < picker.childCount; i++)
         {
             choices[i - 4] = picker.GetChild(i).GetChild(0).name;
-            pick = choices[i - 4] == hero ? picker.GetChild(i).GetChild(0).gameObject : pick;
+            pick = choices[i - 4] == hero ? picker.GetChild(i).gameObject : pick;
         }
-        ST.partyController.AssignCharacterToKiosk(pick);
+        Press(pick);
         EngineLoop.RunFrames(1);
         return choices;
     }
@@ -116,6 +116,26 @@ public class TrainingTests : GameTest
     }
 
     [Fact]
+    public void AtASpellKioskTheHeroPicksWhichOfItsSpellsItTrains()
+    {
+        PartyController party = PartyInTown();
+        party.AddSpellsToHero(2, new System.Collections.Generic.List<string> { "Heal" }, false);
+        HeroBase mira = party.allCharacterStats[2].heroBase;
+        KioskController kiosk = SceneController.sceneController.allKiosks.Find(k => k.setSpell);
+        // Picking Mira shows her spells in her place; picking Heal leaves her there training it:
+        // twelve game hours, progress 12, level 2.
+        Station(kiosk, "Mira");
+        Transform spell = ST.uiController.charSelectMenu.transform.GetChild(4);
+        Assert.Equal("Mira/Spell/Heal", spell.GetChild(0).name);
+        Press(spell.gameObject);
+        Assert.Equal(new[] { "Mira", "Heal" }, new[] { kiosk.kioskBase.characterAssigned, kiosk.skillToAdvance });
+        ST.dayNightController.globalTime += 0.5;
+        WorldClick.On(kiosk.transform.position);
+        SpellBase heal = Parser.GetSpellBase(mira.mySpells, "Heal");
+        Assert.Equal(new float[] { 12, 2 }, new[] { heal.skill_Progress, heal.skill_Lvl });
+    }
+
+    [Fact]
     public void ATrainerSellsTenProgressForItsPriceTimesTheLevelWithinItsLevelRange()
     {
         Assert.True(GameScene.StartNewGame());
@@ -138,7 +158,7 @@ public class TrainingTests : GameTest
         // the next 10, level 3, which is the trainer's limit.
         Assert.True(PickTraining(ui, "Awareness/1/3"));
         Assert.Equal("<color=#FFFFFF>Cost: 20 </color>", ui.trainGolReq.text);
-        ui.TrainSkill();
+        Press(ui.trainButton.gameObject);
         Assert.Equal(180, ST.partyController.goldCoins);
         Assert.Equal(new float[] { 10, 2 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
         Assert.Equal("<color=#FFFFFF>Cost: 40 </color>", ui.trainGolReq.text);
@@ -159,8 +179,7 @@ public class TrainingTests : GameTest
         {
             if (service.name == row)
             {
-                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(service.gameObject);
-                ui.TrainSkillSetup("");
+                Press(service.gameObject);
             }
         }
         return ui.trainButton.interactable;
