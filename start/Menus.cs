@@ -32,8 +32,11 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(skip.onClick, database.SkipIntroAnimation);
         intro.AddComponent<EscController>().thisButton = skip;
         intro.AddComponent<EnterController>().thisButton = skip;
-        // The second menu button's fifth part marks where the review request shows.
+        // The second menu button's fifth part marks where the review request shows. The
+        // controller steps through the menu's buttons.
         Children(database.introButtons[1], 5);
+        Manager<ButtonLists>().introButtons.Clear();
+        Manager<ButtonLists>().introButtons.AddRange(database.introButtons);
         foreach (GameObject panel in new[] { database.changeLogDsisplay, database.musicSoundDisplay, Manager<Tracker>().leaveReviewRequest.gameObject, ui.characterCreationUI, ui.locationSelectMenu })
         {
             panel.SetActive(false);
@@ -57,6 +60,17 @@ public static partial class GameScene
         // The controller steps through the alert's buttons.
         AlertController alert = ui.alertController;
         Manager<ButtonLists>().alertButtons.AddRange(new[] { alert.continueButton, alert.continueButton2, alert.yesButton.gameObject, alert.noButton.gameObject });
+        // The alert's continue, close and no buttons close it, its yes runs what it asks; the
+        // yes/no prompt's buttons and the input prompt's OK press their handlers.
+        foreach (GameObject close in new[] { alert.continueButton, alert.continueButton2, alert.largeCloseButton.gameObject, alert.smallCloseButton.gameObject, alert.noButton.gameObject })
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(close.GetComponent<Button>().onClick, alert.ClickCycle);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(alert.yesButton.onClick, alert.YesButton);
+        BinaryChoiceController choice = Manager<BinaryChoiceController>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(choice.yesButton.onClick, choice.YesButton);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(choice.noButton.onClick, choice.NoButton);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.inputController.okButton.onClick, ui.inputController.ApplyInputField);
         // The input field shows a placeholder text until something is typed.
         ui.inputController.inputField.placeholder = Child("Placeholder", ui.inputController.inputField.transform, true).gameObject.AddComponent<Text>();
         // A party member's bars: health and mana.
@@ -82,6 +96,12 @@ public static partial class GameScene
         }
         Manager<ButtonLists>().playerButtons.Clear();
         Manager<ButtonLists>().playerButtons.AddRange(ui.ui_playerSlots);
+        // The six slots by name are those slots (the first is the leader's).
+        for (int i = 0; i < 6; i++)
+        {
+            Object.DestroyImmediate((GameObject)typeof(UIController).GetField("ui_playerSlot_" + (i + 1)).GetValue(ui));
+            typeof(UIController).GetField("ui_playerSlot_" + (i + 1)).SetValue(ui, ui.ui_playerSlots[i]);
+        }
         Children(ui.statIconHolder, 2);
         // The menu's stat buttons: their point markers and the last one's two extra parts.
         foreach (GameObject button in ui.statsLineUp)

@@ -53,6 +53,7 @@ public static partial class GameScene
             ui.blankSlot.name = "UI_EmptySlot";
         }
         Children(ui.formationButton, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.formationButton.onClick, ui.ToggleFormation);
         while (ui.formationSlots.Count < 12)
         {
             ui.formationSlots.Add(Child("FormationSlot-" + (ui.formationSlots.Count + 1), ui.transform, true).gameObject.AddComponent<Image>());
@@ -90,6 +91,29 @@ public static partial class GameScene
         Labels(ui.specialAbilitySlot, 3, 2);
         Children(ui.skillPointsDisplayGroup, 1);
         Children(ui.increaseSkillMenuGroup, 1);
+        // The skill menu's buttons: its tabs, the whole-level button, the buy button and its back
+        // button, the abilities tab's button to buy new ones, and the arrows that scroll the list
+        // of traits or abilities a row up or down.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.skillsButton.GetComponent<Button>().onClick, ui.ToggleSkills);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.abilitiesButton.GetComponent<Button>().onClick, ui.ToggleAbilities);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.spellsButton.GetComponent<Button>().onClick, ui.ToggleSpells);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.addLevelButton.onClick, ui.AddEntireSkillLevel);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.buySkillButton.onClick, ui.BuySkill);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.buySkillBackButton.onClick, ui.NewSkillsBackButton);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.buyAbilitiesButton.onClick, ui.ToggleAddSkillsMenu, false);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.upButtonTrait.onClick, ui.MoveSkillHolder, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.downButtonTrait.onClick, ui.MoveSkillHolder, 1);
+        // That list scrolls: its holder is the third part of a view, the first part of a scroll
+        // rect with a vertical scroll bar.
+        if (ui.newSkillsTabHolder.parent == ui.transform)
+        {
+            ScrollRect scroll = Child("NewSkillsScroll", ui.transform, true).gameObject.AddComponent<ScrollRect>();
+            scroll.viewport = (RectTransform)Child("NewSkillsView", scroll.transform, true);
+            Children(scroll.viewport.gameObject, 2);
+            ui.newSkillsTabHolder.SetParent(scroll.viewport, false);
+            scroll.content = (RectTransform)ui.newSkillsTabHolder;
+            scroll.verticalScrollbar = Child("Scrollbar", scroll.transform, true).gameObject.AddComponent<Scrollbar>();
+        }
         while (ui.combatSkillsHolder.transform.childCount < 16)
         {
             GameObject entry = Child("SkillEntry" + ui.combatSkillsHolder.transform.childCount, ui.combatSkillsHolder.transform, true).gameObject;
@@ -129,6 +153,12 @@ public static partial class GameScene
         }
         // A trait row's lock (its part 3) is hidden until the trait's monster lock shows it.
         ui.traitChoiceTemplate.GetChild(3).gameObject.SetActive(false);
+        // Picking a row shows its trait's or ability's details.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.traitChoiceTemplate.GetChild(0).GetComponent<Button>().onClick, ui.FetchTraitInfo);
+        foreach (Transform template in new[] { ui.skillChoiceTemplate, ui.secondarySkillChoiceTemplate })
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(template.GetChild(0).GetComponent<Button>().onClick, ui.FetchAbilityInfo);
+        }
         // The iron set's bonus, on each of its pieces worn (three or more).
         if (gameVariables.setAttributes.Count == 0)
         {
@@ -144,6 +174,7 @@ public static partial class GameScene
         // named after the UI controller's temp field (the rows' + and − buttons pass the row).
         RespecController respec = Manager<RespecController>();
         respec.gameObject.SetActive(false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(respec.acceptButton.onClick, respec.AcceptStats);
         string[] respecStats = { "STR", "AGI", "SPI", "MND", "RES", "SPD" };
         for (int i = 0; i < respecStats.Length && respec.statDisplays[i].transform.parent == respec.transform; i++)
         {
@@ -155,16 +186,17 @@ public static partial class GameScene
             Children(row.gameObject, 9);
         }
         // The character picker (a kiosk's, a swap's) waits hidden. Its part 0 is the choice
-        // template, a button showing the hero (its part 0; parts 1 and 2 space the rows); part 3
-        // holds the kiosk's training text.
+        // template, a button showing the hero (its part 0; parts 1 and 2 space the rows), part 1
+        // a spell kiosk's spell choice laid out the same way (its picture names the hero and the
+        // spell); a choice sends the hero its picture names. Part 3 holds the kiosk's training text.
         ui.charSelectMenu.SetActive(false);
         Children(ui.charSelectMenu, 4);
-        GameObject choice = ui.charSelectMenu.transform.GetChild(0).gameObject;
-        if (choice.GetComponent<Button>() == null)
+        for (int i = 0; i < 2; i++)
         {
-            choice.AddComponent<Button>();
+            GameObject choice = ui.charSelectMenu.transform.GetChild(i).gameObject;
+            Children(choice, 3);
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener((choice.GetComponent<Button>() ?? choice.AddComponent<Button>()).onClick, Manager<PartyController>().AssignCharacterToKiosk, choice.transform.GetChild(0).gameObject);
         }
-        Children(choice, 3);
         Children(ui.charSelectMenu.transform.GetChild(3).gameObject, 1);
         // A shop's services panel: its holder keeps two parts, the generated rows follow; a
         // service row and a trainable skill's row are labelled buttons (parts 1 and 2 space the
@@ -191,6 +223,14 @@ public static partial class GameScene
             }
         }
         Children(ui.trainSetup, 2);
+        // A trainable skill's row sets its training up (the row's name gives the skill and the
+        // levels); the train button buys it.
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(ui.dynamicTrainButton.onClick, ui.TrainSkillSetup, "");
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.trainButton.onClick, ui.TrainSkill);
+        // A hero met in talk is asked to join, or renamed, with the book's buttons.
+        BookController book = ui.bookController;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.inviteButton.onClick, book.InviteToParty);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.renameButton.onClick, book.ManualRenameHero);
         // The heroes met on the way, after the starting two.
         foreach (string hero in Placeholders.Recruits)
         {
@@ -198,7 +238,8 @@ public static partial class GameScene
         }
     }
 
-    // A town laid out for training: a spot for each hero to wait at and two skill kiosks.
+    // A town laid out for training: a spot for each hero to wait at, two skill kiosks and a spell
+    // kiosk (a hero left there trains the spell picked for him).
     public const string TrainingGrounds = "town_Training_Grounds";
 
     static void DesignTrainingGrounds(string sceneName, SpawnEntites spawner)
@@ -216,10 +257,11 @@ public static partial class GameScene
         }
         Kiosk(scene, "Awareness", new Vector2(4, 4));
         Kiosk(scene, "Stealth", new Vector2(3, 5));
+        Kiosk(scene, "Spell", new Vector2(4, 3)).setSpell = true;
     }
 
     // A skill kiosk: its slider and the pictures of its hero and of the training.
-    static void Kiosk(Transform scene, string skill, Vector2 at)
+    static KioskController Kiosk(Transform scene, string skill, Vector2 at)
     {
         Transform go = Child(skill + "Kiosk", scene, false);
         go.position = at;
@@ -231,6 +273,7 @@ public static partial class GameScene
         kiosk.mySlider = Child("Slider", go, true).gameObject.AddComponent<Slider>();
         kiosk.charImage = Child("Hero", go, true).gameObject.AddComponent<Image>();
         kiosk.trainingImage = Child("Training", go, true).gameObject.AddComponent<Image>();
+        return kiosk;
     }
 
     // For tests: a dialogue's invoker node recruiting a hero, as the game fires it: a copy of the
