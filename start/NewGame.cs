@@ -108,6 +108,8 @@ public static partial class GameScene
         Children(panel.gameObject, 4);
         database.acceptButton.transform.SetParent(panel, false);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(database.acceptButton.onClick, database.NewGame);
+        // The intro shown after a new game is skipped with its Skip button.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(database.skipButton.onClick, database.SkipIntro);
         // The hero's picture (one look per sex) in its frame, a button tinted by the sex chosen
         // that switches it.
         GameObject frame = Child("CharacterFrame", panel, true).gameObject;
@@ -178,7 +180,7 @@ public static partial class GameScene
         }
         if (skipIntro)
         {
-            database.SkipIntro();
+            database.skipButton.onClick.Invoke();
             EngineLoop.RunFrames(1);
         }
         return party.partyMembers.Count == (skipIntro ? 2 : 1);
