@@ -1,10 +1,11 @@
 // The start's part for the world jobs (interaction, doors and traps, fog of war, the clock, camp):
 // the designer's data that the managers carry (the fog-of-war test rings, the camp music effects),
-// the fog of war that every level holds, the map's and the camp panel's parts, objects a level's
-// designer places (a trap among them), and the placeholder prefabs those jobs instantiate.
+// the fog of war that every level holds, the map's and the camp panel's parts and buttons, objects a
+// level's designer places (a trap among them), and the placeholder prefabs those jobs instantiate.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 public static partial class GameScene
@@ -29,7 +30,7 @@ public static partial class GameScene
     }
 
     // What the world jobs' managers hold when the scene opens (the map has no waypoint dropped),
-    // and the camp panel's parts.
+    // and the camp panel's parts and buttons.
     static void WireWorldState()
     {
         MapController map = Manager<MapController>();
@@ -55,6 +56,23 @@ public static partial class GameScene
         }
         // The pop-up of a gem found shows the gem as its first part.
         Children(ui.popUpGem, 1);
+        // The duty buttons list the heroes who may take their duty (the controller knows them as
+        // its camp buttons 24 to 26); a hero's button (its icon named for hero and duty) gives
+        // that hero the duty. The last camp button stops a rest (it shows while time runs on).
+        RectTransform[] duties = { ui.firstAidButton, ui.keepWatchButton, ui.playMusicButton };
+        string[] dutyNames = { "Aid", "Watch", "Music" };
+        for (int i = 0; i < duties.Length; i++)
+        {
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(duties[i].gameObject.AddComponent<Button>().onClick, ui.GeneratePlayerButtons, dutyNames[i]);
+            Manager<ButtonLists>().campingButtons[24 + i] = duties[i].gameObject;
+        }
+        GameObject hero = ui.playerButton.transform.GetChild(0).gameObject;
+        Button pick = hero.AddComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<GameObject>(pick.onClick, ui.SelectCharacter, hero);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(pick.onClick, ui.SetPlayerRole);
+        GameObject stop = ui.campingButtonLineUp[ui.campingButtonLineUp.Count - 1];
+        stop.name = "StopResting";
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.GetComponent<Button>().onClick, Manager<TimeController>().StopAdvance);
     }
 
     // The cells on a circle of the given radius around the origin.

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 20: camp, rest, stay at an inn, use the torch.
@@ -24,6 +26,12 @@ public class CampTests : GameTest
         Assert.Equal(5f, Time.timeScale);
         Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 3000));
         Assert.True(ST.dayNightController.dayTime);
+        Assert.Equal(1f, Time.timeScale);
+        // A rest till night ends when the stop button (the last camp button) is pressed.
+        ST.timeController.RestUntilNight();
+        List<GameObject> buttons = ST.uiController.campingButtonLineUp;
+        buttons[buttons.Count - 1].GetComponent<Button>().onClick.Invoke();
+        Assert.False(ST.timeController.timeAdvancing);
         Assert.Equal(1f, Time.timeScale);
     }
 
@@ -61,15 +69,16 @@ public class CampTests : GameTest
         Assert.Equal(5, ST.partyController.goldCoins);
     }
 
-    // Camp at dusk; the Wanderer is picked for the music duty.
+    // Camp at dusk; the music duty's button, then the Wanderer's (the first hero listed).
     static UIController CampWithMusician()
     {
         MakeCampAt(0.8f);
         UIController ui = ST.uiController;
         Assert.True(EngineLoop.RunUntil(() => ui.campingUIElements[0].activeSelf, 300));
-        ui.GeneratePlayerButtons("Music");
-        ui.SelectCharacter(ui.playerButtonHolder.GetChild(0).GetChild(0).gameObject);
-        ui.SetPlayerRole();
+        ui.playMusicButton.GetComponent<Button>().onClick.Invoke();
+        // The pad's focus stays on the duty's button while the heroes are listed.
+        Assert.Same(ui.playMusicButton.gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+        ui.playerButtonHolder.GetChild(0).GetChild(0).GetComponent<Button>().onClick.Invoke();
         return ui;
     }
 
