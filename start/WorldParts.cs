@@ -30,7 +30,7 @@ public static partial class GameScene
     }
 
     // What the world jobs' managers hold when the scene opens (the map has no waypoint dropped),
-    // and the camp panel's parts and buttons.
+    // the camp panel's parts, and the buttons of the camp and map panels.
     static void WireWorldState()
     {
         MapController map = Manager<MapController>();
@@ -73,6 +73,11 @@ public static partial class GameScene
         GameObject stop = ui.campingButtonLineUp[ui.campingButtonLineUp.Count - 1];
         stop.name = "StopResting";
         UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.GetComponent<Button>().onClick, Manager<TimeController>().StopAdvance);
+
+        // The map's buttons: close it, drop a waypoint, walk to the waypoint.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(map.closeButton.onClick, map.CloseDelay);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(map.waypointButton.onClick, map.PrepareToDropMarker);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(map.walkerButton.onClick, map.WalkToWaypoint);
     }
 
     // The cells on a circle of the given radius around the origin.

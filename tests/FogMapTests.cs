@@ -56,10 +56,16 @@ public class FogMapTests : GameTest
         ST.uiController.ToggleMap();
         Assert.True(map.inMap);
         Assert.Equal(0f, Time.timeScale);
-        // The marker button, then a click in the fog: refused.
-        map.PrepareToDropMarker();
+        // The marker button, then a click in the fog: refused. The close button shuts the map
+        // (once the frame is drawn) and time runs again.
+        map.waypointButton.onClick.Invoke();
         ClickMap(at + new Vector3Int(5, 0, 0), 1);
         Assert.True(map.wayPoint == null);
+        map.closeButton.onClick.Invoke();
+        EngineLoop.RunFrames(1);
+        Assert.False(map.inMap);
+        Assert.Equal(1f, Time.timeScale);
+        ST.uiController.ToggleMap();
         // A double click on clear ground drops the marker and walks there.
         Vector3Int target = at + new Vector3Int(2, 0, 0);
         ClickMap(target, 2);
@@ -81,9 +87,13 @@ public class FogMapTests : GameTest
         Assert.Same(ST.uiController.playerPositionTile, pins.GetTile(Cell(target.x, target.y)));
         Assert.Same(ST.uiController.greenHighLightTile, pins.GetTile(Cell(at.x - 2, at.y + 1)));
         Assert.Null(pins.GetTile(Cell(at.x - 2, at.y - 1)));
-        map.PrepareToDropMarker();
+        map.waypointButton.onClick.Invoke();
         ClickMap(at + new Vector3Int(5, 0, 0), 1);
         Assert.Equal(at + new Vector3Int(5, 0, 0), Vector3Int.RoundToInt(map.wayPoint.transform.position));
+        // The walker button closes the map and walks there.
+        map.walkerButton.onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => (Vector2)ST.player.transform.position == new Vector2(at.x + 5, at.y) && !ST.playerController.currentlyMoving, 300));
+        Assert.False(map.inMap);
     }
 
     [Fact]
