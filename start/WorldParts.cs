@@ -1,7 +1,8 @@
 // The start's part for the world jobs (interaction, doors and traps, fog of war, the clock, camp):
 // the designer's data that the managers carry (the fog-of-war test rings, the camp music effects),
-// the fog of war that every level holds, the map's and the camp panel's parts and buttons, objects a
-// level's designer places (a trap among them), and the placeholder prefabs those jobs instantiate.
+// the fog of war that every level holds, the map's, the camp panel's and the lock panel's parts and
+// buttons, objects a level's designer places (a trap among them), and the placeholder prefabs those
+// jobs instantiate.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
@@ -30,7 +31,7 @@ public static partial class GameScene
     }
 
     // What the world jobs' managers hold when the scene opens (the map has no waypoint dropped),
-    // the camp panel's parts, and the buttons of the camp and map panels.
+    // the camp panel's parts, and the buttons of the camp, map and lock panels.
     static void WireWorldState()
     {
         MapController map = Manager<MapController>();
@@ -78,6 +79,20 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(map.closeButton.onClick, map.CloseDelay);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(map.waypointButton.onClick, map.PrepareToDropMarker);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(map.walkerButton.onClick, map.WalkToWaypoint);
+
+        // The lock panel's buttons: pick the lock, use the key, disarm the trap, break in with a
+        // pickaxe, close. The controller steps through them (the key's second).
+        DisarmController disarm = ui.disarmController;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.pickLockButton.onClick, disarm.PickLock);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.unlockButton.onClick, disarm.UseKey);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.disarmButton.onClick, disarm.DisarmTrap);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.pickAxeButton.onClick, disarm.PickAxe);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.closeButton.onClick, disarm.CloseDisarmController);
+        Manager<ButtonLists>().disarmButtons.Clear();
+        foreach (Button button in new[] { disarm.pickLockButton, disarm.unlockButton, disarm.disarmButton, disarm.pickAxeButton, disarm.closeButton })
+        {
+            Manager<ButtonLists>().disarmButtons.Add(button.gameObject);
+        }
     }
 
     // The cells on a circle of the given radius around the origin.

@@ -28,8 +28,13 @@ public class DoorTrapTests : GameTest
         Assert.Equal("Locked", panel.titleText.text);
         Assert.Same(door, panel.doorController);
         Assert.Equal(0f, Time.timeScale);
+        // Closed by its button, the panel leaves the door locked; opened again, the pick button.
+        panel.closeButton.onClick.Invoke();
+        Assert.False(panel.gameObject.activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+        door.OnMouseDown();
         Assert.False(door.doorBase.open);
-        panel.PickLock();
+        panel.pickLockButton.onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => !panel.gameObject.activeSelf, 200));
         Assert.True(door.doorBase.open);
         Assert.False(door.doorBase.locked);
@@ -48,7 +53,7 @@ public class DoorTrapTests : GameTest
 
     static void PickLock(DisarmController panel)
     {
-        panel.PickLock();
+        panel.pickLockButton.onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => !panel.gameObject.activeSelf, 200));
     }
 
@@ -81,6 +86,41 @@ public class DoorTrapTests : GameTest
         Assert.Equal(0f, door.doorBase.unlockCounter);
         PickLock(panel);
         Assert.True(door.doorBase.open);
+    }
+
+    // The panel's other buttons: the key opens its door (the key is used up), the pickaxe breaks
+    // through rubble, disarm makes a seen trap safe (the lowest roll does it).
+    [Fact]
+    public void TheKeyPickaxeAndDisarmButtonsDoTheirWork()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Placeholders.Item("Prefabs/Items/Special/cell_key_1-1", new ItemBase { prefabName = "cell_key_1-1", m_ItemType = ItemBase.ItemType.Special, identifiedName = "Cell Key", numberInStack = 1 });
+        Placeholders.Item("Prefabs/Items/Special/pickaxe_1-1", new ItemBase { prefabName = "pickaxe_1-1", m_ItemType = ItemBase.ItemType.Special, identifiedName = "Pickaxe", numberInStack = 1 });
+        GF.AddWeakItem("Special/cell_key_1-1");
+        GF.AddWeakItem("Special/pickaxe_1-1");
+        DoorController door = Door("CellDoor", 100);
+        door.doorBase.keyName = "Cell Key";
+        DoorController rubble = GameScene.Place<DoorController>("Rubble", ST.player.transform.position + Vector3.left, d => d.doorBase.requiresPickAxe = true);
+        TrapController trap = GameScene.PlaceTrap("Trap", ST.player.transform.position + Vector3.up, t =>
+        {
+            t.difficulty = -50;
+            t.triggerController.secretLink.thisSecret.found = true;
+        });
+        EngineLoop.RunFrames(1);
+        // With the key at hand, the controller's highlight waits on the key's button.
+        DisarmController panel = ClickDoor(door);
+        Assert.Same(panel.unlockButton.gameObject, ST.buttonHighlighter.myTarget);
+        panel.unlockButton.onClick.Invoke();
+        Assert.True(door.doorBase.open);
+        Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "cell_key_1-1");
+        ClickDoor(rubble).pickAxeButton.onClick.Invoke();
+        Assert.True(rubble.doorBase.open);
+        trap.OnMouseDown();
+        Assert.Equal("TRAP!", panel.titleText.text);
+        panel.disarmButton.onClick.Invoke();
+        Assert.True(trap.disabled);
+        Assert.False(panel.gameObject.activeSelf);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
