@@ -136,8 +136,8 @@ public static partial class GameScene
     }
 
     // A dropdown in its line-up, named for its handler: its one part is the hidden template of
-    // its list (a viewport, its content and an item, a toggle with its label), which carries the
-    // detector that pauses the game while the list shows.
+    // its list (a viewport, its content and an item, a toggle with its option's image and its
+    // label), which carries the detector that pauses the game while the list shows.
     static void Dropdown(List<GameObject> lineUp, int place, Dropdown dropdown, string name)
     {
         Object.DestroyImmediate(lineUp[place]);
@@ -148,6 +148,7 @@ public static partial class GameScene
         template.gameObject.AddComponent<DropDownDetector>().self = dropdown.gameObject;
         Transform item = Child("Item", Child("Content", Child("Viewport", template, true), true), true);
         item.gameObject.AddComponent<Toggle>();
+        dropdown.itemImage = Child("ItemImage", item, true).gameObject.AddComponent<Image>();
         dropdown.itemText = Child("ItemLabel", item, true).gameObject.AddComponent<Text>();
         dropdown.template = (RectTransform)template;
         template.gameObject.SetActive(false);

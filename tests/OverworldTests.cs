@@ -472,6 +472,14 @@ public class FieldActionTests : OverworldTests
         Assert.Equal(0.1f * hero.totalMND / 10, hero.skillsHolder.mySpells[0].percentLearned, 4);
         Assert.False(ST.spellDetails.castingSpell);
         Assert.Equal(1f, Time.timeScale);
+        // The action key opens the menu: its repeat option shows Heal's icon and casts it again.
+        ST.gameVariables.myVariables.handEnabled = true;
+        ST.database.SetMenuButtonsAvailable();
+        Tap(ST.keyMapperController.actionKey);
+        Transform repeat = ST.uiController.actionDropdown.transform.GetChild(1).GetChild(0).GetChild(0).GetChild(5);
+        Assert.Same(ST.uiController.lastSpellImage, repeat.GetChild(0).GetComponent<Image>().sprite);
+        repeat.GetComponent<Toggle>().isOn = true;
+        Assert.True(ST.spellDetails.castingSpell);
     }
 
     [Fact]
