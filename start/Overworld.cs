@@ -28,14 +28,14 @@ public static partial class GameScene
         player.findPaths = player.gameObject.AddComponent<FindPathing>();
 
         // The teleport and whisper menu: a hidden location button (its loader takes the player to
-        // the button's place), a hidden magic-word button (each a label and two parts that
-        // measure a row), then a title.
+        // the button's place), a hidden magic-word button (it enters the word it is named for),
+        // each a label and two parts that measure a row, then a title.
         Transform menu = Manager<UIController>().locationSelectMenu.transform;
         Transform location = Child("LocationButton", menu, true);
         LoadNewArea loader = location.gameObject.AddComponent<LoadNewArea>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(location.gameObject.AddComponent<Button>().onClick, loader.ActivateOnMouseDown);
         Transform word = Child("WordButton", menu, true);
-        word.gameObject.AddComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(word.gameObject.AddComponent<Button>().onClick, Manager<UIController>().inputController.ApplyStringToInput);
         foreach (Transform button in new[] { location, word })
         {
             button.gameObject.SetActive(false);

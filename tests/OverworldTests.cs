@@ -540,12 +540,17 @@ public class FieldActionTests : OverworldTests
     [Fact]
     public void WhisperingTakesALowerCasedWordAndLetsTheGameGoOn()
     {
+        ST.gameVariables.myVariables.magicWords[0] = "Rune-Kal";
         ST.uiController.actionDropdown.value = 3;
         InputController input = ST.uiController.inputController;
         Assert.True(input.gameObject.activeSelf);
         Assert.True(input.speaking);
         Assert.Equal(0f, Time.timeScale);
-        input.inputField.text = "Rune-Kal";
+        // The menu lists the words learned: a word's button enters it.
+        GameObject word = ST.uiController.locationSelectMenu.transform.GetChild(3).gameObject;
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(word);
+        word.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("Rune-Kal", input.inputField.text);
         input.ApplyInputField();
         Assert.Equal("rune-kal", input.inputEntry);
         Assert.Equal(1f, Time.timeScale);
