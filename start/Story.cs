@@ -23,9 +23,11 @@ public static partial class GameScene
         // the copy on, which fires its handler.
         Manager<Tracker>().universalInvoker.SetActive(false);
         Manager<Tracker>().itemInvoker.SetActive(false);
-        // The item-choice button template: its icon, a stack badge holding its count label, and
-        // two spacing markers; the character menu's first part is where the buttons start.
+        // The item-choice button template: its icon (a button that uses the item it is named for),
+        // a stack badge holding its count label, and two spacing markers; the character menu's
+        // first part is where the buttons start.
         Children(ui.itemButton, 4);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.itemButton.transform.GetChild(0).gameObject.AddComponent<Button>().onClick, ui.ConsumeItemProxy);
         Transform badge = ui.itemButton.transform.GetChild(1);
         Children(badge.gameObject, 1);
         Child("Count", badge.GetChild(0), true).gameObject.AddComponent<Text>();

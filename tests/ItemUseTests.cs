@@ -10,8 +10,9 @@ public class ItemUseTests : GameTest
     {
         UIController ui = Tracker.ST.uiController;
         ui.GenerateItemList(true);
-        EventSystem.current.SetSelectedGameObject(ui.skillAbilitySpellButtonHolder.GetChild(0).GetChild(0).gameObject);
-        ui.ConsumeItemProxy();
+        GameObject potion = ui.skillAbilitySpellButtonHolder.GetChild(0).GetChild(0).gameObject;
+        EventSystem.current.SetSelectedGameObject(potion);
+        potion.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[partySlot]);
         ui.ToggleInventory();
         EngineLoop.RunFrames(1);
