@@ -1,10 +1,12 @@
 // The start's part for the world jobs (interaction, doors and traps, fog of war, the clock, camp):
 // the designer's data that the managers carry (the fog-of-war test rings, the camp music effects),
-// the fog of war that every level holds, the map's and the camp panel's parts, objects a level's
-// designer places (a trap among them), and the placeholder prefabs those jobs instantiate.
+// the fog of war that every level holds, the map's, the camp panel's and the lock panel's parts and
+// buttons, objects a level's designer places (a trap among them), and the placeholder prefabs those
+// jobs instantiate.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 public static partial class GameScene
@@ -29,7 +31,8 @@ public static partial class GameScene
     }
 
     // What the world jobs' managers hold when the scene opens (the map has no waypoint dropped),
-    // the camp panel's parts, the retry timers' warnings and the interaction disc's node.
+    // the camp panel's parts, the retry timers' warnings, the interaction disc's node, and the
+    // buttons of the camp, map and lock panels.
     static void WireWorldState()
     {
         MapController map = Manager<MapController>();
@@ -73,6 +76,42 @@ public static partial class GameScene
         proxy.myChildsImage = node.transform.GetChild(0).GetComponent<UnityEngine.UI.Image>();
         node.transform.GetChild(1).gameObject.SetActive(false);
         ui.interactionJoystick.proxyTest = node;
+        // The duty buttons list the heroes who may take their duty (the controller knows them as
+        // its camp buttons 24 to 26); a hero's button (its icon named for hero and duty) gives
+        // that hero the duty. The last camp button stops a rest (it shows while time runs on).
+        RectTransform[] duties = { ui.firstAidButton, ui.keepWatchButton, ui.playMusicButton };
+        string[] dutyNames = { "Aid", "Watch", "Music" };
+        for (int i = 0; i < duties.Length; i++)
+        {
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(duties[i].gameObject.AddComponent<Button>().onClick, ui.GeneratePlayerButtons, dutyNames[i]);
+            Manager<ButtonLists>().campingButtons[24 + i] = duties[i].gameObject;
+        }
+        GameObject hero = ui.playerButton.transform.GetChild(0).gameObject;
+        Button pick = hero.AddComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<GameObject>(pick.onClick, ui.SelectCharacter, hero);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(pick.onClick, ui.SetPlayerRole);
+        GameObject stop = ui.campingButtonLineUp[ui.campingButtonLineUp.Count - 1];
+        stop.name = "StopResting";
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.GetComponent<Button>().onClick, Manager<TimeController>().StopAdvance);
+
+        // The map's buttons: close it, drop a waypoint, walk to the waypoint.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(map.closeButton.onClick, map.CloseDelay);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(map.waypointButton.onClick, map.PrepareToDropMarker);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(map.walkerButton.onClick, map.WalkToWaypoint);
+
+        // The lock panel's buttons: pick the lock, use the key, disarm the trap, break in with a
+        // pickaxe, close. The controller steps through them (the key's second).
+        DisarmController disarm = ui.disarmController;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.pickLockButton.onClick, disarm.PickLock);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.unlockButton.onClick, disarm.UseKey);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.disarmButton.onClick, disarm.DisarmTrap);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.pickAxeButton.onClick, disarm.PickAxe);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.closeButton.onClick, disarm.CloseDisarmController);
+        Manager<ButtonLists>().disarmButtons.Clear();
+        foreach (Button button in new[] { disarm.pickLockButton, disarm.unlockButton, disarm.disarmButton, disarm.pickAxeButton, disarm.closeButton })
+        {
+            Manager<ButtonLists>().disarmButtons.Add(button.gameObject);
+        }
     }
 
     // The cells on a circle of the given radius around the origin.

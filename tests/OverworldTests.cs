@@ -472,6 +472,14 @@ public class FieldActionTests : OverworldTests
         Assert.Equal(0.1f * hero.totalMND / 10, hero.skillsHolder.mySpells[0].percentLearned, 4);
         Assert.False(ST.spellDetails.castingSpell);
         Assert.Equal(1f, Time.timeScale);
+        // The action key opens the menu: its repeat option shows Heal's icon and casts it again.
+        ST.gameVariables.myVariables.handEnabled = true;
+        ST.database.SetMenuButtonsAvailable();
+        Tap(ST.keyMapperController.actionKey);
+        Transform repeat = ST.uiController.actionDropdown.transform.GetChild(1).GetChild(0).GetChild(0).GetChild(5);
+        Assert.Same(ST.uiController.lastSpellImage, repeat.GetChild(0).GetComponent<Image>().sprite);
+        repeat.GetComponent<Toggle>().isOn = true;
+        Assert.True(ST.spellDetails.castingSpell);
     }
 
     [Fact]
@@ -532,12 +540,17 @@ public class FieldActionTests : OverworldTests
     [Fact]
     public void WhisperingTakesALowerCasedWordAndLetsTheGameGoOn()
     {
+        ST.gameVariables.myVariables.magicWords[0] = "Rune-Kal";
         ST.uiController.actionDropdown.value = 3;
         InputController input = ST.uiController.inputController;
         Assert.True(input.gameObject.activeSelf);
         Assert.True(input.speaking);
         Assert.Equal(0f, Time.timeScale);
-        input.inputField.text = "Rune-Kal";
+        // The menu lists the words learned: a word's button enters it.
+        GameObject word = ST.uiController.locationSelectMenu.transform.GetChild(3).gameObject;
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(word);
+        word.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("Rune-Kal", input.inputField.text);
         input.ApplyInputField();
         Assert.Equal("rune-kal", input.inputEntry);
         Assert.Equal(1f, Time.timeScale);
