@@ -49,8 +49,8 @@ public static partial class GameScene
         ui.currentItem = null;
         // The combat resolution text's panel three levels up, which an item's details hide.
         Nest(ui.combatResolutionTextBox.transform, 3);
-        // The forge's material buttons, their images, ore sprites and counts: one each for iron,
-        // silver and corundum.
+        // The forge's material buttons (each picks its material), their images, ore sprites and
+        // counts: one each for iron, silver and corundum.
         ForgeController forge = Manager<ForgeController>();
         while (forge.materialButtons.Count < 3)
         {
@@ -59,7 +59,12 @@ public static partial class GameScene
             forge.materialButtons.Add(button.gameObject.AddComponent<Button>());
             forge.materialSprites.Add(BlankSprite());
             forge.materialNumDisplays.Add(Child("Count", button, true).gameObject.AddComponent<Text>());
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(forge.materialButtons[forge.materialButtons.Count - 1].onClick, forge.SetMaterialType,
+                ((ForgeController.MaterialType)(forge.materialButtons.Count - 1)).ToString());
         }
+        // The forge's and the sharpener's action buttons (parts 0 of their services) do the work.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Action(ShopBase.Services.Forge).onClick, forge.ForgeItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Action(ShopBase.Services.Sharpen).onClick, Manager<SharpenController>().SharpenItem);
         WireEnchanting(Manager<EnchantController>());
         WireBrewing(ui, Manager<Database>());
         // The sharpener's one material: the Elder Stone.
@@ -70,7 +75,13 @@ public static partial class GameScene
             sharpen.materialImages.Add(button.gameObject.AddComponent<Image>());
             sharpen.materialButtons.Add(button.gameObject.AddComponent<Button>());
             sharpen.materialSprites.Add(BlankSprite());
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(sharpen.materialButtons[0].onClick, sharpen.SetMaterialType, "Elder Stone");
         }
+    }
+
+    static Button Action(ShopBase.Services service)
+    {
+        return Manager<UIController>().serviceButtons[(int)service].transform.GetChild(0).GetComponent<Button>();
     }
 
     // Puts a part in boxes, one in the other, in its place: the code shows and hides the part's
@@ -93,12 +104,16 @@ public static partial class GameScene
     static void WireEnchanting(EnchantController enchant)
     {
         Buttons(enchant.enchantButton.gameObject, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(enchant.enchantButton.onClick, enchant.AddEnchantment);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(enchant.stripEnchantButton.onClick, enchant.StripEnchant);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(enchant.amplifyButton.onClick, enchant.AmplifyEnchantment);
         Transform scroll = Child("EnchantScroll", enchant.transform, true);
         scroll.gameObject.AddComponent<ScrollRect>();
         enchant.enchantHolder = Child("EnchantHolder", Child("EnchantView", scroll, true), true);
         Transform row = Child("EnchantRow", enchant.enchantHolder, true);
         row.gameObject.AddComponent<Image>();
-        row.gameObject.AddComponent<Button>();
+        // A row picks its enchant (each copy passes itself).
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<GameObject>(row.gameObject.AddComponent<Button>().onClick, enchant.SetButtonIndex, row.gameObject);
         row.gameObject.AddComponent<ButtonTile>();
         enchant.enchantTemplate.transform.SetParent(row, false);
         Children(row, 6);
@@ -119,8 +134,12 @@ public static partial class GameScene
             Children(ui.brewSetup.transform.GetChild(i).gameObject, 1);
         }
         Buttons(ui.brewSetup, 8);
+        // The brew button brews what is on the table, the take button takes the potion.
+        GameVariables gameVariables = Manager<GameVariables>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(6).GetComponent<Button>().onClick, gameVariables.ActivateBrewController);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(7).GetComponent<Button>().onClick, gameVariables.TakePotion);
         // The recipe book's panel and its list each show a browsing and a brewing view (their first
-        // part's parts 0 and 1); the recipe page's buttons (part 4 brews from the recipe), and an
+        // part's parts 0 and 1); the recipe page's buttons (part 4 puts its ingredients on the table), and an
         // ingredient row's parts 3 and 4 that space the rows.
         Children(ui.recipeUIElements[0], 1);
         Children(ui.recipeUIElements[0].transform.GetChild(0).gameObject, 2);
@@ -128,6 +147,7 @@ public static partial class GameScene
         Children(ui.allRecipeDisplay.transform.GetChild(0).gameObject, 2);
         Children(ui.individualRecipeDisplay, 1);
         Buttons(ui.individualRecipeDisplay.transform.GetChild(0).gameObject, 5);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.individualRecipeDisplay.transform.GetChild(0).GetChild(4).GetComponent<Button>().onClick, gameVariables.AddPotionIngredientsToCraftTable);
         // The book opens on its list (a recipe's page hidden until one is picked).
         ui.individualRecipeDisplay.SetActive(false);
         Children(ui.recipeSetup, 5);

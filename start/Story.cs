@@ -31,7 +31,8 @@ public static partial class GameScene
         Child("Count", badge.GetChild(0), true).gameObject.AddComponent<Text>();
         Children(ui.charSelectMenu, 1);
         // The inventory slot template: a frame (its badges are parts 1 to 8, part 7 the quality
-        // frame) holding the slot that shows the item, a button that can be dragged.
+        // frame) holding the slot that shows the item, a button that can be dragged and that a
+        // dragged item (a brewed potion too) is dropped on.
         Children(ui.slotTemplate, 9);
         GameObject slot = ui.slotTemplate.transform.GetChild(0).gameObject;
         slot.AddComponent<Button>();
@@ -39,6 +40,7 @@ public static partial class GameScene
         drag.uiController = ui;
         drag.nonBlockingGroup = ui.nonBlockingGroup;
         drag.inventoryItem = true;
+        slot.AddComponent<DetectGuiItem>().uiController = ui;
         // Parts of the UI the code shows and hides (or moves) through the part; a list's parts
         // share one box.
         Box(ui.maxLevelBox, ui.toNextLevelBox, ui.dupInventorySlots, ui.stashGoldText, ui.returnToTalkButton, ui.itemIcon,

@@ -59,9 +59,15 @@ public class CraftingTests : GameTest
         return Tracker.ST.uiController.serviceButtons[service].transform.GetChild(0).GetComponent<Button>().interactable;
     }
 
-    // Job 30: the Healing recipe from the recipe list at a brewing table: one of each ingredient
-    // goes on the table ("Ingredient/*" takes the first ingredient), the brew makes Brew/4 potions
-    // (Brew 12 × 1.3 = 16 → 4), and the potion goes to the inventory.
+    static void Press(Component button)
+    {
+        button.GetComponent<Button>().onClick.Invoke();
+    }
+
+    // Job 30: the Healing recipe from the recipe list at a brewing table: its page's button puts
+    // one of each ingredient on the table ("Ingredient/*" takes the first ingredient), the brew
+    // button makes Brew/4 potions (Brew 12 × 1.3 = 16 → 4), and the potion dragged onto a free
+    // inventory slot lands there.
     [Fact]
     public void BrewingAKnownRecipeMakesPotionsByBrewSkill()
     {
@@ -74,27 +80,31 @@ public class CraftingTests : GameTest
         Assert.True(ST.uiController.brewSetup.activeSelf);
         ST.uiController.ToggleRecipesWithinBrew();
         ST.uiController.SetRecipeNum(ST.uiController.recipeNameHolder.GetComponentInChildren<Button>());
-        ST.gameVariables.AddPotionIngredientsToCraftTable();
+        Press(ST.uiController.individualRecipeDisplay.transform.GetChild(0).GetChild(4));
         Assert.Equal(new[] { "red_herb_1-1", "blue_cap_1-1", "red_herb_1-1" }, brew.brewStashHolderC.stashBase.myItems.ConvertAll(i => i.prefabName));
-        ST.gameVariables.ActivateBrewController();
-        ST.gameVariables.TakePotion();
+        Press(ST.uiController.brewSetup.transform.GetChild(6));
+        int free = Party.inventoryItems.FindIndex(i => i.prefabName == "blank_item");
+        ST.uiController.itemToSwap2 = ST.uiController.ItemInvSlot[free];
+        ST.uiController.SendPotionToSelectedSlot();
+        Assert.Equal("healing_1-1", Party.inventoryItems[free].prefabName);
         Assert.Equal(4, Count("healing_1-1"));
+        Assert.Empty(brew.brewStashC.stashBase.myItems);
         Assert.Equal(new[] { 1, 1, 2 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("white_root_1-1") });
         Assert.All(brew.brewStashHolderC.stashBase.myItems, i => Assert.Equal("blank_item", i.prefabName));
         Assert.True(healing.hasMade);
     }
 
-    // Job 31: forging an iron sword (tier 2) with iron: 2 ore a tier, 30 gold × tier × difficulty,
-    // +1 max damage; the sword stays iron; Brew practice.
+    // Job 31: forging an iron sword (tier 2) with iron (its material button, then the forge's):
+    // 2 ore a tier, 30 gold × tier × difficulty, +1 max damage; the sword stays iron; Brew practice.
     [Fact]
     public void ForgingWithIronAddsDamageForOreAndGold()
     {
         Party.goldCoins = 1000;
         Give("Weapon/short_sword_1-1", "Ingredient/iron_ore_1-1/Iron/10");
         ItemBase sword = Select("short_sword_1-1");
-        ST.forgeController.SetMaterialType("Iron");
+        Press(ST.forgeController.materialButtons[0]);
         Assert.True(Interactable(2));
-        ST.forgeController.ForgeItem();
+        Press(ST.uiController.serviceButtons[2].transform.GetChild(0));
         Assert.Equal(940, Party.goldCoins);
         Assert.Equal(6, Count("iron_ore_1-1"));
         Assert.Equal(1f, sword.itemAttributeModifiers[0].modMaxDamage);
@@ -122,39 +132,39 @@ public class CraftingTests : GameTest
         Item("short_sword_1-1").itemAttributeModifiers.Add(enchant);
         EnchantController enchanting = ST.enchantController;
         Select("short_sword_1-1");
-        enchanting.StripEnchant();
+        Press(enchanting.stripEnchantButton);
         Assert.Equal(new[] { enchant }, ST.gameVariables.myVariables.strippedEnchants);
         Assert.DoesNotContain(enchant, Item("short_sword_1-1").itemAttributeModifiers);
 
         ItemBase mail = Select("chain_mail_1-1");
         enchanting.PopulateEnchants();
-        enchanting.SetButtonIndex(enchanting.enchantHolder.GetChild(1).gameObject);
+        Press(enchanting.enchantHolder.GetChild(1));
         Assert.Equal(1, enchanting.manatiteNeeded);
-        enchanting.AddEnchantment();
+        Press(enchanting.enchantButton);
         Assert.Contains(enchant, mail.itemAttributeModifiers);
         Assert.Empty(ST.gameVariables.myVariables.strippedEnchants);
         Assert.Equal(9, Count("manatite_1-1"));
 
         Select("chain_mail_1-1");
         Assert.Equal(2, enchanting.amplifyCost);
-        enchanting.AmplifyEnchantment();
+        Press(enchanting.amplifyButton);
         Assert.Equal(4f, enchant.modSTR);
         Assert.Equal(7, Count("manatite_1-1"));
     }
 
-    // Job 33: sharpening an iron sword (tier 2): 250 × (iron 2 + 1) × tier × difficulty gold and
-    // an Elder Stone; a sharpened modifier +1/+1, raised again by the next sharpening, which
-    // costs double.
+    // Job 33: sharpening an iron sword (tier 2) with an Elder Stone (its button, then the
+    // sharpener's): 250 × (iron 2 + 1) × tier × difficulty gold and the stone; a sharpened
+    // modifier +1/+1, raised again by the next sharpening, which costs double.
     [Fact]
     public void SharpeningAddsASharpenedModifierForGoldAndAnElderStone()
     {
         Party.goldCoins = 10000;
         Give("Weapon/short_sword_1-1", "Ingredient/elder_stone_1-1/Default/2");
         ItemBase sword = Select("short_sword_1-1");
-        ST.sharpenController.SetMaterialType("Elder Stone");
+        Press(ST.sharpenController.materialButtons[0]);
         Assert.Equal(1500, ST.sharpenController.goldCost);
         Assert.True(Interactable(4));
-        ST.sharpenController.SharpenItem();
+        Press(ST.uiController.serviceButtons[4].transform.GetChild(0));
         Assert.Equal(8500, Party.goldCoins);
         Assert.Equal(1, Count("elder_stone_1-1"));
         ItemAttributeModifier sharpened = Assert.Single(sword.itemAttributeModifiers.FindAll(m => m.sharpened));
@@ -200,11 +210,13 @@ public class CraftingTests : GameTest
         Assert.All(brew.brewStashHolderC.stashBase.myItems, i => Assert.Equal("blank_item", i.prefabName));
         Assert.Equal(new[] { 2, 2, 0 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("bread_loaf_1-1") });
         Assert.Empty(ST.gameVariables.myRecipes);
-        // Any ingredient in the third slot makes it.
+        // Any ingredient in the third slot makes it; the take button takes the potion.
         OnTable(brew, "red_herb_1-1", "blue_cap_1-1", "white_root_1-1");
         ST.gameVariables.ActivateBrewController();
         Assert.Equal("healing_1-1", Assert.Single(brew.brewStashC.stashBase.myItems).prefabName);
         Assert.Equal(2, Count("white_root_1-1"));
+        Press(ST.uiController.brewSetup.transform.GetChild(7));
+        Assert.Equal(1, Count("healing_1-1"));
     }
 
     [Fact]
