@@ -55,7 +55,8 @@ public static partial class Placeholders
         AnimationState("Waking", "Waking", null).eventTimes.Add(1);
         fighterAnimation.states[3].eventFunctions.Add("ResetWeaponOffset");
         AnimationState("Idle", null, "Idling");
-        // The heroes stand in their formation places and reach a tile with bare hands, for 1–2.
+        // The heroes stand in their formation places and reach a tile with bare hands, for 1–2;
+        // on auto they attack the nearest foe.
         foreach (string hero in Heroes)
         {
             EntityStats heroStats = Fighter(Resources.Load<GameObject>("Prefabs/Characters/" + hero)).GetComponent<EntityStats>();
@@ -63,6 +64,7 @@ public static partial class Placeholders
             heroStats.naturalRange = 1;
             heroStats.minDamage = 1;
             heroStats.maxDamage = 2;
+            heroStats.potentialActions.Add("Attack Nearest Weapon Basic");
         }
         Fighter(rat);
 

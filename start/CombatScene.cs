@@ -79,18 +79,21 @@ public static partial class GameScene
         Transform loot = Child("CombatItems", Manager<Database>().transform, false);
         loot.SetSiblingIndex(2);
         ui.combatItemsHolder = loot.gameObject;
-        // The results panel's four loot slots, each in its frame with a quality mark.
-        ui.combatInventorySlots = new List<GameObject>();
-        for (int i = 0; i < 4; i++)
-        {
-            GameObject frame = Child("CombatSlotFrame" + i, ui.transform, true).gameObject;
-            frame.AddComponent<Image>();
-            Children(frame, 2);
-            ui.combatInventorySlots.Add(frame.transform.GetChild(0).gameObject);
-        }
         // The battle's results panel: its report is a text in a scroll (scroll, viewport,
         // content), and a line break is read from its own text box.
         ui.combatResolutionUIElements = new List<GameObject> { Child("CombatResolution", ui.transform, true).gameObject };
+        // Its four loot slots, each in its frame with a quality mark, named by their 1-based
+        // place (a picked slot's name says which loot it shows), are the panel's elements 1 to 4.
+        ui.combatInventorySlots = new List<GameObject>();
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject frame = Child("CombatSlotFrame" + i, ui.combatResolutionUIElements[0].transform, true).gameObject;
+            frame.AddComponent<Image>();
+            Children(frame, 2);
+            ui.combatInventorySlots.Add(frame.transform.GetChild(0).gameObject);
+            frame.transform.GetChild(0).name = "CombatInv_Slot-" + (i + 1);
+        }
+        ui.combatResolutionUIElements.AddRange(ui.combatInventorySlots);
         Transform content = Child("Content", Child("Viewport", Child("ResultsScroll", ui.combatResolutionUIElements[0].transform, true), true), true);
         ui.combatResolutionTextBox = Child("ResultsText", content, true).gameObject;
         ui.combatResolutionTextBox.AddComponent<Text>().font = new Font();
@@ -110,12 +113,17 @@ public static partial class GameScene
     }
 
     // The first scene as its designer left it: no chest open (a battle's loot is taken from its
-    // holder only then).
+    // holder only then); the results panel's tabs page through the loot a row of four at a
+    // time, and its take button takes the picked loot.
     static void WireCombat()
     {
         UIController ui = Manager<UIController>();
         Object.DestroyImmediate(ui.currentStash);
         ui.currentStash = null;
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.combatDownTab.onClick, ui.IncreaseCombatStartNum, 4);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.combatUpTab.onClick, ui.IncreaseCombatStartNum, -4);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.combatTakeButton.onClick, ui.TakeItem);
+        WireAutoTurn(ui);
         WireCancelCasting();
     }
 
@@ -169,13 +177,16 @@ public static partial class GameScene
             cycler.surroundingTiles.Add(offset);
         }
         // The torch that lights the field (its picture, shown where a hero drops it; part 1 its
-        // flame), and the stash that collects the loot.
+        // flame), and the stash that collects the loot: a chest of the field, with its picture
+        // (not a drop stash, whose taken items leave blanks in the stash's own lists: the loot
+        // is taken from the results panel, which keeps its own).
         cycler.combatTorchImage = Child("CombatTorch", manager.transform, false).gameObject;
         cycler.combatTorchImage.AddComponent<SpriteRenderer>().sprite = BlankSprite();
         Children(cycler.combatTorchImage, 2);
         cycler.combatTorchImage.transform.GetChild(1).gameObject.AddComponent<SpriteRenderer>();
         cycler.combatStashObj = Child("CombatStash", manager.transform, false).gameObject;
-        cycler.combatStashObj.AddComponent<StashController>().dropStash = true;
+        cycler.combatStashObj.AddComponent<SpriteRenderer>();
+        cycler.combatStashObj.AddComponent<StashController>();
 
         // The rest as a loaded scene has it; what the battle picks as it goes (whose turn, the
         // target, the highlighters it makes, a swapped hero...) starts empty.

@@ -1,6 +1,6 @@
-// The start's part for a hero's turn commands (job 35): the delay and flee
-// buttons as the designer wired them to the UI's turn handlers, and the button
-// that cancels a cast.
+// The start's part for a hero's turn commands (jobs 35 and 39): the delay, flee
+// and auto buttons as the designer wired them to the UI's turn handlers, and the
+// button that cancels a cast.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,6 +12,12 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.delayTurnButton.AddComponent<Button>().onClick, ui.DelayTurnProxy);
         ui.fleeButton = Child("FleeButton", ui.transform, true).gameObject;
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.fleeButton.AddComponent<Button>().onClick, ui.FleeProxy);
+    }
+
+    // The button that lets the hero's turn play itself (job 39).
+    static void WireAutoTurn(UIController ui)
+    {
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.autoTurnButton.GetComponent<Button>().onClick, ui.AutoProxy);
     }
 
     // The button that backs out of an ability or spell waiting for its target (a quick-slot key

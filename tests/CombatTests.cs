@@ -474,34 +474,42 @@ public class MonsterTurnTests : CombatTest
     }
 }
 
-// Job 40: end a battle.
+// Job 40: end a battle (won on a hero's auto turn, job 39).
 public class BattleEndTests : CombatTest
 {
     [Fact]
     public void WinningSharesTheExperienceAndTheLootThenReturnsToTheLevel()
     {
-        // A rat with one hit point that always carries a loaf.
+        // A rat with one hit point that always carries a loaf, herbs and a sword; the Wanderer's
+        // turn on auto walks up to it and strikes.
         EntityStats ratData = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
         ratData.hitPointBase = 1;
-        ratData.alwaysItemDrops.Add("Food/bread_loaf_1-1");
+        ratData.alwaysItemDrops.AddRange(new[] { "Food/bread_loaf_1-1", "Ingredient/red_herb_1-1", "Ingredient/blue_cap_1-1", "Ingredient/white_root_1-1", "Weapon/short_sword_1-1" });
         List<float> experience = ST.partyController.allCharacterStats.ConvertAll(s => s.experiencePoints);
         int gold = ST.partyController.goldCoins;
         Assert.True(GameScene.StartBattle(Placeholders.Rat));
-        Cycler.enemiesList[0].GetComponent<CombatController>().OnMouseDown();
+        ST.uiController.autoTurnButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.False(GameScene.NextHeroTurn());
         Assert.True(EngineLoop.RunUntil(() => ST.uiController.combatResolutionUIElements[0].activeSelf, 600));
         // 10 experience (value 10 × level 1) shared by the two heroes standing.
         Assert.Equal(experience.ConvertAll(e => e + 5), ST.partyController.allCharacterStats.ConvertAll(s => s.experiencePoints));
-        // The rat's gold: up to its level plus 1.25 × 4 carried; its loaf.
+        // The rat's gold: up to its level plus 1.25 × 4 carried; its loot.
         StashBase loot = Cycler.combatStash;
         Assert.InRange(loot.goldCoins, 5, 6);
-        Assert.Equal(new[] { "bread_loaf_1-1" }, loot.myItems.ConvertAll(i => i.prefabName));
-        // Take all: the gold and the loaf go to the party.
+        Assert.Equal(new[] { "bread_loaf_1-1", "red_herb_1-1", "blue_cap_1-1", "white_root_1-1", "short_sword_1-1" }, loot.myItems.ConvertAll(i => i.prefabName));
+        // The next row of loot shows the sword first: picked and taken, it goes to the pack.
+        ST.uiController.combatDownTab.onClick.Invoke();
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ST.uiController.combatInventorySlots[0]);
+        ST.uiController.FetchInventoryItemStats();
+        ST.uiController.combatTakeButton.onClick.Invoke();
+        Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "short_sword_1-1");
+        // Take all: the gold and the rest go to the party.
         int coins = loot.goldCoins;
         ST.uiController.TakeAllItems();
         Assert.Equal(gold + coins, ST.partyController.goldCoins);
         // The loaf joins the one in the pack.
         Assert.Equal(2, ST.partyController.inventoryItems.Find(i => i.prefabName == "bread_loaf_1-1").numberInStack);
+        Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "white_root_1-1");
         // Continue: back in the level, the player walking again.
         ST.uiController.combatContinue.onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => !SceneController.sceneController.inCombat && ST.player.activeSelf, 600));
