@@ -66,11 +66,16 @@ public static partial class GameScene
         marker.SetAsLastSibling();
         for (int i = 0; i < ui.saveLoadButtons.Count; i++)
         {
-            // A save slot: its frame and icon, the picture of the saved game, the time it was saved.
+            // A save slot: its frame and icon, the picture of the saved game, the time it was saved;
+            // a press saves to, loads, restores or deletes that slot.
             GameObject slot = ui.saveLoadButtons[i];
             slot.transform.SetParent(i < 12 ? list : lastSave, false);
             Children(slot, 3);
             Child("SaveTime", slot.transform, true).gameObject.AddComponent<Text>();
+            if (i < 12)
+            {
+                UnityEditor.Events.UnityEventTools.AddIntPersistentListener(slot.GetComponent<Button>().onClick, database.SetSaveIndex, i);
+            }
         }
         Child("LastSaveTime", lastSave, true).gameObject.AddComponent<Text>();
         // The window's frame, tinted for restoring and deleting.
@@ -114,6 +119,7 @@ public static partial class GameScene
         Range(settings.combatSpeedSlider, 1, 4);
         Range(settings.combatEntrySpeedSlider, 1, 4);
         Range(settings.windowSlider, 0.25f, 2);
+        WireSettings(settings);
 
         // The gamepad labels are joyB0 to joyB7, in that order; the keyboard labels follow them.
         for (int i = 0; i < keyMapper.textForJoystickReassignment.Count; i++)
@@ -128,6 +134,57 @@ public static partial class GameScene
             label.transform.SetParent(keyMapper.transform.parent, false);
             keyMapper.textForKeyboardReassignment.Add(label.AddComponent<Text>());
         }
+        // A binding's label is pressed to listen for its new button or key.
+        foreach (Text label in keyMapper.textForJoystickReassignment)
+        {
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Text>(Press(label).onClick, keyMapper.BeginListeningForInput, label);
+        }
+        foreach (Text label in keyMapper.textForKeyboardReassignment)
+        {
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Text>(Press(label).onClick, keyMapper.BeginListeningForKeyInput, label);
+        }
+    }
+
+    // The settings window's controls: each slider applies its setting as it moves, each check box
+    // flips its own, the resolution buttons pick native (0) or default (1) sizes, the apply button
+    // applies the window mode (then a restart notice shows, part 2 its button), the phone's
+    // rotate button cycles the orientation.
+    static void WireSettings(SettingsController settings)
+    {
+        Dictionary<Slider, UnityEngine.Events.UnityAction<Slider>> sliders = new Dictionary<Slider, UnityEngine.Events.UnityAction<Slider>>
+        {
+            { settings.masterVSlider, settings.SetMasterVolume }, { settings.sfxSlider, settings.SetSoundFXVolume }, { settings.musicSlider, settings.SetMusicVolume },
+            { settings.dpiSlider, settings.SetDPI }, { settings.framerateSlider, settings.SetFramerate }, { settings.zoomSlider, settings.SetZoom },
+            { settings.combatSpeedSlider, settings.SetCombatSpeed }, { settings.combatEntrySpeedSlider, settings.SetEntryCombatSpeed },
+            { settings.directDifficultySlider, settings.SetDirectDifficultySlider }, { settings.tiredSlider, settings.SetTiredValue },
+        };
+        foreach (KeyValuePair<Slider, UnityEngine.Events.UnityAction<Slider>> slider in sliders)
+        {
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(slider.Key.onValueChanged, slider.Value, slider.Key);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(settings.windowSlider.onValueChanged, settings.SetWindowSize);
+        Dictionary<Graphic, UnityEngine.Events.UnityAction> presses = new Dictionary<Graphic, UnityEngine.Events.UnityAction>
+        {
+            { settings.autoSaveImage, settings.ToggleAutoSave }, { settings.windowedImage, settings.ToggleWindowed }, { settings.combatTextSprite, settings.ToggleCombatText },
+            { settings.tabbedAudioSprite, settings.ToggleTabbedAudio }, { settings.mouseWJoystickSprite, settings.ToggleMouseWJoystick },
+            { settings.idleAnimationsSprite, settings.ToggleIdleAnimations }, { settings.hpOnBarSprite, settings.ToggleDisplayHPOnBar },
+            { settings.askLootSprite, settings.ToggleAskAboutLoot }, { settings.noUIOutline, settings.ToggleNoUIOUtline },
+        };
+        foreach (KeyValuePair<Graphic, UnityEngine.Events.UnityAction> press in presses)
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(Press(press.Key).onClick, press.Value);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(settings.applyButton.onClick, settings.ApplyWindowMode);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(settings.phoneRotateButton.GetComponent<Button>().onClick, settings.ToggleRotationMode);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Press(settings.resNativeButton).onClick, settings.ToggleResolutionMode, 0);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Press(settings.resDefaultButton).onClick, settings.ToggleResolutionMode, 1);
+        Buttons(settings.restartNotice, 3);
+    }
+
+    // The button on a part of the UI (a part that shows it, a check box, a label).
+    static Button Press(Graphic part)
+    {
+        return part.GetComponent<Button>() ?? part.gameObject.AddComponent<Button>();
     }
 
     static void Range(Slider slider, float min, float max)

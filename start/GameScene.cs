@@ -37,7 +37,7 @@ public static partial class GameScene
         { "ButtonLists.combatEndButtons", 13 }, { "ButtonLists.campingButtons", 28 }, { "ButtonLists.characterButtons", 6 },
         { "ButtonLists.trainButtons", 1 }, { "ButtonLists.brewButtons", 8 }, { "ButtonLists.inputButtons", 1 },
         { "ButtonLists.combatButtons", 15 }, { "ButtonLocationManager.simplerUIDisbale", 3 }, { "ButtonLists.informationButtons", 2 },
-        { "ButtonLists.thumbStickButtons", 1 }, { "CardController.allCards", 1 }, { "Database.introButtons", 6 },
+        { "ButtonLists.thumbStickButtons", 1 }, { "ButtonLists.controlsButtons", 1 }, { "CardController.allCards", 1 }, { "Database.introButtons", 6 },
         { "Database.selectAbilityButtons", 2 }, { "DayNightController.rotationControllers", 4 },
         { "Database.charImages", 2 },
         { "DayNightController.moonGems", 3 }, { "ExchangeController.toolSprites", 2 },

@@ -11,13 +11,15 @@ public class ControlsTests : GameTest
         return ST.keyMapperController.textForKeyboardReassignment.Find(t => t.name == binding);
     }
 
-    // The key-binding window's label button for a binding, then the key the player presses.
+    // The controls view, its key-binding window, a binding's label (pressed), then the key the
+    // player presses.
     static void Rebind(string binding, KeyCode key)
     {
         KeyMapperController keyMapper = ST.keyMapperController;
         keyMapper.EnableKeyBinding();
+        keyMapper.SetControlsButtons();
         keyMapper.SetKeyBindingButtons();
-        keyMapper.BeginListeningForKeyInput(KeyLabel(binding));
+        KeyLabel(binding).GetComponent<Button>().onClick.Invoke();
         Tap(key);
     }
 
@@ -25,7 +27,7 @@ public class ControlsTests : GameTest
     {
         KeyMapperController keyMapper = ST.keyMapperController;
         keyMapper.EnableKeyBinding();
-        keyMapper.BeginListeningForInput(keyMapper.textForJoystickReassignment[joyB]);
+        keyMapper.textForJoystickReassignment[joyB].GetComponent<Button>().onClick.Invoke();
         Tap(button);
     }
 

@@ -16,12 +16,18 @@ public class SaveTests : GameTest
         return Application.persistentDataPath + "/SAVEGAME" + name;
     }
 
+    // A slot of the save window.
+    static void Press(int slot)
+    {
+        ST.uiController.saveLoadButtons[slot].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+    }
+
     // The settings window's Save or Load button, then a slot.
     static void UseSlot(string saveOrLoad, int slot)
     {
         ST.uiController.ToggleSettings();
         ST.database.EnablePopUp(saveOrLoad);
-        ST.database.SetSaveIndex(slot);
+        Press(slot);
         EngineLoop.RunFrames(2);
     }
 
@@ -94,7 +100,7 @@ public class SaveTests : GameTest
         ST.database.PrepToRestor();
         Assert.True(ST.uiController.saveLoadButtons[1].activeSelf);
         Assert.False(ST.uiController.saveLoadButtons[3].activeSelf);
-        ST.database.SetSaveIndex(1);
+        Press(1);
         EngineLoop.RunFrames(2);
         Assert.Equal(10, ST.partyController.goldCoins);
     }
@@ -107,7 +113,7 @@ public class SaveTests : GameTest
         ST.uiController.ToggleSettings();
         ST.database.EnablePopUp("Load");
         ST.database.PrepToDelete();
-        ST.database.SetSaveIndex(5);
+        Press(5);
         Assert.False(File.Exists(SaveFile("5.xml")));
         Assert.True(File.Exists(SaveFile("6.xml")));
         Assert.Equal("", PlayerPrefs.GetString("Save5"));

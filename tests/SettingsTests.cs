@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 // Job 42: change settings (SettingsController, AppFocus).
@@ -8,12 +9,10 @@ public class SettingsTests : GameTest
     [Fact]
     public void SettingsWindowSavesAndAppliesMusicVolumeAndFrameRate()
     {
-        // The sliders' value-changed handlers, as the settings window calls them.
+        // Moving a slider applies its setting.
         SettingsController settings = ST.settingsController;
         settings.musicSlider.value = 0.4f;
-        settings.SetMusicVolume(settings.musicSlider);
         settings.framerateSlider.value = 2;
-        settings.SetFramerate(settings.framerateSlider);
 
         MusicController music = SceneController.sceneController.musicController;
         Assert.Equal(0.4f, PlayerPrefs.GetFloat("MusicVolume"));
@@ -49,19 +48,16 @@ public class SettingsTests : GameTest
     {
         SettingsController settings = ST.settingsController;
         settings.directDifficultySlider.value = 1.3f;
-        settings.SetDirectDifficultySlider(settings.directDifficultySlider);
         Assert.Equal(1.5f, PlayerPrefs.GetFloat("DirectDifficultyScale"));
         Assert.Equal(1.5f, settings.directDifficultyScale);
         Assert.Equal("Hard", settings.directDifficultyText.text);
 
         settings.dpiSlider.value = 0.81f;
-        settings.SetDPI(settings.dpiSlider);
         Assert.Equal(0.75f, PlayerPrefs.GetFloat("DPIFactor"));
         Assert.Equal(0.75f, QualitySettings.resolutionScalingFixedDPIFactor);
         Assert.Equal("300 dpi", settings.dpiText.text);
 
         settings.tiredSlider.value = 0;
-        settings.SetTiredValue(settings.tiredSlider);
         Assert.Equal("None", settings.tiredText.text);
         Assert.False(ST.uiController.campCenter.transform.parent.GetChild(1).gameObject.activeSelf);
     }
@@ -85,16 +81,22 @@ public class SettingsTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("ZoomRate"));
     }
 
+    static void Press(Component part)
+    {
+        part.GetComponent<Button>().onClick.Invoke();
+    }
+
     [Fact]
     public void TogglesFlipTheirPreferences()
     {
+        // A check box is pressed to flip its setting.
         SettingsController settings = ST.settingsController;
-        settings.ToggleAutoSave();
+        Press(settings.autoSaveImage);
         Assert.Equal(0f, PlayerPrefs.GetFloat("AutoSave"));
-        settings.ToggleCombatText();
+        Press(settings.combatTextSprite);
         Assert.Equal(0f, PlayerPrefs.GetFloat("CombatText"));
 
-        settings.ToggleRotationMode();
+        Press(settings.phoneRotateButton.transform);
         Assert.Equal(1, PlayerPrefs.GetInt("RotationMode"));
         Assert.False(Screen.autorotateToLandscapeRight);
         Assert.Equal("Landscape Left", settings.orientationText.text);
@@ -107,8 +109,14 @@ public class SettingsTests : GameTest
         AppFocus focus = Object.FindObjectOfType<AppFocus>();
         focus.SendMessage("OnApplicationFocus", false);
         Assert.True(AudioListener.pause);
-        settings.ToggleTabbedAudio();
+        Press(settings.tabbedAudioSprite);
         focus.SendMessage("OnApplicationFocus", false);
         Assert.False(AudioListener.pause);
+
+        // Applying the (full-screen) window mode shows the restart notice, whose button the pad
+        // must press.
+        Press(settings.applyButton);
+        Assert.True(settings.restartNotice.activeSelf);
+        Assert.Equal(settings.restartNotice.transform.GetChild(2).gameObject, ST.buttonHighlighter.myTarget);
     }
 }
