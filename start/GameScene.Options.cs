@@ -206,6 +206,11 @@ public static partial class GameScene
         {
             achievements.achievementImages.Add(Child("Icon" + achievements.achievementImages.Count, grid, true).gameObject.AddComponent<Image>());
         }
+        // An icon is pressed to show its achievement.
+        foreach (Image icon in achievements.achievementImages)
+        {
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(Press(icon).onClick, achievements.DisplayAchievment, icon);
+        }
         foreach (Graphic shown in new Graphic[] { achievements.displayImage, achievements.achievementNameText, achievements.descriptionText, achievements.numbersText })
         {
             shown.transform.SetParent(Child(shown.name + "Box", window, true), false);
@@ -234,14 +239,16 @@ public static partial class GameScene
     }
 
     // The monster statistics panel (the bestiary): the lore line template (hidden) has its mark
-    // and two edges whose distance makes a line's height; the progress bar template; the
-    // unlockable trait's icon and veil; the filter boxes and the panel's last buttons, which the
-    // pad links to the lines.
+    // and two edges whose distance makes a line's height, and a line is pressed for its details
+    // (each copy passes itself); the progress bar template; the unlockable trait's icon and veil;
+    // the filter boxes, each pressed to switch its own filter (named by the box), and the panel's
+    // last buttons, which the pad links to the lines.
     static void WireBestiary(UIController ui)
     {
         Children(ui.loreTextBox, 3);
         ui.loreTextBox.transform.GetChild(2).GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -56);
         ui.loreTextBox.AddComponent<ButtonTile>();
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(Press(ui.loreTextBox.GetComponent<Text>()).onClick, ui.FetchMonsterTraitDetails, ui.loreTextBox);
         ui.loreTextBox.SetActive(false);
         ui.loreProgressionBox.AddComponent<Slider>();
         ui.loreProgressionBox.SetActive(false);
@@ -251,6 +258,7 @@ public static partial class GameScene
             Transform filter = Child(checkBox.name + "Filter", checkBox.transform.parent, true);
             filter.gameObject.AddComponent<ButtonTile>();
             checkBox.transform.SetParent(filter, false);
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(filter.gameObject.AddComponent<Button>().onClick, ui.SetMonsterSortType, checkBox.name.Replace("CheckBox", ""));
         }
         Children(ui.monsterStatisticsUIElements[0], 1);
         GameObject page = ui.monsterStatisticsUIElements[0].transform.GetChild(0).gameObject;

@@ -41,7 +41,8 @@ public class AchievementTests : GameTest
         Assert.Equal("ACH_TAKE_50000_DAMAGE_UF", ST.achievementController.achievementImages[damageIndex].sprite.name);
         Assert.NotEqual(Color.white, ST.achievementController.achievementImages[damageIndex].color);
 
-        ST.achievementController.DisplayAchievment(ST.achievementController.achievementImages[damageIndex]);
+        // The damage icon pressed shows its tally.
+        ST.achievementController.achievementImages[damageIndex].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.Equal("1200 / 50000", ST.achievementController.numbersText.text);
     }
 

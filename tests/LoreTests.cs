@@ -69,8 +69,8 @@ public class LoreTests : GameTest
         Transform gnawing = lines.Find(line => line.name.EndsWith("/Gnawing"));
         Assert.Equal(0.5f, lines.Find(line => line.name == "Flimsy").GetComponent<Slider>().value);
 
-        // Picking a learned line shows its details.
-        ui.FetchMonsterTraitDetails(gnawing.gameObject);
+        // Pressing a learned line shows its details.
+        gnawing.GetComponent<Button>().onClick.Invoke();
         Assert.Contains("Gnaws through leather.", ui.skillDetailText.text);
         Assert.True(ui.skillDetailPanel.activeSelf);
     }
@@ -118,9 +118,10 @@ public class LoreTests : GameTest
 
         UIController ui = ST.uiController;
         ui.ToggleMonsterStatistics();
-        // Only the species' lines: the Vermin and body lines go.
-        ui.SetMonsterSortType("showMonsterAll");
-        ui.SetMonsterSortType("showMonsterSpecies");
+        // Only the species' lines (its filter box pressed, "all" pressed off): the Vermin and
+        // body lines go.
+        ui.showMonsterAllCheckBox.transform.parent.GetComponent<Button>().onClick.Invoke();
+        ui.showMonsterSpeciesCheckBox.transform.parent.GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrames(1);
         List<Transform> lines = Lines();
         Assert.Equal(0.4f, lines.Find(line => line.name == "Gnawing").GetComponent<Slider>().value, 3);
