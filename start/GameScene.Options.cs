@@ -78,6 +78,9 @@ public static partial class GameScene
             }
         }
         Child("LastSaveTime", lastSave, true).gameObject.AddComponent<Text>();
+        // The import button switches where saves are read from (the app's own assets or the data
+        // folder) and reads the slots there.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(database.importButton.onClick, database.ImportSavesFromPC);
         // The window's frame, tinted for restoring and deleting.
         Children(ui.saveLoadRect, 1);
         foreach (GameObject button in ui.statsLineUp)

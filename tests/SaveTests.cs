@@ -49,6 +49,13 @@ public class SaveTests : GameTest
         UseSlot("Load", 2);
         Assert.Equal(123, ST.partyController.goldCoins);
         Assert.Equal("Lannon", Assert.Single(ST.partyController.partyMembers).name);
+
+        // Import reads saves from the app's own assets; pressed again, from the data folder.
+        string folder = ST.database.currentDataPath;
+        ST.database.importButton.onClick.Invoke();
+        Assert.StartsWith("jar:file://", ST.database.currentDataPath);
+        ST.database.importButton.onClick.Invoke();
+        Assert.Equal(folder, ST.database.currentDataPath);
     }
 
     [Fact]
