@@ -66,13 +66,21 @@ public static partial class GameScene
         marker.SetAsLastSibling();
         for (int i = 0; i < ui.saveLoadButtons.Count; i++)
         {
-            // A save slot: its frame and icon, the picture of the saved game, the time it was saved.
+            // A save slot: its frame and icon, the picture of the saved game, the time it was saved;
+            // a press saves to, loads, restores or deletes that slot.
             GameObject slot = ui.saveLoadButtons[i];
             slot.transform.SetParent(i < 12 ? list : lastSave, false);
             Children(slot, 3);
             Child("SaveTime", slot.transform, true).gameObject.AddComponent<Text>();
+            if (i < 12)
+            {
+                UnityEditor.Events.UnityEventTools.AddIntPersistentListener(slot.GetComponent<Button>().onClick, database.SetSaveIndex, i);
+            }
         }
         Child("LastSaveTime", lastSave, true).gameObject.AddComponent<Text>();
+        // The import button switches where saves are read from (the app's own assets or the data
+        // folder) and reads the slots there.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(database.importButton.onClick, database.ImportSavesFromPC);
         // The window's frame, tinted for restoring and deleting.
         Children(ui.saveLoadRect, 1);
         foreach (GameObject button in ui.statsLineUp)
@@ -114,6 +122,7 @@ public static partial class GameScene
         Range(settings.combatSpeedSlider, 1, 4);
         Range(settings.combatEntrySpeedSlider, 1, 4);
         Range(settings.windowSlider, 0.25f, 2);
+        WireSettings(settings);
 
         // The gamepad labels are joyB0 to joyB7, in that order; the keyboard labels follow them.
         for (int i = 0; i < keyMapper.textForJoystickReassignment.Count; i++)
@@ -128,6 +137,57 @@ public static partial class GameScene
             label.transform.SetParent(keyMapper.transform.parent, false);
             keyMapper.textForKeyboardReassignment.Add(label.AddComponent<Text>());
         }
+        // A binding's label is pressed to listen for its new button or key.
+        foreach (Text label in keyMapper.textForJoystickReassignment)
+        {
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Text>(Press(label).onClick, keyMapper.BeginListeningForInput, label);
+        }
+        foreach (Text label in keyMapper.textForKeyboardReassignment)
+        {
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Text>(Press(label).onClick, keyMapper.BeginListeningForKeyInput, label);
+        }
+    }
+
+    // The settings window's controls: each slider applies its setting as it moves, each check box
+    // flips its own, the resolution buttons pick native (0) or default (1) sizes, the apply button
+    // applies the window mode (then a restart notice shows, part 2 its button), the phone's
+    // rotate button cycles the orientation.
+    static void WireSettings(SettingsController settings)
+    {
+        Dictionary<Slider, UnityEngine.Events.UnityAction<Slider>> sliders = new Dictionary<Slider, UnityEngine.Events.UnityAction<Slider>>
+        {
+            { settings.masterVSlider, settings.SetMasterVolume }, { settings.sfxSlider, settings.SetSoundFXVolume }, { settings.musicSlider, settings.SetMusicVolume },
+            { settings.dpiSlider, settings.SetDPI }, { settings.framerateSlider, settings.SetFramerate }, { settings.zoomSlider, settings.SetZoom },
+            { settings.combatSpeedSlider, settings.SetCombatSpeed }, { settings.combatEntrySpeedSlider, settings.SetEntryCombatSpeed },
+            { settings.directDifficultySlider, settings.SetDirectDifficultySlider }, { settings.tiredSlider, settings.SetTiredValue },
+        };
+        foreach (KeyValuePair<Slider, UnityEngine.Events.UnityAction<Slider>> slider in sliders)
+        {
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(slider.Key.onValueChanged, slider.Value, slider.Key);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(settings.windowSlider.onValueChanged, settings.SetWindowSize);
+        Dictionary<Graphic, UnityEngine.Events.UnityAction> presses = new Dictionary<Graphic, UnityEngine.Events.UnityAction>
+        {
+            { settings.autoSaveImage, settings.ToggleAutoSave }, { settings.windowedImage, settings.ToggleWindowed }, { settings.combatTextSprite, settings.ToggleCombatText },
+            { settings.tabbedAudioSprite, settings.ToggleTabbedAudio }, { settings.mouseWJoystickSprite, settings.ToggleMouseWJoystick },
+            { settings.idleAnimationsSprite, settings.ToggleIdleAnimations }, { settings.hpOnBarSprite, settings.ToggleDisplayHPOnBar },
+            { settings.askLootSprite, settings.ToggleAskAboutLoot }, { settings.noUIOutline, settings.ToggleNoUIOUtline },
+        };
+        foreach (KeyValuePair<Graphic, UnityEngine.Events.UnityAction> press in presses)
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(Press(press.Key).onClick, press.Value);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(settings.applyButton.onClick, settings.ApplyWindowMode);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(settings.phoneRotateButton.GetComponent<Button>().onClick, settings.ToggleRotationMode);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Press(settings.resNativeButton).onClick, settings.ToggleResolutionMode, 0);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Press(settings.resDefaultButton).onClick, settings.ToggleResolutionMode, 1);
+        Buttons(settings.restartNotice, 3);
+    }
+
+    // The button on a part of the UI (a part that shows it, a check box, a label).
+    static Button Press(Graphic part)
+    {
+        return part.GetComponent<Button>() ?? part.gameObject.AddComponent<Button>();
     }
 
     static void Range(Slider slider, float min, float max)
@@ -148,6 +208,11 @@ public static partial class GameScene
         while (achievements.achievementImages.Count < achievementIds.Length)
         {
             achievements.achievementImages.Add(Child("Icon" + achievements.achievementImages.Count, grid, true).gameObject.AddComponent<Image>());
+        }
+        // An icon is pressed to show its achievement.
+        foreach (Image icon in achievements.achievementImages)
+        {
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(Press(icon).onClick, achievements.DisplayAchievment, icon);
         }
         foreach (Graphic shown in new Graphic[] { achievements.displayImage, achievements.achievementNameText, achievements.descriptionText, achievements.numbersText })
         {
@@ -177,14 +242,16 @@ public static partial class GameScene
     }
 
     // The monster statistics panel (the bestiary): the lore line template (hidden) has its mark
-    // and two edges whose distance makes a line's height; the progress bar template; the
-    // unlockable trait's icon and veil; the filter boxes and the panel's last buttons, which the
-    // pad links to the lines.
+    // and two edges whose distance makes a line's height, and a line is pressed for its details
+    // (each copy passes itself); the progress bar template; the unlockable trait's icon and veil;
+    // the filter boxes, each pressed to switch its own filter (named by the box), and the panel's
+    // last buttons, which the pad links to the lines.
     static void WireBestiary(UIController ui)
     {
         Children(ui.loreTextBox, 3);
         ui.loreTextBox.transform.GetChild(2).GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -56);
         ui.loreTextBox.AddComponent<ButtonTile>();
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(Press(ui.loreTextBox.GetComponent<Text>()).onClick, ui.FetchMonsterTraitDetails, ui.loreTextBox);
         ui.loreTextBox.SetActive(false);
         ui.loreProgressionBox.AddComponent<Slider>();
         ui.loreProgressionBox.SetActive(false);
@@ -194,6 +261,7 @@ public static partial class GameScene
             Transform filter = Child(checkBox.name + "Filter", checkBox.transform.parent, true);
             filter.gameObject.AddComponent<ButtonTile>();
             checkBox.transform.SetParent(filter, false);
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(filter.gameObject.AddComponent<Button>().onClick, ui.SetMonsterSortType, checkBox.name.Replace("CheckBox", ""));
         }
         Children(ui.monsterStatisticsUIElements[0], 1);
         GameObject page = ui.monsterStatisticsUIElements[0].transform.GetChild(0).gameObject;
