@@ -89,7 +89,7 @@ public static partial class GameScene
             Children(button, 2);
         }
         // The settings' thumbstick panel (hidden with the settings) shows the sticks' dummies,
-        // which are dragged to place the on-screen sticks.
+        // which are dragged to place the on-screen sticks, and its button that puts them back.
         ButtonLocationManager sticks = Manager<ButtonLocationManager>();
         Transform sticksPanel = Child("ThumbstickPanel", sticks.transform, true);
         foreach (GameObject part in new[] { sticks.thumbStickDisplay, sticks.leftDummyThumbstick, sticks.rightDummyThumbstick })
@@ -98,6 +98,7 @@ public static partial class GameScene
         }
         sticks.leftDummyThumbstick.AddComponent<DragThumbstick>().isLeft = true;
         sticks.rightDummyThumbstick.AddComponent<DragThumbstick>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(sticks.resetThumbsticksButton.onClick, sticks.ResetThumbstickPositions);
         WireAchievements(database);
         WireBestiary(ui);
         // The gamepad walks the same slot buttons.

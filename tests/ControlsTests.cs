@@ -148,7 +148,7 @@ public class ControlsTests : GameTest
         Assert.Equal(700f, PlayerPrefs.GetFloat("RightThumbStickX"));
         Assert.Equal(150f, PlayerPrefs.GetFloat("RightThumbStickY"));
 
-        sticks.ResetThumbstickPositions();
+        sticks.resetThumbsticksButton.onClick.Invoke();
         Assert.Equal(sticks.startingRightThumbstickPos, ST.uiController.iaJoyStick.transform.position);
         Assert.Equal(1f, PlayerPrefs.GetFloat("LeftThumbStickSizeMod"));
     }
