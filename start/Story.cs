@@ -3,6 +3,7 @@
 // quest they use (values made up for the run), and test helpers that place a townsperson and build
 // a conversation as the dialogue editor would.
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using XNode.Examples.DialogueGraph;
@@ -113,7 +114,9 @@ public static partial class GameScene
         {
             Children(template, 3);
             Object.DestroyImmediate(template.transform.GetChild(0).GetComponent<Image>());
-            template.transform.GetChild(0).gameObject.AddComponent<Text>();
+            // A topic's button follows the word on its label.
+            Text label = template.transform.GetChild(0).gameObject.AddComponent<Text>();
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(template.GetComponent<Button>().onClick, book.FollowTopic, label);
             template.SetActive(false);
         }
         Children(book.buttonHolder.gameObject, 1);
@@ -132,6 +135,40 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.pageButtonBack.GetComponent<Button>().onClick, book.FlipPageBack);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.chapterButtonForward.GetComponent<Button>().onClick, book.FlipChapterForward);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.chapterButtonBack.GetComponent<Button>().onClick, book.FlipChapterBack);
+        // Its tabs (each with its proxy) list the talk topics or the quest words; its buttons
+        // accept the quest offered, hand over the quest's item, take what is given and open the
+        // speaker's shop.
+        foreach (GameObject tab in new[] { book.talkButton, book.talkButtonProxy })
+        {
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(tab.GetComponent<Button>().onClick, book.PopulateTopics, "showConversation");
+        }
+        foreach (GameObject tab in new[] { book.questButton, book.questButtonProxy })
+        {
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(tab.GetComponent<Button>().onClick, book.PopulateTopics, "showQuests");
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.acceptQuestButton.GetComponent<Button>().onClick, book.AddQuest);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.giveItemButton.GetComponent<Button>().onClick, book.GiveQuestItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.takeItemButton.GetComponent<Button>().onClick, book.GiveItemsToPlayer);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.shopButton.onClick, ui.GiveToggle);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.shopButtonProxy.onClick, ui.GiveToggle);
+        // The scroll's answer template (hidden): a button labelled with the answer; pressing it
+        // takes that answer, and while it is held a click does not also move the scroll on.
+        ScrollController scroll = ui.scrollController;
+        Labels(scroll.answerButton, 2, 0);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(scroll.answerButton.GetComponent<Button>().onClick, scroll.ProgressDownOptionPath);
+        EventTrigger held = scroll.answerButton.AddComponent<EventTrigger>();
+        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerDown });
+        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerUp });
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[0].callback, scroll.OnOption);
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[1].callback, scroll.OffOption);
+        scroll.answerButton.SetActive(false);
+        // Who is spoken to, who asks, the word last clicked, the scroll's speaker and its pointer
+        // are the game's run-time choices: none in the scene.
+        foreach (GameObject chosen in new[] { book.thisSpeaker, book.currentAsker, book.lastWordClicked, scroll.speakerObj, scroll.speakerPointer })
+        {
+            Object.DestroyImmediate(chosen);
+        }
+        book.thisSpeaker = book.currentAsker = book.lastWordClicked = scroll.speakerObj = scroll.speakerPointer = null;
         // The controller steps through the book's own buttons after the topics.
         Manager<ButtonLists>().talkDialogueButtons.AddRange(new[] { book.closeButtonUnder.gameObject, book.pageButtonForward, book.pageButtonBack });
         Children(book.giveItemButton, 3);

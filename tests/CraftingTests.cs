@@ -205,6 +205,10 @@ public class CraftingTests : GameTest
         ST.gameVariables.ActivateBrewController();
         Assert.Equal("healing_1-1", Assert.Single(brew.brewStashC.stashBase.myItems).prefabName);
         Assert.Equal(2, Count("white_root_1-1"));
+        // The settings opened from the table close it and the unused talk book (job 21).
+        ST.uiController.ToggleSettings();
+        Assert.True(ST.uiController.settingsToggle);
+        Assert.False(ST.uiController.brewing);
     }
 
     [Fact]

@@ -10,8 +10,11 @@ public class DialogueTests : GameTest
     // A townsperson beside the player, talking along the given conversation; a click on them.
     static EntityController TalkTo(DialogueGraph conversation, params string[] theirWords)
     {
-        EntityController townsperson = GameScene.PlaceTownsfolk("Merchant", Tracker.ST.player.transform.position + Vector3.right, conversation,
-            e => e.wordsToAdd.AddRange(theirWords));
+        EntityController townsperson = GameScene.PlaceTownsfolk("Merchant", Tracker.ST.player.transform.position + Vector3.right, conversation, e =>
+        {
+            e.wordsToAdd.AddRange(theirWords);
+            e.entityStats.initialItems = new List<string> { "Food/bread_loaf_1-1/Default/Carried/3" };
+        });
         EngineLoop.RunFrames(1);
         EngineInput.mousePosition = Tracker.ST.cameraController.thisCamera.WorldToScreenPoint(townsperson.transform.position);
         townsperson.OnMouseDown();
@@ -33,10 +36,10 @@ public class DialogueTests : GameTest
         return topics;
     }
 
+    // A press on the topic's button.
     static void Ask(string topic)
     {
-        Transform holder = Tracker.ST.uiController.bookController.buttonHolder;
-        Tracker.ST.uiController.bookController.FollowTopic(holder.Find(topic).GetChild(0).GetComponent<Text>());
+        Press(Tracker.ST.uiController.bookController.buttonHolder.Find(topic).gameObject);
     }
 
     [Fact]
@@ -44,10 +47,16 @@ public class DialogueTests : GameTest
     {
         Assert.True(GameScene.StartNewGame());
         DialogueGraph talk = GameScene.Conversation("Welcome, traveller.", "wares", "Finest goods in town.");
-        TalkTo(talk, "wares");
+        // The greeting hands over one of the three loaves the merchant carries.
+        talk.startingNode.itemsToGive.Add("bread_loaf_1-1");
+        EntityController merchant = TalkTo(talk, "wares");
         BookController book = ST.uiController.bookController;
         Assert.True(book.gameObject.activeSelf);
         Assert.Equal("Welcome, traveller.", book.displayText.text);
+        int loaves = ST.partyController.inventoryItems.FindAll(i => i.prefabName == "bread_loaf_1-1").Count;
+        Press(book.takeItemButton);
+        Assert.Equal(loaves + 1, ST.partyController.inventoryItems.FindAll(i => i.prefabName == "bread_loaf_1-1").Count);
+        Assert.Equal(2, merchant.entityStats.heroBase.myCarriedItems[0].numberInStack);
         Assert.Contains("wares", ST.database._knownTopicWords);
         Assert.Equal(new[] { "greet", "wares" }, Topics());
         int heard = ST.gameVariables.myVariables.statTracker.uniqueConversations;
@@ -97,6 +106,12 @@ public class DialogueTests : GameTest
             room.options.Add(Placeholders.Data(new DialogueNode.Options()));
             room.GetOutputPort("options " + (room.options.Count - 1)).Connect(branch.GetInputPort("enter"));
         }
+        // The invitation is answered with one of two buttons.
+        foreach (string answer in new[] { "Gladly.", "Not now." })
+        {
+            join.options.Add(Placeholders.Data(new DialogueNode.Options { text = answer }));
+            join.GetOutputPort("options " + (join.options.Count - 1)).Connect(GameScene.Say(scene, answer, answer).GetInputPort("enter"));
+        }
         foreach (DialogueNode node in scene.nodes)
         {
             node.characterInt = 100;
@@ -112,6 +127,12 @@ public class DialogueTests : GameTest
         Assert.True(EngineLoop.RunUntil(() => !scroll.animatingText, 300));
         scroll.ClickCycle();
         Assert.Same(join, scene.current);
+        // The second answer's button (labelled with it) takes that answer.
+        Assert.True(EngineLoop.RunUntil(() => scroll.tempButtonHolder.childCount == 2, 300));
+        Transform notNow = scroll.tempButtonHolder.GetChild(1);
+        Assert.Equal("Not now.", notNow.GetChild(0).GetComponent<Text>().text);
+        Press(notNow.gameObject);
+        Assert.Equal("Not now.", ((DialogueNode)scene.current).nodeName);
     }
 
     // A save from before a later version added Wren to the heroes, made after a miller's record

@@ -28,6 +28,13 @@ public abstract class GameTest
         get { return Tracker.ST; }
     }
 
+    // A click on a UI button: it is selected, then pressed.
+    protected static void Press(GameObject button)
+    {
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button);
+        button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+    }
+
     // A key pressed and let go, two frames each.
     protected static void Tap(KeyCode key)
     {

@@ -27,8 +27,7 @@ public class QuestTests : GameTest
 
     static void Ask(string topic)
     {
-        BookController book = Tracker.ST.uiController.bookController;
-        book.FollowTopic(book.buttonHolder.Find(topic).GetChild(0).GetComponent<Text>());
+        Press(Tracker.ST.uiController.bookController.buttonHolder.Find(topic).gameObject);
     }
 
     static int Loaves()
@@ -40,14 +39,22 @@ public class QuestTests : GameTest
     public void AQuestTakenFromATownspersonIsDoneByFindingAndHandingOverTheGem()
     {
         Assert.True(GameScene.StartNewGame());
-        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", ST.player.transform.position + Vector3.right, GemTalk(), e => e.wordsToAdd.Add("gem"));
+        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", ST.player.transform.position + Vector3.right, GemTalk(), e =>
+        {
+            e.wordsToAdd.Add("gem");
+            e.questWords.Add("Lost Gem");
+        });
         EngineLoop.RunFrames(1);
         EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(merchant.transform.position);
         merchant.OnMouseDown();
         BookController book = ST.uiController.bookController;
+        // The quest tab lists their quest's word; the talk tab their topics again.
+        Press(book.questButton);
+        Assert.NotNull(book.buttonHolder.Find("Lost Gem"));
+        Press(book.talkButton);
         Ask("gem");
         Assert.True(book.acceptQuestButton.activeSelf);
-        book.AddQuest();
+        Press(book.acceptQuestButton);
         QuestBase quest = Parser.GetQuest(ST.database._myQuests, "Lost Gem");
         Assert.NotNull(quest);
         Assert.Equal("Any luck with the gem?", book.displayText.text);
@@ -63,7 +70,7 @@ public class QuestTests : GameTest
         float exp = ST.partyController.allCharacterStats[0].experiencePoints;
         Ask("gem");
         Assert.True(book.giveItemButton.activeSelf);
-        book.GiveQuestItem();
+        Press(book.giveItemButton);
         Assert.True(quest.phases[1].completed);
         Assert.True(quest.completed);
         Assert.Null(Parser.FindItemInGroupInv("Amethyst", 0));

@@ -183,6 +183,7 @@ namespace UnityEditor.Events
                 case PersistentListenerMode.Float: persistent.m_FloatArgument = (float)argument; break;
                 case PersistentListenerMode.String: persistent.m_StringArgument = (string)argument; break;
                 case PersistentListenerMode.Bool: persistent.m_BoolArgument = (bool)argument; break;
+                case PersistentListenerMode.Object: persistent.m_ObjectArgument = (Object)argument; break;
             }
             unityEvent.m_PersistentCalls.Add(persistent);
         }
@@ -220,6 +221,11 @@ namespace UnityEditor.Events
         public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
         {
             Add(unityEvent, call, PersistentListenerMode.Bool, argument);
+        }
+
+        public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : Object
+        {
+            Add(unityEvent, call, PersistentListenerMode.Object, argument);
         }
     }
 }
