@@ -169,7 +169,18 @@ public static partial class GameScene
             part.transform.SetParent(rowButton, false);
         }
         ui.questNameText.transform.SetParent(ui.questNameButton.transform, false);
+        // A row's button shows its quest (the button is named for it).
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(ui.questNameButton.onClick, ui.SetQuestNum, ui.questNameButton);
         ui.questNameSetup.SetActive(false);
+        // The list's check boxes switch the filter their names give; the arrows by the reward
+        // step through the quest's item rewards.
+        foreach (string filter in new[] { "showDoneQuests", "showAllQuests", "showFetchQuests", "showKillQuests", "showLeadQuests" })
+        {
+            GameObject box = (GameObject)typeof(UIController).GetField(filter + "CheckBox").GetValue(ui);
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(box.AddComponent<Button>().onClick, ui.SetQuestSortType, filter);
+        }
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.cycleQuestItemButtons[0].onClick, ui.AddQuestItemNum, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.cycleQuestItemButtons[1].onClick, ui.AddQuestItemNum, 1);
         Labels(ui.phaseSetup, 4, 0);
         ui.phaseSetup.SetActive(false);
         Box(ui.questGiverImage);

@@ -313,6 +313,8 @@ public static partial class Placeholders
         // Its services, none unless the designer ticks them: identify, rename, forge, enchant, sharpen.
         shop.servicesBools = new System.Collections.Generic.List<bool>(new bool[System.Enum.GetValues(typeof(ShopBase.Services)).Length]);
         townsfolk.GetComponent<EntityController>().shopController = shop;
+        // The mark over a townsperson with a quest still to give.
+        Prefab("Prefabs/Highlighters/QuestMarker");
         // A healing potion: consumed from the item menu, it heals 3 hit points.
         Item("Prefabs/Items/Potion/healing_1-1", new ItemBase
         {

@@ -45,6 +45,8 @@ public class QuestTests : GameTest
             e.questWords.Add("Lost Gem");
         });
         EngineLoop.RunFrames(1);
+        // A mark shows over them while the quest waits to be taken.
+        Assert.Equal("QuestMarker", merchant.actionAlert.name);
         EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(merchant.transform.position);
         merchant.OnMouseDown();
         BookController book = ST.uiController.bookController;
@@ -59,6 +61,8 @@ public class QuestTests : GameTest
         Assert.NotNull(quest);
         Assert.Equal("Any luck with the gem?", book.displayText.text);
         Assert.False(quest.phases[0].completed);
+        EngineLoop.RunFrames(1);
+        Assert.True(merchant.actionAlert == null);
         // The party finds an amethyst: the first phase is done (a loaf for it), the second comes to light.
         int loavesBefore = Loaves();
         GF.AddWeakItem("Gem/amethyst_1-1");
@@ -77,6 +81,14 @@ public class QuestTests : GameTest
         Assert.Contains(merchant.entityStats.heroBase.myCarriedItems, i => i.prefabName == "amethyst_1-1");
         Assert.True(ST.partyController.allCharacterStats[0].experiencePoints > exp);
         Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "healing_1-1");
+        // The journal lists it once done quests are shown; its row opens its page.
+        book.CloseBook();
+        UIController ui = ST.uiController;
+        ui.ToggleQuests();
+        Press(ui.showDoneQuestsCheckBox);
+        Press(ui.questNameHolder.GetChild(ui.questNameHolder.childCount - 1).GetComponentInChildren<Button>().gameObject);
+        Assert.True(ui.individualQuestDisplay.activeSelf);
+        Assert.Equal("Lost Gem", ui.questNameBox.GetComponent<Text>().text);
     }
 }
 
