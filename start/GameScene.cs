@@ -235,6 +235,7 @@ public static partial class GameScene
             WireStory();
             WireProgression();
             WireCrafting();
+            WireShop();
             WireCombat();
         }
         foreach (Component component in local.Values)

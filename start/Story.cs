@@ -251,6 +251,49 @@ public static partial class GameScene
         }
     }
 
+    // The buttons of the shop, the open stash, the item panel and the creature exchange (after
+    // the crafting panels have given the services their parts).
+    static void WireShop()
+    {
+        UIController ui = Manager<UIController>();
+        // An item choice (the action menu's list) uses its item: the hero is picked next.
+        Buttons(ui.itemButton, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.itemButton.transform.GetChild(0).GetComponent<Button>().onClick, ui.ConsumeItemProxy);
+        // The item panel: use, identify (the hero's own try) and mark for sale.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.consumeButton.GetComponent<Button>().onClick, ui.ConsumeItem);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.identifyButton.GetComponent<Button>().onClick, ui.IdentifyItem, false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.markForSaleButton.GetComponent<Button>().onClick, ui.MarkForSale);
+        // The shop: its mode tabs, a stock slot (named by its place) shows its item, buy, sell,
+        // the sell lock, the sell-all menu (shut until asked for, its two check boxes showing
+        // their tick as part 0; the question it asks waits hidden too) and close; the identify
+        // and rename services' action buttons.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.buySellButton.onClick, ui.BuySellToggle);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.servicesButton.onClick, ui.ServicesToggleProxy);
+        ui.shopItemSlots.ForEach(slot => UnityEditor.Events.UnityEventTools.AddPersistentListener(slot.gameObject.AddComponent<Button>().onClick, ui.FetchShopItemStats));
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.shopBuyButton.onClick, ui.BuySelectedItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.shopSellButton.onClick, ui.SellSelectedItem);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.shopSellLock.onClick, ui.ToggleItemLock, true);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.sellAllButton.onClick, ui.ToggleSellOptions);
+        Children(ui.sellMagicalCheck.gameObject, 1);
+        Children(ui.nonVendorCheck.gameObject, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.sellMagicalCheck.gameObject.AddComponent<Button>().onClick, ui.ToggleMagical);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.nonVendorCheck.gameObject.AddComponent<Button>().onClick, ui.ToggleVendorItems);
+        Manager<Tracker>().sellMenu.SetActive(false);
+        Manager<ConfirmationController>().gameObject.SetActive(false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.closeShopButton.onClick, ui.CloseShop);
+        Button identify = ui.serviceButtons[(int)ShopBase.Services.Identify].transform.GetChild(0).GetComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(identify.onClick, ui.IdentifyItem, false);
+        Button rename = ui.serviceButtons[(int)ShopBase.Services.Rename].transform.GetChild(0).GetComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(rename.onClick, ui.RenameItem);
+        // A slot of the open stash shows its item.
+        ui.stashSlots.ForEach(slot => UnityEditor.Events.UnityEventTools.AddStringPersistentListener(slot.transform.GetChild(0).GetComponent<Button>().onClick, ui.FetchStashItemStats, ""));
+        // The creature exchange: give, harvest with the tool, close.
+        ExchangeController exchange = ui.exchangeController;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.giveButton.onClick, exchange.GiveItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.toolButton.onClick, exchange.UseHarvestTool);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.closeButton.onClick, exchange.CloseExchangeController);
+    }
+
     // For tests: a townsperson that a level's designer placed (a copy of the Townsfolk prefab),
     // its dialogue and its other Inspector values set by design before it wakes with the level.
     public static EntityController PlaceTownsfolk(string name, Vector3 position, DialogueGraph dialogue, System.Action<EntityController> design = null)

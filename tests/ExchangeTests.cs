@@ -33,14 +33,14 @@ public class ExchangeTests : GameTest
         ExchangeController exchange = ST.uiController.exchangeController;
         Assert.True(exchange.gameObject.activeSelf);
         Assert.True(exchange.giveButton.interactable);
-        exchange.GiveItem();
+        Press(exchange.giveButton.gameObject);
         Assert.Equal("Goat", ST.gameVariables.myVariables.petName);
         Assert.Same(goat, ST.playerController.petController);
         Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "goat_follow_1-1");
         Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "bread_loaf_1-1");
         Assert.Contains(goat.entityStats.heroBase.myCarriedItems, i => i.prefabName == "bread_loaf_1-1");
         // Its pet goes: the token is dropped.
-        exchange.GiveItem();
+        Press(exchange.giveButton.gameObject);
         Assert.False(ST.gameVariables.myVariables.hasPet);
         Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "goat_follow_1-1");
     }
@@ -53,7 +53,7 @@ public class ExchangeTests : GameTest
         Goat();
         ExchangeController exchange = ST.uiController.exchangeController;
         Assert.True(exchange.toolButton.interactable);
-        exchange.UseHarvestTool();
+        Press(exchange.toolButton.gameObject);
         Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "milk_bucket_1-1");
         Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "bucket_1-1");
         Assert.False(exchange.toolButton.interactable);
@@ -64,8 +64,9 @@ public class ExchangeTests : GameTest
     {
         Assert.True(GameScene.StartNewGame());
         Goat();
-        ST.uiController.exchangeController.GiveItem();
-        ST.uiController.exchangeController.CloseExchangeController();
+        Press(ST.uiController.exchangeController.giveButton.gameObject);
+        Press(ST.uiController.exchangeController.closeButton.gameObject);
+        Assert.False(ST.uiController.exchangeController.gameObject.activeSelf);
         UIController ui = ST.uiController;
         UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[0]);
         ui.ToggleInventory();

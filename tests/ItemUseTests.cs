@@ -10,10 +10,8 @@ public class ItemUseTests : GameTest
     {
         UIController ui = Tracker.ST.uiController;
         ui.GenerateItemList(true);
-        EventSystem.current.SetSelectedGameObject(ui.skillAbilitySpellButtonHolder.GetChild(0).GetChild(0).gameObject);
-        ui.ConsumeItemProxy();
-        EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[partySlot]);
-        ui.ToggleInventory();
+        Press(ui.skillAbilitySpellButtonHolder.GetChild(0).GetChild(0).gameObject);
+        Press(ui.ui_playerSlots[partySlot]);
         EngineLoop.RunFrames(1);
     }
 
@@ -47,7 +45,11 @@ public class ItemUseTests : GameTest
         GF.FindEnchantedAttributeModifier(potion).modHitPoints = 2;
         EntityStats hero = ST.partyController.allCharacterStats[0];
         hero.hitPoints = hero.totalHitPoints = 1;
-        DrinkPotion(0);
+        // Drunk from the hero's inventory: the potion picked, then the item panel's use button.
+        Press(ST.uiController.ui_playerSlots[0]);
+        EventSystem.current.SetSelectedGameObject(ST.uiController.ItemInvSlot[ST.partyController.inventoryItems.IndexOf(potion)]);
+        ST.uiController.FetchInventoryItemStats();
+        Press(ST.uiController.consumeButton);
         Assert.Equal(5, hero.totalHitPoints);
     }
 }

@@ -38,6 +38,9 @@ public class LootTests : GameTest
         int gold = ST.partyController.goldCoins;
         Click(chest);
         Assert.True(ST.uiController.stashIsOpen);
+        // A click on the chest's second slot shows the sword.
+        Press(ST.uiController.stashSlots[1].transform.GetChild(0).gameObject);
+        Assert.Equal("short_sword_1-1", ST.uiController.currentItemBase.prefabName);
         ST.uiController.TakeAllItems();
         Assert.Equal(gold + 25, ST.partyController.goldCoins);
         // The potions join the party's potion.

@@ -19,7 +19,7 @@ public class ShopTests : GameTest
         EngineLoop.RunFrames(5);
         EngineInput.mousePosition = Tracker.ST.cameraController.thisCamera.WorldToScreenPoint(merchant.transform.position);
         merchant.OnMouseDown();
-        Tracker.ST.uiController.GiveToggle();
+        Press(Tracker.ST.uiController.bookController.shopButton.gameObject);
         return merchant;
     }
 
@@ -27,13 +27,13 @@ public class ShopTests : GameTest
     static ItemBase Pick(GameObject slot, bool shopSlot)
     {
         UIController ui = Tracker.ST.uiController;
-        EventSystem.current.SetSelectedGameObject(slot);
         if (shopSlot)
         {
-            ui.FetchShopItemStats();
+            Press(slot);
         }
         else
         {
+            EventSystem.current.SetSelectedGameObject(slot);
             ui.FetchInventoryItemStats();
         }
         return ui.currentItemBase;
@@ -49,10 +49,18 @@ public class ShopTests : GameTest
         Assert.Equal("healing_1-1", potion.prefabName);
         int price = potion.currentBarterPrice;
         Assert.InRange(price, 1, potion.value);
-        ST.uiController.BuySelectedItem();
+        Press(ST.uiController.shopBuyButton.gameObject);
         Assert.Equal(100 - price, ST.partyController.goldCoins);
         Assert.Contains(potion, ST.partyController.inventoryItems);
         Assert.Empty(merchant.shopController.shopBase.myShopItems);
+        // The sell-all button opens its menu; the close button goes back to the talk.
+        Press(ST.uiController.sellAllButton.gameObject);
+        Assert.True(ST.sellMenu.activeSelf);
+        Press(ST.uiController.sellAllButton.gameObject);
+        Assert.True(ST.uiController.closeShopButton.gameObject.activeSelf);
+        Press(ST.uiController.closeShopButton.gameObject);
+        Assert.False(ST.uiController.shopping);
+        Assert.True(ST.uiController.bookController.gameObject.activeSelf);
     }
 
     [Fact]
@@ -79,12 +87,34 @@ public class ShopTests : GameTest
         int mine = ST.partyController.inventoryItems.FindIndex(i => i.prefabName == "healing_1-1");
         ItemBase refused = Pick(ST.uiController.ItemInvSlot[mine], false);
         Assert.Equal(Mathf.RoundToInt((refused.value / 2 + refused.value * barter / 100) * 0.5f), refused.currentBarterPrice);
-        // Selling the sword pays its price.
+        // Selling the sword pays its price, once its sell lock is undone.
         int gold = ST.partyController.goldCoins;
         Pick(ST.uiController.ItemInvSlot[sword], false);
-        ST.uiController.SellSelectedItem();
+        Press(ST.uiController.shopSellLock.gameObject);
+        Press(ST.uiController.shopSellButton.gameObject);
+        Assert.Equal(gold, ST.partyController.goldCoins);
+        Press(ST.uiController.shopSellLock.gameObject);
+        Press(ST.uiController.shopSellButton.gameObject);
         Assert.Equal(gold + sold.currentBarterPrice, ST.partyController.goldCoins);
         Assert.Equal("blank_item", ST.partyController.inventoryItems[sword].prefabName);
+    }
+
+    // Selling what is marked, from the sell-all menu, once the question is answered yes.
+    [Fact]
+    public void SellingAllMarkedSellsOnlyTheMarkedItem()
+    {
+        Assert.True(GameScene.StartNewGame());
+        ItemBase[] swords = Swords();
+        OpenShop();
+        Pick(ST.uiController.ItemInvSlot[ST.partyController.inventoryItems.IndexOf(swords[1])], false);
+        Press(ST.uiController.markForSaleButton);
+        int price = swords[1].currentBarterPrice, gold = ST.partyController.goldCoins;
+        Press(ST.uiController.sellAllButton.gameObject);
+        ST.uiController.SellAllMarkedItems();
+        ST.confirmationController.ExecuteInvoker();
+        Assert.Equal(gold + price, ST.partyController.goldCoins);
+        Assert.Contains(swords[0], ST.partyController.inventoryItems);
+        Assert.DoesNotContain(swords[1], ST.partyController.inventoryItems);
     }
 
     [Fact]
@@ -95,7 +125,7 @@ public class ShopTests : GameTest
         ItemBase potions = Pick(ST.uiController.shopItemSlots[0].gameObject, true);
         ST.partyController.goldCoins = potions.currentBarterPrice * 2;
         ST.uiController.ChangeAmountToImpliment(1);
-        ST.uiController.BuySelectedItem();
+        Press(ST.uiController.shopBuyButton.gameObject);
         Assert.Equal(0, ST.partyController.goldCoins);
         Assert.Equal(3, potions.numberInStack);
         Assert.Equal(2, ST.partyController.inventoryItems.Find(i => i.prefabName == "healing_1-1").numberInStack);
@@ -142,8 +172,15 @@ public class ShopTests : GameTest
         swords[0].identifyDifficulty = 100;
         swords[1].identifyDifficulty = -100;
         OpenShop(identifies: true);
+        // The shop opens on its services (the sell-all menu shut); its tabs switch to buying
+        // and back.
+        Assert.False(ST.sellMenu.activeSelf);
+        Press(ST.uiController.buySellButton.gameObject);
+        Assert.True(ST.uiController.shopping);
+        Press(ST.uiController.servicesButton.gameObject);
+        EngineLoop.RunFrames(1);
         // The service list's first row (after its two fixed parts) is Identify.
-        ST.uiController.serviceButtonHolder.GetChild(2).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Press(ST.uiController.serviceButtonHolder.GetChild(2).gameObject);
         Assert.True(ST.uiController.servicing);
         Assert.True(ST.uiController.serviceButtons[(int)ShopBase.Services.Identify].gameObject.activeSelf);
         Random.InitState(3);
@@ -151,7 +188,7 @@ public class ShopTests : GameTest
         {
             Pick(ST.uiController.ItemInvSlot[ST.partyController.inventoryItems.IndexOf(sword)], false);
             Assert.True(ST.uiController.serviceButtons[(int)ShopBase.Services.Identify].interactable);
-            ST.uiController.IdentifyItem(false);
+            Press(ST.uiController.serviceButtons[(int)ShopBase.Services.Identify].transform.GetChild(0).gameObject);
         }
         Assert.False(swords[0].identified);
         Assert.Equal(30, swords[0].identifyCounter);
