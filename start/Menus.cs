@@ -71,9 +71,11 @@ public static partial class GameScene
         {
             Manager<AchievementController>().allAchievements.Add(Placeholders.Data(new AchievementBase { achievementName = id, achievementSpriteName = id, displayName = id, tallyNeeded = 1000 }));
         }
-        // The credits panel's page with its parts.
+        // The credits panel's page with its parts; the ending's credits swap parts 3 and 11 for
+        // part 12, hidden until then.
         Children(ui.creditsUIElements[0], 1);
-        Children(ui.creditsUIElements[0].transform.GetChild(0).gameObject, 4);
+        Children(ui.creditsUIElements[0].transform.GetChild(0).gameObject, 13);
+        ui.creditsUIElements[0].transform.GetChild(0).GetChild(12).gameObject.SetActive(false);
         // A click on a party slot opens (or closes) that hero's inventory; the controller steps
         // through the slots as the player buttons.
         foreach (GameObject slot in ui.ui_playerSlots)

@@ -285,6 +285,13 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(identify.onClick, ui.IdentifyItem, false);
         Button rename = ui.serviceButtons[(int)ShopBase.Services.Rename].transform.GetChild(0).GetComponent<Button>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(rename.onClick, ui.RenameItem);
+        // The shop sign a scene hangs (part 0 of its mover, which drops it into view): its part 0
+        // is named for the shopkeeper, and a press on it opens that shop. One sign picture.
+        ui.shopSprites.Add(BlankSprite());
+        ui.shopTab.SetParent(ui.shopTabMover, false);
+        ui.shopTab.SetSiblingIndex(0);
+        Children(ui.shopTab, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.shopTab.gameObject.AddComponent<Button>().onClick, ui.HangingShopButton);
         // A slot of the open stash shows its item.
         ui.stashSlots.ForEach(slot => UnityEditor.Events.UnityEventTools.AddStringPersistentListener(slot.transform.GetChild(0).GetComponent<Button>().onClick, ui.FetchStashItemStats, ""));
         // The creature exchange: give, harvest with the tool, close.

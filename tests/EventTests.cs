@@ -47,6 +47,41 @@ public class EventTests : GameTest
         Assert.True(ST.gameVariables.myVariables.foundFairy);
     }
 
+    // A trigger hangs the merchant's shop sign, which drops into view; a press on it opens
+    // their shop, and another trigger takes it up again.
+    [Fact]
+    public void AHangingShopSignOpensTheShopOfTheOneItNames()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", ST.player.transform.position + Vector3.right * 3, GameScene.Conversation("Hello."), e =>
+        {
+            e.shopController.offersGoods = true;
+        });
+        merchant.transform.SetParent(SceneController.sceneController.containerDataHandler.townsfolkContainerTransform);
+        TriggerHere("Sign", "DropShopButton", t => t.inputName = "Merchant");
+        EngineLoop.RunFrames(30);
+        Transform sign = ST.uiController.shopTab;
+        Assert.True(sign.position.y > ST.uiController.shopTabStart.y);
+        Press(sign.gameObject);
+        Assert.True(ST.uiController.shopping);
+        Assert.Same(merchant.gameObject, ST.uiController.currentTalker);
+    }
+
+    // The ending's invoker rolls the credits with the ending's own line (part 12) shown.
+    [Fact]
+    public void TheEndingRollsTheCreditsWithItsOwnLine()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GameObject ending = new GameObject("Ending");
+        ending.SetActive(false);
+        ending.AddComponent<Invoker>().functionToInvoke = "ToggleCredits";
+        ending.SetActive(true);
+        Transform page = ST.uiController.creditsUIElements[0].transform.GetChild(0);
+        Assert.True(ST.uiController.creditsUIElements[0].activeSelf);
+        Assert.True(page.GetChild(12).gameObject.activeSelf);
+        Assert.False(page.GetChild(11).gameObject.activeSelf);
+    }
+
     // A townswoman's invoker gives the party one of her three loaves: the alert shows it once.
     [Fact]
     public void AnInvokedGiftTakesOneLoafAndTheAlertPicturesItOnce()
