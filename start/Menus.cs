@@ -85,9 +85,11 @@ public static partial class GameScene
         {
             Manager<AchievementController>().allAchievements.Add(Placeholders.Data(new AchievementBase { achievementName = id, achievementSpriteName = id, displayName = id, tallyNeeded = 1000 }));
         }
-        // The credits panel's page with its parts.
+        // The credits panel's page with its parts; the ending's credits swap parts 3 and 11 for
+        // part 12, hidden until then.
         Children(ui.creditsUIElements[0], 1);
-        Children(ui.creditsUIElements[0].transform.GetChild(0).gameObject, 4);
+        Children(ui.creditsUIElements[0].transform.GetChild(0).gameObject, 13);
+        ui.creditsUIElements[0].transform.GetChild(0).GetChild(12).gameObject.SetActive(false);
         // A click on a party slot opens (or closes) that hero's inventory; the controller steps
         // through the slots as the player buttons.
         foreach (GameObject slot in ui.ui_playerSlots)
@@ -190,7 +192,18 @@ public static partial class GameScene
             part.transform.SetParent(rowButton, false);
         }
         ui.questNameText.transform.SetParent(ui.questNameButton.transform, false);
+        // A row's button shows its quest (the button is named for it).
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(ui.questNameButton.onClick, ui.SetQuestNum, ui.questNameButton);
         ui.questNameSetup.SetActive(false);
+        // The list's check boxes switch the filter their names give; the arrows by the reward
+        // step through the quest's item rewards.
+        foreach (string filter in new[] { "showDoneQuests", "showAllQuests", "showFetchQuests", "showKillQuests", "showLeadQuests" })
+        {
+            GameObject box = (GameObject)typeof(UIController).GetField(filter + "CheckBox").GetValue(ui);
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(box.AddComponent<Button>().onClick, ui.SetQuestSortType, filter);
+        }
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.cycleQuestItemButtons[0].onClick, ui.AddQuestItemNum, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.cycleQuestItemButtons[1].onClick, ui.AddQuestItemNum, 1);
         Labels(ui.phaseSetup, 4, 0);
         ui.phaseSetup.SetActive(false);
         Box(ui.questGiverImage);

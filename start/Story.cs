@@ -3,6 +3,7 @@
 // quest they use (values made up for the run), and test helpers that place a townsperson and build
 // a conversation as the dialogue editor would.
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 using XNode.Examples.DialogueGraph;
@@ -117,7 +118,9 @@ public static partial class GameScene
         {
             Children(template, 3);
             Object.DestroyImmediate(template.transform.GetChild(0).GetComponent<Image>());
-            template.transform.GetChild(0).gameObject.AddComponent<Text>();
+            // A topic's button follows the word on its label.
+            Text label = template.transform.GetChild(0).gameObject.AddComponent<Text>();
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(template.GetComponent<Button>().onClick, book.FollowTopic, label);
             template.SetActive(false);
         }
         Children(book.buttonHolder.gameObject, 1);
@@ -136,6 +139,40 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.pageButtonBack.GetComponent<Button>().onClick, book.FlipPageBack);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.chapterButtonForward.GetComponent<Button>().onClick, book.FlipChapterForward);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.chapterButtonBack.GetComponent<Button>().onClick, book.FlipChapterBack);
+        // Its tabs (each with its proxy) list the talk topics or the quest words; its buttons
+        // accept the quest offered, hand over the quest's item, take what is given and open the
+        // speaker's shop.
+        foreach (GameObject tab in new[] { book.talkButton, book.talkButtonProxy })
+        {
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(tab.GetComponent<Button>().onClick, book.PopulateTopics, "showConversation");
+        }
+        foreach (GameObject tab in new[] { book.questButton, book.questButtonProxy })
+        {
+            UnityEditor.Events.UnityEventTools.AddStringPersistentListener(tab.GetComponent<Button>().onClick, book.PopulateTopics, "showQuests");
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.acceptQuestButton.GetComponent<Button>().onClick, book.AddQuest);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.giveItemButton.GetComponent<Button>().onClick, book.GiveQuestItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.takeItemButton.GetComponent<Button>().onClick, book.GiveItemsToPlayer);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.shopButton.onClick, ui.GiveToggle);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(book.shopButtonProxy.onClick, ui.GiveToggle);
+        // The scroll's answer template (hidden): a button labelled with the answer; pressing it
+        // takes that answer, and while it is held a click does not also move the scroll on.
+        ScrollController scroll = ui.scrollController;
+        Labels(scroll.answerButton, 2, 0);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(scroll.answerButton.GetComponent<Button>().onClick, scroll.ProgressDownOptionPath);
+        EventTrigger held = scroll.answerButton.AddComponent<EventTrigger>();
+        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerDown });
+        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerUp });
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[0].callback, scroll.OnOption);
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[1].callback, scroll.OffOption);
+        scroll.answerButton.SetActive(false);
+        // Who is spoken to, who asks, the word last clicked, the scroll's speaker and its pointer
+        // are the game's run-time choices: none in the scene.
+        foreach (GameObject chosen in new[] { book.thisSpeaker, book.currentAsker, book.lastWordClicked, scroll.speakerObj, scroll.speakerPointer })
+        {
+            Object.DestroyImmediate(chosen);
+        }
+        book.thisSpeaker = book.currentAsker = book.lastWordClicked = scroll.speakerObj = scroll.speakerPointer = null;
         // The controller steps through the book's own buttons after the topics.
         Manager<ButtonLists>().talkDialogueButtons.AddRange(new[] { book.closeButtonUnder.gameObject, book.pageButtonForward, book.pageButtonBack });
         Children(book.giveItemButton, 3);
@@ -218,6 +255,53 @@ public static partial class GameScene
         }
     }
 
+    // The buttons of the shop, the open stash, the item panel and the creature exchange (after
+    // the crafting panels have given the services their parts).
+    static void WireShop()
+    {
+        UIController ui = Manager<UIController>();
+        // The item panel: use, identify (the hero's own try) and mark for sale.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.consumeButton.GetComponent<Button>().onClick, ui.ConsumeItem);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.identifyButton.GetComponent<Button>().onClick, ui.IdentifyItem, false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.markForSaleButton.GetComponent<Button>().onClick, ui.MarkForSale);
+        // The shop: its mode tabs, a stock slot (named by its place) shows its item, buy, sell,
+        // the sell lock, the sell-all menu (shut until asked for, its two check boxes showing
+        // their tick as part 0; the question it asks waits hidden too) and close; the identify
+        // and rename services' action buttons.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.buySellButton.onClick, ui.BuySellToggle);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.servicesButton.onClick, ui.ServicesToggleProxy);
+        ui.shopItemSlots.ForEach(slot => UnityEditor.Events.UnityEventTools.AddPersistentListener(slot.gameObject.AddComponent<Button>().onClick, ui.FetchShopItemStats));
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.shopBuyButton.onClick, ui.BuySelectedItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.shopSellButton.onClick, ui.SellSelectedItem);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.shopSellLock.onClick, ui.ToggleItemLock, true);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.sellAllButton.onClick, ui.ToggleSellOptions);
+        Children(ui.sellMagicalCheck.gameObject, 1);
+        Children(ui.nonVendorCheck.gameObject, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.sellMagicalCheck.gameObject.AddComponent<Button>().onClick, ui.ToggleMagical);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.nonVendorCheck.gameObject.AddComponent<Button>().onClick, ui.ToggleVendorItems);
+        Manager<Tracker>().sellMenu.SetActive(false);
+        Manager<ConfirmationController>().gameObject.SetActive(false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.closeShopButton.onClick, ui.CloseShop);
+        Button identify = ui.serviceButtons[(int)ShopBase.Services.Identify].transform.GetChild(0).GetComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(identify.onClick, ui.IdentifyItem, false);
+        Button rename = ui.serviceButtons[(int)ShopBase.Services.Rename].transform.GetChild(0).GetComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(rename.onClick, ui.RenameItem);
+        // The shop sign a scene hangs (part 0 of its mover, which drops it into view): its part 0
+        // is named for the shopkeeper, and a press on it opens that shop. One sign picture.
+        ui.shopSprites.Add(BlankSprite());
+        ui.shopTab.SetParent(ui.shopTabMover, false);
+        ui.shopTab.SetSiblingIndex(0);
+        Children(ui.shopTab, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.shopTab.gameObject.AddComponent<Button>().onClick, ui.HangingShopButton);
+        // A slot of the open stash shows its item.
+        ui.stashSlots.ForEach(slot => UnityEditor.Events.UnityEventTools.AddStringPersistentListener(slot.transform.GetChild(0).GetComponent<Button>().onClick, ui.FetchStashItemStats, ""));
+        // The creature exchange: give, harvest with the tool, close.
+        ExchangeController exchange = ui.exchangeController;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.giveButton.onClick, exchange.GiveItem);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.toolButton.onClick, exchange.UseHarvestTool);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.closeButton.onClick, exchange.CloseExchangeController);
+    }
+
     // For tests: a townsperson that a level's designer placed (a copy of the Townsfolk prefab),
     // its dialogue and its other Inspector values set by design before it wakes with the level.
     public static EntityController PlaceTownsfolk(string name, Vector3 position, DialogueGraph dialogue, System.Action<EntityController> design = null)
@@ -280,6 +364,8 @@ public static partial class Placeholders
         // Its services, none unless the designer ticks them: identify, rename, forge, enchant, sharpen.
         shop.servicesBools = new System.Collections.Generic.List<bool>(new bool[System.Enum.GetValues(typeof(ShopBase.Services)).Length]);
         townsfolk.GetComponent<EntityController>().shopController = shop;
+        // The mark over a townsperson with a quest still to give.
+        Prefab("Prefabs/Highlighters/QuestMarker");
         // A healing potion: consumed from the item menu, it heals 3 hit points.
         Item("Prefabs/Items/Potion/healing_1-1", new ItemBase
         {

@@ -217,6 +217,10 @@ public class CraftingTests : GameTest
         Assert.Equal(2, Count("white_root_1-1"));
         Press(ST.uiController.brewSetup.transform.GetChild(7));
         Assert.Equal(1, Count("healing_1-1"));
+        // The settings opened from the table close it and the unused talk book (job 21).
+        ST.uiController.ToggleSettings();
+        Assert.True(ST.uiController.settingsToggle);
+        Assert.False(ST.uiController.brewing);
     }
 
     [Fact]

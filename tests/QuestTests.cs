@@ -27,8 +27,7 @@ public class QuestTests : GameTest
 
     static void Ask(string topic)
     {
-        BookController book = Tracker.ST.uiController.bookController;
-        book.FollowTopic(book.buttonHolder.Find(topic).GetChild(0).GetComponent<Text>());
+        Press(Tracker.ST.uiController.bookController.buttonHolder.Find(topic).gameObject);
     }
 
     static int Loaves()
@@ -40,18 +39,30 @@ public class QuestTests : GameTest
     public void AQuestTakenFromATownspersonIsDoneByFindingAndHandingOverTheGem()
     {
         Assert.True(GameScene.StartNewGame());
-        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", ST.player.transform.position + Vector3.right, GemTalk(), e => e.wordsToAdd.Add("gem"));
+        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", ST.player.transform.position + Vector3.right, GemTalk(), e =>
+        {
+            e.wordsToAdd.Add("gem");
+            e.questWords.Add("Lost Gem");
+        });
         EngineLoop.RunFrames(1);
+        // A mark shows over them while the quest waits to be taken.
+        Assert.Equal("QuestMarker", merchant.actionAlert.name);
         EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(merchant.transform.position);
         merchant.OnMouseDown();
         BookController book = ST.uiController.bookController;
+        // The quest tab lists their quest's word; the talk tab their topics again.
+        Press(book.questButton);
+        Assert.NotNull(book.buttonHolder.Find("Lost Gem"));
+        Press(book.talkButton);
         Ask("gem");
         Assert.True(book.acceptQuestButton.activeSelf);
-        book.AddQuest();
+        Press(book.acceptQuestButton);
         QuestBase quest = Parser.GetQuest(ST.database._myQuests, "Lost Gem");
         Assert.NotNull(quest);
         Assert.Equal("Any luck with the gem?", book.displayText.text);
         Assert.False(quest.phases[0].completed);
+        EngineLoop.RunFrames(1);
+        Assert.True(merchant.actionAlert == null);
         // The party finds an amethyst: the first phase is done (a loaf for it), the second comes to light.
         int loavesBefore = Loaves();
         GF.AddWeakItem("Gem/amethyst_1-1");
@@ -63,13 +74,21 @@ public class QuestTests : GameTest
         float exp = ST.partyController.allCharacterStats[0].experiencePoints;
         Ask("gem");
         Assert.True(book.giveItemButton.activeSelf);
-        book.GiveQuestItem();
+        Press(book.giveItemButton);
         Assert.True(quest.phases[1].completed);
         Assert.True(quest.completed);
         Assert.Null(Parser.FindItemInGroupInv("Amethyst", 0));
         Assert.Contains(merchant.entityStats.heroBase.myCarriedItems, i => i.prefabName == "amethyst_1-1");
         Assert.True(ST.partyController.allCharacterStats[0].experiencePoints > exp);
         Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "healing_1-1");
+        // The journal lists it once done quests are shown; its row opens its page.
+        book.CloseBook();
+        UIController ui = ST.uiController;
+        ui.ToggleQuests();
+        Press(ui.showDoneQuestsCheckBox);
+        Press(ui.questNameHolder.GetChild(ui.questNameHolder.childCount - 1).GetComponentInChildren<Button>().gameObject);
+        Assert.True(ui.individualQuestDisplay.activeSelf);
+        Assert.Equal("Lost Gem", ui.questNameBox.GetComponent<Text>().text);
     }
 }
 
