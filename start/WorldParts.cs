@@ -58,6 +58,11 @@ public static partial class GameScene
         }
         // The pop-up of a gem found shows the gem as its first part.
         Children(ui.popUpGem, 1);
+        // The identify button's timer is one of its own, following the chosen item's identify
+        // counter (the lock panel's timer follows the lock).
+        ui.identifyButtonTimer = Child("IdentifyTimer", ui.transform, true).gameObject.AddComponent<ButtonTimer>();
+        ui.identifyButtonTimer.identify = true;
+        ui.identifyButtonTimer.warningText = Child("IdentifyWarning", ui.identifyButtonTimer.transform, true).gameObject.AddComponent<Text>();
         // A retry timer's warning (shown while the timer runs) is a text in a box of its own.
         foreach (ButtonTimer timer in Object.FindObjectsOfType<ButtonTimer>(true))
         {

@@ -123,7 +123,9 @@ public class ShopTests : GameTest
         Assert.True(GameScene.StartNewGame());
         EntityController merchant = OpenShop("Potion/healing_1-1/Default/1/5");
         ItemBase potions = Pick(ST.uiController.shopItemSlots[0].gameObject, true);
+        // With gold for two in hand, the potions are chosen again (Buy is judged on choosing).
         ST.partyController.goldCoins = potions.currentBarterPrice * 2;
+        Pick(ST.uiController.shopItemSlots[0].gameObject, true);
         ST.uiController.ChangeAmountToImpliment(1);
         Press(ST.uiController.shopBuyButton.gameObject);
         Assert.Equal(0, ST.partyController.goldCoins);
@@ -183,6 +185,8 @@ public class ShopTests : GameTest
         Press(ST.uiController.serviceButtonHolder.GetChild(2).gameObject);
         Assert.True(ST.uiController.servicing);
         Assert.True(ST.uiController.serviceButtons[(int)ShopBase.Services.Identify].gameObject.activeSelf);
+        // Ten minutes into the game (before 30 s of play every item counts as just failed).
+        ST.dayNightController.playTime = 600;
         Random.InitState(3);
         foreach (ItemBase sword in swords)
         {
@@ -193,5 +197,13 @@ public class ShopTests : GameTest
         Assert.False(swords[0].identified);
         Assert.Equal(30, swords[0].identifyCounter);
         Assert.True(swords[1].identified);
+        // The identify timer's warning shows for the failed one only.
+        GameObject warning = ST.uiController.identifyButtonTimer.warningText.transform.parent.gameObject;
+        foreach (ItemBase sword in new[] { swords[1], swords[0] })
+        {
+            Pick(ST.uiController.ItemInvSlot[ST.partyController.inventoryItems.IndexOf(sword)], false);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(sword == swords[0], warning.activeSelf);
+        }
     }
 }
