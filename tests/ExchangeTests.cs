@@ -38,7 +38,9 @@ public class ExchangeTests : GameTest
         Assert.Contains(ST.partyController.inventoryItems, i => i.prefabName == "goat_follow_1-1");
         Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "bread_loaf_1-1");
         Assert.Contains(goat.entityStats.heroBase.myCarriedItems, i => i.prefabName == "bread_loaf_1-1");
-        // Its pet goes: the token is dropped.
+        // Asked again, its pet goes: the token is dropped.
+        Press(exchange.closeButton.gameObject);
+        goat.OnMouseDown();
         Press(exchange.giveButton.gameObject);
         Assert.False(ST.gameVariables.myVariables.hasPet);
         Assert.DoesNotContain(ST.partyController.inventoryItems, i => i.prefabName == "goat_follow_1-1");
