@@ -282,10 +282,8 @@ public static partial class GameScene
         Manager<Tracker>().sellMenu.SetActive(false);
         Manager<ConfirmationController>().gameObject.SetActive(false);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.closeShopButton.onClick, ui.CloseShop);
-        Button identify = ui.serviceButtons[(int)ShopBase.Services.Identify].transform.GetChild(0).GetComponent<Button>();
-        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(identify.onClick, ui.IdentifyItem, false);
-        Button rename = ui.serviceButtons[(int)ShopBase.Services.Rename].transform.GetChild(0).GetComponent<Button>();
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(rename.onClick, ui.RenameItem);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(Action(ShopBase.Services.Identify).onClick, ui.IdentifyItem, false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Action(ShopBase.Services.Rename).onClick, ui.RenameItem);
         // The shop sign a scene hangs (part 0 of its mover, which drops it into view): its part 0
         // is named for the shopkeeper, and a press on it opens that shop. One sign picture.
         ui.shopSprites.Add(BlankSprite());
