@@ -81,6 +81,7 @@ public static partial class GameScene
         // The import button switches where saves are read from (the app's own assets or the data
         // folder) and reads the slots there.
         UnityEditor.Events.UnityEventTools.AddPersistentListener(database.importButton.onClick, database.ImportSavesFromPC);
+        WireSaveButtons(ui, database);
         // The window's frame, tinted for restoring and deleting.
         Children(ui.saveLoadRect, 1);
         foreach (GameObject button in ui.statsLineUp)
@@ -99,6 +100,7 @@ public static partial class GameScene
         sticks.leftDummyThumbstick.AddComponent<DragThumbstick>().isLeft = true;
         sticks.rightDummyThumbstick.AddComponent<DragThumbstick>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(sticks.resetThumbsticksButton.onClick, sticks.ResetThumbstickPositions);
+        WireControlButtons(keyMapper, sticks, ui.saveButton.transform.parent);
         WireAchievements(database);
         WireBestiary(ui);
         // The gamepad walks the same slot buttons.
@@ -183,6 +185,82 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Press(settings.resNativeButton).onClick, settings.ToggleResolutionMode, 0);
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Press(settings.resDefaultButton).onClick, settings.ToggleResolutionMode, 1);
         Buttons(settings.restartNotice, 3);
+        WireSettingSteps(settings);
+    }
+
+    // The settings window's Save button and, beside it, its Load and Restore buttons open the
+    // save window in their mode (Restore: the slots with a backup); the save window's Delete
+    // button marks the next slot pressed for deletion (the window's last part stays the marker).
+    static void WireSaveButtons(UIController ui, Database database)
+    {
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(ui.saveButton.GetComponent<Button>().onClick, database.EnablePopUp, "Save");
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(NewButton("LoadButton", ui.saveButton.transform.parent).onClick, database.EnablePopUp, "Load");
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("RestoreButton", ui.saveButton.transform.parent).onClick, database.PrepToRestor);
+        Button delete = NewButton("DeleteButton", ui.saveLoadTab.transform);
+        delete.transform.SetSiblingIndex(ui.saveLoadTab.transform.childCount - 2);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(delete.onClick, database.PrepToDelete);
+    }
+
+    // A setting's row, named as the pad's highlight finds it, is pressed to step its setting up
+    // (down with the pad's West button held): the volumes by a step made up, the others by the
+    // step their handler takes. The window's apply button applies the window mode; the battle's
+    // grid button (beside the turn buttons) shows or hides the grid; the bug report button writes
+    // a mail (to a made-up address) that carries the errors logged.
+    static void WireSettingSteps(SettingsController settings)
+    {
+        Step("MVolume", settings.musicSlider, settings.SetMusicVolumeWButtons, 0.05f);
+        Step("SFXVolume", settings.sfxSlider, settings.SetFXVolumeWButtons, 0.05f);
+        Step("DPISet", settings.dpiSlider, settings.SetDPIWButtons, 0.125f);
+        Step("FramerateSet", settings.framerateSlider, settings.SetFramerateWButtons, 1);
+        Step("ZoomSet", settings.zoomSlider, settings.SetZoomWButtons, 1);
+        Step("CombatSPD", settings.combatSpeedSlider, settings.SetCombatSpeedWButtons, 0.5f);
+        Step("CombatESPD", settings.combatEntrySpeedSlider, settings.SetCombatEntrySpeedWButtons, 0.5f);
+        Step("DirectDifficulty", settings.directDifficultySlider, settings.SetDirectDifficultyWButtons, 0.5f);
+        Step("TiredValue", settings.tiredSlider, settings.SeTiredValueWButtons, 0.5f);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(settings.applyWindowChanges.onClick, settings.ApplyWindowMode);
+        UIController ui = Manager<UIController>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("CombatGridButton", ui.transform).onClick, ui.ToggleCombatGrid);
+        Database database = Manager<Database>();
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(database.bugReportButton.onClick, database.OpenURL, "mailto:bugs@example.org?subject=Bug Report");
+    }
+
+    // A setting's row beside its slider, pressed to step the setting.
+    static void Step(string row, Slider slider, UnityEngine.Events.UnityAction<float> step, float amount)
+    {
+        UnityEditor.Events.UnityEventTools.AddFloatPersistentListener(NewButton(row, slider.transform.parent).onClick, step, amount);
+    }
+
+    // The settings window's key bindings button (beside its Save button) opens the key-mapping
+    // window, whose two buttons put back the keyboard's and the gamepad's default bindings. The
+    // thumbstick panel's arrows grow and shrink each stick by a quarter, its check box switches
+    // the dynamic left stick; a stick's dummy is dragged from pointer down to pointer up.
+    static void WireControlButtons(KeyMapperController keyMapper, ButtonLocationManager sticks, Transform settingsWindow)
+    {
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("KeyBindingButton", settingsWindow).onClick, keyMapper.EnableKeyBinding);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("KeyboardDefaultsButton", keyMapper.transform.parent).onClick, keyMapper.SetKeybaordDefaults);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("JoystickDefaultsButton", keyMapper.transform.parent).onClick, keyMapper.SetJoystickDefaults);
+        Transform panel = sticks.thumbStickDisplay.transform.parent;
+        foreach (float amount in new[] { 0.25f, -0.25f })
+        {
+            UnityEditor.Events.UnityEventTools.AddFloatPersistentListener(NewButton("LeftStickSize" + amount, panel).onClick, sticks.ChangeLeftThumbstickSize, amount);
+            UnityEditor.Events.UnityEventTools.AddFloatPersistentListener(NewButton("RightStickSize" + amount, panel).onClick, sticks.ChangeRightThumbstickSize, amount);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(sticks.dynamicThumbsticksButton.onClick, sticks.ToggleDynamicThumbsticks);
+        foreach (GameObject dummy in new[] { sticks.leftDummyThumbstick, sticks.rightDummyThumbstick })
+        {
+            DragThumbstick drag = dummy.GetComponent<DragThumbstick>();
+            UnityEngine.EventSystems.EventTrigger held = dummy.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+            held.triggers.Add(new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.PointerDown });
+            held.triggers.Add(new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.PointerUp });
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[0].callback, drag.MouseDown);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[1].callback, drag.MouseUp);
+        }
+    }
+
+    // A button the designer put in a panel, named for what it does.
+    static Button NewButton(string name, Transform panel)
+    {
+        return Press(Child(name, panel, true).gameObject.AddComponent<Image>());
     }
 
     // The button on a part of the UI (a part that shows it, a check box, a label).
@@ -232,6 +310,7 @@ public static partial class GameScene
                 EngineLoop.RegisterAsset("Achievements/" + name, art);
             }
         }
+        WireAchievementButtons(achievements);
         if (Resources.Load<GameObject>("Prefabs/Highlighters/item_highlighter") == null)
         {
             // The frame put on a picked icon.
@@ -240,6 +319,15 @@ public static partial class GameScene
             highlighter.AddComponent<Image>();
             EngineLoop.RegisterAsset("Prefabs/Highlighters/item_highlighter", highlighter);
         }
+    }
+
+    // The settings window's achievements button (beside its Save button) opens the achievements;
+    // the statistics board's close button closes it.
+    static void WireAchievementButtons(AchievementController achievements)
+    {
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("AchievementsButton", Manager<UIController>().saveButton.transform.parent).onClick, achievements.EnableAchievementWindow);
+        StatTrackerController board = Manager<StatTrackerController>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("CloseButton", board.theBoard.transform).onClick, board.CloseMessageBoard);
     }
 
     // The monster statistics panel (the bestiary): the lore line template (hidden) has its mark

@@ -27,7 +27,7 @@ public class AchievementTests : GameTest
 
         // Settings → Achievements.
         ST.uiController.ToggleSettings();
-        ST.achievementController.EnableAchievementWindow();
+        Press(ST.uiController.saveButton.transform.parent.Find("AchievementsButton").gameObject);
         EngineLoop.RunFrames(2);
         Assert.True(obelisks.completed);
         Assert.False(damage.completed);
@@ -88,7 +88,7 @@ public class AchievementTests : GameTest
         Assert.Equal("2", board.peopleTalkedTo.text);
         Assert.Equal("Days: 1\nHours: 1\nMinutes: 1\nSeconds: 1", board.timePlayed.text);
         Assert.Equal(0f, Time.timeScale);
-        board.CloseMessageBoard();
+        Press(board.theBoard.transform.Find("CloseButton").gameObject);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(board.gameObject.activeSelf);
     }

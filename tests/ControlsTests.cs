@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
@@ -11,12 +12,23 @@ public class ControlsTests : GameTest
         return ST.keyMapperController.textForKeyboardReassignment.Find(t => t.name == binding);
     }
 
+    // A button of the settings window (beside its Save button) or of the key-binding window.
+    static GameObject SettingsButton(string name)
+    {
+        return ST.uiController.saveButton.transform.parent.Find(name).gameObject;
+    }
+
+    static GameObject KeyWindowButton(string name)
+    {
+        return ST.keyMapperController.transform.parent.Find(name).gameObject;
+    }
+
     // The controls view, its key-binding window, a binding's label (pressed), then the key the
     // player presses.
     static void Rebind(string binding, KeyCode key)
     {
         KeyMapperController keyMapper = ST.keyMapperController;
-        keyMapper.EnableKeyBinding();
+        Press(SettingsButton("KeyBindingButton"));
         keyMapper.SetControlsButtons();
         keyMapper.SetKeyBindingButtons();
         KeyLabel(binding).GetComponent<Button>().onClick.Invoke();
@@ -26,7 +38,7 @@ public class ControlsTests : GameTest
     static void RebindPad(int joyB, KeyCode button)
     {
         KeyMapperController keyMapper = ST.keyMapperController;
-        keyMapper.EnableKeyBinding();
+        Press(SettingsButton("KeyBindingButton"));
         keyMapper.textForJoystickReassignment[joyB].GetComponent<Button>().onClick.Invoke();
         Tap(button);
     }
@@ -73,7 +85,7 @@ public class ControlsTests : GameTest
         Assert.Equal(KeyCode.Space, keyMapper.skip);
         Assert.True(keyMapper.assigningKeyboardKey);
 
-        keyMapper.SetKeybaordDefaults();
+        Press(KeyWindowButton("KeyboardDefaultsButton"));
         Assert.Equal(KeyCode.W, keyMapper.upKey);
         Assert.Equal("e", KeyLabel("actionKey").text);
         Assert.Equal("E", PlayerPrefs.GetString("actionKey"));
@@ -96,7 +108,7 @@ public class ControlsTests : GameTest
         Assert.Equal("JoystickButton6", PlayerPrefs.GetString("joyB5"));
         Assert.Equal("JoystickButton5", PlayerPrefs.GetString("joyB6"));
 
-        keyMapper.SetJoystickDefaults();
+        Press(KeyWindowButton("JoystickDefaultsButton"));
         Assert.Equal(KeyCode.JoystickButton0, keyMapper.joyB0);
         Assert.Equal("JoystickButton5", PlayerPrefs.GetString("joyB5"));
     }
@@ -128,22 +140,29 @@ public class ControlsTests : GameTest
     [Fact]
     public void OnScreenSticksResizeAndMove()
     {
+        // The thumbstick settings: each stick's arrows grow or shrink it a quarter, up to 3.
         ButtonLocationManager sticks = ST.buttonLocManager;
+        Transform panel = sticks.thumbStickDisplay.transform.parent;
+        panel.gameObject.SetActive(true);
         PlayerPrefs.SetFloat("LeftThumbStickSizeMod", 1);
-        sticks.ChangeLeftThumbstickSize(0.25f);
+        PlayerPrefs.SetFloat("RightThumbStickSizeMod", 1);
+        Press(panel.Find("LeftStickSize0.25").gameObject);
         Assert.Equal(1.25f, ST.uiController.fixedJoystick.transform.localScale.x);
-        sticks.ChangeLeftThumbstickSize(5);
+        Press(panel.Find("RightStickSize-0.25").gameObject);
+        Assert.Equal(0.75f, ST.uiController.iaJoyStick.transform.GetChild(2).localScale.x);
+        for (int i = 0; i < 8; i++)
+        {
+            Press(panel.Find("LeftStickSize0.25").gameObject);
+        }
         Assert.Equal(3f, PlayerPrefs.GetFloat("LeftThumbStickSizeMod"));
 
-        // The thumbstick settings show the dummies; dragging the right one moves the stick there
-        // and keeps the place.
-        sticks.thumbStickDisplay.transform.parent.gameObject.SetActive(true);
+        // The panel shows the dummies; dragging the right one (pointer down, moved, up) moves the
+        // stick there and keeps the place.
         sticks.rightDummyThumbstick.SetActive(true);
-        DragThumbstick dummy = sticks.rightDummyThumbstick.GetComponent<DragThumbstick>();
-        dummy.MouseDown();
+        ExecuteEvents.Execute(sticks.rightDummyThumbstick, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
         EngineInput.mousePosition = new Vector3(700, 150, 0);
         EngineLoop.RunFrames(1);
-        dummy.MouseUp();
+        ExecuteEvents.Execute(sticks.rightDummyThumbstick, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
         Assert.Equal(new Vector3(700, 150, 0), ST.uiController.iaJoyStick.transform.position);
         Assert.Equal(700f, PlayerPrefs.GetFloat("RightThumbStickX"));
         Assert.Equal(150f, PlayerPrefs.GetFloat("RightThumbStickY"));
@@ -151,5 +170,11 @@ public class ControlsTests : GameTest
         sticks.resetThumbsticksButton.onClick.Invoke();
         Assert.Equal(sticks.startingRightThumbstickPos, ST.uiController.iaJoyStick.transform.position);
         Assert.Equal(1f, PlayerPrefs.GetFloat("LeftThumbStickSizeMod"));
+
+        // The dynamic sticks' box: the left stick follows the thumb from a place at the left.
+        Press(sticks.dynamicThumbsticksButton.gameObject);
+        Assert.Equal(1, PlayerPrefs.GetInt("DynamicThumbsticks"));
+        Assert.True(sticks.useDynamicThumbstick);
+        Assert.Equal(Screen.width / 8, ST.uiController.fixedJoystick.transform.position.x);
     }
 }

@@ -22,11 +22,17 @@ public class SaveTests : GameTest
         ST.uiController.saveLoadButtons[slot].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
     }
 
+    // A button of the settings window, beside its Save button.
+    static GameObject SettingsButton(string name)
+    {
+        return ST.uiController.saveButton.transform.parent.Find(name).gameObject;
+    }
+
     // The settings window's Save or Load button, then a slot.
     static void UseSlot(string saveOrLoad, int slot)
     {
         ST.uiController.ToggleSettings();
-        ST.database.EnablePopUp(saveOrLoad);
+        Press(saveOrLoad == "Save" ? ST.uiController.saveButton : SettingsButton("LoadButton"));
         Press(slot);
         EngineLoop.RunFrames(2);
     }
@@ -104,7 +110,7 @@ public class SaveTests : GameTest
 
         // Settings → Restore lists the slots that have a backup; a slot restores its own backup.
         ST.uiController.ToggleSettings();
-        ST.database.PrepToRestor();
+        Press(SettingsButton("RestoreButton"));
         Assert.True(ST.uiController.saveLoadButtons[1].activeSelf);
         Assert.False(ST.uiController.saveLoadButtons[3].activeSelf);
         Press(1);
@@ -118,8 +124,8 @@ public class SaveTests : GameTest
         Save(5, 10);
         Save(6, 20);
         ST.uiController.ToggleSettings();
-        ST.database.EnablePopUp("Load");
-        ST.database.PrepToDelete();
+        Press(SettingsButton("LoadButton"));
+        Press(ST.uiController.saveLoadTab.transform.Find("DeleteButton").gameObject);
         Press(5);
         Assert.False(File.Exists(SaveFile("5.xml")));
         Assert.True(File.Exists(SaveFile("6.xml")));

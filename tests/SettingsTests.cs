@@ -62,23 +62,46 @@ public class SettingsTests : GameTest
         Assert.False(ST.uiController.campCenter.transform.parent.GetChild(1).gameObject.activeSelf);
     }
 
+    // A setting's row, beside its slider.
+    static GameObject Row(string name)
+    {
+        return ST.settingsController.musicSlider.transform.parent.Find(name).gameObject;
+    }
+
     [Fact]
-    public void ArrowButtonsStepFrameRateAndZoom()
+    public void RowButtonsStepTheirSettings()
     {
         // One step up a press; down while the gamepad's West button is held.
         SettingsController settings = ST.settingsController;
+        settings.musicSlider.value = 0.65f;
+        Press(Row("MVolume"));
+        Assert.Equal(0.7f, PlayerPrefs.GetFloat("MusicVolume"), 4);
+        Assert.Equal("70%", settings.musicText.text);
+
         settings.framerateSlider.value = 2;
         settings.SetFramerate(settings.framerateSlider);
-        settings.SetFramerateWButtons(1);
+        Press(Row("FramerateSet"));
         Assert.Equal(90, PlayerPrefs.GetInt("FrameRate"));
         Assert.Equal(90, Application.targetFrameRate);
 
-        settings.SetZoomWButtons(1);
+        Press(Row("ZoomSet"));
         Assert.Equal(2, PlayerPrefs.GetInt("ZoomRate"));
         Assert.Equal(0.875f, settings.trueZoomValue);
         ST.uiJoystickController.GamepadWest(new InputAction.CallbackContext(InputActionPhase.Performed));
-        settings.SetZoomWButtons(1);
+        Press(Row("ZoomSet"));
         Assert.Equal(1, PlayerPrefs.GetInt("ZoomRate"));
+    }
+
+    [Fact]
+    public void TheGridButtonHidesTheBattleGrid()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        GameObject grid = SceneController.sceneController.combatCycler.combatGrid;
+        Assert.True(grid.activeSelf);
+        Press(ST.uiController.transform.Find("CombatGridButton").gameObject);
+        Assert.False(grid.activeSelf);
+        Assert.False(ST.database._myVariables.combatGridStatus);
     }
 
     static void Press(Component part)
@@ -118,5 +141,10 @@ public class SettingsTests : GameTest
         Press(settings.applyButton);
         Assert.True(settings.restartNotice.activeSelf);
         Assert.Equal(settings.restartNotice.transform.GetChild(2).gameObject, ST.buttonHighlighter.myTarget);
+        // The window's apply button applies the windowed mode chosen.
+        Press(settings.windowedImage);
+        Press(settings.applyWindowChanges.gameObject);
+        Assert.Equal(1f, PlayerPrefs.GetFloat("WindowedMode"));
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
     }
 }
