@@ -98,6 +98,7 @@ public static partial class GameScene
         GameObject stop = ui.campingButtonLineUp[ui.campingButtonLineUp.Count - 1];
         stop.name = "StopResting";
         UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.GetComponent<Button>().onClick, Manager<TimeController>().StopAdvance);
+        WireCampButtons(ui, campPanel);
 
         // The map's buttons: close it, drop a waypoint, walk to the waypoint.
         UnityEditor.Events.UnityEventTools.AddPersistentListener(map.closeButton.onClick, map.CloseDelay);
@@ -116,6 +117,39 @@ public static partial class GameScene
         foreach (Button button in new[] { disarm.pickLockButton, disarm.unlockButton, disarm.disarmButton, disarm.pickAxeButton, disarm.closeButton })
         {
             Manager<ButtonLists>().disarmButtons.Add(button.gameObject);
+        }
+    }
+
+    // The camp panel's time buttons, in the order the controller knows them: time on at 3× (0)
+    // and at 2× (1), each of which stays while the rest hide; rest 1, 2, 4, 8, 12 and 24 hours
+    // (2–7); till night (8, hidden at night); till healed (9, where a stop sends the pad: "continue
+    // resting"; hidden at an inn); till morning (10, hidden by day); the days chosen (11); the stop
+    // (12, the last). The code fixes 0, 1, 8, 10 and the last; the others keep the order of the
+    // controller's handlers. Beside the days count its arrows (a camping count may drop to 0), and
+    // the two moon buttons, shown once the word "zenith" is known.
+    static void WireCampButtons(UIController ui, Transform campPanel)
+    {
+        TimeController time = Manager<TimeController>();
+        UnityEngine.Events.UnityAction[] rests = { time.AdvanceTime2X, time.AdvanceTime, time.AdvanceTime1H, time.AdvanceTime2H, time.AdvanceTime4H,
+            time.AdvanceTime8H, time.AdvanceTime12H, time.AdvanceTime24H, time.RestUntilNight, time.RestUntilHealed, time.RestUntilMorning, time.AdvanceTimeXDays };
+        for (int i = 0; i < rests.Length; i++)
+        {
+            ui.campingButtonLineUp[i].name = rests[i].Method.Name;
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.campingButtonLineUp[i].GetComponent<Button>().onClick, rests[i]);
+        }
+        Transform days = Child("CampDays", campPanel, true);
+        ui.campDaysNumberDisplay.transform.SetParent(days, false);
+        foreach (int step in new[] { -1, 1 })
+        {
+            Button arrow = Child(step < 0 ? "DaysDown" : "DaysUp", days, true).gameObject.AddComponent<Button>();
+            UnityEditor.Events.UnityEventTools.AddIntPersistentListener(arrow.onClick, ui.ChangeAmountToImpliment, step);
+        }
+        foreach (UnityEngine.Events.UnityAction rest in new UnityEngine.Events.UnityAction[] { time.RestUntilMoonRise, time.RestUntilMoonSet })
+        {
+            Button moon = Child(rest.Method.Name, campPanel, true).gameObject.AddComponent<Button>();
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(moon.onClick, rest);
+            time.moonButtons.Add(moon.gameObject);
+            moon.gameObject.SetActive(false);
         }
     }
 

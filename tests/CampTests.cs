@@ -22,15 +22,26 @@ public class CampTests : GameTest
         Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.camping, 300));
         Assert.Equal("campfire_1-1", ST.toggleLight.campFire.name);
         Assert.Equal(ST.partyController.partyMembers.Count, ST.toggleLight.sittingTiles.Count);
-        ST.timeController.RestUntilMorning();
+        // The camp buttons (ToggleTimeButtons): till morning is 10, 8 hours 5, till night 8,
+        // the stop the last.
+        List<GameObject> buttons = ST.uiController.campingButtonLineUp;
+        Press(buttons[10]);
         Assert.Equal(5f, Time.timeScale);
         Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 3000));
         Assert.True(ST.dayNightController.dayTime);
         Assert.Equal(1f, Time.timeScale);
+        // By day till morning hides. 8 hours on (the controller's hour is 0.0417 of a day), the
+        // clock has gone on by 8/24 of a day.
+        Assert.False(buttons[10].activeSelf);
+        double before = ST.dayNightController.globalTime;
+        Press(buttons[5]);
+        Assert.Equal(16f, Time.timeScale);
+        Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 3000));
+        Assert.InRange(ST.dayNightController.globalTime - before, 8 / 24.0, 8 / 24.0 + 0.001);
         // A rest till night ends when the stop button (the last camp button) is pressed.
-        ST.timeController.RestUntilNight();
-        List<GameObject> buttons = ST.uiController.campingButtonLineUp;
-        buttons[buttons.Count - 1].GetComponent<Button>().onClick.Invoke();
+        Press(buttons[8]);
+        Assert.True(ST.timeController.timeAdvancing);
+        Press(buttons[buttons.Count - 1]);
         Assert.False(ST.timeController.timeAdvancing);
         Assert.Equal(1f, Time.timeScale);
     }
@@ -54,17 +65,24 @@ public class CampTests : GameTest
         {
             Assert.Equal(scene.innRestSpots[i].position, ST.partyController.partyMembers[i].transform.position);
         }
-        // Two nights: one price, two days on, the party healed.
+        // Two nights chosen by the days arrows, the days button (camp button 11): one price, two
+        // days on, the party healed.
         double day = ST.dayNightController.globalTime;
-        ST.uiController.ChangeAmountToImpliment(2);
-        ST.timeController.AdvanceTimeXDays();
+        Transform days = ST.uiController.campDaysNumberDisplay.transform.parent;
+        Press(days.Find("DaysUp").gameObject);
+        Press(days.Find("DaysUp").gameObject);
+        Assert.Equal("2", ST.uiController.campDaysNumberDisplay.text);
+        GameObject stay = ST.uiController.campingButtonLineUp[11];
+        Press(stay);
         Assert.Equal(5, ST.partyController.goldCoins);
         Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 600));
         Assert.Equal(day + 2, ST.dayNightController.globalTime, 3);
         Assert.Equal(hero.totalMaxHP, hero.hitPoints);
         // Another night wants 25 gold more than the party has.
-        ST.uiController.ChangeAmountToImpliment(1);
-        ST.timeController.AdvanceTimeXDays();
+        Press(days.Find("DaysDown").gameObject);
+        Assert.Equal("1", ST.uiController.campDaysNumberDisplay.text);
+        Press(stay);
+        Assert.Equal(1, ST.toggleLight.daysToCamp);
         Assert.False(ST.timeController.timeAdvancing);
         Assert.Equal(5, ST.partyController.goldCoins);
     }
