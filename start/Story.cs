@@ -133,6 +133,7 @@ public static partial class GameScene
             Children(tab.gameObject, 2);
             book.askerTabs.Add(tab.gameObject);
         }
+        WireTalkBook(ui, book);
         // The book's page and chapter buttons turn its pages; the button under it closes it.
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.closeButtonUnder.onClick, book.CloseBook);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.pageButtonForward.GetComponent<Button>().onClick, book.FlipPageForward);
@@ -298,6 +299,29 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.giveButton.onClick, exchange.GiveItem);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.toolButton.onClick, exchange.UseHarvestTool);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.closeButton.onClick, exchange.CloseExchangeController);
+    }
+
+    // The talk book's asker tabs: tab i (its name holds i, the order ResetAskerTabs keeps) has
+    // party member i ask the word again. The button back to the top topic (shown in the sub-topics
+    // of an info conversation) holds its label, which names the top topic as a topic button's
+    // label does: a press leaves the sub-topics and follows the top topic again, which the return
+    // mode keeps from going back into them. The shop's return-to-talk button closes the shop back
+    // to the book.
+    static void WireTalkBook(UIController ui, BookController book)
+    {
+        for (int i = 0; i < book.askerTabs.Count; i++)
+        {
+            UnityEditor.Events.UnityEventTools.AddIntPersistentListener(book.askerTabs[i].AddComponent<Button>().onClick, book.SetAkerButton, i);
+        }
+        Transform back = Child("ReturnToTopTopic", book.transform, true);
+        back.gameObject.AddComponent<Image>();
+        book.returnToMasterTopic.transform.SetParent(back, false);
+        Button press = back.gameObject.AddComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(press.onClick, book.ReturnToTopTopic);
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(press.onClick, book.PopulateTopics, "showConversation");
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(press.onClick, book.FollowTopic, book.returnToMasterTopic);
+        back.gameObject.SetActive(false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.returnToTalkButton.onClick, ui.CloseShop);
     }
 
     // For tests: a townsperson that a level's designer placed (a copy of the Townsfolk prefab),

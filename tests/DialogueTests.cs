@@ -7,13 +7,15 @@ using XNode.Examples.DialogueGraph;
 // Job 21: talk to NPCs.
 public class DialogueTests : GameTest
 {
-    // A townsperson beside the player, talking along the given conversation; a click on them.
-    static EntityController TalkTo(DialogueGraph conversation, params string[] theirWords)
+    // A townsperson beside the player (a merchant, who may keep a shop), talking along the given
+    // conversation; a click on them.
+    static EntityController TalkTo(DialogueGraph conversation, string theirWord, string name = "Merchant", bool sells = false)
     {
-        EntityController townsperson = GameScene.PlaceTownsfolk("Merchant", Tracker.ST.player.transform.position + Vector3.right, conversation, e =>
+        EntityController townsperson = GameScene.PlaceTownsfolk(name, Tracker.ST.player.transform.position + Vector3.right, conversation, e =>
         {
-            e.wordsToAdd.AddRange(theirWords);
+            e.wordsToAdd.Add(theirWord);
             e.entityStats.initialItems = new List<string> { "Food/bread_loaf_1-1/Default/Carried/3" };
+            e.shopController.offersGoods = sells;
         });
         EngineLoop.RunFrames(1);
         EngineInput.mousePosition = Tracker.ST.cameraController.thisCamera.WorldToScreenPoint(townsperson.transform.position);
@@ -47,11 +49,23 @@ public class DialogueTests : GameTest
     {
         Assert.True(GameScene.StartNewGame());
         DialogueGraph talk = GameScene.Conversation("Welcome, traveller.", "wares", "Finest goods in town.");
-        // The greeting hands over one of the three loaves the merchant carries.
+        // The greeting hands over one of the three loaves the merchant carries; the dog (the
+        // second hero) is greeted otherwise.
         talk.startingNode.itemsToGive.Add("bread_loaf_1-1");
-        EntityController merchant = TalkTo(talk, "wares");
+        string dog = ST.partyController.partyMembers[1].name;
+        talk.startingNode.options.Add(Placeholders.Data(new DialogueNode.Options { text = dog }));
+        DialogueNode woof = GameScene.Say(talk, "greetDog", "Hello, dog.");
+        talk.startingNode.GetOutputPort("options 0").Connect(woof.GetInputPort("enter"));
+        woof.GetOutputPort("exit").Connect(talk.keywordsNode.GetInputPort("enter"));
+        EntityController merchant = TalkTo(talk, "wares", sells: true);
         BookController book = ST.uiController.bookController;
         Assert.True(book.gameObject.activeSelf);
+        Assert.Equal("Welcome, traveller.", book.displayText.text);
+        // The asker tabs, one per hero: the dog's asks the greeting again, the leader's back.
+        Press(book.askerTabs[1]);
+        Assert.Same(ST.partyController.partyMembers[1], book.currentAsker);
+        Assert.Equal("Hello, dog.", book.displayText.text);
+        Press(book.askerTabs[0]);
         Assert.Equal("Welcome, traveller.", book.displayText.text);
         int loaves = ST.partyController.inventoryItems.FindAll(i => i.prefabName == "bread_loaf_1-1").Count;
         Press(book.takeItemButton);
@@ -65,6 +79,12 @@ public class DialogueTests : GameTest
         Assert.Contains("wares", book.thisSpeakerHeroBase.beenAskedTheseWords);
         Assert.Equal(heard + 1, ST.gameVariables.myVariables.statTracker.uniqueConversations);
         Assert.Contains("Merchant", ST.gameVariables.myVariables.statTracker.peopleTalkedTo);
+        // The shop, then its return-to-talk button: back at the book.
+        Press(book.shopButton.gameObject);
+        Assert.True(ST.uiController.shopping);
+        Press(ST.uiController.returnToTalkButton.gameObject);
+        Assert.False(ST.uiController.shopping);
+        Assert.True(book.gameObject.activeSelf);
     }
 
     [Fact]
@@ -77,6 +97,31 @@ public class DialogueTests : GameTest
         Assert.Equal(new[] { "greet", "treasures", "wares" }, Topics());
         Ask("treasures");
         Assert.Equal("Buried deep.", ST.uiController.bookController.displayText.text);
+    }
+
+    // The guide (the one talker on info words) lists every word it has; a word with sub-topics
+    // lists those, with a button back to the word, which lists the words again.
+    [Fact]
+    public void TheGuideListsItsWordsAndASubTopicsButtonLeadsBack()
+    {
+        Assert.True(GameScene.StartNewGame());
+        DialogueGraph talk = GameScene.Conversation("Meow.", "magic", "Magic has schools.", "fire", "Fire burns.", "cats", "Cats purr.");
+        talk.keywordsNode.options[2].subInfoWord = true;
+        ((DialogueNode)talk.nodes.Find(node => node.name == "magic")).subInfoWords.Add("fire");
+        ((DialogueNode)talk.nodes.Find(node => node.name == "fire")).subInfoWord = true;
+        TalkTo(talk, "cats", "cat_3-2");
+        BookController book = ST.uiController.bookController;
+        Assert.Equal(new[] { "greet", "magic", "cats" }, Topics());
+        // A word without sub-topics leaves the book open.
+        Ask("cats");
+        Assert.True(book.gameObject.activeSelf);
+        Ask("magic");
+        Assert.Equal(new[] { "fire" }, Topics());
+        Ask("fire");
+        Assert.Equal("Fire burns.", book.displayText.text);
+        Press(book.returnToMasterTopic.transform.parent.gameObject);
+        Assert.Equal("Magic has schools.", book.displayText.text);
+        Assert.Equal(new[] { "greet", "magic", "cats" }, Topics());
     }
 
     // A scripted scene's conversation on the scroll, line by line: the narration names the hero
