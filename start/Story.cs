@@ -298,6 +298,28 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.giveButton.onClick, exchange.GiveItem);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.toolButton.onClick, exchange.UseHarvestTool);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.closeButton.onClick, exchange.CloseExchangeController);
+        WireShopSelling(ui);
+    }
+
+    // The shop's amount picker (it moves between the buy and the sell area) has its arrows; the
+    // sell-all menu sells what is marked, all the shop takes, all that can be worn, or one kind
+    // (a kind's button is named "Sell/Kind[/OtherKind]", its parts 0 and 1 the marks of a kind
+    // the shop takes or takes only at half price). Each asks its question first.
+    static void WireShopSelling(UIController ui)
+    {
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Child("AmountDown", ui.selectNumberGroup.transform, true).gameObject.AddComponent<Button>().onClick, ui.ChangeAmountToImpliment, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Child("AmountUp", ui.selectNumberGroup.transform, true).gameObject.AddComponent<Button>().onClick, ui.ChangeAmountToImpliment, 1);
+        Transform menu = Manager<Tracker>().sellMenu.transform;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("SellMarked", menu, true).gameObject.AddComponent<Button>().onClick, ui.SellAllMarkedItems);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("SellAllValid", menu, true).gameObject.AddComponent<Button>().onClick, ui.SellAllValidItems);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("SellWearable", menu, true).gameObject.AddComponent<Button>().onClick, ui.SellAllWearable);
+        foreach (string kind in new[] { "Sword", "Axe", "Bow", "Staff", "Armor/Shield", "Clothing", "Potion", "Food", "Ore", "Gem" })
+        {
+            GameObject button = Child("Sell/" + kind, menu, true).gameObject;
+            Children(button, 2);
+            Manager<GameVariables>().sellTypes.Add(button.AddComponent<Button>());
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(button.GetComponent<Button>().onClick, ui.SellAllValidByType, button);
+        }
     }
 
     // For tests: a townsperson that a level's designer placed (a copy of the Townsfolk prefab),

@@ -99,22 +99,54 @@ public class ShopTests : GameTest
         Assert.Equal("blank_item", ST.partyController.inventoryItems[sword].prefabName);
     }
 
-    // Selling what is marked, from the sell-all menu, once the question is answered yes.
+    // The sell-all menu's buttons, each selling once its question is answered yes: what is
+    // marked, all that can be worn, one kind (food, which this merchant takes too), all the shop
+    // takes.
     [Fact]
-    public void SellingAllMarkedSellsOnlyTheMarkedItem()
+    public void TheSellAllButtonsSellWhatTheyNameOnceAnsweredYes()
     {
         Assert.True(GameScene.StartNewGame());
         ItemBase[] swords = Swords();
-        OpenShop();
+        OpenShop().shopController.shopBase.typeLimitationAcception.Add("Food");
         Pick(ST.uiController.ItemInvSlot[ST.partyController.inventoryItems.IndexOf(swords[1])], false);
         Press(ST.uiController.markForSaleButton);
         int price = swords[1].currentBarterPrice, gold = ST.partyController.goldCoins;
         Press(ST.uiController.sellAllButton.gameObject);
-        ST.uiController.SellAllMarkedItems();
+        Press(SellMenuButton("SellMarked"));
         ST.confirmationController.ExecuteInvoker();
         Assert.Equal(gold + price, ST.partyController.goldCoins);
         Assert.Contains(swords[0], ST.partyController.inventoryItems);
         Assert.DoesNotContain(swords[1], ST.partyController.inventoryItems);
+        // The other sword (looked at for its price) is worn: the question first, yes sells it.
+        gold += price;
+        price = Pick(ST.uiController.ItemInvSlot[ST.partyController.inventoryItems.IndexOf(swords[0])], false).currentBarterPrice;
+        Press(SellMenuButton("SellWearable"));
+        Assert.True(ST.confirmationController.gameObject.activeSelf);
+        Assert.Equal("Sell all equippable items, excluding magical, that this Vendor accepts?", ST.confirmationController.questionBoxText.text);
+        Assert.Contains(swords[0], ST.partyController.inventoryItems);
+        ST.confirmationController.ExecuteInvoker();
+        Assert.Equal(gold + price, ST.partyController.goldCoins);
+        Assert.DoesNotContain(swords[0], ST.partyController.inventoryItems);
+        // The food button sells the bread, the crook stays; all the shop takes is the crook.
+        ItemBase bread = ST.partyController.inventoryItems.Find(i => i.prefabName == "bread_loaf_1-1");
+        ItemBase crook = ST.partyController.inventoryItems.Find(i => i.prefabName == "shepherds_crook_1-1");
+        gold += price;
+        Press(ST.gameVariables.sellTypes.Find(b => b.name == "Sell/Food").gameObject);
+        Assert.Equal("Sell all Food, excluding magical, that this Vendor accepts?", ST.confirmationController.questionBoxText.text);
+        ST.confirmationController.ExecuteInvoker();
+        Assert.Equal(gold + bread.currentBarterPrice, ST.partyController.goldCoins);
+        Assert.DoesNotContain(bread, ST.partyController.inventoryItems);
+        Assert.Contains(crook, ST.partyController.inventoryItems);
+        gold += bread.currentBarterPrice;
+        Press(SellMenuButton("SellAllValid"));
+        ST.confirmationController.ExecuteInvoker();
+        Assert.Equal(gold + crook.currentBarterPrice, ST.partyController.goldCoins);
+        Assert.DoesNotContain(crook, ST.partyController.inventoryItems);
+    }
+
+    static GameObject SellMenuButton(string name)
+    {
+        return ST.sellMenu.transform.Find(name).gameObject;
     }
 
     [Fact]
@@ -126,7 +158,12 @@ public class ShopTests : GameTest
         // With gold for two in hand, the potions are chosen again (Buy is judged on choosing).
         ST.partyController.goldCoins = potions.currentBarterPrice * 2;
         Pick(ST.uiController.shopItemSlots[0].gameObject, true);
-        ST.uiController.ChangeAmountToImpliment(1);
+        // The amount's arrows: up twice, down once.
+        Transform amount = ST.uiController.selectNumberGroup.transform;
+        Press(amount.Find("AmountUp").gameObject);
+        Press(amount.Find("AmountUp").gameObject);
+        Press(amount.Find("AmountDown").gameObject);
+        Assert.Equal("2", ST.uiController.selectNumberDisplay.text);
         Press(ST.uiController.shopBuyButton.gameObject);
         Assert.Equal(0, ST.partyController.goldCoins);
         Assert.Equal(3, potions.numberInStack);
