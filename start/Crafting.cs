@@ -138,6 +138,7 @@ public static partial class GameScene
         GameVariables gameVariables = Manager<GameVariables>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(6).GetComponent<Button>().onClick, gameVariables.ActivateBrewController);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(7).GetComponent<Button>().onClick, gameVariables.TakePotion);
+        WireBrewingTable(ui, gameVariables);
         // The recipe book's panel and its list each show a browsing and a brewing view (their first
         // part's parts 0 and 1); the recipe page's buttons (part 4 puts its ingredients on the table), and an
         // ingredient row's parts 3 and 4 that space the rows.
@@ -164,6 +165,14 @@ public static partial class GameScene
             recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Healing", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/blue_cap_1-1", thirdIngredient = "Ingredient/*", craftResult = "healing_1-1" }));
             recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Vigor", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/red_herb_1-1", thirdIngredient = "Food/bread_loaf_1-1", craftResult = "vigor_1-1" }));
         }
+    }
+
+    // The brewing table's potion slot (part 4) shows the potion; its empty button gives the
+    // ingredients on the table back to the inventory.
+    static void WireBrewingTable(UIController ui, GameVariables gameVariables)
+    {
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(4).GetComponent<Button>().onClick, ui.FetchBrewingItemStats);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("EmptyTable", ui.brewSetup.transform, true).gameObject.AddComponent<Button>().onClick, gameVariables.EmptyBrewery);
     }
 
     // For tests: a brewing table that a level's designer placed (the scene controller points at

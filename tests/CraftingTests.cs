@@ -65,9 +65,9 @@ public class CraftingTests : GameTest
     }
 
     // Job 30: the Healing recipe from the recipe list at a brewing table: its page's button puts
-    // one of each ingredient on the table ("Ingredient/*" takes the first ingredient), the brew
-    // button makes Brew/4 potions (Brew 12 × 1.3 = 16 → 4), and the potion dragged onto a free
-    // inventory slot lands there.
+    // one of each ingredient on the table ("Ingredient/*" takes the first ingredient), the empty
+    // button takes them back, the brew button makes Brew/4 potions (Brew 12 × 1.3 = 16 → 4), the
+    // potion slot shows the potion, and the potion dragged onto a free inventory slot lands there.
     [Fact]
     public void BrewingAKnownRecipeMakesPotionsByBrewSkill()
     {
@@ -82,7 +82,16 @@ public class CraftingTests : GameTest
         ST.uiController.SetRecipeNum(ST.uiController.recipeNameHolder.GetComponentInChildren<Button>());
         Press(ST.uiController.individualRecipeDisplay.transform.GetChild(0).GetChild(4));
         Assert.Equal(new[] { "red_herb_1-1", "blue_cap_1-1", "red_herb_1-1" }, brew.brewStashHolderC.stashBase.myItems.ConvertAll(i => i.prefabName));
+        // The empty button gives them back; the page's button puts them on the table again.
+        Assert.Equal(new[] { 1, 1 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1") });
+        GameTest.Press(ST.uiController.brewSetup.transform.Find("EmptyTable").gameObject);
+        Assert.All(brew.brewStashHolderC.stashBase.myItems, i => Assert.Equal("blank_item", i.prefabName));
+        Assert.Equal(new[] { 3, 2 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1") });
+        Press(ST.uiController.individualRecipeDisplay.transform.GetChild(0).GetChild(4));
         Press(ST.uiController.brewSetup.transform.GetChild(6));
+        // The potion slot shows the potion.
+        GameTest.Press(ST.uiController.brewSetup.transform.GetChild(4).gameObject);
+        Assert.Equal("healing_1-1", ST.uiController.currentItemBase.prefabName);
         int free = Party.inventoryItems.FindIndex(i => i.prefabName == "blank_item");
         ST.uiController.itemToSwap2 = ST.uiController.ItemInvSlot[free];
         ST.uiController.SendPotionToSelectedSlot();
