@@ -39,7 +39,8 @@ public static partial class GameScene
         ui.loadingScreenSplit = Child("loadingScreenSplit", ui.transform, true).gameObject;
         Children(ui.loadingScreenSplit, 2);
         // The battle's quick bar: eight slots (Slot_1 … Slot_8, each pressing the quick-slot
-        // handler, which reads the slot's number from its name) and the button for the full list.
+        // handler, which reads the slot's number from its name) and the button that the full
+        // list's buttons are copied from (they press the full list's handler).
         GameObject bar = Child("CombatQuickSlots", ui.transform, true).gameObject;
         ui.quickSlotLineUp = new List<GameObject> { bar };
         for (int i = 1; i <= 9; i++)
@@ -48,7 +49,7 @@ public static partial class GameScene
             QuickSlotButton button = slot.AddComponent<QuickSlotButton>();
             button.buttonImage = slot.AddComponent<Image>();
             button.thisButton = slot.AddComponent<Button>();
-            UnityEditor.Events.UnityEventTools.AddPersistentListener(button.thisButton.onClick, Manager<QuickSlotButton>().invokeAbility);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(button.thisButton.onClick, i < 9 ? Manager<QuickSlotButton>().invokeAbility : (UnityEngine.Events.UnityAction)Manager<QuickSlotButton>().invokeFromFullList);
         }
         // The turn order: a row of icons cloned from the frame template (its portrait first;
         // the gap between its parts 1 and 2 spaces the icons) into the holder.
@@ -125,6 +126,7 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.combatTakeButton.onClick, ui.TakeItem);
         WireAutoTurn(ui);
         WireCancelCasting();
+        WireCombatSpellButtons(ui);
     }
 
     // A combat scene: the combat manager and the field.

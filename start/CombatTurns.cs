@@ -1,6 +1,6 @@
 // The start's part for a hero's turn commands (jobs 35 and 39): the delay, flee
-// and auto buttons as the designer wired them to the UI's turn handlers, and the
-// button that cancels a cast.
+// and auto buttons as the designer wired them to the UI's turn handlers, the
+// button that cancels a cast, and the spells and summon buttons.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -18,6 +18,18 @@ public static partial class GameScene
     static void WireAutoTurn(UIController ui)
     {
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.autoTurnButton.GetComponent<Button>().onClick, ui.AutoProxy);
+    }
+
+    // The battle's spells button lists the hero's spells and abilities (a second press puts the
+    // list away), as copies of the quick bar's last part, whose two parts space the rows; the
+    // summon button offers the heroes waiting outside the battle to swap in.
+    static void WireCombatSpellButtons(UIController ui)
+    {
+        Children(ui.quickSlotLineUp[0].transform.GetChild(8).gameObject, 2);
+        GameObject spells = Child("SpellsButton", ui.transform, true).gameObject;
+        spells.AddComponent<Image>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(spells.AddComponent<Button>().onClick, ui.GenerateSpellsAbilitiesCombat);
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(ui.combatSummonButton.onClick, Manager<PartyController>().PopulateCharacterChocies, "");
     }
 
     // The button that backs out of an ability or spell waiting for its target (a quick-slot key

@@ -82,6 +82,8 @@ public static partial class GameScene
         Children(spellButton, 4);
         Button cast = spellButton.transform.GetChild(0).gameObject.AddComponent<Button>();
         UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(cast.onClick, Manager<SpellDetails>().SpellOutOfCombat, false);
+        WireCastLevel(Manager<SpellDetails>());
+        WireFieldWheel(Manager<UIJoystickController>(), Manager<RadialController>());
 
         // The floating text shown over the world (a text and an icon, each played by its
         // animator), in the two fonts it is written in.
@@ -110,6 +112,32 @@ public static partial class GameScene
 
 public static partial class GameScene
 {
+    // The cast level shown for the ability or spell picked on the skills panel has its arrows.
+    static void WireCastLevel(SpellDetails spellDetails)
+    {
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Child("CastLevelDown", spellDetails.spellLevelSetup.transform, true).gameObject.AddComponent<Button>().onClick, spellDetails.ChangeCastLevel, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Child("CastLevelUp", spellDetails.spellLevelSetup.transform, true).gameObject.AddComponent<Button>().onClick, spellDetails.ChangeCastLevel, 1);
+    }
+
+    // The field wheel's eight wedges (their icons, each with its picture): a press closes the
+    // wheel and takes the wedge's action (act, lore, sneak, talent, camp, map, torch, search), as
+    // the pad's release does.
+    static void WireFieldWheel(UIJoystickController joystick, RadialController wheel)
+    {
+        while (wheel.iconSprites.Count < wheel.icons.Count)
+        {
+            wheel.iconSprites.Add(BlankSprite());
+        }
+        UnityEngine.Events.UnityAction[] options = { joystick.AttemptOption0, joystick.AttemptOption1, joystick.AttemptOption2, joystick.AttemptOption3,
+            joystick.AttemptOption4, joystick.AttemptOption5, joystick.AttemptOption6, joystick.AttemptOption7 };
+        for (int i = 0; i < options.Length; i++)
+        {
+            Button wedge = wheel.icons[i].gameObject.AddComponent<Button>();
+            UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(wedge.onClick, joystick.ActivateRadialOutside, false);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(wedge.onClick, options[i]);
+        }
+    }
+
     // A level laid out for the overworld jobs: a crypt with spiders.
     public const string Crypt = "underground_Bleak_Halls_lvl1";
 

@@ -209,26 +209,37 @@ public class AbilityTests : CombatTest
     }
 
     [Fact]
-    public void HealFromAQuickSlotMendsTheDogForTheWanderersMana()
+    public void HealFromTheSpellsListMendsTheDogForTheWanderersMana()
     {
-        // The Wanderer knows Heal (in his spell book, reaching 4 tiles) in the third slot; the dog is hurt.
+        // The Wanderer knows Heal (in his spell book, reaching 4 tiles, fit for the quick bar);
+        // the dog is hurt; the party may call on heroes waiting outside a battle.
         EntityStats hero = ST.partyController.allCharacterStats[0];
         ST.partyController.AddSpellsToHero(0, new List<string> { "Heal" }, false);
         hero.myWornEquipmentIB[6].attributeList.Add("Heal");
         hero.skillsHolder.mySpells[0].maxRange = 4;
-        hero.myQuickChoices[2] = "Heal";
+        hero.skillsHolder.mySpells[0].quickSlottable = true;
         EntityStats dog = ST.partyController.allCharacterStats[1];
         dog.hitPointBase = 60;
         dog.hitPoints = dog.totalHitPoints = 1;
+        ST.gameVariables.myVariables.combatTeleportation = true;
         Assert.True(GameScene.StartBattle(Placeholders.Rat));
         TurnOf("Lannon");
         float mana = hero.totalManaPoints;
-        Press(KeyCode.Alpha3);
+        // The spells button lists his spells, then his abilities; Heal's button, then the dog.
+        Press(ST.uiController.transform.Find("SpellsButton").gameObject);
+        Transform list = ST.uiController.skillAbilitySpellButtonHolder;
+        Assert.Equal("0/Heal_9", list.GetChild(0).name);
+        Press(list.GetChild(0).gameObject);
         WorldClick.On(dog.transform.position);
         Assert.True(GameScene.NextHeroTurn());
         // 15 at level 1, times SPI/10; 3 MP.
         Assert.Equal(1 + Mathf.RoundToInt(15 * hero.totalSPI / 10f), dog.totalHitPoints);
         Assert.Equal(mana - 3, hero.totalManaPoints);
+        // The summon button opens the picker of heroes to swap in (none waits), pausing the battle.
+        Press(ST.uiController.combatSummonButton.gameObject);
+        Assert.True(ST.uiController.charSelectMenu.activeSelf);
+        Assert.Equal("Select a Character to Swap with", ST.partyController.trainingTextTitle.text);
+        Assert.Equal(0f, Time.timeScale);
     }
 }
 

@@ -453,6 +453,25 @@ public class FieldActionTests : OverworldTests
         EntityStats hero = ST.partyController.allCharacterStats[0];
         ST.partyController.AddSpellsToHero(0, new List<string> { "Heal" }, false);
         hero.myWornEquipmentIB[6].attributeList.Add("Heal");
+        // At Heal 3 the player casts it at level 1, for its level-1 cost: inventory → spells →
+        // Heal, the cast level's arrows (down stops at 1, up goes back to 2, down to 1 again).
+        SpellBase healing = hero.skillsHolder.mySpells[0];
+        healing.skill_Lvl = 3;
+        ST.uiController.ToggleInventory();
+        Press(ST.uiController.spellsButton);
+        Press(ST.uiController.combatSkillsHolder.transform.GetChild(0).gameObject);
+        Assert.Equal("3", ST.spellDetails.spellLevelDisplayText.text);
+        Transform castLevel = ST.spellDetails.spellLevelSetup.transform;
+        for (int i = 0; i < 3; i++)
+        {
+            Press(castLevel.Find("CastLevelDown").gameObject);
+        }
+        Assert.Equal(1, healing.cappedLevel);
+        Assert.Equal("<color=#FF0000>1</color>", ST.spellDetails.spellLevelDisplayText.text);
+        Press(castLevel.Find("CastLevelUp").gameObject);
+        Assert.Equal(2, healing.cappedLevel);
+        Press(castLevel.Find("CastLevelDown").gameObject);
+        ST.uiController.ToggleInventory();
         hero.totalHitPoints = 1;
         float mana = hero.totalManaPoints;
         // Actions → Spells: a button per castable spell ("hero/spell"); it asks for a target.
@@ -492,7 +511,14 @@ public class FieldActionTests : OverworldTests
         EngineLoop.RunFrames(1);
         Assert.False(view.cameraIsZoomed);
         Assert.True(EngineLoop.RunUntil(() => Player.abilityTicker >= 10, 700));
-        ST.abilityDetails.ChooseTalent();
+        // The pad's wheel (which pauses the game) has a wedge for the talent: a press on it
+        // closes the wheel and uses the talent.
+        ST.gameVariables.myVariables.talentEnabled = true;
+        ST.database.SetMenuButtonsAvailable();
+        ST.uiJoystickController.ActivateRadialOutside(true);
+        Press(ST.radialControllerOutside.icons[3].gameObject);
+        Assert.False(ST.radialControllerOutside.gameObject.activeSelf);
+        Assert.Equal(1f, Time.timeScale);
         EngineLoop.RunFrames(150);
         Assert.True(view.cameraIsZoomed);
         Assert.Equal(6, ST.abilityDetails.zoomLightRangeBonus);
