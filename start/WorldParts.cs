@@ -5,6 +5,7 @@
 // jobs instantiate.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -103,6 +104,7 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(map.closeButton.onClick, map.CloseDelay);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(map.waypointButton.onClick, map.PrepareToDropMarker);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(map.walkerButton.onClick, map.WalkToWaypoint);
+        WireMapButtonsHover(map);
 
         // The lock panel's buttons: pick the lock, use the key, disarm the trap, break in with a
         // pickaxe, close. The controller steps through them (the key's second).
@@ -117,6 +119,40 @@ public static partial class GameScene
         {
             Manager<ButtonLists>().disarmButtons.Add(button.gameObject);
         }
+        WireCarriedStashLock(disarm);
+    }
+
+    // While the pointer is over one of the map's buttons, a press or release there neither drags
+    // the map nor drops a waypoint under the button.
+    static void WireMapButtonsHover(MapController map)
+    {
+        foreach (Button button in new[] { map.closeButton, map.waypointButton, map.walkerButton })
+        {
+            EventTrigger hover = button.gameObject.AddComponent<EventTrigger>();
+            hover.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter });
+            hover.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerExit });
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(hover.triggers[0].callback, map.DoNotDrag);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(hover.triggers[1].callback, map.YouMayDrag);
+        }
+    }
+
+    // A locked or trapped stash carried in the inventory shows its own pick and disarm buttons
+    // beside the inventory's open-chest button (hidden until such a stash is picked); the pick
+    // button's retry timer follows the stash's lock, its warning in a box of its own.
+    static void WireCarriedStashLock(DisarmController disarm)
+    {
+        disarm.uiPickLockButton.transform.SetParent(Manager<UIController>().openChestButton.transform.parent, false);
+        disarm.uiDisarmButton.transform.SetParent(Manager<UIController>().openChestButton.transform.parent, false);
+        ButtonTimer timer = disarm.uiPickLockButton.gameObject.AddComponent<ButtonTimer>();
+        timer.pickLockStash = true;
+        timer.thisSlider = Child("PickLockTimer", disarm.uiPickLockButton.transform, true).gameObject.AddComponent<Slider>();
+        Transform box = Child("PickLockWarning", disarm.uiPickLockButton.transform, true);
+        box.gameObject.AddComponent<UnityEngine.UI.Image>();
+        timer.warningText = Child("Text", box, true).gameObject.AddComponent<Text>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.uiPickLockButton.onClick, disarm.PickLock);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(disarm.uiDisarmButton.onClick, disarm.DisarmTrap);
+        disarm.uiPickLockButton.gameObject.SetActive(false);
+        disarm.uiDisarmButton.gameObject.SetActive(false);
     }
 
     // The cells on a circle of the given radius around the origin.

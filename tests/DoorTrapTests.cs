@@ -94,7 +94,8 @@ public class DoorTrapTests : GameTest
     }
 
     // The panel's other buttons: the key opens its door (the key is used up), the pickaxe breaks
-    // through rubble, disarm makes a seen trap safe (the lowest roll does it).
+    // through rubble, disarm makes a seen trap safe (the lowest roll does it); a carried stash's
+    // own pick and disarm buttons.
     [Fact]
     public void TheKeyPickaxeAndDisarmButtonsDoTheirWork()
     {
@@ -126,6 +127,27 @@ public class DoorTrapTests : GameTest
         Assert.True(trap.disabled);
         Assert.False(panel.gameObject.activeSelf);
         Assert.Equal(1f, Time.timeScale);
+        // A strongbox carried in the inventory, locked and trapped (its trap part seen): picked
+        // there, it shows its own pick and disarm buttons; they open its lock and make its trap
+        // safe.
+        Placeholders.Item("Prefabs/Items/Chest/strongbox_1-1", new ItemBase { prefabName = "strongbox_1-1", m_ItemType = ItemBase.ItemType.Chest, identifiedName = "Strongbox", chest = true })
+            .AddComponent<StashController>();
+        GF.AddWeakItem("Chest/strongbox_1-1");
+        int slot = ST.partyController.inventoryItems.FindIndex(i => i.prefabName == "strongbox_1-1");
+        StashController box = ST.partyController.inventoryHolder.GetChild(slot).GetComponent<StashController>();
+        box.trapController = GameScene.PlaceTrap("BoxTrap", new Vector3(100, 100, 0), t => t.triggerController.secretLink.thisSecret.found = true);
+        box.trapController.transform.parent.SetParent(box.transform);
+        box.stashBase.locked = box.stashBase.trapped = box.stashBase.trapSeen = true;
+        box.stashBase.lockDifficulty = box.stashBase.trapDifficulty = -100;
+        ST.uiController.ToggleInventory();
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ST.uiController.ItemInvSlot[slot]);
+        ST.uiController.FetchInventoryItemStats();
+        Press(panel.uiPickLockButton.gameObject);
+        Assert.False(box.stashBase.locked);
+        Assert.False(panel.uiPickLockButton.gameObject.activeSelf);
+        Press(panel.uiDisarmButton.gameObject);
+        Assert.True(box.trapController.disabled);
+        Assert.False(box.stashBase.trapped);
     }
 
     [Fact]

@@ -42,6 +42,12 @@ public class FogMapTests : GameTest
         }
     }
 
+    // The pointer coming onto or leaving a part of the UI.
+    static void Hover<T>(GameObject part, ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler
+    {
+        ExecuteEvents.Execute(part, new PointerEventData(EventSystem.current), handler);
+    }
+
     [Fact]
     public void TheMapTakesAWaypointOutsideTheFogOnlyAndTheWalkThereClearsTheFogInSight()
     {
@@ -88,6 +94,12 @@ public class FogMapTests : GameTest
         Assert.Same(ST.uiController.greenHighLightTile, pins.GetTile(Cell(at.x - 2, at.y + 1)));
         Assert.Null(pins.GetTile(Cell(at.x - 2, at.y - 1)));
         map.waypointButton.onClick.Invoke();
+        // A click let go over one of the map's buttons moves no marker there; off them, it does.
+        GameObject marker = map.wayPoint;
+        Hover(map.walkerButton.gameObject, ExecuteEvents.pointerEnterHandler);
+        ClickMap(at + new Vector3Int(5, 0, 0), 1);
+        Assert.Same(marker, map.wayPoint);
+        Hover(map.walkerButton.gameObject, ExecuteEvents.pointerExitHandler);
         ClickMap(at + new Vector3Int(5, 0, 0), 1);
         Assert.Equal(at + new Vector3Int(5, 0, 0), Vector3Int.RoundToInt(map.wayPoint.transform.position));
         // The walker button closes the map and walks there.
