@@ -211,6 +211,31 @@ public static partial class GameScene
         GameObject details = ui.questGiverImage.transform.parent.GetChild(2).gameObject;
         Labels(details, 4, 0, 1);
         details.SetActive(false);
+        WireQuestPages(ui, details);
+    }
+
+    // The quest list's page buttons step a page of fourteen rows; the quest page's arrows show the
+    // previous and next quest; the giver's picture opens the phase details, whose arrows (parts 2
+    // and 3) step a pair of phases; the panel's back button goes from a quest to the list, from
+    // the list out.
+    static void WireQuestPages(UIController ui, GameObject details)
+    {
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.pageUpButton.onClick, ui.IncreaseQuestStartNum, -14);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.pageDownButton.onClick, ui.IncreaseQuestStartNum, 14);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("PreviousQuest", ui.individualQuestDisplay).onClick, ui.CycleQuestsLeft);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("NextQuest", ui.individualQuestDisplay).onClick, ui.CycleQuestsRight);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.questGiverImage.gameObject.AddComponent<Button>().onClick, ui.OpenQuestText);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(details.transform.GetChild(2).gameObject.AddComponent<Button>().onClick, ui.ChangePhaseInfoNumber, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(details.transform.GetChild(3).gameObject.AddComponent<Button>().onClick, ui.ChangePhaseInfoNumber, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("QuestsBack", ui.questUIElements[0]).onClick, ui.QuestsBackButton);
+    }
+
+    // A button the designer put in a panel, named for what it does.
+    static Button PanelButton(string name, GameObject panel)
+    {
+        Transform button = Child(name, panel.transform, true);
+        button.gameObject.AddComponent<Image>();
+        return button.gameObject.AddComponent<Button>();
     }
 
     // Puts each part in a box of its own in its place (a part made for a script's field sits

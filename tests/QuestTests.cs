@@ -90,6 +90,63 @@ public class QuestTests : GameTest
         Assert.True(ui.individualQuestDisplay.activeSelf);
         Assert.Equal("Lost Gem", ui.questNameBox.GetComponent<Text>().text);
     }
+
+    static string Shown(GameObject box)
+    {
+        return box.GetComponent<Text>().text;
+    }
+
+    // Job 23: the journal with more quests than its list holds (fourteen rows a page, the first
+    // quest the new game's own): its page buttons step a page, a row shows its quest, the page's
+    // arrows the next and previous quest; the giver's picture shows the quest's phase details, its
+    // arrows a pair of phases at a time; the back button goes to the list, then out.
+    [Fact]
+    public void TheJournalPagesThroughItsQuestsAndTheirPhases()
+    {
+        Assert.True(GameScene.StartNewGame());
+        UIController ui = ST.uiController;
+        for (int i = 1; i <= 16; i++)
+        {
+            QuestBase errand = Placeholders.Data(new QuestBase { questName = "Errand " + i, description = "Errand " + i });
+            for (int p = 1; p <= 4; p++)
+            {
+                errand.phases.Add(Placeholders.Data(new QuestPhaseBase { phaseName = "Step " + p, parentQuestName = errand.questName, known = true, phaseDetails = "Step " + p + " details", entitiesToTarget = new List<string>() }));
+            }
+            ui.AddQuest(errand, false, false);
+        }
+        Tap(KeyCode.J);
+        Assert.Equal(14, ui.questNameHolder.childCount);
+        Assert.False(ui.pageUpButton.gameObject.activeSelf);
+        Press(ui.pageDownButton.gameObject);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(new[] { "Errand 14", "Errand 15", "Errand 16" }, ui.questNameHolder.Cast<Transform>().Select(row => row.GetComponentInChildren<Button>().name.Split('_')[0]));
+        Assert.False(ui.pageDownButton.gameObject.activeSelf);
+        Press(ui.pageUpButton.gameObject);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(14, ui.questNameHolder.childCount);
+        Press(ui.questNameHolder.GetChild(13).GetComponentInChildren<Button>().gameObject);
+        Assert.Equal("Errand 13", Shown(ui.questNameBox));
+        Press(ui.individualQuestDisplay.transform.Find("NextQuest").gameObject);
+        Assert.Equal(new[] { "Errand 14", "15 / 17" }, new[] { Shown(ui.questNameBox), Shown(ui.questCountBox) });
+        Press(ui.individualQuestDisplay.transform.Find("PreviousQuest").gameObject);
+        Assert.Equal("Errand 13", Shown(ui.questNameBox));
+        // The details: a phase and the next one; forward to phases 3 and 4, back to 1 and 2.
+        Press(ui.questGiverImage.gameObject);
+        Transform details = ui.questGiverImage.transform.parent.GetChild(2);
+        Assert.Equal("Step 1 details\n", details.GetChild(0).GetComponent<Text>().text);
+        Press(details.GetChild(3).gameObject);
+        Assert.Equal(new[] { "Step 3 details\n", "Step 4 details\n" }, new[] { details.GetChild(0).GetComponent<Text>().text, details.GetChild(1).GetComponent<Text>().text });
+        Assert.False(details.GetChild(3).gameObject.activeSelf);
+        Press(details.GetChild(2).gameObject);
+        Assert.Equal("Step 2 details\n", details.GetChild(1).GetComponent<Text>().text);
+        GameObject back = ui.questUIElements[0].transform.Find("QuestsBack").gameObject;
+        Press(back);
+        Assert.True(ui.allQuestsDisplay.activeSelf);
+        Assert.False(ui.individualQuestDisplay.activeSelf);
+        Press(back);
+        Assert.False(ui.questUIElements[0].activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+    }
 }
 
 public class QuestRuleTests : GameTest
