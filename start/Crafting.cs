@@ -157,12 +157,30 @@ public static partial class GameScene
         Transform rowButton = ui.recipeNameSetup.transform.GetChild(6);
         rowButton.gameObject.AddComponent<ButtonTile>();
         ui.recipeNameButton.transform.SetParent(rowButton, false);
+        WireRecipePages(ui);
         // "Type/*" takes any item of that type.
         List<RecipeList> recipes = database.defaultRecipeHolder.potionRecipes;
         if (recipes.Count == 0)
         {
             recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Healing", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/blue_cap_1-1", thirdIngredient = "Ingredient/*", craftResult = "healing_1-1" }));
             recipes.Add(Placeholders.Data(new RecipeList { recipeName = "Vigor", potion = true, firstIngredient = "Ingredient/red_herb_1-1", secondIngredient = "Ingredient/red_herb_1-1", thirdIngredient = "Food/bread_loaf_1-1", craftResult = "vigor_1-1" }));
+        }
+    }
+
+    // The recipe book's page buttons step a page of fourteen rows (seven while brewing); a row's
+    // button shows its recipe (the button is named for it); the recipe page's arrows show the
+    // previous (parts 0 and 2) and next recipe (parts 1 and 3), a pair for the browsing view and
+    // one for the brewing view.
+    static void WireRecipePages(UIController ui)
+    {
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.recipePageUpButton.onClick, ui.IncreaseRecipeStartNum, -14);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.recipePageDownButton.onClick, ui.IncreaseRecipeStartNum, 14);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(ui.recipeNameButton.onClick, ui.SetRecipeNum, ui.recipeNameButton);
+        Transform arrows = ui.individualRecipeDisplay.transform.GetChild(0);
+        foreach (int i in new[] { 0, 2 })
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(arrows.GetChild(i).GetComponent<Button>().onClick, ui.CycleRecipessLeft);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(arrows.GetChild(i + 1).GetComponent<Button>().onClick, ui.CycleRecipesRight);
         }
     }
 

@@ -79,7 +79,8 @@ public class CraftingTests : GameTest
         brew.OnMouseDown();
         Assert.True(ST.uiController.brewSetup.activeSelf);
         ST.uiController.ToggleRecipesWithinBrew();
-        ST.uiController.SetRecipeNum(ST.uiController.recipeNameHolder.GetComponentInChildren<Button>());
+        Press(ST.uiController.recipeNameHolder.GetComponentInChildren<Button>().gameObject);
+        Assert.True(ST.uiController.individualRecipeDisplay.activeSelf);
         Press(ST.uiController.individualRecipeDisplay.transform.GetChild(0).GetChild(4));
         Assert.Equal(new[] { "red_herb_1-1", "blue_cap_1-1", "red_herb_1-1" }, brew.brewStashHolderC.stashBase.myItems.ConvertAll(i => i.prefabName));
         Press(ST.uiController.brewSetup.transform.GetChild(6));
@@ -92,6 +93,40 @@ public class CraftingTests : GameTest
         Assert.Equal(new[] { 1, 1, 2 }, new[] { Count("red_herb_1-1"), Count("blue_cap_1-1"), Count("white_root_1-1") });
         Assert.All(brew.brewStashHolderC.stashBase.myItems, i => Assert.Equal("blank_item", i.prefabName));
         Assert.True(healing.hasMade);
+    }
+
+    // Job 30's recipe book with more recipes than a page holds (fourteen rows): its page buttons
+    // step a page, a row shows its recipe, the recipe page's arrows the next and previous one;
+    // the back button returns to the list.
+    [Fact]
+    public void TheRecipeBookPagesThroughItsRecipes()
+    {
+        RecipeList healing = ST.database.defaultRecipeHolder.potionRecipes[0];
+        for (int i = 1; i <= 16; i++)
+        {
+            ST.gameVariables.myRecipes.Add(Placeholders.Data(new RecipeList { recipeName = "Brew " + i, potion = true, firstIngredient = healing.firstIngredient,
+                secondIngredient = healing.secondIngredient, thirdIngredient = healing.thirdIngredient, craftResult = healing.craftResult }));
+        }
+        UIController ui = ST.uiController;
+        ui.ToggleRecipes();
+        Assert.False(ui.recipePageUpButton.gameObject.activeSelf);
+        Press(ui.recipePageDownButton.gameObject);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(2, ui.recipeNameHolder.childCount);
+        Assert.False(ui.recipePageDownButton.gameObject.activeSelf);
+        Press(ui.recipeNameHolder.GetChild(0).GetComponentInChildren<Button>().gameObject);
+        Assert.Equal("15 / 16", ui.recipeCountBox.text);
+        Transform arrows = ui.individualRecipeDisplay.transform.GetChild(0);
+        Press(arrows.GetChild(1).gameObject);
+        Assert.Equal("16 / 16", ui.recipeCountBox.text);
+        Press(arrows.GetChild(0).gameObject);
+        Assert.Equal("15 / 16", ui.recipeCountBox.text);
+        Press(ui.recipeBackButton);
+        Assert.True(ui.allRecipeDisplay.activeSelf);
+        Assert.False(ui.individualRecipeDisplay.activeSelf);
+        Press(ui.recipePageUpButton.gameObject);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(14, ui.recipeNameHolder.childCount);
     }
 
     // Job 31: forging an iron sword (tier 2) with iron (its material button, then the forge's):
