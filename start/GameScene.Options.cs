@@ -269,6 +269,7 @@ public static partial class GameScene
         Children(page, 11);
         page.transform.GetChild(9).gameObject.AddComponent<ButtonTile>();
         page.transform.GetChild(10).gameObject.AddComponent<ButtonTile>();
+        WireMonsterPages(ui, page);
         // The designer's traits of the giant rat species, of its kind (Vermin) and of its body
         // (Basic), which the bestiary teaches (passive: nothing runs them; a species' traits go to
         // its monsters only, a kind's and a body's to every creature of that kind or body).
@@ -277,6 +278,26 @@ public static partial class GameScene
         LoreTrait(traits.speciesTraits, Placeholders.Rat.Replace("_1-1", ""), "Skittish", 0, "Flees from fire.");
         LoreTrait(traits.typeTraits, "Vermin", "Teeming", 1, "Never comes alone.");
         LoreTrait(traits.bodyTraits, "Basic", "Flesh and Blood", 0, "Bleeds and sickens like any living body.");
+    }
+
+    // The bestiary page's arrows show the previous and next known monster and its list button
+    // lists every monster the designer drew (a known one pressed shows its page); the panel's back
+    // button closes it. The list's choice is the picker's part 2: a button with the monster's
+    // picture (its part 0, which the list names "temp/Monster/<monster>" and a press sends; parts
+    // 3 and 4 space the rows). The designer's enemy pictures: the giant rat's.
+    static void WireMonsterPages(UIController ui, GameObject page)
+    {
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("PreviousMonster", page).onClick, ui.CycleMonstersLeft);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("NextMonster", page).onClick, ui.CycleMonstersRight);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("AllMonsters", page).onClick, Manager<PartyController>().ShowAllMonsters);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("MonsterLoreBack", ui.monsterStatisticsUIElements[0]).onClick, ui.MonsterLoreBackButton);
+        Children(ui.charSelectMenu, 4);
+        GameObject choice = ui.charSelectMenu.transform.GetChild(2).gameObject;
+        Children(choice, 5);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(choice.AddComponent<Button>().onClick, Manager<PartyController>().PreSpawnMonster, choice.transform.GetChild(0).gameObject);
+        Sprite rat = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
+        rat.name = Placeholders.Rat;
+        Manager<SpriteCollections>().allEnemySprites.Add(rat);
     }
 
     static void LoreTrait(List<TraitBase> group, string identifier, string name, int goodOrBad, string info)

@@ -73,6 +73,27 @@ public class LoreTests : GameTest
         gnawing.GetComponent<Button>().onClick.Invoke();
         Assert.Contains("Gnaws through leather.", ui.skillDetailText.text);
         Assert.True(ui.skillDetailPanel.activeSelf);
+
+        // A second monster met: the page's arrows step to it and back; its list button lists the
+        // monsters drawn (the rat's picture) and the rat's choice shows the rat's page again; the
+        // back button closes the bestiary.
+        ST.database._knownMonsters.Add(new MonsterBase { monsterName = "crypt_spider_1-1", monsterLvl = 1, kills = 1 });
+        Transform page = ui.monsterStatisticsUIElements[0].transform.GetChild(0);
+        Press(page.Find("NextMonster").gameObject);
+        Assert.Equal("2 / 2", Box(ui.monsterCountBox));
+        Press(page.Find("PreviousMonster").gameObject);
+        Assert.Equal(new[] { "Giant Rat", "1 / 2" }, new[] { Box(ui.enemyNameBox), Box(ui.monsterCountBox) });
+        Press(page.Find("NextMonster").gameObject);
+        Press(page.Find("AllMonsters").gameObject);
+        Assert.False(page.gameObject.activeSelf);
+        Transform rat = ui.charSelectMenu.transform.GetChild(4);
+        Assert.Equal("temp/Monster/" + Placeholders.Rat, rat.GetChild(0).name);
+        Press(rat.gameObject);
+        Assert.False(ui.charSelectMenu.activeSelf);
+        Assert.Equal(new[] { "Giant Rat", "1 / 2" }, new[] { Box(ui.enemyNameBox), Box(ui.monsterCountBox) });
+        Press(ui.monsterStatisticsUIElements[0].transform.Find("MonsterLoreBack").gameObject);
+        Assert.False(ui.monsterStatisticsUIElements[0].activeSelf);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
