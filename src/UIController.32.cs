@@ -679,15 +679,15 @@ public partial class UIController : MonoBehaviour
                 {
                     if (Tracker.ST.partyController.inventoryItems[i].gatherGlobalTime > ibList[j].gatherGlobalTime)
                     {
-                        index = j;
+                        index = j + 1;
                     }
-                    // The index is kept within the current list bounds, so on an empty list it is
-                    // clamped to 0.
-                    index = Mathf.Clamp(index, 0, ibList.Count - 1);
+                    // The index is the place after the last older item (0 on an empty list), so
+                    // the list stays oldest first.
+                    index = Mathf.Clamp(index, 0, ibList.Count);
 
                 }
-                // Landing on the last position appends instead of inserting before it.
-                if (index == ibList.Count - 1)
+                // Landing past the last position appends.
+                if (index == ibList.Count)
                 {
                     ibList.Add(Tracker.ST.partyController.inventoryItems[i]);
                     stList.Add(Tracker.ST.partyController.inventoryItemsSB[i]);

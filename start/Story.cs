@@ -293,11 +293,63 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.shopTab.gameObject.AddComponent<Button>().onClick, ui.HangingShopButton);
         // A slot of the open stash shows its item.
         ui.stashSlots.ForEach(slot => UnityEditor.Events.UnityEventTools.AddStringPersistentListener(slot.transform.GetChild(0).GetComponent<Button>().onClick, ui.FetchStashItemStats, ""));
+        WireLoot(ui);
+        WireInventoryLists(ui);
         // The creature exchange: give, harvest with the tool, close.
         ExchangeController exchange = ui.exchangeController;
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.giveButton.onClick, exchange.GiveItem);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.toolButton.onClick, exchange.UseHarvestTool);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.closeButton.onClick, exchange.CloseExchangeController);
+    }
+
+    // The open stash's take button (part 3 of a chest's parts, 9 of a drop stash's) takes all.
+    static void WireLoot(UIController ui)
+    {
+        foreach (int i in new[] { 3, 9 })
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.stashInventoryElements[i].GetComponent<Button>().onClick, ui.TakeAllItems);
+        }
+    }
+
+    // The inventory's sort button opens its sorting menu, whose buttons sort the shared inventory
+    // (a type button is named "Sort/<item type>/…" for the types it puts first; the unidentified
+    // and sellable buttons pass themselves); the pad steps from the sort button through the menu.
+    // The last stat button's expand arrow (its part 1) opens the second inventory beside the
+    // first, whose buttons (like the shop's page buttons) go to its first page (0) or to the page
+    // of its last item (1). The trash question's No gives the pad's highlight back to the item.
+    static void WireInventoryLists(UIController ui)
+    {
+        Button sort = PanelButton("SortButton", ui.inventoryUIElements[0]);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(sort.onClick, ui.ToggleSortingMenu);
+        Manager<ButtonLists>().sortButtons.Clear();
+        Manager<ButtonLists>().sortButtons.Add(sort.gameObject);
+        foreach (string types in new[] { "Weapon/WeaponShield/Arrow/Quiver", "Armor/Shield/Clothing/Necklace/Ring/Charm", "Potion/Food", "Ingredient", "Gem", "Book/Note/LoreBook/SpellBook/Recipe" })
+        {
+            Button type = SortButton(ui, "Sort/" + types);
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(type.onClick, ui.SortByItemType, type.gameObject);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(SortButton(ui, "SortAll").onClick, ui.SortByAll);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(SortButton(ui, "SortNewest").onClick, ui.SortByNewest);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(SortButton(ui, "SortValue").onClick, ui.SortByValue);
+        Button unidentified = SortButton(ui, "SortUnidentified"), sellable = SortButton(ui, "SortSellable");
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(unidentified.onClick, ui.SortByUnidentified, unidentified.gameObject);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(sellable.onClick, ui.SortBySellable, sellable.gameObject);
+        GameObject expand = ui.statsLineUp[ui.statsLineUp.Count - 1].transform.GetChild(1).gameObject;
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(expand.AddComponent<Button>().onClick, ui.DuplicateSlots);
+        GameObject dupPanel = ui.dupInventorySlots.transform.parent.gameObject;
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(PanelButton("DupFirstPage", dupPanel).onClick, ui.ChangeDupInventoryRangeMax, 0);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(PanelButton("DupLastPage", dupPanel).onClick, ui.ChangeDupInventoryRangeMax, 1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(PanelButton("ShopFirstPage", ui.shopAdvanceButtons).onClick, ui.ChangeShopInventoryRangeMax, 0);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(PanelButton("ShopLastPage", ui.shopAdvanceButtons).onClick, ui.ChangeShopInventoryRangeMax, 1);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.trashOptions.transform.GetChild(2).GetComponent<Button>().onClick, ui.SetHightlightTrash);
+    }
+
+    // A button of the sorting menu, which the pad steps through.
+    static Button SortButton(UIController ui, string name)
+    {
+        Button button = PanelButton(name, ui.sortingMenu);
+        Manager<ButtonLists>().sortButtons.Add(button.gameObject);
+        return button;
     }
 
     // For tests: a townsperson that a level's designer placed (a copy of the Townsfolk prefab),

@@ -80,8 +80,83 @@ public class InventoryTests : GameTest
         ST.uiController.amountToImpliment = 3;
         ST.uiController.trashIcon.GetComponent<Button>().onClick.Invoke();
         Assert.True(ST.uiController.trashOptions.activeSelf);
+        // No closes the question and gives the pad's highlight back to the item's picture.
+        Press(ST.uiController.trashOptions.transform.GetChild(2).gameObject);
+        Assert.False(ST.uiController.trashOptions.activeSelf);
+        Assert.Same(ST.uiController.itemIcon.gameObject, ST.buttonHighlighter.myTarget);
+        ST.uiController.trashIcon.GetComponent<Button>().onClick.Invoke();
         ST.uiController.trashOptions.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
         Assert.Equal("blank_item", ST.partyController.inventoryItems[index].prefabName);
         Assert.Equal(2, ST.partyController.inventoryItems[split].numberInStack);
+    }
+
+    // A button of the sorting menu (the pad steps through them).
+    static GameObject SortBy(string name)
+    {
+        return Tracker.ST.buttonLists.sortButtons.Find(button => button.name == name);
+    }
+
+    static string[] FirstItems(int count)
+    {
+        return Tracker.ST.partyController.inventoryItems.GetRange(0, count).ConvertAll(i => i.prefabName).ToArray();
+    }
+
+    // The inventory's sort button opens its sorting menu; each sort closes it. Newest first: the
+    // potion found after the sword, then the sword; by value (the barter price) the sword (16),
+    // the satchel (6), the crook and the potion (4) and the bread (1); by type potions and food
+    // first.
+    [Fact]
+    public void TheSortingMenuReordersTheSharedInventory()
+    {
+        Assert.True(GameScene.StartNewGame());
+        UIController ui = ST.uiController;
+        GF.AddWeakItem("Weapon/short_sword_1-1");
+        EngineLoop.RunFrames(10);
+        GF.AddWeakItem("Potion/healing_1-1");
+        EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[0]);
+        ui.ToggleInventory();
+        GameObject sort = ui.inventoryUIElements[0].transform.Find("SortButton").gameObject;
+        Press(sort);
+        Assert.True(ui.sortingMenu.activeSelf);
+        Assert.Same(ui.sortingMenu.transform, ST.buttonHighlighter.myTarget.transform.parent);
+        Press(SortBy("SortNewest"));
+        Assert.False(ui.sortingMenu.activeSelf);
+        Assert.Equal(new[] { "healing_1-1", "short_sword_1-1" }, FirstItems(2));
+        Press(sort);
+        Press(SortBy("SortValue"));
+        Assert.Equal(new[] { "short_sword_1-1", "satchel_1-1" }, FirstItems(2));
+        Assert.Equal("bread_loaf_1-1", FirstItems(5)[4]);
+        Press(sort);
+        Press(SortBy("Sort/Potion/Food"));
+        Assert.Equal(new[] { "healing_1-1", "bread_loaf_1-1", "short_sword_1-1" }, FirstItems(3));
+        Assert.All(ST.partyController.inventoryItems.GetRange(5, ST.partyController.inventoryItems.Count - 5), i => Assert.Equal("blank_item", i.prefabName));
+    }
+
+    // The last stat button's expand arrow opens the second inventory beside the first (the hero's
+    // stats give way) and closes it; its page buttons go to the page of the last item (32 swords
+    // after the new game's three items reach the third page of fifteen) and to the first page.
+    [Fact]
+    public void TheSecondInventoryOpensBesideTheFirstAndGoesToItsLastPage()
+    {
+        Assert.True(GameScene.StartNewGame());
+        UIController ui = ST.uiController;
+        for (int i = 0; i < 32; i++)
+        {
+            GF.AddWeakItem("Weapon/short_sword_1-1");
+        }
+        EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[0]);
+        ui.ToggleInventory();
+        GameObject expand = ui.statsLineUp[ui.statsLineUp.Count - 1].transform.GetChild(1).gameObject;
+        Press(expand);
+        Assert.True(ui.dupInventorySlots.gameObject.activeInHierarchy);
+        Assert.False(ui.charStatsDisplay.activeSelf);
+        Transform second = ui.dupInventorySlots.parent;
+        Press(second.Find("DupLastPage").gameObject);
+        Assert.Equal(new object[] { 30, "3 / 16" }, new object[] { ST.partyController.dupItemStartNum, ui.dupPageDisplayBox.text });
+        Press(second.Find("DupFirstPage").gameObject);
+        Assert.Equal(new object[] { 0, "1 / 16" }, new object[] { ST.partyController.dupItemStartNum, ui.dupPageDisplayBox.text });
+        Press(expand);
+        Assert.False(ui.dupInventorySlots.gameObject.activeInHierarchy);
+        Assert.True(ui.charStatsDisplay.activeSelf);
     }
 }

@@ -41,7 +41,8 @@ public class LootTests : GameTest
         // A click on the chest's second slot shows the sword.
         Press(ST.uiController.stashSlots[1].transform.GetChild(0).gameObject);
         Assert.Equal("short_sword_1-1", ST.uiController.currentItemBase.prefabName);
-        ST.uiController.TakeAllItems();
+        // The panel's take button takes everything.
+        Press(ST.uiController.stashInventoryElements[3]);
         Assert.Equal(gold + 25, ST.partyController.goldCoins);
         // The potions join the party's potion.
         List<ItemBase> potions = ST.partyController.inventoryItems.FindAll(i => i.prefabName == "healing_1-1");
