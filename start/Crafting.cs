@@ -158,6 +158,7 @@ public static partial class GameScene
         Transform rowButton = ui.recipeNameSetup.transform.GetChild(6);
         rowButton.gameObject.AddComponent<ButtonTile>();
         ui.recipeNameButton.transform.SetParent(rowButton, false);
+        WireRecipePages(ui);
         // "Type/*" takes any item of that type.
         List<RecipeList> recipes = database.defaultRecipeHolder.potionRecipes;
         if (recipes.Count == 0)
@@ -173,6 +174,23 @@ public static partial class GameScene
     {
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(4).GetComponent<Button>().onClick, ui.FetchBrewingItemStats);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("EmptyTable", ui.brewSetup.transform, true).gameObject.AddComponent<Button>().onClick, gameVariables.EmptyBrewery);
+    }
+
+    // The recipe book's page buttons step a page of fourteen rows (seven while brewing); a row's
+    // button shows its recipe (the button is named for it); the recipe page's arrows show the
+    // previous (parts 0 and 2) and next recipe (parts 1 and 3), a pair for the browsing view and
+    // one for the brewing view.
+    static void WireRecipePages(UIController ui)
+    {
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.recipePageUpButton.onClick, ui.IncreaseRecipeStartNum, -14);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.recipePageDownButton.onClick, ui.IncreaseRecipeStartNum, 14);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(ui.recipeNameButton.onClick, ui.SetRecipeNum, ui.recipeNameButton);
+        Transform arrows = ui.individualRecipeDisplay.transform.GetChild(0);
+        foreach (int i in new[] { 0, 2 })
+        {
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(arrows.GetChild(i).GetComponent<Button>().onClick, ui.CycleRecipessLeft);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(arrows.GetChild(i + 1).GetComponent<Button>().onClick, ui.CycleRecipesRight);
+        }
     }
 
     // For tests: a brewing table that a level's designer placed (the scene controller points at
