@@ -100,6 +100,8 @@ public class LoreTests : GameTest
     public void TwoWonFightsTeachTheRatsHealthAndSomeOfItsTraits()
     {
         // Rats of one hit point, felled by the heroes' blows; the loot taken, the party goes on.
+        // The rolls are fixed: a rat that fells the dog first leaves Lannon's lore unshared.
+        Random.InitState(0);
         Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>().hitPointBase = 1;
         for (int fight = 0; fight < 2; fight++)
         {
