@@ -30,17 +30,81 @@ public class TutorialTests : GameTest
         Assert.True(tutorial.tutorialObject[1].gameObject.activeSelf);
         Assert.False(tutorial.tutorialObject[0].gameObject.activeSelf);
         // Two tip areas give the info panel a page each (a row a tip, its picture a frame of the
-        // tips sheet); the panel's arrows page through them.
+        // tips sheet); a scene opens the first (as TriggerController.CreateInfoDisplayFromMemory
+        // does) and the panel's arrows page through them.
         InfoController info = ST.infoController;
         info.CreateInfoBoxes(new List<string> { "UI/info_tips_1", "UI/info_tips_2" }, new List<Sprite> { null, null }, new List<bool> { true, false }, new List<string> { "Rest at camp.", "Mind the fog." });
         info.CreateInfoBoxes(new List<string> { "UI/info_tips_3" }, new List<Sprite> { null }, new List<bool> { false }, new List<string> { "Read what you find." });
-        info.CycleRight();
+        info.OpenFromMemory(0);
+        EngineLoop.RunFrames(1);
+        Press(info.transform.Find("CycleRightButton").gameObject);
         EngineLoop.RunFrames(1);
         Assert.True(info.gameObject.activeSelf);
         Assert.Equal("Read what you find.", Assert.Single(info.infoHolder.GetComponentsInChildren<Text>()).text);
-        info.CycleLeft();
+        Press(info.transform.Find("CycleLeftButton").gameObject);
         EngineLoop.RunFrames(1);
         Assert.Equal(new[] { "Rest at camp.", "Mind the fog." }, System.Array.ConvertAll(info.infoHolder.GetComponentsInChildren<Text>(), t => t.text));
         Assert.Equal("info_tips_2", info.infoHolder.GetChild(1).GetChild(1).GetComponent<Image>().sprite.name);
+    }
+
+    [Fact]
+    public void TheTooltipButtonOpensTheHelpWhoseTabsShowTheDetailsTheTipsAndTheTutorials()
+    {
+        Assert.True(GameScene.StartNewGame());
+        UIController ui = ST.uiController;
+        AlertController alert = ui.alertController;
+        // Two tooltips given on the way (a story trigger adds them), the tutorials unlocked.
+        ST.messageQueuer.tooltipAlerts.AddRange(new[] { "Rest when tired.", "Search the walls." });
+        ST.gameVariables.myVariables.secondaryTutorialsEnabled = true;
+        // The tooltip button shows once a menu has been open and closed (the leader's inventory).
+        Press(ui.ui_playerSlots[0]);
+        Press(ui.ui_playerSlots[0]);
+        Press(ui.tooltipButton);
+        Assert.True(alert.gameObject.activeSelf);
+        Assert.Equal(new[] { "Rest when tired.", "1 / 2" }, new[] { alert.displayText.text, alert.tooltipNumbers.text });
+        Press(alert.CycleButtons.transform.GetChild(0).gameObject);
+        Assert.Equal(new[] { "Search the walls.", "2 / 2" }, new[] { alert.displayText.text, alert.tooltipNumbers.text });
+        Press(alert.CycleButtons.transform.GetChild(1).gameObject);
+        Assert.Equal("Rest when tired.", alert.displayText.text);
+        // The detailed info's tab hides the tooltip; a topic pressed opens its details only.
+        Transform body = alert.displayText.transform.parent;
+        Press(alert.transform.GetChild(1).gameObject);
+        Assert.True(ui.detailedUIInfoUIElements[0].activeSelf);
+        Assert.False(body.gameObject.activeSelf);
+        Transform topics = ui.detailedUIInfoUIElements[0].transform.GetChild(0).GetChild(1).GetChild(0);
+        Press(topics.GetChild(2).gameObject);
+        Assert.Equal(new[] { false, true, false }, new[] { topics.GetChild(1).GetChild(0).gameObject.activeSelf, topics.GetChild(2).GetChild(0).gameObject.activeSelf, topics.GetChild(2).GetChild(1).gameObject.activeSelf });
+        // The tooltips' tab brings the tooltip back; the info tips' tab opens the tips' page.
+        Press(alert.transform.GetChild(0).gameObject);
+        Assert.True(body.gameObject.activeSelf);
+        Assert.False(ui.detailedUIInfoUIElements[0].activeSelf);
+        ST.infoController.CreateInfoBoxes(new List<string> { "UI/info_tips_1" }, new List<Sprite> { null }, new List<bool> { false }, new List<string> { "Rest at camp." });
+        Press(alert.transform.GetChild(2).gameObject);
+        EngineLoop.RunFrames(1);
+        Assert.True(ST.infoController.gameObject.activeSelf);
+        Assert.Equal("Rest at camp.", Assert.Single(ST.infoController.infoHolder.GetComponentsInChildren<Text>()).text);
+        // The tutorials' tab lists them; the skills tutorial closes the help and runs on the
+        // Wanderer's sheet, talking while his inventory is open; its text closes with its button.
+        Press(alert.transform.GetChild(4).gameObject);
+        Transform tutorials = ui.tutorialUIInfoUIElements[0].transform;
+        Assert.True(tutorials.gameObject.activeSelf);
+        Press(tutorials.Find("SkillsTutorialButton").gameObject);
+        Assert.False(alert.gameObject.activeSelf);
+        Assert.True(ST.GMTutorialHolder.Find("SkillPointsTutorial").gameObject.activeSelf);
+        Assert.Equal("Lannon", ui.currentCharacter.name);
+        Press(ui.ui_playerSlots[0]);
+        EngineLoop.RunFrames(120);
+        Assert.Contains("SkillPointsTutorial: a first step.", ST.tutorialManager.displayText.text);
+        Assert.True(ST.tutorialManager.textBackdrop.gameObject.activeSelf);
+        Press(ST.tutorialManager.textBackdrop.transform.Find("EndTutorialButton").gameObject);
+        Assert.False(ST.tutorialManager.textBackdrop.gameObject.activeSelf);
+        // The settings' info button opens the instructions.
+        Press(ST.infoButton.gameObject);
+        Assert.True(ui.instructionsUIElements[0].activeSelf);
+        // In a battle, on a hero's turn, the combat tooltip button offers the combat tutorial.
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        Assert.True(GameScene.NextHeroTurn());
+        Press(ui.combatTooltipButton);
+        Assert.True(ST.binaryChoiceController.gameObject.activeSelf);
     }
 }
