@@ -129,6 +129,15 @@ public static partial class GameScene
         ui.itemHighlighter = null;
         WireQuestPanel(ui);
         WireButtonLineUps(ui);
+        WireConfirmation(Manager<ConfirmationController>());
+    }
+
+    // The confirmation's question (the sell-all menu asks it) is answered with its yes, which
+    // runs what it asks, or its no, which closes it.
+    static void WireConfirmation(ConfirmationController confirmation)
+    {
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("YesButton", confirmation.transform).onClick, confirmation.ExecuteInvoker);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("NoButton", confirmation.transform).onClick, confirmation.CloseMenu);
     }
 
     // The buttons of a level's screen: the menu button (its first upper left button) opens the
