@@ -3,6 +3,7 @@
 // are made up for the run.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -65,6 +66,7 @@ public static partial class GameScene
         names.AddRange(holder.myAbilities.ConvertAll(a => a.skillName));
         names.AddRange(holder.mySpells.ConvertAll(a => a.skillName));
         names.AddRange(holder.myTraits.ConvertAll(t => t.actualName));
+        names.AddRange(Placeholders.Talents);
         names.Add("Blank");
         foreach (string name in names)
         {
@@ -77,7 +79,8 @@ public static partial class GameScene
         }
         // The skills tab: the selected entry's icon (its third part the skills' icon) and the grid
         // of sixteen entries, each an icon button holding its parts (progress slider 1, level 2,
-        // mastery slider 3, markers 4 to 6).
+        // mastery slider 3, markers 4 to 6), named by its number (the quick slots' + takes a
+        // combat skill's entry by its name).
         Children(ui.abilitySpellIcon, 3);
         // A skill's helper stats show with the character sheet's stat icons: the fill icon sits in
         // the stats panel, whose first part is the row of the six (STR, AGI, MND, SPI, RES, SPD).
@@ -116,7 +119,7 @@ public static partial class GameScene
         }
         while (ui.combatSkillsHolder.transform.childCount < 16)
         {
-            GameObject entry = Child("SkillEntry" + ui.combatSkillsHolder.transform.childCount, ui.combatSkillsHolder.transform, true).gameObject;
+            GameObject entry = Child("CombatSkill-" + (ui.combatSkillsHolder.transform.childCount + 1), ui.combatSkillsHolder.transform, true).gameObject;
             entry.AddComponent<Image>();
             // Picking an entry shows its details (and, for a skill, the panel to spend points on it).
             UnityEditor.Events.UnityEventTools.AddPersistentListener(entry.AddComponent<Button>().onClick, ui.FetchAbilityStats);
@@ -236,6 +239,99 @@ public static partial class GameScene
         {
             Manager<PartyController>().partyCollection.Add(Resources.Load<GameObject>("Prefabs/Characters/" + hero));
         }
+        WireLevelling(ui);
+        WireParty(ui, book);
+    }
+
+    // The skill menu's parts for spending points (job 6) and the character sheet's resist tab
+    // (job 7). The skill increase group: the + and − arrows (part 0, where the tutorial points, and
+    // part 1) count points up or down while held, and its increase button spends them. A party
+    // slot's level-up tab (which a scene pops up) opens that hero's inventory, its name ending in
+    // the slot's number.
+    static void WireLevelling(UIController ui)
+    {
+        Children(ui.increaseSkillMenuGroup, 2);
+        Held(ui.increaseSkillMenuGroup.transform.GetChild(0).gameObject, ui.ChangeSkillAmountToImpliment, 1, ui.HaltSkillIncrease);
+        Held(ui.increaseSkillMenuGroup.transform.GetChild(1).gameObject, ui.ChangeSkillAmountToImpliment, -1, ui.HaltSkillIncrease);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("IncreaseSkillButton", ui.increaseSkillMenuGroup.transform).onClick, ui.IncreaseSelectedSkill);
+        for (int i = 0; i < ui.levelUpTabs.Count; i++)
+        {
+            ui.levelUpTabs[i].name = "Tab_SlotTab_" + (i + 1);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.levelUpTabs[i].gameObject.AddComponent<Button>().onClick, ui.IncreaseSkillsToggle);
+        }
+        // The details of a picked entry show in the detail panel (a skill's from the grid's info
+        // button, a new ability's or a trait's from the list's detail buttons), which closes with
+        // its own button. The abilities tab's talent slot shows the hero's talent.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.skillInfoButton.GetComponent<Button>().onClick, ui.FetchAbilityDetails);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.skillDetailButton.onClick, ui.FetchAbilityDetails);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.traitDetailButton.onClick, ui.ShowTraitInfo);
+        UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(NamedButton("CloseButton", ui.skillDetailPanel.transform).onClick, ui.CloseWindow, ui.skillDetailPanel);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.specialAbilitySlot.transform.GetChild(0).gameObject.AddComponent<Button>().onClick, ui.FetchSpecialAbilityStats);
+        // The list's back button closes it; from the traits to buy, the return button goes back to
+        // the hero's own; at creation a picked trait is taken with the add button. The + (or −)
+        // by a picked ability or spell puts it in (or takes it out of) the quick slots. The
+        // spell grid's arrows page the abilities or spells; the list's arrows stop scrolling when
+        // let go.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.skillsBackButton.onClick, ui.NewSkillsBackButton);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.traitReturnButton.onClick, ui.ToggleTraitsMenu, false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.addTraitButton.onClick, Manager<Database>().SelectTrait);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.addOrRemoveASButton.onClick, ui.PrepQuickSlotPlacement);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.addOrRemoveASButton.onClick, ui.PlaceSkillInQuickBar);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.upSpellsButton.onClick, ui.ChangeSpellIndex, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.downSpellsButton.onClick, ui.ChangeSpellIndex, 1);
+        foreach (Button arrow in new[] { ui.upButtonTrait, ui.downButtonTrait })
+        {
+            EventTrigger letGo = arrow.gameObject.AddComponent<EventTrigger>();
+            letGo.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerUp });
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(letGo.triggers[0].callback, ui.MoveStopSkillHolder);
+        }
+        // The sheet's stats page holds the tab to the resistances (shown while the stats are).
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(NamedButton("ShowResistButton", ui.tertiaryIndicatorHolder.transform).onClick, ui.ToggleShowResist, "Resist");
+    }
+
+    // An arrow that counts while held: pressed it starts, let go it stops.
+    static void Held(GameObject arrow, UnityEngine.Events.UnityAction<int> press, int amount, UnityEngine.Events.UnityAction letGo)
+    {
+        EventTrigger held = arrow.AddComponent<EventTrigger>();
+        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerDown });
+        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerUp });
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(held.triggers[0].callback, press, amount);
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[1].callback, letGo);
+    }
+
+    // The party's parts (job 9). The formation panel holds the twelve places and its back button
+    // to the inventory. A hero is dismissed from the dismiss button on his party slot (its part 0,
+    // shown while his inventory is open) or in talk: it opens the dismiss question (the
+    // controller steps through its yes and no), whose yes dismisses him and whose no keeps him.
+    // The character picker's part 2 closes it.
+    static void WireParty(UIController ui, BookController book)
+    {
+        if (ui.formationUIElements.Count == 0)
+        {
+            Transform panel = Child("FormationPanel", ui.transform, true);
+            panel.gameObject.AddComponent<Image>();
+            ui.formationSlots.ForEach(slot => slot.transform.SetParent(panel, false));
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("FormationBackButton", panel).onClick, ui.FormationBackButton);
+            ui.formationUIElements.Add(panel.gameObject);
+        }
+        PartyController party = Manager<PartyController>();
+        GameObject question = ui.dismissController.gameObject;
+        List<Button> dismissButtons = ui.ui_playerSlots.ConvertAll(slot => slot.transform.GetChild(0).gameObject.AddComponent<Button>());
+        dismissButtons.Add(book.dismissButton);
+        foreach (Button dismiss in dismissButtons)
+        {
+            UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(dismiss.onClick, question.SetActive, true);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(dismiss.onClick, party.DismissPopUp);
+        }
+        Button yes = NamedButton("YesButton", question.transform);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(yes.onClick, party.DismissCharacter);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(yes.onClick, question.SetActive, false);
+        Button no = NamedButton("NoButton", question.transform);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(no.onClick, question.SetActive, false);
+        Manager<ButtonLists>().dismissButtons.AddRange(new[] { yes.gameObject, no.gameObject });
+        GameObject close = ui.charSelectMenu.transform.GetChild(2).gameObject;
+        close.name = "CloseCharacterSelect";
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(close.AddComponent<Button>().onClick, party.CloseCharacterSelect);
     }
 
     // A town laid out for training: a spot for each hero to wait at, two skill kiosks and a spell
@@ -294,8 +390,19 @@ public static partial class Placeholders
     // Heroes who can be met and recruited (after the starting two in the party's collection).
     public static readonly string[] Recruits = { "Mira", "Oskar", "Rennet", "Tobin", "Wren" };
 
+    // The starting heroes' talents as their sheets name them (the abilities tab's talent slot and
+    // the talent button's tooltip show them), with what they do.
+    public static readonly string[] Talents = { "Farsight", "Keen Nose" };
+    static readonly string[] talentTexts = { "Sees far.", "Smells what is hidden." };
+
     static void RegisterProgression()
     {
+        for (int i = 0; i < Heroes.Length; i++)
+        {
+            EntityStats hero = Resources.Load<GameObject>("Prefabs/Characters/" + Heroes[i]).GetComponent<EntityStats>();
+            hero.specialAbilityName = Talents[i];
+            hero.specialAbilityText = talentTexts[i];
+        }
         // The burst that a level-up or a respec plays: a sprite that grows and turns.
         Prefab("Prefabs/Effects/lvl_up_1-1").AddComponent<LevelUpEffect>();
         // An iron set (three pieces give each piece the set's bonus) and a two-handed hammer too

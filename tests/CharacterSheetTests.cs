@@ -34,8 +34,9 @@ public class CharacterSheetTests : GameTest
         Assert.True(ui.characterStats.myWornEquipmentIB[3].unableToUse);
         Assert.Equal("12", ui.characterToHitBoxText.text);
         Assert.Equal("5 / 6", ui.characterHPBoxText.text);
-        // Weapon resistances grow with RES over 10, piercing like slashing and blunt.
-        ui.ToggleShowResist("Resist");
+        // The stats page's resist tab: weapon resistances grow with RES over 10, piercing like
+        // slashing and blunt.
+        Press(ui.tertiaryIndicatorHolder.transform.Find("ShowResistButton").gameObject);
         Assert.True(ui.charResistDisplay.activeSelf);
         Assert.Equal(new[] { "3", "3", "3" }, new[] { ui.characterResistSlashingBoxText.text, ui.characterResistPiercingBoxText.text, ui.characterResistBluntBoxText.text });
     }

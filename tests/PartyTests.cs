@@ -11,6 +11,17 @@ public class PartyTests : GameTest
         return ST.partyController.partyMembers.ConvertAll(m => m.name).ToArray();
     }
 
+    // A scene's invoker lets heroes leave the party (HeroCanLeaveParty).
+    static void LetLeave(string hero)
+    {
+        Invoker invoker = Object.Instantiate(ST.invoker.gameObject).GetComponent<Invoker>();
+        invoker.functionToInvoke = "HeroCanLeaveParty";
+        invoker.listOfThings = new List<string> { hero };
+        invoker.genericBool = true;
+        invoker.gameObject.SetActive(true);
+        EngineLoop.RunFrames(1);
+    }
+
     [Fact]
     public void ARecruitJoinsAtThePartysLevelTakesTheLeadAndTheOldLeaderIsDismissed()
     {
@@ -33,11 +44,16 @@ public class PartyTests : GameTest
         Assert.Equal("Mira", party.allCharacterStats[0].name);
         Assert.Equal("Mira", ST.database._heroBase[0].originalName);
         Assert.Same(party.allCharacterControllers[0].mySprites, ST.playerController.mySprites);
-        // The Wanderer dismissed from his portrait: he waits, out of the party and the formation.
-        ui.currentTalker = party.partyMembers[2];
-        party.DismissPopUp();
+        // The Wanderer dismissed with the dismiss button on his portrait (shown while his
+        // inventory is open), the question answered yes: he waits, out of the party and the
+        // formation.
+        LetLeave("Lannon");
+        Press(ui.ui_playerSlots[2]);
+        Press(ui.ui_playerSlots[2].transform.GetChild(0).gameObject);
+        Assert.True(ui.dismissController.gameObject.activeSelf);
         Assert.Equal("Dismiss Wanderer?", ui.dismissController.titleText.text);
-        party.DismissCharacter();
+        Press(ui.dismissController.transform.Find("YesButton").gameObject);
+        Assert.False(ui.dismissController.gameObject.activeSelf);
         Assert.Equal(new[] { "Mira", "Arbo" }, Members());
         Assert.Equal(2, party.allCharacterStats.Count);
         Assert.True(ST.database._heroBaseCollection[0].waiting);
@@ -86,11 +102,23 @@ public class PartyTests : GameTest
         ST.uiController.alertController.ClickCycle();
         SceneController.sceneController.loadNewArea.TeleporTo(3, 4, GameScene.TrainingGrounds);
         EngineLoop.RunFrames(32);
-        // Dismissed in town, she waits there; talked to, she is renamed with the book's rename
-        // button (the name prompt) and asked back with its invite button.
+        // Talked to in town, she is asked to leave with the book's dismiss button: the question's
+        // no keeps her, its yes dismisses her and she waits there. Talked to again, she is renamed
+        // with the book's rename button (the name prompt) and asked back with its invite button.
+        LetLeave("Mira");
+        party.partyMembers[2].GetComponent<EntityController>().myDialogue = GameScene.Conversation("Yes?");
         ST.uiController.currentTalker = party.partyMembers[2];
-        party.DismissPopUp();
-        party.DismissCharacter();
+        ST.uiController.TalkToggle();
+        GameObject question = ST.uiController.dismissController.gameObject;
+        Press(ST.uiController.bookController.dismissButton.gameObject);
+        Assert.Equal("Dismiss Mira?", ST.uiController.dismissController.titleText.text);
+        Press(question.transform.Find("NoButton").gameObject);
+        Assert.False(question.activeSelf);
+        Assert.Equal(new[] { "Lannon", "Arbo", "Mira" }, Members());
+        Press(ST.uiController.bookController.dismissButton.gameObject);
+        Press(question.transform.Find("YesButton").gameObject);
+        Assert.Equal(new[] { "Lannon", "Arbo" }, Members());
+        Assert.False(ST.uiController.bookController.gameObject.activeSelf);
         EntityController mira = SceneController.sceneController.containerDataHandler.heroContainerTransform.Find("Mira").GetComponent<EntityController>();
         mira.myDialogue = GameScene.Conversation("Hello again.");
         ST.uiController.currentTalker = mira.gameObject;
@@ -103,6 +131,17 @@ public class PartyTests : GameTest
         Press(ST.uiController.bookController.inviteButton.gameObject);
         Assert.Equal(new[] { "Lannon", "Arbo", "Mira" }, Members());
         Assert.False(ST.uiController.bookController.gameObject.activeSelf);
+        // Her joining announced, a kiosk's character picker (time stopped while it shows) is
+        // closed with its close button: time runs again, no one is left there.
+        Press(ST.uiController.alertController.continueButton);
+        KioskController kiosk = SceneController.sceneController.allKiosks[0];
+        WorldClick.On(kiosk.transform.position);
+        Assert.True(ST.uiController.charSelectMenu.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        Press(ST.uiController.charSelectMenu.transform.Find("CloseCharacterSelect").gameObject);
+        Assert.False(ST.uiController.charSelectMenu.activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal("", kiosk.kioskBase.characterAssigned ?? "");
     }
 
     [Fact]
@@ -123,5 +162,10 @@ public class PartyTests : GameTest
         ui.PerformFormationSwap();
         Assert.Equal(new[] { "Lannon", "", "", "Arbo", "", "" }, places.GetRange(0, 6).ToArray());
         Assert.Equal(new[] { 0, 3 }, new[] { ST.database._heroBase[0].formationIndex, ST.database._heroBase[1].formationIndex });
+        // The formation's back button closes its places and goes back to the inventory's stats.
+        Press(ui.formationUIElements[0].transform.Find("FormationBackButton").gameObject);
+        Assert.False(ui.formationSlots[0].gameObject.activeInHierarchy);
+        Assert.True(ui.inventoryToggle);
+        Assert.True(ui.charStatsDisplay.activeSelf);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -13,6 +14,15 @@ public class ProgressionTests : GameTest
         ExecuteEvents.Execute(entry, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
     }
 
+    // Presses an arrow, holds it for some frames and lets it go.
+    static void Hold(GameObject arrow, int frames)
+    {
+        PointerEventData pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        ExecuteEvents.Execute(arrow, pointer, ExecuteEvents.pointerDownHandler);
+        EngineLoop.RunFrames(frames);
+        ExecuteEvents.Execute(arrow, pointer, ExecuteEvents.pointerUpHandler);
+    }
+
     [Fact]
     public void ExperienceLevelsThePartyAndSkillPointsRaiseASkill()
     {
@@ -26,21 +36,38 @@ public class ProgressionTests : GameTest
         Assert.Equal(new float[] { 5, 5 }, new[] { hero.LVL, dog.LVL });
         Assert.Equal(new[] { 44, 28 }, new[] { hero.skillPoints, dog.skillPoints });
         Assert.Equal(new[] { 1, 0 }, new[] { hero.traitPoints, hero.abilityPoints });
-        // Inventory → skills → Awareness (level 1, no progress): "+" held for half a second.
+        // A scene's invoker pops the level-up tabs over the party's slots; the leader's opens his
+        // inventory (its skills tab marked).
         UIController ui = ST.uiController;
-        ui.ToggleInventory();
+        Invoker tabs = Object.Instantiate(ST.invoker.gameObject).GetComponent<Invoker>();
+        tabs.functionToInvoke = "SetLevelTabs";
+        tabs.genericBool = true;
+        tabs.gameObject.SetActive(true);
+        EngineLoop.RunFrames(1);
+        Press(ui.levelUpTabs[0].gameObject);
+        Assert.True(ui.inventoryToggle);
+        Assert.Equal(new Color(.5f, 1f, 1f), ui.statsLineUp[1].GetComponent<Image>().color);
+        // Skills → Awareness (level 1, no progress): its info button shows its details, closed
+        // again; "+" held for half a second and let go, then "−" tapped.
         Press(ui.skillsButton);
         Pick(ui.combatSkillsHolder.transform.GetChild(1).gameObject);
         SkillBase awareness = hero.skillsHolder.mySkills[1];
         Assert.Equal("Awareness", awareness.skillName);
-        ui.ChangeSkillAmountToImpliment(1);
+        Press(ui.skillInfoButton);
+        Assert.True(ui.skillDetailPanel.activeSelf);
+        Press(ui.skillDetailPanel.transform.Find("CloseButton").gameObject);
+        Assert.False(ui.skillDetailPanel.activeSelf);
+        Transform arrows = ui.increaseSkillMenuGroup.transform;
+        Hold(arrows.GetChild(0).gameObject, 30);
         EngineLoop.RunFrames(30);
-        ui.HaltSkillIncrease();
         Assert.Equal(9, ui.amountToImpliment);
-        ui.IncreaseSelectedSkill();
-        // Level floor(0.5 × √9) + 1 = 2; the next level needs (2 × 2)² = 16 progress.
-        Assert.Equal(35, hero.skillPoints);
-        Assert.Equal(new float[] { 9, 2 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
+        Hold(arrows.GetChild(1).gameObject, 0);
+        EngineLoop.RunFrames(30);
+        Assert.Equal(8, ui.amountToImpliment);
+        Press(arrows.Find("IncreaseSkillButton").gameObject);
+        // Level floor(0.5 × √8) + 1 = 2; the next level needs (2 × 2)² = 16 progress.
+        Assert.Equal(36, hero.skillPoints);
+        Assert.Equal(new float[] { 8, 2 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
         Press(ui.addLevelButton.gameObject);
         Assert.Equal(28, hero.skillPoints);
         Assert.Equal(new float[] { 16, 3 }, new[] { awareness.skill_Progress, awareness.skill_Lvl });
@@ -69,9 +96,17 @@ public class ProgressionTests : GameTest
     [Fact]
     public void PointsSpentAreCappedByWhatTheHeroHasAndATraitCostsATraitPoint()
     {
+        // At creation a trait picked from the list is taken with its add button.
+        UIController ui = ST.uiController;
+        ST.database.ShowCharacterCreationUI(false);
+        Press(ST.binaryChoiceController.noButton.gameObject);
+        ui.ToggleTraitsMenu(true);
+        PickRow(ui, "Trait_Strong");
+        Press(ui.addTraitButton.gameObject);
+        Assert.Equal("Strong", ST.database.startingTraitSelected.actualName);
+        Assert.False(ui.skillSelectionMenu.activeSelf);
         Assert.True(GameScene.StartNewGame());
         EntityStats hero = ST.partyController.allCharacterStats[0];
-        UIController ui = ST.uiController;
         ui.ToggleInventory();
         ui.ToggleSkills();
         Pick(ui.combatSkillsHolder.transform.GetChild(1).gameObject);
@@ -103,14 +138,29 @@ public class ProgressionTests : GameTest
         EngineLoop.RunFrames(60);
         Assert.Equal(1, ui.traitIndex);
         Assert.Equal(0f, ui.newSkillsTabHolder.parent.parent.GetComponent<ScrollRect>().verticalScrollbar.value);
+        Assert.True(ui.scrollSkillsHolder);
+        Hold(ui.downButtonTrait.gameObject, 0);
+        Assert.False(ui.scrollSkillsHolder);
         Assert.False(PickRow(ui, "Trait_Strong"));
         Assert.True(PickRow(ui, "Trait_Mighty"));
+        // Its detail button shows the trait's details.
+        Press(ui.traitDetailButton.gameObject);
+        Assert.True(ui.skillDetailPanel.activeSelf);
+        Press(ui.skillDetailPanel.transform.Find("CloseButton").gameObject);
         Press(ui.buySkillButton.gameObject);
         Assert.Equal(new[] { "Flesh and Blood", "Strong", "Mighty" }, hero.skillsHolder.myTraits.ConvertAll(t => t.actualName));
         Assert.Equal(0, hero.traitPoints);
         ui.ToggleTraitsMenu(true);
         Assert.False(PickRow(ui, "Trait_Mighty"));
         Press(ui.buySkillBackButton.gameObject);
+        Assert.False(ui.skillSelectionMenu.activeSelf);
+        // From the traits to buy, the return button lists the hero's own, whose back button
+        // closes the list.
+        ui.ToggleTraitsMenu(true);
+        Press(ui.traitReturnButton.gameObject);
+        Assert.False(ui.buyingTraits);
+        Assert.Equal(new[] { "Trait_Flesh and Blood", "Trait_Strong", "Trait_Mighty" }, Rows(ui));
+        Press(ui.skillsBackButton.gameObject);
         Assert.False(ui.skillSelectionMenu.activeSelf);
     }
 
@@ -128,12 +178,52 @@ public class ProgressionTests : GameTest
         Press(ui.buyAbilitiesButton.gameObject);
         Assert.False(PickRow(ui, "NewAbility_Strike"));
         Assert.True(PickRow(ui, "NewAbility_Wallop"));
+        Press(ui.skillDetailButton.gameObject);
+        Assert.True(ui.skillDetailPanel.activeSelf);
         Press(ui.buySkillButton.gameObject);
         Assert.Equal(0, hero.abilityPoints);
         // The hero had four; the fifth is his: the tab lists it (and StunningBlow, which it gives).
         Press(ui.abilitiesButton);
         Assert.Equal("Wallop", ui.combatSkillsHolder.transform.GetChild(4).GetComponent<Image>().sprite.name);
         Assert.Equal("StunningBlow", ui.combatSkillsHolder.transform.GetChild(5).GetComponent<Image>().sprite.name);
+        // Picked, its + puts it in the first free quick slot (whatever an earlier drag left
+        // between its ends).
+        int free = hero.myQuickChoices.IndexOf("Blank");
+        Pick(ui.combatSkillsHolder.transform.GetChild(4).gameObject);
+        ui.itemToSwap1 = ui.quickSlotHolder.transform.GetChild(0).gameObject;
+        Press(ui.addOrRemoveASButton.gameObject);
+        Assert.Equal("Wallop", hero.myQuickChoices[free]);
+        Assert.Equal("Wallop", ui.quickSlotHolder.transform.GetChild(free).GetComponent<Image>().sprite.name);
+        // The tab's talent slot shows the hero's talent.
+        Press(ui.specialAbilitySlot.transform.GetChild(0).gameObject);
+        Assert.Equal(new[] { "Farsight", "Sees far." }, new[] { ui.skillNameBoxText.text, ui.skillInformationBoxText.text });
+        // Seventeen abilities overflow the grid: its down arrow pages on by one, its up arrow back.
+        List<AbilityBase> abilities = hero.skillsHolder.myAbilities;
+        for (int i = 0; abilities.Count < 17; i++)
+        {
+            abilities.Add(Placeholders.Data(new AbilityBase { iAmAbility = true, skillName = "Drill" + i, skill_Text = "Drill" + i, skill_Lvl = 1, doIHaveThisSkill = true }));
+        }
+        Press(ui.abilitiesButton);
+        Assert.False(ui.upSpellsButton.gameObject.activeSelf);
+        Press(ui.downSpellsButton.gameObject);
+        Assert.Equal(1, ST.partyController.abilityStartNum);
+        Assert.True(ui.upSpellsButton.gameObject.activeSelf);
+        Press(ui.upSpellsButton.gameObject);
+        Assert.Equal(0, ST.partyController.abilityStartNum);
+    }
+
+    // The names of the buttons of the list's rows shown.
+    static string[] Rows(UIController ui)
+    {
+        List<string> rows = new List<string>();
+        foreach (Transform row in ui.newSkillsTabHolder.transform)
+        {
+            if (row.gameObject.activeSelf)
+            {
+                rows.Add(row.GetChild(0).name);
+            }
+        }
+        return rows.ToArray();
     }
 
     // Presses a row of the list of traits or of new abilities by its button's name; true when the
