@@ -129,6 +129,27 @@ public static partial class GameScene
         ui.itemHighlighter = null;
         WireQuestPanel(ui);
         WireButtonLineUps(ui);
+        WireMainMenu(ui, database);
+    }
+
+    // The main menu's six buttons. The changelog's is the sixth (closing the changelog puts the
+    // highlight back on it); the others, in the designer's order: a new game (its intro not
+    // skipped), the settings (with the saves), the music and sound credits, a link (made up), quit.
+    // The changelog and the credits each close with a button of their own.
+    static void WireMainMenu(UIController ui, Database database)
+    {
+        List<Button> menu = database.introButtons.ConvertAll(button => button.GetComponent<Button>());
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(menu[0].onClick, database.ShowCharacterCreationUI, false);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(menu[1].onClick, ui.ToggleSettings);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(menu[2].onClick, database.ToggleMusicSoundAttribution);
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(menu[3].onClick, database.OpenURL, "https://example.org/");
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(menu[4].onClick, database.QuitGame);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(menu[5].onClick, database.ToggleChangeLog);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("CloseButton", database.changeLogDsisplay.transform, true).gameObject.AddComponent<Button>().onClick, database.ToggleChangeLog);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("CloseButton", database.musicSoundDisplay.transform, true).gameObject.AddComponent<Button>().onClick, database.ToggleMusicSoundAttribution);
+        // The settings' preferences page waits hidden until the settings show it (open, the
+        // settings' first toggle at start goes back to the settings instead of closing them).
+        ui.settingsPreferencesElements[0].SetActive(false);
     }
 
     // The buttons of a level's screen: the menu button (its first upper left button) opens the

@@ -2,7 +2,8 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Job 1: the main menu's buttons (the boot itself: StartUpTests).
+// Job 1: the main menu's buttons (the boot itself: StartUpTests; the new game button:
+// CharacterCreationTests).
 public class MainMenuTests : GameTest
 {
     [Fact]
@@ -10,31 +11,44 @@ public class MainMenuTests : GameTest
     {
         string file = Path.Combine(Application.persistentDataPath, "playerprefs.txt");
         File.Delete(file);
-        ST.database.QuitGame();
+        // The quit button (the fifth).
+        Press(ST.database.introButtons[4]);
         Assert.True(Application.quitRequested);
         // OnApplicationQuit: the defaults the boot wrote are on disk.
         Assert.Contains("FrameRate\t120", File.ReadAllText(file));
     }
 
     [Fact]
-    public void ChangelogCreditsAndLinks()
+    public void ChangelogCreditsSettingsAndLinks()
     {
         Database database = ST.database;
+        // The changelog's button (the sixth) opens it, its close button closes it and the
+        // highlight goes back to the changelog's button.
         Assert.False(database.changeLogDsisplay.activeSelf);
-        database.ToggleChangeLog();
+        Press(database.introButtons[5]);
         Assert.True(database.changeLogDsisplay.activeSelf);
         Assert.Equal("v1.0.0: the first release.", database.changeLogText.text);
-        database.ToggleChangeLog();
+        Press(database.changeLogDsisplay.transform.Find("CloseButton").gameObject);
         Assert.False(database.changeLogDsisplay.activeSelf);
         Assert.Same(database.introButtons[5], ST.buttonHighlighter.myTarget);
-        database.ToggleMusicSoundAttribution();
+        // The music and sound credits (the third) open and close the same way.
+        Press(database.introButtons[2]);
         Assert.True(database.musicSoundDisplay.activeSelf);
         Assert.Equal("Music and sounds: made up for the run.", database.attributionText.text);
-        database.OpenURL("https://example.org/news");
-        Assert.Equal("https://example.org/news", Application.openedURL);
+        Press(database.musicSoundDisplay.transform.Find("CloseButton").gameObject);
+        Assert.False(database.musicSoundDisplay.activeSelf);
+        // The settings (the second) open on a press and close on the next.
+        Assert.False(ST.uiController.settingsUIElements[0].activeSelf);
+        Press(database.introButtons[1]);
+        Assert.True(ST.uiController.settingsUIElements[0].activeSelf);
+        Press(database.introButtons[1]);
+        Assert.False(ST.uiController.settingsUIElements[0].activeSelf);
+        // The link (the fourth).
+        Press(database.introButtons[3]);
+        Assert.Equal("https://example.org/", Application.openedURL);
         // Mail links are not opened on Linux.
         database.OpenURL("mailto:someone@example.org");
-        Assert.Equal("https://example.org/news", Application.openedURL);
+        Assert.Equal("https://example.org/", Application.openedURL);
     }
 
     [Fact]
