@@ -146,33 +146,66 @@ public static partial class GameScene
         {
             ui.actionDropdown.options.Add(new Dropdown.OptionData("Action" + ui.actionDropdown.options.Count));
         }
+        WireCreationButtons(ui, database, stats);
     }
 
-    // For tests: from the main menu, starts a new game the way a player does: opens character
-    // creation ("New Game"), declines the tutorial, spends the 24 stat points a point at a time
-    // round the stats, picks the trait "Strong" and the first two starting abilities, accepts, and
-    // runs the frames until the new game's setup (Database.SetInitialData) has made the party.
-    // With skipIntro it then presses the intro's Skip button, which brings the dog into the party,
-    // gives the first quest and goes on in the first level. True when the party is there.
+    // The creation screen's buttons. The trait slot opens the list of traits to take and the
+    // list's Select takes the picked one; the abilities slot opens the starting abilities, whose
+    // two Select buttons fill slot 0 and 1, and the back button closes them. A stat row's parts 5
+    // and 8 (hidden when the stats are rolled) are its − and + (minus before the value, plus after
+    // it). Below the rows: roll the stats (the randomize button), spread the points at random and
+    // reset them. The screen's close button leaves it.
+    static void WireCreationButtons(UIController ui, Database database, Transform stats)
+    {
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(database.selectTraitButton.onClick, ui.ToggleTraitsMenu, true);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(database.selectTraitButton2.onClick, database.SelectTrait);
+        UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(database.selectAbilitiesButton.onClick, ui.ToggleAddSkillsMenu, true);
+        for (int i = 0; i < database.selectAbilityButtons.Count; i++)
+        {
+            UnityEditor.Events.UnityEventTools.AddIntPersistentListener(database.selectAbilityButtons[i].GetComponent<Button>().onClick, database.SelectAbility, i);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(database.abilityBackButton.onClick, ui.NewSkillsBackButton);
+        foreach (string stat in StatNames)
+        {
+            GameObject row = stats.Find(stat).gameObject;
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(row.transform.GetChild(5).gameObject.AddComponent<Button>().onClick, ui.ChangeStatAmountMinus, row);
+            UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(row.transform.GetChild(8).gameObject.AddComponent<Button>().onClick, ui.ChangeStatAmountPlus, row);
+        }
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(database.randomizeButton.onClick, ui.RandomizeCharacterStats);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("DistributeButton", stats, true).gameObject.AddComponent<Button>().onClick, ui.RandomizePointDistribution);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("ResetButton", stats, true).gameObject.AddComponent<Button>().onClick, ui.ResetStatPoints);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("CloseButton", ui.characterCreationUI.transform, true).gameObject.AddComponent<Button>().onClick, database.CloseCharacterCreationUI);
+    }
+
+    // For tests: from the main menu, starts a new game the way a player does: presses "New Game",
+    // declines the tutorial, spends the 24 stat points a + at a time round the stats, picks the
+    // trait "Strong" in the trait list and selects it, picks the first two starting abilities into
+    // their slots, closes the list, accepts, and runs the frames until the new game's setup
+    // (Database.SetInitialData) has made the party. With skipIntro it then presses the intro's
+    // Skip button, which brings the dog into the party, gives the first quest and goes on in the
+    // first level. True when the party is there.
     public static bool StartNewGame(bool skipIntro = true)
     {
         Database database = Tracker.ST.database;
         UIController ui = Tracker.ST.uiController;
-        database.ShowCharacterCreationUI(false);
-        Tracker.ST.binaryChoiceController.noButton.onClick.Invoke();
+        Press(database.introButtons[0]);
+        Press(Tracker.ST.binaryChoiceController.noButton.gameObject);
         Transform stats = ui.characterCreationUI.transform.GetChild(0).GetChild(0);
         for (int i = 0; ui.statPoints > 0 && i < 100; i++)
         {
-            ui.ChangeStatAmountPlus(stats.GetChild(2 + i % StatNames.Length).gameObject);
+            Press(stats.GetChild(2 + i % StatNames.Length).GetChild(8).gameObject);
         }
-        database.startingTrait = Parser.GetTraitBase(database.defaultSkillsHolder.myTraits, "Strong");
-        database.SelectTrait();
+        Press(database.selectTraitButton.gameObject);
+        Press(Choice("Trait_Strong"));
+        Press(database.selectTraitButton2.gameObject);
+        Press(database.selectAbilitiesButton.gameObject);
         for (int i = 0; i < 2; i++)
         {
-            database.startingAbility = Parser.GetAbilityBase(database.defaultSkillsHolder.myAbilities, StartingAbilities[i]);
-            database.SelectAbility(i);
+            Press(Choice("NewAbility_" + StartingAbilities[i]));
+            Press(database.selectAbilityButtons[i]);
         }
-        database.acceptButton.onClick.Invoke();
+        Press(database.abilityBackButton.gameObject);
+        Press(database.acceptButton.gameObject);
         PartyController party = Tracker.ST.partyController;
         if (!EngineLoop.RunUntil(() => party.partyMembers.Count > 0 && !Tracker.ST.fullScreenBlocker.activeSelf, 60))
         {
@@ -184,6 +217,27 @@ public static partial class GameScene
             EngineLoop.RunFrames(1);
         }
         return party.partyMembers.Count == (skipIntro ? 2 : 1);
+    }
+
+    // A button picked and pressed as a click does (a hidden or disabled one does nothing).
+    static void Press(GameObject button)
+    {
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(button, new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.submitHandler);
+    }
+
+    // The pick button of the shown trait or ability list's row by its name (the rows of the list
+    // shown before are hidden and go at the end of the frame).
+    public static GameObject Choice(string name)
+    {
+        foreach (Transform row in Tracker.ST.uiController.newSkillsTabHolder)
+        {
+            if (row.gameObject.activeSelf && row.GetChild(0).name == name)
+            {
+                return row.GetChild(0).gameObject;
+            }
+        }
+        return null;
     }
 
     // A UI object's parts: images, the ones at the given indexes labels.

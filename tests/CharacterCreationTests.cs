@@ -8,8 +8,9 @@ public class CharacterCreationTests : GameTest
     [Fact]
     public void NewGameMakesTheWandererFromTheCreationScreen()
     {
-        // New Game → creation screen, 24 points spent round the stats, trait "Strong" (+2 STR),
-        // abilities Strike and Volley, Accept; Database.SetInitialData makes the party.
+        // New Game → creation screen, 24 points spent with the rows' + round the stats, trait
+        // "Strong" (+2 STR) picked and selected, abilities Strike and Volley picked into their
+        // slots, Accept; Database.SetInitialData makes the party.
         Assert.True(GameScene.StartNewGame(false));
         Database database = ST.database;
         EntityStats hero = ST.partyController.allCharacterStats[0];
@@ -29,12 +30,25 @@ public class CharacterCreationTests : GameTest
         Assert.Equal(1f, Time.timeScale);
     }
 
-    // The creation screen with the tutorial declined; its stat rows are children 2–7.
+    // The creation screen opened by the main menu's new game button (the first), with the
+    // tutorial declined; its stat rows are children 2–7, a row's part 5 its −, part 8 its +.
     Transform OpenCreation()
     {
-        ST.database.ShowCharacterCreationUI(false);
-        ST.binaryChoiceController.NoButton();
+        Assert.False(ST.uiController.characterCreationUI.activeSelf);
+        Press(ST.database.introButtons[0]);
+        Assert.True(ST.uiController.characterCreationUI.activeSelf);
+        Press(ST.binaryChoiceController.noButton.gameObject);
         return ST.uiController.characterCreationUI.transform.GetChild(0).GetChild(0);
+    }
+
+    static void Plus(Transform rows, int row)
+    {
+        Press(rows.GetChild(row).GetChild(8).gameObject);
+    }
+
+    static void Minus(Transform rows, int row)
+    {
+        Press(rows.GetChild(row).GetChild(5).gameObject);
     }
 
     [Fact]
@@ -45,14 +59,14 @@ public class CharacterCreationTests : GameTest
         // STR down to the floor of 3 refunds 1+1+2+2+3+3+4 = 16 points.
         for (int i = 0; i < 10; i++)
         {
-            ui.ChangeStatAmountMinus(rows.GetChild(2).gameObject);
+            Minus(rows, 2);
         }
         Assert.Equal(3f, ui.tempSTR);
         Assert.Equal(40f, ui.statPoints);
         // AGI up: 10→21 costs 36; 21→22 would cost 6 of the 4 left.
         for (int i = 0; i < 15; i++)
         {
-            ui.ChangeStatAmountPlus(rows.GetChild(3).gameObject);
+            Plus(rows, 3);
         }
         Assert.Equal(21f, ui.tempAGI);
         Assert.Equal(4f, ui.statPoints);
@@ -60,13 +74,16 @@ public class CharacterCreationTests : GameTest
         // MND 10→13 spends the last 4; no points, no more raises.
         for (int i = 0; i < 4; i++)
         {
-            ui.ChangeStatAmountPlus(rows.GetChild(4).gameObject);
+            Plus(rows, 4);
         }
         Assert.Equal(13f, ui.tempMND);
         Assert.Equal(0f, ui.statPoints);
-        ui.ResetStatPoints();
+        // Reset gives the points back; the points spread at random spend them all again.
+        Press(rows.Find("ResetButton").gameObject);
         Assert.Equal(24f, ui.statPoints);
         Assert.Equal(new float[] { 10, 10, 10 }, new[] { ui.tempSTR, ui.tempAGI, ui.tempMND });
+        Press(rows.Find("DistributeButton").gameObject);
+        Assert.Equal(0f, ui.statPoints);
     }
 
     [Fact]
@@ -76,7 +93,7 @@ public class CharacterCreationTests : GameTest
         Database database = ST.database;
         OpenCreation();
         Random.InitState(3);
-        ui.RandomizeCharacterStats();
+        Press(database.randomizeButton.gameObject);
         float[] stats = { ui.tempSTR, ui.tempAGI, ui.tempMND, ui.tempSPI, ui.tempRES, ui.tempSPD };
         Assert.All(stats, s => Assert.InRange(s, 3f, 18f));
         Assert.True(stats[0] + stats[1] + stats[2] + stats[3] + stats[4] + stats[5] >= 70);
@@ -87,6 +104,11 @@ public class CharacterCreationTests : GameTest
         Assert.NotEqual(database.startingAbilitiesSelected[0].skillName, database.startingAbilitiesSelected[1].skillName);
         Assert.Contains(database.startingAbilitiesSelected[1].skillName, GameScene.StartingAbilities);
         Assert.True(database.acceptButton.interactable);
+        // The screen's close button leaves it and drops the abilities.
+        Press(ST.uiController.characterCreationUI.transform.Find("CloseButton").gameObject);
+        Assert.False(ST.uiController.characterCreationUI.activeSelf);
+        Assert.Null(database.startingAbilitiesSelected[0]);
+        Assert.False(database.acceptButton.interactable);
     }
 
     [Fact]
@@ -101,26 +123,34 @@ public class CharacterCreationTests : GameTest
         Assert.Equal(2, database.charSexIndex);
         Assert.Same(database.charImages[1], picture.sprite);
         Assert.Equal(new Color(0.45f, 0.65f, 0.6f, 1), picture.transform.parent.GetComponent<Image>().color);
-        for (int i = 0; ui.statPoints > 0; i++)
+        for (int i = 0; ui.statPoints > 0 && i < 100; i++)
         {
-            ui.ChangeStatAmountPlus(rows.GetChild(2 + i % 6).gameObject);
+            Plus(rows, 2 + i % 6);
         }
-        // Points spent and a trait, but both ability slots still empty.
-        database.startingTrait = Parser.GetTraitBase(database.defaultSkillsHolder.myTraits, "Strong");
-        database.SelectTrait();
+        // Points spent and a trait (the trait slot opens the list, a row picks, Select takes it),
+        // but both ability slots still empty.
+        Press(database.selectTraitButton.gameObject);
+        Press(GameScene.Choice("Trait_Strong"));
+        Press(database.selectTraitButton2.gameObject);
+        Assert.Equal("Strong", database.selectTraitButton.transform.GetChild(2).GetComponent<Text>().text);
         Assert.False(database.acceptButton.interactable);
+        // The abilities slot opens the starting abilities; a row picks, a Select button fills its
+        // slot; the list's back button closes it and checks the choices.
+        Press(database.selectAbilitiesButton.gameObject);
         for (int i = 0; i < 2; i++)
         {
-            database.startingAbility = Parser.GetAbilityBase(database.defaultSkillsHolder.myAbilities, GameScene.StartingAbilities[i]);
-            database.SelectAbility(i);
+            Press(GameScene.Choice("NewAbility_" + GameScene.StartingAbilities[i]));
+            Press(database.selectAbilityButtons[i]);
         }
-        database.CheckAcceptConditions();
+        Assert.Equal(new[] { "Strike", "Volley" }, database.startingAbilitiesSelected.ConvertAll(a => a.skillName));
+        Assert.Equal("Volley", database.selectAbilitiesButton.transform.GetChild(5).GetComponent<Text>().text);
+        Press(database.abilityBackButton.gameObject);
+        Assert.False(ui.skillSelectionMenu.activeSelf);
         Assert.True(database.acceptButton.interactable);
-        ui.ChangeStatAmountMinus(rows.GetChild(2).gameObject);
-        database.CheckAcceptConditions();
+        Minus(rows, 2);
         Assert.False(database.acceptButton.interactable);
         // Reset empties the choices: the new game is refused.
-        ui.ResetStatPoints();
+        Press(rows.Find("ResetButton").gameObject);
         database.NewGame();
         Assert.False(database.acceptButton.interactable);
         Assert.Empty(ST.partyController.partyMembers);
