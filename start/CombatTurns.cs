@@ -26,9 +26,7 @@ public static partial class GameScene
     static void WireCombatSpellButtons(UIController ui)
     {
         Children(ui.quickSlotLineUp[0].transform.GetChild(8).gameObject, 2);
-        GameObject spells = Child("SpellsButton", ui.transform, true).gameObject;
-        spells.AddComponent<Image>();
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(spells.AddComponent<Button>().onClick, ui.GenerateSpellsAbilitiesCombat);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("SpellsButton", ui.transform).onClick, ui.GenerateSpellsAbilitiesCombat);
         UnityEditor.Events.UnityEventTools.AddStringPersistentListener(ui.combatSummonButton.onClick, Manager<PartyController>().PopulateCharacterChocies, "");
     }
 

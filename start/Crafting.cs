@@ -173,7 +173,7 @@ public static partial class GameScene
     static void WireBrewingTable(UIController ui, GameVariables gameVariables)
     {
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(4).GetComponent<Button>().onClick, ui.FetchBrewingItemStats);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("EmptyTable", ui.brewSetup.transform, true).gameObject.AddComponent<Button>().onClick, gameVariables.EmptyBrewery);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("EmptyTable", ui.brewSetup.transform).onClick, gameVariables.EmptyBrewery);
     }
 
     // The recipe book's page buttons step a page of fourteen rows (seven while brewing); a row's

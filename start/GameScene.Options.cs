@@ -51,13 +51,6 @@ public static partial class GameScene
         {
             stealthSprites.Add(BlankSprite());
         }
-        // A load unlocks the alert's fifth part, its tutorial button.
-        GameObject alert = ui.alertController.gameObject;
-        Children(alert, 5);
-        if (alert.transform.GetChild(4).GetComponent<Button>() == null)
-        {
-            alert.transform.GetChild(4).gameObject.AddComponent<Button>();
-        }
         // The save window: its slots in a scrolled list, the last-used save (slot button 12) with
         // its time beside it, and last the marker put on the last-used slot.
         Transform marker = ui.saveLoadTab.transform.GetChild(0);
@@ -194,9 +187,9 @@ public static partial class GameScene
     static void WireSaveButtons(UIController ui, Database database)
     {
         UnityEditor.Events.UnityEventTools.AddStringPersistentListener(ui.saveButton.GetComponent<Button>().onClick, database.EnablePopUp, "Save");
-        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(NewButton("LoadButton", ui.saveButton.transform.parent).onClick, database.EnablePopUp, "Load");
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("RestoreButton", ui.saveButton.transform.parent).onClick, database.PrepToRestor);
-        Button delete = NewButton("DeleteButton", ui.saveLoadTab.transform);
+        UnityEditor.Events.UnityEventTools.AddStringPersistentListener(NamedButton("LoadButton", ui.saveButton.transform.parent).onClick, database.EnablePopUp, "Load");
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("RestoreButton", ui.saveButton.transform.parent).onClick, database.PrepToRestor);
+        Button delete = NamedButton("DeleteButton", ui.saveLoadTab.transform);
         delete.transform.SetSiblingIndex(ui.saveLoadTab.transform.childCount - 2);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(delete.onClick, database.PrepToDelete);
     }
@@ -219,7 +212,7 @@ public static partial class GameScene
         Step("TiredValue", settings.tiredSlider, settings.SeTiredValueWButtons, 0.5f);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(settings.applyWindowChanges.onClick, settings.ApplyWindowMode);
         UIController ui = Manager<UIController>();
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("CombatGridButton", ui.transform).onClick, ui.ToggleCombatGrid);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("CombatGridButton", ui.transform).onClick, ui.ToggleCombatGrid);
         Database database = Manager<Database>();
         UnityEditor.Events.UnityEventTools.AddStringPersistentListener(database.bugReportButton.onClick, database.OpenURL, "mailto:bugs@example.org?subject=Bug Report");
     }
@@ -227,7 +220,7 @@ public static partial class GameScene
     // A setting's row beside its slider, pressed to step the setting.
     static void Step(string row, Slider slider, UnityEngine.Events.UnityAction<float> step, float amount)
     {
-        UnityEditor.Events.UnityEventTools.AddFloatPersistentListener(NewButton(row, slider.transform.parent).onClick, step, amount);
+        UnityEditor.Events.UnityEventTools.AddFloatPersistentListener(NamedButton(row, slider.transform.parent).onClick, step, amount);
     }
 
     // The settings window's key bindings button (beside its Save button) opens the key-mapping
@@ -236,14 +229,14 @@ public static partial class GameScene
     // the dynamic left stick; a stick's dummy is dragged from pointer down to pointer up.
     static void WireControlButtons(KeyMapperController keyMapper, ButtonLocationManager sticks, Transform settingsWindow)
     {
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("KeyBindingButton", settingsWindow).onClick, keyMapper.EnableKeyBinding);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("KeyboardDefaultsButton", keyMapper.transform.parent).onClick, keyMapper.SetKeybaordDefaults);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("JoystickDefaultsButton", keyMapper.transform.parent).onClick, keyMapper.SetJoystickDefaults);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("KeyBindingButton", settingsWindow).onClick, keyMapper.EnableKeyBinding);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("KeyboardDefaultsButton", keyMapper.transform.parent).onClick, keyMapper.SetKeybaordDefaults);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("JoystickDefaultsButton", keyMapper.transform.parent).onClick, keyMapper.SetJoystickDefaults);
         Transform panel = sticks.thumbStickDisplay.transform.parent;
         foreach (float amount in new[] { 0.25f, -0.25f })
         {
-            UnityEditor.Events.UnityEventTools.AddFloatPersistentListener(NewButton("LeftStickSize" + amount, panel).onClick, sticks.ChangeLeftThumbstickSize, amount);
-            UnityEditor.Events.UnityEventTools.AddFloatPersistentListener(NewButton("RightStickSize" + amount, panel).onClick, sticks.ChangeRightThumbstickSize, amount);
+            UnityEditor.Events.UnityEventTools.AddFloatPersistentListener(NamedButton("LeftStickSize" + amount, panel).onClick, sticks.ChangeLeftThumbstickSize, amount);
+            UnityEditor.Events.UnityEventTools.AddFloatPersistentListener(NamedButton("RightStickSize" + amount, panel).onClick, sticks.ChangeRightThumbstickSize, amount);
         }
         UnityEditor.Events.UnityEventTools.AddPersistentListener(sticks.dynamicThumbsticksButton.onClick, sticks.ToggleDynamicThumbsticks);
         foreach (GameObject dummy in new[] { sticks.leftDummyThumbstick, sticks.rightDummyThumbstick })
@@ -257,11 +250,6 @@ public static partial class GameScene
         }
     }
 
-    // A button the designer put in a panel, named for what it does.
-    static Button NewButton(string name, Transform panel)
-    {
-        return Press(Child(name, panel, true).gameObject.AddComponent<Image>());
-    }
 
     // The button on a part of the UI (a part that shows it, a check box, a label).
     static Button Press(Graphic part)
@@ -325,9 +313,9 @@ public static partial class GameScene
     // the statistics board's close button closes it.
     static void WireAchievementButtons(AchievementController achievements)
     {
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("AchievementsButton", Manager<UIController>().saveButton.transform.parent).onClick, achievements.EnableAchievementWindow);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("AchievementsButton", Manager<UIController>().saveButton.transform.parent).onClick, achievements.EnableAchievementWindow);
         StatTrackerController board = Manager<StatTrackerController>();
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(NewButton("CloseButton", board.theBoard.transform).onClick, board.CloseMessageBoard);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("CloseButton", board.theBoard.transform).onClick, board.CloseMessageBoard);
     }
 
     // The monster statistics panel (the bestiary): the lore line template (hidden) has its mark
@@ -375,10 +363,10 @@ public static partial class GameScene
     // 3 and 4 space the rows). The designer's enemy pictures: the giant rat's.
     static void WireMonsterPages(UIController ui, GameObject page)
     {
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("PreviousMonster", page).onClick, ui.CycleMonstersLeft);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("NextMonster", page).onClick, ui.CycleMonstersRight);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("AllMonsters", page).onClick, Manager<PartyController>().ShowAllMonsters);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("MonsterLoreBack", ui.monsterStatisticsUIElements[0]).onClick, ui.MonsterLoreBackButton);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("PreviousMonster", page.transform).onClick, ui.CycleMonstersLeft);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("NextMonster", page.transform).onClick, ui.CycleMonstersRight);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("AllMonsters", page.transform).onClick, Manager<PartyController>().ShowAllMonsters);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("MonsterLoreBack", ui.monsterStatisticsUIElements[0].transform).onClick, ui.MonsterLoreBackButton);
         Children(ui.charSelectMenu, 4);
         GameObject choice = ui.charSelectMenu.transform.GetChild(2).gameObject;
         Children(choice, 5);

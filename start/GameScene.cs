@@ -595,6 +595,14 @@ public static partial class GameScene
         return go.transform;
     }
 
+    // A button that the designer put in a panel, named for what it does.
+    static Button NamedButton(string name, Transform panel)
+    {
+        Transform part = Child(name, panel, true);
+        part.gameObject.AddComponent<Image>();
+        return part.gameObject.AddComponent<Button>();
+    }
+
     public static Sprite BlankSprite()
     {
         if (blankSprite == null)

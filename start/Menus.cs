@@ -154,8 +154,8 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddStringPersistentListener(menu[3].onClick, database.OpenURL, "https://example.org/");
         UnityEditor.Events.UnityEventTools.AddPersistentListener(menu[4].onClick, database.QuitGame);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(menu[5].onClick, database.ToggleChangeLog);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("CloseButton", database.changeLogDsisplay.transform, true).gameObject.AddComponent<Button>().onClick, database.ToggleChangeLog);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("CloseButton", database.musicSoundDisplay.transform, true).gameObject.AddComponent<Button>().onClick, database.ToggleMusicSoundAttribution);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("CloseButton", database.changeLogDsisplay.transform).onClick, database.ToggleChangeLog);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("CloseButton", database.musicSoundDisplay.transform).onClick, database.ToggleMusicSoundAttribution);
         // The settings' preferences page waits hidden until the settings show it (open, the
         // settings' first toggle at start goes back to the settings instead of closing them).
         ui.settingsPreferencesElements[0].SetActive(false);
@@ -252,21 +252,14 @@ public static partial class GameScene
     {
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.pageUpButton.onClick, ui.IncreaseQuestStartNum, -14);
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.pageDownButton.onClick, ui.IncreaseQuestStartNum, 14);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("PreviousQuest", ui.individualQuestDisplay).onClick, ui.CycleQuestsLeft);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("NextQuest", ui.individualQuestDisplay).onClick, ui.CycleQuestsRight);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("PreviousQuest", ui.individualQuestDisplay.transform).onClick, ui.CycleQuestsLeft);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("NextQuest", ui.individualQuestDisplay.transform).onClick, ui.CycleQuestsRight);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.questGiverImage.gameObject.AddComponent<Button>().onClick, ui.OpenQuestText);
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(details.transform.GetChild(2).gameObject.AddComponent<Button>().onClick, ui.ChangePhaseInfoNumber, -1);
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(details.transform.GetChild(3).gameObject.AddComponent<Button>().onClick, ui.ChangePhaseInfoNumber, 1);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(PanelButton("QuestsBack", ui.questUIElements[0]).onClick, ui.QuestsBackButton);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("QuestsBack", ui.questUIElements[0].transform).onClick, ui.QuestsBackButton);
     }
 
-    // A button the designer put in a panel, named for what it does.
-    static Button PanelButton(string name, GameObject panel)
-    {
-        Transform button = Child(name, panel.transform, true);
-        button.gameObject.AddComponent<Image>();
-        return button.gameObject.AddComponent<Button>();
-    }
 
     // Puts each part in a box of its own in its place (a part made for a script's field sits
     // under the script's object, which the code would otherwise hide as the part's box).

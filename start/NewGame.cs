@@ -172,9 +172,9 @@ public static partial class GameScene
             UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(row.transform.GetChild(8).gameObject.AddComponent<Button>().onClick, ui.ChangeStatAmountPlus, row);
         }
         UnityEditor.Events.UnityEventTools.AddPersistentListener(database.randomizeButton.onClick, ui.RandomizeCharacterStats);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("DistributeButton", stats, true).gameObject.AddComponent<Button>().onClick, ui.RandomizePointDistribution);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("ResetButton", stats, true).gameObject.AddComponent<Button>().onClick, ui.ResetStatPoints);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("CloseButton", ui.characterCreationUI.transform, true).gameObject.AddComponent<Button>().onClick, database.CloseCharacterCreationUI);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("DistributeButton", stats).onClick, ui.RandomizePointDistribution);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("ResetButton", stats).onClick, ui.ResetStatPoints);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("CloseButton", ui.characterCreationUI.transform).onClick, database.CloseCharacterCreationUI);
     }
 
     // For tests: from the main menu, starts a new game the way a player does: presses "New Game",
@@ -220,7 +220,7 @@ public static partial class GameScene
     }
 
     // A button picked and pressed as a click does (a hidden or disabled one does nothing).
-    static void Press(GameObject button)
+    public static void Press(GameObject button)
     {
         UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button);
         UnityEngine.EventSystems.ExecuteEvents.Execute(button, new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.submitHandler);

@@ -115,8 +115,8 @@ public static partial class GameScene
     // The cast level shown for the ability or spell picked on the skills panel has its arrows.
     static void WireCastLevel(SpellDetails spellDetails)
     {
-        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Child("CastLevelDown", spellDetails.spellLevelSetup.transform, true).gameObject.AddComponent<Button>().onClick, spellDetails.ChangeCastLevel, -1);
-        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Child("CastLevelUp", spellDetails.spellLevelSetup.transform, true).gameObject.AddComponent<Button>().onClick, spellDetails.ChangeCastLevel, 1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("CastLevelDown", spellDetails.spellLevelSetup.transform).onClick, spellDetails.ChangeCastLevel, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("CastLevelUp", spellDetails.spellLevelSetup.transform).onClick, spellDetails.ChangeCastLevel, 1);
     }
 
     // The field wheel's eight wedges (their icons, each with its picture): a press closes the

@@ -310,12 +310,12 @@ public static partial class GameScene
     // the shop takes or takes only at half price). Each asks its question first.
     static void WireShopSelling(UIController ui)
     {
-        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Child("AmountDown", ui.selectNumberGroup.transform, true).gameObject.AddComponent<Button>().onClick, ui.ChangeAmountToImpliment, -1);
-        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(Child("AmountUp", ui.selectNumberGroup.transform, true).gameObject.AddComponent<Button>().onClick, ui.ChangeAmountToImpliment, 1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("AmountDown", ui.selectNumberGroup.transform).onClick, ui.ChangeAmountToImpliment, -1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("AmountUp", ui.selectNumberGroup.transform).onClick, ui.ChangeAmountToImpliment, 1);
         Transform menu = Manager<Tracker>().sellMenu.transform;
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("SellMarked", menu, true).gameObject.AddComponent<Button>().onClick, ui.SellAllMarkedItems);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("SellAllValid", menu, true).gameObject.AddComponent<Button>().onClick, ui.SellAllValidItems);
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(Child("SellWearable", menu, true).gameObject.AddComponent<Button>().onClick, ui.SellAllWearable);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("SellMarked", menu).onClick, ui.SellAllMarkedItems);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("SellAllValid", menu).onClick, ui.SellAllValidItems);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("SellWearable", menu).onClick, ui.SellAllWearable);
         foreach (string kind in new[] { "Sword", "Axe", "Bow", "Staff", "Armor/Shield", "Clothing", "Potion", "Food", "Ore", "Gem" })
         {
             GameObject button = Child("Sell/" + kind, menu, true).gameObject;
@@ -337,14 +337,12 @@ public static partial class GameScene
         {
             UnityEditor.Events.UnityEventTools.AddIntPersistentListener(book.askerTabs[i].AddComponent<Button>().onClick, book.SetAkerButton, i);
         }
-        Transform back = Child("ReturnToTopTopic", book.transform, true);
-        back.gameObject.AddComponent<Image>();
-        book.returnToMasterTopic.transform.SetParent(back, false);
-        Button press = back.gameObject.AddComponent<Button>();
+        Button press = NamedButton("ReturnToTopTopic", book.transform);
+        book.returnToMasterTopic.transform.SetParent(press.transform, false);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(press.onClick, book.ReturnToTopTopic);
         UnityEditor.Events.UnityEventTools.AddStringPersistentListener(press.onClick, book.PopulateTopics, "showConversation");
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(press.onClick, book.FollowTopic, book.returnToMasterTopic);
-        back.gameObject.SetActive(false);
+        press.gameObject.SetActive(false);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.returnToTalkButton.onClick, ui.CloseShop);
     }
 
@@ -365,7 +363,7 @@ public static partial class GameScene
     // of its last item (1). The trash question's No gives the pad's highlight back to the item.
     static void WireInventoryLists(UIController ui)
     {
-        Button sort = PanelButton("SortButton", ui.inventoryUIElements[0]);
+        Button sort = NamedButton("SortButton", ui.inventoryUIElements[0].transform);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(sort.onClick, ui.ToggleSortingMenu);
         Manager<ButtonLists>().sortButtons.Clear();
         Manager<ButtonLists>().sortButtons.Add(sort.gameObject);
@@ -383,17 +381,17 @@ public static partial class GameScene
         GameObject expand = ui.statsLineUp[ui.statsLineUp.Count - 1].transform.GetChild(1).gameObject;
         UnityEditor.Events.UnityEventTools.AddPersistentListener(expand.AddComponent<Button>().onClick, ui.DuplicateSlots);
         GameObject dupPanel = ui.dupInventorySlots.transform.parent.gameObject;
-        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(PanelButton("DupFirstPage", dupPanel).onClick, ui.ChangeDupInventoryRangeMax, 0);
-        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(PanelButton("DupLastPage", dupPanel).onClick, ui.ChangeDupInventoryRangeMax, 1);
-        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(PanelButton("ShopFirstPage", ui.shopAdvanceButtons).onClick, ui.ChangeShopInventoryRangeMax, 0);
-        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(PanelButton("ShopLastPage", ui.shopAdvanceButtons).onClick, ui.ChangeShopInventoryRangeMax, 1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("DupFirstPage", dupPanel.transform).onClick, ui.ChangeDupInventoryRangeMax, 0);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("DupLastPage", dupPanel.transform).onClick, ui.ChangeDupInventoryRangeMax, 1);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("ShopFirstPage", ui.shopAdvanceButtons.transform).onClick, ui.ChangeShopInventoryRangeMax, 0);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("ShopLastPage", ui.shopAdvanceButtons.transform).onClick, ui.ChangeShopInventoryRangeMax, 1);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.trashOptions.transform.GetChild(2).GetComponent<Button>().onClick, ui.SetHightlightTrash);
     }
 
     // A button of the sorting menu, which the pad steps through.
     static Button SortButton(UIController ui, string name)
     {
-        Button button = PanelButton(name, ui.sortingMenu);
+        Button button = NamedButton(name, ui.sortingMenu.transform);
         Manager<ButtonLists>().sortButtons.Add(button.gameObject);
         return button;
     }

@@ -129,14 +129,6 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(Manager<Tracker>().infoButton.onClick, ui.EnableInstructionMenu);
     }
 
-    // A button that the designer put in a panel, named for what it does.
-    static Button NamedButton(string name, Transform panel)
-    {
-        Transform part = Child(name, panel, true);
-        part.gameObject.AddComponent<Image>();
-        return part.gameObject.AddComponent<Button>();
-    }
-
     // A tutorial's next step: its text, shown a second after the step starts.
     static TutorialObject Step(TutorialController tutorial, string dialogue)
     {

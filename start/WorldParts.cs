@@ -177,12 +177,12 @@ public static partial class GameScene
         ui.campDaysNumberDisplay.transform.SetParent(days, false);
         foreach (int step in new[] { -1, 1 })
         {
-            Button arrow = Child(step < 0 ? "DaysDown" : "DaysUp", days, true).gameObject.AddComponent<Button>();
+            Button arrow = NamedButton(step < 0 ? "DaysDown" : "DaysUp", days);
             UnityEditor.Events.UnityEventTools.AddIntPersistentListener(arrow.onClick, ui.ChangeAmountToImpliment, step);
         }
         foreach (UnityEngine.Events.UnityAction rest in new UnityEngine.Events.UnityAction[] { time.RestUntilMoonRise, time.RestUntilMoonSet })
         {
-            Button moon = Child(rest.Method.Name, campPanel, true).gameObject.AddComponent<Button>();
+            Button moon = NamedButton(rest.Method.Name, campPanel);
             UnityEditor.Events.UnityEventTools.AddPersistentListener(moon.onClick, rest);
             time.moonButtons.Add(moon.gameObject);
             moon.gameObject.SetActive(false);

@@ -31,8 +31,7 @@ public abstract class GameTest
     // A button of the UI picked and pressed (a disabled or inactive one does nothing).
     protected static void Press(GameObject button)
     {
-        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button);
-        UnityEngine.EventSystems.ExecuteEvents.Execute(button, new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.submitHandler);
+        GameScene.Press(button);
     }
 
     // A key pressed and let go, two frames each.
