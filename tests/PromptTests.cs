@@ -57,38 +57,4 @@ public class PromptTests : GameTest
         input.ApplyInputField();
         Assert.Equal("opensesame", input.inputEntry);
     }
-
-    [Fact]
-    public void TheSellAllQuestionIsAnsweredNoThenYes()
-    {
-        Assert.True(GameScene.StartNewGame());
-        UIController ui = ST.uiController;
-        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", ST.player.transform.position + Vector3.right, GameScene.Conversation("Welcome."), e =>
-        {
-            e.shopController.offersGoods = true;
-            e.shopController.shopBase.typeLimitationAcception.Add("Weapon");
-        });
-        EngineLoop.RunFrames(5);
-        ui.currentTalker = merchant.gameObject;
-        ui.TalkToggle();
-        Press(ui.bookController.shopButton.gameObject);
-        GF.AddWeakItem("Weapon/short_sword_1-1");
-        ItemBase sword = ST.partyController.inventoryItems.Find(i => i.prefabName == "short_sword_1-1");
-        sword.markedForSale = true;
-        int gold = ST.partyController.goldCoins;
-        // The sell-all menu asks before it sells what is marked: No keeps the sword.
-        ConfirmationController confirmation = ST.confirmationController;
-        ui.SellAllMarkedItems();
-        Assert.True(confirmation.gameObject.activeSelf);
-        Assert.Equal("Sell all items you have marked for sale, excluding magical?", confirmation.questionBoxText.text);
-        Press(confirmation.transform.Find("NoButton").gameObject);
-        Assert.False(confirmation.gameObject.activeSelf);
-        Assert.Contains(sword, ST.partyController.inventoryItems);
-        // Asked again, Yes sells it for its price.
-        ui.SellAllMarkedItems();
-        Press(confirmation.transform.Find("YesButton").gameObject);
-        Assert.False(confirmation.gameObject.activeSelf);
-        Assert.DoesNotContain(sword, ST.partyController.inventoryItems);
-        Assert.Equal(gold + sword.currentBarterPrice, ST.partyController.goldCoins);
-    }
 }

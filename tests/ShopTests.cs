@@ -113,7 +113,12 @@ public class ShopTests : GameTest
         int price = swords[1].currentBarterPrice, gold = ST.partyController.goldCoins;
         Press(ST.uiController.sellAllButton.gameObject);
         Press(SellMenuButton("SellMarked"));
-        ST.confirmationController.ExecuteInvoker();
+        // The question's No keeps the sword; asked again, its Yes sells it.
+        Press(Answer("NoButton"));
+        Assert.False(ST.confirmationController.gameObject.activeSelf);
+        Assert.Contains(swords[1], ST.partyController.inventoryItems);
+        Press(SellMenuButton("SellMarked"));
+        Press(Answer("YesButton"));
         Assert.Equal(gold + price, ST.partyController.goldCoins);
         Assert.Contains(swords[0], ST.partyController.inventoryItems);
         Assert.DoesNotContain(swords[1], ST.partyController.inventoryItems);
@@ -124,7 +129,7 @@ public class ShopTests : GameTest
         Assert.True(ST.confirmationController.gameObject.activeSelf);
         Assert.Equal("Sell all equippable items, excluding magical, that this Vendor accepts?", ST.confirmationController.questionBoxText.text);
         Assert.Contains(swords[0], ST.partyController.inventoryItems);
-        ST.confirmationController.ExecuteInvoker();
+        Press(Answer("YesButton"));
         Assert.Equal(gold + price, ST.partyController.goldCoins);
         Assert.DoesNotContain(swords[0], ST.partyController.inventoryItems);
         // The food button sells the bread, the crook stays; all the shop takes is the crook.
@@ -133,13 +138,13 @@ public class ShopTests : GameTest
         gold += price;
         Press(ST.gameVariables.sellTypes.Find(b => b.name == "Sell/Food").gameObject);
         Assert.Equal("Sell all Food, excluding magical, that this Vendor accepts?", ST.confirmationController.questionBoxText.text);
-        ST.confirmationController.ExecuteInvoker();
+        Press(Answer("YesButton"));
         Assert.Equal(gold + bread.currentBarterPrice, ST.partyController.goldCoins);
         Assert.DoesNotContain(bread, ST.partyController.inventoryItems);
         Assert.Contains(crook, ST.partyController.inventoryItems);
         gold += bread.currentBarterPrice;
         Press(SellMenuButton("SellAllValid"));
-        ST.confirmationController.ExecuteInvoker();
+        Press(Answer("YesButton"));
         Assert.Equal(gold + crook.currentBarterPrice, ST.partyController.goldCoins);
         Assert.DoesNotContain(crook, ST.partyController.inventoryItems);
     }
@@ -147,6 +152,11 @@ public class ShopTests : GameTest
     static GameObject SellMenuButton(string name)
     {
         return ST.sellMenu.transform.Find(name).gameObject;
+    }
+
+    static GameObject Answer(string name)
+    {
+        return ST.confirmationController.transform.Find(name).gameObject;
     }
 
     [Fact]

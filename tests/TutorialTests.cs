@@ -22,8 +22,9 @@ public class TutorialTests : GameTest
         Assert.Contains("Pick a trait for your hero.", manager.displayText.text);
         Assert.Equal(0, tutorial.currentIndex);
         // The step is done when the trait menu is left with a trait.
-        database.startingTrait = database.defaultSkillsHolder.myTraits[0];
-        database.SelectTrait();
+        Press(database.selectTraitButton.gameObject);
+        Press(GameScene.Choice("Trait_Strong"));
+        Press(database.selectTraitButton2.gameObject);
         EngineLoop.RunFrames(1);
         Assert.Equal(1, tutorial.currentIndex);
         Assert.Equal(1, tutorial.tutorialBase.currentIndex);
