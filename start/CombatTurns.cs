@@ -1,5 +1,5 @@
-// The start's part for a hero's turn commands (jobs 35 and 39): the delay, flee
-// and auto buttons as the designer wired them to the UI's turn handlers, the
+// The start's part for a hero's turn commands (jobs 35 and 39): the delay, flee,
+// flip and auto buttons as the designer wired them to the UI's turn handlers, the
 // button that cancels a cast, and the spells and summon buttons.
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,6 +12,8 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.delayTurnButton.AddComponent<Button>().onClick, ui.DelayTurnProxy);
         ui.fleeButton = Child("FleeButton", ui.transform, true).gameObject;
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.fleeButton.AddComponent<Button>().onClick, ui.FleeProxy);
+        // The hero turns to face the other way.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("FlipButton", ui.transform).onClick, ui.FlipCharProxy);
     }
 
     // The button that lets the hero's turn play itself (job 39).

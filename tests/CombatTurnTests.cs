@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 35: a hero's turn commands (delay, skip, flee), and a battle the party loses.
+// Job 35: a hero's turn commands (flip, delay, skip, flee), and a battle the party loses.
 public class TurnCommandTests : CombatTest
 {
     static void Click(GameObject button)
@@ -15,6 +15,11 @@ public class TurnCommandTests : CombatTest
     {
         Assert.True(GameScene.StartBattle(Placeholders.Rat));
         Assert.Equal(new[] { "Lannon", "Arbo", "giant_rat_1-10" }, Cycler.allEntitiesList.ConvertAll(e => e.name));
+        // The Wanderer turns round.
+        SpriteRenderer look = Cycler.currentEntityController.mySpriteRenderer;
+        bool facing = look.flipX;
+        Click(ST.uiController.transform.Find("FlipButton").gameObject);
+        Assert.NotEqual(facing, look.flipX);
         // The Wanderer waits: the dog goes first, then the Wanderer, before the rat.
         Click(ST.uiController.delayTurnButton);
         Assert.True(EngineLoop.RunUntil(() => Cycler.currentEntity.name == "Arbo" && Cycler.quickSlots.activeSelf, 300));
