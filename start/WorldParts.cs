@@ -162,9 +162,11 @@ public static partial class GameScene
     // resting"; hidden at an inn); till morning (10, hidden by day); the days chosen (11); the stop
     // (12, the last). The code fixes 0, 1, 8, 10 and the last; the others keep the order of the
     // controller's handlers. Beside the days count its arrows (a camping count may drop to 0), and
-    // the two moon buttons, shown once the word "zenith" is known.
+    // the two moon buttons, shown once the word "zenith" is known. Beside the action bar's camp
+    // button, the inn's offer: it asks to stay for the scene's price.
     static void WireCampButtons(UIController ui, Transform campPanel)
     {
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("SuggestInnStay", ui.buttonLineUp[2].transform.parent).onClick, ui.SuggestInnStay);
         TimeController time = Manager<TimeController>();
         UnityEngine.Events.UnityAction[] rests = { time.AdvanceTime2X, time.AdvanceTime, time.AdvanceTime1H, time.AdvanceTime2H, time.AdvanceTime4H,
             time.AdvanceTime8H, time.AdvanceTime12H, time.AdvanceTime24H, time.RestUntilNight, time.RestUntilHealed, time.RestUntilMorning, time.AdvanceTimeXDays };

@@ -57,8 +57,10 @@ public class CampTests : GameTest
         ST.partyController.goldCoins = 30;
         EntityStats hero = ST.partyController.allCharacterStats[0];
         hero.hitPoints = 1;
-        // Asked to stay, yes: the party sits at the inn's rest spots round a lantern.
-        ST.uiController.SuggestInnStay();
+        // The inn's offer asks to stay for its price; yes: the party sits at the inn's rest spots
+        // round a lantern.
+        Press(ST.uiController.buttonLineUp[2].transform.parent.Find("SuggestInnStay").gameObject);
+        Assert.Equal("Price: 25", ST.uiController.alertController.displayTitleText.text);
         Press(ST.uiController.alertController.yesButton.gameObject);
         Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.campFire.name == "lantern_1-1", 300));
         for (int i = 0; i < ST.partyController.partyMembers.Count; i++)
