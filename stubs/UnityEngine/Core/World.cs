@@ -497,6 +497,9 @@ namespace UnityEngine
             }
             s_Objects.RemoveAll(go => go.m_Destroyed);
             s_Behaviours.RemoveAll(b => b.m_Destroyed);
+            // The UI's lists of enabled parts forget the old world too (nothing disables them).
+            UI.Graphic.s_Enabled.Clear();
+            UI.Selectable.s_Selectables.Clear();
             s_DestroyQueue.Clear();
             s_Created.Clear();
             s_Deferring = false;

@@ -9,7 +9,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract partial class Graphic : UIBehaviour
     {
-        static readonly List<Graphic> s_Enabled = new List<Graphic>();
+        internal static readonly List<Graphic> s_Enabled = new List<Graphic>();
 
         Color m_Color = Color.white;
         Material m_Material;

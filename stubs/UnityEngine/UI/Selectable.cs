@@ -15,7 +15,7 @@ namespace UnityEngine.UI
 
     public partial class Selectable : UIBehaviour, IPointerDownHandler
     {
-        static readonly List<Selectable> s_Selectables = new List<Selectable>();
+        internal static readonly List<Selectable> s_Selectables = new List<Selectable>();
 
         bool m_Interactable = true;
         ColorBlock m_Colors = new ColorBlock { disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) };
