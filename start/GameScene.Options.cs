@@ -242,11 +242,8 @@ public static partial class GameScene
         foreach (GameObject dummy in new[] { sticks.leftDummyThumbstick, sticks.rightDummyThumbstick })
         {
             DragThumbstick drag = dummy.GetComponent<DragThumbstick>();
-            UnityEngine.EventSystems.EventTrigger held = dummy.AddComponent<UnityEngine.EventSystems.EventTrigger>();
-            held.triggers.Add(new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.PointerDown });
-            held.triggers.Add(new UnityEngine.EventSystems.EventTrigger.Entry { eventID = UnityEngine.EventSystems.EventTriggerType.PointerUp });
-            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[0].callback, drag.MouseDown);
-            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[1].callback, drag.MouseUp);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(OnPointer(dummy, UnityEngine.EventSystems.EventTriggerType.PointerDown), drag.MouseDown);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(OnPointer(dummy, UnityEngine.EventSystems.EventTriggerType.PointerUp), drag.MouseUp);
         }
     }
 
@@ -293,9 +290,7 @@ public static partial class GameScene
         {
             foreach (string name in new[] { id, id + "_UF" })
             {
-                Sprite art = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
-                art.name = name;
-                EngineLoop.RegisterAsset("Achievements/" + name, art);
+                EngineLoop.RegisterAsset("Achievements/" + name, BlankSprite(name));
             }
         }
         WireAchievementButtons(achievements);
@@ -371,9 +366,7 @@ public static partial class GameScene
         GameObject choice = ui.charSelectMenu.transform.GetChild(2).gameObject;
         Children(choice, 5);
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(choice.AddComponent<Button>().onClick, Manager<PartyController>().PreSpawnMonster, choice.transform.GetChild(0).gameObject);
-        Sprite rat = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
-        rat.name = Placeholders.Rat;
-        Manager<SpriteCollections>().allEnemySprites.Add(rat);
+        Manager<SpriteCollections>().allEnemySprites.Add(BlankSprite(Placeholders.Rat));
     }
 
     static void LoreTrait(List<TraitBase> group, string identifier, string name, int goodOrBad, string info)

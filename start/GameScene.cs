@@ -603,13 +603,28 @@ public static partial class GameScene
         return part.gameObject.AddComponent<Button>();
     }
 
+    // What a pointer event on a part of the UI calls (its event trigger's entry for that event).
+    static UnityEngine.EventSystems.EventTrigger.TriggerEvent OnPointer(GameObject part, UnityEngine.EventSystems.EventTriggerType eventID)
+    {
+        UnityEngine.EventSystems.EventTrigger trigger = part.GetComponent<UnityEngine.EventSystems.EventTrigger>() ?? part.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        trigger.triggers.Add(new UnityEngine.EventSystems.EventTrigger.Entry { eventID = eventID });
+        return trigger.triggers[trigger.triggers.Count - 1].callback;
+    }
+
     public static Sprite BlankSprite()
     {
         if (blankSprite == null)
         {
-            blankSprite = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
-            blankSprite.name = "Blank";
+            blankSprite = BlankSprite("Blank");
         }
         return blankSprite;
+    }
+
+    // Missing art of its own: a blank picture under the name the code reads.
+    static Sprite BlankSprite(string name)
+    {
+        Sprite sprite = Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
+        sprite.name = name;
+        return sprite;
     }
 }

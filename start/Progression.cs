@@ -50,8 +50,7 @@ public static partial class GameScene
         // number; an empty place shows the empty slot, a UI sprite (read as no hero).
         if (ui.blankSlot == BlankSprite())
         {
-            ui.blankSlot = Sprite.Create(BlankSprite().texture, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
-            ui.blankSlot.name = "UI_EmptySlot";
+            ui.blankSlot = BlankSprite("UI_EmptySlot");
         }
         Children(ui.formationButton, 1);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.formationButton.onClick, ui.ToggleFormation);
@@ -72,9 +71,7 @@ public static partial class GameScene
         {
             if (Resources.Load<Sprite>("Abilities/" + name) == null)
             {
-                Sprite icon = Sprite.Create(BlankSprite().texture, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f), 32);
-                icon.name = name;
-                EngineLoop.RegisterAsset("Abilities/" + name, icon);
+                EngineLoop.RegisterAsset("Abilities/" + name, BlankSprite(name));
             }
         }
         // The skills tab: the selected entry's icon (its third part the skills' icon) and the grid
@@ -281,9 +278,7 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.downSpellsButton.onClick, ui.ChangeSpellIndex, 1);
         foreach (Button arrow in new[] { ui.upButtonTrait, ui.downButtonTrait })
         {
-            EventTrigger letGo = arrow.gameObject.AddComponent<EventTrigger>();
-            letGo.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerUp });
-            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(letGo.triggers[0].callback, ui.MoveStopSkillHolder);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(OnPointer(arrow.gameObject, EventTriggerType.PointerUp), ui.MoveStopSkillHolder);
         }
         // The sheet's stats page holds the tab to the resistances (shown while the stats are).
         UnityEditor.Events.UnityEventTools.AddStringPersistentListener(NamedButton("ShowResistButton", ui.tertiaryIndicatorHolder.transform).onClick, ui.ToggleShowResist, "Resist");
@@ -292,11 +287,8 @@ public static partial class GameScene
     // An arrow that counts while held: pressed it starts, let go it stops.
     static void Held(GameObject arrow, UnityEngine.Events.UnityAction<int> press, int amount, UnityEngine.Events.UnityAction letGo)
     {
-        EventTrigger held = arrow.AddComponent<EventTrigger>();
-        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerDown });
-        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerUp });
-        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(held.triggers[0].callback, press, amount);
-        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[1].callback, letGo);
+        UnityEditor.Events.UnityEventTools.AddIntPersistentListener(OnPointer(arrow, EventTriggerType.PointerDown), press, amount);
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(OnPointer(arrow, EventTriggerType.PointerUp), letGo);
     }
 
     // The party's parts (job 9). The formation panel holds the twelve places and its back button

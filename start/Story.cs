@@ -161,11 +161,8 @@ public static partial class GameScene
         ScrollController scroll = ui.scrollController;
         Labels(scroll.answerButton, 2, 0);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(scroll.answerButton.GetComponent<Button>().onClick, scroll.ProgressDownOptionPath);
-        EventTrigger held = scroll.answerButton.AddComponent<EventTrigger>();
-        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerDown });
-        held.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerUp });
-        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[0].callback, scroll.OnOption);
-        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(held.triggers[1].callback, scroll.OffOption);
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(OnPointer(scroll.answerButton, EventTriggerType.PointerDown), scroll.OnOption);
+        UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(OnPointer(scroll.answerButton, EventTriggerType.PointerUp), scroll.OffOption);
         scroll.answerButton.SetActive(false);
         // Who is spoken to, who asks, the word last clicked, the scroll's speaker and its pointer
         // are the game's run-time choices: none in the scene.

@@ -129,11 +129,8 @@ public static partial class GameScene
     {
         foreach (Button button in new[] { map.closeButton, map.waypointButton, map.walkerButton })
         {
-            EventTrigger hover = button.gameObject.AddComponent<EventTrigger>();
-            hover.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter });
-            hover.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerExit });
-            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(hover.triggers[0].callback, map.DoNotDrag);
-            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(hover.triggers[1].callback, map.YouMayDrag);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(OnPointer(button.gameObject, EventTriggerType.PointerEnter), map.DoNotDrag);
+            UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(OnPointer(button.gameObject, EventTriggerType.PointerExit), map.YouMayDrag);
         }
     }
 
