@@ -27,7 +27,7 @@ public class AchievementTests : GameTest
 
         // Settings → Achievements.
         ST.uiController.ToggleSettings();
-        Press(ST.uiController.saveButton.transform.parent.Find("AchievementsButton").gameObject);
+        Press(SettingsButton("AchievementsButton"));
         EngineLoop.RunFrames(2);
         Assert.True(obelisks.completed);
         Assert.False(damage.completed);

@@ -12,12 +12,7 @@ public class ControlsTests : GameTest
         return ST.keyMapperController.textForKeyboardReassignment.Find(t => t.name == binding);
     }
 
-    // A button of the settings window (beside its Save button) or of the key-binding window.
-    static GameObject SettingsButton(string name)
-    {
-        return ST.uiController.saveButton.transform.parent.Find(name).gameObject;
-    }
-
+    // A button of the key-binding window.
     static GameObject KeyWindowButton(string name)
     {
         return ST.keyMapperController.transform.parent.Find(name).gameObject;

@@ -34,6 +34,12 @@ public abstract class GameTest
         GameScene.Press(button);
     }
 
+    // A button beside the settings window's Save button.
+    protected static GameObject SettingsButton(string name)
+    {
+        return ST.uiController.saveButton.transform.parent.Find(name).gameObject;
+    }
+
     // A key pressed and let go, two frames each.
     protected static void Tap(KeyCode key)
     {

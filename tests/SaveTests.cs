@@ -22,12 +22,6 @@ public class SaveTests : GameTest
         ST.uiController.saveLoadButtons[slot].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
     }
 
-    // A button of the settings window, beside its Save button.
-    static GameObject SettingsButton(string name)
-    {
-        return ST.uiController.saveButton.transform.parent.Find(name).gameObject;
-    }
-
     // The settings window's Save or Load button, then a slot.
     static void UseSlot(string saveOrLoad, int slot)
     {
