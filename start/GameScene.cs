@@ -603,6 +603,19 @@ public static partial class GameScene
         return part.gameObject.AddComponent<Button>();
     }
 
+    // The buttons of a window that the code hands the pad and the keys (a ButtonLists list): the
+    // window's parts in the order the code's indexes imply, placed as the designer laid them out,
+    // in rows of `columns` from the top left (the pad finds the next button by its place).
+    static void PadButtons(List<GameObject> list, int columns, params GameObject[] parts)
+    {
+        list.Clear();
+        for (int i = 0; i < parts.Length; i++)
+        {
+            parts[i].transform.position = new Vector3(200 + 150 * (i % columns), 600 - 40 * (i / columns), 0);
+            list.Add(parts[i]);
+        }
+    }
+
     // What a pointer event on a part of the UI calls (its event trigger's entry for that event).
     static UnityEngine.EventSystems.EventTrigger.TriggerEvent OnPointer(GameObject part, UnityEngine.EventSystems.EventTriggerType eventID)
     {
