@@ -100,6 +100,7 @@ public static partial class GameScene
         stop.name = "StopResting";
         UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.GetComponent<Button>().onClick, Manager<TimeController>().StopAdvance);
         WireCampButtons(ui, campPanel);
+        WireDials(Manager<DayNightController>());
 
         // The map's buttons: close it, drop a waypoint, walk to the waypoint.
         UnityEditor.Events.UnityEventTools.AddPersistentListener(map.closeButton.onClick, map.CloseDelay);
@@ -185,6 +186,27 @@ public static partial class GameScene
             UnityEditor.Events.UnityEventTools.AddPersistentListener(moon.onClick, rest);
             time.moonButtons.Add(moon.gameObject);
             moon.gameObject.SetActive(false);
+        }
+    }
+
+    // The sun and moon dials (their angle in radians): the sun first (the moon rests skip it, Sun
+    // Nova reads its risen), tied to the day cycle, a turn a day: up at noon, down at midnight;
+    // then the moons where the code reads them (Tethrys 1, Gammon 2, Miala 3), tied to the global
+    // time, a turn in 3, 4 and 5 days. The code finds a moon's bonus and gem by its name. The
+    // list's four entries were the one dial the scene builder made; the moons are copies of it.
+    static void WireDials(DayNightController dayNight)
+    {
+        string[] names = { "SunDial", "MoonDialTethrys", "MoonDialGammon", "MoonDialMiala" };
+        float[] days = { 1, 3, 4, 5 };
+        RotationController sun = dayNight.rotationControllers[0];
+        for (int i = 0; i < names.Length; i++)
+        {
+            RotationController dial = i == 0 ? sun : Object.Instantiate(sun, sun.transform.parent);
+            dial.name = names[i];
+            dial.tiedToDayCycle = i == 0;
+            dial.tiedToGlobalTime = i > 0;
+            dial.rotateSpeed = 2 * Mathf.PI / days[i];
+            dayNight.rotationControllers[i] = dial;
         }
     }
 

@@ -41,9 +41,19 @@ public class CampTests : GameTest
         // A rest till night ends when the stop button (the last camp button) is pressed.
         Press(buttons[8]);
         Assert.True(ST.timeController.timeAdvancing);
+        ST.database._knownTopicWords.Add("zenith");
         Press(buttons[buttons.Count - 1]);
         Assert.False(ST.timeController.timeAdvancing);
         Assert.Equal(1f, Time.timeScale);
+        // With "zenith" known the moon buttons show. No moon is north now; a rest till moonrise
+        // ends by itself when one turns north: Tethrys (a turn in 3 days) first, 2.1 days on.
+        List<RotationController> dials = ST.dayNightController.rotationControllers;
+        Assert.All(dials.GetRange(1, 3), moon => Assert.False(moon.north));
+        before = ST.dayNightController.globalTime;
+        Press(ST.timeController.moonButtons[0]);
+        Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 3000));
+        Assert.Equal(new[] { true, false, false }, dials.GetRange(1, 3).ConvertAll(moon => moon.north));
+        Assert.InRange(ST.dayNightController.globalTime - before, 2, 2.3);
     }
 
     [Fact]

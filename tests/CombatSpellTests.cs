@@ -125,6 +125,36 @@ public class SpellRecordTests : CastingTest
     }
 }
 
+public class SunSpellTests : CastingTest
+{
+    [Fact]
+    public void SunNovaBurnsHotterWhileTheSunDialIsUp()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        // Sun Nova at level 5 with 10 fire: while the sun is up it adds (5 - 1) / 2 = 2. At
+        // midnight a nova of 12 wounds the rat as the nova of 10 does at noon, seed for seed.
+        SpellBase nova = Learn("SunNova", SpellBase.MagicType.Destruction, 5);
+        // Learned, so that the quick slot offers it again on Lannon's next turn.
+        nova.isLearned = true;
+        float[] wounds = new float[2];
+        for (int i = 0; i < 2; i++)
+        {
+            TurnOf("Lannon");
+            ST.dayNightController.currentTimeOfDay = i == 0 ? 0f : 0.5f;
+            nova.fireDmg = i == 0 ? 12 : 10;
+            Pools(rat, 1000, 0);
+            EngineLoop.RunFrames(2);
+            Random.InitState(3);
+            Cast("SunNova", rat.transform.position);
+            EngineLoop.RunUntil(() => Cycler.currentEntity != lannon.gameObject, 600);
+            wounds[i] = 1000 - Stats(rat).totalHitPoints;
+        }
+        Assert.Equal(wounds[0], wounds[1]);
+    }
+}
+
 public class SplitShotTests : CastingTest
 {
     [Fact]

@@ -314,20 +314,52 @@ public class HitTests : CombatTest
     }
 
     [Fact]
-    public void AFireStatusAddsToAFireSpellWithoutAnOrb()
+    public void AFireStatusAndTheMoonsAddToAFireSpellWithoutAnOrb()
     {
         Assert.True(GameScene.StartBattle(Placeholders.Rat));
         CombatController lannon = TurnOf("Lannon");
         GameObject rat = Cycler.enemiesList[0];
         SpellBase bolt = Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Firebolt", skill_Text = "Firebolt", skill_Lvl = 1, cappedLevel = 5, fireDmg = 10, singleTarget = true, m_MagicType = SpellBase.MagicType.Destruction });
         lannon.entityStats.skillsHolder.mySpells.Add(bolt);
+        // No moon bonus 2.5 days in: Gammon is not north and Miala has set.
+        Sky(2.5);
         List<float> plain = new List<float> { Bolt(rat, bolt, 1), Bolt(rat, bolt, 2), Bolt(rat, bolt, 3) };
+        // With no moonstones, Gammon north (8 days in, Miala still set) raises a spell's fire by
+        // 1.25: a bolt of 8 hits as the bolt of 10 did, seed for seed.
+        Sky(8);
+        bolt.fireDmg = 8;
+        for (int seed = 1; seed <= 3; seed++)
+        {
+            Assert.Equal(plain[seed - 1], Bolt(rat, bolt, seed));
+        }
+        bolt.fireDmg = 10;
+        Sky(2.5);
         // A status giving +5 fire damage (the Wanderer holds no orb, staff or wand).
         lannon.gameObject.AddComponent<StatChange>().SB.modFireDamage = 5;
         for (int seed = 1; seed <= 3; seed++)
         {
             Assert.InRange(Bolt(rat, bolt, seed) - plain[seed - 1], 2, 6);
         }
+        // Miala risen (at the start; Gammon north as 8 days in) raises a spell's hit by 1.25: at
+        // spirit 40 (the roll times 4) on a rat without magic resistance (no halved hits) or
+        // defence (no points blocked at random).
+        lannon.entityStats.totalSPI = 40;
+        Stats(rat).resistMagic = 0;
+        Stats(rat).defense = 0;
+        Sky(8);
+        float[] set = { Bolt(rat, bolt, 1), Bolt(rat, bolt, 2), Bolt(rat, bolt, 3) };
+        Sky(0);
+        for (int seed = 1; seed <= 3; seed++)
+        {
+            Assert.Equal(set[seed - 1] * 1.25f, Bolt(rat, bolt, seed));
+        }
+    }
+
+    // The moons where they stand the given days into the game (the day stands still in battle).
+    static void Sky(double days)
+    {
+        ST.dayNightController.globalTime = days;
+        EngineLoop.RunFrames(2);
     }
 
     [Fact]
