@@ -110,6 +110,9 @@ public static partial class GameScene
         {
             Children(button, 3);
         }
+        // The last one sits in a group of its own, which the layout puts on the first moon gem
+        // (UIController.34.cs:122 moves the parent; in the canvas it moved every part of the UI).
+        ui.statsLineUp[7].transform.SetParent(Child("MoonGemGroup", ui.transform, true), false);
         // The eight quick slots, each showing its choice's icon.
         Children(ui.quickSlotHolder, 8);
         // Parts whose box the code shows and hides (or moves) through the part.
@@ -159,6 +162,12 @@ public static partial class GameScene
         // The settings' preferences page waits hidden until the settings show it (open, the
         // settings' first toggle at start goes back to the settings instead of closing them).
         ui.settingsPreferencesElements[0].SetActive(false);
+        // The pad's highlight starts on the new game's button when the menu shows. The hint to
+        // hold Start shows only while the keys are shown (UIJoystickController.ShowKeys); while it
+        // shows, no South or Enter press goes through (EnterController).
+        Object.DestroyImmediate(database.joyButtonTarget);
+        database.joyButtonTarget = database.introButtons[0];
+        Manager<KeyMapperController>().holdStartText.SetActive(false);
     }
 
     // The buttons of a level's screen: the menu button (its first upper left button) opens the

@@ -119,15 +119,13 @@ public static partial class GameScene
         // Slot buttons: icons at 0 and 1, labels at 3 and 5; the trait's icon at 0 and label at 2.
         Labels(database.selectAbilitiesButton.gameObject, 6, 3, 5);
         Labels(database.selectTraitButton.gameObject, 3, 2);
-        foreach (GameObject button in database.selectAbilityButtons)
-        {
-            Labels(button, 3);
-        }
         // The trait and ability menus' row templates (hidden): the pick button with its icon, a
-        // frame, the name, the lock, a frame below (rows are spaced by parts 3 and 4).
+        // frame, the name, the lock, a frame below (rows are spaced by parts 3 and 4). The rows
+        // go down from the templates' place, right of the menu's buttons.
         foreach (Transform template in new[] { ui.traitChoiceTemplate, ui.skillChoiceTemplate, ui.secondarySkillChoiceTemplate })
         {
             template.gameObject.SetActive(false);
+            template.position = new Vector3(600, 600, 0);
             Labels(template.gameObject, 5, 2);
             template.GetChild(0).gameObject.AddComponent<Button>();
             Children(template.GetChild(0).gameObject, 1);
@@ -135,6 +133,13 @@ public static partial class GameScene
         }
         Children(ui.skillSelectionMenu, 1);
         Children(ui.skillSelectionMenu.transform.GetChild(0).gameObject, 5);
+        // The abilities menu's Select buttons (slot 0 and 1) are parts of the menu, their icon at 2.
+        for (int i = 0; i < database.selectAbilityButtons.Count; i++)
+        {
+            Object.DestroyImmediate(database.selectAbilityButtons[i]);
+            database.selectAbilityButtons[i] = NamedButton("SelectAbilityButton" + i, ui.skillSelectionMenu.transform).gameObject;
+            Labels(database.selectAbilityButtons[i], 3);
+        }
         // The menu's upper left tab (a button) holds the trait and ability tab buttons at 5 and 6.
         GameObject tabs = ui.skillSelectionMenu.transform.GetChild(0).GetChild(4).gameObject;
         Children(tabs, 8);
@@ -175,6 +180,40 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("DistributeButton", stats).onClick, ui.RandomizePointDistribution);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("ResetButton", stats).onClick, ui.ResetStatPoints);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("CloseButton", ui.characterCreationUI.transform).onClick, database.CloseCharacterCreationUI);
+        WireCreationPad(ui, database, stats);
+    }
+
+    // The pad's lists of the creation screen. The screen's buttons (the trait and ability slots
+    // and the randomize button in its panel, hidden with it): the randomize button first (the
+    // highlight starts there when the tutorial question is answered, and on the list's first),
+    // the rows' − and +, the slots, Accept and Close. The trait and ability menu's own buttons
+    // (the code adds the list's rows after them): the ability slots' Select buttons, the traits'
+    // Select and Add, the back buttons, the buy and detail buttons and the list's arrows. The
+    // tutorial question's yes and no, with the trait slot, where the highlight goes when the
+    // abilities are picked (UIController.NewSkillsBackButton) or a trait is picked while the
+    // question shows.
+    static void WireCreationPad(UIController ui, Database database, Transform stats)
+    {
+        ButtonLists lists = Manager<ButtonLists>();
+        Transform panel = stats.parent;
+        foreach (Button part in new[] { database.randomizeButton, database.selectTraitButton, database.selectAbilitiesButton })
+        {
+            part.transform.SetParent(panel, false);
+        }
+        List<GameObject> screen = new List<GameObject> { database.randomizeButton.gameObject, stats.Find("DistributeButton").gameObject, stats.Find("ResetButton").gameObject, panel.Find("CharacterFrame").gameObject };
+        foreach (string stat in StatNames)
+        {
+            screen.Add(stats.Find(stat).GetChild(5).gameObject);
+            screen.Add(stats.Find(stat).GetChild(8).gameObject);
+        }
+        screen.AddRange(new[] { database.selectTraitButton.gameObject, database.selectAbilitiesButton.gameObject, database.acceptButton.gameObject, ui.characterCreationUI.transform.Find("CloseButton").gameObject });
+        PadButtons(lists.newGameButtons, 2, screen.ToArray());
+        PadButtons(lists.skillSelectionButtons, 2, database.selectAbilityButtons[0], database.selectAbilityButtons[1], database.selectTraitButton2.gameObject, ui.addTraitButton.gameObject,
+            database.abilityBackButton.gameObject, ui.buySkillBackButton.gameObject, ui.skillsBackButton.gameObject, ui.traitReturnButton.gameObject, ui.buySkillButton.gameObject,
+            ui.buyAbilitiesButton.gameObject, ui.skillDetailButton.gameObject, ui.traitDetailButton.gameObject, ui.upButtonTrait.gameObject, ui.downButtonTrait.gameObject);
+        BinaryChoiceController choice = Manager<BinaryChoiceController>();
+        PadButtons(lists.binaryChoiceButtons, 2, choice.yesButton.gameObject, choice.noButton.gameObject);
+        lists.binaryChoiceButtons.Add(database.selectTraitButton.gameObject);
     }
 
     // For tests: from the main menu, starts a new game the way a player does: presses "New Game",
