@@ -133,6 +133,9 @@ public static partial class GameScene
             label.transform.SetParent(keyMapper.transform.parent, false);
             keyMapper.textForKeyboardReassignment.Add(label.AddComponent<Text>());
         }
+        // The prompts that ask for the new button or key: each text in the box that the code
+        // shows and hides (else it would hide the key mapper with the gamepad's labels).
+        Box(keyMapper.newKeyDisplay, keyMapper.newKeyDisplay2);
         // A binding's label is pressed to listen for its new button or key.
         foreach (Text label in keyMapper.textForJoystickReassignment)
         {
@@ -142,6 +145,48 @@ public static partial class GameScene
         {
             UnityEditor.Events.UnityEventTools.AddObjectPersistentListener<Text>(Press(label).onClick, keyMapper.BeginListeningForKeyInput, label);
         }
+        WireOptionPadLists(ui, settings, keyMapper, sticks);
+    }
+
+    // The option windows' parts that the pad and the keys walk (the lists the code hands them).
+    static void WireOptionPadLists(UIController ui, SettingsController settings, KeyMapperController keyMapper, ButtonLocationManager sticks)
+    {
+        ButtonLists lists = Manager<ButtonLists>();
+        // The settings window's buttons, Save first (Database.SetSettingsButtons starts there).
+        Transform window = ui.saveButton.transform.parent;
+        PadButtons(lists.settingsButtons, 1, ui.saveButton, window.Find("LoadButton").gameObject, window.Find("RestoreButton").gameObject,
+            window.Find("KeyBindingButton").gameObject, window.Find("AchievementsButton").gameObject, Manager<Database>().bugReportButton.gameObject);
+        // The achievements' icons, a grid right of the settings' buttons (SetAchievementButtons
+        // adds them to the settings' list).
+        PadButtons(lists.achievementButtons, 7, Manager<AchievementController>().achievementImages.ConvertAll(icon => icon.gameObject).ToArray());
+        lists.achievementButtons.ForEach(icon => icon.transform.position += new Vector3(300, 0, 0));
+        // The preferences page: the setting rows (the pad's stick moves the highlighted one's
+        // slider), the check boxes, the resolution buttons and the apply buttons.
+        List<GameObject> preferences = new List<GameObject>();
+        foreach (string row in new[] { "MVolume", "SFXVolume", "DPISet", "FramerateSet", "ZoomSet", "CombatSPD", "CombatESPD", "DirectDifficulty", "TiredValue" })
+        {
+            preferences.Add(settings.musicSlider.transform.parent.Find(row).gameObject);
+        }
+        foreach (Component part in new Component[] { settings.autoSaveImage, settings.windowedImage, settings.combatTextSprite, settings.tabbedAudioSprite, settings.mouseWJoystickSprite,
+            settings.idleAnimationsSprite, settings.hpOnBarSprite, settings.askLootSprite, settings.noUIOutline, settings.resNativeButton, settings.resDefaultButton,
+            settings.applyButton, settings.applyWindowChanges })
+        {
+            preferences.Add(part.gameObject);
+        }
+        PadButtons(lists.preferencesButtons, 2, preferences.ToArray());
+        // The text prompt: its field, and under it its OK button.
+        PadButtons(lists.inputButtons, 1, ui.inputController.inputField.gameObject, ui.inputController.okButton.gameObject);
+        // The key bindings: the gamepad's, the keyboard's, then the two defaults buttons.
+        List<GameObject> bindings = keyMapper.textForJoystickReassignment.ConvertAll(label => label.gameObject);
+        bindings.AddRange(keyMapper.textForKeyboardReassignment.ConvertAll(label => label.gameObject));
+        bindings.Add(keyMapper.transform.parent.Find("KeyboardDefaultsButton").gameObject);
+        bindings.Add(keyMapper.transform.parent.Find("JoystickDefaultsButton").gameObject);
+        PadButtons(lists.rebindButtons, 4, bindings.ToArray());
+        // The thumbstick panel: each stick's grow and shrink arrows, the dynamic stick's box and
+        // the reset button.
+        Transform panel = sticks.thumbStickDisplay.transform.parent;
+        PadButtons(lists.thumbStickButtons, 2, panel.Find("LeftStickSize0.25").gameObject, panel.Find("RightStickSize0.25").gameObject, panel.Find("LeftStickSize-0.25").gameObject,
+            panel.Find("RightStickSize-0.25").gameObject, sticks.dynamicThumbsticksButton.gameObject, sticks.resetThumbsticksButton.gameObject);
     }
 
     // The settings window's controls: each slider applies its setting as it moves, each check box
@@ -224,12 +269,15 @@ public static partial class GameScene
     }
 
     // The settings window's key bindings button (beside its Save button) opens the key-mapping
-    // window, whose two buttons put back the keyboard's and the gamepad's default bindings. The
+    // window and hands the pad the window's bindings (KeyMapperController.SetKeyBindingButtons);
+    // the window's two buttons put back the keyboard's and the gamepad's default bindings. The
     // thumbstick panel's arrows grow and shrink each stick by a quarter, its check box switches
     // the dynamic left stick; a stick's dummy is dragged from pointer down to pointer up.
     static void WireControlButtons(KeyMapperController keyMapper, ButtonLocationManager sticks, Transform settingsWindow)
     {
-        UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("KeyBindingButton", settingsWindow).onClick, keyMapper.EnableKeyBinding);
+        Button keyBinding = NamedButton("KeyBindingButton", settingsWindow);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(keyBinding.onClick, keyMapper.EnableKeyBinding);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(keyBinding.onClick, keyMapper.SetKeyBindingButtons);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("KeyboardDefaultsButton", keyMapper.transform.parent).onClick, keyMapper.SetKeybaordDefaults);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("JoystickDefaultsButton", keyMapper.transform.parent).onClick, keyMapper.SetJoystickDefaults);
         Transform panel = sticks.thumbStickDisplay.transform.parent;
@@ -268,7 +316,8 @@ public static partial class GameScene
         database.useAchievements = true;
         AchievementController achievements = Manager<AchievementController>();
         Transform window = achievements.transform;
-        Transform grid = Child("Icons", window, true);
+        // The icons show in the achievements window.
+        Transform grid = Child("Icons", Manager<UIController>().achievementElements[0].transform, true);
         while (achievements.achievementImages.Count < achievementIds.Length)
         {
             achievements.achievementImages.Add(Child("Icon" + achievements.achievementImages.Count, grid, true).gameObject.AddComponent<Image>());
