@@ -83,16 +83,19 @@ public static partial class GameScene
         // The battle's results panel: its report is a text in a scroll (scroll, viewport,
         // content), and a line break is read from its own text box.
         ui.combatResolutionUIElements = new List<GameObject> { Child("CombatResolution", ui.transform, true).gameObject };
-        // Its four loot slots, each in its frame with a quality mark, named by their 1-based
-        // place (a picked slot's name says which loot it shows), are the panel's elements 1 to 4.
+        // Its twelve loot slots (three rows of four: the battle fills the loot up to twelve with
+        // blanks), each in its frame with a quality mark, named by their 1-based place (a
+        // pressed slot picks the loot it shows, read from its name), are the panel's elements 1
+        // to 12.
         ui.combatInventorySlots = new List<GameObject>();
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < 12; i++)
         {
             GameObject frame = Child("CombatSlotFrame" + i, ui.combatResolutionUIElements[0].transform, true).gameObject;
             frame.AddComponent<Image>();
             Children(frame, 2);
             ui.combatInventorySlots.Add(frame.transform.GetChild(0).gameObject);
             frame.transform.GetChild(0).name = "CombatInv_Slot-" + (i + 1);
+            UnityEditor.Events.UnityEventTools.AddPersistentListener(frame.transform.GetChild(0).gameObject.AddComponent<Button>().onClick, ui.FetchInventoryItemStats);
         }
         ui.combatResolutionUIElements.AddRange(ui.combatInventorySlots);
         Transform content = Child("Content", Child("Viewport", Child("ResultsScroll", ui.combatResolutionUIElements[0].transform, true), true), true);
@@ -127,6 +130,21 @@ public static partial class GameScene
         WireAutoTurn(ui);
         WireCancelCasting();
         WireCombatSpellButtons(ui);
+        // The pad's battle bar (Select shows it): the quick slots in a row, under them the turn's
+        // buttons, the flee button last (index 14); the results panel's loot slots, then its
+        // continue button (index 12: the pad goes back to it when the player stays for the loot).
+        ButtonLists lists = Manager<ButtonLists>();
+        Transform bar = ui.quickSlotLineUp[0].transform;
+        PadButtons(lists.combatButtons, 8, bar.GetChild(0).gameObject, bar.GetChild(1).gameObject, bar.GetChild(2).gameObject, bar.GetChild(3).gameObject,
+            bar.GetChild(4).gameObject, bar.GetChild(5).gameObject, bar.GetChild(6).gameObject, bar.GetChild(7).gameObject, ui.transform.Find("SpellsButton").gameObject,
+            ui.combatSummonButton.gameObject, ui.transform.Find("FlipButton").gameObject, ui.autoTurnButton, ui.delayTurnButton, ui.skipTurnButton, ui.fleeButton);
+        List<GameObject> endParts = new List<GameObject>(ui.combatInventorySlots) { ui.combatContinue.gameObject };
+        PadButtons(lists.combatEndButtons, 4, endParts.ToArray());
+        // The battle's info button carries its pad key hint (hidden until shown), which a question
+        // answered in battle shows while the pad is in use.
+        ShowKeyController keyHint = ui.combatTooltipButton.AddComponent<ShowKeyController>();
+        keyHint.referenceImage = Child("KeyHint", ui.combatTooltipButton.transform, true).gameObject.AddComponent<Image>();
+        keyHint.referenceImage.gameObject.SetActive(false);
     }
 
     // A combat scene: the combat manager and the field.
