@@ -306,6 +306,11 @@ public static partial class GameScene
             UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("FormationBackButton", panel).onClick, ui.FormationBackButton);
             ui.formationUIElements.Add(panel.gameObject);
         }
+        // The pad's formation list: the back button, then the twelve places (the pad starts on
+        // the first, index 1) in their rows of four.
+        List<GameObject> places = ui.formationSlots.ConvertAll(slot => slot.gameObject);
+        places.Insert(0, ui.formationUIElements[0].transform.Find("FormationBackButton").gameObject);
+        PadButtons(Manager<ButtonLists>().formationButtons, 4, places.ToArray());
         PartyController party = Manager<PartyController>();
         GameObject question = ui.dismissController.gameObject;
         List<Button> dismissButtons = ui.ui_playerSlots.ConvertAll(slot => slot.transform.GetChild(0).gameObject.AddComponent<Button>());

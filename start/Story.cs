@@ -298,6 +298,8 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.giveButton.onClick, exchange.GiveItem);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.toolButton.onClick, exchange.UseHarvestTool);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.closeButton.onClick, exchange.CloseExchangeController);
+        // The pad starts on give (index 0) and steps along the row to close.
+        PadButtons(Manager<ButtonLists>().exchangeButtons, 4, exchange.giveButton.gameObject, exchange.takeButton.gameObject, exchange.toolButton.gameObject, exchange.closeButton.gameObject);
         WireShopSelling(ui);
     }
 
