@@ -90,7 +90,6 @@ public static partial class GameScene
         for (int i = 0; i < duties.Length; i++)
         {
             UnityEditor.Events.UnityEventTools.AddStringPersistentListener(duties[i].gameObject.AddComponent<Button>().onClick, ui.GeneratePlayerButtons, dutyNames[i]);
-            Manager<ButtonLists>().campingButtons[24 + i] = duties[i].gameObject;
         }
         GameObject hero = ui.playerButton.transform.GetChild(0).gameObject;
         Button pick = hero.AddComponent<Button>();
@@ -186,6 +185,21 @@ public static partial class GameScene
             time.moonButtons.Add(moon.gameObject);
             moon.gameObject.SetActive(false);
         }
+        // The pad's camp buttons (ToggleLight.SetCampingHighlightButtons): the time buttons in
+        // their order (0–12; at a camp the pad starts on 9, till healed), the days' down arrow and
+        // the moon buttons (13–15); no part stands at 16–23 (their blanks stay hidden); the duty
+        // buttons (24–26, which the code reads); the days' up arrow (27: at an inn, where the
+        // nights are chosen first, the pad starts there).
+        List<GameObject> lists = Manager<ButtonLists>().campingButtons;
+        List<GameObject> parts = new List<GameObject>(ui.campingButtonLineUp) { days.Find("DaysDown").gameObject };
+        parts.AddRange(time.moonButtons);
+        while (parts.Count < 24)
+        {
+            lists[parts.Count].SetActive(false);
+            parts.Add(lists[parts.Count]);
+        }
+        parts.AddRange(new[] { ui.firstAidButton.gameObject, ui.keepWatchButton.gameObject, ui.playMusicButton.gameObject, days.Find("DaysUp").gameObject });
+        PadButtons(lists, 4, parts.ToArray());
     }
 
     // The cells on a circle of the given radius around the origin.
