@@ -174,6 +174,13 @@ public static partial class GameScene
     {
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(4).GetComponent<Button>().onClick, ui.FetchBrewingItemStats);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("EmptyTable", ui.brewSetup.transform).onClick, gameVariables.EmptyBrewery);
+        // The pad's brewing buttons (BrewController.SetBrewHighlightButtons, after the
+        // inventory's): the brew button (0, where the pad starts), the three ingredient slots, the
+        // potion slot, the take button, the close button and the empty button (7, where the pad
+        // stays once the table is emptied).
+        Transform table = ui.brewSetup.transform;
+        PadButtons(Manager<ButtonLists>().brewButtons, 4, table.GetChild(6).gameObject, table.GetChild(1).gameObject, table.GetChild(2).gameObject, table.GetChild(3).gameObject,
+            table.GetChild(4).gameObject, table.GetChild(7).gameObject, ui.closeShopButton.gameObject, table.Find("EmptyTable").gameObject);
     }
 
     // The recipe book's page buttons step a page of fourteen rows (seven while brewing); a row's
