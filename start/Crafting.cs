@@ -77,6 +77,23 @@ public static partial class GameScene
             sharpen.materialSprites.Add(BlankSprite());
             UnityEditor.Events.UnityEventTools.AddStringPersistentListener(sharpen.materialButtons[0].onClick, sharpen.SetMaterialType, "Elder Stone");
         }
+        // The services' pad lists (UIController.ServicesToggle hands over the list of each service
+        // the shop offers), by the services' order: identify's and rename's action buttons, the
+        // forge's materials and its action, the enchanting's enchant, strip and amplify buttons,
+        // the sharpener's stone and its action. A shop may offer several at once: a row each.
+        ButtonLists lists = Manager<ButtonLists>();
+        List<GameObject>[] services = { lists.identifyButtons, lists.renameButtons, lists.forgeButtons, lists.enchantButtons, lists.sharpenButtons };
+        EnchantController enchant = Manager<EnchantController>();
+        List<GameObject>[] parts = { new List<GameObject> { Action(ShopBase.Services.Identify).gameObject }, new List<GameObject> { Action(ShopBase.Services.Rename).gameObject },
+            forge.materialButtons.ConvertAll(button => button.gameObject), new List<GameObject> { enchant.enchantButton.gameObject, enchant.stripEnchantButton.gameObject, enchant.amplifyButton.gameObject },
+            sharpen.materialButtons.ConvertAll(button => button.gameObject) };
+        parts[(int)ShopBase.Services.Forge].Add(Action(ShopBase.Services.Forge).gameObject);
+        parts[(int)ShopBase.Services.Sharpen].Add(Action(ShopBase.Services.Sharpen).gameObject);
+        for (int i = 0; i < services.Length; i++)
+        {
+            PadButtons(services[i], 4, parts[i].ToArray());
+            parts[i].ForEach(part => part.transform.position += new Vector3(0, -40 * i, 0));
+        }
     }
 
     static Button Action(ShopBase.Services service)
