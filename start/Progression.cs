@@ -185,6 +185,24 @@ public static partial class GameScene
             respec.statDisplays[i].transform.SetParent(row, false);
             Children(row.gameObject, 9);
         }
+        // A row's − and + (parts 5 and 8, either side of the value) lower and raise its stat; the
+        // close button leaves the menu. The pad steps through the rows' − and +, accept and close
+        // (Database.SetRespecHighLightButtons).
+        List<GameObject> respecParts = new List<GameObject>();
+        foreach (Text display in respec.statDisplays)
+        {
+            GameObject row = display.transform.parent.gameObject;
+            foreach (int part in new[] { 5, 8 })
+            {
+                Button step = row.transform.GetChild(part).gameObject.AddComponent<Button>();
+                UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(step.onClick, part == 5 ? ui.ChangeStatAmountMinus : ui.ChangeStatAmountPlus, row);
+                respecParts.Add(step.gameObject);
+            }
+        }
+        Button closeRespec = NamedButton("CloseButton", respec.transform);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(closeRespec.onClick, respec.CloseRespec);
+        respecParts.AddRange(new[] { respec.acceptButton.gameObject, closeRespec.gameObject });
+        PadButtons(Manager<ButtonLists>().respectButtons, 2, respecParts.ToArray());
         // The character picker (a kiosk's, a swap's) waits hidden. Its part 0 is the choice
         // template, a button showing the hero (its part 0; parts 1 and 2 space the rows), part 1
         // a spell kiosk's spell choice laid out the same way (its picture names the hero and the
@@ -227,6 +245,8 @@ public static partial class GameScene
         // levels); the train button buys it.
         UnityEditor.Events.UnityEventTools.AddStringPersistentListener(ui.dynamicTrainButton.onClick, ui.TrainSkillSetup, "");
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.trainButton.onClick, ui.TrainSkill);
+        // The pad's training list: the train button (TrainSkillSetup starts the pad on it).
+        PadButtons(buttonLists.trainButtons, 1, ui.trainButton.gameObject);
         // A hero met in talk is asked to join, or renamed, with the book's buttons.
         BookController book = ui.bookController;
         UnityEditor.Events.UnityEventTools.AddPersistentListener(book.inviteButton.onClick, book.InviteToParty);
