@@ -681,15 +681,15 @@ public partial class Database : MonoBehaviour
         Tracker.ST.uiJoystickController.SetWindowState("Respec");
         Tracker.ST.uiJoystickController.objectsList = new List<GameObject>();
         Tracker.ST.uiJoystickController.objectsList.AddRange(Tracker.ST.buttonLists.respectButtons);
-        // Targets the trait button while it is active in the hierarchy, and the accept button
-        // otherwise.
+        // Targets the trait button while it is active in the hierarchy, and the respec menu's
+        // accept button otherwise.
         if (selectTraitButton.gameObject.activeInHierarchy == true)
         {
             Tracker.ST.buttonHighlighter.myTarget = selectTraitButton.gameObject;
         }
         else
         {
-            Tracker.ST.buttonHighlighter.myTarget = acceptButton.gameObject;
+            Tracker.ST.buttonHighlighter.myTarget = Tracker.ST.respecMenu.acceptButton.gameObject;
         }
         if (usingController == true || Tracker.ST.uiJoystickController.usedWASD == true)
         {
