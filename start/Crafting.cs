@@ -80,7 +80,7 @@ public static partial class GameScene
         // The services' pad lists (UIController.ServicesToggle hands over the list of each service
         // the shop offers), by the services' order: identify's and rename's action buttons, the
         // forge's materials and its action, the enchanting's enchant, strip and amplify buttons,
-        // the sharpener's stone and its action. A shop may offer several at once: a row each.
+        // the sharpener's stone and its action.
         ButtonLists lists = Manager<ButtonLists>();
         List<GameObject>[] services = { lists.identifyButtons, lists.renameButtons, lists.forgeButtons, lists.enchantButtons, lists.sharpenButtons };
         EnchantController enchant = Manager<EnchantController>();
@@ -92,7 +92,6 @@ public static partial class GameScene
         for (int i = 0; i < services.Length; i++)
         {
             PadButtons(services[i], 4, parts[i].ToArray());
-            parts[i].ForEach(part => part.transform.position += new Vector3(0, -40 * i, 0));
         }
     }
 
