@@ -77,6 +77,22 @@ public static partial class GameScene
             sharpen.materialSprites.Add(BlankSprite());
             UnityEditor.Events.UnityEventTools.AddStringPersistentListener(sharpen.materialButtons[0].onClick, sharpen.SetMaterialType, "Elder Stone");
         }
+        // The services' pad lists (UIController.ServicesToggle hands over the list of each service
+        // the shop offers), by the services' order: identify's and rename's action buttons, the
+        // forge's materials and its action, the enchanting's enchant, strip and amplify buttons,
+        // the sharpener's stone and its action.
+        ButtonLists lists = Manager<ButtonLists>();
+        List<GameObject>[] services = { lists.identifyButtons, lists.renameButtons, lists.forgeButtons, lists.enchantButtons, lists.sharpenButtons };
+        EnchantController enchant = Manager<EnchantController>();
+        List<GameObject>[] parts = { new List<GameObject> { Action(ShopBase.Services.Identify).gameObject }, new List<GameObject> { Action(ShopBase.Services.Rename).gameObject },
+            forge.materialButtons.ConvertAll(button => button.gameObject), new List<GameObject> { enchant.enchantButton.gameObject, enchant.stripEnchantButton.gameObject, enchant.amplifyButton.gameObject },
+            sharpen.materialButtons.ConvertAll(button => button.gameObject) };
+        parts[(int)ShopBase.Services.Forge].Add(Action(ShopBase.Services.Forge).gameObject);
+        parts[(int)ShopBase.Services.Sharpen].Add(Action(ShopBase.Services.Sharpen).gameObject);
+        for (int i = 0; i < services.Length; i++)
+        {
+            PadButtons(services[i], 4, parts[i].ToArray());
+        }
     }
 
     static Button Action(ShopBase.Services service)
@@ -174,6 +190,13 @@ public static partial class GameScene
     {
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(4).GetComponent<Button>().onClick, ui.FetchBrewingItemStats);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("EmptyTable", ui.brewSetup.transform).onClick, gameVariables.EmptyBrewery);
+        // The pad's brewing buttons (BrewController.SetBrewHighlightButtons, after the
+        // inventory's): the brew button (0, where the pad starts), the three ingredient slots, the
+        // potion slot, the take button, the close button and the empty button (7, where the pad
+        // stays once the table is emptied).
+        Transform table = ui.brewSetup.transform;
+        PadButtons(Manager<ButtonLists>().brewButtons, 4, table.GetChild(6).gameObject, table.GetChild(1).gameObject, table.GetChild(2).gameObject, table.GetChild(3).gameObject,
+            table.GetChild(4).gameObject, table.GetChild(7).gameObject, ui.closeShopButton.gameObject, table.Find("EmptyTable").gameObject);
     }
 
     // The recipe book's page buttons step a page of fourteen rows (seven while brewing); a row's
