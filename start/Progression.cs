@@ -215,13 +215,6 @@ public static partial class GameScene
                 template.gameObject.AddComponent<ButtonTile>();
             }
         }
-        foreach (GameObject button in buttonLists.shopInventoryButtons)
-        {
-            if (button.GetComponent<ButtonTile>() == null)
-            {
-                button.AddComponent<ButtonTile>();
-            }
-        }
         Children(ui.trainSetup, 2);
         // A trainable skill's row sets its training up (the row's name gives the skill and the
         // levels); the train button buys it.

@@ -34,11 +34,12 @@ public static partial class GameScene
         Child("Count", badge.GetChild(0), true).gameObject.AddComponent<Text>();
         Children(ui.charSelectMenu, 1);
         // The inventory slot template: a frame (its badges are parts 1 to 8, part 7 the quality
-        // frame) holding the slot that shows the item, a button that can be dragged and that a
-        // dragged item (a brewed potion too) is dropped on.
+        // frame) holding the slot that shows the item, a button that shows the item when pressed
+        // (as the pad's South does), can be dragged and that a dragged item (a brewed potion too)
+        // is dropped on.
         Children(ui.slotTemplate, 9);
         GameObject slot = ui.slotTemplate.transform.GetChild(0).gameObject;
-        slot.AddComponent<Button>();
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(slot.AddComponent<Button>().onClick, ui.FetchInventoryItemStats);
         DragObject drag = slot.AddComponent<DragObject>();
         drag.uiController = ui;
         drag.nonBlockingGroup = ui.nonBlockingGroup;
@@ -235,14 +236,6 @@ public static partial class GameScene
         // Picking a service's row shows that service's buttons.
         UnityEditor.Events.UnityEventTools.AddPersistentListener(serviceRow.GetComponent<Button>().onClick, ui.ServicesToggle);
         serviceRow.SetActive(false);
-        // The shop's buttons are tiles the controller steps between.
-        foreach (GameObject button in Manager<ButtonLists>().shopInventoryButtons)
-        {
-            if (button.GetComponent<ButtonTile>() == null)
-            {
-                button.AddComponent<ButtonTile>();
-            }
-        }
         // The interaction menu (its first part the talk choice) opens when asked for.
         Children(ui.interactionMenu, 1);
         ui.interactionMenu.SetActive(false);
@@ -299,6 +292,58 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.toolButton.onClick, exchange.UseHarvestTool);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(exchange.closeButton.onClick, exchange.CloseExchangeController);
         WireShopSelling(ui);
+        WireShopPadLists(ui, Manager<ButtonLists>());
+    }
+
+    // The pad's lists of the shop, the inventory and the open stash (SetUpInventoryButtons,
+    // SetServicesButtons, SetStashButtons), which the code puts after the inventory's slots.
+    // The shop: its fifteen stock slots (three a row, as the inventory's), its page buttons, the
+    // sell-all menu's button, close, back to talk and its two tabs, the services' tab last (21:
+    // the first service row steps up to it and back, tiles both). The open sell-all menu has the
+    // pad walk its own buttons, then the button that shuts it.
+    static void WireShopPadLists(UIController ui, ButtonLists lists)
+    {
+        System.Collections.Generic.List<GameObject> shop = ui.shopItemSlots.ConvertAll(slot => slot.gameObject);
+        shop.AddRange(new[] { ui.shopAdvanceButtons.transform.Find("ShopFirstPage").gameObject, ui.shopAdvanceButtons.transform.Find("ShopLastPage").gameObject, ui.sellAllButton.gameObject,
+            ui.closeShopButton.gameObject, ui.returnToTalkButton.gameObject, ui.buySellButton.gameObject, ui.servicesButton.gameObject });
+        PadButtons(lists.shopInventoryButtons, 3, shop.ToArray());
+        foreach (GameObject button in lists.shopInventoryButtons)
+        {
+            if (button.GetComponent<ButtonTile>() == null)
+            {
+                button.AddComponent<ButtonTile>();
+            }
+        }
+        Transform menu = Manager<Tracker>().sellMenu.transform;
+        System.Collections.Generic.List<GameObject> selling = new System.Collections.Generic.List<GameObject> { menu.Find("SellMarked").gameObject, menu.Find("SellAllValid").gameObject, menu.Find("SellWearable").gameObject };
+        selling.AddRange(Manager<GameVariables>().sellTypes.ConvertAll(button => button.gameObject));
+        selling.AddRange(new[] { ui.sellMagicalCheck.gameObject, ui.nonVendorCheck.gameObject });
+        PadButtons(lists.shopSellButtons, 1, selling.ToArray());
+        lists.shopSellButtons.Add(ui.sellAllButton.gameObject);
+        // The inventory's: the item panel's buttons (the shop's buy, sell, lock and amount arrows
+        // first), sort, trash, the second inventory's arrow and page buttons, and the twelve worn
+        // slots (the highlight takes a "Body" slot's item scale); below the shop's (and a drop
+        // stash's), which are walked with them.
+        Transform dupPanel = ui.dupInventorySlots.transform.parent;
+        System.Collections.Generic.List<GameObject> inventory = new System.Collections.Generic.List<GameObject> { ui.shopBuyButton.gameObject, ui.shopSellButton.gameObject,
+            ui.shopSellLock.gameObject, ui.selectNumberGroup.transform.Find("AmountDown").gameObject, ui.selectNumberGroup.transform.Find("AmountUp").gameObject, ui.equipButton.gameObject,
+            ui.unequipButton.gameObject, ui.consumeButton, ui.readButton, ui.identifyButton, ui.markForSaleButton, ui.wieldTwoHandedButton, ui.collectItemsButton, ui.completeSplitButton,
+            ui.inventoryUIElements[0].transform.Find("SortButton").gameObject, ui.trashIcon, ui.statsLineUp[ui.statsLineUp.Count - 1].transform.GetChild(1).gameObject,
+            dupPanel.Find("DupFirstPage").gameObject, dupPanel.Find("DupLastPage").gameObject };
+        inventory.AddRange(ui.bodySlots.ConvertAll(slot => slot.gameObject));
+        PadButtons(lists.inventoryButtons, 4, inventory.ToArray());
+        lists.inventoryButtons.ForEach(button => button.transform.position += new Vector3(0, -320, 0));
+        // A chest (its fourteen slots, two a row, then take all) and a drop stash open beside the
+        // inventory (its slots and take all, then the inventory's buttons). The triggers press
+        // the character menu's tabs: the inventory, skills, abilities, spells.
+        for (int i = 0; i < 2; i++)
+        {
+            System.Collections.Generic.List<GameObject> stash = ui.stashSlots.GetRange(14 * i, 14).ConvertAll(slot => slot.transform.GetChild(0).gameObject);
+            stash.Add(ui.stashInventoryElements[3 + 6 * i]);
+            PadButtons(i == 0 ? lists.stashButtons : lists.inventoryWChestButtons, 2, stash.ToArray());
+        }
+        lists.inventoryWChestButtons.AddRange(lists.inventoryButtons);
+        lists.inventoryTabs.AddRange(new[] { ui.statsLineUp[0], ui.skillsButton, ui.abilitiesButton, ui.spellsButton });
     }
 
     // The shop's amount picker (it moves between the buy and the sell area) has its arrows; the
