@@ -144,6 +144,9 @@ public static partial class GameScene
         // ingredient row's parts 3 and 4 that space the rows.
         Children(ui.recipeUIElements[0], 1);
         Children(ui.recipeUIElements[0].transform.GetChild(0).gameObject, 2);
+        // The panel's brewing view waits hidden: a recipe picked while it shows fills the list
+        // again and the pad walks the list's rows, not the recipe page.
+        ui.recipeUIElements[0].transform.GetChild(0).GetChild(1).gameObject.SetActive(false);
         Children(ui.allRecipeDisplay, 1);
         Children(ui.allRecipeDisplay.transform.GetChild(0).gameObject, 2);
         Children(ui.individualRecipeDisplay, 1);
@@ -155,9 +158,10 @@ public static partial class GameScene
         // A recipe list row: parts 8 and 9 space the rows, part 6 is the row's button, which the
         // player picks the recipe with.
         Children(ui.recipeNameSetup, 10);
-        Transform rowButton = ui.recipeNameSetup.transform.GetChild(6);
-        rowButton.gameObject.AddComponent<ButtonTile>();
-        ui.recipeNameButton.transform.SetParent(rowButton, false);
+        Object.DestroyImmediate(ui.recipeNameSetup.transform.GetChild(6).gameObject);
+        ui.recipeNameButton.transform.SetParent(ui.recipeNameSetup.transform, false);
+        ui.recipeNameButton.transform.SetSiblingIndex(6);
+        ui.recipeNameButton.gameObject.AddComponent<ButtonTile>();
         WireRecipePages(ui);
         // "Type/*" takes any item of that type.
         List<RecipeList> recipes = database.defaultRecipeHolder.potionRecipes;
@@ -191,6 +195,13 @@ public static partial class GameScene
             UnityEditor.Events.UnityEventTools.AddPersistentListener(arrows.GetChild(i).GetComponent<Button>().onClick, ui.CycleRecipessLeft);
             UnityEditor.Events.UnityEventTools.AddPersistentListener(arrows.GetChild(i + 1).GetComponent<Button>().onClick, ui.CycleRecipesRight);
         }
+        // The pad walks the recipe page's buttons (both views' arrows, the table's button, back),
+        // and after the list's rows back (shown while browsing) and the page buttons.
+        ButtonLists lists = Manager<ButtonLists>();
+        PadButtons(lists.individualRecipeButtons, 2, arrows.GetChild(0).gameObject, arrows.GetChild(1).gameObject, arrows.GetChild(2).gameObject, arrows.GetChild(3).gameObject,
+            arrows.GetChild(4).gameObject, ui.recipeBackButton);
+        PadButtons(lists.recipeListButtons, 1, ui.recipePageUpButton.gameObject, ui.recipePageDownButton.gameObject);
+        lists.recipeListButtons.Insert(0, ui.recipeBackButton);
     }
 
     // For tests: a brewing table that a level's designer placed (the scene controller points at

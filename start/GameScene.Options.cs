@@ -362,6 +362,10 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("NextMonster", page.transform).onClick, ui.CycleMonstersRight);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("AllMonsters", page.transform).onClick, Manager<PartyController>().ShowAllMonsters);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("MonsterLoreBack", ui.monsterStatisticsUIElements[0].transform).onClick, ui.MonsterLoreBackButton);
+        // The pad walks the page's filters (above the lore lines), its arrows, list button and back.
+        PadButtons(Manager<ButtonLists>().individualMonsterButtons, 4, ui.showMonsterAllCheckBox.transform.parent.gameObject, ui.showMonsterSpeciesCheckBox.transform.parent.gameObject,
+            ui.showMonsterTypeCheckBox.transform.parent.gameObject, ui.showMonsterBodyCheckBox.transform.parent.gameObject, page.transform.Find("PreviousMonster").gameObject,
+            page.transform.Find("NextMonster").gameObject, page.transform.Find("AllMonsters").gameObject, ui.monsterStatisticsUIElements[0].transform.Find("MonsterLoreBack").gameObject);
         Children(ui.charSelectMenu, 4);
         GameObject choice = ui.charSelectMenu.transform.GetChild(2).gameObject;
         Children(choice, 5);

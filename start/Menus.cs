@@ -215,13 +215,15 @@ public static partial class GameScene
     {
         ui.individualQuestDisplay.SetActive(false);
         Children(ui.questNameSetup, 8);
-        Transform rowButton = ui.questNameSetup.transform.GetChild(4);
+        Object.DestroyImmediate(ui.questNameSetup.transform.GetChild(4).gameObject);
+        Transform rowButton = ui.questNameButton.transform;
+        rowButton.SetParent(ui.questNameSetup.transform, false);
+        rowButton.SetSiblingIndex(4);
         rowButton.gameObject.AddComponent<ButtonTile>();
-        foreach (Component part in new Component[] { ui.questNameButton, ui.questNameImage, ui.allQuestsNewIndicator.transform })
+        foreach (Component part in new Component[] { ui.questNameText, ui.questNameImage, ui.allQuestsNewIndicator.transform })
         {
             part.transform.SetParent(rowButton, false);
         }
-        ui.questNameText.transform.SetParent(ui.questNameButton.transform, false);
         // A row's button shows its quest (the button is named for it).
         UnityEditor.Events.UnityEventTools.AddObjectPersistentListener(ui.questNameButton.onClick, ui.SetQuestNum, ui.questNameButton);
         ui.questNameSetup.SetActive(false);
@@ -258,6 +260,17 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(details.transform.GetChild(2).gameObject.AddComponent<Button>().onClick, ui.ChangePhaseInfoNumber, -1);
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(details.transform.GetChild(3).gameObject.AddComponent<Button>().onClick, ui.ChangePhaseInfoNumber, 1);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("QuestsBack", ui.questUIElements[0].transform).onClick, ui.QuestsBackButton);
+        // The pad walks the quest page's arrows, the phase and reward arrows, the giver's picture
+        // and back (the first is where the highlight starts), and the list's filters and page
+        // buttons after the rows, then back.
+        ButtonLists lists = Manager<ButtonLists>();
+        GameObject back = ui.questUIElements[0].transform.Find("QuestsBack").gameObject;
+        PadButtons(lists.individualQuestButtons, 2, ui.individualQuestDisplay.transform.Find("PreviousQuest").gameObject, ui.individualQuestDisplay.transform.Find("NextQuest").gameObject,
+            details.transform.GetChild(2).gameObject, details.transform.GetChild(3).gameObject, ui.cycleQuestItemButtons[0].gameObject, ui.cycleQuestItemButtons[1].gameObject,
+            ui.questGiverImage.gameObject, back);
+        PadButtons(lists.questListButtons, 5, ui.showDoneQuestsCheckBox, ui.showAllQuestsCheckBox, ui.showFetchQuestsCheckBox, ui.showKillQuestsCheckBox, ui.showLeadQuestsCheckBox,
+            ui.pageUpButton.gameObject, ui.pageDownButton.gameObject);
+        lists.questListButtons.Add(back);
     }
 
 
