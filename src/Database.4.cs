@@ -567,6 +567,7 @@ public partial class Database : MonoBehaviour {
 		Tracker.ST.cameraController.thisCamera.transform.position = new Vector3 (15.5f, -34.75f, -25f);
 		SceneController.sceneController.disableAllClicking = false;
 		Tracker.ST.gameVariables.passThroughScene = false;
+		runningIntro = false;
 		if (!Tracker.ST.toggleLight.torchStatus) Tracker.ST.toggleLight.ToggleTorch (false);
 		Tracker.ST.uiController.aMenuIsOpen = false;
 

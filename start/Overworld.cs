@@ -31,6 +31,8 @@ public static partial class GameScene
         // the button's place), a hidden magic-word button (it enters the word it is named for),
         // each a label and two parts that measure a row, then a title.
         Transform menu = Manager<UIController>().locationSelectMenu.transform;
+        // It opens mid-screen, over the field.
+        menu.position = new Vector3(Screen.width / 2, Screen.height / 2, 0);
         Transform location = Child("LocationButton", menu, true);
         LoadNewArea loader = location.gameObject.AddComponent<LoadNewArea>();
         UnityEditor.Events.UnityEventTools.AddPersistentListener(location.gameObject.AddComponent<Button>().onClick, loader.ActivateOnMouseDown);

@@ -230,6 +230,7 @@ public class TravelTests : OverworldTests
         Assert.Equal(4, menu.childCount);
         Transform stone = menu.GetChild(3);
         Assert.Equal("Town Stone", stone.GetChild(0).GetComponent<Text>().text);
+        EngineInput.mousePosition = stone.position;
         stone.GetComponent<Button>().onClick.Invoke();
         EngineLoop.RunFrames(2);
         Assert.False(menu.gameObject.activeSelf);
