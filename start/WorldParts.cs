@@ -201,6 +201,13 @@ public static partial class GameScene
         }
         parts.AddRange(new[] { ui.firstAidButton.gameObject, ui.keepWatchButton.gameObject, ui.playMusicButton.gameObject, days.Find("DaysUp").gameObject });
         PadButtons(lists, 4, parts.ToArray());
+        // The pad's hero buttons (ToggleLight puts them over the seated heroes): a press is that
+        // hero's click (UIJoystickController.CharacterButtonInteract).
+        List<GameObject> heroes = Manager<ButtonLists>().characterButtons;
+        for (int i = 0; i < heroes.Count; i++)
+        {
+            UnityEditor.Events.UnityEventTools.AddIntPersistentListener(heroes[i].AddComponent<Button>().onClick, Manager<UIJoystickController>().CharacterButtonInteract, i);
+        }
     }
 
     // The sun and moon dials (their angle in radians): the sun first (the moon rests skip it, Sun
