@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -48,6 +50,185 @@ public class ControlsTests : GameTest
         ST.database.EnablePopUp("Save");
     }
 
+    // The pad as the device calls the game: the D-pad pushed and let go, a button pressed and let go.
+    static void DPad(float x, float y)
+    {
+        ST.uiJoystickController.GamepadDPad(new InputAction.CallbackContext(InputActionPhase.Performed, new Vector2(x, y)));
+        EngineLoop.RunFrames(2);
+        ST.uiJoystickController.GamepadDPad(new InputAction.CallbackContext(InputActionPhase.Performed, Vector2.zero));
+        EngineLoop.RunFrames(2);
+    }
+
+    static void Pad(Action<InputAction.CallbackContext> button)
+    {
+        button(new InputAction.CallbackContext(InputActionPhase.Performed));
+        EngineLoop.RunFrames(1);
+        button(new InputAction.CallbackContext(InputActionPhase.Canceled));
+        EngineLoop.RunFrames(2);
+    }
+
+    static void South()
+    {
+        Pad(ST.uiJoystickController.GamepadSouth);
+    }
+
+    static GameObject Target
+    {
+        get { return ST.buttonHighlighter.myTarget; }
+    }
+
+    // Job 43 with a pad only (ButtonLists hands each window's buttons to the pad): a new game from
+    // the menu, then a battle, a shop, a brewing table and a camp in the first level.
+    [Fact]
+    public void APadAloneStartsAGameAndWorksTheWindows()
+    {
+        UnityEngine.Random.InitState(11);
+        Database database = ST.database;
+        UIController ui = ST.uiController;
+        BinaryChoiceController choice = ST.binaryChoiceController;
+        South();
+        Assert.Same(database.introButtons[0], Target);
+        South();
+        Assert.True(ui.characterCreationUI.activeSelf);
+        Assert.Same(choice.noButton.gameObject, Target);
+        DPad(-1, 0);
+        Assert.Same(choice.yesButton.gameObject, Target);
+        DPad(1, 0);
+        South();
+        Assert.False(choice.gameObject.activeSelf);
+        Assert.Same(database.randomizeButton.gameObject, Target);
+        // Down twice and right reach STR's +; four presses a row, then the next row's +.
+        DPad(0, -1);
+        DPad(0, -1);
+        DPad(1, 0);
+        Assert.Same(ui.characterCreationUI.transform.GetChild(0).GetChild(0).GetChild(2).GetChild(8).gameObject, Target);
+        for (int row = 0; row < 4; row++)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                South();
+            }
+            DPad(0, -1);
+        }
+        Assert.Equal(0f, ui.statPoints);
+        Assert.Equal(new float[] { 14, 14, 14, 14, 10, 10 }, new[] { ui.tempSTR, ui.tempAGI, ui.tempMND, ui.tempSPI, ui.tempRES, ui.tempSPD });
+        // The abilities: the list's first row into Select 1, the second row into Select 2.
+        DPad(0, -1);
+        DPad(0, -1);
+        Assert.Same(database.selectAbilitiesButton.gameObject, Target);
+        South();
+        Assert.Equal("NewAbility_Strike", Target.name);
+        South();
+        DPad(-1, 0);
+        DPad(-1, 0);
+        Assert.Same(database.selectAbilityButtons[0], Target);
+        South();
+        DPad(0, -1);
+        DPad(0, -1);
+        Assert.Equal("NewAbility_Volley", Target.name);
+        South();
+        DPad(0, 1);
+        DPad(0, 1);
+        DPad(-1, 0);
+        South();
+        Assert.Equal(new[] { "Strike", "Volley" }, database.startingAbilitiesSelected.Select(a => a.skillName));
+        DPad(0, -1);
+        DPad(0, -1);
+        Assert.Same(ui.buySkillBackButton.gameObject, Target);
+        South();
+        // The trait: its slot, the Strong row, Add; then Accept under the slot.
+        Assert.Same(database.selectTraitButton.gameObject, Target);
+        South();
+        Assert.Equal("Trait_Strong", Target.name);
+        South();
+        DPad(-1, 0);
+        Assert.Same(ui.addTraitButton.gameObject, Target);
+        South();
+        Assert.Equal("Strong", database.startingTraitSelected.actualName);
+        DPad(0, -1);
+        Assert.Same(database.acceptButton.gameObject, Target);
+        South();
+        PartyController party = ST.partyController;
+        Assert.True(EngineLoop.RunUntil(() => party.partyMembers.Count > 0 && !ST.fullScreenBlocker.activeSelf, 60));
+        Assert.Equal(16f, party.allCharacterStats[0].totalSTR);
+        // The intro's Skip is a pointer's button (no list holds it; the pad waits while the intro
+        // runs), then the pad works the level.
+        Press(database.skipButton.gameObject);
+        Assert.Equal(2, party.partyMembers.Count);
+
+        // At camp the highlight is on "till healed", and South rests.
+        party.allCharacterStats[0].hitPoints = 1;
+        ST.dayNightController.currentTimeOfDay = 0.9f;
+        EngineLoop.RunFrames(1);
+        ST.toggleLight.ToggleCampFire();
+        Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.camping && ui.campingUIElements[0].activeSelf, 300));
+        EngineLoop.RunFrames(5);
+        Assert.Same(ui.campingButtonLineUp[9], Target);
+        double before = ST.dayNightController.globalTime;
+        South();
+        Assert.True(ST.timeController.timeAdvancing);
+        Assert.True(EngineLoop.RunUntil(() => !ST.timeController.timeAdvancing, 3000));
+        Assert.True(ST.dayNightController.globalTime > before);
+        ST.toggleLight.ToggleCampFire();
+        Assert.True(EngineLoop.RunUntil(() => !ST.toggleLight.camping, 300));
+
+        // A battle: Select shows the battle's buttons from the first quick slot; right along the
+        // row to the skip button, which South presses.
+        EntityStats rat = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
+        rat.hitPointBase = 1;
+        rat.GetComponent<CombatController>().dropItems = false;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatCycler cycler = SceneController.sceneController.combatCycler;
+        Pad(ST.uiJoystickController.GamepadSelect);
+        Assert.Same(cycler.quickSlots.transform.GetChild(0).gameObject, Target);
+        Assert.True(Target.activeInHierarchy);
+        for (int i = 0; i < 15 && Target != ui.skipTurnButton; i++)
+        {
+            DPad(1, 0);
+        }
+        Assert.Same(ui.skipTurnButton, Target);
+        South();
+        Assert.EndsWith("skipped a turn.", ST.messageQueuer.logBook.Last());
+        Assert.True(GameScene.NextHeroTurn());
+        // At the battle's end the highlight is on the first loot slot; the continue button is
+        // under the slots.
+        for (int i = 0; i < 6 && !cycler.roundOverPreEmpt; i++)
+        {
+            ui.autoTurnButton.GetComponent<Button>().onClick.Invoke();
+            GameScene.NextHeroTurn();
+        }
+        Assert.True(EngineLoop.RunUntil(() => ui.combatResolutionUIElements[0].activeSelf, 3000));
+        Assert.Same(ui.combatInventorySlots[0], Target);
+        Assert.True(Target.activeInHierarchy);
+        DPad(0, -1);
+        DPad(0, -1);
+        DPad(0, -1);
+        Assert.Same(ui.combatContinue.gameObject, Target);
+        South();
+        Assert.True(EngineLoop.RunUntil(() => !SceneController.sceneController.inCombat && !ST.fullScreenBlocker.activeSelf, 3000));
+
+        // A shop: the highlight waits on the party's first slot, South shows its item.
+        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", ST.player.transform.position + Vector3.right, GameScene.Conversation("Welcome."), e => e.shopController.offersGoods = true);
+        EngineLoop.RunFrames(5);
+        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(merchant.transform.position);
+        merchant.OnMouseDown();
+        Press(ui.bookController.shopButton.gameObject);
+        EngineLoop.RunFrames(2);
+        Assert.Same(ui.ItemInvSlot[0], Target);
+        South();
+        Assert.Equal("shepherds_crook_1-1", ui.currentItemBase.prefabName);
+        Press(ui.closeShopButton.gameObject);
+        Press(ui.bookController.closeButtonUnder.gameObject);
+
+        // A brewing table: the highlight is on its brew button.
+        BrewController brew = GameScene.PlaceBrewingTable();
+        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(brew.transform.position);
+        brew.OnMouseDown();
+        EngineLoop.RunFrames(2);
+        Assert.Same(ui.brewSetup.transform.GetChild(6).gameObject, Target);
+        Assert.True(Target.activeInHierarchy);
+    }
+
     [Fact]
     public void ReboundDownKeyWalksTheMenu()
     {
@@ -56,6 +237,21 @@ public class ControlsTests : GameTest
         Assert.Equal(KeyCode.K, ST.keyMapperController.downKey);
         Assert.Equal("k", KeyLabel("downKey").text);
         Assert.Equal("K", PlayerPrefs.GetString("downKey"));
+
+        // The camp's buttons: from "till healed" down to the days' arrow and a duty's button.
+        Assert.True(GameScene.StartNewGame());
+        ST.dayNightController.currentTimeOfDay = 0.9f;
+        EngineLoop.RunFrames(1);
+        ST.toggleLight.ToggleCampFire();
+        Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.camping && ST.uiController.campingUIElements[0].activeSelf, 300));
+        EngineLoop.RunFrames(5);
+        Assert.Same(ST.uiController.campingButtonLineUp[9], Target);
+        Tap(KeyCode.K);
+        Assert.Equal("DaysDown", Target.name);
+        Tap(KeyCode.K);
+        Assert.Same(ST.uiController.keepWatchButton.gameObject, Target);
+        ST.toggleLight.ToggleCampFire();
+        Assert.True(EngineLoop.RunUntil(() => !ST.toggleLight.camping, 300));
 
         OpenSaveSlots();
         Tap(KeyCode.K);
