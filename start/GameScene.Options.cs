@@ -158,8 +158,7 @@ public static partial class GameScene
             window.Find("KeyBindingButton").gameObject, window.Find("AchievementsButton").gameObject, Manager<Database>().bugReportButton.gameObject);
         // The achievements' icons, a grid right of the settings' buttons (SetAchievementButtons
         // adds them to the settings' list).
-        PadButtons(lists.achievementButtons, 7, Manager<AchievementController>().achievementImages.ConvertAll(icon => icon.gameObject).ToArray());
-        lists.achievementButtons.ForEach(icon => icon.transform.position += new Vector3(300, 0, 0));
+        PadButtons(lists.achievementButtons, 7, new Vector3(500, 600, 0), Manager<AchievementController>().achievementImages.ConvertAll(icon => icon.gameObject).ToArray());
         // The preferences page: the setting rows (the pad's stick moves the highlighted one's
         // slider), the check boxes, the resolution buttons and the apply buttons.
         List<GameObject> preferences = new List<GameObject>();

@@ -598,13 +598,19 @@ public static partial class GameScene
 
     // The buttons of a window that the code hands the pad and the keys (a ButtonLists list): the
     // window's parts in the order the code's indexes imply, placed as the designer laid them out,
-    // in rows of `columns` from the top left (the pad finds the next button by its place).
+    // in rows of `columns` from the top left (the pad finds the next button by its place), or
+    // from `origin` where the window sits beside another that the pad walks with it.
     static void PadButtons(List<GameObject> list, int columns, params GameObject[] parts)
+    {
+        PadButtons(list, columns, new Vector3(200, 600, 0), parts);
+    }
+
+    static void PadButtons(List<GameObject> list, int columns, Vector3 origin, params GameObject[] parts)
     {
         list.Clear();
         for (int i = 0; i < parts.Length; i++)
         {
-            parts[i].transform.position = new Vector3(200 + 150 * (i % columns), 600 - 40 * (i / columns), 0);
+            parts[i].transform.position = origin + new Vector3(150 * (i % columns), -40 * (i / columns), 0);
             list.Add(parts[i]);
         }
     }

@@ -333,8 +333,7 @@ public static partial class GameScene
             ui.inventoryUIElements[0].transform.Find("SortButton").gameObject, ui.trashIcon, ui.statsLineUp[ui.statsLineUp.Count - 1].transform.GetChild(1).gameObject,
             dupPanel.Find("DupFirstPage").gameObject, dupPanel.Find("DupLastPage").gameObject };
         inventory.AddRange(ui.bodySlots.ConvertAll(slot => slot.gameObject));
-        PadButtons(lists.inventoryButtons, 4, inventory.ToArray());
-        lists.inventoryButtons.ForEach(button => button.transform.position += new Vector3(0, -320, 0));
+        PadButtons(lists.inventoryButtons, 4, new Vector3(200, 280, 0), inventory.ToArray());
         // A chest (its fourteen slots, two a row, then take all) and a drop stash open beside the
         // inventory (its slots and take all, then the inventory's buttons). The triggers press
         // the character menu's tabs: the inventory, skills, abilities, spells.

@@ -317,14 +317,9 @@ public class ControlsTests : GameTest
         ST.buttonHighlighter.gameObject.SetActive(true);
         ST.buttonHighlighter.AdaptToObjectSize(slot0);
 
-        ST.uiJoystickController.GamepadDPad(new InputAction.CallbackContext(InputActionPhase.Performed, new Vector2(1, 0)));
-        EngineLoop.RunFrames(2);
+        DPad(1, 0);
         Assert.Equal(slot0, ST.buttonHighlighter.myTarget);
-
-        ST.uiJoystickController.GamepadDPad(new InputAction.CallbackContext(InputActionPhase.Performed, Vector2.zero));
-        EngineLoop.RunFrames(2);
-        ST.uiJoystickController.GamepadDPad(new InputAction.CallbackContext(InputActionPhase.Performed, new Vector2(0, -1)));
-        EngineLoop.RunFrames(2);
+        DPad(0, -1);
         Assert.Equal(ST.uiController.saveLoadButtons[1], ST.buttonHighlighter.myTarget);
     }
 
