@@ -123,9 +123,12 @@ public static partial class GameScene
 
     // The field wheel's eight wedges (their icons, each with its picture): a press closes the
     // wheel and takes the wedge's action (act, lore, sneak, talent, camp, map, torch, search), as
-    // the pad's release does.
+    // the pad's release does. The wedge and centre highlights are pictures of their own: the pad
+    // acts only while the highlight is not the centre's.
     static void WireFieldWheel(UIJoystickController joystick, RadialController wheel)
     {
+        wheel.radialWheel8Highlighter = BlankSprite("radialWheel8Highlighter");
+        wheel.radialWheel8CenterHighlighter = BlankSprite("radialWheel8CenterHighlighter");
         while (wheel.iconSprites.Count < wheel.icons.Count)
         {
             wheel.iconSprites.Add(BlankSprite());

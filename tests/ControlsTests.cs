@@ -59,11 +59,24 @@ public class ControlsTests : GameTest
         EngineLoop.RunFrames(2);
     }
 
-    static void Pad(Action<InputAction.CallbackContext> button)
+    static void Pad(Action<InputAction.CallbackContext> button, Action held = null)
     {
         button(new InputAction.CallbackContext(InputActionPhase.Performed));
         EngineLoop.RunFrames(1);
+        held?.Invoke();
         button(new InputAction.CallbackContext(InputActionPhase.Canceled));
+        EngineLoop.RunFrames(2);
+    }
+
+    // The wheel: a shoulder held, the stick pushed toward a wedge (none: the centre), let go.
+    static void Wheel(float x, float y)
+    {
+        Pad(ST.uiJoystickController.GamepadLShoulder, () =>
+        {
+            ST.uiJoystickController.GamepadWalk(new InputAction.CallbackContext(InputActionPhase.Performed, new Vector2(x, y)));
+            EngineLoop.RunFrames(2);
+        });
+        ST.uiJoystickController.GamepadWalk(new InputAction.CallbackContext(InputActionPhase.Performed, Vector2.zero));
         EngineLoop.RunFrames(2);
     }
 
@@ -156,11 +169,14 @@ public class ControlsTests : GameTest
         Press(database.skipButton.gameObject);
         Assert.Equal(2, party.partyMembers.Count);
 
-        // At camp the highlight is on "till healed", and South rests.
+        // Camp from the wheel (a shoulder held, the stick down to its wedge, the shoulder let go);
+        // the highlight is on "till healed", and South rests.
         party.allCharacterStats[0].hitPoints = 1;
         ST.dayNightController.currentTimeOfDay = 0.9f;
+        ST.gameVariables.myVariables.campEnabled = true;
+        database.SetMenuButtonsAvailable();
         EngineLoop.RunFrames(1);
-        ST.toggleLight.ToggleCampFire();
+        Wheel(0, -1);
         Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.camping && ui.campingUIElements[0].activeSelf, 300));
         EngineLoop.RunFrames(5);
         Assert.Same(ui.campingButtonLineUp[9], Target);
