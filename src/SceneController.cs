@@ -179,8 +179,9 @@ public class SceneController : MonoBehaviour
         thePlayer = Tracker.ST.player;
         playerController = Tracker.ST.playerController;
         uiController = Tracker.ST.uiController;
-        // The player (kept across loads) spots, meets and triggers what this scene registers.
+        // The player and the UI (kept across loads) spot, meet, trigger and read what this scene registers.
         playerController.sceneController = this;
+        uiController.ReLinkScene();
 
         // A scene seen before takes its saved record. A new one gets a fresh record, stored at
         // once so objects registering in their Awake (stashes, stones, kiosks) write into the

@@ -18,8 +18,28 @@ public class CampTests : GameTest
     [Fact]
     public void MakingCampSeatsThePartyAroundAFireAndRestingRunsToMorning()
     {
-        MakeCampAt(0.9f);
-        Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.camping, 300));
+        // Straight after a won battle (a rat at one hit point that drops nothing, the turns on
+        // auto), the first press of the camp button makes camp.
+        Assert.True(GameScene.StartNewGame());
+        EntityStats rat = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityStats>();
+        rat.hitPointBase = 1;
+        rat.GetComponent<CombatController>().dropItems = false;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        for (int i = 0; i < 6 && !SceneController.sceneController.combatCycler.roundOverPreEmpt; i++)
+        {
+            ST.uiController.autoTurnButton.GetComponent<Button>().onClick.Invoke();
+            GameScene.NextHeroTurn();
+        }
+        Assert.True(EngineLoop.RunUntil(() => ST.uiController.combatResolutionUIElements[0].activeSelf, 3000));
+        ST.uiController.TakeAllItems();
+        ST.uiController.combatContinue.onClick.Invoke();
+        Assert.True(EngineLoop.RunUntil(() => !SceneController.sceneController.inCombat && !ST.fullScreenBlocker.activeSelf, 600));
+        ST.dayNightController.currentTimeOfDay = 0.9f;
+        ST.gameVariables.myVariables.campEnabled = true;
+        ST.database.SetMenuButtonsAvailable();
+        EngineLoop.RunFrames(1);
+        Press(ST.uiController.buttonLineUp[2]);
+        Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.camping && ST.uiController.campingUIElements[0].activeSelf, 300));
         Assert.Equal("campfire_1-1", ST.toggleLight.campFire.name);
         Assert.Equal(ST.partyController.partyMembers.Count, ST.toggleLight.sittingTiles.Count);
         // The camp buttons (ToggleTimeButtons): till morning is 10, 8 hours 5, till night 8,
