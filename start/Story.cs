@@ -295,6 +295,22 @@ public static partial class GameScene
         PadButtons(Manager<ButtonLists>().exchangeButtons, 4, exchange.giveButton.gameObject, exchange.takeButton.gameObject, exchange.toolButton.gameObject, exchange.closeButton.gameObject);
         WireShopSelling(ui);
         WireShopPadLists(ui, Manager<ButtonLists>());
+        // The shop's parts stand in the shop window (giveItemUIElements[0], which ToggleShop shows
+        // and CloseShop hides), hidden in the level: the stock slots, the page, sell-all, tab,
+        // close and back-to-talk buttons, the services' list, buttons and train button, the
+        // item's buy, sell and lock buttons with the amount picker's two areas (the picker waits
+        // in the sell area, where an inventory item's view puts it), and the sell-all menu with
+        // its two checks.
+        Transform sellMenu = Manager<Tracker>().sellMenu.transform;
+        ui.selectNumberGroup.transform.SetParent(ui.sellAmountGroup, true);
+        ui.sellMagicalCheck.transform.SetParent(sellMenu, true);
+        ui.nonVendorCheck.transform.SetParent(sellMenu, true);
+        System.Collections.Generic.List<Component> shopParts = new System.Collections.Generic.List<Component> { ui.shopItemsHolder, ui.shopAdvanceButtons.transform,
+            ui.sellAllButton, ui.buySellButton, ui.servicesButton, ui.closeShopButton, ui.returnToTalkButton.transform.parent, ui.serviceButtonHolder, ui.trainSetup.transform,
+            ui.trainButton, ui.sortSellableObject.transform, ui.shopBuyButton, ui.shopSellButton, ui.shopSellLock, ui.shopSellStackButton, ui.shopSellDiscountButton,
+            ui.shopMarkedForSaleButton.transform, ui.buyAmountGroup, ui.sellAmountGroup, sellMenu };
+        shopParts.AddRange(ui.serviceButtons);
+        shopParts.ForEach(part => part.transform.SetParent(ui.giveItemUIElements[0].transform, true));
     }
 
     // The pad's lists of the shop, the inventory and the open stash (SetUpInventoryButtons,
