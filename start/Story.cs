@@ -429,6 +429,29 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("ShopFirstPage", ui.shopAdvanceButtons.transform).onClick, ui.ChangeShopInventoryRangeMax, 0);
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(NamedButton("ShopLastPage", ui.shopAdvanceButtons.transform).onClick, ui.ChangeShopInventoryRangeMax, 1);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.trashOptions.transform.GetChild(2).GetComponent<Button>().onClick, ui.SetHightlightTrash);
+        // The item panel's picture and buttons, the trash, the worn slots in their frames, the
+        // stand-in slot, the slot list's first entries (the slots made at start replace them),
+        // the shared items' holder and the second inventory (its page label with it) stand in the
+        // inventory's window, which shows and hides them; the second inventory waits shut until
+        // its arrow opens it. The shared inventory's slot grid is a part of the shared items'
+        // panel, which waits in that holder (the shop takes it into its give-items holder, the
+        // inventory takes it back). The split's button, count and item stand in the group that
+        // holds the split.
+        ui.dupPageDisplayBox.transform.SetParent(dupPanel.transform, true);
+        dupPanel.SetActive(false);
+        ui.allInventorySlots.SetParent(ui.sharedItems, true);
+        ui.sharedItems.SetParent(ui.sharedItemsHolder, true);
+        System.Collections.Generic.List<Transform> parts = new System.Collections.Generic.List<Transform> { ui.itemIcon.transform.parent, ui.equipButton.transform, ui.unequipButton.transform,
+            ui.consumeButton.transform, ui.identifyButton.transform, ui.wieldTwoHandedButton.transform, ui.collectItemsButton.transform, ui.compareButton.transform,
+            ui.trashIcon.transform, ui.dummySlot.transform.parent, ui.sharedItemsHolder, dupPanel.transform };
+        parts.AddRange(ui.bodySlotFrames.ConvertAll(frame => frame.transform));
+        parts.AddRange(ui.bodySlots.ConvertAll(slot => slot.transform));
+        parts.AddRange(ui.ItemInvSlot.ConvertAll(slot => slot.transform));
+        parts.ForEach(part => part.SetParent(ui.inventoryUIElements[0].transform, true));
+        foreach (Transform part in new[] { ui.completeSplitButton.transform, ui.splitNumberDisplay.transform, ui.splitItem.transform })
+        {
+            part.SetParent(ui.splitSetupGroup.transform, true);
+        }
     }
 
     // A button of the sorting menu, which the pad steps through.
