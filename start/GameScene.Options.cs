@@ -414,6 +414,11 @@ public static partial class GameScene
         PadButtons(Manager<ButtonLists>().individualMonsterButtons, 4, ui.showMonsterAllCheckBox.transform.parent.gameObject, ui.showMonsterSpeciesCheckBox.transform.parent.gameObject,
             ui.showMonsterTypeCheckBox.transform.parent.gameObject, ui.showMonsterBodyCheckBox.transform.parent.gameObject, page.transform.Find("PreviousMonster").gameObject,
             page.transform.Find("NextMonster").gameObject, page.transform.Find("AllMonsters").gameObject, ui.monsterStatisticsUIElements[0].transform.Find("MonsterLoreBack").gameObject);
+        // The filters stand in the panel, which shows and hides them.
+        foreach (GameObject box in new[] { ui.showMonsterAllCheckBox, ui.showMonsterSpeciesCheckBox, ui.showMonsterTypeCheckBox, ui.showMonsterBodyCheckBox })
+        {
+            box.transform.parent.SetParent(ui.monsterStatisticsUIElements[0].transform, true);
+        }
         Children(ui.charSelectMenu, 4);
         GameObject choice = ui.charSelectMenu.transform.GetChild(2).gameObject;
         Children(choice, 5);

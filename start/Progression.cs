@@ -103,11 +103,11 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddBoolPersistentListener(ui.buyAbilitiesButton.onClick, ui.ToggleAddSkillsMenu, false);
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.upButtonTrait.onClick, ui.MoveSkillHolder, -1);
         UnityEditor.Events.UnityEventTools.AddIntPersistentListener(ui.downButtonTrait.onClick, ui.MoveSkillHolder, 1);
-        // That list scrolls: its holder is the third part of a view, the first part of a scroll
-        // rect with a vertical scroll bar.
+        // That list scrolls in the menu (hidden with it): its holder is the third part of a view,
+        // the first part of a scroll rect with a vertical scroll bar.
         if (ui.newSkillsTabHolder.parent == ui.transform)
         {
-            ScrollRect scroll = Child("NewSkillsScroll", ui.transform, true).gameObject.AddComponent<ScrollRect>();
+            ScrollRect scroll = Child("NewSkillsScroll", ui.skillSelectionMenu.transform, true).gameObject.AddComponent<ScrollRect>();
             scroll.viewport = (RectTransform)Child("NewSkillsView", scroll.transform, true);
             Children(scroll.viewport.gameObject, 2);
             ui.newSkillsTabHolder.SetParent(scroll.viewport, false);
