@@ -189,9 +189,12 @@ public static partial class GameScene
     }
 
     // The brewing table's potion slot (part 4) shows the potion; its empty button gives the
-    // ingredients on the table back to the inventory.
+    // ingredients on the table back to the inventory. The table stands in the shop's side of
+    // the shop window (ToggleShop shows it, CloseShop hides it), hidden in the scene.
     static void WireBrewingTable(UIController ui, GameVariables gameVariables)
     {
+        ui.brewSetup.transform.SetParent(ui.shopItemsHolder, true);
+        ui.shopItemsHolder.gameObject.SetActive(false);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.brewSetup.transform.GetChild(4).GetComponent<Button>().onClick, ui.FetchBrewingItemStats);
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("EmptyTable", ui.brewSetup.transform).onClick, gameVariables.EmptyBrewery);
         // The pad's brewing buttons (BrewController.SetBrewHighlightButtons, after the

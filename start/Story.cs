@@ -85,7 +85,8 @@ public static partial class GameScene
         // The open stash's panel: for a chest (parts 0 to 5) and a drop stash (6 to 11) the take
         // button (3), the coins with their count (4) and the mine button (5); then its slots, a
         // chest's fourteen and a drop stash's after them, each a frame holding the item's button
-        // (named by its 1-based place) and an overlay.
+        // (named by its 1-based place) and an overlay, standing in its part 0 or 6 (shown while
+        // that stash is open).
         foreach (int i in new[] { 3, 5, 9, 11 })
         {
             ui.stashInventoryElements[i].AddComponent<Button>();
@@ -96,10 +97,9 @@ public static partial class GameScene
         }
         ui.stashSlots.ForEach(frame => Object.DestroyImmediate(frame.gameObject));
         ui.stashSlots.Clear();
-        Transform stashPanel = Child("StashSlots", ui.transform, true);
         for (int i = 0; i < 28; i++)
         {
-            Transform frame = Child("StashSlot" + i, stashPanel, true);
+            Transform frame = Child("StashSlot" + i, ui.stashInventoryElements[i < 14 ? 0 : 6].transform, true);
             ui.stashSlots.Add(frame.gameObject.AddComponent<Image>());
             Transform item = Child(i < 14 ? "ItemStash-" + (i + 1) : "ItemDrop-" + (i - 13), frame, true);
             item.gameObject.AddComponent<Image>();
@@ -177,10 +177,10 @@ public static partial class GameScene
         Children(book.giveItemButton, 3);
         Children(book.takeItemButton, 3);
         // The shop's mode buttons show their "selected" mark as part 0; the camping buttons share
-        // the panel that the shop hides.
+        // the panel that the shop hides, in the camp window.
         Children(ui.buySellButton.gameObject, 1);
         Children(ui.servicesButton.gameObject, 1);
-        Transform campButtons = Child("CampingButtons", ui.transform, true);
+        Transform campButtons = Child("CampingButtons", ui.campingUIElements[0].transform, true);
         ui.campingButtonLineUp.ForEach(button => button.transform.SetParent(campButtons, false));
         // A side quest a townsperson gives: find a lost amethyst (found when the party holds one),
         // then hand it to the merchant; a loaf for finding it, 50 experience and a potion for it all.

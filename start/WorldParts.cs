@@ -98,7 +98,7 @@ public static partial class GameScene
         GameObject stop = ui.campingButtonLineUp[ui.campingButtonLineUp.Count - 1];
         stop.name = "StopResting";
         UnityEditor.Events.UnityEventTools.AddPersistentListener(stop.GetComponent<Button>().onClick, Manager<TimeController>().StopAdvance);
-        WireCampButtons(ui, campPanel);
+        WireCampButtons(ui);
         WireDials(Manager<DayNightController>());
 
         // The map's buttons: close it, drop a waypoint, walk to the waypoint.
@@ -161,8 +161,11 @@ public static partial class GameScene
     // controller's handlers. Beside the days count its arrows (a camping count may drop to 0), and
     // the two moon buttons, shown once the word "zenith" is known. Beside the action bar's camp
     // button, the inn's offer: it asks to stay for the scene's price.
-    static void WireCampButtons(UIController ui, Transform campPanel)
+    static void WireCampButtons(UIController ui)
     {
+        // The camp's parts stand in the camp window (campingUIElements[0], which ToggleCampingUI
+        // shows, as the time buttons' panel does): the days, the moon buttons, the duty buttons.
+        Transform camp = ui.campingUIElements[0].transform;
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("SuggestInnStay", ui.buttonLineUp[2].transform.parent).onClick, ui.SuggestInnStay);
         TimeController time = Manager<TimeController>();
         UnityEngine.Events.UnityAction[] rests = { time.AdvanceTime2X, time.AdvanceTime, time.AdvanceTime1H, time.AdvanceTime2H, time.AdvanceTime4H,
@@ -172,7 +175,7 @@ public static partial class GameScene
             ui.campingButtonLineUp[i].name = rests[i].Method.Name;
             UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.campingButtonLineUp[i].GetComponent<Button>().onClick, rests[i]);
         }
-        Transform days = Child("CampDays", campPanel, true);
+        Transform days = Child("CampDays", camp, true);
         ui.campDaysNumberDisplay.transform.SetParent(days, false);
         foreach (int step in new[] { -1, 1 })
         {
@@ -181,7 +184,7 @@ public static partial class GameScene
         }
         foreach (UnityEngine.Events.UnityAction rest in new UnityEngine.Events.UnityAction[] { time.RestUntilMoonRise, time.RestUntilMoonSet })
         {
-            Button moon = NamedButton(rest.Method.Name, campPanel);
+            Button moon = NamedButton(rest.Method.Name, camp);
             UnityEditor.Events.UnityEventTools.AddPersistentListener(moon.onClick, rest);
             time.moonButtons.Add(moon.gameObject);
             moon.gameObject.SetActive(false);
@@ -201,6 +204,10 @@ public static partial class GameScene
         }
         parts.AddRange(new[] { ui.firstAidButton.gameObject, ui.keepWatchButton.gameObject, ui.playMusicButton.gameObject, days.Find("DaysUp").gameObject });
         PadButtons(lists, 4, parts.ToArray());
+        foreach (RectTransform duty in new[] { ui.firstAidButton, ui.keepWatchButton, ui.playMusicButton })
+        {
+            duty.SetParent(camp, true);
+        }
         // The pad's hero buttons (ToggleLight puts them over the seated heroes): a press is that
         // hero's click (UIJoystickController.CharacterButtonInteract).
         List<GameObject> heroes = Manager<ButtonLists>().characterButtons;

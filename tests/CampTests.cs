@@ -92,7 +92,7 @@ public class CampTests : GameTest
         Press(ST.uiController.buttonLineUp[2].transform.parent.Find("SuggestInnStay").gameObject);
         Assert.Equal("Price: 25", ST.uiController.alertController.displayTitleText.text);
         Press(ST.uiController.alertController.yesButton.gameObject);
-        Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.campFire.name == "lantern_1-1", 300));
+        Assert.True(EngineLoop.RunUntil(() => ST.toggleLight.campFire.name == "lantern_1-1" && ST.uiController.campingUIElements[0].activeSelf, 300));
         for (int i = 0; i < ST.partyController.partyMembers.Count; i++)
         {
             Assert.Equal(scene.innRestSpots[i].position, ST.partyController.partyMembers[i].transform.position);

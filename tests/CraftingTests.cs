@@ -76,8 +76,9 @@ public class CraftingTests : GameTest
         ST.gameVariables.myRecipes.Add(healing);
         Give("Ingredient/red_herb_1-1/Default/3", "Ingredient/blue_cap_1-1/Default/2", "Ingredient/white_root_1-1/Default/2");
         BrewController brew = GameScene.PlaceBrewingTable();
+        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(brew.transform.position);
         brew.OnMouseDown();
-        Assert.True(ST.uiController.brewSetup.activeSelf);
+        Assert.True(ST.uiController.brewSetup.activeInHierarchy);
         ST.uiController.ToggleRecipesWithinBrew();
         Press(ST.uiController.recipeNameHolder.GetComponentInChildren<Button>().gameObject);
         Assert.True(ST.uiController.individualRecipeDisplay.activeSelf);
