@@ -130,14 +130,30 @@ public static partial class GameScene
         WireAutoTurn(ui);
         WireCancelCasting();
         WireCombatSpellButtons(ui);
-        // The pad's battle bar (Select shows it): the quick slots in a row, under them the turn's
-        // buttons, the flee button last (index 14); the results panel's loot slots, then its
-        // continue button (index 12: the pad goes back to it when the player stays for the loot).
+        // The spells and flip buttons show with the turn's movement panel on a hero's turn (after
+        // its four parts: the code reaches parts 2 and 3); that panel and the turn's buttons, which
+        // the battle shows, start hidden; the results panel's tabs and take button sit in it.
+        Transform turn = ui.movementDisplay.transform;
+        ui.transform.Find("SpellsButton").SetParent(turn, true);
+        ui.transform.Find("FlipButton").SetParent(turn, true);
+        foreach (GameObject part in new[] { ui.movementDisplay, ui.combatSummonButton.gameObject, ui.autoTurnButton, ui.delayTurnButton, ui.skipTurnButton, ui.fleeButton })
+        {
+            part.SetActive(false);
+        }
+        foreach (Button part in new[] { ui.combatUpTab, ui.combatDownTab, ui.combatTakeButton })
+        {
+            part.transform.SetParent(ui.combatResolutionUIElements[0].transform, true);
+        }
+        // The pad's battle bar (Select shows it) along the foot of the screen, over no more of the
+        // field than the bottom row's lower edge: the quick slots in a row, under them the turn's
+        // buttons (the UI's Start moves delay and skip to the right edge, flee to the left), the
+        // flee button last (index 14); the results panel's loot slots, then its continue button
+        // (index 12: the pad goes back to it when the player stays for the loot).
         ButtonLists lists = Manager<ButtonLists>();
         Transform bar = ui.quickSlotLineUp[0].transform;
-        PadButtons(lists.combatButtons, 8, bar.GetChild(0).gameObject, bar.GetChild(1).gameObject, bar.GetChild(2).gameObject, bar.GetChild(3).gameObject,
-            bar.GetChild(4).gameObject, bar.GetChild(5).gameObject, bar.GetChild(6).gameObject, bar.GetChild(7).gameObject, ui.transform.Find("SpellsButton").gameObject,
-            ui.combatSummonButton.gameObject, ui.transform.Find("FlipButton").gameObject, ui.autoTurnButton, ui.delayTurnButton, ui.skipTurnButton, ui.fleeButton);
+        PadButtons(lists.combatButtons, 8, new Vector3(200, 50, 0), bar.GetChild(0).gameObject, bar.GetChild(1).gameObject, bar.GetChild(2).gameObject, bar.GetChild(3).gameObject,
+            bar.GetChild(4).gameObject, bar.GetChild(5).gameObject, bar.GetChild(6).gameObject, bar.GetChild(7).gameObject, turn.Find("SpellsButton").gameObject,
+            ui.combatSummonButton.gameObject, turn.Find("FlipButton").gameObject, ui.autoTurnButton, ui.delayTurnButton, ui.skipTurnButton, ui.fleeButton);
         List<GameObject> endParts = new List<GameObject>(ui.combatInventorySlots) { ui.combatContinue.gameObject };
         PadButtons(lists.combatEndButtons, 4, endParts.ToArray());
         // The battle's info button carries its pad key hint (hidden until shown), which a question

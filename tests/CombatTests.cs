@@ -226,7 +226,7 @@ public class AbilityTests : CombatTest
         TurnOf("Lannon");
         float mana = hero.totalManaPoints;
         // The spells button lists his spells, then his abilities; Heal's button, then the dog.
-        Press(ST.uiController.transform.Find("SpellsButton").gameObject);
+        Press(ST.uiController.movementDisplay.transform.Find("SpellsButton").gameObject);
         Transform list = ST.uiController.skillAbilitySpellButtonHolder;
         Assert.Equal("0/Heal_9", list.GetChild(0).name);
         Press(list.GetChild(0).gameObject);

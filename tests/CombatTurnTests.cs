@@ -18,7 +18,7 @@ public class TurnCommandTests : CombatTest
         // The Wanderer turns round.
         SpriteRenderer look = Cycler.currentEntityController.mySpriteRenderer;
         bool facing = look.flipX;
-        Click(ST.uiController.transform.Find("FlipButton").gameObject);
+        Click(ST.uiController.movementDisplay.transform.Find("FlipButton").gameObject);
         Assert.NotEqual(facing, look.flipX);
         // The Wanderer waits: the dog goes first, then the Wanderer, before the rat.
         Click(ST.uiController.delayTurnButton);
@@ -38,6 +38,13 @@ public class TurnCommandTests : CombatTest
     {
         Assert.True(GameScene.StartBattle(Placeholders.Rat));
         int fled = ST.gameVariables.myVariables.statTracker.timesFled;
+        // A click on the tile left of the Wanderer, mid-screen, walks him there for one move.
+        CombatController wanderer = Cycler.currentEntityController;
+        Vector3 left = wanderer.transform.position + Vector3.left;
+        WorldClick.On(left);
+        EngineLoop.RunUntil(() => !wanderer.isMoving && ST.uiController.skipTurnButton.activeSelf, 600);
+        Assert.Equal(left, wanderer.transform.position);
+        Assert.Equal(wanderer.GetComponent<EntityStats>().movementRate - 1, wanderer.moveLimit);
         // Each hero walks left; one standing on the edge flees, else it skips.
         for (int i = 0; i < 6 && Cycler.fledHeroesList.Count < 2; i++)
         {
