@@ -156,6 +156,11 @@ public static partial class GameScene
         Transform window = ui.saveButton.transform.parent;
         PadButtons(lists.settingsButtons, 1, ui.saveButton, window.Find("LoadButton").gameObject, window.Find("RestoreButton").gameObject,
             window.Find("KeyBindingButton").gameObject, window.Find("AchievementsButton").gameObject, Manager<Database>().bugReportButton.gameObject);
+        // They stand in the settings window (what ToggleSettings shows), places kept.
+        foreach (GameObject button in lists.settingsButtons)
+        {
+            button.transform.SetParent(ui.settingsUIElements[0].transform, true);
+        }
         // The achievements' icons, a grid right of the settings' buttons (SetAchievementButtons
         // adds them to the settings' list).
         PadButtons(lists.achievementButtons, 7, new Vector3(500, 600, 0), Manager<AchievementController>().achievementImages.ConvertAll(icon => icon.gameObject).ToArray());

@@ -6,7 +6,7 @@ public class AchievementTests : GameTest
 {
     public AchievementTests()
     {
-        Assert.True(GameScene.StartNewGame(false));
+        Assert.True(GameScene.StartNewGame());
         EngineLoop.RunFrames(40);
     }
 

@@ -34,9 +34,13 @@ public abstract class GameTest
         GameScene.Press(button);
     }
 
-    // A button beside the settings window's Save button.
+    // A button beside the settings window's Save button, the window opened if it is shut.
     protected static GameObject SettingsButton(string name)
     {
+        if (!ST.uiController.settingsUIElements[0].activeSelf)
+        {
+            ST.uiController.ToggleSettings();
+        }
         return ST.uiController.saveButton.transform.parent.Find(name).gameObject;
     }
 

@@ -87,6 +87,13 @@ public class WalkingTests : OverworldTests
         // Round the wall's top: 2 diagonal and 4 straight steps (4 + 2√2 tiles).
         Assert.Equal(4 + 2 * Mathf.Sqrt(2), ST.gameVariables.myVariables.statTracker.tilesTraversed, 2);
         Assert.InRange(Vector2.Distance(dog.transform.position, ST.player.transform.position), 0.25f, 2f);
+        // A click on a tile to his left in the screen's middle, round the wall again (no closed
+        // window's part stands over the field).
+        float walked = ST.gameVariables.myVariables.statTracker.tilesTraversed;
+        Click(new Vector2(15, -34));
+        Assert.True(WalkTo(new Vector2(15, -34)));
+        // The shortest way: over the wall's top, 2 diagonal and 3 straight steps.
+        Assert.Equal(3 + 2 * Mathf.Sqrt(2), ST.gameVariables.myVariables.statTracker.tilesTraversed - walked, 2);
     }
 
     [Fact]

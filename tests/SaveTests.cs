@@ -5,10 +5,10 @@ using Xunit;
 // Job 41: save, load, back up, restore and delete games (Database).
 public class SaveTests : GameTest
 {
-    // A new game left in its opening scene (the settings' Save and Load work there).
+    // A new game, its intro skipped (while the intro runs the settings window does not open).
     public SaveTests()
     {
-        Assert.True(GameScene.StartNewGame(false));
+        Assert.True(GameScene.StartNewGame());
     }
 
     static string SaveFile(string name)
@@ -48,7 +48,7 @@ public class SaveTests : GameTest
         ST.partyController.goldCoins = 5;
         UseSlot("Load", 2);
         Assert.Equal(123, ST.partyController.goldCoins);
-        Assert.Equal("Lannon", Assert.Single(ST.partyController.partyMembers).name);
+        Assert.Equal(new[] { "Lannon", "Arbo" }, ST.partyController.partyMembers.ConvertAll(member => member.name));
 
         // Import reads saves from the app's own assets; pressed again, from the data folder.
         string folder = ST.database.currentDataPath;
