@@ -140,10 +140,7 @@ public static partial class GameScene
         {
             part.SetActive(false);
         }
-        foreach (Button part in new[] { ui.combatUpTab, ui.combatDownTab, ui.combatTakeButton })
-        {
-            part.transform.SetParent(ui.combatResolutionUIElements[0].transform, true);
-        }
+        InWindow(ui.combatResolutionUIElements[0].transform, ui.combatUpTab, ui.combatDownTab, ui.combatTakeButton);
         // The pad's battle bar (Select shows it) along the foot of the screen, over no more of the
         // field than the bottom row's lower edge: the quick slots in a row, under them the turn's
         // buttons (the UI's Start moves delay and skip to the right edge, flee to the left), the

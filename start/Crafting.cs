@@ -230,10 +230,7 @@ public static partial class GameScene
         lists.recipeListButtons.Insert(0, ui.recipeBackButton);
         // The list and the recipe's page with their buttons stand in the book's panel, which shows
         // and hides them (closed on a recipe's page, the page stays shown in it).
-        foreach (GameObject part in new[] { ui.recipeBackButton, ui.recipePageUpButton.gameObject, ui.recipePageDownButton.gameObject, ui.allRecipeDisplay, ui.individualRecipeDisplay })
-        {
-            part.transform.SetParent(ui.recipeUIElements[0].transform, true);
-        }
+        InWindow(ui.recipeUIElements[0].transform, ui.recipeBackButton, ui.recipePageUpButton.gameObject, ui.recipePageDownButton.gameObject, ui.allRecipeDisplay, ui.individualRecipeDisplay);
     }
 
     // For tests: a brewing table that a level's designer placed (the scene controller points at

@@ -157,10 +157,7 @@ public static partial class GameScene
         PadButtons(lists.settingsButtons, 1, ui.saveButton, window.Find("LoadButton").gameObject, window.Find("RestoreButton").gameObject,
             window.Find("KeyBindingButton").gameObject, window.Find("AchievementsButton").gameObject, Manager<Database>().bugReportButton.gameObject);
         // They stand in the settings window (what ToggleSettings shows), places kept.
-        foreach (GameObject button in lists.settingsButtons)
-        {
-            button.transform.SetParent(ui.settingsUIElements[0].transform, true);
-        }
+        InWindow(ui.settingsUIElements[0].transform, lists.settingsButtons.ToArray());
         // The achievements' icons, a grid right of the settings' buttons (SetAchievementButtons
         // adds them to the settings' list).
         PadButtons(lists.achievementButtons, 7, new Vector3(500, 600, 0), Manager<AchievementController>().achievementImages.ConvertAll(icon => icon.gameObject).ToArray());
@@ -420,10 +417,8 @@ public static partial class GameScene
             ui.showMonsterTypeCheckBox.transform.parent.gameObject, ui.showMonsterBodyCheckBox.transform.parent.gameObject, page.transform.Find("PreviousMonster").gameObject,
             page.transform.Find("NextMonster").gameObject, page.transform.Find("AllMonsters").gameObject, ui.monsterStatisticsUIElements[0].transform.Find("MonsterLoreBack").gameObject);
         // The filters stand in the panel, which shows and hides them.
-        foreach (GameObject box in new[] { ui.showMonsterAllCheckBox, ui.showMonsterSpeciesCheckBox, ui.showMonsterTypeCheckBox, ui.showMonsterBodyCheckBox })
-        {
-            box.transform.parent.SetParent(ui.monsterStatisticsUIElements[0].transform, true);
-        }
+        InWindow(ui.monsterStatisticsUIElements[0].transform, ui.showMonsterAllCheckBox.transform.parent, ui.showMonsterSpeciesCheckBox.transform.parent,
+            ui.showMonsterTypeCheckBox.transform.parent, ui.showMonsterBodyCheckBox.transform.parent);
         Children(ui.charSelectMenu, 4);
         GameObject choice = ui.charSelectMenu.transform.GetChild(2).gameObject;
         Children(choice, 5);

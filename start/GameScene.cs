@@ -615,6 +615,21 @@ public static partial class GameScene
         }
     }
 
+    // Parts that stand in a window, so that they show and hide with it, moved there with their
+    // places kept (the pad finds the next part by its place).
+    static void InWindow(Transform window, params Component[] parts)
+    {
+        foreach (Component part in parts)
+        {
+            part.transform.SetParent(window, true);
+        }
+    }
+
+    static void InWindow(Transform window, params GameObject[] parts)
+    {
+        InWindow(window, System.Array.ConvertAll(parts, part => part.transform));
+    }
+
     // What a pointer event on a part of the UI calls (its event trigger's entry for that event).
     static UnityEngine.EventSystems.EventTrigger.TriggerEvent OnPointer(GameObject part, UnityEngine.EventSystems.EventTriggerType eventID)
     {

@@ -282,12 +282,9 @@ public static partial class GameScene
         lists.questListButtons.Add(back);
         // The list and the quest's page with their parts stand in the panel, which shows and hides
         // them (closed on a quest's page, the page stays shown in it).
-        foreach (GameObject part in new[] { ui.showDoneQuestsCheckBox, ui.showAllQuestsCheckBox, ui.showFetchQuestsCheckBox, ui.showKillQuestsCheckBox, ui.showLeadQuestsCheckBox,
+        InWindow(ui.questUIElements[0].transform, ui.showDoneQuestsCheckBox, ui.showAllQuestsCheckBox, ui.showFetchQuestsCheckBox, ui.showKillQuestsCheckBox, ui.showLeadQuestsCheckBox,
             ui.pageUpButton.gameObject, ui.pageDownButton.gameObject, ui.cycleQuestItemButtons[0].gameObject, ui.cycleQuestItemButtons[1].gameObject, ui.allQuestsDisplay,
-            ui.individualQuestDisplay, ui.questGiverImage.transform.parent.gameObject })
-        {
-            part.transform.SetParent(ui.questUIElements[0].transform, true);
-        }
+            ui.individualQuestDisplay, ui.questGiverImage.transform.parent.gameObject);
     }
 
 

@@ -213,12 +213,9 @@ public static partial class GameScene
             ui.buyAbilitiesButton.gameObject, ui.skillDetailButton.gameObject, ui.traitDetailButton.gameObject, ui.upButtonTrait.gameObject, ui.downButtonTrait.gameObject);
         // Those buttons stand in the menu, which shows and hides them; the abilities tab's button
         // to buy new ones stands in the inventory, whose sheet holds that tab.
-        foreach (Component part in new Component[] { database.selectTraitButton2, ui.addTraitButton, database.abilityBackButton, ui.buySkillBackButton, ui.skillsBackButton,
-            ui.traitReturnButton.transform.parent, ui.buySkillButton, ui.skillDetailButton, ui.traitDetailButton, ui.upButtonTrait, ui.downButtonTrait })
-        {
-            part.transform.SetParent(ui.skillSelectionMenu.transform, true);
-        }
-        ui.buyAbilitiesButton.transform.SetParent(ui.inventoryUIElements[0].transform, true);
+        InWindow(ui.skillSelectionMenu.transform, database.selectTraitButton2, ui.addTraitButton, database.abilityBackButton, ui.buySkillBackButton, ui.skillsBackButton,
+            ui.traitReturnButton.transform.parent, ui.buySkillButton, ui.skillDetailButton, ui.traitDetailButton, ui.upButtonTrait, ui.downButtonTrait);
+        InWindow(ui.inventoryUIElements[0].transform, ui.buyAbilitiesButton);
         BinaryChoiceController choice = Manager<BinaryChoiceController>();
         PadButtons(lists.binaryChoiceButtons, 2, choice.yesButton.gameObject, choice.noButton.gameObject);
         lists.binaryChoiceButtons.Add(database.selectTraitButton.gameObject);

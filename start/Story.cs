@@ -310,7 +310,7 @@ public static partial class GameScene
             ui.trainButton, ui.sortSellableObject.transform, ui.shopBuyButton, ui.shopSellButton, ui.shopSellLock, ui.shopSellStackButton, ui.shopSellDiscountButton,
             ui.shopMarkedForSaleButton.transform, ui.buyAmountGroup, ui.sellAmountGroup, sellMenu };
         shopParts.AddRange(ui.serviceButtons);
-        shopParts.ForEach(part => part.transform.SetParent(ui.giveItemUIElements[0].transform, true));
+        InWindow(ui.giveItemUIElements[0].transform, shopParts.ToArray());
     }
 
     // The pad's lists of the shop, the inventory and the open stash (SetUpInventoryButtons,
@@ -463,11 +463,8 @@ public static partial class GameScene
         parts.AddRange(ui.bodySlotFrames.ConvertAll(frame => frame.transform));
         parts.AddRange(ui.bodySlots.ConvertAll(slot => slot.transform));
         parts.AddRange(ui.ItemInvSlot.ConvertAll(slot => slot.transform));
-        parts.ForEach(part => part.SetParent(ui.inventoryUIElements[0].transform, true));
-        foreach (Transform part in new[] { ui.completeSplitButton.transform, ui.splitNumberDisplay.transform, ui.splitItem.transform })
-        {
-            part.SetParent(ui.splitSetupGroup.transform, true);
-        }
+        InWindow(ui.inventoryUIElements[0].transform, parts.ToArray());
+        InWindow(ui.splitSetupGroup.transform, ui.completeSplitButton.transform, ui.splitNumberDisplay, ui.splitItem.transform);
     }
 
     // A button of the sorting menu, which the pad steps through.

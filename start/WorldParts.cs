@@ -204,10 +204,7 @@ public static partial class GameScene
         }
         parts.AddRange(new[] { ui.firstAidButton.gameObject, ui.keepWatchButton.gameObject, ui.playMusicButton.gameObject, days.Find("DaysUp").gameObject });
         PadButtons(lists, 4, parts.ToArray());
-        foreach (RectTransform duty in new[] { ui.firstAidButton, ui.keepWatchButton, ui.playMusicButton })
-        {
-            duty.SetParent(camp, true);
-        }
+        InWindow(camp, ui.firstAidButton, ui.keepWatchButton, ui.playMusicButton);
         // The pad's hero buttons (ToggleLight puts them over the seated heroes): a press is that
         // hero's click (UIJoystickController.CharacterButtonInteract).
         List<GameObject> heroes = Manager<ButtonLists>().characterButtons;

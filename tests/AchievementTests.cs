@@ -26,7 +26,6 @@ public class AchievementTests : GameTest
         ST.gameVariables.myVariables.statTracker.damageTaken = 1200;
 
         // Settings → Achievements.
-        ST.uiController.ToggleSettings();
         Press(SettingsButton("AchievementsButton"));
         EngineLoop.RunFrames(2);
         Assert.True(obelisks.completed);

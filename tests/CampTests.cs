@@ -25,12 +25,7 @@ public class CampTests : GameTest
         rat.hitPointBase = 1;
         rat.GetComponent<CombatController>().dropItems = false;
         Assert.True(GameScene.StartBattle(Placeholders.Rat));
-        for (int i = 0; i < 6 && !SceneController.sceneController.combatCycler.roundOverPreEmpt; i++)
-        {
-            ST.uiController.autoTurnButton.GetComponent<Button>().onClick.Invoke();
-            GameScene.NextHeroTurn();
-        }
-        Assert.True(EngineLoop.RunUntil(() => ST.uiController.combatResolutionUIElements[0].activeSelf, 3000));
+        PlayOutOnAuto();
         ST.uiController.TakeAllItems();
         ST.uiController.combatContinue.onClick.Invoke();
         Assert.True(EngineLoop.RunUntil(() => !SceneController.sceneController.inCombat && !ST.fullScreenBlocker.activeSelf, 600));

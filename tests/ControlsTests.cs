@@ -208,12 +208,7 @@ public class ControlsTests : GameTest
         Assert.True(GameScene.NextHeroTurn());
         // At the battle's end the highlight is on the first loot slot; the continue button is
         // under the slots.
-        for (int i = 0; i < 6 && !cycler.roundOverPreEmpt; i++)
-        {
-            ui.autoTurnButton.GetComponent<Button>().onClick.Invoke();
-            GameScene.NextHeroTurn();
-        }
-        Assert.True(EngineLoop.RunUntil(() => ui.combatResolutionUIElements[0].activeSelf, 3000));
+        PlayOutOnAuto();
         Assert.Same(ui.combatInventorySlots[0], Target);
         Assert.True(Target.activeInHierarchy);
         DPad(0, -1);

@@ -44,6 +44,18 @@ public abstract class GameTest
         return ST.uiController.saveButton.transform.parent.Find(name).gameObject;
     }
 
+    // A battle's turns played on auto (the auto button, a hero's turn after another) until it is
+    // over and its results show.
+    protected static void PlayOutOnAuto()
+    {
+        for (int i = 0; i < 6 && !SceneController.sceneController.combatCycler.roundOverPreEmpt; i++)
+        {
+            ST.uiController.autoTurnButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            GameScene.NextHeroTurn();
+        }
+        Assert.True(EngineLoop.RunUntil(() => ST.uiController.combatResolutionUIElements[0].activeSelf, 3000));
+    }
+
     // A key pressed and let go, two frames each.
     protected static void Tap(KeyCode key)
     {

@@ -25,8 +25,7 @@ public class SaveTests : GameTest
     // The settings window's Save or Load button, then a slot.
     static void UseSlot(string saveOrLoad, int slot)
     {
-        ST.uiController.ToggleSettings();
-        Press(saveOrLoad == "Save" ? ST.uiController.saveButton : SettingsButton("LoadButton"));
+        Press(SettingsButton(saveOrLoad == "Save" ? "saveButton" : "LoadButton"));
         Press(slot);
         EngineLoop.RunFrames(2);
     }
@@ -103,7 +102,6 @@ public class SaveTests : GameTest
         Save(3, 30);
 
         // Settings → Restore lists the slots that have a backup; a slot restores its own backup.
-        ST.uiController.ToggleSettings();
         Press(SettingsButton("RestoreButton"));
         Assert.True(ST.uiController.saveLoadButtons[1].activeSelf);
         Assert.False(ST.uiController.saveLoadButtons[3].activeSelf);
@@ -117,7 +115,6 @@ public class SaveTests : GameTest
     {
         Save(5, 10);
         Save(6, 20);
-        ST.uiController.ToggleSettings();
         Press(SettingsButton("LoadButton"));
         Press(ST.uiController.saveLoadTab.transform.Find("DeleteButton").gameObject);
         Press(5);
