@@ -167,8 +167,8 @@ public class AbilityDetails : MonoBehaviour
     /// <summary>
     /// Arbo's dig: two wander-and-dig steps, then a walk to the closest buried stash or toggle
     /// within 8 units and dig it up. If nothing buried is near, there is a chance a new buried
-    /// stash is created. Clicking stays disabled until the very end, so any early exit leaves
-    /// clicking and searching switched off.
+    /// stash is created. Clicking stays disabled until the very end, and the early exit on combat
+    /// switches clicking and searching back on first.
     /// </summary>
     public IEnumerator TalentArboCycle()
     {
@@ -278,8 +278,9 @@ public class AbilityDetails : MonoBehaviour
         if (chosenStash == null && chosenToggle == null) {
             Vector3 stepPosition = TalentArboStep();
             if (SceneController.sceneController.inCombat) {
-                // This exits without the cleanup on lines 299-302, so clickingDeactivated and
-                // searching stay true.
+                // This exits early, so clickingDeactivated and searching are cleared here first.
+                SceneController.sceneController.clickingDeactivated = false;
+                SceneController.sceneController.searching = false;
                 yield break;
             }
             if (UnityEngine.Random.Range(1, 101) + Tracker.ST.partyController.allCharacterStats[Parser.GetHeroNum(Tracker.ST.database._heroBase, "Arbo")].modDigChance > 90f) {
