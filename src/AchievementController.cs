@@ -326,10 +326,11 @@ public class AchievementController : MonoBehaviour
                         totalBooks += 1;
                     }
                 }
+            }
 
-
-                // Walks inventoryItemsSB with the party inventory index, so it assumes
-                // inventoryItemsSB has at least as many entries as inventoryItems.
+            for (int i = 0; i < Tracker.ST.partyController.inventoryItemsSB.Count; i++)
+            {
+                // Walks every stash box on its own index, apart from the party inventory.
                 for (int b = 0; b < Tracker.ST.partyController.inventoryItemsSB[i].myItems.Count; b++)
                 {
                     if (Tracker.ST.partyController.inventoryItemsSB[i].myItems[b].bookOrNote == true && Tracker.ST.partyController.inventoryItemsSB[i].myItems[b].prefabName != "decomposing_book_1-1")
