@@ -300,7 +300,7 @@ using Object = UnityEngine.Object;
     public IEnumerator OpenAlertDelay(string alertText, float delay, string titleText)
     {
         print("Alert Delay Start");
-        yield return new WaitForSeconds(delay);
+        yield return new WaitForSecondsRealtime(delay);
         gameObject.transform.position = alertPosition;
         gameObject.SetActive(true);
         alertOpen = true;
