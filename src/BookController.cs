@@ -1144,7 +1144,7 @@ public class BookController : MonoBehaviour
         bool wasParentOn = gameObject.activeSelf;
         if (infoMode || subInfoMode)
         {
-            Tracker.ST.database._knownTopicWords.Clear();
+            Tracker.ST.database._knownTopicWords = new List<string>();
             Tracker.ST.database._knownTopicWords.AddRange(preservedTopicWords);
             preservedTopicWords.Clear();
 
@@ -2046,19 +2046,20 @@ public class BookController : MonoBehaviour
     public void AddQuest()//when the accept quest is pressed
     {
         print("Adding Quest");
-        for (int i = 0; i < currentDialogue.current.questsToAdd.Count; i++)
+        var questNode = currentDialogue.current;
+        for (int i = 0; i < questNode.questsToAdd.Count; i++)
         {
             if(thisSpeakerHeroBase.additionalQuestWords == null)
             {
                 thisSpeakerHeroBase.additionalQuestWords = new List<string>();
             }
-            if (!thisSpeakerHeroBase.additionalQuestWords.Contains(currentDialogue.current.nodeName))
+            if (!thisSpeakerHeroBase.additionalQuestWords.Contains(questNode.nodeName))
             {
-                thisSpeakerHeroBase.additionalQuestWords.Add(currentDialogue.current.nodeName);
+                thisSpeakerHeroBase.additionalQuestWords.Add(questNode.nodeName);
             }
             // A quest name not found in defaultQuestHolder gives -1 from GetQuestNum, and indexing
             // with it throws.
-            int thisNum = Parser.GetQuestNum(Tracker.ST.database.defaultQuestHolder.myQuests, currentDialogue.current.questsToAdd[i]);
+            int thisNum = Parser.GetQuestNum(Tracker.ST.database.defaultQuestHolder.myQuests, questNode.questsToAdd[i]);
             thisQuest = Tracker.ST.uiController.AddQuest(Tracker.ST.database.defaultQuestHolder.myQuests[thisNum], true, true);
             acceptQuestButton.SetActive(false);
             questButton.GetComponent<Button>().interactable = entityController.questWords.Count > 0 || thisSpeakerHeroBase.additionalQuestWords.Count > 0;
@@ -2428,7 +2429,6 @@ public class BookController : MonoBehaviour
         // ends.
         if (currentDialogue.current.GetOutputPort("exit").IsConnected)
         {
-            currentDialogue.current.MoveNext(99);
             pathTrace++;
             print("Path Trace = " + pathTrace.ToString());
             CheckForInvoke();
