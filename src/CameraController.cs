@@ -87,6 +87,8 @@ public class CameraController : MonoBehaviour
     public Vector3 projectedFromPos;
     public float unalteredOrthoForZoom;
     public float lightDivider = 1f;
+    private Vector3 fogMaskBaseScale;
+    private bool fogMaskBaseScaleSet;
 
     void Awake()
     {
@@ -468,6 +470,7 @@ public class CameraController : MonoBehaviour
         newOrthoSize = originalOrthoSize;
         cameraIsZoomed = false;
         lightFloor.transform.localScale = originalFloorSize;
+        secondaryLightFloor.transform.localScale = originalFloorSize;
         for (int i = 0; i < pixelCameras.Count; i++)
         {
             // This is pixels per unit from screen width divided by 19, using integer division. An
@@ -509,12 +512,17 @@ public class CameraController : MonoBehaviour
         orthoWidth = thisCamera.orthographicSize / Screen.height * Screen.width;
         print("Othrowidth " + orthoWidth);
         newOrthoSize = 7.55f / Screen.width * Screen.height;
-        // On screens wider than 16:9, the fog mask scale is multiplied on each call. Repeated
-        // calls keep growing it.
+        // On screens wider than 16:9, the fog mask is set to 1.1 times the scale it had on the
+        // first call.
+        if (!fogMaskBaseScaleSet)
+        {
+            fogMaskBaseScale = Tracker.ST.uiController.fogMaskRenderer.transform.localScale;
+            fogMaskBaseScaleSet = true;
+        }
         if (scaleheight > 1)
         {
             newOrthoSize *= 1.1f;
-            Tracker.ST.uiController.fogMaskRenderer.transform.localScale *= 1.1f;
+            Tracker.ST.uiController.fogMaskRenderer.transform.localScale = fogMaskBaseScale * 1.1f;
         }
         newOrthoSize = Mathf.Round(newOrthoSize * 100.0f) / 100.0f;
         print("New Ortho Size: " + newOrthoSize);
@@ -672,12 +680,32 @@ public class CameraController : MonoBehaviour
 
     }
 
+    private void ReleaseRenderTexture(RenderTexture texture)
+    {
+        if (texture != null)
+        {
+            texture.Release();
+        }
+    }
+
     /// <summary>
     /// This makes a fresh point-filtered texture for each layer camera and binds them to the light
-    /// material. It runs again on every resize, and the old textures are not released here.
+    /// material. It runs again on every resize, and the old textures are released first.
     /// </summary>
     public void SetRenderTextures(int renderWidth, int renderHeight)
     {
+        ReleaseRenderTexture(renderA);
+        ReleaseRenderTexture(renderB);
+        ReleaseRenderTexture(renderC);
+        ReleaseRenderTexture(renderD);
+        ReleaseRenderTexture(renderE);
+        ReleaseRenderTexture(renderF);
+        ReleaseRenderTexture(renderG);
+        ReleaseRenderTexture(renderH);
+        ReleaseRenderTexture(renderI);
+        ReleaseRenderTexture(renderJ);
+        ReleaseRenderTexture(renderK);
+        ReleaseRenderTexture(renderL);
 
         // The light layer is divided by lightDivider, so it is half size on Android.
         renderA = new RenderTexture(Mathf.RoundToInt(((float)renderWidth / lightDivider)), Mathf.RoundToInt(((float)renderHeight / lightDivider)), 16, RenderTextureFormat.ARGB32);
@@ -849,6 +877,8 @@ public class CameraController : MonoBehaviour
 
         RepopulateCameraSizes(Vector2.zero);
         Tracker.ST.cameraController.SetCameraFloorSizes();
+        unalteredOrthoForZoom = cameras[0].orthographicSize;
+        StartCoroutine(GetCameraSize());
         //Resetting UI
         Tracker.ST.uiController.scaleFix = Tracker.ST.uiController.canvasRect.rect.height / 450f;
         Tracker.ST.uiController.scaleFixer = new Vector3(-Tracker.ST.uiController.scaleFix, Tracker.ST.uiController.scaleFix, Tracker.ST.uiController.scaleFix);

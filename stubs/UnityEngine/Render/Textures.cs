@@ -124,6 +124,11 @@ namespace UnityEngine
             return true;
         }
 
+        // Nothing to free: no GPU memory stands behind the texture.
+        public void Release()
+        {
+        }
+
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
         {
             return new RenderTexture(width, height, depthBuffer);
