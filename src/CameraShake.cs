@@ -5,6 +5,7 @@ public class CameraShake : MonoBehaviour
 {
 	Vector3 originalPosition;
 	Vector3 newPosition;
+	bool shaking;
 	public Vector3 shakeVector;
 
 	public static CameraShake shakeInstance;
@@ -41,7 +42,11 @@ public class CameraShake : MonoBehaviour
 		skipFrames = Mathf.Abs(skipFrames - 3);
 
 		float endTime = Time.time + duration;
-		originalPosition = transform.localPosition;
+		if (!shaking)
+		{
+			originalPosition = transform.localPosition;
+		}
+		shaking = true;
 		while (Time.time < endTime)
 		{
 			if(SceneController.sceneController.inCombat)
@@ -72,6 +77,7 @@ public class CameraShake : MonoBehaviour
 		{
 			Tracker.ST.uiJoystickController.thisGamePad.ResetHaptics();
 		}
+		shaking = false;
 
 
 		// Position is restored only in combat; outside it the next frame's camera position is
