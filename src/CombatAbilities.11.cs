@@ -88,14 +88,13 @@ public partial class CombatAbilities : MonoBehaviour
 			int sortingOrder = spriteRenderer.sortingOrder;
 			spriteRenderer.sortingOrder = (sortingOrder + 5);
 		}
-		// The fade loop runs only while this value is below 1, and it only steps down while above
-		// 0.5.
-		float fadeInValue = 1f;
+		// The fade loop runs only while this value is below 1, and it steps up from 0 towards 1.
+		float fadeInValue = 0f;
 		while (fadeInValue < 1f)
 		{
-			if (fadeInValue > 0.5f)
+			if (fadeInValue < 1f)
 			{
-				fadeInValue -= 1f * Time.deltaTime;
+				fadeInValue += 1f * Time.deltaTime;
 			}
 			for (int index = 0; index < spellInstances.Count; index++)
 			{
