@@ -297,13 +297,15 @@ public partial class CombatAbilities : MonoBehaviour {
         int attempts = 99;
 
         while (!successful) {
-            if(combatCycler.potentialTiles.Count == 0) {
+            if(somePotTiles.Count == 0) {
                 print("Failed to teleport test");
                 combatCalculator.defenders.Clear();
+                myEC.combatController.pos = origPos;
+                myEC.transform.position = origPos;
                 combatCycler.activeAbilityName = "";
                 combatCycler.attemptNum = 12;
-                RebootActions();
                 executingAbilityOrSpell = false;
+                RebootActions();
                 yield break;
             }
             // Each candidate tile is removed after it is tried, so no tile is picked twice. The
@@ -321,7 +323,7 @@ public partial class CombatAbilities : MonoBehaviour {
 
             // Fallback: both parties return to where they stood, and if no tiles are left the move
             // ends without the swap.
-            if (attempts == 0 && myLandingTile == new Vector3(-100, -100, -100) && targetLandingTile == new Vector3(-100, -100, -100)) {
+            if (attempts == 0 && targetLandingTile == new Vector3(-100, -100, -100)) {
                 successful = true;
                 myLandingTile = origPos;
                 targetLandingTile = currentTargetEC.transform.position;
@@ -429,8 +431,8 @@ public partial class CombatAbilities : MonoBehaviour {
         int myAbilityNum = Parser.GetAbilityNum(combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities, "SummonCompanions");
 
         print("PREPARING TO SummonCompanions!");
-        StartCoroutine(SummonCompanions_Phase2());
         executingAbilityOrSpell = true;
+        StartCoroutine(SummonCompanions_Phase2());
     }
 
     public IEnumerator SummonCompanions_Phase2() {
