@@ -10,6 +10,8 @@ using UnityEngine.EventSystems;
 
 public partial class CombatAbilities : MonoBehaviour
 {
+    private float bellyFlopMinDamage;
+    private float bellyFlopMaxDamage;
     // IF AN ATTACK USES 2 PHASES, IT MUST RETURN TO NEXT PLAYER TURN ON ITS OWN!!!
 
     //Ability 1 - Belly Flop - DONE
@@ -108,10 +110,10 @@ public partial class CombatAbilities : MonoBehaviour
         // Phase 3 never continues.
         Vector3 targetPosHolder = Vector3Int.RoundToInt(combatCalculator.defenders[0].transform.position);
 
-        // The weapon's original min and max damage are put back right after the flop value is set,
-        // so the fixed value stands only for the lines between these two points.
-        combatCycler.currentEntityController.weaponController.minDamage = holder;
-        combatCycler.currentEntityController.weaponController.maxDamage = holder2;
+        // The weapon's original min and max damage are kept aside here and put back once Phase 3
+        // has resolved the flop.
+        bellyFlopMinDamage = holder;
+        bellyFlopMaxDamage = holder2;
         combatCycler.turnInProgress = true;
         combatCycler.currentEntityController.InitiateAttackAnimation();
         CheckSpriteFlip(combatCycler.currentEntityController, combatCycler.currentEntityController.clickPoint3D.x);
@@ -135,6 +137,7 @@ public partial class CombatAbilities : MonoBehaviour
     private IEnumerator BellyFlop_Phase3(CombatController myTarget, List<GameObject> surroundingEnemies, Vector3 landingPos)
     {
         print("BellyFlop_Phase3");
+        var flopWeapon = combatCycler.currentEntityController.weaponController;
 
         // endAfterAttacks is saved and cleared so the turn does not end in the middle of the
         // knockbacks. It is restored at the very end of this coroutine, on both the finished and
@@ -166,12 +169,12 @@ public partial class CombatAbilities : MonoBehaviour
 
         List<Vector3> tempLandingPositions = new List<Vector3>();
         // Free tiles are searched a second time after the attacker has landed, because the landing
-        // and the knockbacks have changed which tiles are occupied. Element [0] is used with no
-        // check that the list is non-empty.
+        // and the knockbacks have changed which tiles are occupied. When none is left, the target
+        // is hit where it stands and not moved.
         tempLandingPositions.AddRange(combatCalculator.GetFreeTiles(Vector3Int.RoundToInt(defenderStats.transform.position), defenderStats.entityController,
            combatCycler.currentEC.moveMask));
         yield return new WaitForEndOfFrame();
-        Vector3 impactPosition = tempLandingPositions[0];
+        Vector3 impactPosition = tempLandingPositions.Count > 0 ? tempLandingPositions[0] : myTarget.transform.position;
         print("Activating Generic Knockback for; " + myTarget.name);
         Vector3 fleeDir = impactPosition - Vector3Int.RoundToInt(myTarget.transform.position);
         // Each axis of the slam direction is kept in the range -1..1 so the target moves only one
@@ -194,10 +197,13 @@ public partial class CombatAbilities : MonoBehaviour
         CombatController holderCC = defenderStats.entityController.combatController;
         // isMoving is set before the move starts so the wait loop below counts this target as
         // moving from the first frame.
-        defenderStats.entityController.combatController.isMoving = true;
-        MoveTargetToLocation(defenderStats.gameObject, newPos, fleeDir, 7, 0.5f);
+        if (tempLandingPositions.Count > 0)
+        {
+            defenderStats.entityController.combatController.isMoving = true;
+            MoveTargetToLocation(defenderStats.gameObject, newPos, fleeDir, 7, 0.5f);
 
-        GenericKnockback(myTarget.gameObject, impactPosition, myTarget.transform.position, true);
+            GenericKnockback(myTarget.gameObject, impactPosition, myTarget.transform.position, true);
+        }
 
         List<AbilityBase> abilityList = new List<AbilityBase>();
         List<AbilityBase> abilityBase = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
@@ -255,6 +261,8 @@ public partial class CombatAbilities : MonoBehaviour
             SceneController.sceneController.disableAllClicking = false;
         }
         combatCalculator.endAfterAttacks = endAfterAttackStart;
+        flopWeapon.minDamage = bellyFlopMinDamage;
+        flopWeapon.maxDamage = bellyFlopMaxDamage;
         Tracker.ST.uiController.delayTurnButton.gameObject.SetActive(false);
 
     }
@@ -426,7 +434,8 @@ public partial class CombatAbilities : MonoBehaviour
                 // Colliders are assumed to sit on a child of the entity object, so the parent is
                 // what is compared with enemiesList. Hits that are not enemies and not entity
                 // buffers are treated as obstructions.
-                if (combatCycler.enemiesList.Contains(defenderFinder[i].collider.gameObject.transform.parent.gameObject) && defenderFinder[i].distance <= combatCycler.tempMaxRange)
+                if (combatCycler.enemiesList.Contains(defenderFinder[i].collider.gameObject.transform.parent.gameObject) && defenderFinder[i].distance <= combatCycler.tempMaxRange
+                    && distances.Count == 0)
                 {
                     print("Adding: " + defenderFinder[i].collider.gameObject.transform.parent.gameObject.name);
                     combatCalculator.defenders.Add(defenderFinder[i].collider.gameObject.transform.parent.gameObject);
@@ -440,8 +449,8 @@ public partial class CombatAbilities : MonoBehaviour
 
         
         // The visual line stops at the nearest obstruction, or at maxRange when there is none.
-        // Enemies beyond a wall are still added to the list above, as long as they are within
-        // range.
+        // Enemies beyond a wall are left out of the list above, since the hits come nearest
+        // first.
         float lowestDis = combatCycler.maxRange;
         for (int i =0; i < distances.Count; i++)
         {
@@ -545,6 +554,7 @@ public partial class CombatAbilities : MonoBehaviour
         // player can choose again.
         if (newEnemy == 99)
         {
+            executingAbilityOrSpell = false;
             combatCalculator.defenders.Clear();
             combatCycler.activeAbilityName = "SplitShot";
             yield break;
