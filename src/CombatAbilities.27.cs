@@ -129,7 +129,7 @@ public partial class CombatAbilities : MonoBehaviour
         if (disableOnLocation)
         {
             var newAttacker = GetEntityAtLocation(attackerPos); 
-            EnableEntityBuffers(false, true, false);
+            EnableEntityBuffers(false, true, true);
             if (newAttacker != null)
             {
                 GameObject thisAttacker = newAttacker.gameObject;
