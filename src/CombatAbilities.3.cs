@@ -429,8 +429,8 @@ public partial class CombatAbilities : MonoBehaviour
             {
 
 
-                tVar += 1f * tRate * Time.deltaTime;
-                // Once tVar passes 1, CubeBezier3 goes beyond the end point. The endTimer snap
+                tVar = Mathf.Min(tVar + 1f * tRate * Time.deltaTime, 1f);
+                // tVar stops at 1, so CubeBezier3 ends on the end point. The endTimer snap
                 // makes sure the loop still ends.
                 mover.transform.position = GF.CubeBezier3(moveProxy.transform.position, curveBend1, curveBend2, newPos, tVar);
                 print("current LOC:" + moveProxy.transform.position.ToString());
