@@ -59,8 +59,8 @@ public partial class CombatAbilities : MonoBehaviour
         }
         print(getPosition);
         bool largeBrute = false;
-        // In brute stage 2 the brutes are shrunk during the search and grown back only when
-        // nothing is found; a successful match returns while they are still small.
+        // In brute stage 2 the brutes are shrunk during the search and grown back before
+        // returning, whether or not a match is found.
         if(combatCycler.bruteStage == 2)
         {
             largeBrute = true;
@@ -82,6 +82,7 @@ public partial class CombatAbilities : MonoBehaviour
                    
                    if(combatCycler.allEntitiesList[i].transform.position.x == getPosition[0] && combatCycler.allEntitiesList[i].transform.position.y == getPosition[1])
                    {
+                       if(largeBrute){combatCycler.MakeBrutesBig();}
                        return combatCycler.allCombatController[i]; 
                    }
                 }
@@ -650,9 +651,14 @@ public partial class CombatAbilities : MonoBehaviour
             }
 
         }
-        // If every one of the 17 tiles was blocked, no knockback happens and the buffers and
-        // waitingForResponse are left as they are.
-        if(spacesCheck == 0){return;}
+        // If every one of the 17 tiles was blocked, no knockback happens; the buffers are
+        // switched off and waitingForResponse is cleared.
+        if(ray.collider != null || ray2.collider != null)
+        {
+            DisableAllEntityBuffers(false);
+            combatCycler.waitingForResponse = false;
+            return;
+        }
 
         // The landing tile is kept inside a board of x from -7 to 7 and y from -3 to 3, then
         // snapped to whole tiles again after clamping.
@@ -690,11 +696,11 @@ public partial class CombatAbilities : MonoBehaviour
             print("x");
             print("y");
 
-            // pos is updated even for rooted targets, so the stored grid position can differ from
-            // the transform when rooted is true.
-            entityStats.entityController.combatController.pos = desiredPos;
+            // pos is updated only for targets that are not rooted, so a rooted target keeps both
+            // its sprite and its grid position.
             if (entityStats.rooted == false)
             {
+                entityStats.entityController.combatController.pos = desiredPos;
                 print("Moving Target Buffer");
                 MoveTargetToLocation(target.gameObject, desiredPos, knockDirection, 20, 0.15f, false);
                 print("Moved");
