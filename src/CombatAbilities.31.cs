@@ -72,8 +72,7 @@ public partial class CombatAbilities : MonoBehaviour
         // 0.95 lands 95% of the way along knockDirection, then rounds to a whole tile. Capped at
         // 20 passes, so the smallest factor tried is 0.05.
         for (var i = 20;
-             (hitInfo.collider != null || hitInfo2.collider != null)
-             && thisAttacker != null &&
+             (hitInfo.collider != null || hitInfo2.collider != null) &&
              i > 0;
              i--)
         {
@@ -94,8 +93,7 @@ public partial class CombatAbilities : MonoBehaviour
             }
 
             // An entity standing on the candidate tile becomes the one tested next and is
-            // remembered as the struck entity; an empty tile clears thisAttacker, which ends the
-            // loop.
+            // remembered as the struck entity; an empty tile clears thisAttacker.
             if (GetEntityAtLocation(newPos) != null)
             {
                 thisAttacker = GetEntityAtLocation(newPos);
@@ -144,11 +142,11 @@ public partial class CombatAbilities : MonoBehaviour
             print("y");
 
 
-            // The logical grid position is set even when the target is rooted, so a rooted target
-            // keeps its sprite in place while its combat position changes.
-            targetES.entityController.combatController.pos = newPos;
+            // The logical grid position is set only when the target is not rooted, so a rooted
+            // target keeps both its sprite and its combat position in place.
             if (targetES.rooted == false)
             {
+                targetES.entityController.combatController.pos = newPos;
                 print("Moving Target Buffer");
 
                 MoveTargetToLocation(target.gameObject, newPos, knockDirection, 20f, .15f);
