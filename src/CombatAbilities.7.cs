@@ -284,9 +284,9 @@ public partial class CombatAbilities : MonoBehaviour
 
                 if (temp != null)
                 {
-                    // Heroes are never knocked back. Only non-hero entities are collected, and
-                    // their buffers are turned off.
-                    if (!combatCycler.heroesList.Contains(temp.gameObject))
+                    // Heroes and the attacker are never knocked back. Only other non-hero
+                    // entities are collected, and their buffers are turned off.
+                    if (!combatCycler.heroesList.Contains(temp.gameObject) && temp.gameObject != combatCycler.currentEntity)
                     {
                         others.Add(temp.gameObject);
                         temp.entityStats.myBuffer.SetActive(false);
@@ -369,7 +369,12 @@ public partial class CombatAbilities : MonoBehaviour
         EmptyHighlightHolder();
         EmptySecondaryHighlightHolder();
 
-        Parser.GetAbilityNum(combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities, "Hamstring");
+        List<AbilityBase> currentEntityAbilities;
+        currentEntityAbilities = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
+        int abilityNum = Parser.GetAbilityNum(currentEntityAbilities, "Hamstring");
+
+        addToHitMod += Mathf.Clamp(currentEntityAbilities[abilityNum].skill_Lvl, 1, currentEntityAbilities[abilityNum].cappedLevel);
+        addDamageMod += DmgModCalc(currentEntityAbilities, abilityNum);
 
         combatCycler.attackAbilityResponse = true;
         combatCycler.performAbCheckInCalc = true;
@@ -399,11 +404,6 @@ public partial class CombatAbilities : MonoBehaviour
         weapon = combatCycler.currentEntityController.weaponIB;
 
         print("BEFORE ATTACHMENT");
-
-        // The to-hit and damage bonuses are added unconditionally, before the weapon and hit
-        // checks.
-        addToHitMod += Mathf.Clamp(currentEntityAbilities[abilityNum].skill_Lvl, 1, currentEntityAbilities[abilityNum].cappedLevel);
-        addDamageMod += DmgModCalc(currentEntityAbilities, abilityNum);
 
         //only slashing weapons can hamstring
         if (weapon.m_DamageType.ToString() == "Slashing" || weapon.m_OtherDamageType.ToString() == "Slashing")
