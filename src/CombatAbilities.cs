@@ -360,9 +360,12 @@ public partial class CombatAbilities : MonoBehaviour
                     // An enemy counts only if at least one free tile beside it is visible from the
                     // hero. Duplicate landing tiles shared by neighbouring enemies are recorded
                     // once.
-                    if (combatCycler.DoIHaveLineOfSight(combatCycler.currentEntity, Vector3Int.RoundToInt(freeTilesAroundTarget[k]), upToRangeTargets[i], Vector3Int.RoundToInt(upToRangeTargets[i].transform.position)) && !atTargetLocations.Contains(freeTilesAroundTarget[k]))
+                    if (combatCycler.DoIHaveLineOfSight(combatCycler.currentEntity, Vector3Int.RoundToInt(freeTilesAroundTarget[k]), upToRangeTargets[i], Vector3Int.RoundToInt(upToRangeTargets[i].transform.position)))
                     {
-                        atTargetLocations.Add(freeTilesAroundTarget[k]);
+                        if (!atTargetLocations.Contains(freeTilesAroundTarget[k]))
+                        {
+                            atTargetLocations.Add(freeTilesAroundTarget[k]);
+                        }
                         if (!attackableTargets.Contains(upToRangeTargets[i]))
                         {
                             attackableTargets.Add(upToRangeTargets[i]);
