@@ -176,9 +176,9 @@ public partial class CombatAbilities
             print("Prerring for rodent");
             DisableAllEntityBuffers(true);
 
-            // The list is reshuffled here for every summon, including the first, so the first
-            // creature can end up on any free tile rather than the clicked one.
-            if (freeLocations.Count != 0)
+            // The list is reshuffled here for every summon after the first, so the first
+            // creature stays on the clicked tile.
+            if (i != 0 && freeLocations.Count != 0)
             {
                 freeLocations = GF.ShuffleVectorList(freeLocations);
 
@@ -473,7 +473,7 @@ public partial class CombatAbilities
         // A target summoned by this caster resists at half strength.
         float summonerMod = 1;
         //If the caster has summoned the hit target the hit is stronger
-        if (getCC.summoner == combatCycler.currentEntity)
+        if (getCC.summoner == combatCycler.currentEntityController)
         {
             summonerMod = 0.5f;
         }
