@@ -3276,11 +3276,11 @@ public class CombatController : MonoBehaviour
         {
             // The weapon draws 25 orders above the body, plus the hand offset. At body -187 and
             // offset 0 that is -162, with the fake lighting at -161 and the rim mask from -161 to
-            // -160. These overwrite the body lighting order set above.
+            // -160. The body lighting order set above is left as it is.
             myWeaponSpriteRenderer.sortingOrder = (int)myLayerOrder + 25 + handOffset;
-            myFakeLightingRenderer.sortingOrder = myWeaponSpriteRenderer.sortingOrder + 1;
-            myWeaponRimMaskRenderer.frontSortingOrder = myFakeLightingRenderer.sortingOrder + 1;
-            myWeaponRimMaskRenderer.backSortingOrder = myFakeLightingRenderer.sortingOrder;
+            myWeaponFakeLightingRenderer.sortingOrder = myWeaponSpriteRenderer.sortingOrder + 1;
+            myWeaponRimMaskRenderer.frontSortingOrder = myWeaponFakeLightingRenderer.sortingOrder + 1;
+            myWeaponRimMaskRenderer.backSortingOrder = myWeaponFakeLightingRenderer.sortingOrder;
 
             // handOffset is added once more to the weapon mask, and the mask's back order stays 2
             // below its front.
