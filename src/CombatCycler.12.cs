@@ -815,9 +815,9 @@ public partial class CombatCycler : MonoBehaviour
 
             currentEntityController.mySpriteRenderer.flipX = (currentEntityController.mySpriteRenderer.flipX == false);
             currentEntityController.myShadowSpriteRenderer.flipX = (currentEntityController.myShadowSpriteRenderer.flipX == false);
-            // The outliner is set to the opposite of the shadow's facing, after the shadow has
+            // The outliner is set to the shadow's facing, after the shadow has
             // already been flipped.
-            currentEntityController.entityController.outlinerSpriteRenderer.flipX = (currentEntityController.myShadowSpriteRenderer.flipX == false);
+            currentEntityController.entityController.outlinerSpriteRenderer.flipX = currentEntityController.myShadowSpriteRenderer.flipX;
 
             for (int i = 0; i < currentEntityController.entityController.extraOutliners.Count; i++)
             {
