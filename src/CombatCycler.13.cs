@@ -383,7 +383,7 @@ public partial class CombatCycler : MonoBehaviour
     public void SetCombatButtons()
     {
         print("Setting Combat Buttons");
-        Tracker.ST.uiJoystickController.objectsList = Tracker.ST.buttonLists.combatButtons;
+        Tracker.ST.uiJoystickController.objectsList = new List<GameObject>(Tracker.ST.buttonLists.combatButtons);
         if (Tracker.ST.uiController.fleeButton.gameObject.activeSelf)
         {   
             // Index 14 is taken to be the flee button when it shows; the list must hold at least
