@@ -173,15 +173,14 @@ public partial class CombatCycler : MonoBehaviour
         SceneController.sceneController.FinishedLoading();
         SceneController.sceneController.loadNewArea.PreUnloadCombat();
         Tracker.ST.gameVariables.exitingCombat = true;
-        // Opening triggers run in child order. An active trigger without combatStart stops all of
-        // Start here, so the loading screen, time scale, summon button and highlighter setup below
-        // are skipped as well.
+        // Opening triggers run in child order. An active trigger without combatStart is skipped
+        // here, and the setup below still runs.
         for (int i = 0; i < activateTriggers.childCount; i++)
         {
             if (activateTriggers.GetChild(i).gameObject.activeSelf)
             {
                 TriggerController f = activateTriggers.GetChild(i).GetComponent<TriggerController>();
-                if (!f.combatStart) { return; }
+                if (!f.combatStart) { continue; }
                 f.TriggerInitiate();
                 f.DisableTrigger();
             }
@@ -274,12 +273,12 @@ public partial class CombatCycler : MonoBehaviour
 
             print("Quick loading");
 
+            // Wards and spell casting are only cancelled after this check, so a quick-load
+            // blocked here keeps them.
+            if (SceneController.sceneController.disableAllClicking || Tracker.ST.partyController.spreading) { return; }
+
             Tracker.ST.wardMasterController.RemoveCombatWards();
             Tracker.ST.spellDetails.CancelSpellsCasting();
-
-            // Wards and spell casting are already cancelled before this check, so a quick-load
-            // blocked here still loses them.
-            if (SceneController.sceneController.disableAllClicking || Tracker.ST.partyController.spreading) { return; }
 
             if (Tracker.ST.uiController.inputController.gameObject.activeSelf)
             {
