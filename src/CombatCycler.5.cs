@@ -519,14 +519,14 @@ public partial class CombatCycler : MonoBehaviour
                 yield break;
             }
 
-            // Traits that run each turn fire once per entity name. This guards against a
+            // Traits that run each turn fire once per entity. This guards against a
             // re-entered cycle for the same entity.
             if (currentEntityController != null &&
-                eachTurnEffectHappened != currentEntityController.gameObject.name)
+                eachTurnEffectHappened != currentEntityController.gameObject.GetInstanceID().ToString())
             {
                 currentEntityController.transform.gameObject.GetComponent<FeatController>()
                     .RunTraits("eachTurn", "SendMessage");
-                eachTurnEffectHappened = currentEntityController.gameObject.name;
+                eachTurnEffectHappened = currentEntityController.gameObject.GetInstanceID().ToString();
             }
 
             if (currentEntityController != null)
