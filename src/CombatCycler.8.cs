@@ -469,7 +469,10 @@ public partial class CombatCycler : MonoBehaviour
             Vector2 second = messageHolder.transform.GetChild(1).GetComponent<RectTransform>().anchoredPosition;
         }
         // For example, a first child at y = 0 and a last child at y = -120 give a height of 120.
-        messageHolder.sizeDelta = new Vector2(messageHolder.sizeDelta.x, messageHolder.transform.GetChild(0).GetComponent<RectTransform>().anchoredPosition.y - messageHolder.transform.GetChild(messageHolder.transform.childCount - 1).GetComponent<RectTransform>().anchoredPosition.y);
+        if (messageHolder.transform.childCount > 0)
+        {
+            messageHolder.sizeDelta = new Vector2(messageHolder.sizeDelta.x, messageHolder.transform.GetChild(0).GetComponent<RectTransform>().anchoredPosition.y - messageHolder.transform.GetChild(messageHolder.transform.childCount - 1).GetComponent<RectTransform>().anchoredPosition.y);
+        }
         
         for (int j = 0; j < messagePlacment.Count; j++)
         {
