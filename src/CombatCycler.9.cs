@@ -265,9 +265,9 @@ public partial class CombatCycler : MonoBehaviour
 
 			foreach (MonsterBase knownMonster in database._knownMonsters)
 			{
-				// A known monster with no trait list borrows the traits of whichever dead enemy is
-				// being checked at that moment.
-				if (knownMonster.monsterTraits == null)
+				// A known monster with no trait list takes the traits of a dead enemy of the same
+				// kind.
+				if (knownMonster.monsterTraits == null && knownMonster.monsterName == deadEnemy.GetComponent<FeatController>().myPrefabName)
 				{
 					knownMonster.monsterTraits = deadEnemy.GetComponent<FeatController>().allTraits;
 				}
