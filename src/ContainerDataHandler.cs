@@ -223,13 +223,14 @@ public class ContainerDataHandler : MonoBehaviour
 
 		foreach (Transform child in heroContainerTransform)
 		{
-			// Hero objects may carry a "/" suffix; only the part before it is matched against
-			// stored names.
+			// Hero objects may carry a "/" suffix; the full name is matched against stored names
+			// first, then the part before the suffix, which also names the hero's profile.
 			string[] _split = child.gameObject.name.Split('/');
+			string _key = thisScene._lookup_heroNames.Contains(child.gameObject.name) ? child.gameObject.name : _split[0];
 
-			if (thisScene._lookup_heroNames.Contains(_split[0]))
+			if (thisScene._lookup_heroNames.Contains(_key))
 			{
-				int _index = thisScene._lookup_heroNames.IndexOf(_split[0]);
+				int _index = thisScene._lookup_heroNames.IndexOf(_key);
 				if (thisScene._lookup_heroes != null)
 				{
 					// Trims trailing names so the name and state lists are the same length and the
