@@ -47,6 +47,11 @@ public class DailyBehaviorController : MonoBehaviour
             }
         }
 
+        if (myPaths.Count == 0)
+        {
+            return;
+        }
+
         // Maps the 0..1 time of day onto waypoint indices; with 41 waypoints, 0.5 gives floor(0.5
         // * 40) = 20. A time of exactly 1 would give Count - 1, so this relies on currentTimeOfDay
         // staying below or at 1.
