@@ -393,6 +393,10 @@ public partial class Database : MonoBehaviour
             {
                 if (_heroBaseCollection[i] == null)
                 {
+                    continue;
+                }
+                if (_heroBaseCollection[i].whoHasBeenGreeted == null)
+                {
                     _heroBaseCollection[i].whoHasBeenGreeted = new List<string>();
                 }
                 print(_heroBaseCollection[i].originalName);
@@ -598,8 +602,11 @@ public partial class Database : MonoBehaviour
                 print(_knownMonsters[i].monsterName);
                 GameObject gO = Resources.Load("Prefabs/Monsters/" + _knownMonsters[i].monsterName) as GameObject;
 
-                EntityStats gOEStat = gO.GetComponent<EntityStats>();
-                _knownMonsters[i].iconSize = gOEStat.iconSize;
+                if (gO != null)
+                {
+                    EntityStats gOEStat = gO.GetComponent<EntityStats>();
+                    _knownMonsters[i].iconSize = gOEStat.iconSize;
+                }
             }
             // Marks duplicates, meaning the same name and the same identifier, so that the first
             // one is kept. For i=0 and j=1, entry 1 is marked. At i=1 its name is now "RemoveMe",
@@ -777,16 +784,28 @@ public partial class Database : MonoBehaviour
             }
             while(lockedMadeUnlocked.Count < _heroBase[i].mySpells.Count)
             {
+                int countBefore = lockedMadeUnlocked.Count;
                 for (int j = 0; j < _heroBase[i].mySpells.Count; j++)
                 {
-                    if(_heroBase[i].mySpells[j].lockedBy != null && _heroBase[i].mySpells[j].lockedBy != "")
+                    if(_heroBase[i].mySpells[j].lockedBy != null && _heroBase[i].mySpells[j].lockedBy != "" && !lockedMadeUnlocked.Contains(_heroBase[i].mySpells[j]))
                     {
                         for (int k = 0; k < lockedMadeUnlocked.Count; k++)
                         {
                             if(lockedMadeUnlocked[k].skillName == _heroBase[i].mySpells[j].lockedBy)
                             {
-                                lockedMadeUnlocked.Insert(j, _heroBase[i].mySpells[j]);
+                                lockedMadeUnlocked.Insert(Mathf.Min(j, lockedMadeUnlocked.Count), _heroBase[i].mySpells[j]);
+                                break;
                             }
+                        }
+                    }
+                }
+                if (lockedMadeUnlocked.Count == countBefore)
+                {
+                    for (int j = 0; j < _heroBase[i].mySpells.Count; j++)
+                    {
+                        if (!lockedMadeUnlocked.Contains(_heroBase[i].mySpells[j]))
+                        {
+                            lockedMadeUnlocked.Add(_heroBase[i].mySpells[j]);
                         }
                     }
                 }
