@@ -311,7 +311,7 @@ public partial class Database : MonoBehaviour
         print(loadedPrefabs.Count);
         for (int i = 0; i < loadedPrefabs.Count; i++)
         {
-            File.WriteAllBytes(currentDataPath + "/" + loadedPrefabs[i].name + ".xml", loadedPrefabs[i].bytes);
+            File.WriteAllBytes(originalDataPath + "/" + loadedPrefabs[i].name + ".xml", loadedPrefabs[i].bytes);
         }
 
         for (int i = 0; i < 12; i++)
@@ -462,8 +462,9 @@ public partial class Database : MonoBehaviour
             {
 
                 Tracker.ST.uiJoystickController.SetWindowState("Settings");
-                // Unlike the other setters, this appends to whatever objectsList already holds
-                // instead of replacing it.
+                // Unlike the other setters, this appends to a copy of whatever objectsList already
+                // holds instead of replacing it.
+                Tracker.ST.uiJoystickController.objectsList = new List<GameObject>(Tracker.ST.uiJoystickController.objectsList);
                 Tracker.ST.uiJoystickController.objectsList.AddRange(Tracker.ST.buttonLists.achievementButtons);
                 Tracker.ST.buttonHighlighter.myTarget = Tracker.ST.buttonLists.achievementButtons[0];
                 if (usingController == true || Tracker.ST.uiJoystickController.usedWASD == true)
