@@ -195,7 +195,7 @@ public partial class Database : MonoBehaviour
         // The same ability can't fill both slots. If the other slot already holds this skill, that
         // slot is emptied and its label and icons are reset. Choosing an ability already in slot 0
         // for slot 1 therefore moves it to slot 1.
-        if (startingAbilitiesSelected[otherIndex] != null && startingAbilitiesSelected[otherIndex].skillName == startingAbilitiesSelected[whichOne].skillName)
+        if (startingAbilitiesSelected[otherIndex] != null && startingAbilitiesSelected[whichOne] != null && startingAbilitiesSelected[otherIndex].skillName == startingAbilitiesSelected[whichOne].skillName)
         {
             startingAbilitiesSelected[otherIndex] = null;
             // Slot labels are at child 3 and child 5, so the label index is 3 + otherIndex * 2.
@@ -535,31 +535,33 @@ public partial class Database : MonoBehaviour
     /// </summary>
     public void RestoreSteamDeckOld()
     {
+        string homePath = Environment.GetEnvironmentVariable("HOME");
+        string xdgPath = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         for (int i = 0; i < 12; i++)
         {
-            if (File.Exists("$HOME/.config/unity3d" +
+            if (File.Exists(homePath + "/.config/unity3d" +
   SAVE_FILE + i.ToString() + FILE_EXTENSION))
             {
-                File.Copy("$HOME/.config/unity3d" + SAVE_FILE + i.ToString() + FILE_EXTENSION,
+                File.Copy(homePath + "/.config/unity3d" + SAVE_FILE + i.ToString() + FILE_EXTENSION,
                 currentDataPath + SAVE_FILE + i.ToString() + FILE_EXTENSION, true);
             }
-            if (File.Exists("$HOME/.config/unity3d" +
+            if (File.Exists(homePath + "/.config/unity3d" +
 SAVE_FILE + "saveScreenshot" + i.ToString() + ".PNG"))
             {
-                File.Copy("$HOME/.config/unity3d" + SAVE_FILE + "saveScreenshot" + i.ToString() + ".PNG",
+                File.Copy(homePath + "/.config/unity3d" + SAVE_FILE + "saveScreenshot" + i.ToString() + ".PNG",
                 currentDataPath + SAVE_FILE + "saveScreenshot" + i.ToString() + ".PNG", true);
             }
 
-            if (File.Exists("$XDG_CONFIG_HOME/unity3d/Example Studio/Caves of Lore" +
+            if (File.Exists(xdgPath + "/unity3d/Example Studio/Caves of Lore" +
             SAVE_FILE + i.ToString() + FILE_EXTENSION))
             {
-                File.Copy("$XDG_CONFIG_HOME/unity3d/Example Studio/Caves of Lore" + SAVE_FILE + i.ToString() + FILE_EXTENSION,
+                File.Copy(xdgPath + "/unity3d/Example Studio/Caves of Lore" + SAVE_FILE + i.ToString() + FILE_EXTENSION,
                 currentDataPath + SAVE_FILE + i.ToString() + FILE_EXTENSION, true);
             }
-            if (File.Exists("$XDG_CONFIG_HOME/unity3d/Example Studio/Caves of Lore" +
+            if (File.Exists(xdgPath + "/unity3d/Example Studio/Caves of Lore" +
 SAVE_FILE + "saveScreenshot" + i.ToString() + ".PNG"))
             {
-                File.Copy("$XDG_CONFIG_HOME/unity3d/Example Studio/Caves of Lore" + SAVE_FILE + "saveScreenshot" + i.ToString() + ".PNG",
+                File.Copy(xdgPath + "/unity3d/Example Studio/Caves of Lore" + SAVE_FILE + "saveScreenshot" + i.ToString() + ".PNG",
                 currentDataPath + SAVE_FILE + "saveScreenshot" + i.ToString() + ".PNG", true);
             }
         }
