@@ -187,7 +187,7 @@ public class DayNightController : MonoBehaviour {
 
 				partyController.HealStats ();
 				partyController.AssessDrainStats ();
-				SceneController.sceneController.GrowPlants (1 / cyclerPerDay, true);
+				SceneController.sceneController.GrowPlants (1f / cyclerPerDay, true);
 
 				for (int s = 0; s < SceneController.sceneController.activeShops.Count; s++) {
 					if (SceneController.sceneController.activeShops [s] != null && SceneController.sceneController.activeShops [s].offersGoods) {
@@ -332,12 +332,12 @@ public class DayNightController : MonoBehaviour {
 
 		for (int i = 0; i < SceneController.sceneController.allEntities.Count; i++) {
 
-			//If the entity doesn't exist, we stop.
+			//If the entity doesn't exist, we skip it.
 			if (!SceneController.sceneController.allEntities [i]) {
 
-				// A missing entity stops the whole pass, so entities after a destroyed one keep
-				// their old state.
-				return;
+				// A missing entity is skipped, so entities after a destroyed one are still
+				// updated.
+				continue;
 			}
 
 			//We search through all the entities

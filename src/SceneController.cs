@@ -286,9 +286,10 @@ public class SceneController : MonoBehaviour
     #region GROWTH
     /// <summary>
     /// Regrows the scene's regenerating stashes (plants, ores and game-time item stashes). Each
-    /// stash grows by the game days since its last record, plus extraDays, over daysToRegrow; the
-    /// time is stamped again so nothing is counted twice. Realtime stashes are left to their
-    /// SystemTimer. With refreshStashes the stash sprites and contents follow the new growth.
+    /// stash grows by extraDays (a day-cycle tick's share of the day), else by the game days since
+    /// its last record, over daysToRegrow; the time is stamped again so nothing is counted twice.
+    /// Realtime stashes are left to their SystemTimer. With refreshStashes the stash sprites and
+    /// contents follow the new growth.
     /// </summary>
     public void GrowPlants(float extraDays, bool refreshStashes)
     {
@@ -317,7 +318,8 @@ public class SceneController : MonoBehaviour
                 continue;
             }
 
-            float daysPassed = Mathf.Clamp(now - growingStashes[i].lastRecordedGlobalTime, 0, 9999) + extraDays;
+            // A day-cycle tick grows by its own share of the day; a load catches up on the time away.
+            float daysPassed = extraDays > 0 ? extraDays : Mathf.Clamp(now - growingStashes[i].lastRecordedGlobalTime, 0, 9999);
             // Example: 3.5 days at 14 days to regrow and a multiplier of 1 adds 0.25.
             growingStashes[i].growthTimer = Mathf.Clamp01(growingStashes[i].growthTimer + daysPassed * growingStashes[i].timeMultiplier / growingStashes[i].daysToRegrow);
             growingStashes[i].lastRecordedGlobalTime = now;
