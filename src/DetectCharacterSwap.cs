@@ -60,7 +60,7 @@ public class DetectCharacterSwap : MonoBehaviour, IPointerEnterHandler, IPointer
                 }
             }
 
-            if (uiController.itemToSwap1.name.Contains("Form") && this.name.Contains("Form"))
+            if (uiController.itemToSwap1 && uiController.itemToSwap1.name.Contains("Form") && this.name.Contains("Form"))
             {
                 uiController.itemToSwap2 = this.gameObject;
                 if (thisDrag == null)
