@@ -359,7 +359,7 @@ public class DirectionalSpawner : MonoBehaviour
                     // Travel time of the last spawn, used to time the spell impact below.
                     if (i == 1 && flee != null)
                     {
-                        reachCount = Vector2.Distance(startPos, destPos) / flee.speed;
+                        reachCount = Vector2.Distance(newObject.transform.position, destPos) / flee.speed;
                     }
 
                     if (isWanderer)
