@@ -373,9 +373,9 @@ public class DisarmController : MonoBehaviour
             {
                 Tracker.ST.uiController.OpenDropStash();
 
-                // Reads this panel's trapController, not the stash's own, so it must be set even
-                // on this path.
-                if (!trapController.triggerController.neverDisable && stashController != null)
+                // Reads the stash's own trapController, so a stash without a trap is simply
+                // cleared on this path.
+                if (stashController.trapController == null || !stashController.trapController.triggerController.neverDisable)
                 {
                     stashController.stashBase.trapped = false;
                 }
@@ -410,7 +410,7 @@ public class DisarmController : MonoBehaviour
                     stashController.trapController.triggerController.gameObject.SetActive(false);
                     uiDisarmButton.gameObject.SetActive(false);
 
-                    if (!trapController.triggerController.neverDisable && stashController != null)
+                    if (!stashController.trapController.triggerController.neverDisable && stashController != null)
                     {
                         stashController.stashBase.trapped = false;
                     }
