@@ -87,7 +87,7 @@ public class DragSimulator : MonoBehaviour
         // reset timer run.
         if (Mathf.Abs(draggedImage.transform.position.x - dragToImage.transform.position.x) > 1 ||
             Mathf.Abs(draggedImage.transform.position.y - dragToImage.transform.position.y) > 1)
-            draggedImage.transform.position = Vector2.MoveTowards(draggedImage.transform.position, endLocation, Time.unscaledDeltaTime * dragSpeed);
+            draggedImage.transform.position = Vector2.MoveTowards(draggedImage.transform.position, dragToImage.transform.position, Time.unscaledDeltaTime * dragSpeed);
         else
         {
             // Unscaled time keeps the animation running while the game's time scale is paused.
