@@ -131,6 +131,7 @@ public class DropDownDetector : MonoBehaviour
 		if (Tracker.ST.uiController.skillAbilitySpellButtonHolder.childCount == 0 && !Tracker.ST.uiController.inputScroll.activeSelf)
 		{
 			MonoBehaviour.print("ZZZZ " + Tracker.ST.uiController.loreDropdown.value.ToString());
+			bool speedRestored = false;
 			// For the lore dropdown, speed is restored only if no option replaced value 4.
 			if (this.self.name != "LoreOption" || (this.self.name == "LoreOption" && Tracker.ST.uiController.loreDropdown.value == 4))
 			{
@@ -143,6 +144,7 @@ public class DropDownDetector : MonoBehaviour
 					{
 						Tracker.ST.playerController.RemoveExtraBlockers();
 						Time.timeScale = 1f;
+						speedRestored = true;
 						if (!Tracker.ST.toggleLight.camping)
 						{
 							Tracker.ST.uiController.ToggleJoystick(true);
@@ -155,7 +157,7 @@ public class DropDownDetector : MonoBehaviour
 			}
 			// In combat or camp, this overrides the 1 set above with the combat speed slider. For
 			// example, a slider value of 2 gives a time scale of 2.
-			if (SceneController.sceneController.inCombat || Tracker.ST.toggleLight.camping)
+			if (speedRestored && (SceneController.sceneController.inCombat || Tracker.ST.toggleLight.camping))
 			{
 				if (!Tracker.ST.uiController.settingsUIElements[0].activeSelf && !Tracker.ST.uiController.questUIElements[0].activeSelf && !Tracker.ST.uiController.recipeUIElements[0].activeSelf && !Tracker.ST.uiController.monsterStatisticsUIElements[0].activeSelf)
 				{
