@@ -551,8 +551,6 @@ public class EnchantController : MonoBehaviour
   public void AddEnchantment() {
     print("Adding Enchantment");
 
-    RemoveManatite(manatiteNeeded);
-
 
 
     if(Tracker.ST.uiController.currentItem == null)
@@ -566,6 +564,8 @@ public class EnchantController : MonoBehaviour
     }
 
     ItemBase thisItem = Tracker.ST.uiController.currentItem.GetComponent<ItemHolder>().itemBase;
+
+    RemoveManatite(manatiteNeeded);
 
     // Current item base is resynced to the clicked item, since the quality roll below reads
     // through currentItemBase.
@@ -642,9 +642,10 @@ public class EnchantController : MonoBehaviour
 
     Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.menuSounds[24], (1f * Tracker.ST.settingsController.masterSoundVolume));
 
-    // Brew experience is granted on every enchant; characterStats must be set here, even though
-    // the crit check above tolerated it being missing.
-    Tracker.ST.leveler.SkillCheck(Tracker.ST.uiController.characterStats.gameObject, 0f, "Brew", 1f, false, true);
+    // Brew experience is granted on every enchant made while a character is selected; like the
+    // crit check above, this tolerates characterStats being missing.
+    if(Tracker.ST.uiController.characterStats)
+      Tracker.ST.leveler.SkillCheck(Tracker.ST.uiController.characterStats.gameObject, 0f, "Brew", 1f, false, true);
 
 
 
