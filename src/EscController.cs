@@ -90,7 +90,7 @@ public class EscController : MonoBehaviour {
         // With onBUp, only a short tap of east fires, on release; without it, fires on press.
         // Either way it is ignored while north is held. Right click counts only on release and
         // only when the left button is not down.
-        if (gameObject.activeSelf && (Input.GetKey(KeyCode.Escape) || 
+        if (gameObject.activeSelf && (Input.GetKeyDown(KeyCode.Escape) || 
             (onBUp && bBelowTime && Tracker.ST.keyMapperController.gpadEast[2] && !Tracker.ST.keyMapperController.gpadNorth[1]) || 
             (!onBUp && (Tracker.ST.keyMapperController.gpadEast[0] && !Tracker.ST.keyMapperController.gpadNorth[1])) ||
             (allowRightClick && Input.GetMouseButtonUp(1) && !Input.GetMouseButton(0)) ||
