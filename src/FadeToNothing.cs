@@ -107,13 +107,13 @@ public class FadeToNothing : MonoBehaviour
                 }
                 else
                 {
-                    // Fade-in stops at maximumFade; with the default startingFade of 1 the clamp
-                    // also caps alpha at 1.
+                    // Fade-in stops at maximumFade; in scaled time the clamp also caps alpha at
+                    // maximumFade.
                     if (objectAlpha.a < maximumFade)
                     {
                         if (!realTime)
                         {
-                            objectAlpha.a = Mathf.Clamp(objectAlpha.a + (Time.deltaTime * fadeSpeed), 0, startingFade);
+                            objectAlpha.a = Mathf.Clamp(objectAlpha.a + (Time.deltaTime * fadeSpeed), 0, maximumFade);
                         }
                         else
                         {
