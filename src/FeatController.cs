@@ -1020,6 +1020,9 @@ public class FeatController : MonoBehaviour
 
     private IEnumerator SummonEntityIE()
     {
+        TraitBase summonTrait = activeTrait;
+        float summonAmount = amountX;
+        string summonEffect = effectStringX;
         while(entityStats.entityController.combatController.isMoving)
         {
             yield return new WaitForEndOfFrame();
@@ -1033,6 +1036,10 @@ public class FeatController : MonoBehaviour
             Tracker.ST.uiController.combatCycler.turnInProgress = false;
             yield break;
         }
+
+        activeTrait = summonTrait;
+        amountX = summonAmount;
+        effectStringX = summonEffect;
 
         // effectStringX may hold several names split by '/', and one is picked at random. The
         // chosen name replaces the field, so later runs pick only from that name.
@@ -1771,7 +1778,11 @@ public class FeatController : MonoBehaviour
     private IEnumerator DamageSurroundingIE()
     {
         print("PREPARING TO DAMAGE ALL SURROUNDING!");
+        float surroundAmount = amountX;
+        string surroundEffect = effectStringX;
         yield return new WaitForSeconds(0.25f);
+        amountX = surroundAmount;
+        effectStringX = surroundEffect;
 
         List<SpellBase> allSpells = entityStats.mySkillsHolder.GetComponent<SkillsHolder>().mySpells;
         m_DamageType = (DamageType)System.Enum.Parse(typeof(DamageType), effectStringX);
