@@ -431,6 +431,28 @@ public class FindPathing : MonoBehaviour
         return best;
     }
 
+    private double CostVia(PathInfo fromPath, Vector2Int fromTile, Vector2Int toTile, bool combatWeights, bool overrideExtraCost)
+    {
+        double total = fromPath.cost;
+        if (combatWeights)
+        {
+            total += 1.0;
+            if ((toTile - fromTile).magnitude > 1)
+            {
+                total += 0.01;
+            }
+        }
+        else
+        {
+            total += (fromPath.path.Last() - toTile).magnitude;
+        }
+        if (!overrideExtraCost && extraCost.ContainsKey(toTile))
+        {
+            total += extraCost[toTile];
+        }
+        return total;
+    }
+
     private List<Vector2Int> InternalFindPath(Vector2Int startingTile, Vector2Int endTile, List<Tilemap> avoidanceTilemaps, EntityStats entityStats, bool nearMode, int tileLimit=-1, bool combatWeights = false, bool overrideExtraCost = false)
     {
         long unixTime = DateTimeOffset.Now.ToUnixTimeMilliseconds();
@@ -483,7 +505,7 @@ public class FindPathing : MonoBehaviour
                 }
                 // Uses <=, so an equal-cost route replaces the stored one; the last neighbour seen
                 // at equal cost wins.
-                if (!paths.ContainsKey(surroundingTile) || paths[currentTile].CostTo(surroundingTile) <= paths[surroundingTile].cost)
+                if (!paths.ContainsKey(surroundingTile) || CostVia(paths[currentTile], currentTile, surroundingTile, combatWeights, overrideExtraCost) <= paths[surroundingTile].cost)
                 {
                     paths[surroundingTile] = new PathInfo(paths[currentTile]);
                     if (combatWeights) {
@@ -568,7 +590,7 @@ public class FindPathing : MonoBehaviour
                 {
                     continue;
                 }
-                if (!paths.ContainsKey(surroundingTile) || paths[currentTile].CostTo(surroundingTile) <= paths[surroundingTile].cost)
+                if (!paths.ContainsKey(surroundingTile) || CostVia(paths[currentTile], currentTile, surroundingTile, combatWeights, overrideExtraCost) <= paths[surroundingTile].cost)
                 {
                     paths[surroundingTile] = new PathInfo(paths[currentTile]);
                     if (combatWeights)
