@@ -87,14 +87,14 @@ public class FixedJoystick : Joystick
 		// The centre is taken in screen space on each press so it matches eventData.position in
 		// OnDrag.
 		joystickPosition = RectTransformUtility.WorldToScreenPoint(cam, background.position);
-		OnDrag(eventData);
 		joyStickInUse = true;
+		OnDrag(eventData);
 		EventSystem.current.pixelDragThreshold = Tracker.ST.gameVariables.dragThreshold / 6;
 	}
 
 	public override void OnPointerUp(PointerEventData eventData)
 	{
-		if (SceneController.sceneController.disableAllClicking)
+		if (SceneController.sceneController.disableAllClicking && !joyStickInUse)
 			return;
 
 		SimulatePointerUp();
