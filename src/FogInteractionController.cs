@@ -38,6 +38,6 @@ public class FogInteractionController : MonoBehaviour
     {
         // Steps physics by hand each frame; this has effect only when automatic simulation is
         // turned off.
-        Physics2D.Simulate(0.5f);
+        Physics2D.Simulate(Time.deltaTime);
     }
 }
