@@ -442,8 +442,9 @@ public class ForgeController : MonoBehaviour
             }
         }
         
-        // Dereferences characterStats without the null check used for brewLvl above.
-        Tracker.ST.leveler.SkillCheck(Tracker.ST.uiController.characterStats.gameObject, 0, "Brew", 1);
+        // Uses the same null check on characterStats as brewLvl above.
+        if (Tracker.ST.uiController.characterStats)
+            Tracker.ST.leveler.SkillCheck(Tracker.ST.uiController.characterStats.gameObject, 0, "Brew", 1);
 
         
         ReFindItem();
