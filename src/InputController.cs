@@ -486,18 +486,22 @@ public class InputController : MonoBehaviour
 
 		// Return applies the input every frame it is released, even when the prompt is not in a
 		// mode.
-		if (Input.GetKeyUp(KeyCode.Return))
+		if (Input.GetKeyUp(KeyCode.Return) && okButton.interactable)
 		{
 			ApplyInputField();
 		}
 
 		if (makeInt == false)
 		   {
+			   typedText.color = new Color(.1960784f, .1960784f, .1960784f, 1.0f); //charcoal
+			   okButton.interactable = true;
 			   return;
 		   }
 	
 		   if (inputField.text == "")
 		   {
+			   typedText.color = new Color(.1960784f, .1960784f, .1960784f, 1.0f); //charcoal
+			   okButton.interactable = true;
 			   return;
 		   }
 	
