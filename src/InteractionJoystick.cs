@@ -958,7 +958,7 @@ public class InteractionJoystick : Joystick
 
             if(rayXX.collider == null)
             {
-                if(SceneController.sceneController.exitList[i].transform.parent.gameObject == null || SceneController.sceneController.exitList[i].transform.parent.gameObject.activeSelf == true)
+                if(SceneController.sceneController.exitList[i].transform.parent == null || SceneController.sceneController.exitList[i].transform.parent.gameObject.activeSelf == true)
                 {
                     // Exits that are part of a door are skipped here because the door loop already
                     // adds them.
