@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Image whose stencil test is flipped to Equal, so it draws only where a mask has already written,
+/// Image whose stencil test is flipped to NotEqual, so it draws only where a mask has not written,
 /// the inverse of Unity's usual mask.
 /// </summary>
 public class InvertUIMask : Image {
@@ -11,7 +11,7 @@ public class InvertUIMask : Image {
             // This edits the material that base returns, so every user of that material gets the
             // same stencil comparison.
             Material result = base.materialForRendering;
-            result.SetInt("_StencilComp", (int)UnityEngine.Rendering.CompareFunction.Equal);
+            result.SetInt("_StencilComp", (int)UnityEngine.Rendering.CompareFunction.NotEqual);
             return result;
         }
     }
