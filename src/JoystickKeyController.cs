@@ -167,6 +167,8 @@ public class JoystickKeyController : MonoBehaviour
 					return;
 			}
 			aKeyPressed = true;
+			if (aHold && aTimer >= holdTimeNeeded)
+				aTimer = 0;
 		} else if (!bHold && Tracker.ST.keyMapperController.gpadEast [0] ||
 		           (repeatOnHold && repeatTimer <= 0 && Tracker.ST.keyMapperController.gpadEast [1]) ||
 		           (bHold && bTimer >= holdTimeNeeded)) {
@@ -175,6 +177,8 @@ public class JoystickKeyController : MonoBehaviour
 				repeatTimer = 0.25f;
 			}
 			bKeyPressed = true;
+			if (bHold && bTimer >= holdTimeNeeded)
+				bTimer = 0;
 		} else if ((Tracker.ST.keyMapperController.gpadWest [0] ||
 		    (repeatOnHold && repeatTimer <= 0 && Tracker.ST.keyMapperController.gpadWest [1])) && !onUp) {
 			
@@ -240,6 +244,8 @@ public class JoystickKeyController : MonoBehaviour
 		//allow to be used again
 		selectKeyPressed = false;
 		startKeyPressed = false;
+		aKeyPressed = false;
+		bKeyPressed = false;
 
 		if (interrupted) {
 			interrupted = false;
