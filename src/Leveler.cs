@@ -377,10 +377,10 @@ public class Leveler : MonoBehaviour
 
     public void SetCharacterLvl(EntityStats thisES, GameObject entity, int levelToSet)
     {
-        // This inverts the level formula with levelMult fixed at 0.4: exp = ((level - 1) / 0.4)^2
-        // + 1. Example: level 3 gives 5^2 + 1 = 26.
-        float levelCap = ((levelToSet - 1) / 0.4f);
-        levelCap = (int)(Mathf.RoundToInt((levelCap * levelCap)) + 1);
+        // This inverts the level formula: exp = ((level - 0.5) * levelMult)^2, the middle of that
+        // level's range. Example: level 3 with levelMult 0.4 gives 1^2 = 1.
+        float levelCap = ((levelToSet - 0.5f) * levelMult);
+        levelCap = levelCap * levelCap;
         // The target is turned into a gain relative to current experience. UpdateLVL then adds it
         // back, so the new total equals the target.
         levelCap -= thisES.experiencePoints;
@@ -405,6 +405,11 @@ public class Leveler : MonoBehaviour
 
         string skillText = skillBase[skillNum].skill_Text;
         float skillLvl = skillBase[skillNum].skill_Lvl;
+        // A skill at level 0 is not owned and gains no progress.
+        if (skillLvl == 0)
+        {
+            return;
+        }
         float skillProgress = skillBase[skillNum].skill_Progress;
         int currentLevelCheck = (int)((skillLvl - 1) * 2 * ((skillLvl - 1) * 2));
         int nextLevelCheck = (int)(skillLvl * 2 * (skillLvl * 2));
@@ -769,11 +774,11 @@ public class Leveler : MonoBehaviour
             messageQueuer.messageQueue.Add("<color=#fff4c2>" + entityStats.displayName + "</color>" + " increased in " + "<color=#AFFBFF>" + skillText + "</color>");
         }
 
-        // Spell locks are recomputed only for party characters. The current spellBase field is
-        // passed, and on the ability path it may hold an earlier entity's list.
+        // Spell locks are recomputed only for party characters. On the ability path the
+        // character's own spell list is passed.
         if (Tracker.ST.partyController.allCharacterStats.Contains(entityStats))
         {
-            ReassessLocks(entityStats, spellBase);
+            ReassessLocks(entityStats, isSpell ? spellBase : entityStats.skillsHolder.mySpells);
         }
 
         bool doIAnimateLvlUp = false;
@@ -1077,8 +1082,8 @@ public class Leveler : MonoBehaviour
         //Check for permanent modifications
         for (int i = 0; i < entityStats.statChange.Count; i++)
         {
-            // Unlike UpdateLVL, a null SB is not guarded against here.
-            if (entityStats.statChange[i].SB.permanent)
+            // As in UpdateLVL, entries with a null SB are skipped.
+            if (entityStats.statChange[i].SB != null && entityStats.statChange[i].SB.permanent)
             {
                 totalRES += entityStats.statChange[i].SB.modRES;
                 totalSTR += entityStats.statChange[i].SB.modSTR;

@@ -11,8 +11,8 @@ public static partial class GameScene
 {
     static void WireProgression()
     {
-        // Level = floor(√exp / levelMult) + 1. SetCharacterLvl inverts it as exp = ((level − 1) / 0.4)²,
-        // which is levelMult 2.5 (1 / 0.4).
+        // Level = floor(√exp / levelMult) + 1. SetCharacterLvl inverts it as exp = ((level − 0.5) × levelMult)²,
+        // the middle of that level's range.
         Manager<Leveler>().levelMult = 2.5f;
         // The twelve formation places: four rows from the back (x -6) to the front (x -3), three
         // files (y 2, 0, -2).
