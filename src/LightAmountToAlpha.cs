@@ -50,11 +50,11 @@ public class LightAmountToAlpha : MonoBehaviour
         {
             if (!scaleValues)
             {
-                alphaAmount = Mathf.Clamp(Mathf.Abs(1 - Tracker.ST.dayNightController.sunRotation), minAlpha, maxAlpha);
+                alphaAmount = Mathf.Clamp(1 - Mathf.Abs(Tracker.ST.dayNightController.sunRotation - 1), minAlpha, maxAlpha);
             }
             else
             {
-                alphaAmount = Mathf.Clamp(Mathf.Abs(1 - Tracker.ST.dayNightController.sunRotation) * maxAlpha, minAlpha, maxAlpha);
+                alphaAmount = Mathf.Clamp((1 - Mathf.Abs(Tracker.ST.dayNightController.sunRotation - 1)) * maxAlpha, minAlpha, maxAlpha);
             }
         }
         // Runs last, so it overrides whatever the day or night branch computed.
