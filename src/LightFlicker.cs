@@ -46,10 +46,14 @@ public class LightFlicker : MonoBehaviour
     public float jitterTimer, jitterSpeed = 1f, jitterMax = 0.1f;
     public Material myMaterial;
     public Color shaderColor = new Color(1, 1, 1);
+    private Vector3 jitterOrigin;
 
     void Awake()
     {
-
+        if (light == null)
+        {
+            light = GetComponent<Light>();
+        }
     }
     // Start is called before the first frame update
     void Start()
@@ -81,6 +85,7 @@ public class LightFlicker : MonoBehaviour
         if (positionJitter)
         {
             lightObj = light.gameObject;
+            jitterOrigin = lightObj.transform.localPosition;
         }
         if (mySpriteRenderer.Count > 0)
         {
@@ -237,7 +242,7 @@ public class LightFlicker : MonoBehaviour
             }
             // Moves at most jitterSpeed units a second toward a fresh random offset, which is
             // picked again each jitterMax seconds.
-            lightObj.transform.position = Vector3.MoveTowards(lightObj.transform.position, lightObj.transform.position + positionJitterVec, Time.deltaTime * jitterSpeed);
+            lightObj.transform.localPosition = Vector3.MoveTowards(lightObj.transform.localPosition, jitterOrigin + positionJitterVec, Time.deltaTime * jitterSpeed);
             jitterTimer -= 1f * Time.deltaTime;
         }
     }
