@@ -25,7 +25,7 @@ public class LineDrawer : MonoBehaviour {
     }
     /// <summary>
     /// Returns the midpoint. For (0,0) to (4,2): m = 0.5, b = 0, betweenY = 1 and x = 2. A
-    /// horizontal line gives m = 0, so betweenX divides zero by zero and comes out NaN.
+    /// horizontal line gives m = 0, and betweenX is still taken halfway along x, so it stays finite.
     /// </summary>
     private Vector2 GetBetweenPoint(Vector2 start, Vector2 end) {
         float difY = end.y - start.y;
@@ -34,7 +34,7 @@ public class LineDrawer : MonoBehaviour {
         if (start.x != end.x) {
             float m = (end.y - start.y) / (end.x - start.x);
             float b = start.y - (m * start.x);
-            betweenX = (betweenY - b) / m;
+            betweenX = start.x + (end.x - start.x) / 2f;
         }
         return new Vector2(betweenX, betweenY);
     }
