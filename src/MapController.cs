@@ -189,6 +189,7 @@ public class MapController : MonoBehaviour, IPointerClickHandler, IBeginDragHand
 
 
         //Joystick Pannings
+        bool mouseDragged = dragged;
         if (joystickAtRest)
         {
             float newX = 0.0f;
@@ -261,10 +262,10 @@ public class MapController : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         }
 
 
-        // dragged is cleared every frame here, so the value set in the pan block above never
-        // reaches PointerUp. Only a mouse drag, which sets dragged between frames, can make
-        // PointerUp ignore a release.
-        dragged = false;
+        // dragged is restored here to its value from before the pan block, so the value set in
+        // the pan block above never reaches PointerUp. Only a mouse drag, which sets dragged
+        // between frames, can make PointerUp ignore a release.
+        dragged = mouseDragged;
 
 
 
