@@ -375,9 +375,9 @@ public class MusicController : MonoBehaviour
             targetSource = source1;
         }
         targetSource.clip = thisMusic;
-        // A volume of exactly 0.001 marks a source held by an earlier call; it resumes at
-        // campMusicTime instead of restarting.
-        if (targetSource.volume != 0.001f)
+        // A volume of exactly 0.001 times the master volume marks a source held by an earlier
+        // call; it resumes at campMusicTime instead of restarting.
+        if (targetSource.volume != 0.001f * Tracker.ST.settingsController.masterMusicVolume)
         {
             print("This clip was not on hold");
             targetSource.volume = 0.01f;
@@ -387,6 +387,7 @@ public class MusicController : MonoBehaviour
         else
         {
             targetSource.volume = 0.01f;
+            targetSource.Play();
             targetSource.time = campMusicTime;
             campMusicTime = 0;
             print("This clip was on hold");
