@@ -92,9 +92,9 @@ public class NightLightingFade : MonoBehaviour
             }
             for (int i = 0; i < otherThingsToHide.Count; i++)
             {
-                // This reads boxCollider without the null check above, so precision fade assumes a
-                // collider whenever there are objects to hide.
-                otherThingsToHide[i].SetActive(boxCollider.enabled);
+                // Objects to hide follow the overlay's visibility, matching the collider when one is
+                // assigned.
+                otherThingsToHide[i].SetActive(shadowAlpha.a > 0);
                 // An empty linked stash hides its objects even when the overlay shows.
                 if (stashLink && stashLink.stashBase.empty)
                 {
@@ -155,6 +155,11 @@ public class NightLightingFade : MonoBehaviour
                                 childLight.enabled = true;
                             }
                             sceneStart = false;
+                        }
+                        else
+                        {
+                            shadowAlpha = new Color(1, 1, 1, 0);
+                            mySpriteRenderer.color = shadowAlpha;
                         }
                         imOn = false;
                         imOff = true;
