@@ -692,7 +692,7 @@ public class Parser : MonoBehaviour
 
 		// The whole-quest rewards depend on every phase being counted in this one pass, including
 		// phases finalized on earlier calls.
-		if (phasesComplete == questBase.phases.Count)
+		if (phasesComplete == questBase.phases.Count && !questBase.completed)
 		{
 			print ("Competing Quest in Parser");
 			questBase.completed = true;
