@@ -129,8 +129,8 @@ public partial class PartyController : MonoBehaviour
             }
 
             // If fewer than one open seat per member is found, nothing spreads and the button
-            // lineup is toggled back. partySpread stays true, though, so the next call takes the
-            // regroup branch.
+            // lineup is toggled back. partySpread and clicking are restored, so the next call
+            // tries the spread again.
             if (partyMembers.Count == definedRots.Count)
             {
                 print("Found seats for the entire party");
@@ -178,6 +178,8 @@ public partial class PartyController : MonoBehaviour
             else
             {
                 uiController.ToggleButtonLineup();
+                partySpread = false;
+                thisScene.clickingDeactivated = false;
             }
 
             Tracker.ST.partyController.instantSpread = false;
