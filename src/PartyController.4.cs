@@ -365,7 +365,7 @@ public partial class PartyController : MonoBehaviour
             }
             // A spawned hero is added to the scene lookups only once per name; the stored
             // coordinates are rounded to whole tiles.
-            if (SceneController.sceneController.thisScene._lookup_heroNames.Contains(heroName) == false)
+            if (spawnedHero != null && SceneController.sceneController.thisScene._lookup_heroNames.Contains(heroName) == false)
             {
                 EntityController ec = spawnedHero.gameObject.GetComponent<EntityController>();
                 SceneController.sceneController.thisScene._lookup_heroes.Add(ec.entityState);
@@ -379,9 +379,12 @@ public partial class PartyController : MonoBehaviour
             }
             // The respawned hero starts at the player's position and walks from there to its wait
             // spot.
-            spawnedHero.transform.position = Tracker.ST.player.transform.position;
+            if (spawnedHero != null)
+            {
+                spawnedHero.transform.position = Tracker.ST.player.transform.position;
 
-            SendToWaitPos(spawnedHero);
+                SendToWaitPos(spawnedHero);
+            }
         }
         uiController.bookController.inviteButton.gameObject.SetActive(false);
         uiController.bookController.renameButton.gameObject.SetActive(false);
