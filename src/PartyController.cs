@@ -90,6 +90,9 @@ public partial class PartyController : MonoBehaviour
             Destroy(man.gameObject);
         }
         partyMembers.Clear();
+        allCharacterStats.Clear();
+        allCharacterControllers.Clear();
+        allCharacterCC.Clear();
         inventoryItems.Clear();
         inventoryItemsSB.Clear();
         foreach (HeroBase hero in database._heroBase) 
@@ -128,8 +131,8 @@ public partial class PartyController : MonoBehaviour
     /// <summary>
     /// Creates one hero from its prefab by originalName and applies saved values. The hero's
     /// partyIndex is its position in partyMembers, and the UI slot and all parallel lists
-    /// (allCharacterStats, allCharacterControllers, allCharacterCC) share that index. They are not
-    /// cleared by GenerateParty, so a regeneration appends after the earlier entries.
+    /// (allCharacterStats, allCharacterControllers, allCharacterCC) share that index. They are
+    /// cleared by GenerateParty, so a regeneration starts again from index 0.
     /// </summary>
     public EntityStats GeneratePlayer(HeroBase thisHero)
     {
@@ -322,6 +325,14 @@ public partial class PartyController : MonoBehaviour
             database._inventoryItems[i].canBeEnchanted = originalItemBase.canBeEnchanted;
             database._inventoryItems[i].bookOrNote = originalItemBase.bookOrNote;
             database._inventoryItems[i].overrideShieldUse = originalItemBase.overrideShieldUse;
+            if (database._inventoryItems[i].itemAttributeModifiers == null)
+            {
+                database._inventoryItems[i].itemAttributeModifiers = new List<ItemAttributeModifier>();
+            }
+            if (database._inventoryItems[i].itemAttributeModifiers.Count == 0)
+            {
+                database._inventoryItems[i].itemAttributeModifiers.Add(new ItemAttributeModifier());
+            }
             
             // Repairs to saved item data, such as ore flags, spelling, body type and replacement
             // items. They run only off the Apple and OSX builds. The chain is else-if, so an item
@@ -387,8 +398,7 @@ public partial class PartyController : MonoBehaviour
             {
                 database._inventoryItems[i].isOre = true;
             }
-            // Reads modifier 0 with no count check; this relies on every saved item already having
-            // at least one modifier, since the empty-list guard only runs further down.
+            // Reads modifier 0; every item was given at least one modifier above.
             if (database._inventoryItems[i].itemAttributeModifiers[0].modMonsterType.Count > 0)
             {
                 if(database._inventoryItems[i].prefabName == "abbermantus_1-1")
