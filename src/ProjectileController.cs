@@ -108,10 +108,10 @@ public class ProjectileController : MonoBehaviour
                     if (playToLevelLimit == false)
                     {
                         anim.SetBool("Stages " + spellSpriteSize.ToString(), true);
-                        // Integer division: the clamped level is an int divided by 8, so the start
-                        // time moves only in whole steps. Level 1 gives 0 - 0.125, clamped to 0;
-                        // level 8 gives 1 - 0.125 = 0.875; levels 9 to 15 also give 0.875.
-                        anim.Play("Spell_Stages_" + spellSpriteSize.ToString(), 0, Mathf.Clamp(Mathf.Clamp(thisSpell.skill_Lvl, 1, thisSpell.cappedLevel) / 8 - (0.125f), 0, 1));
+                        // The clamped level is divided by 8 as a float, so the start time moves one
+                        // eighth per level. Level 1 gives 0.125 - 0.125 = 0;
+                        // level 8 gives 1 - 0.125 = 0.875; levels 9 to 15 clamp to 1.
+                        anim.Play("Spell_Stages_" + spellSpriteSize.ToString(), 0, Mathf.Clamp(Mathf.Clamp(thisSpell.skill_Lvl, 1, thisSpell.cappedLevel) / 8f - (0.125f), 0, 1));
                         print(Mathf.Clamp(thisSpell.skill_Lvl, 1, thisSpell.cappedLevel) / 8 - (0.125f));
                         print("TIME: " + anim.GetCurrentAnimatorStateInfo(0).normalizedTime.ToString());
                     }
@@ -220,6 +220,7 @@ public class ProjectileController : MonoBehaviour
             if (explosionDelay <= 0)
             {
                 Explode();
+                advanceOneFrameUponImpact = false;
                 // The large value stops Explode from running again on later frames. Impacted stays
                 // true, so the countdown still runs.
                 explosionDelay = 9999999f;
