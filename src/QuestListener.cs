@@ -125,6 +125,14 @@ public class QuestListener : MonoBehaviour
                     print("Found this entity");
                     // Test All Items
                     string[] itemsNeeded = thisPhase.itemToAcquire.Split('/');
+                    // Every item must be present before any is taken.
+                    for (int i = 0; i < itemsNeeded.Length; i++)
+                    {
+                        int numToCheck = thisPhase.numberNeeded == 9999 ? 1 : thisPhase.numberNeeded;
+                        if (Parser.FindItemListInGroupAndChestInv(itemsNeeded[i], numToCheck) == null &&
+                        Parser.FindItemInAllCharInv(itemsNeeded[i]) == null)
+                        { return false; }
+                    }
                     for (int i = 0; i < itemsNeeded.Length; i++)
                     {
                         print("Giving item: " + itemsNeeded[i]);
