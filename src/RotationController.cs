@@ -141,7 +141,7 @@ public class RotationController : MonoBehaviour
                     Tracker.ST.dayNightController.moonGems[2].gameObject.SetActive(false);
                 }
             }
-            if (this.riseFallSprites.Count > 0)
+            if (this.riseFallSprites.Count > 1)
             {
                 this.rotaterImage.sprite = this.riseFallSprites[1];
             }
