@@ -113,8 +113,8 @@ public class ScrollController : MonoBehaviour
             rightParchment.fillAmount += 1.25f / fillTime * Time.deltaTime;
             // Tubes slide outward by the parchment width times the fill, so at fill 1 each tube
             // sits one full width from its start x.
-            leftScrollPos[0] = -lengthMultiplier * leftParchment.fillAmount + leftScrollStartX;
-            rightScrollPos[0] = lengthMultiplier * rightParchment.fillAmount + rightScrollStartX;
+            leftScrollPos[0] = lengthMultiplier * leftParchment.fillAmount + leftScrollStartX;
+            rightScrollPos[0] = -lengthMultiplier * rightParchment.fillAmount + rightScrollStartX;
             leftTube.anchoredPosition = leftScrollPos;
             rightTube.anchoredPosition = rightScrollPos;
         }
@@ -229,6 +229,7 @@ public class ScrollController : MonoBehaviour
         finished = false;
         selectingOptions = false;
         pickingCharacterToSwap = false;
+        incrementingTime = false;
         // While a chain is running, CloseScroll leaves dialogueOpen, clicking and menu state
         // untouched so the next dialogue in the chain can follow without a gap.
         SceneController.sceneController.runningDialogueChain = true;
@@ -595,7 +596,7 @@ public class ScrollController : MonoBehaviour
         // Indices below 99 name a hero slot directly and override any name found above.
         if (charInt < 99)
         {
-            speakerName = database._heroBase[charInt].renamedName;
+            speakerName = database._heroBaseCollection[charInt].renamedName;
         }
 
 
