@@ -195,9 +195,9 @@ public class ShopController : MonoBehaviour
         // The count never exceeds the free slots below maxItemsToHold. A negative elapsed time or
         // a full shop yields zero.
         a = Mathf.Clamp(a, 0, maxItemsToHold - shopBase.myShopItems.Count);
-        // timeMadeSpacer starts at the number of items owed. GenerateStringItems counts it down so
-        // each item gets a back-dated creation time.
-        timeMadeSpacer = a;
+        // timeMadeSpacer starts at the number of items that will be chosen. GenerateStringItems
+        // counts it down so each item gets a back-dated creation time.
+        timeMadeSpacer = Mathf.Min(a, shopBase.generateInterval * daysToKeepItems);
         GenerateItemList(a, useSceneBatch);
     }
 
@@ -289,10 +289,9 @@ public class ShopController : MonoBehaviour
             {
                 itemPrefab = Resources.Load("Prefabs/Items/" + resourcesPath) as GameObject;
 
-                // A missing prefab ends the whole batch. generatingItems then stays true, because
-                // the reset at the end is never reached.
+                // A missing prefab skips only that entry, so the reset at the end is still reached.
                 if (itemPrefab == null)
-                    yield break;
+                    continue;
                 newItem = Instantiate(itemPrefab, transform.position, Quaternion.identity);
                 newItem.SetActive(false);
                 newItem.name = split[1];
@@ -484,7 +483,7 @@ public class ShopController : MonoBehaviour
                 {
                     if (split[2] == "Random")
                     {
-                        if (myIB.m_MaterialType.ToString() == "Iron")
+                        if (myIB.m_MaterialType.ToString() == "Iron" && shopBase.availableMetals.Count > 0)
                         {
                             metalInt = GetRandomMetal();
                             split[2] = shopBase.availableMetals[metalInt];
