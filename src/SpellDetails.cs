@@ -1948,6 +1948,7 @@ public class SpellDetails : MonoBehaviour
             {
                 StopCoroutine(thisRoutine);
             }
+            thisRoutine = thisEC.GoToLocationSpecailzed(myTarget.transform.position, 0, true);
             StartCoroutine(thisRoutine);
             yield return new WaitForSeconds(1f);
         }
@@ -2045,9 +2046,9 @@ public class SpellDetails : MonoBehaviour
             thisEarthRes.outliner = newOutliner;
             SetOutlinerSBColors(thisEarthRes.SB, new Color(1, 0.5f, 0, 1));
 
-            // The party member's index is taken from the target's position in confirmedCharacters.
+            // The target's own object is checked for being active.
             // Start is called by hand because Unity does not run Start on an inactive object.
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!thisEarthRes.ranStart)
                 {
@@ -2123,7 +2124,7 @@ public class SpellDetails : MonoBehaviour
             stat1.outliner = newOutliner;
             SetOutlinerSBColors(stat1.SB, new Color(0.3f, 0.2f, 0f, 1));
 
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!stat1.ranStart)
                 {
@@ -2179,7 +2180,7 @@ public class SpellDetails : MonoBehaviour
             GameObject newOutliner = Tracker.ST.gameVariables.CreateEntityOutliner(confirmedCharacters[i].entityController.combatController, new Color(1, 0, 0, 1), true);
             stat1.outliner = newOutliner;
             SetOutlinerSBColors(stat1.SB, new Color(1, 0f, 0f, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!stat1.ranStart)
                 {
@@ -2234,7 +2235,7 @@ public class SpellDetails : MonoBehaviour
             GameObject newOutliner = Tracker.ST.gameVariables.CreateEntityOutliner(confirmedCharacters[i].entityController.combatController, new Color(1, 1, 0, 1), true);
             stat1.outliner = newOutliner;
             SetOutlinerSBColors(stat1.SB, new Color(1, 1, 0, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!stat1.ranStart)
                 {
@@ -2300,7 +2301,7 @@ public class SpellDetails : MonoBehaviour
             thisWeapon.outliner = newOutliner;
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[5], 0.75f * Tracker.ST.settingsController.masterSoundVolume);
             SetOutlinerSBColors(thisWeapon.SB, new Color(0, 1, 1, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!thisWeapon.ranStart)
                 {
@@ -2359,7 +2360,7 @@ public class SpellDetails : MonoBehaviour
             thisWeapon.outliner = newOutliner;
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[5], 0.75f * Tracker.ST.settingsController.masterSoundVolume);
             SetOutlinerSBColors(thisWeapon.SB, new Color(0, 1, 1, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!thisWeapon.ranStart)
                 {
@@ -2418,7 +2419,7 @@ public class SpellDetails : MonoBehaviour
             thisWeapon.outliner = newOutliner;
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[5], 0.75f * Tracker.ST.settingsController.masterSoundVolume);
             SetOutlinerSBColors(thisWeapon.SB, new Color(0, 1, 1, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!thisWeapon.ranStart)
                 {
@@ -2478,7 +2479,7 @@ public class SpellDetails : MonoBehaviour
             thisWeapon.outliner = newOutliner;
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[5], 0.75f * Tracker.ST.settingsController.masterSoundVolume);
             SetOutlinerSBColors(thisWeapon.SB, new Color(0, 1, 1, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!thisWeapon.ranStart)
                 {
@@ -2533,7 +2534,7 @@ public class SpellDetails : MonoBehaviour
             GameObject newOutliner = Tracker.ST.gameVariables.CreateEntityOutliner(confirmedCharacters[i].entityController.combatController, new Color(0, 1, 1, 1), true);
             stat1.outliner = newOutliner;
             SetOutlinerSBColors(stat1.SB, new Color(0, 1, 1, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!stat1.ranStart)
                 {
@@ -2592,7 +2593,7 @@ public class SpellDetails : MonoBehaviour
             GameObject newOutliner = Tracker.ST.gameVariables.CreateEntityOutliner(confirmedCharacters[i].entityController.combatController, new Color(0.7f, 1, 0, 1), true);
             stat1.outliner = newOutliner;
             SetOutlinerSBColors(stat1.SB, new Color(0.7f, 1, 0, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!stat1.ranStart)
                 {
@@ -2659,7 +2660,7 @@ public class SpellDetails : MonoBehaviour
             GameObject newOutliner = Tracker.ST.gameVariables.CreateEntityOutliner(confirmedCharacters[i].entityController.combatController, new Color(1, 0, 1, 1), true);
             stat1.outliner = newOutliner;
             SetOutlinerSBColors(stat1.SB, new Color(1, 0, 1, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!stat1.ranStart)
                 {
@@ -2719,7 +2720,7 @@ public class SpellDetails : MonoBehaviour
             GameObject newOutliner = Tracker.ST.gameVariables.CreateEntityOutliner(confirmedCharacters[i].entityController.combatController, new Color(1, 1, 1, 1), true);
             thisArmor.outliner = newOutliner;
             SetOutlinerSBColors(thisArmor.SB, new Color(1, 1, 1, 1));
-            if (!Tracker.ST.partyController.partyMembers[i].activeSelf)
+            if (!confirmedCharacters[i].gameObject.activeSelf)
             {
                 if (!thisArmor.ranStart)
                 {
@@ -2801,9 +2802,9 @@ public class SpellDetails : MonoBehaviour
                 }
                 else
                 {
-                    for (int m = 0; m < SceneController.sceneController.otherRunes.Count; m++)
+                    for (int m = 0; m < SceneController.sceneController.otherRunes[n].transform.childCount; m++)
                     {
-                        MoonCycleController moonController = SceneController.sceneController.otherRunes[m].GetComponent<MoonCycleController>();
+                        MoonCycleController moonController = SceneController.sceneController.otherRunes[n].transform.GetChild(m).GetComponent<MoonCycleController>();
                         if (moonController && moonController.canBeBound)
                         {
                             interactableRunes.Add(moonController);
