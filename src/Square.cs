@@ -7,19 +7,24 @@ class Square
     private HashSet<Square> neighbors;
     private void InitializeSquare(){}
     /// <summary>
-    /// Depth-first walk that marks every square within maxDistance steps; the shared hit set stops
-    /// cycles from recursing forever.
+    /// Depth-first walk that marks every square within maxDistance steps; the shared map of best
+    /// remaining steps stops cycles from recursing forever.
     /// </summary>
     private void _find_accessable(int maxDistance, HashSet<Square> hit) {
+        this._find_accessable(maxDistance, hit, new Dictionary<Square, int>());
+    }
+    private void _find_accessable(int maxDistance, HashSet<Square> hit, Dictionary<Square, int> best) {
         hit.Add(this);
+        best[this] = maxDistance;
         // A negative starting maxDistance never reaches zero and would walk the whole connected
         // grid.
         if (maxDistance == 0) {return;}
         foreach(Square sq in this.neighbors) {
-            // A square already reached by a longer path is skipped, so a shorter path found later
-            // does not revisit it; some squares within range can be missed.
-            if (!hit.Contains(sq)) {
-                sq._find_accessable(maxDistance-1, hit);
+            // A square already reached with at least as many remaining steps is skipped; a shorter
+            // path found later revisits it.
+            int prev;
+            if (!best.TryGetValue(sq, out prev) || prev < maxDistance-1) {
+                sq._find_accessable(maxDistance-1, hit, best);
             }
         }
     }
