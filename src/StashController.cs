@@ -753,12 +753,15 @@ public class StashController : MonoBehaviour {
     public void RegisterItems() {
         for (int i = 0; i < stashBase.myItems.Count; i++) {
             string materialName = stashBase.myItems[i].m_MaterialType.ToString();
+            string enchantedString = "";
+            if (stashBase.myItems[i].forcedEnchant) {
+                enchantedString = "/*";
+            }
 
-            if (!stashBase.recordedItems.Contains(stashBase.myItems[i].m_ItemType.ToString() + "/" + stashBase.myItems[i].prefabName + "/" + materialName)) {
-                string enchantedString = "";
-                if (stashBase.myItems[i].forcedEnchant) {
-                    enchantedString = "/*";
-                }
+            string recordName = stashBase.myItems[i].m_ItemType.ToString() + "/" + stashBase.myItems[i].prefabName + "/" + materialName;
+            // An enchanted item may be recorded with or without its "/*" suffix (a random roll is
+            // recorded without it), so either form counts as recorded.
+            if (!stashBase.recordedItems.Contains(recordName) && !stashBase.recordedItems.Contains(recordName + enchantedString)) {
                 stashBase.recordedItems.Add(stashBase.myItems[i].m_ItemType.ToString() + "/" + stashBase.myItems[i].prefabName + "/" + materialName + enchantedString);
 
                 if (dropStash) {
