@@ -117,7 +117,8 @@ public class StatChange : MonoBehaviour
                 effectPosition[1] += 0.1f;
                 SB.SetEffectType("Magic");
                 myEffectController.SetEffectType("Magic");
-                combatCycler.listOfLights.Add(effect.transform.GetChild(0).gameObject.GetComponent<Light>());
+                if (combatCycler)
+                    combatCycler.listOfLights.Add(effect.transform.GetChild(0).gameObject.GetComponent<Light>());
             }
 
             if (SB.effectName == "chilled_1-1")
@@ -159,7 +160,7 @@ public class StatChange : MonoBehaviour
                 effect.transform.localScale = Vector3.one;
 
             //Play sound effect
-            if (SB.m_EffectType.ToString() != "None")
+            if (SB.m_EffectType.ToString() != "None" && (int)SB.m_EffectType <= Tracker.ST.soundController.elementalHits1.Count - 1)
             {
                 // The effect type is used as an index into the hit sounds, so its order must match
                 // that list.
@@ -535,8 +536,18 @@ public class StatChange : MonoBehaviour
         }
 
 
-        // Loss is applied before the enhancer multiplies the number, so the enhancer changes the
-        // shown and recorded value, not the points taken.
+        //If we have an enhancement buff that plays with the debuffs we will multiply the damage.
+        if (myEnhancer != null)
+        {
+
+            if (SB.damageType == myEnhancer.SB.damageType)
+            {
+                myDamage = Mathf.RoundToInt(myDamage * myEnhancer.SB.damageMultiplier);
+            }
+        }
+
+        // The enhancer multiplies the number before loss is applied, so the points taken match the
+        // shown and recorded value.
         GF.CalcualteHPLoss(entityStats, (int)myDamage);
         GF.CalcualteMPLoss(entityStats, (int)myManaDamage);
 
@@ -561,17 +572,6 @@ public class StatChange : MonoBehaviour
                 Tracker.ST.gameVariables.myVariables.statTracker.deaths += 1;
             }
             entityStats.entityController.ClearDeadCampRoles();
-        }
-
-
-        //If we have an enhancement buff that plays with the debuffs we will multiply the damage.
-        if (myEnhancer != null)
-        {
-
-            if (SB.damageType == myEnhancer.SB.damageType)
-            {
-                myDamage = Mathf.RoundToInt(myDamage * myEnhancer.SB.damageMultiplier);
-            }
         }
 
 
