@@ -41,6 +41,8 @@ public class StoneController : MonoBehaviour
         }
 
         thisStone.sceneName = thisScene.sceneName;
+        thisStone.stoneX = teleportLoc[0];
+        thisStone.stoneY = teleportLoc[1];
         if (!sceneContainsStone)
         {
             // First time this stone is seen in the scene, the inspector record becomes the stored
