@@ -43,9 +43,11 @@ public class TestMover : MonoBehaviour
         {
 
             // W moves up at half speed and shrinks by 0.5 per second to fake depth; S does the
-            // reverse. Nothing limits the scale.
+            // reverse. W never shrinks the scale to zero or below.
             myCharacter.transform.position += new Vector3(0, speed / 2 * Time.deltaTime, 0);
-            myCharacter.transform.localScale -= (Vector3.one * Time.deltaTime / 2);
+            Vector3 currentScale = myCharacter.transform.localScale;
+            if (Mathf.Min(currentScale.x, currentScale.y, currentScale.z) > Time.deltaTime / 2)
+                myCharacter.transform.localScale -= (Vector3.one * Time.deltaTime / 2);
             currentSpeed = speed;
         }
         if (Input.GetKey(KeyCode.S))
