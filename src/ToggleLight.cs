@@ -1053,6 +1053,7 @@ public class ToggleLight : MonoBehaviour {
         // camping.
         if(!lightStatusBeforeCamp) ToggleTorch(false);
         if(stealthStatusBeforeCamp) Tracker.ST.playerController.ToggleStealth(true);
+        stealthStatusBeforeCamp = false;
 
         Tracker.ST.uiController.ToggleJoystick(true);
         Tracker.ST.uiController.JoyStickButton(true);
