@@ -323,6 +323,7 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
             print("MAP");
             floatingText.text = tooltipNote;
             floatingToolTip.SetActive(true);
+            Tracker.ST.gameVariables.haltCountdown = false;
             yield break;
         }
 
