@@ -435,7 +435,7 @@ public class TrapController : MonoBehaviour
 
             // DisableTrap deactivates the parent object, so it runs after all damage and UI
             // updates are done.
-            if (disableAfterUse == true)
+            if (triggerController.neverDisable == false && disableAfterUse == true)
             {
                 DisableTrap();
             }
