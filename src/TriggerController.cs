@@ -536,8 +536,8 @@ public class TriggerController : MonoBehaviour
     {
         GameObject enemy = GetEntity(inputName);
         // Fires when presence differs from genericBool or the enemy is inactive. If the enemy is
-        // missing and genericBool is false, enemy.activeSelf is read on null.
-        if ((enemy == null) == genericBool || !enemy.activeSelf)
+        // missing and genericBool is false, nothing fires.
+        if ((enemy == null) == genericBool || (enemy != null && !enemy.activeSelf))
         {
             if (otherTriggers.Count > 0)
             {
@@ -1117,7 +1117,7 @@ public class TriggerController : MonoBehaviour
         }
         else
         {
-            inputGameObject.transform.position = locationPos;
+            entity.transform.position = locationPos;
         }
     }
 
@@ -1248,7 +1248,7 @@ public class TriggerController : MonoBehaviour
         removeSemicolon = removeSemicolon.Replace("-", "");
         string entry = Tracker.ST.uiController.inputController.inputEntry.ToLower();
 
-        if (entry == thisWord || entry == removeSemicolon || (inputName != null && inputName != "" && (entry == inputName || removeSemicolon == inputName)))
+        if (entry == thisWord || entry == removeSemicolon || (inputName != null && inputName != "" && (entry == inputName || entry.Replace("'", "").Replace("-", "") == inputName)))
         {
             if (secretLink != null)
             {
@@ -2019,6 +2019,7 @@ public class TriggerController : MonoBehaviour
     public void UnlockNextQuestPhase()
     {
         QuestBase qb = Parser.GetQuest(Tracker.ST.database._myQuests, inputName);
+        if (qb == null) return;
         if (inputInt == 0)
         {
             for (int i = 0; i < qb.phases.Count; i++)
