@@ -333,7 +333,7 @@ public partial class UIController : MonoBehaviour
 
         // Collect is offered only when some other inventory entry has the same prefab and material
         // and this stack still has room. Worn items are never offered it.
-        if (!currentlySelectedItem.name.Contains("Body"))
+        if (!currentlySelectedItem || !currentlySelectedItem.name.Contains("Body"))
         {
             for (int i = 0; i < partyController.inventoryItems.Count; i++)
             {
