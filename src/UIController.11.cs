@@ -213,8 +213,9 @@ public partial class UIController : MonoBehaviour
             // This overrides the SetActive(true) above, so the add/remove button appears only for
             // spells that CanThisBeDragged allows.
             addOrRemoveASButton.gameObject.SetActive(num4);
-            // currentSpell is reassigned only in spell view. Outside it, the icon and special-case
-            // code below use the spell kept from an earlier selection.
+            // The magic-school slot is updated only in spell view. The icon and special-case code
+            // below use the selected spell.
+            currentSpell = this.spellBase[currentAbility];
             if (displaySpells)
             {
                 specialAbilitySlot.SetActive(true);
@@ -518,7 +519,7 @@ public partial class UIController : MonoBehaviour
     {
         skillNameBoxText.text = abilityBase[currentAbility].skill_Text;
         abilityLevelBoxText.text = "<color=#FFF4C2>Skill Level: </color><color=#FAC960>" + Mathf.Clamp(abilityBase[currentAbility].skill_Lvl, 1f, abilityBase[currentAbility].cappedLevel) + "</color>";
-        skillCostBoxText.text = "<color=#FFF4C2>Cost: </color>" + Parser.GetSpellCost(characterStats, characterStats.skillsHolder.mySpells, abilityBase[currentAbility].skillName, false);
+        skillCostBoxText.text = "<color=#FFF4C2>Cost: </color>" + Parser.GetAbilityCost(characterStats, characterStats.skillsHolder.myAbilities, abilityBase[currentAbility].skillName, false).ToString();
         float num = Mathf.Clamp(Mathf.Max(partyController.GetStatBonus(characterStats.totalSPI), partyController.GetStatBonus(characterStats.totalMND)) + 1f, 0f, 9999f);
         skillCostBoxText.text += "<color=#FFFFFF> / </color>";
         tierInfo.transform.parent.gameObject.SetActive(false);
