@@ -352,10 +352,10 @@ public partial class UIController : MonoBehaviour {
 			bool oneReqMet = false;
 			bool twoReqMet = false;
 			
-			// Both requirements index itemAttributeModifiers[0] before the Count > 0 checks below,
-			// so an empty list throws here.
-			float strOnLookAtEquip = oneOfEm.strReq - oneOfEm.strReqMod - oneOfEm.itemAttributeModifiers[0].modStrReq;
-			float strTwoOnLookAtEquip = oneOfEm.strReqTwoHanded - oneOfEm.strReqMod - oneOfEm.itemAttributeModifiers[0].modStrReq;
+			// Both requirements take the first modifier's modStrReq only when the list has an
+			// entry; the Count > 0 checks below then decide whether they count.
+			float strOnLookAtEquip = oneOfEm.strReq - oneOfEm.strReqMod - (oneOfEm.itemAttributeModifiers.Count > 0 ? oneOfEm.itemAttributeModifiers[0].modStrReq : 0);
+			float strTwoOnLookAtEquip = oneOfEm.strReqTwoHanded - oneOfEm.strReqMod - (oneOfEm.itemAttributeModifiers.Count > 0 ? oneOfEm.itemAttributeModifiers[0].modStrReq : 0);
 			if(oneOfEm.itemAttributeModifiers.Count > 0 && strOnLookAtEquip <= characterStats.totalSTR) {
 				oneReqMet = true;
 			}
