@@ -244,6 +244,7 @@ public class DisarmController : MonoBehaviour
         Tracker.ST.uiController.interactionJoystick.destinationVisible = true;
         Tracker.ST.uiController.ToggleJoystick(Tracker.ST.database._myVariables.joystickUse);
         Tracker.ST.uiController.aFloatingMenuIsOpen = false;
+        Tracker.ST.uiController.ToggleButtonLineup();
 
         if(currentKey!=null)
         currentKey.canBeDiscarded = true;

@@ -595,10 +595,10 @@ public partial class UIController : MonoBehaviour
         }
 
         // The hide-all step above does not return. With a floating menu, shop, training or service
-        // open but no menu and no combat, buttons are shown again here.
+        // open, the lineup stays hidden unless camping.
         if (aMenuIsOpen == false && sceneController.inCombat == false)
         {
-            if (toggleLight.camping == false)
+            if (toggleLight.camping == false && aFloatingMenuIsOpen == false && shopping == false && training == false && servicing == false)
             {
                 for (int i = 0; i < Tracker.ST.uiController.buttonLineUp.Count; i++)
                 {
