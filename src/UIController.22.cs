@@ -566,8 +566,9 @@ public partial class UIController : MonoBehaviour
         Tracker.ST.gameVariables.tutorialObject = loreCenter;
         print("Cancelling Spellcasting from LoreOption");
         Tracker.ST.spellDetails.CancelSpellsCasting();
-        // Time stops before the index is read, so the teleport branch in combat or while disabled
-        // still leaves time stopped.
+        // Time stops before the index is read; the previous scale comes back when no menu or
+        // teleport options open.
+        float previousTimeScale = Time.timeScale;
         Time.timeScale = 0;
 
         int index = loreDropdown.value;
@@ -594,6 +595,7 @@ public partial class UIController : MonoBehaviour
         }
         else if (index == 2)
         {
+            Time.timeScale = previousTimeScale;
             if (!SceneController.sceneController.inCombat)
             {
                 if (Tracker.ST.gameVariables.myVariables.teleportDisabled == true)
@@ -603,6 +605,7 @@ public partial class UIController : MonoBehaviour
                 }
                 else
                 {
+                    Time.timeScale = 0;
                     ShowTeleportOptions();
                 }
             }
@@ -611,6 +614,10 @@ public partial class UIController : MonoBehaviour
         {
             print("Potions!");
             ToggleRecipes();
+        }
+        else
+        {
+            Time.timeScale = previousTimeScale;
         }
 
         if (index != 4)
