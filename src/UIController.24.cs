@@ -37,15 +37,14 @@ public partial class UIController : MonoBehaviour
 					// charactersWhoUsed. The stats list is indexed in parallel with partyMembers.
 					if (!iBase.charactersWhoUsed.Contains(Tracker.ST.partyController.partyMembers[x].name) && !Tracker.ST.partyController.allCharacterStats[x].isAnimal)
 					{
-						// This flag is set before the skill check, so the message and the used
-						// flag fire even when no eligible member has the skill.
-						somebodyLearned = true;
+						// This flag is set only when a member has the skill and learns from it.
 						string[] skillNames = iBase.invokeOnGenerate.Split('_');
 
 						SkillBase sBase = Parser.GetSkillBase(Tracker.ST.partyController.allCharacterStats[x].skillsHolder.mySkills, skillNames[1]);
 
 						if (sBase.doIHaveThisSkill)
 						{
+							somebodyLearned = true;
 							sBase.skill_Progress += int.Parse(skillNames[2]);
 
 							leveler.SetSkillLvl(Tracker.ST.partyController.allCharacterStats[x], Tracker.ST.partyController.allCharacterStats[x].gameObject, sBase);
@@ -305,13 +304,18 @@ public partial class UIController : MonoBehaviour
 
 	public void NextToolTip (bool forward)
 	{
-		// Combat uses the separate combat tooltip list for the bounds. With an empty list, the
-		// index clamps to 0 and the lookup throws.
+		// Combat uses the separate combat tooltip list for the bounds. With an empty list, nothing
+		// is shown.
 		int final = Tracker.ST.messageQueuer.tooltipAlerts.Count;
 
 		if (sceneController.inCombat)
 		{
 			final = Tracker.ST.messageQueuer.combatTooltipAlerts.Count;
+		}
+
+		if (final == 0)
+		{
+			return;
 		}
 
 		if (forward)
