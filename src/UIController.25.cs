@@ -139,8 +139,9 @@ public partial class UIController : MonoBehaviour
         Tracker.ST.mapController.mapName.text = SceneController.sceneController.sceneTitle;
 
         // The map only closes when no skill, ability or spell buttons are showing. If the map is
-        // open and that holder has children, neither branch runs, yet the camera and canvas
-        // toggles at the end still flip. The two then fall out of step with inMap.
+        // open and that holder has children, the method returns here, so the camera and canvas
+        // toggles at the end stay in step with inMap.
+        if (mapController.inMap && Tracker.ST.uiController.skillAbilitySpellButtonHolder.childCount != 0) { return; }
         if (mapController.inMap && Tracker.ST.uiController.skillAbilitySpellButtonHolder.childCount == 0)
         {
             // Short joystick lockout and reset flags keep the button press that closed the map
