@@ -227,13 +227,6 @@ public partial class UIController : MonoBehaviour {
 
         if (combatCycler != null) {
 
-            Tracker.ST.uiController.loreDropdown.interactable = false;
-            aMenuIsOpen = true;
-            combatCycler.quickSlots.SetActive(false);
-            combatCycler.combatAbilities.ResetMods();
-            combatCycler.combatAbilities.ResetButton(true);
-
-
             if (combatCycler.abilityInProgress) {
                 return;
             }
@@ -244,9 +237,14 @@ public partial class UIController : MonoBehaviour {
                 return;
             }
 
+            Tracker.ST.uiController.loreDropdown.interactable = false;
+            aMenuIsOpen = true;
+            combatCycler.quickSlots.SetActive(false);
+            combatCycler.combatAbilities.ResetMods();
+            combatCycler.combatAbilities.ResetButton(true);
+
             // Clicking is blocked and selection starts only after the in-progress, moving and
-            // attacking checks pass; an early return there leaves the menu flagged open with quick
-            // slots hidden.
+            // attacking checks pass; an early return there leaves the menu state untouched.
             sceneController.disableAllClicking = true;
             combatCycler.selectionActive = true;
         }
@@ -479,16 +477,9 @@ public partial class UIController : MonoBehaviour {
         skillAbilitySpellButtonHolder.transform.localScale = new Vector3(spellAbilityButtonScale, spellAbilityButtonScale, 1);
 
         ToggleJoystick(false);
-        Tracker.ST.uiController.loreDropdown.interactable = false;
 
 
         if (combatCycler != null) {
-
-            aMenuIsOpen = true;
-            combatCycler.quickSlots.SetActive(false);
-            combatCycler.combatAbilities.ResetMods();
-
-            combatCycler.combatAbilities.ResetButton(true);
 
             if (combatCycler.abilityInProgress) {
                 return;
@@ -500,9 +491,16 @@ public partial class UIController : MonoBehaviour {
                 return;
             }
 
+            aMenuIsOpen = true;
+            combatCycler.quickSlots.SetActive(false);
+            combatCycler.combatAbilities.ResetMods();
+
+            combatCycler.combatAbilities.ResetButton(true);
+
             sceneController.disableAllClicking = true;
             combatCycler.selectionActive = true;
         }
+        Tracker.ST.uiController.loreDropdown.interactable = false;
 
 
         if (skillAbilitySpellButtonHolder.transform.childCount > 0) {
@@ -610,6 +608,13 @@ public partial class UIController : MonoBehaviour {
         // Clicking is re-enabled when no item was built, as happens whenever consumable is false.
         if (skillAbilitySpellButtonHolder.childCount == 0) {
             sceneController.disableAllClicking = false;
+            Tracker.ST.uiController.loreDropdown.interactable = true;
+            if (combatCycler != null) {
+                aMenuIsOpen = false;
+                if (!combatCycler.currentEntityController.summoned) {
+                    combatCycler.quickSlots.SetActive(true);
+                }
+            }
         }
     }
 
