@@ -499,12 +499,12 @@ public partial class UIController : MonoBehaviour
             // Service shops open on the services view, and the services button stays available.
             // Shops with goods but no services open on buy/sell. Shops with neither hide both item
             // slots and service buttons.
-            if(currentShopKeeperEC.shopController.offersServices){
+            if(currentShopKeeperEC != null && currentShopKeeperEC.shopController.offersServices){
                 ServicesToggleProxy();
             }
-            if (currentShopKeeperEC.shopController.offersServices)
+            if (currentShopKeeperEC != null && currentShopKeeperEC.shopController.offersServices)
                 servicesButton.gameObject.SetActive(true);
-            else if (currentShopKeeperEC.shopController.offersGoods || currentShopKeeperEC.shopController.shopBase.offersGoodsNow)
+            else if (currentShopKeeperEC == null || currentShopKeeperEC.shopController.offersGoods || currentShopKeeperEC.shopController.shopBase.offersGoodsNow)
             {
                 buySellButton.gameObject.SetActive(true);
                 BuySellToggle();
