@@ -100,6 +100,10 @@ public partial class UIController : MonoBehaviour
                 DetectItemTypeToFillBoxes();
                 FillItemBoxes();
                 PopulateSharedInventory();
+                if (hasMoonStone)
+                {
+                    Tracker.ST.gameVariables.myVariables.moonstoneCount = Parser.GetItemNumberInGroupInvAndChests("Moonstones");
+                }
                 SetUpInventoryButtons();
 
                 return;
