@@ -242,7 +242,7 @@ public partial class UIController : MonoBehaviour
                         // Every modifier is checked and later ones overwrite the frame sprite. A
                         // superior modifier therefore wins over honed, fine or exquisite on the
                         // same modifier, and the last matching modifier decides the frame.
-                        for (int j = 0; j < myItem.itemAttributeModifiers.Count; j++)
+                        for (int j = 0; myItem.itemAttributeModifiers != null && j < myItem.itemAttributeModifiers.Count; j++)
                         {
 
                             if(myItem.m_ItemType.ToString() == "Weapon")
