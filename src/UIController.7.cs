@@ -596,9 +596,11 @@ public partial class UIController : MonoBehaviour
                     {
                         PlaceItemHighlighter(shopItemSlots[i].gameObject);
                     }
-                    else
+                    else if (currentItem.transform.parent != shopEnt.entityStats.myItemsForSaleHolder ||
+                        currentItem.transform.GetSiblingIndex() < shopItemStartNum ||
+                        currentItem.transform.GetSiblingIndex() >= shopItemStartNum + 15)
                     {
-                        // A highlighter left for an item not on this slot is removed.
+                        // A highlighter left for an item not on this page is removed.
                         if (itemHighlighter != null)
                         {
                             print("Destroying highlighter");
