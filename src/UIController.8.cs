@@ -468,6 +468,7 @@ public partial class UIController : MonoBehaviour
             img.color = Color.white;
             go.transform.GetChild(1).gameObject.SetActive(false);
             go.transform.GetChild(2).gameObject.SetActive(false);
+            go.transform.GetChild(5).gameObject.SetActive(false);
             go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "";
         }
         // Cell 15 is made non-interactable on the skills tab. RefreshSkillButtons at the top of
