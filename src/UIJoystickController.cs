@@ -1783,7 +1783,7 @@ public class UIJoystickController : MonoBehaviour
         for (int i = 0; i < inAngle.Count; i++)
         {
 
-            if (!inAngle[i] || inAngle[i].activeSelf == true)
+            if (inAngle[i] && inAngle[i].activeSelf == true)
             {
                 float distance = Vector2.Distance(startScrollPos, inAngle[i].transform.position);
 
