@@ -102,7 +102,7 @@ public class WeaponController : MonoBehaviour
 
                 // This name must match the one searched for in the ward loop below, or the ward is
                 // never given a carrier.
-                campFireLight.name = "TorchFireLightWard_3x3";
+                campFireLight.name = "CampFireLightWard_3x3";
                 campFireLight.transform.SetParent(Tracker.ST.wardMasterController.wardHolder.transform);
                 SceneController.sceneController.combatCycler.mainLightWard = campFireLight;
 
