@@ -194,6 +194,7 @@ public class WeaponShadow : MonoBehaviour
                     // the lean.
                     mySpriteRenderer.material.SetFloat(Tracker.ST.gameVariables.shadows_HorizontalSkew, transform.parent.localScale.x * myHorizontalSkew);
                     myShadowBender.transform.localScale = Tracker.ST.shadowController.treeReScale;
+                    mySpriteRenderer.flipX = playerSpriteRenderer.flipX;
                     if (!extensionPiece)
                     {
                         myShadowBender.transform.position = GetModPosition();
