@@ -30,6 +30,8 @@ namespace XNode.Examples.DialogueGraph
             NodePort port = null;
             // Option ports are found by name, so path 2 reads the port "options 2".
             port = GetOutputPort("options " + pathToTake.ToString());
+            if (port == null)
+                return;
             if (!port.IsConnected)
             {
                 if (ST.uiController.scrollController.gameObject.activeSelf)
