@@ -586,11 +586,11 @@ public partial class CombatAbilities : MonoBehaviour
             print("y");
 
             //MOVE THE POOR BASTARD
-            defenderStats.entityController.combatController.pos = newPos; //this should move them through Update()
             float flySpeed = 20f;
             float damageMod = 1f;
             if (!defenderStats.rooted)
             {
+                defenderStats.entityController.combatController.pos = newPos; //this should move them through Update()
                 print("Moving Target Buffer");
                 // MoveTowards lands exactly on newPos, so this loop ends once the target arrives.
                 while (target.transform.position != newPos)
