@@ -57,4 +57,18 @@ public class PromptTests : GameTest
         input.ApplyInputField();
         Assert.Equal("opensesame", input.inputEntry);
     }
+
+    [Fact]
+    public void ADelayedMessageShowsOnceItsDelayIsOverThoughTimeIsStopped()
+    {
+        Assert.True(GameScene.StartNewGame());
+        AlertController alert = ST.uiController.alertController;
+        Vector3 home = alert.transform.position;
+        // Waiting off-screen, the alert already stops time; its delay runs on real time.
+        alert.OpenAlert("The bell tolls.", 0.5f, false, "Midnight");
+        Assert.True(EngineLoop.RunUntil(() => alert.displayText.text == "The bell tolls.", 300));
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal(home, alert.transform.position);
+        Assert.Equal("Midnight", alert.displayTitleText.text);
+    }
 }
