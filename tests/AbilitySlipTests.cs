@@ -188,6 +188,19 @@ public class AbilityDamageTests : QuickSlotAbilityTest
             Aim(rat);
         }, 0));
     }
+
+    [Fact]
+    public void HamstringAddsItsBonusToItsOwnBlow()
+    {
+        CombatController lannon = Battle(Placeholders.Rat, Placeholders.Rat);
+        GameObject rat = Cycler.enemiesList[0];
+        // Hamstring with a damage mod of 5, on the rat beside Lannon.
+        Assert.Equal(5, Wound(rat, () =>
+        {
+            Use(lannon, new AbilityBase { skillName = "Hamstring", skill_Lvl = 1, cappedLevel = 10, dmgMod = 5 });
+            rat.GetComponent<CombatController>().OnMouseDown();
+        }));
+    }
 }
 
 public class PushSpellTests : QuickSlotAbilityTest
