@@ -1244,9 +1244,9 @@ public class ToggleLight : MonoBehaviour {
             Tracker.ST.buttonLists.characterButtons[i].SetActive(false);
         }
 
-        // objectsList references the shared campingButtons list, so the character buttons added
-        // below are appended to that list itself.
-        Tracker.ST.uiJoystickController.objectsList = Tracker.ST.buttonLists.campingButtons;
+        // objectsList is a copy of the shared campingButtons list, so the character buttons added
+        // below are not appended to that list itself.
+        Tracker.ST.uiJoystickController.objectsList = new List<GameObject>(Tracker.ST.buttonLists.campingButtons);
         if (SceneController.sceneController.thisScene.m_CampStatus.ToString() != "Inn")
         {
             // Entry 9 is the default focus at a camp and entry 27 at an inn.
