@@ -359,15 +359,15 @@ public class PlayerController : MonoBehaviour {
                     if (Tracker.ST.uiController.scrollController.gameObject.activeSelf) {
                         return;
                     }
+                    if (sceneController.disableAllClicking || partyController.spreading) {
+                        return;
+                    }
                     print("Canceling Spell Casting from Toggle Settings");
                     Tracker.ST.spellDetails.CancelSpellsCasting();
                     if (Tracker.ST.uiController.currentStashC != null) {
                         Tracker.ST.uiController.CloseStash();
                     }
                     
-                    if (sceneController.disableAllClicking || partyController.spreading) {
-                        return;
-                    }
                     if (Tracker.ST.uiController.inputController.gameObject.activeSelf) {
                         return;
                     }
