@@ -150,6 +150,27 @@ public class DoorTrapTests : GameTest
         Assert.False(box.stashBase.trapped);
     }
 
+    // A locked strongbox with no trap, picked in the inventory, opens and hides its pick button.
+    [Fact]
+    public void ALockedStrongboxWithoutATrapOpensWhenPickedInTheInventory()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Placeholders.Item("Prefabs/Items/Chest/strongbox_1-1", new ItemBase { prefabName = "strongbox_1-1", m_ItemType = ItemBase.ItemType.Chest, identifiedName = "Strongbox", chest = true })
+            .AddComponent<StashController>();
+        GF.AddWeakItem("Chest/strongbox_1-1");
+        int slot = ST.partyController.inventoryItems.FindIndex(i => i.prefabName == "strongbox_1-1");
+        StashController box = ST.partyController.inventoryHolder.GetChild(slot).GetComponent<StashController>();
+        box.stashBase.locked = true;
+        box.stashBase.lockDifficulty = -100;
+        ST.uiController.ToggleInventory();
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ST.uiController.ItemInvSlot[slot]);
+        ST.uiController.FetchInventoryItemStats();
+        DisarmController panel = ST.uiController.disarmController;
+        Press(panel.uiPickLockButton.gameObject);
+        Assert.False(box.stashBase.locked);
+        Assert.False(panel.uiPickLockButton.gameObject.activeSelf);
+    }
+
     [Fact]
     public void AClickOpensAnUnlockedDoorAndASecondClosesItBringingBackWhatItHid()
     {
