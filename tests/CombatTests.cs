@@ -135,6 +135,18 @@ public class HeroTurnTests : CombatTest
         Assert.Equal(Stats(hero.gameObject).displayName + " attacked Giant Rat and hit for " + (hp - Stats(rat).totalHitPoints) + ".", report);
         Assert.NotEqual(hero, Cycler.currentEntityController);
     }
+
+    // Select on the gamepad lists the combat buttons and the turn portraits, each time afresh.
+    [Fact]
+    public void TheGamepadListsTheCombatButtonsAndPortraitsOnce()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        int buttons = ST.buttonLists.combatButtons.Count;
+        Cycler.SetCombatButtons();
+        Cycler.SetCombatButtons();
+        Assert.Equal(buttons, ST.buttonLists.combatButtons.Count);
+        Assert.Equal(buttons + ST.uiController.turnOrderHolder.childCount, ST.uiJoystickController.objectsList.Count);
+    }
 }
 
 // Job 36: abilities in combat; job 38: the bleed it leaves.
