@@ -245,6 +245,16 @@ public class TravelTests : OverworldTests
         // Stones stand on whole tiles.
         Assert.Equal(new Vector3(5, 6, -1), ST.player.transform.position);
     }
+
+    [Fact]
+    public void TeleportPickedWhileDisabledLeavesTimeRunning()
+    {
+        ST.gameVariables.myVariables.teleportDisabled = true;
+        Time.timeScale = 1;
+        ST.uiController.loreDropdown.value = 2;
+        Assert.False(ST.uiController.locationSelectMenu.activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+    }
 }
 
 // Job 13: populate a scene with monsters (the crypt: spider markers, a patch where spiders come back).
