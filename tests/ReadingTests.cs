@@ -67,6 +67,18 @@ public class ReadingTests : GameTest
     }
 
     [Fact]
+    public void APrimerOfASkillNoHeroHasTeachesNothingAndStaysUnread()
+    {
+        Assert.True(GameScene.StartNewGame());
+        SkillBase hero = Parser.GetSkillBase(ST.partyController.allCharacterStats[0].skillsHolder.mySkills, "Identify");
+        hero.doIHaveThisSkill = false;
+        float heroProgress = hero.skill_Progress;
+        ItemBase primer = Read("Book/identify_primer_1-1");
+        Assert.Equal(heroProgress, hero.skill_Progress);
+        Assert.False(primer.used);
+    }
+
+    [Fact]
     public void EachNewMagicWordEndsInASyllableNotUsedBefore()
     {
         Assert.True(GameScene.StartNewGame());
