@@ -90,6 +90,22 @@ public class InventoryTests : GameTest
         Assert.Equal(2, ST.partyController.inventoryItems[split].numberInStack);
     }
 
+    [Fact]
+    public void TrashingPartOfTheMoonstonesLowersTheirCount()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Placeholders.Item("Prefabs/Items/Special/moonstones_1-1", new ItemBase { prefabName = "moonstones_1-1", m_ItemType = ItemBase.ItemType.Special, identifiedName = "Moonstones", numberInStack = 1, stackMax = 99 });
+        int index = SelectNewItem("Special/moonstones_1-1", 0);
+        ST.partyController.inventoryItems[index].numberInStack = 5;
+        ST.gameVariables.myVariables.moonstoneCount = 5;
+        ST.uiController.FetchInventoryItemStats();
+        ST.uiController.amountToImpliment = 2;
+        ST.uiController.trashIcon.GetComponent<Button>().onClick.Invoke();
+        ST.uiController.trashOptions.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(3, ST.partyController.inventoryItems[index].numberInStack);
+        Assert.Equal(3, ST.gameVariables.myVariables.moonstoneCount);
+    }
+
     // A button of the sorting menu (the pad steps through them).
     static GameObject SortBy(string name)
     {
