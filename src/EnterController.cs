@@ -48,9 +48,9 @@ public class EnterController : MonoBehaviour {
             return;
         }
 
-        // Input.GetKey is true on every frame the key is held, so repeats are throttled by
-        // preventDoubleEvent below rather than by the key test.
-        if (gameObject.activeSelf && (Input.GetKey(KeyCode.Return) || (Tracker.ST.keyMapperController.gpadSouth[0] && allowA) || (Tracker.ST.keyMapperController.gpadWest[0] && allowX))) {
+        // Return counts only on the frame it goes down, as the gamepad buttons do, so holding it
+        // does not resubmit once preventDoubleEvent runs out.
+        if (gameObject.activeSelf && (Input.GetKeyDown(KeyCode.Return) || (Tracker.ST.keyMapperController.gpadSouth[0] && allowA) || (Tracker.ST.keyMapperController.gpadWest[0] && allowX))) {
             if (CheckBlock())
             {
                 return;
