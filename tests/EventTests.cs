@@ -47,6 +47,26 @@ public class EventTests : GameTest
         Assert.True(ST.gameVariables.myVariables.foundFairy);
     }
 
+    // A trigger that completes a quest pays its experience once: walked into again, it pays no more.
+    [Fact]
+    public void AQuestCompletedByATriggerPaysItsRewardOnce()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Vector3 start = ST.player.transform.position;
+        QuestBase chore = Placeholders.Data(new QuestBase { questName = "Chore", expReward = 10 });
+        chore.phases.Add(Placeholders.Data(new QuestPhaseBase { phaseName = "Do it", parentQuestName = "Chore", known = true }));
+        QuestBase quest = ST.uiController.AddQuest(chore, true, false);
+        EntityStats leader = ST.partyController.allCharacterStats[0];
+        float exp = leader.experiencePoints;
+        TriggerHere("Chore", "CompleteQuest", t => t.listOfStrings = new List<string> { "Chore" });
+        EngineLoop.RunFrames(2);
+        Assert.True(quest.completed);
+        Assert.Equal(exp + 10, leader.experiencePoints);
+        MovePlayer(start + Vector3.right * 5);
+        MovePlayer(start);
+        Assert.Equal(exp + 10, leader.experiencePoints);
+    }
+
     // A trigger hangs the merchant's shop sign, which drops into view; a press on it opens
     // their shop, and another trigger takes it up again.
     [Fact]
