@@ -108,6 +108,32 @@ public class FogMapTests : GameTest
         Assert.False(map.inMap);
     }
 
+    // With the marker armed, a drag pans the map and its release drops no marker; a click does.
+    [Fact]
+    public void DraggingTheMapPansItWithoutDroppingTheMarker()
+    {
+        Assert.True(GameScene.StartNewGame());
+        Vector3Int at = Vector3Int.RoundToInt((Vector2)ST.player.transform.position);
+        MapController map = ST.mapController;
+        ST.uiController.ToggleMap();
+        map.waypointButton.onClick.Invoke();
+        Vector3 camera = map.thisCamera.transform.position;
+        PointerEventData drag = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        EngineInput.mousePosition = ST.uiController.mapCamera.WorldToScreenPoint(at + new Vector3Int(2, 0, 0));
+        EngineInput.SetMouseButton(0, true);
+        map.OnPointerDown(drag);
+        EngineInput.mousePosition += new Vector3(60, 0, 0);
+        map.OnBeginDrag(drag);
+        map.OnDrag(drag);
+        EngineLoop.RunFrames(1);
+        EngineInput.SetMouseButton(0, false);
+        map.OnPointerUp(drag);
+        Assert.NotEqual(camera, map.thisCamera.transform.position);
+        Assert.True(map.wayPoint == null);
+        ClickMap(at + new Vector3Int(2, 0, 0), 1);
+        Assert.True(map.wayPoint != null);
+    }
+
     [Fact]
     public void OpeningADoorClearsTheFogInSightRingByRingAndAWallHidesWhatLiesBehindIt()
     {
