@@ -91,6 +91,35 @@ public class QuestTests : GameTest
         Assert.Equal("Lost Gem", ui.questNameBox.GetComponent<Text>().text);
     }
 
+    // A give goal of two items, the first not held: handing the goat the second does not do it.
+    [Fact]
+    public void AGiveGoalOfTwoItemsIsNotDoneByHandingOverOnlyTheLast()
+    {
+        Assert.True(GameScene.StartNewGame());
+        QuestBase feast = Placeholders.Data(new QuestBase { questName = "Goat Feast", expReward = 50 });
+        feast.phases.Add(Placeholders.Data(new QuestPhaseBase
+        {
+            phaseName = "Feed the goat", parentQuestName = "Goat Feast", solveMethod = "Give", itemToAcquire = "Milk Bucket/Bread Loaf", numberNeeded = 1,
+            needsListener = true, known = true, entitiesToTarget = new List<string> { "Goat" },
+        }));
+        QuestBase quest = ST.uiController.AddQuest(feast, false, false);
+        EngineLoop.RunFrames(2);
+        EntityController goat = GameScene.PlaceTownsfolk("Goat", ST.player.transform.position + Vector3.right, null, e =>
+        {
+            e.giveReactors = new List<string> { "Food/bread_loaf_1-1" };
+            e.giveReactions = new List<string> { "Follow" };
+            e.recieveReactors = new List<string> { "FollowIcon/goat_follow_1-1" };
+        });
+        EngineLoop.RunFrames(1);
+        EngineInput.mousePosition = ST.cameraController.thisCamera.WorldToScreenPoint(goat.transform.position);
+        goat.OnMouseDown();
+        float exp = ST.partyController.allCharacterStats[0].experiencePoints;
+        Press(ST.uiController.exchangeController.giveButton.gameObject);
+        Assert.False(quest.phases[0].completed);
+        Assert.False(quest.completed);
+        Assert.Equal(exp, ST.partyController.allCharacterStats[0].experiencePoints);
+    }
+
     static string Shown(GameObject box)
     {
         return box.GetComponent<Text>().text;
