@@ -23,6 +23,20 @@ public class ShopTests : GameTest
         return merchant;
     }
 
+    // Two days on, a merchant owes two items of stock that no longer exists: they are passed over
+    // and the scene's restock ends, so later restocks are not held back.
+    [Fact]
+    public void StockThatNoLongerExistsIsPassedOverAndTheRestockEnds()
+    {
+        Assert.True(GameScene.StartNewGame());
+        ST.dayNightController.globalTime += 2;
+        EntityController merchant = GameScene.PlaceTownsfolk("Merchant", ST.player.transform.position + Vector3.right, null,
+            e => e.shopController.itemsICanGenerate.Add("Potion/withered_1-1"));
+        EngineLoop.RunFrames(10);
+        Assert.True(merchant.shopController.shopBase.lastRecordedSpawnTime > 0);
+        Assert.False(SceneController.sceneController.generatingItems);
+    }
+
     // A click on a slot: the shop's (its first item) or the shared inventory's.
     static ItemBase Pick(GameObject slot, bool shopSlot)
     {
