@@ -1395,6 +1395,10 @@ public class Invoker : MonoBehaviour
         public void CompleteQuestPhase()                            //Deprecated, used otherName for questName and substitute name for questPhaseName
         {
             QuestBase qb = Parser.GetQuest(Tracker.ST.database._myQuests, otherName);
+            if (qb == null)
+            {
+                return;
+            }
             QuestPhaseBase qp = Parser.GetQuestPhase(qb.phases, substituteName);
             qp.known = true;
             qp.hidden = false;
