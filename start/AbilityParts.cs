@@ -1,4 +1,4 @@
-// The start's part for abilities in battle (job 36): the prefabs the abilities load by name.
+// The start's part for abilities in battle: the prefabs the abilities load by name.
 // Values are made up for the run.
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// The start's part for a battle begun while the party camps (job 34 from job 20): the campfire is
+// The start's part for a battle begun while the party camps: the campfire is
 // also a prop of the battle field (its flame the prop's sprite), the field's torch hides its
 // second part's sprite when the fire lights the field instead, and a watcher who spots a monster
 // points at it with the scanner.

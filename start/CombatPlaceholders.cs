@@ -1,4 +1,4 @@
-// The start's placeholder assets for battles (jobs 34–40): a monster (Prefabs/Monsters/<name>) with
+// The start's placeholder assets for battles: a monster (Prefabs/Monsters/<name>) with
 // the values its designer would give it, the parts a fighter and a weapon carry in battle, and the
 // highlighters the combat code loads. Values are made up for the run.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The start's part for battles (jobs 34–40): a combat scene (a scene whose name contains "combat")
+// The start's part for battles: a combat scene (a scene whose name contains "combat")
 // as its designer laid it out — the combat manager with its turn engine, resolver and abilities,
 // the field's tilemaps (where each side may stand, the flee edges, the ground strips), the torch,
 // the loot stash — and the first scene's parts that battles use (the formation's places on the

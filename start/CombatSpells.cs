@@ -1,4 +1,4 @@
-// The start's part for spells in battle (job 36): the area markers that follow the pointer while a
+// The start's part for spells in battle: the area markers that follow the pointer while a
 // hero holds a spell over its target (the combat manager's two marker prefabs, small and large,
 // whose copies fade out and go when released);
 // the designer's offsets of the two rings of tiles round one, which area spells search; the health

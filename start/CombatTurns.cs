@@ -1,4 +1,4 @@
-// The start's part for a hero's turn commands (jobs 35 and 39): the delay, flee,
+// The start's part for a hero's turn commands: the delay, flee,
 // flip and auto buttons as the designer wired them to the UI's turn handlers, the
 // button that cancels a cast, and the spells and summon buttons.
 using UnityEngine;
@@ -16,7 +16,7 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddPersistentListener(NamedButton("FlipButton", ui.transform).onClick, ui.FlipCharProxy);
     }
 
-    // The button that lets the hero's turn play itself (job 39).
+    // The button that lets the hero's turn play itself.
     static void WireAutoTurn(UIController ui)
     {
         UnityEditor.Events.UnityEventTools.AddPersistentListener(ui.autoTurnButton.GetComponent<Button>().onClick, ui.AutoProxy);

@@ -1,4 +1,4 @@
-// The start's placeholder heroes and starting items (job 5): the hero prefabs that the party
+// The start's placeholder heroes and starting items: the hero prefabs that the party
 // controller's collection lists and instantiates (Prefabs/Characters/<name>), and the crook, bread
 // and satchel of a new game. Values are made up for the run.
 using System;

@@ -1,4 +1,4 @@
-// The start's part for the menus and panels of a running game (jobs 1–3): the panels' parts
+// The start's part for the menus and panels of a running game: the panels' parts
 // that the code reaches by child index, the party slots and quick slots, the achievements, and
 // the references that a scene leaves empty until the game fills them.
 using System.Collections.Generic;

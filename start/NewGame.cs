@@ -1,4 +1,4 @@
-// The start's part for character creation and the new game (job 5): the creation screen's parts
+// The start's part for character creation and the new game: the creation screen's parts
 // that the code reaches by child index, the heroes that the party controller's collection lists,
 // the designer's starting data, and StartNewGame, which runs the creation screen the way a player
 // does until the new game runs.

@@ -1,4 +1,4 @@
-// The start's part for the overworld (jobs 11–15: walking and the party's trail, travel between
+// The start's part for the overworld (walking and the party's trail, travel between
 // areas, populating a level, sneaking and spotting, field talents and spells): what the first
 // scene's designer set on the player, and the placeholder prefabs these jobs load by name.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The start's part for the party's progression (jobs 6–10): experience and levels, the character
+// The start's part for the party's progression: experience and levels, the character
 // sheet, respec, party management and skill training. Values the designer set in the Inspector
 // are made up for the run.
 using System.Collections.Generic;
@@ -253,8 +253,8 @@ public static partial class GameScene
         WireParty(ui, book);
     }
 
-    // The skill menu's parts for spending points (job 6) and the character sheet's resist tab
-    // (job 7). The skill increase group: the + and − arrows (part 0, where the tutorial points, and
+    // The skill menu's parts for spending points and the character sheet's resist tab.
+    // The skill increase group: the + and − arrows (part 0, where the tutorial points, and
     // part 1) count points up or down while held, and its increase button spends them. A party
     // slot's level-up tab (which a scene pops up) opens that hero's inventory, its name ending in
     // the slot's number.
@@ -304,7 +304,7 @@ public static partial class GameScene
         UnityEditor.Events.UnityEventTools.AddVoidPersistentListener(OnPointer(arrow, EventTriggerType.PointerUp), letGo);
     }
 
-    // The party's parts (job 9). The formation panel holds the twelve places and its back button
+    // The party's parts. The formation panel holds the twelve places and its back button
     // to the inventory. A hero is dismissed from the dismiss button on his party slot (its part 0,
     // shown while his inventory is open) or in talk: it opens the dismiss question (the
     // controller steps through its yes and no), whose yes dismisses him and whose no keeps him.

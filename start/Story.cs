@@ -1,4 +1,4 @@
-// The start's part for dialogue, quests, scripted events, items, loot and shops (jobs 21–29): the
+// The start's part for dialogue, quests, scripted events, items, loot and shops: the
 // scene's objects and the designer's data that the code reaches for them, the townsfolk, items and
 // quest they use (values made up for the run), and test helpers that place a townsperson and build
 // a conversation as the dialogue editor would.

@@ -1,4 +1,4 @@
-// The start's part for the UI tutorials (job 4): the tutorials that the designer placed under the
+// The start's part for the UI tutorials: the tutorials that the designer placed under the
 // game manager's tutorial holder, each a TutorialController over its steps (TutorialObjects, its
 // children), hidden until the game launches one by name or by index. Steps are made up: a line of
 // text each, the character creation tutorial's first step done when the trait is picked. Also the

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
 
-// Job 36: abilities and spells from a quick slot, on the Wanderer (Lannon) facing a giant rat.
+// Abilities and spells from a quick slot, on the Wanderer (Lannon) facing a giant rat.
 public abstract class QuickSlotAbilityTest : CombatTest
 {
     // A battle of a tough Lannon against tough rats (100 hit points each), at Lannon's turn.

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 44: earn achievements and view statistics (AchievementController, StatTrackerController).
+// Earn achievements and view statistics (AchievementController, StatTrackerController).
 public class AchievementTests : GameTest
 {
     public AchievementTests()

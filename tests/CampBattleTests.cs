@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Job 34: a battle begun by a monster that creeps up on the party (an ambush), at camp or not.
+// A battle begun by a monster that creeps up on the party (an ambush), at camp or not.
 public class CampBattleTests : CombatTest
 {
     static void Ambush()

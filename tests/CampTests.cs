@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 20: camp, rest, stay at an inn, use the torch.
+// Camp, rest, stay at an inn, use the torch.
 public class CampTests : GameTest
 {
     // A new game; at the given time of day the player makes camp.

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 5: create a character and start a new game.
+// Create a character and start a new game.
 public class CharacterCreationTests : GameTest
 {
     [Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-// Job 7: the character sheet and derived stats.
+// The character sheet and derived stats.
 public class CharacterSheetTests : GameTest
 {
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Job 19: the day/night clock.
+// The day/night clock.
 public class ClockTests : GameTest
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Job 36: spells and abilities of the second half of the combat abilities, cast by Lannon from a
+// Spells and abilities of the second half of the combat abilities, cast by Lannon from a
 // quick slot on his turn against giant rats.
 public abstract class CastingTest : CombatTest
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Battles (jobs 34–40) after a new game (the party: the Wanderer and the dog), against giant rats.
+// Battles after a new game (the party: the Wanderer and the dog), against giant rats.
 public abstract class CombatTest : GameTest
 {
     protected CombatTest()
@@ -49,7 +49,7 @@ public abstract class CombatTest : GameTest
     }
 }
 
-// Job 34: start a battle.
+// Start a battle.
 public class BattleStartTests : CombatTest
 {
     [Fact]
@@ -115,7 +115,7 @@ public class BattleStartTests : CombatTest
     }
 }
 
-// Job 35: a hero's turn.
+// A hero's turn.
 public class HeroTurnTests : CombatTest
 {
     [Fact]
@@ -137,7 +137,7 @@ public class HeroTurnTests : CombatTest
     }
 }
 
-// Job 36: abilities in combat; job 38: the bleed it leaves.
+// Abilities in combat; the bleed it leaves.
 public class AbilityTests : CombatTest
 {
     [Fact]
@@ -243,7 +243,7 @@ public class AbilityTests : CombatTest
     }
 }
 
-// Job 37: hits, damage and deaths (CombatCalculator), on the Wanderer's bare-handed blows.
+// Hits, damage and deaths (CombatCalculator), on the Wanderer's bare-handed blows.
 public class HitTests : CombatTest
 {
     // One blow of the current hero on the rat as MakeAnAttack deals it; the rat's wound.
@@ -387,7 +387,7 @@ public class HitTests : CombatTest
     }
 }
 
-// Job 37: flanking.
+// Flanking.
 public class FlankingTests : CombatTest
 {
     // Blows the Wanderer (little to hit with, much flanking) lands on a rat with 500 dodge.
@@ -432,7 +432,7 @@ public class FlankingTests : CombatTest
     }
 }
 
-// Job 39: the monsters' turns.
+// The monsters' turns.
 public class MonsterTurnTests : CombatTest
 {
     [Fact]
@@ -517,7 +517,7 @@ public class MonsterTurnTests : CombatTest
     }
 }
 
-// Job 40: end a battle (won on a hero's auto turn, job 39).
+// End a battle (won on a hero's auto turn).
 public class BattleEndTests : CombatTest
 {
     [Fact]

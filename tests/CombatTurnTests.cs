@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 35: a hero's turn commands (flip, delay, skip, flee), and a battle the party loses.
+// A hero's turn commands (flip, delay, skip, flee), and a battle the party loses.
 public class TurnCommandTests : CombatTest
 {
     static void Click(GameObject button)

@@ -6,7 +6,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 43: rebind keys and play with a gamepad or keyboard (KeyMapperController, UIJoystickController).
+// Rebind keys and play with a gamepad or keyboard (KeyMapperController, UIJoystickController).
 public class ControlsTests : GameTest
 {
     static Text KeyLabel(string binding)
@@ -90,7 +90,7 @@ public class ControlsTests : GameTest
         get { return ST.buttonHighlighter.myTarget; }
     }
 
-    // Job 43 with a pad only (ButtonLists hands each window's buttons to the pad): a new game from
+    // With a pad only (ButtonLists hands each window's buttons to the pad): a new game from
     // the menu, then a battle, a shop, a brewing table and a camp in the first level.
     [Fact]
     public void APadAloneStartsAGameAndWorksTheWindows()

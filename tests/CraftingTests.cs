@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 30–33: brew potions, forge, enchant/strip/amplify, sharpen. A new game's party (crook,
+// Brew potions, forge, enchant/strip/amplify, sharpen. A new game's party (crook,
 // bread and satchel in slots 0–2) in the first level; items come as rewards do.
 public class CraftingTests : GameTest
 {
@@ -64,7 +64,7 @@ public class CraftingTests : GameTest
         button.GetComponent<Button>().onClick.Invoke();
     }
 
-    // Job 30: the Healing recipe from the recipe list at a brewing table: its page's button puts
+    // The Healing recipe from the recipe list at a brewing table: its page's button puts
     // one of each ingredient on the table ("Ingredient/*" takes the first ingredient), the empty
     // button takes them back, the brew button makes Brew/4 potions (Brew 12 × 1.3 = 16 → 4), the
     // potion slot shows the potion, and the potion dragged onto a free inventory slot lands there.
@@ -105,7 +105,7 @@ public class CraftingTests : GameTest
         Assert.True(healing.hasMade);
     }
 
-    // Job 30's recipe book with more recipes than a page holds (fourteen rows): its page buttons
+    // The recipe book with more recipes than a page holds (fourteen rows): its page buttons
     // step a page, a row shows its recipe, the recipe page's arrows the next and previous one;
     // the back button returns to the list.
     [Fact]
@@ -139,7 +139,7 @@ public class CraftingTests : GameTest
         Assert.Equal(14, ui.recipeNameHolder.childCount);
     }
 
-    // Job 31: forging an iron sword (tier 2) with iron (its material button, then the forge's):
+    // Forging an iron sword (tier 2) with iron (its material button, then the forge's):
     // 2 ore a tier, 30 gold × tier × difficulty, +1 max damage; the sword stays iron; Brew practice.
     [Fact]
     public void ForgingWithIronAddsDamageForOreAndGold()
@@ -158,7 +158,7 @@ public class CraftingTests : GameTest
         Assert.Equal(1f, Parser.GetSkillProgress(Party.allCharacterStats[0].skillsHolder.mySkills, "Brew"));
     }
 
-    // Job 32: at an enchanter's (talked to, services asked for) the panel waits for an item; an
+    // At an enchanter's (talked to, services asked for) the panel waits for an item; an
     // enchant stripped from a sword goes to the pool; put on chain mail it costs the mail's base
     // (0) plus its difficulty less a third of Brew (STR 2, Brew 1 → 1) Manatite; amplifying it
     // adds 2 for the enchant's difficulty (2) in Manatite.
@@ -197,7 +197,7 @@ public class CraftingTests : GameTest
         Assert.Equal(7, Count("manatite_1-1"));
     }
 
-    // Job 33: sharpening an iron sword (tier 2) with an Elder Stone (its button, then the
+    // Sharpening an iron sword (tier 2) with an Elder Stone (its button, then the
     // sharpener's): 250 × (iron 2 + 1) × tier × difficulty gold and the stone; a sharpened
     // modifier +1/+1, raised again by the next sharpening, which costs double.
     [Fact]
@@ -262,7 +262,7 @@ public class CraftingTests : GameTest
         Assert.Equal(2, Count("white_root_1-1"));
         Press(ST.uiController.brewSetup.transform.GetChild(7));
         Assert.Equal(1, Count("healing_1-1"));
-        // The settings opened from the table close it and the unused talk book (job 21).
+        // The settings opened from the table close it and the unused talk book.
         ST.uiController.ToggleSettings();
         Assert.True(ST.uiController.settingsToggle);
         Assert.False(ST.uiController.brewing);
@@ -421,7 +421,7 @@ public class CraftingTests : GameTest
         Assert.DoesNotContain(enchant, mail.itemAttributeModifiers);
     }
 
-    // Job 31 rule: a superior forging (Brew 99 always earns the quality roll; seed 4 rolls
+    // A superior forging (Brew 99 always earns the quality roll; seed 4 rolls
     // superior) raises every bonus the sword already has by one and the same amount.
     [Fact]
     public void ASuperiorForgingRaisesEachBonusByTheSameAmount()
@@ -439,7 +439,7 @@ public class CraftingTests : GameTest
         Assert.Equal(new[] { bonuses.modSTR, bonuses.modSTR }, new[] { bonuses.modHealthRegen, bonuses.modManaRegen });
     }
 
-    // Job 32 rule: amplifying raises a creature-type multiplier by a tenth of the amplifier (2),
+    // Amplifying raises a creature-type multiplier by a tenth of the amplifier (2),
     // as a superior roll does: +40% against rats becomes +60%, and the next amplify still costs
     // Ceil(0.6 × 3) = 2 Manatite.
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using XNode.Examples.DialogueGraph;
 
-// Job 21: talk to NPCs.
+// Talk to NPCs.
 public class DialogueTests : GameTest
 {
     // A townsperson beside the player (a merchant, who may keep a shop), talking along the given
@@ -214,7 +214,7 @@ public class DialogueTests : GameTest
         ScrollController scroll = ST.uiController.scrollController;
         Assert.True(EngineLoop.RunUntil(() => scroll.displayText.text.Contains("waves.") && !scroll.animatingText, 300));
         Assert.Contains("Wren waves.", scroll.displayText.text);
-        // A tutorial's step that names her (job 4).
+        // A tutorial's step that names her.
         scroll.ClickCycle();
         TutorialController tutorial = ST.GMTutorialHolder.Find("FormationTutorial").GetComponent<TutorialController>();
         tutorial.tutorialObject[0].dialogue = "@ waits.";

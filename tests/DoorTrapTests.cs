@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 17: open doors, pick locks, disarm traps.
+// Open doors, pick locks, disarm traps.
 public class DoorTrapTests : GameTest
 {
     static DoorController Door(string name, int difficulty)

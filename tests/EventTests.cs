@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using XNode.Examples.DialogueGraph;
 
-// Job 24: play scripted scenes and events.
+// Play scripted scenes and events.
 public class EventTests : GameTest
 {
     // A trigger area the level's designer laid where the player stands, running the named action.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Job 29: give items to creatures; keep a pet; harvest.
+// Give items to creatures; keep a pet; harvest.
 public class ExchangeTests : GameTest
 {
     // A goat in the first level, beside the player: it follows whoever gives it bread, and

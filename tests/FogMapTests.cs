@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-// Job 18: explore with fog of war and the map.
+// Explore with fog of war and the map.
 public class FogMapTests : GameTest
 {
     // The fog cell over a world tile (cells are centred one cell up and right of their index).

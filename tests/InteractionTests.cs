@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 16: interact with world objects.
+// Interact with world objects.
 public class InteractionTests : GameTest
 {
     // A pot the designer placed beside the player: one use, 5–9 coins, a gate in its group.

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 25: manage inventory and equipment.
+// Manage inventory and equipment.
 public class InventoryTests : GameTest
 {
     // Opens the inventory on a hero's portrait, adds an item to the shared inventory and clicks its

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-// Job 26: use consumables.
+// Use consumables.
 public class ItemUseTests : GameTest
 {
     // From the action menu's item list: picks the potion's button, then the hero's portrait.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Job 27: loot chests.
+// Loot chests.
 public class LootTests : GameTest
 {
     // A chest the level's designer placed beside the player, holding the given items and coins.
@@ -100,7 +100,7 @@ public class LootTests : GameTest
         Assert.False(given.needsIdentification);
     }
 
-    // Breaking a gem-bearing rock (a job 16 toggle) rolls for a gem (GF.CheckForGemChange): one
+    // Breaking a gem-bearing rock (a world object's toggle) rolls for a gem (GF.CheckForGemChange): one
     // is found when the d500 roll, the rock's boost (−20 when left at 0) and the party's find-gems
     // reach 480; the leader's counts once. Seed 1 rolls 124, then 3 (an amethyst): find-gems 375
     // make 479, nothing; 376 make 480, an amethyst.

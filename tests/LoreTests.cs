@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 45: browse monster lore, the bestiary (UIController, GenerateMonsterRoster, FeatController).
+// Browse monster lore, the bestiary (UIController, GenerateMonsterRoster, FeatController).
 public class LoreTests : GameTest
 {
     public LoreTests()

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Job 1: the main menu's buttons (the boot itself: StartUpTests; the new game button:
+// The main menu's buttons (the boot itself: StartUpTests; the new game button:
 // CharacterCreationTests).
 public class MainMenuTests : GameTest
 {

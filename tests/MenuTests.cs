@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 2: open and close menu panels; pause the game.
+// Open and close menu panels; pause the game.
 public class MenuTests : GameTest
 {
     // In a level: I opens the leader's inventory and closes it; Escape opens the settings.

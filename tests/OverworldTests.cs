@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 11–15: walking and the party's trail, travel, a level's population, sneaking and spotting,
+// Walking and the party's trail, travel, a level's population, sneaking and spotting,
 // field talents and spells — on a new game's party (the Wanderer and the dog) at (15, -35).
 public abstract class OverworldTests : GameTest
 {
@@ -61,7 +61,7 @@ public abstract class OverworldTests : GameTest
     }
 }
 
-// Job 11: move the hero and have the party follow.
+// Move the hero and have the party follow.
 public class WalkingTests : OverworldTests
 {
     [Fact]
@@ -171,7 +171,7 @@ public class PathFindingTests : GameTest
     }
 }
 
-// Job 12: travel between areas.
+// Travel between areas.
 public class TravelTests : OverworldTests
 {
     const string Town = "town_Emerisk_indoors";
@@ -247,7 +247,7 @@ public class TravelTests : OverworldTests
     }
 }
 
-// Job 13: populate a scene with monsters (the crypt: spider markers, a patch where spiders come back).
+// Populate a scene with monsters (the crypt: spider markers, a patch where spiders come back).
 public class PopulationTests : OverworldTests
 {
     [Fact]
@@ -344,7 +344,7 @@ public class PopulationTests : OverworldTests
     }
 }
 
-// Job 14: sneak, spot and get into fights (in the crypt, two tiles from a watchful spider).
+// Sneak, spot and get into fights (in the crypt, two tiles from a watchful spider).
 public class SpottingTests : OverworldTests
 {
     SceneController crypt;
@@ -451,7 +451,7 @@ public class SpottingTests : OverworldTests
     }
 }
 
-// Job 15: field talents, dig, whisper and out-of-combat spells.
+// Field talents, dig, whisper and out-of-combat spells.
 public class FieldActionTests : OverworldTests
 {
     [Fact]

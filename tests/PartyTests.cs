@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Job 9: manage the party: recruit, dismiss, reorder, formation.
+// Manage the party: recruit, dismiss, reorder, formation.
 public class PartyTests : GameTest
 {
 

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 6: gain experience, level up and spend points.
+// Gain experience, level up and spend points.
 public class ProgressionTests : GameTest
 {
     // Picks an entry of the inventory's skill grid the way a click does: selects it and presses it.

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 3: answer message, yes/no, confirm and text-input prompts.
+// Answer message, yes/no, confirm and text-input prompts.
 public class PromptTests : GameTest
 {
     [Fact]

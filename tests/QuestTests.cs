@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using XNode.Examples.DialogueGraph;
 
-// Job 23: take, track and complete quests.
+// Take, track and complete quests.
 public class QuestTests : GameTest
 {
     // The merchant's conversation: asked about the gem, they offer the "Lost Gem" quest; once it
@@ -96,7 +96,7 @@ public class QuestTests : GameTest
         return box.GetComponent<Text>().text;
     }
 
-    // Job 23: the journal with more quests than its list holds (fourteen rows a page, the first
+    // The journal with more quests than its list holds (fourteen rows a page, the first
     // quest the new game's own): its page buttons step a page, a row shows its quest, the page's
     // arrows the next and previous quest; the giver's picture shows the quest's phase details, its
     // arrows a pair of phases at a time; the back button goes to the list, then out.

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-// Job 22: read books, notes and lore.
+// Read books, notes and lore.
 public class ReadingTests : GameTest
 {
     // Adds the item to the shared inventory, opens the inventory, picks it and presses Read.

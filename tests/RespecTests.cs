@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 8: respec stats at a station.
+// Respec stats at a station.
 public class RespecTests : GameTest
 {
     // A respec station as a level's designer places one, beside the player (or further off).

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Job 41: save, load, back up, restore and delete games (Database).
+// Save, load, back up, restore and delete games (Database).
 public class SaveTests : GameTest
 {
     // A new game, its intro skipped (while the intro runs the settings window does not open).

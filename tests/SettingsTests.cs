@@ -3,7 +3,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 42: change settings (SettingsController, AppFocus).
+// Change settings (SettingsController, AppFocus).
 public class SettingsTests : GameTest
 {
     [Fact]

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-// Job 28: buy, sell and use shop services.
+// Buy, sell and use shop services.
 public class ShopTests : GameTest
 {
     // A merchant beside the player selling the stock given (a potion) and buying weapons; talking to them and

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 1: boot the app and show the main menu.
+// Boot the app and show the main menu.
 public class StartUpTests : GameTest
 {
     [Fact]

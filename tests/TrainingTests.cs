@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 10: train skills at a kiosk or a trainer.
+// Train skills at a kiosk or a trainer.
 public class TrainingTests : GameTest
 {
     // A new game's party with Mira, in the training grounds (a waiting spot for each hero, an

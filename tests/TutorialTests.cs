@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 4: follow tutorials, tooltips and info tips.
+// Follow tutorials, tooltips and info tips.
 public class TutorialTests : GameTest
 {
     [Fact]
