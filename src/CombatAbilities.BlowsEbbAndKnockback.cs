@@ -297,9 +297,9 @@ public partial class CombatAbilities : MonoBehaviour
         // The search radius starts at 2 and grows by one for every 4 levels above 1 because of
         // integer flooring. Level 1 gives 2, level 5 gives 3, and level 9 gives 4.
         List<Vector2> listOfPoss = GF.GetSpiralNum(2 + Mathf.FloorToInt((Mathf.Clamp(abilityBase[abNum].skill_Lvl, 1, abilityBase[abNum].cappedLevel) - 1) * 3 / 12), cc.pos[0], cc.pos[1]);
-        List<Vector2> listOfPoss2 = new List<Vector2>();
+        List<Vector2> clearLinePositions = new List<Vector2>();
         int holdingMask = LayerMask.GetMask("Obstructions", "Ceiling", "Gates", "Holding", "TransparentFX");
-        RaycastHit2D hit2 = default(RaycastHit2D);
+        RaycastHit2D hit = default(RaycastHit2D);
 
         // Entity buffers are switched on only while probing tiles, so tiles occupied by entities
         // are rejected along with obstruction layers.
@@ -309,8 +309,8 @@ public partial class CombatAbilities : MonoBehaviour
         // be checked.
         for (int i2 = listOfPoss.Count - 1; i2 > -1; i2--)
         {
-            hit2 = Physics2D.Raycast(listOfPoss[i2], Vector3.forward, 5f, holdingMask);
-            if (hit2.collider != null)
+            hit = Physics2D.Raycast(listOfPoss[i2], Vector3.forward, 5f, holdingMask);
+            if (hit.collider != null)
             {
                 listOfPoss.RemoveAt(i2);
             }
@@ -323,19 +323,19 @@ public partial class CombatAbilities : MonoBehaviour
         {
             // Only tiles with a clear straight line from the caster on blockMask are kept. The
             // buffers are off at this point, so units do not block the line.
-            hit2 = Physics2D.Linecast(cc.transform.position, listOfPoss[i], blockMask);
-            if (hit2.collider == null)
+            hit = Physics2D.Linecast(cc.transform.position, listOfPoss[i], blockMask);
+            if (hit.collider == null)
             {
-                listOfPoss2.Add(listOfPoss[i]);
+                clearLinePositions.Add(listOfPoss[i]);
             }
         }
 
         #region Shows Movement Options
         //Then add a references to the starting holder.
         GameObject higlightSphere = Resources.Load("Prefabs/Highlighters/path_highlighter") as GameObject;
-        for (int i = 0; i < listOfPoss2.Count; i++)
+        for (int i = 0; i < clearLinePositions.Count; i++)
         {
-            GameObject newPathSphere = Instantiate(higlightSphere, listOfPoss2[i], Quaternion.identity);
+            GameObject newPathSphere = Instantiate(higlightSphere, clearLinePositions[i], Quaternion.identity);
             newPathSphere.transform.SetParent(combatCycler.secondaryHighlighterHolder.transform);
         }
         #endregion

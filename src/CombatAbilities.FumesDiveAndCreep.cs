@@ -123,16 +123,16 @@ public partial class CombatAbilities : MonoBehaviour
 		// calculation rather than here.
 		this.combatCycler.performAbCheckInCalc = true;
 		List<AbilityBase> abilityBase = this.combatCycler.currentEntityStats.skillsHolder.myAbilities;
-		AbilityBase abilityBase2 = abilityBase[Parser.GetAbilityNum(abilityBase, "Sweep")];
+		AbilityBase ability = abilityBase[Parser.GetAbilityNum(abilityBase, "Sweep")];
 		// The first special sound is set on currentEC before the random delayed one is chosen, so
 		// entities with no special sounds skip both.
 		if (this.combatCycler.currentEntityController.specialSound.Count > 0)
 		{
 			this.combatCycler.currentEC.audioClip = this.combatCycler.currentEntityController.specialSound[0];
 		}
-		int num = Mathf.RoundToInt(this.thisEntityStats.LVL / 2f);
-		print("Number of targets to Sweep: " + num.ToString());
-		List<GameObject> nearbyEntities = this.GetNearbyEntities(this.combatCycler.currentEntityController, false, this.combatCycler.currentEntity.transform.position, num, false, true, false, true, this.combatCycler.surroundingTiles);
+		int targetCount = Mathf.RoundToInt(this.thisEntityStats.LVL / 2f);
+		print("Number of targets to Sweep: " + targetCount.ToString());
+		List<GameObject> nearbyEntities = this.GetNearbyEntities(this.combatCycler.currentEntityController, false, this.combatCycler.currentEntity.transform.position, targetCount, false, true, false, true, this.combatCycler.surroundingTiles);
 		if (this.combatCycler.currentEntityController.specialSound.Count > 0)
 		{
 			GF.PlayDelayedSound(this.combatCycler.currentEntityController.specialSound[UnityEngine.Random.Range(0, this.combatCycler.currentEntityController.specialSound.Count)], 1f, 0.5f);
@@ -145,11 +145,11 @@ public partial class CombatAbilities : MonoBehaviour
 		}
 		// Damage multiplier is taken from the ability before the hit is attempted, so AttemptToHit
 		// sees it.
-		this.multDamageMod = abilityBase2.dmgMult;
+		this.multDamageMod = ability.dmgMult;
 		this.combatCalculator.attackers.Clear();
 		this.combatCalculator.attackers.Add(this.combatCycler.currentEntity);
 		this.combatCycler.currentEntityController.InitiateMagicAnimation();
-		this.combatCalculator.AttemptToHit(abilityBase2, true, true, 0f);
+		this.combatCalculator.AttemptToHit(ability, true, true, 0f);
 		this.CalculateMPLoss(this.combatCycler.currentEntityStats, abilityBase, null, "Sweep");
 		base.StartCoroutine(this.EndSpellCasting(1f, true));
 	}
@@ -166,9 +166,9 @@ public partial class CombatAbilities : MonoBehaviour
 		this.executingAbilityOrSpell = true;
 		this.combatCycler.performAbCheckInCalc = true;
 		List<AbilityBase> abilityBase = this.combatCycler.currentEntityStats.skillsHolder.myAbilities;
-		AbilityBase abilityBase2 = abilityBase[Parser.GetAbilityNum(abilityBase, "SeismicSlam")];
-		int num = 8;
-		List<GameObject> nearbyEntities = this.GetNearbyEntities(this.combatCycler.currentEntityController, false, this.combatCycler.currentEntity.transform.position, num, false, true, false, true, this.combatCycler.surroundingTiles);
+		AbilityBase ability = abilityBase[Parser.GetAbilityNum(abilityBase, "SeismicSlam")];
+		int targetCount = 8;
+		List<GameObject> nearbyEntities = this.GetNearbyEntities(this.combatCycler.currentEntityController, false, this.combatCycler.currentEntity.transform.position, targetCount, false, true, false, true, this.combatCycler.surroundingTiles);
 		this.combatCalculator.defenders.Clear();
 		for (int i = 0; i < nearbyEntities.Count; i++)
 		{
@@ -183,7 +183,7 @@ public partial class CombatAbilities : MonoBehaviour
 		this.combatCalculator.attackers.Add(this.combatCycler.currentEntity);
 		this.combatCycler.currentEntityController.InitiateAttackAnimation();
 		List<AbilityBase> abilityIndexAlpha = new List<AbilityBase>();
-		abilityIndexAlpha.Add(abilityBase2);
+		abilityIndexAlpha.Add(ability);
 		this.combatCalculator.AttemptAbility(abilityIndexAlpha, true, true, 0f);
 		this.CalculateMPLoss(this.combatCycler.currentEntityStats, abilityBase, null, "SeismicSlam");
 		// The rift is created by message, so CreateRift is found by its name; renaming that method
@@ -202,35 +202,35 @@ public partial class CombatAbilities : MonoBehaviour
 		this.executingAbilityOrSpell = true;
 		this.combatCycler.performAbCheckInCalc = true;
 		List<AbilityBase> abilityBase = this.combatCycler.currentEntityStats.skillsHolder.myAbilities;
-		AbilityBase abilityBase2 = abilityBase[Parser.GetAbilityNum(abilityBase, "PsychicSlap")];
+		AbilityBase ability = abilityBase[Parser.GetAbilityNum(abilityBase, "PsychicSlap")];
 		this.combatCalculator.defenders.Clear();
-		List<CombatController> list = new List<CombatController>();
+		List<CombatController> livingEnemies = new List<CombatController>();
 		for (int i = 0; i < this.combatCycler.allEnemiesCC.Count; i++)
 		{
 			if (!this.combatCycler.allEnemiesCC[i].isDead)
 			{
-				list.Add(this.combatCycler.allEnemiesCC[i]);
+				livingEnemies.Add(this.combatCycler.allEnemiesCC[i]);
 			}
 		}
 		Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.spellSounds[4], 1f * Tracker.ST.settingsController.masterSoundVolume);
 		this.combatCalculator.attackers.Clear();
 		this.combatCalculator.attackers.Add(this.combatCycler.currentEntity);
 		this.combatCycler.currentEntityController.InitiateMagicAnimation();
-		List<AbilityBase> list2 = new List<AbilityBase>();
-		list2.Add(abilityBase2);
-		for (int j = 0; j < list.Count; j++)
+		List<AbilityBase> abilityList = new List<AbilityBase>();
+		abilityList.Add(ability);
+		for (int j = 0; j < livingEnemies.Count; j++)
 		{
 			// Each extra living enemy raises every target's resistance by one. With 4 living
 			// enemies, willpower gets +3. The caster's bonus is skill level clamped to
 			// 1..cappedLevel, minus 1, so level 1 adds nothing.
-			if (this.leveler.AbilityCheck(this.combatCycler.currentEntity, (float)(list[j].entityController.entityStats.willpower + (list.Count - 1)), "PsychicSlap", (float)(Mathf.Clamp(abilityBase2.skill_Lvl, 1f, (float)abilityBase2.cappedLevel) - 1f), 1f, false) && !list[j].entityController.entityStats.cannotBeStunned)
+			if (this.leveler.AbilityCheck(this.combatCycler.currentEntity, (float)(livingEnemies[j].entityController.entityStats.willpower + (livingEnemies.Count - 1)), "PsychicSlap", (float)(Mathf.Clamp(ability.skill_Lvl, 1f, (float)ability.cappedLevel) - 1f), 1f, false) && !livingEnemies[j].entityController.entityStats.cannotBeStunned)
 			{
-				SpriteRenderer spriteRenderer = GF.GenerateBuffDebuff("debuff_stun", list[j].GetComponent<CombatController>());
+				SpriteRenderer spriteRenderer = GF.GenerateBuffDebuff("debuff_stun", livingEnemies[j].GetComponent<CombatController>());
 				// AddComponent is expected to append the new StatChange to entityStats.statChange,
 				// because the last entry is the one configured below.
-				list[j].gameObject.AddComponent<StatChange>();
-				StatChange statChange = list[j].entityController.entityStats.statChange[list[j].entityController.entityStats.statChange.Count - 1];
-				statChange.attachedTo = list[j].gameObject;
+				livingEnemies[j].gameObject.AddComponent<StatChange>();
+				StatChange statChange = livingEnemies[j].entityController.entityStats.statChange[livingEnemies[j].entityController.entityStats.statChange.Count - 1];
+				statChange.attachedTo = livingEnemies[j].gameObject;
 				statChange.SB.stunned = 1f;
 				// The stun lasts two timer units and must be filled in before Initiate.
 				statChange.SB.statTimer = 2f;
@@ -255,14 +255,14 @@ public partial class CombatAbilities : MonoBehaviour
 	{
 		print("Creating Rift");
 		this.executingAbilityOrSpell = true;
-		GameObject original = Resources.Load("Prefabs/Spells/seismic_rift_1-1") as GameObject;
+		GameObject riftPrefab = Resources.Load("Prefabs/Spells/seismic_rift_1-1") as GameObject;
 		Vector3 position = this.combatCycler.currentEntity.transform.position;
 		position[2] = 0f;
-		GameObject item = UnityEngine.Object.Instantiate<GameObject>(original, position, Quaternion.identity);
-		SpriteRenderer component = item.GetComponent<SpriteRenderer>();
-		component.sortingOrder = 9;
-		component.sortingLayerName = "Default";
-		this.combatCycler.ventCracks.Add(item);
+		GameObject rift = UnityEngine.Object.Instantiate<GameObject>(riftPrefab, position, Quaternion.identity);
+		SpriteRenderer riftRenderer = rift.GetComponent<SpriteRenderer>();
+		riftRenderer.sortingOrder = 9;
+		riftRenderer.sortingLayerName = "Default";
+		this.combatCycler.ventCracks.Add(rift);
 	}
 
 	/// <summary>
@@ -613,9 +613,9 @@ public partial class CombatAbilities : MonoBehaviour
 		List<AbilityBase> abilityBase = this.combatCycler.currentEntityStats.skillsHolder.myAbilities;
 		int abilityNum = Parser.GetAbilityNum(abilityBase, "Shriek");
 		_ = abilityBase[Parser.GetAbilityNum(abilityBase, "Shriek")];
-		int num = Mathf.RoundToInt((float)this.thisEntityStats.LVL / 3f);
-		print("Number of targets to Shriek: " + num.ToString());
-		List<GameObject> nearbyEntities = this.GetNearbyEntities(this.combatCycler.currentEntityController, false, this.combatCycler.currentEntity.transform.position, num, false, true, false, true, this.combatCycler.surroundingTiles);
+		int targetCount = Mathf.RoundToInt((float)this.thisEntityStats.LVL / 3f);
+		print("Number of targets to Shriek: " + targetCount.ToString());
+		List<GameObject> nearbyEntities = this.GetNearbyEntities(this.combatCycler.currentEntityController, false, this.combatCycler.currentEntity.transform.position, targetCount, false, true, false, true, this.combatCycler.surroundingTiles);
 		print("1");
 		this.combatCalculator.defenders.Clear();
 		for (int i = 0; i < nearbyEntities.Count; i++)
@@ -631,15 +631,15 @@ public partial class CombatAbilities : MonoBehaviour
 		this.CalculateMPLoss(this.combatCycler.currentEntityStats, abilityBase, null, "Shriek");
 		for (int j = 0; j < this.combatCalculator.defenders.Count; j++)
 		{
-			EntityStats component = this.combatCalculator.defenders[j].GetComponent<EntityStats>();
+			EntityStats targetStats = this.combatCalculator.defenders[j].GetComponent<EntityStats>();
 			// Fear strength is the clamped skill level times totalSPI/10, halved and rounded. For
 			// example, skill 4 with SPI 30 gives 4 × 3 / 2 = 6.
-			float num2 = (float)Mathf.RoundToInt(Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1f, (float)abilityBase[abilityNum].cappedLevel) * (this.combatCycler.currentEntityStats.totalSPI / 10f) / 2f);
-			if (this.leveler.AbilityCheck(this.combatCycler.currentEntity, component.resistFear, "Shriek", 0f, 1f, true))
+			float fearStrength = (float)Mathf.RoundToInt(Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1f, (float)abilityBase[abilityNum].cappedLevel) * (this.combatCycler.currentEntityStats.totalSPI / 10f) / 2f);
+			if (this.leveler.AbilityCheck(this.combatCycler.currentEntity, targetStats.resistFear, "Shriek", 0f, 1f, true))
 			{
 				// The duration is the clamped skill level divided by 3 in integer steps, then kept
 				// within 1..6. For example, skill 4 gives 1 and skill 10 gives 3.
-				StatChange statChange = this.CalculateStatChanges(Mathf.Clamp((int)Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1f, (float)abilityBase[abilityNum].cappedLevel) / 3, 1, 6), "Shriek", "debuff_fear", "afraid", this.combatCalculator.defenders[j], num2, 1f, 6f, 0f, "debuff_effect_1-1", true, true, false);
+				StatChange statChange = this.CalculateStatChanges(Mathf.Clamp((int)Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1f, (float)abilityBase[abilityNum].cappedLevel) / 3, 1, 6), "Shriek", "debuff_fear", "afraid", this.combatCalculator.defenders[j], fearStrength, 1f, 6f, 0f, "debuff_effect_1-1", true, true, false);
 			}
 		}
 		print("4");

@@ -273,23 +273,23 @@ public partial class CombatAbilities : MonoBehaviour
             //find all nearby targets around the defender
             for (int y = 0; y < combatCycler.surroundingTiles.Count; y++)
             {
-                CombatController temp;
+                CombatController nearbyEntity;
 
                 Vector3 tempLocator;
 
                 // Tiles around the defender, not the attacker, are searched for entities to push.
                 tempLocator = defenderTarget.transform.position + combatCycler.surroundingTiles[y];
 
-                temp = combatCycler.combatAbilities.GetEntityAtLocation(tempLocator);
+                nearbyEntity = combatCycler.combatAbilities.GetEntityAtLocation(tempLocator);
 
-                if (temp != null)
+                if (nearbyEntity != null)
                 {
                     // Heroes are never knocked back. Only non-hero entities are collected, and
                     // their buffers are turned off.
-                    if (!combatCycler.heroesList.Contains(temp.gameObject))
+                    if (!combatCycler.heroesList.Contains(nearbyEntity.gameObject))
                     {
-                        others.Add(temp.gameObject);
-                        temp.entityStats.myBuffer.SetActive(false);
+                        others.Add(nearbyEntity.gameObject);
+                        nearbyEntity.entityStats.myBuffer.SetActive(false);
                     }
                 }
             }

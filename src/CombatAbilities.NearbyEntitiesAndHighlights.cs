@@ -378,11 +378,11 @@ public partial class CombatAbilities : MonoBehaviour
                         {
                             if (combatCycler.allEnemiesList.Contains(entityStats.gameObject) == false)
                             {
-                                string text2 = entityStats.displayName + "<color=#D742FF> has unlocked </color>" + "<color=#AFFBFF>" + entityStats.skillsHolder.myAbilities[i].skill_Text + "</color>";
+                                string unlockedText = entityStats.displayName + "<color=#D742FF> has unlocked </color>" + "<color=#AFFBFF>" + entityStats.skillsHolder.myAbilities[i].skill_Text + "</color>";
                                 combatCycler.endAlerts.Add(entityStats.displayName + "/Unlocked2/" + entityStats.skillsHolder.myAbilities[i].skillName);
 
-                                GF.AddMessage( text2); Tracker.ST.messageQueuer.messageQueue.Add( text2);
-                                Tracker.ST.messageQueuer.logBook.Add(text2);
+                                GF.AddMessage( unlockedText); Tracker.ST.messageQueuer.messageQueue.Add( unlockedText);
+                                Tracker.ST.messageQueuer.logBook.Add(unlockedText);
                             }
                         }
                     }

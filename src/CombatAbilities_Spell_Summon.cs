@@ -146,13 +146,13 @@ public partial class CombatAbilities
                 continue;
             }
 
-            int num = 0;
+            int choiceIndex = 0;
 
             // The first summon is always summonName on the clicked tile; every later one is a
             // random creature from rodentChoices.
             if (i == 0)
             {
-                choice = animalChoices[num];
+                choice = animalChoices[choiceIndex];
             }
             else
             {
@@ -160,9 +160,9 @@ public partial class CombatAbilities
            
                 DisableAllEntityBuffers(true);
 
-                num = Random.Range(0, rodentChoices.Count);
+                choiceIndex = Random.Range(0, rodentChoices.Count);
 
-                choice = rodentChoices[num];
+                choice = rodentChoices[choiceIndex];
 
                 if (freeLocations.Count == 0) continue;
 
