@@ -84,7 +84,7 @@ public partial class CombatAbilities : MonoBehaviour
             {
                 print("Testing Directions for: " + combatCalculator.defenders[i].name);
                 GameObject defender = combatCalculator.defenders[i];
-                Vector3 shootDirection = (Vector3)defender.transform.position - (Vector3)combatCycler.currentEntity.transform.position;
+                Vector3 shootDirection = defender.transform.position - combatCycler.currentEntity.transform.position;
                 // Clamping to -1..1 keeps the push to one tile per axis. A fractional result such
                 // as 0.5 is doubled, so a defender half a tile off-axis still gets a full step;
                 // e.g. offset (3, 0.5) becomes (1, 1), a diagonal push.

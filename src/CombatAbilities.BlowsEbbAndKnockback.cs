@@ -140,7 +140,7 @@ public partial class CombatAbilities : MonoBehaviour
             }
             else if (stats.cannotBeStunned)
             {
-                StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Resisted", ((Component)stats).gameObject.transform, Vector3.zero, 1, 1f, Color.white, Color.black, true, false, 0.375f, false, 0, true));
+                StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Resisted", stats.gameObject.transform, Vector3.zero, 1, 1f, Color.white, Color.black, true, false, 0.375f, false, 0, true));
             }
         }
 
@@ -542,7 +542,7 @@ public partial class CombatAbilities : MonoBehaviour
         {
             if (defenderStats.resistKnockback)
             {
-                StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Resisted", ((Component)defenderStats).gameObject.transform, Vector3.zero, 1, 1f, Color.white, Color.black, true, false, 0.375f, false, 0, true));
+                StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Resisted", defenderStats.gameObject.transform, Vector3.zero, 1, 1f, Color.white, Color.black, true, false, 0.375f, false, 0, true));
             }
             else
             {

@@ -613,7 +613,7 @@ public partial class CombatAbilities : MonoBehaviour
 		List<AbilityBase> abilityBase = this.combatCycler.currentEntityStats.skillsHolder.myAbilities;
 		int abilityNum = Parser.GetAbilityNum(abilityBase, "Shriek");
 		_ = abilityBase[Parser.GetAbilityNum(abilityBase, "Shriek")];
-		int targetCount = Mathf.RoundToInt((float)this.thisEntityStats.LVL / 3f);
+		int targetCount = Mathf.RoundToInt(this.thisEntityStats.LVL / 3f);
 		print("Number of targets to Shriek: " + targetCount.ToString());
 		List<GameObject> nearbyEntities = this.GetNearbyEntities(this.combatCycler.currentEntityController, false, this.combatCycler.currentEntity.transform.position, targetCount, false, true, false, true, this.combatCycler.surroundingTiles);
 		print("1");

@@ -701,7 +701,7 @@ public partial class CombatAbilities : MonoBehaviour
         wc.caster = combatCycler.currentEntity;
         // Duration is one turn plus the leveling curve at the spell's effective level, which is
         // skill level plus bonus levels clamped between 1 and cappedLevel.
-        wc.timeLimit = 1 + (int)GF.GetLevelingCurve(1.25f, (int) Mathf.Clamp(combatSpells[tempSpellNumber].skill_Lvl + combatSpells[tempSpellNumber].bonusLevels, 1, combatSpells[tempSpellNumber].cappedLevel), 1, 9999);
+        wc.timeLimit = 1 + GF.GetLevelingCurve(1.25f, (int) Mathf.Clamp(combatSpells[tempSpellNumber].skill_Lvl + combatSpells[tempSpellNumber].bonusLevels, 1, combatSpells[tempSpellNumber].cappedLevel), 1, 9999);
         // The second instance is expected to have at least three children, each with a
         // FadeToNothing and a SpriteRenderer.
         for (int i = 0; i < 3; i++)

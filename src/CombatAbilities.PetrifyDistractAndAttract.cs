@@ -372,8 +372,8 @@ public partial class CombatAbilities : MonoBehaviour
         {
             // The duration argument is the clamped level divided by 3 using integer division, then
             // kept between 1 and 6. Levels 1 to 5 give 1, and levels 18 and above give 6.
-            CalculateStatChanges((int)Mathf.Clamp((int)Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1, abilityBase[abilityNum].cappedLevel) / 3, 1, 6), "Intimidate", "debuff_fear", "afraid", combatCalculator.defenders[0], chance, 1f, 6f, 0f,"debuff_effect_1-1", true, true, false);
-            CalculateStatChanges((int)Mathf.Clamp((int)Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1, abilityBase[abilityNum].cappedLevel) / 3, 1, 6), "Cower", "debuff_willpower", "modWillpower", combatCalculator.defenders[0], -magnitude, -9999, 9999, 0f, "debuff_effect_1-1", false, true, false);
+            CalculateStatChanges(Mathf.Clamp((int)Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1, abilityBase[abilityNum].cappedLevel) / 3, 1, 6), "Intimidate", "debuff_fear", "afraid", combatCalculator.defenders[0], chance, 1f, 6f, 0f,"debuff_effect_1-1", true, true, false);
+            CalculateStatChanges(Mathf.Clamp((int)Mathf.Clamp(abilityBase[abilityNum].skill_Lvl, 1, abilityBase[abilityNum].cappedLevel) / 3, 1, 6), "Cower", "debuff_willpower", "modWillpower", combatCalculator.defenders[0], -magnitude, -9999, 9999, 0f, "debuff_effect_1-1", false, true, false);
         } else
         {
             // On a failed check the ability check is called again with zero difficulty, so the

@@ -162,7 +162,7 @@ public partial class CombatAbilities : MonoBehaviour
         else if (targetES.resistKnockback)
         {
             StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Resisted",
-                ((Component)targetES).gameObject.transform
+                targetES.gameObject.transform
                 , Vector3.zero, 1, 1, Color.white, Color.black, true, false, .375f));
             // A resisted pull has no movement coroutine, so spell casting is ended here after a
             // delay instead.

@@ -136,7 +136,7 @@ public partial class CombatAbilities
             }
         }
 
-        for (int i = 0; i < (int)numOfDistractions; i++)
+        for (int i = 0; i < numOfDistractions; i++)
         {
             // At the cap the loop skips the summon, but numOfDistractions is still added to the
             // stat tracker below.
