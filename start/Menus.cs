@@ -111,7 +111,7 @@ public static partial class GameScene
             Children(button, 3);
         }
         // The last one sits in a group of its own, which the layout puts on the first moon gem
-        // (UIController.34.cs:122 moves the parent; in the canvas it moved every part of the UI).
+        // (UIController.InitializeAndButtonSetup.cs:122 moves the parent; in the canvas it moved every part of the UI).
         ui.statsLineUp[7].transform.SetParent(Child("MoonGemGroup", ui.transform, true), false);
         // The eight quick slots, each showing its choice's icon.
         Children(ui.quickSlotHolder, 8);
