@@ -45,17 +45,17 @@ public partial class UIController : MonoBehaviour
             combatSkillsHolder.transform.GetChild(i).gameObject.transform.GetChild(6).gameObject.SetActive(false);
         }
 
-        int num = 0;
+        int slotIndex = 0;
 
         // Collects every non-empty givesAbility name. The same name is added again for each
         // ability that grants it, and duplicates survive the pruning below, because Remove drops
         // just one copy per matching ability.
-        List<string> tal = new List<string>();
+        List<string> grantedAbilities = new List<string>();
         for (int i = 0; i < abilityBase.Count; i++)
         {
             if(abilityBase[i].givesAbility != null && abilityBase[i].givesAbility != "")
             {
-                tal.Add(abilityBase[i].givesAbility);
+                grantedAbilities.Add(abilityBase[i].givesAbility);
             }
         }
 
@@ -63,15 +63,15 @@ public partial class UIController : MonoBehaviour
         // whatever remains is handed to the hero as a missing ability.
         for (int i = 0; i < abilityBase.Count; i++)
         {
-            if(tal.Contains(abilityBase[i].skillName))
+            if(grantedAbilities.Contains(abilityBase[i].skillName))
             {
-                tal.Remove(abilityBase[i].skillName);
+                grantedAbilities.Remove(abilityBase[i].skillName);
             }
 
         }
 
 
-        partyController.AddAbilitiesToHero(partyController.partyMembers.IndexOf(currentCharacter), tal);
+        partyController.AddAbilitiesToHero(partyController.partyMembers.IndexOf(currentCharacter), grantedAbilities);
 
         // With 16 or fewer abilities everything fits on one page, so a stale offset left over from
         // another character is reset to the first page.
@@ -90,7 +90,7 @@ public partial class UIController : MonoBehaviour
         {
             if (abilityBase[i].doIHaveThisSkill && i >= partyController.abilityStartNum && i < (numberToDisplay + partyController.abilityStartNum))
             {
-                GameObject go = combatSkillsHolder.transform.GetChild(num).gameObject;
+                GameObject go = combatSkillsHolder.transform.GetChild(slotIndex).gameObject;
 
                 print("I " + characterStats.name + " have the Skill  " + abilityBase[i].skillName);
                 go.transform.GetChild(1).gameObject.SetActive(true);
@@ -105,7 +105,7 @@ public partial class UIController : MonoBehaviour
                     go.transform.GetChild(3).gameObject.SetActive(false);
                     go.transform.GetChild(4).gameObject.SetActive(true);
                 }
-                combatSkillsHolder.transform.GetChild(num).GetComponent<Image>().sprite = skillIcon;
+                combatSkillsHolder.transform.GetChild(slotIndex).GetComponent<Image>().sprite = skillIcon;
 
                 // A lock appears only when lockedBy names an ability whose mastery is below 1.
                 // That named ability has to exist in skillsHolder.myAbilities, because its mastery
@@ -126,11 +126,11 @@ public partial class UIController : MonoBehaviour
                     spellLock.transform.position = go.transform.position;
                     spellLock.SetActive(true);
 
-                    combatSkillsButtons[num].interactable = false;
+                    combatSkillsButtons[slotIndex].interactable = false;
                     go.transform.GetChild(5).gameObject.SetActive(true);
                     go.transform.GetChild(5).GetComponent<Image>().sprite = Resources.Load<Sprite>("Abilities/" + abilityBase[i].lockedBy);
                 }
-                num++;
+                slotIndex++;
             }
 
         }
@@ -192,10 +192,10 @@ public partial class UIController : MonoBehaviour
 
     public void PopulateSpells()
     {
-        // num starts at -1 and is incremented before the window test, so the first shown spell
-        // gets num 0. The window then runs from spellStartNum through spellStartNum + 15 among
+        // spellNumber starts at -1 and is incremented before the window test, so the first shown spell
+        // gets spellNumber 0. The window then runs from spellStartNum through spellStartNum + 15 among
         // shown spells.
-        int num = -1;
+        int spellNumber = -1;
         int numberToDisplay = 16;
         int totalNumber = 0;
 
@@ -242,7 +242,7 @@ public partial class UIController : MonoBehaviour
             combatSkillsHolder.transform.GetChild(i).gameObject.transform.GetChild(6).gameObject.SetActive(false);
         }
 
-        int num2 = 0;
+        int slotIndex = 0;
 
         // Equipment slot 6 supplies the item whose attributeList decides which spells are
         // candidates for locking. Its first entry is always exempt.
@@ -288,12 +288,12 @@ public partial class UIController : MonoBehaviour
             if (spells[i].doIHaveThisSkill && (spells[i].inSpellBook || spells[i].isLearned))
             {
 
-                num++;
+                spellNumber++;
                 totalNumber++;
 
-                if (num >= partyController.spellStartNum && num < (numberToDisplay + partyController.spellStartNum))
+                if (spellNumber >= partyController.spellStartNum && spellNumber < (numberToDisplay + partyController.spellStartNum))
                 {
-                    GameObject go = combatSkillsHolder.transform.GetChild(num2).gameObject;
+                    GameObject go = combatSkillsHolder.transform.GetChild(slotIndex).gameObject;
 
                     print("I have the Spell " + spells[i].skillName);
                     go.transform.GetChild(1).gameObject.SetActive(true);
@@ -317,12 +317,12 @@ public partial class UIController : MonoBehaviour
 
                     Sprite skillIcon = Resources.Load<Sprite>("Abilities/" + spells[i].skillName);
 
-                    Image skill = combatSkillsHolder.transform.GetChild(num2).GetComponent<Image>();
+                    Image skill = combatSkillsHolder.transform.GetChild(slotIndex).GetComponent<Image>();
                     skill.transform.GetChild(6).gameObject.SetActive((spells[i].spellTier > spellTier));
                     skill.color = Color.white;
                     skill.sprite = skillIcon;
-                    Button button = combatSkillsButtons[num2];
-                    num2++;
+                    Button button = combatSkillsButtons[slotIndex];
+                    slotIndex++;
 
 
                     // Locking is considered only for unlearned spells that are listed on the
@@ -450,8 +450,8 @@ public partial class UIController : MonoBehaviour
             if (partyController.allCharacterStats.Contains(characterStats))
             {
                 characterStats.heroBase.sawSkillPoints = true;
-                int num = Parser.GetHeroIndex(characterStats.name);
-                ui_skillIndicators[num].SetActive(false);
+                int heroIndex = Parser.GetHeroIndex(characterStats.name);
+                ui_skillIndicators[heroIndex].SetActive(false);
             }
         }
 
@@ -481,67 +481,67 @@ public partial class UIController : MonoBehaviour
             combatSkillsHolder.transform.GetChild(i).gameObject.transform.GetChild(6).gameObject.SetActive(false);
         }
 
-        int num2 = 0;
+        int slotIndex = 0;
 
         for (int i = 0; i < skillBase.Count; i++)
         {
             if (skillBase[i].doIHaveThisSkill)
             {
                 print("I " + characterStats.name + " have the Skill  " + skillBase[i].skillName);
-                print("IX = " + num2);
-                GameObject go = combatSkillsHolder.transform.GetChild(num2).gameObject;
+                print("IX = " + slotIndex);
+                GameObject go = combatSkillsHolder.transform.GetChild(slotIndex).gameObject;
                 go.transform.GetChild(1).gameObject.SetActive(true);
                 go.transform.GetChild(1).gameObject.GetComponent<Slider>().value = leveler.AmountToNexAbilitytLVL(currentCharacter, skillBase[i].skillName);
 
-                float amnt = partyController.GetSkillBonuses(characterStats, skillBase[i].skillName);
-                print("Stat Bonus Mult: " + amnt);
+                float skillBonuses = partyController.GetSkillBonuses(characterStats, skillBase[i].skillName);
+                print("Stat Bonus Mult: " + skillBonuses);
 
-                float skLL = skillBase[i].skill_Lvl;
+                float skillLvl = skillBase[i].skill_Lvl;
                 // The displayed level is round(multiplier * base level) plus outsideEnhancement.
                 // For example, a multiplier of 1.25 on level 6 gives round(7.5) = 8 (Unity rounds
                 // halves to even), and adding 1 gives 9.
-                float cSL = (Mathf.RoundToInt(amnt * skLL)) + skillBase[i].outsideEnhancement;
+                float combinedSkillLevel = (Mathf.RoundToInt(skillBonuses * skillLvl)) + skillBase[i].outsideEnhancement;
 
-                print("Combined Skill " + skillBase[i].skillName + ": " + cSL);
-                print("Regular Skill " + skillBase[i].skillName + ": " + skLL);
+                print("Combined Skill " + skillBase[i].skillName + ": " + combinedSkillLevel);
+                print("Regular Skill " + skillBase[i].skillName + ": " + skillLvl);
 
 
                 go.transform.GetChild(2).gameObject.SetActive(true);
                 // Orange marks a combined level below the base level and gold marks one at or
                 // above it. Both colours apply only when GetHighestSkill is true for this
                 // character; otherwise the text is white.
-                if (cSL < skLL)
+                if (combinedSkillLevel < skillLvl)
                 {
                     if (partyController.GetHighestSkill(characterStats.gameObject, skillBase[i].skillName))
                     {
-                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FF6E00>" + cSL.ToString() + "</color>";
+                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FF6E00>" + combinedSkillLevel.ToString() + "</color>";
                     }
                     else
                     {
-                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FFFFFF>" + cSL.ToString() + "</color>";
+                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FFFFFF>" + combinedSkillLevel.ToString() + "</color>";
                     }
 
                 }
-                else if (cSL > skLL)
+                else if (combinedSkillLevel > skillLvl)
                 {
                     if (partyController.GetHighestSkill(characterStats.gameObject, skillBase[i].skillName))
                     {
-                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FAC960>" + cSL.ToString() + "</color>";
+                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FAC960>" + combinedSkillLevel.ToString() + "</color>";
                     }
                     else
                     {
-                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FFFFFF>" + cSL.ToString() + "</color>";
+                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FFFFFF>" + combinedSkillLevel.ToString() + "</color>";
                     }
                 }
-                else if (cSL == skLL)
+                else if (combinedSkillLevel == skillLvl)
                 {
                     if (partyController.GetHighestSkill(characterStats.gameObject, skillBase[i].skillName))
                     {
-                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FAC960>" + cSL.ToString() + "</color>";
+                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FAC960>" + combinedSkillLevel.ToString() + "</color>";
                     }
                     else
                     {
-                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FFFFFF>" + cSL.ToString() + "</color>";
+                        go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FFFFFF>" + combinedSkillLevel.ToString() + "</color>";
                     }
                 }
 
@@ -552,36 +552,36 @@ public partial class UIController : MonoBehaviour
                
                 
 
-                combatSkillsHolder.transform.GetChild(num2).GetComponent<Image>().sprite = skillIcon;
-                num2++;
+                combatSkillsHolder.transform.GetChild(slotIndex).GetComponent<Image>().sprite = skillIcon;
+                slotIndex++;
             }
             else
             {
                 // A skill the character lacks still takes a cell. It gets a red tint, a hidden
                 // progress bar and a level of 0, so the grid order always follows skillBase.
-                combatSkillsHolder.transform.GetChild(num2).GetComponent<Image>().color = new Color(1f, 0f, 0f, .75f);
+                combatSkillsHolder.transform.GetChild(slotIndex).GetComponent<Image>().color = new Color(1f, 0f, 0f, .75f);
 
                 print("I " + characterStats.name + " do not have the Skill  " + skillBase[i].skillName);
-                print("IX = " + num2);
-                GameObject go = combatSkillsHolder.transform.GetChild(num2).gameObject;
+                print("IX = " + slotIndex);
+                GameObject go = combatSkillsHolder.transform.GetChild(slotIndex).gameObject;
                 go.transform.GetChild(1).gameObject.SetActive(false);
                 go.transform.GetChild(1).gameObject.GetComponent<Slider>().value = leveler.AmountToNexAbilitytLVL(currentCharacter, skillBase[i].skillName);
 
-                float amnt = 0;
-                print("Stat Bonus Mult: " + amnt);
+                float skillBonuses = 0;
+                print("Stat Bonus Mult: " + skillBonuses);
 
-                float skLL = 0;
-                float cSL = 0;
+                float skillLvl = 0;
+                float combinedSkillLevel = 0;
 
-                print("Combined Skill " + skillBase[i].skillName + ": " + cSL);
-                print("Regular Skill " + skillBase[i].skillName + ": " + skLL);
+                print("Combined Skill " + skillBase[i].skillName + ": " + combinedSkillLevel);
+                print("Regular Skill " + skillBase[i].skillName + ": " + skillLvl);
 
                 go.transform.GetChild(2).gameObject.SetActive(true);
                 go.transform.GetChild(2).gameObject.GetComponent<Text>().text = "<color=#FFFFFF>" + 0 + "</color>";
 
                 Sprite skillIcon = Resources.Load<Sprite>("Abilities/" + skillBase[i].skillName);
-                combatSkillsHolder.transform.GetChild(num2).GetComponent<Image>().sprite = skillIcon;
-                num2++;
+                combatSkillsHolder.transform.GetChild(slotIndex).GetComponent<Image>().sprite = skillIcon;
+                slotIndex++;
             }
         }
 

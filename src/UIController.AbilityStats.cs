@@ -13,9 +13,9 @@ public partial class UIController : MonoBehaviour
         characterStats = currentCharacter.GetComponent<EntityStats>();
         addOrRemoveASButton.gameObject.SetActive(false);
         skillInfoButton.SetActive(false);
-        for (int num = 0; num < 2; num++)
+        for (int i = 0; i < 2; i++)
         {
-            statIconHolder.GetChild(num).gameObject.SetActive(false);
+            statIconHolder.GetChild(i).gameObject.SetActive(false);
         }
         // The selected icon's sprite name is split on '_' and only the first segment is kept as
         // the lookup key, so sprite names must start with the skill name. This method does not
@@ -63,9 +63,9 @@ public partial class UIController : MonoBehaviour
         addOrRemoveASButton.gameObject.SetActive(false);
         characterStats = currentCharacter.GetComponent<EntityStats>();
         skillInfoButton.SetActive(true);
-        for (int num = 0; num < 2; num++)
+        for (int i = 0; i < 2; i++)
         {
-            statIconHolder.GetChild(num).gameObject.SetActive(false);
+            statIconHolder.GetChild(i).gameObject.SetActive(false);
         }
         increaseSkillMenuGroup.SetActive(true);
         // Quick slots only apply to abilities and spells, so they are hidden while the skills list
@@ -96,17 +96,17 @@ public partial class UIController : MonoBehaviour
             print("isSpell");
             toNextLevelBox.transform.parent.gameObject.SetActive(true);
             maxLevelBox.transform.parent.gameObject.SetActive(true);
-            UnityEngine.UI.Text text2 = toNextLevelBox;
+            UnityEngine.UI.Text toNextLevelText = toNextLevelBox;
             // The leveler amount gets 1 added before rounding, so a remaining 4.3 shows as "5 to
             // Next Level".
-            int num2 = Mathf.RoundToInt(leveler.AmountToNextSkillLVL2(null, characterStats, spellBase.skillName, false, isSpell: true) + 1f);
-            text2.text = num2 + " to Next Level";
-            UnityEngine.UI.Text text3 = maxLevelBox;
-            string text4 = "Max Level: ";
+            int toNextLevel = Mathf.RoundToInt(leveler.AmountToNextSkillLVL2(null, characterStats, spellBase.skillName, false, isSpell: true) + 1f);
+            toNextLevelText.text = toNextLevel + " to Next Level";
+            UnityEngine.UI.Text maxLevelText = maxLevelBox;
+            string maxLevelLabel = "Max Level: ";
             // Spell max level adds base, bonus levels and the character modifier. For example, 10
             // + 2 + 1 shows "Max Level: 13".
-            float num3 = spellBase.max_Level + spellBase.bonusLevels + characterStats.modMaxSpellLvl;
-            text3.text = text4 + num3;
+            float maxLevel = spellBase.max_Level + spellBase.bonusLevels + characterStats.modMaxSpellLvl;
+            maxLevelText.text = maxLevelLabel + maxLevel;
             Tracker.ST.spellDetails.lastSelectedSpell = spellBase;
             Tracker.ST.spellDetails.lastSelectedAbility = null;
         }
@@ -115,14 +115,14 @@ public partial class UIController : MonoBehaviour
             print("isAbility");
             toNextLevelBox.transform.parent.gameObject.SetActive(true);
             maxLevelBox.transform.parent.gameObject.SetActive(true);
-            UnityEngine.UI.Text text5 = toNextLevelBox;
-            int num2 = Mathf.RoundToInt(leveler.AmountToNextSkillLVL2(null, characterStats, abilityBase.skillName, isAbility: true, isSpell: false) + 1f);
-            text5.text = num2 + " to Next Level";
-            UnityEngine.UI.Text text6 = maxLevelBox;
-            string text7 = "Max Level: ";
+            UnityEngine.UI.Text toNextLevelText = toNextLevelBox;
+            int toNextLevel = Mathf.RoundToInt(leveler.AmountToNextSkillLVL2(null, characterStats, abilityBase.skillName, isAbility: true, isSpell: false) + 1f);
+            toNextLevelText.text = toNextLevel + " to Next Level";
+            UnityEngine.UI.Text maxLevelText = maxLevelBox;
+            string maxLevelLabel = "Max Level: ";
             // Abilities have no bonus levels, so only the character's ability modifier is added.
-            float num3 = abilityBase.max_Level + characterStats.modMaxAbilityLvl;
-            text6.text = text7 + num3;
+            float maxLevel = abilityBase.max_Level + characterStats.modMaxAbilityLvl;
+            maxLevelText.text = maxLevelLabel + maxLevel;
             Tracker.ST.spellDetails.lastSelectedAbility = abilityBase;
             Tracker.ST.spellDetails.lastSelectedSpell = null;
         }
@@ -209,10 +209,10 @@ public partial class UIController : MonoBehaviour
                 // SetSpellBoxes also sets range and the tier requirement, and may show tierInfo.
                 SetSpellBoxes();
             }
-            bool num4 = CanThisBeDragged(this.spellBase[currentAbility].skillName);
+            bool canBeDragged = CanThisBeDragged(this.spellBase[currentAbility].skillName);
             // This overrides the SetActive(true) above, so the add/remove button appears only for
             // spells that CanThisBeDragged allows.
-            addOrRemoveASButton.gameObject.SetActive(num4);
+            addOrRemoveASButton.gameObject.SetActive(canBeDragged);
             // currentSpell is reassigned only in spell view. Outside it, the icon and special-case
             // code below use the spell kept from an earlier selection.
             if (displaySpells)
@@ -369,20 +369,20 @@ public partial class UIController : MonoBehaviour
                 // The effective level is the rounded base times the bonus multiplier, plus outside
                 // enhancements. For example, 10 × 1.25 = 12.5, which RoundToInt takes to 12
                 // (halves round to even), plus 2 gives 14, shown as "Base Skill Level: 10 + 4".
-                float num5 = (float)Mathf.RoundToInt(skillLvl * skillBonuses) + (float)Parser.GetOutsideEnhancements(skillBase);
-                print("Final Skill Level: " + num5);
+                float finalSkillLevel = (float)Mathf.RoundToInt(skillLvl * skillBonuses) + (float)Parser.GetOutsideEnhancements(skillBase);
+                print("Final Skill Level: " + finalSkillLevel);
                 teamLeaderTotalBox.text = Mathf.FloorToInt(partyController.GetSharedSkill(currentCharacter, name, true, true)).ToString();
                 // The three cases show a gain in cyan, a loss in red, or the plain base level. The
                 // difference is floored after rounding the effective level.
-                if (Mathf.RoundToInt(num5) > skillLvl)
+                if (Mathf.RoundToInt(finalSkillLevel) > skillLvl)
                 {
-                    abilityLevelBoxText.text = "<color=#FFF4C2>Base Skill Level: </color><color=#FF8000>" + skillLvl + "</color> + <color=#00ffffff>" + Mathf.FloorToInt(Mathf.Abs((float)Mathf.RoundToInt(num5) - skillLvl)) + "</color>";
+                    abilityLevelBoxText.text = "<color=#FFF4C2>Base Skill Level: </color><color=#FF8000>" + skillLvl + "</color> + <color=#00ffffff>" + Mathf.FloorToInt(Mathf.Abs((float)Mathf.RoundToInt(finalSkillLevel) - skillLvl)) + "</color>";
                 }
-                else if (Mathf.RoundToInt(num5) < skillLvl)
+                else if (Mathf.RoundToInt(finalSkillLevel) < skillLvl)
                 {
-                    abilityLevelBoxText.text = "<color=#FFF4C2>Base Skill Level: </color><color=#FF8000>" + skillLvl + "</color> - <color=#FF0002>" + Mathf.FloorToInt(Mathf.Abs((float)Mathf.RoundToInt(num5) - skillLvl)) + "</color>";
+                    abilityLevelBoxText.text = "<color=#FFF4C2>Base Skill Level: </color><color=#FF8000>" + skillLvl + "</color> - <color=#FF0002>" + Mathf.FloorToInt(Mathf.Abs((float)Mathf.RoundToInt(finalSkillLevel) - skillLvl)) + "</color>";
                 }
-                else if (Mathf.RoundToInt(num5) == skillLvl)
+                else if (Mathf.RoundToInt(finalSkillLevel) == skillLvl)
                 {
                     abilityLevelBoxText.text = "<color=#FFF4C2>Base Skill Level: </color><color=#FAC960>" + skillLvl + "</color>";
                 }
@@ -392,73 +392,73 @@ public partial class UIController : MonoBehaviour
             // most two stats.
             for (int i = 0; i < this.skillBase[currentSkill].helperStats.Count; i++)
             {
-                GameObject gameObject = statIconHolder.GetChild(i).gameObject;
-                gameObject.SetActive(true);
+                GameObject statIcon = statIconHolder.GetChild(i).gameObject;
+                statIcon.SetActive(true);
                 if (this.skillBase[currentSkill].helperStats[i] == "totalSTR")
                 {
                     // Each stat's sprite and colour are copied from the character sheet's stat row
                     // next to fillIcon. Children 0 to 5 there are read as STR, AGI, MND, SPI, RES,
                     // SPD, so that row's order must not change.
-                    gameObject.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(0)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(0)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .sprite;
-                    gameObject.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(0)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(0)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .color;
                 }
                 else if (this.skillBase[currentSkill].helperStats[i] == "totalAGI")
                 {
-                    gameObject.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(1)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(1)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .sprite;
-                    gameObject.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(1)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(1)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .color;
                 }
                 else if (this.skillBase[currentSkill].helperStats[i] == "totalMND")
                 {
-                    gameObject.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(2)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(2)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .sprite;
-                    gameObject.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(2)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(2)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .color;
                 }
                 else if (this.skillBase[currentSkill].helperStats[i] == "totalSPI")
                 {
-                    gameObject.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(3)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(3)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .sprite;
-                    gameObject.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(3)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(3)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .color;
                 }
                 else if (this.skillBase[currentSkill].helperStats[i] == "totalRES")
                 {
-                    gameObject.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(4)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(4)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .sprite;
-                    gameObject.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(4)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(4)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .color;
                 }
                 if (this.skillBase[currentSkill].helperStats[i] == "totalSPD")
                 {
-                    gameObject.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(5)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().sprite = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(5)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .sprite;
-                    gameObject.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(5)
+                    statIcon.GetComponent<UnityEngine.UI.Image>().color = fillIcon.gameObject.transform.parent.transform.GetChild(0).transform.GetChild(5)
                         .gameObject.GetComponent<UnityEngine.UI.Image>()
                         .color;
                 }
                 print("Making icon for " + this.skillBase[currentSkill].helperStats[i]);
-                gameObject.SetActive(true);
+                statIcon.SetActive(true);
                 // A single stat icon sits centred. With two icons, they are placed at -12 and +12
                 // on x.
                 if (i == 0)
                 {
-                    gameObject.transform.localPosition = new Vector3(0f, 0f, 0f);
-                    gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
+                    statIcon.transform.localPosition = new Vector3(0f, 0f, 0f);
+                    statIcon.transform.localScale = new Vector3(1f, 1f, 1f);
                 }
                 else
                 {
@@ -519,7 +519,7 @@ public partial class UIController : MonoBehaviour
         skillNameBoxText.text = abilityBase[currentAbility].skill_Text;
         abilityLevelBoxText.text = "<color=#FFF4C2>Skill Level: </color><color=#FAC960>" + Mathf.Clamp(abilityBase[currentAbility].skill_Lvl, 1f, abilityBase[currentAbility].cappedLevel) + "</color>";
         skillCostBoxText.text = "<color=#FFF4C2>Cost: </color>" + Parser.GetSpellCost(characterStats, characterStats.skillsHolder.mySpells, abilityBase[currentAbility].skillName, false);
-        float num = Mathf.Clamp(Mathf.Max(partyController.GetStatBonus(characterStats.totalSPI), partyController.GetStatBonus(characterStats.totalMND)) + 1f, 0f, 9999f);
+        float reachableTier = Mathf.Clamp(Mathf.Max(partyController.GetStatBonus(characterStats.totalSPI), partyController.GetStatBonus(characterStats.totalMND)) + 1f, 0f, 9999f);
         skillCostBoxText.text += "<color=#FFFFFF> / </color>";
         tierInfo.transform.parent.gameObject.SetActive(false);
     }
@@ -541,19 +541,19 @@ public partial class UIController : MonoBehaviour
         }
         // The tier the character can reach is the larger of the SPI and MND stat bonuses plus 1,
         // clamped to 0..9999. For example, bonuses of 1 and 2 give tier 3.
-        float num = Mathf.Clamp(Mathf.Max(partyController.GetStatBonus(characterStats.totalSPI), partyController.GetStatBonus(characterStats.totalMND)) + 1f, 0f, 9999f);
+        float reachableTier = Mathf.Clamp(Mathf.Max(partyController.GetStatBonus(characterStats.totalSPI), partyController.GetStatBonus(characterStats.totalMND)) + 1f, 0f, 9999f);
         skillCostBoxText.text += "<color=#FFFFFF> / </color>";
         // If the spell's tier is above the reachable tier, the tier is shown in red with an
         // explanation, and the method returns so the normal tier text is not appended.
-        if (spellBase[currentAbility].spellTier > num)
+        if (spellBase[currentAbility].spellTier > reachableTier)
         {
             skillCostBoxText.text += "<color=#FF0000>Tier: </color>";
             skillCostBoxText.text = skillCostBoxText.text + "<color=#FF0000>" + spellBase[currentAbility].spellTier + "</color>";
             tierInfo.transform.parent.gameObject.SetActive(true);
             // The stat needed is 8 + 2 × reachable tier + (spell tier − reachable tier) / 0.5. For
             // example, reachable 3 and spell tier 4 give 8 + 6 + 2 = 16.
-            float num2 = 8f + num * 2f + (spellBase[currentAbility].spellTier - num) / 0.5f;
-            tierInfo.text = "You do not meet the required spell tier.\nYou need <color=#FF0000>Spirit</color> or <color=#FF0000>Mind </color><color=#FAC960>" + num2 + "</color> to use this spell.";
+            float statNeeded = 8f + reachableTier * 2f + (spellBase[currentAbility].spellTier - reachableTier) / 0.5f;
+            tierInfo.text = "You do not meet the required spell tier.\nYou need <color=#FF0000>Spirit</color> or <color=#FF0000>Mind </color><color=#FAC960>" + statNeeded + "</color> to use this spell.";
             return;
         }
         tierInfo.transform.parent.gameObject.SetActive(false);
