@@ -392,12 +392,12 @@ public partial class UIController : MonoBehaviour
         {
             EventSystem.current.SetSelectedGameObject(ui_playerSlots[0]);
         }
-        string[] sldtxt = EventSystem.current.currentSelectedGameObject.name.Split('_');
-        if (sldtxt.Length > 2)
+        string[] nameParts = EventSystem.current.currentSelectedGameObject.name.Split('_');
+        if (nameParts.Length > 2)
         {
             // A parsed slot number above the party size disables the stat toggle. int.Parse throws
             // on a non-numeric segment.
-            if (int.Parse(sldtxt[2]) > partyController.partyMembers.Count)
+            if (int.Parse(nameParts[2]) > partyController.partyMembers.Count)
             {
                 allowStatToggle = false;
             }

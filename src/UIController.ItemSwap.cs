@@ -94,11 +94,11 @@ public partial class UIController : MonoBehaviour {
 		// Slot names carry a one-based index after a hyphen, so "Slot-3" gives index 2. A name
 		// with no hyphen throws on strCut1[1].
 		string[] strCut1 = itemToSwap1.name.Split ("-" [0]);
-		int temp;
+		int slotNumber;
 		// This check runs before the empty-segment handling below. A name like "Slot--2" fails
 		// TryParse on its empty segment and returns here, so the negative-number branch cannot be
 		// reached.
-		if(!int.TryParse (strCut1[1], out temp)) {
+		if(!int.TryParse (strCut1[1], out slotNumber)) {
 			print("Tried to parse shop item but failed");
 			print("strCut[1]: " + strCut1[1]);
 			return;
@@ -109,7 +109,7 @@ public partial class UIController : MonoBehaviour {
 		invItemNum1 = int.Parse(strCut1[1]) - 1;
 		
 		string[] strCut2 = itemToSwap2.name.Split ("-" [0]);
-		if(!int.TryParse (strCut2[1], out temp)) {
+		if(!int.TryParse (strCut2[1], out slotNumber)) {
 			print("Tried to parse shop item but failed");
 			print("strCut[1]: " + strCut2[1]);
 			return;

@@ -403,14 +403,14 @@ public partial class UIController : MonoBehaviour
 
             if (!sceneController.exitList[i].activeSelf) { break; }
 
-            LoadNewArea temp = sceneController.exitList[i].GetComponent<LoadNewArea>();
+            LoadNewArea exitArea = sceneController.exitList[i].GetComponent<LoadNewArea>();
 
-            if (temp == null) { break; }
+            if (exitArea == null) { break; }
 
-            print((int)temp.m_ExitDirection);
+            print((int)exitArea.m_ExitDirection);
             // The exit direction's integer value indexes exitTiles directly, so that array needs
             // an entry for every direction value.
-            pinTiles.SetTile(new Vector3Int((int)sceneController.exitList[i].transform.position.x - 1 + blockerOffset[0], (int)sceneController.exitList[i].transform.position.y - 1 + blockerOffset[1], 0), exitTiles[(int)temp.m_ExitDirection]);
+            pinTiles.SetTile(new Vector3Int((int)sceneController.exitList[i].transform.position.x - 1 + blockerOffset[0], (int)sceneController.exitList[i].transform.position.y - 1 + blockerOffset[1], 0), exitTiles[(int)exitArea.m_ExitDirection]);
         }
 
         for (int i = 0; i < sceneController.allStashControllers.Count; i++)
@@ -616,15 +616,15 @@ public partial class UIController : MonoBehaviour
             return; 
         }
 
-        string[] temp = EventSystem.current.currentSelectedGameObject.name.Split('/', System.StringSplitOptions.None);
-        int temp2;
-        if (!int.TryParse(temp[0], out temp2))
+        string[] nameParts = EventSystem.current.currentSelectedGameObject.name.Split('/', System.StringSplitOptions.None);
+        int itemIndex;
+        if (!int.TryParse(nameParts[0], out itemIndex))
         {
             print("Invalid Parse");
             return;
         }
 
-        currentItem = partyController.inventoryHolder.GetChild(int.Parse(temp[0])).gameObject;
+        currentItem = partyController.inventoryHolder.GetChild(int.Parse(nameParts[0])).gameObject;
         currentItemBase = currentItem.GetComponent<ItemHolder>().itemBase;
 
         for (int i = 0; i < currentItemBase.itemAttributeModifiers.Count; i++)
@@ -634,7 +634,7 @@ public partial class UIController : MonoBehaviour
 
         // In combat the party member chosen by the name is replaced by the entity whose turn it
         // is.
-        currentCharacter = partyController.partyMembers[(int.Parse(temp[2]))];
+        currentCharacter = partyController.partyMembers[(int.Parse(nameParts[2]))];
 
         if (combatCycler != null) { currentCharacter = combatCycler.currentEntity; }
 

@@ -772,15 +772,15 @@ public partial class UIController : MonoBehaviour
 
 	public GameObject FindBlankSlotInSharedInv(Transform whereToLook)
 	{
-		int num = 0;
+		int blankIndex = 0;
 		for (int i = 0; i < whereToLook.childCount; i++)
 		{
 			// Skips the slot currently held in emptySlot, so the slot being dragged from is never
 			// returned as a free target.
 			if (whereToLook.GetChild(i).name == "blank_item" && emptySlot != whereToLook.GetChild(i).gameObject)
 			{
-				num = i;
-				print("Blank Slot found at Slot: " + num);
+				blankIndex = i;
+				print("Blank Slot found at Slot: " + blankIndex);
 				return whereToLook.GetChild(i).gameObject;
 			}
 		}
@@ -790,19 +790,19 @@ public partial class UIController : MonoBehaviour
 	public int FindBlankSlotInSharedInvNum()
 	{
 		print("Finding Blank Slot, Num");
-		int num = 0;
+		int blankIndex = 0;
 		for (int i = 0; i < partyController.inventoryHolder.transform.childCount; i++)
 		{
 			if (partyController.inventoryHolder.transform.GetChild(i).name == "blank_item" && emptySlot != partyController.inventoryHolder.transform.GetChild(i).gameObject)
 			{
-				num = i;
-				print(num + "Index Num");
-				return num;
+				blankIndex = i;
+				print(blankIndex + "Index Num");
+				return blankIndex;
 			}
 		}
-		// This is reached only when no usable blank child exists. num is still 0 here, so the
+		// This is reached only when no usable blank child exists. blankIndex is still 0 here, so the
 		// result is -itemStartNum, which is zero or negative.
-		return num - partyController.itemStartNum;
+		return blankIndex - partyController.itemStartNum;
 	}
 
 	public void ChangeInventoryRange(int changeBy)
@@ -828,7 +828,7 @@ public partial class UIController : MonoBehaviour
 		if (changeBy > 0)
 		{
 			int finalIndex = partyController.inventoryItems.Count - 1;
-			int num = (int)inventorySlots;
+			int pageStart = (int)inventorySlots;
 			// Scans from the end for the last slot whose prefab is not a "blank_" placeholder. If
 			// every slot is blank, finalIndex stays at Count - 1.
 			for (int i = partyController.inventoryItems.Count - 1; i > -1; i--)
@@ -843,8 +843,8 @@ public partial class UIController : MonoBehaviour
 			// The integer division runs before Floor, so this rounds the last non-blank index down
 			// to the start of its page. Example: finalIndex 47 with 20 slots gives 47 / 20 = 2,
 			// and 2 * 20 = 40.
-			num = (int)(Mathf.Floor((finalIndex / (int)inventorySlots)) * (int)inventorySlots);
-			partyController.itemStartNum = num;
+			pageStart = (int)(Mathf.Floor((finalIndex / (int)inventorySlots)) * (int)inventorySlots);
+			partyController.itemStartNum = pageStart;
 		}
 		else
 		{

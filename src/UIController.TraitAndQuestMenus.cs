@@ -196,13 +196,13 @@ public partial class UIController : MonoBehaviour
                     {
 
                         
-                        int a = Tracker.ST.database._knownMonsters[j].monsterName.Length;
-                        int b = traitList[i].lockedByMonster.Length;
+                        int monsterNameLength = Tracker.ST.database._knownMonsters[j].monsterName.Length;
+                        int lockedByMonsterLength = traitList[i].lockedByMonster.Length;
                         // A known monster unlocks the trait when its name contains lockedByMonster
                         // and the two lengths differ by at most 4. The species must also be known.
                         // For example, a 5 letter lock accepts monster names of 1 to 9 characters
                         // that contain it.
-                        if (!database.initiatingNewGame && database._knownMonsters[j].monsterName.Contains(trait.lockedByMonster) && Mathf.Abs(a-b)<=4 && generateMonsterRoster.GetSpeciesKnown(database._knownMonsters[j].monsterName))
+                        if (!database.initiatingNewGame && database._knownMonsters[j].monsterName.Contains(trait.lockedByMonster) && Mathf.Abs(monsterNameLength-lockedByMonsterLength)<=4 && generateMonsterRoster.GetSpeciesKnown(database._knownMonsters[j].monsterName))
                         {
 
 
@@ -627,11 +627,11 @@ public partial class UIController : MonoBehaviour
         {
             // The selected button's name is split on '_', and part [2] is a 1-based party slot.
             string name = EventSystem.current.currentSelectedGameObject.name;
-            string[] tara = name.Split('_');
+            string[] nameParts = name.Split('_');
             print("TESTING 1: " + name);
 
             // Names with fewer than three parts fall back to the first party member.
-            if (tara.Length < 3)
+            if (nameParts.Length < 3)
             {
                 currentCharacter = partyController.partyMembers[0];
                 currentCharacterName = currentCharacter.name;
@@ -639,11 +639,11 @@ public partial class UIController : MonoBehaviour
             }
             else
             {
-                int num = -1;
-                // A failed parse leaves num at 0, so the range check sends it to the first party
+                int slotNumber = -1;
+                // A failed parse leaves slotNumber at 0, so the range check sends it to the first party
                 // member as well.
-                int.TryParse(tara[2], out num);
-                if (num < 1 || num > partyController.partyMembers.Count)
+                int.TryParse(nameParts[2], out slotNumber);
+                if (slotNumber < 1 || slotNumber > partyController.partyMembers.Count)
                 {
                     currentCharacter = partyController.partyMembers[0];
                     currentCharacterName = currentCharacter.name;
@@ -651,7 +651,7 @@ public partial class UIController : MonoBehaviour
                 }
                 else
                 {
-                    currentCharacter = partyController.partyMembers[int.Parse(tara[2]) - 1];
+                    currentCharacter = partyController.partyMembers[int.Parse(nameParts[2]) - 1];
                     currentCharacterName = currentCharacter.name;
                     characterStats = currentCharacter.GetComponent<EntityStats>();
                 }

@@ -55,14 +55,14 @@ public partial class UIController : MonoBehaviour
         CloseStash();
         bool hasMoonStone = false;
 
-        Transform temp = null;
+        Transform itemHolder = null;
         if (currentlySelectedItem.name.Contains("ItemInv"))
         {
-            temp = partyController.inventoryHolder;
+            itemHolder = partyController.inventoryHolder;
         }
         else if (currentlySelectedItem.name.Contains("BodyItem"))
         {
-            temp = characterStats.equipmentHolder.transform;
+            itemHolder = characterStats.equipmentHolder.transform;
         }
 
 
@@ -85,9 +85,9 @@ public partial class UIController : MonoBehaviour
             Tracker.ST.playerController.RemovePet();
         }
 
-        // When the selected item's name holds neither "ItemInv" nor "BodyItem", temp stays null.
+        // When the selected item's name holds neither "ItemInv" nor "BodyItem", itemHolder stays null.
         // Nothing is removed, but the inventories are still repopulated.
-        if (temp != null)
+        if (itemHolder != null)
         {
             // A partial discard only lowers the stack count, for example 5 in stack minus 2 leaves
             // 3. The early return then skips the blank-slot swap and the personal inventory
@@ -106,7 +106,7 @@ public partial class UIController : MonoBehaviour
             }
             else
             {
-                ReplaceItemWithBlank(currentItem, temp, currentItem.transform.GetSiblingIndex(), true);
+                ReplaceItemWithBlank(currentItem, itemHolder, currentItem.transform.GetSiblingIndex(), true);
                 itemStatsDisplay.SetActive(false);
                 markForSaleButton.SetActive(false);
             }
