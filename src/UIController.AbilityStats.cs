@@ -369,7 +369,7 @@ public partial class UIController : MonoBehaviour
                 // The effective level is the rounded base times the bonus multiplier, plus outside
                 // enhancements. For example, 10 × 1.25 = 12.5, which RoundToInt takes to 12
                 // (halves round to even), plus 2 gives 14, shown as "Base Skill Level: 10 + 4".
-                float finalSkillLevel = (float)Mathf.RoundToInt(skillLvl * skillBonuses) + (float)Parser.GetOutsideEnhancements(skillBase);
+                float finalSkillLevel = (float)Mathf.RoundToInt(skillLvl * skillBonuses) + Parser.GetOutsideEnhancements(skillBase);
                 print("Final Skill Level: " + finalSkillLevel);
                 teamLeaderTotalBox.text = Mathf.FloorToInt(partyController.GetSharedSkill(currentCharacter, name, true, true)).ToString();
                 // The three cases show a gain in cyan, a loss in red, or the plain base level. The

@@ -475,7 +475,7 @@ public partial class UIController : MonoBehaviour
 
         // SPAWN
         GameObject spawnThis = Resources.Load("Prefabs/Highlighters/item_highlighter") as GameObject;
-        itemHighlighter = (GameObject)Instantiate(spawnThis, Vector3.zero, Quaternion.identity);
+        itemHighlighter = Instantiate(spawnThis, Vector3.zero, Quaternion.identity);
         itemHighlighter.name = spawnThis.gameObject.name;
 
         // PLACEMENT AND DATA
@@ -597,7 +597,7 @@ public partial class UIController : MonoBehaviour
 
         // SPAWN
         GameObject spawnThis = Resources.Load("Prefabs/Highlighters/availability_highlighter") as GameObject;
-        availabilityHighlighter = (GameObject)Instantiate(spawnThis, Vector3.zero, Quaternion.identity);
+        availabilityHighlighter = Instantiate(spawnThis, Vector3.zero, Quaternion.identity);
         availabilityHighlighter.name = spawnThis.gameObject.name;
 
         // PLACEMENT AND DATA
@@ -627,7 +627,7 @@ public partial class UIController : MonoBehaviour
 
         // SPAWN
         GameObject spawnThis = Resources.Load("Prefabs/Highlighters/character_highlighter") as GameObject;
-        characterHighlighter = (GameObject)Instantiate(spawnThis, Vector3.zero, Quaternion.identity);
+        characterHighlighter = Instantiate(spawnThis, Vector3.zero, Quaternion.identity);
 
 
         // PLACEMENT AND DATA
@@ -649,7 +649,7 @@ public partial class UIController : MonoBehaviour
         {
             characterHighlighter.transform.position = EventSystem.current.currentSelectedGameObject.transform.position;
         }
-        tempNonBlockingGroup = (GameObject)Instantiate(nonBlockingGroup, Vector3.zero, Quaternion.identity);
+        tempNonBlockingGroup = Instantiate(nonBlockingGroup, Vector3.zero, Quaternion.identity);
         tempNonBlockingGroup.transform.SetParent(highlightHolder.transform, true);
         // The group takes a sibling index equal to the main canvas child count minus one, which
         // sets its draw order inside the highlight holder.
@@ -666,6 +666,6 @@ public partial class UIController : MonoBehaviour
     void PlaceLevelUpHighlighter()
     {
         GameObject spawnThis = Resources.Load("Prefabs/Highlighters/levelUp_highlighter") as GameObject;
-        levelUpHighlighter = (GameObject)Instantiate(spawnThis, Vector3.zero, Quaternion.identity);
+        levelUpHighlighter = Instantiate(spawnThis, Vector3.zero, Quaternion.identity);
     }
 }

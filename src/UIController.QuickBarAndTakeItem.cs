@@ -569,7 +569,7 @@ public partial class UIController : MonoBehaviour
             if (currentStashC.stashBase.hoursToRegrowRealtime != 0)
             {
                 currentStashC.myTimer.originalDateTime = (float)Tracker.ST.dayNightController.playTime;
-                currentStashC.stashBase.lastRecordedGlobalTime = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+                currentStashC.stashBase.lastRecordedGlobalTime = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
                 currentStashC.stashBase.lastRecordedPlayTime = (float)Tracker.ST.dayNightController.playTime;
                 currentStashC.stashBase.countdownTimer = currentStashC.stashBase.hoursToRegrowRealtime * 60 * 60;
             }
