@@ -54,7 +54,7 @@ public partial class CombatCycler : MonoBehaviour
             // Spell), word 1 the targeting rule read by SelectTarget, word 2 the source and word 3
             // the skill name. Fewer than four words makes the index below throw.
             strCut2 = strToCut2.Split(' ');
-            AbilityBase temp = null;
+            AbilityBase ability = null;
             print("============================================== " + strToCut2 + " =============================================");
             if (strCut2[0] == "Attack")
             {
@@ -75,7 +75,7 @@ public partial class CombatCycler : MonoBehaviour
                 if (strCut2[2] == "Ability")
                 {
                     
-                    temp = Parser.GetAbilityBase(currentEntityStats.skillsHolder.myAbilities, name);
+                    ability = Parser.GetAbilityBase(currentEntityStats.skillsHolder.myAbilities, name);
                     if (TestIfAbilityCanBeUsed(name))
                     {
                         needToUseAttackAbility = true;
@@ -92,23 +92,23 @@ public partial class CombatCycler : MonoBehaviour
                 // A range of 0 on an ability means "use the weapon's range", so each bound falls
                 // back to the equipped weapon separately; an ability with only a max range keeps
                 // the weapon's min range.
-                if (temp != null)
+                if (ability != null)
                 {
-                    if (temp.maxAbilityRange == 0)
+                    if (ability.maxAbilityRange == 0)
                     {
                         tempMaxRange = currentEntityController.weaponController.weaponMaxRange;
                     }
                     else
                     {
-                        tempMaxRange = temp.maxAbilityRange;
+                        tempMaxRange = ability.maxAbilityRange;
                     }
-                    if (temp.minAbilityRange == 0)
+                    if (ability.minAbilityRange == 0)
                     {
                         tempMinRange = currentEntityController.weaponController.weaponMinRange;
                     }
                     else
                     {
-                        tempMinRange = temp.minAbilityRange;
+                        tempMinRange = ability.minAbilityRange;
                     }
                 }
                 else
@@ -136,7 +136,7 @@ public partial class CombatCycler : MonoBehaviour
                 if (strCut2[2] == "Ability")
                 {
 
-                    temp = Parser.GetAbilityBase(currentEntityStats.skillsHolder.myAbilities, name);
+                    ability = Parser.GetAbilityBase(currentEntityStats.skillsHolder.myAbilities, name);
                     if (TestIfAbilityCanBeUsed(name))
                     {
                         needToUseMoveAbility = true;
@@ -150,23 +150,23 @@ public partial class CombatCycler : MonoBehaviour
                         print("Not enough MP to use a Move ability action");
                     }
                 }
-                if (temp != null)
+                if (ability != null)
                 {
-                    if (temp.maxAbilityRange == 0)
+                    if (ability.maxAbilityRange == 0)
                     {
                         tempMaxRange = currentEntityController.weaponController.weaponMaxRange;
                     }
                     else
                     {
-                        tempMaxRange = temp.maxAbilityRange;
+                        tempMaxRange = ability.maxAbilityRange;
                     }
-                    if (temp.minAbilityRange == 0)
+                    if (ability.minAbilityRange == 0)
                     {
                         tempMinRange = currentEntityController.weaponController.weaponMinRange;
                     }
                     else
                     {
-                        tempMinRange = temp.minAbilityRange;
+                        tempMinRange = ability.minAbilityRange;
                     }
                 }
                 else
@@ -176,9 +176,9 @@ public partial class CombatCycler : MonoBehaviour
                 }
                 // Line of sight follows the ability when one was found; a plain move or an unknown
                 // name falls back to requiring it.
-                if (temp != null)
+                if (ability != null)
                 {
-                    doINeedLineOfSight = temp.lineOfSight;
+                    doINeedLineOfSight = ability.lineOfSight;
                 }
                 else
                 {
@@ -249,24 +249,24 @@ public partial class CombatCycler : MonoBehaviour
                 // Range and line of sight are filled in even when the ability was rejected; the
                 // next pass overwrites them, but if the list then runs out the rejected ability's
                 // values remain.
-                temp = Parser.GetAbilityBase(currentEntityStats.skillsHolder.myAbilities, name);
-                if (temp != null)
+                ability = Parser.GetAbilityBase(currentEntityStats.skillsHolder.myAbilities, name);
+                if (ability != null)
                 {
-                    if (temp.maxAbilityRange == 0)
+                    if (ability.maxAbilityRange == 0)
                     {
                         tempMaxRange = currentEntityController.weaponController.weaponMaxRange;
                     }
                     else
                     {
-                        tempMaxRange = temp.maxAbilityRange;
+                        tempMaxRange = ability.maxAbilityRange;
                     }
-                    if (temp.minAbilityRange == 0)
+                    if (ability.minAbilityRange == 0)
                     {
                         tempMinRange = currentEntityController.weaponController.weaponMinRange;
                     }
                     else
                     {
-                        tempMinRange = temp.minAbilityRange;
+                        tempMinRange = ability.minAbilityRange;
                     }
                 }
                 else
@@ -274,9 +274,9 @@ public partial class CombatCycler : MonoBehaviour
                     tempMaxRange = currentEntityController.weaponController.weaponMaxRange;
                     tempMinRange = currentEntityController.weaponController.weaponMinRange;
                 }
-                if (temp != null)
+                if (ability != null)
                 {
-                    doINeedLineOfSight = temp.lineOfSight;
+                    doINeedLineOfSight = ability.lineOfSight;
                 }
                 else
                 {
@@ -292,9 +292,9 @@ public partial class CombatCycler : MonoBehaviour
                     name = currentEntityStats.skillsHolder.mySpells[UnityEngine.Random.Range(0, currentEntityStats.skillsHolder.mySpells.Count)].skillName;
                 }
                 print("Spell Chosen: " + name);
-                // temp2 is read only on the accepted path below, so a missing spell only matters
+                // spell is read only on the accepted path below, so a missing spell only matters
                 // once it passes both usability checks.
-                SpellBase temp2 = Parser.GetSpellBase(currentEntityStats.skillsHolder.mySpells, name);
+                SpellBase spell = Parser.GetSpellBase(currentEntityStats.skillsHolder.mySpells, name);
 
                 bool doIHaveRepeat = CanIStillUseThisSpell(name);
                 if (TestIfSpellCanBeUsed(name))
@@ -308,9 +308,9 @@ public partial class CombatCycler : MonoBehaviour
                             needToUseStationaryAbility = true;
                             abilityActionName = name;
                             actionSelected = true;
-                            tempMaxRange = temp2.maxRange;
-                            tempMinRange = temp2.minRange;
-                            doINeedLineOfSight = temp2.lineOfSight;
+                            tempMaxRange = spell.maxRange;
+                            tempMinRange = spell.minRange;
+                            doINeedLineOfSight = spell.lineOfSight;
                             print("Using a Stationary spell action");
                             // continue goes back to the loop test, which now sees actionSelected
                             // true and exits, skipping the rejection code after this block.
@@ -511,7 +511,7 @@ public partial class CombatCycler : MonoBehaviour
         // 1000 is the starting bound, so targets 1000 or more units away are never chosen, and if
         // none qualify currentTarget keeps its earlier value.
         float maxDist = 1000;
-        float temp;
+        float distance;
         if (availableTargets != null && availableTargets.Count > 0)
         {
             
@@ -522,12 +522,12 @@ public partial class CombatCycler : MonoBehaviour
                 {
                     // Vector2.Distance drops z, so depth never affects which target counts as
                     // nearest.
-                    temp = Vector2.Distance(entity.transform.position, currentEntity.transform.position);
-                    if (temp < maxDist)
+                    distance = Vector2.Distance(entity.transform.position, currentEntity.transform.position);
+                    if (distance < maxDist)
                     {
                         currentTarget = entity;
                         print("My NEAREST target is: " + currentTarget);
-                        maxDist = temp;
+                        maxDist = distance;
                     }
                 }
 
@@ -681,7 +681,7 @@ public partial class CombatCycler : MonoBehaviour
     private void SelectSingleTarget(List<GameObject> availableTargets) {
         print("*************************Selecting Single Target******************************");
         float maxDist = 1000;
-        float temp;
+        float distance;
         if (availableTargets != null && availableTargets.Count > 0)
         {
 
@@ -693,13 +693,13 @@ public partial class CombatCycler : MonoBehaviour
                 {
                     if (targetList.Contains(entity) == true && deadEnemiesList.Contains(entity) == false && deadHeroesList.Contains(entity) == false && incapacitatedHeroesList.Contains(entity) == false)
                     {
-                        temp = Vector2.Distance(entity.transform.position, currentEntity.transform.position);
-                        if (temp < maxDist)
+                        distance = Vector2.Distance(entity.transform.position, currentEntity.transform.position);
+                        if (distance < maxDist)
                         {
                             currentEntity.GetComponent<FeatController>().myTarget = entity;
                             currentTarget = entity;
                             print("My SINGLE target is: " + currentTarget);
-                            maxDist = temp;
+                            maxDist = distance;
                         }
                     }
                 }
@@ -716,13 +716,13 @@ public partial class CombatCycler : MonoBehaviour
                     {
                         if (enemiesList.Contains(entity) == false && deadEnemiesList.Contains(entity) == false && deadHeroesList.Contains(entity) == false && incapacitatedHeroesList.Contains(entity) == false)
                         {
-                            temp = Vector2.Distance(entity.transform.position, currentEntity.transform.position);
-                            if (temp < maxDist)
+                            distance = Vector2.Distance(entity.transform.position, currentEntity.transform.position);
+                            if (distance < maxDist)
                             {
                                 currentEntity.GetComponent<FeatController>().myTarget = entity;
                                 currentTarget = entity;
                                 print("My SINGLE target is: " + currentTarget);
-                                maxDist = temp;
+                                maxDist = distance;
                             }
                         }
                     }
@@ -746,7 +746,7 @@ public partial class CombatCycler : MonoBehaviour
         // Starting at 0 means a target at distance 0 is never picked; if none qualify
         // currentTarget keeps its earlier value.
         float maxDist = 0;
-        float temp;
+        float distance;
         if (availableTargets != null && availableTargets.Count > 0)
         {
             
@@ -754,12 +754,12 @@ public partial class CombatCycler : MonoBehaviour
             {
                 if (targetList.Contains(entity) == true && deadEnemiesList.Contains(entity) == false && deadHeroesList.Contains(entity) == false && incapacitatedHeroesList.Contains(entity) == false)
                 {
-                    temp = Vector2.Distance(entity.transform.position, currentEntity.transform.position);
-                    if (temp > maxDist)
+                    distance = Vector2.Distance(entity.transform.position, currentEntity.transform.position);
+                    if (distance > maxDist)
                     {
                         currentTarget = entity;
                         print("My NEAREST target is: " + currentTarget);
-                        maxDist = temp;
+                        maxDist = distance;
                     }
                 }
             }

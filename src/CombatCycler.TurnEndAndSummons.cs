@@ -16,8 +16,8 @@ public partial class CombatCycler : MonoBehaviour
         
         print("Swapping Items back and forth");
         Transform originalParent;
-        int originalIndex = 0;
-        int originalIndex2 = 0;
+        int weaponIndex = 0;
+        int shieldIndex = 0;
         if (activate == false)//if we're deactivating
         {
             combatAbilities.ResetMods();
@@ -41,15 +41,15 @@ public partial class CombatCycler : MonoBehaviour
                     // When gear is put away, it goes back to sibling index 3 for the weapon and 5
                     // for the shield, matching the GetChild(3) and GetChild(5) lookups used
                     // elsewhere.
-                    originalIndex = 3;
-                    originalIndex2 = 5;
+                    weaponIndex = 3;
+                    shieldIndex = 5;
                 }
                 else
                 {
                     originalParent = partyController.partyMembers[i].transform;
                     // When gear is equipped, it goes to the last child index of the character.
-                    originalIndex = partyController.partyMembers[i].transform.childCount - 1;
-                    originalIndex2 = partyController.partyMembers[i].transform.childCount - 1;
+                    weaponIndex = partyController.partyMembers[i].transform.childCount - 1;
+                    shieldIndex = partyController.partyMembers[i].transform.childCount - 1;
                 }
 
                 if (partyController.allCharacterStats[i]._ItemWeapon.name != null)
@@ -98,7 +98,7 @@ public partial class CombatCycler : MonoBehaviour
                         else
                         {
                             partyController.allCharacterCC[i].myWeapon.transform.SetParent(originalParent);
-                            partyController.allCharacterCC[i].myWeapon.transform.SetSiblingIndex(originalIndex);
+                            partyController.allCharacterCC[i].myWeapon.transform.SetSiblingIndex(weaponIndex);
                             partyController.allCharacterCC[i].myWeapon.SetActive(activate);
                         }
 
@@ -124,7 +124,7 @@ public partial class CombatCycler : MonoBehaviour
                     {
                         //Accessing the CombatController of the propper character/monster
                         partyController.allCharacterCC[i].myShield.transform.SetParent(originalParent);
-                        partyController.allCharacterCC[i].myShield.transform.SetSiblingIndex(originalIndex2);
+                        partyController.allCharacterCC[i].myShield.transform.SetSiblingIndex(shieldIndex);
                         partyController.allCharacterCC[i].myShield.SetActive(activate);
                         
                     }
