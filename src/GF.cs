@@ -1545,11 +1545,11 @@ public class GF : MonoBehaviour
             sizeCheck = traitList[i].usableOnlyByAnimals && !currentStats.isAnimal;
             for (int j = 0; j < Tracker.ST.database._knownMonsters.Count; j++)
             {
-                int num = Tracker.ST.database._knownMonsters[j].monsterName.Length;
-                int num2 = traitList[i].lockedByMonster.Length;
+                int knownNameLength = Tracker.ST.database._knownMonsters[j].monsterName.Length;
+                int lockedNameLength = traitList[i].lockedByMonster.Length;
 
                 if (traitList[i].lockedByMonster != "" && (Tracker.ST.database._knownMonsters[j].monsterName.Contains(traitList[i].lockedByMonster))
-                    && Mathf.Abs(num - num2) <= 4)
+                    && Mathf.Abs(knownNameLength - lockedNameLength) <= 4)
                 {
                     if (useCurrentMonsterList)
                     {
@@ -2431,57 +2431,57 @@ public class GF : MonoBehaviour
 
     public static float FixParse(string toFix)
     {
-        // Splits on "." or on ",", so both decimal separators read alike. For "3,25": num1 = 3,
-        // num2String = "25", num2Coef = 100, and the result is 3.25.
+        // Splits on "." or on ",", so both decimal separators read alike. For "3,25": wholePart = 3,
+        // fractionString = "25", fractionCoef = 100, and the result is 3.25.
         string[] strCut = toFix.Split('.');
         if (toFix.Contains(","))
         {
             strCut = toFix.Split(',');
         }
-        float num1;
-        float num2;
+        float wholePart;
+        float fractionPart;
         if (strCut[0] == "")
         {
-            num1 = 0;
+            wholePart = 0;
         }
         else
         {
-            num1 = int.Parse(strCut[0]);
+            wholePart = int.Parse(strCut[0]);
         }
-        num2 = 0;
-        string num2String = "";
-        int num2Coef = 1;
+        fractionPart = 0;
+        string fractionString = "";
+        int fractionCoef = 1;
         if (strCut.Length > 1)
         {
-            string num2OriginalString = strCut[1];
-            // num2Coef grows by ten per fractional digit, so "05" gives 5 / 100 = 0.05 rather than
+            string fractionOriginalString = strCut[1];
+            // fractionCoef grows by ten per fractional digit, so "05" gives 5 / 100 = 0.05 rather than
             // 0.5.
-            for (int i = 0; i < num2OriginalString.Length; i++)
+            for (int i = 0; i < fractionOriginalString.Length; i++)
             {
-                num2String += num2OriginalString[i];
-                num2Coef *= 10;
+                fractionString += fractionOriginalString[i];
+                fractionCoef *= 10;
             }
         }
 
         if (strCut.Length > 1)
         {
-            num2 += int.Parse(num2String);
-            num2 /= num2Coef;
+            fractionPart += int.Parse(fractionString);
+            fractionPart /= fractionCoef;
         }
 
 
-        // Both tests are needed because "-0.5" gives num1 == 0, which loses the sign. The "-"
-        // check restores it. For "-1.5", num1 = -1 and num2 becomes -0.5, giving -1.5.
-        if (num1 < 0 || toFix.Contains("-"))//Checked both ways to be sure
+        // Both tests are needed because "-0.5" gives wholePart == 0, which loses the sign. The "-"
+        // check restores it. For "-1.5", wholePart = -1 and fractionPart becomes -0.5, giving -1.5.
+        if (wholePart < 0 || toFix.Contains("-"))//Checked both ways to be sure
         {
-            num2 *= -1;
+            fractionPart *= -1;
 
         }
 
-        float newValue = (num1);
-        if (num2 != 0)
+        float newValue = (wholePart);
+        if (fractionPart != 0)
         {
-            newValue += num2;
+            newValue += fractionPart;
         }
 
         return newValue;

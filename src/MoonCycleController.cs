@@ -110,7 +110,7 @@ public class MoonCycleController : MonoBehaviour
                 this.currentConditions[9] = false;
             }
         }
-        bool flag = true;
+        bool allConditionsMet = true;
         // A parent is met only when every child is met; an empty child list falls through to the
         // rune's own condition list.
         if (this.childRunes.Count > 0)
@@ -119,7 +119,7 @@ public class MoonCycleController : MonoBehaviour
             {
                 if (!this.childRunes[k].conditionsMet)
                 {
-                    flag = false;
+                    allConditionsMet = false;
                 }
             }
         }
@@ -131,7 +131,7 @@ public class MoonCycleController : MonoBehaviour
                 // whatever their current value.
                 if (this.myConditions[l] && !this.currentConditions[l])
                 {
-                    flag = false;
+                    allConditionsMet = false;
                 }
             }
         }
@@ -143,11 +143,11 @@ public class MoonCycleController : MonoBehaviour
         // until bound.
         if (this.bindObject != null)
         {
-            flag = true;
+            allConditionsMet = true;
         }
-        this.conditionsMet = flag;
-        this.EnableObject(flag);
-        this.ToggleSwitch(flag);
+        this.conditionsMet = allConditionsMet;
+        this.EnableObject(allConditionsMet);
+        this.ToggleSwitch(allConditionsMet);
     }
 
     /// <summary>
@@ -209,40 +209,40 @@ public class MoonCycleController : MonoBehaviour
         else
         {
             Color color = Color.white;
-            // num runs from 0 to 1 as the sun climbs 20 units below its axis up to the axis; e.g.
+            // sunDimming runs from 0 to 1 as the sun climbs 20 units below its axis up to the axis; e.g.
             // 10 below gives 1 + clamp(-0.5) = 0.5, taken off the moon alpha so daylight dims the
             // rune.
-            float num = 1f + Mathf.Clamp((Tracker.ST.dayNightController.rotationControllers[0].rotaterImagePos.anchoredPosition.y - Tracker.ST.dayNightController.rotationControllers[0].rotaterRotationAxis[1]) / 20f, -1f, 0f);
+            float sunDimming = 1f + Mathf.Clamp((Tracker.ST.dayNightController.rotationControllers[0].rotaterImagePos.anchoredPosition.y - Tracker.ST.dayNightController.rotationControllers[0].rotaterRotationAxis[1]) / 20f, -1f, 0f);
             if (this.tethrysUp)
             {
                 // Moon alpha is 0 at the axis and 1 at 20 units above; if more than one moon flag
                 // is set, the last one checked wins.
                 color.a = Mathf.Clamp((Tracker.ST.dayNightController.rotationControllers[1].rotaterImagePos.anchoredPosition.y - Tracker.ST.dayNightController.rotationControllers[1].rotaterRotationAxis[1]) / 20f, 0f, 1f);
-                color.a -= num;
+                color.a -= sunDimming;
             }
             if (this.gammonUp)
             {
                 color.a = Mathf.Clamp((Tracker.ST.dayNightController.rotationControllers[2].rotaterImagePos.anchoredPosition.y - Tracker.ST.dayNightController.rotationControllers[2].rotaterRotationAxis[1]) / 20f, 0f, 1f);
-                color.a -= num;
+                color.a -= sunDimming;
             }
             if (this.mialaUp)
             {
                 color.a = Mathf.Clamp((Tracker.ST.dayNightController.rotationControllers[3].rotaterImagePos.anchoredPosition.y - Tracker.ST.dayNightController.rotationControllers[3].rotaterRotationAxis[1]) / 20f, 0f, 1f);
-                color.a -= num;
+                color.a -= sunDimming;
             }
-            float num2 = 0f;
+            float lightDimming = 0f;
             if (Tracker.ST.toggleLight.torchStatus)
             {
-                float num3 = Vector2.Distance(base.transform.position, Tracker.ST.player.transform.position);
+                float playerDistance = Vector2.Distance(base.transform.position, Tracker.ST.player.transform.position);
                 // Torch dimming grows as the player comes nearer: at distance 0 it is 0.15 + 15 ×
                 // 0.15 = 2.4, and at 14 it is 0.3.
-                num2 += 0.15f + 15f / (num3 + 1f) * 0.15f;
+                lightDimming += 0.15f + 15f / (playerDistance + 1f) * 0.15f;
             }
             if (Tracker.ST.toggleLight.alternateLightStatus)
             {
-                num2 += 0.35f;
+                lightDimming += 0.35f;
             }
-            color.a = color.a * this.alphaMultiplier - num2;
+            color.a = color.a * this.alphaMultiplier - lightDimming;
             if (this.alwaysActive)
             {
                 // alwaysActive ignores moon and light and pins alpha at alphaMultiplier.
@@ -275,12 +275,12 @@ public class MoonCycleController : MonoBehaviour
         {
             this.mySpriteRenderer.color = Color.Lerp(this.mySpriteRenderer.color, this.setColor, 1f * Time.deltaTime);
         }
-        float num = 0.25f;
+        float retryInterval = 0.25f;
         if (this.toggleController)
         {
             // A click is sent only when retryTimer is exactly 0.25, which happens right after a
             // reset, so a mismatch is retried about every quarter second rather than every frame.
-            if (this.toggleController.toggleBase.toggleState != enableThis && this.retryTimer == num)
+            if (this.toggleController.toggleBase.toggleState != enableThis && this.retryTimer == retryInterval)
             {
                 this.toggleController.codeInput = true;
                 this.toggleController.OnMouseDown();
@@ -289,7 +289,7 @@ public class MoonCycleController : MonoBehaviour
             this.retryTimer -= Time.deltaTime;
             if (this.retryTimer <= 0f)
             {
-                this.retryTimer = num;
+                this.retryTimer = retryInterval;
             }
         }
     }
@@ -311,18 +311,18 @@ public class MoonCycleController : MonoBehaviour
             int count = Tracker.ST.gameVariables.myVariables.boundRunes.Count;
             // Allowed slots are 1 + floor(level / 3), with level clamped to 1..cappedLevel, and
             // never below the current count; e.g. level 7 gives 3.
-            int num = Mathf.Clamp(1 + (int)Mathf.Floor(Mathf.Clamp(Tracker.ST.spellDetails.thisSpell.skill_Lvl, 1f, (float)Tracker.ST.spellDetails.thisSpell.cappedLevel) / 3f), count, 999);
-            MonoBehaviour.print("numberOfRunesAllowed: " + num.ToString());
-            while (Tracker.ST.gameVariables.myVariables.boundRunes.Count < num)
+            int runesAllowed = Mathf.Clamp(1 + (int)Mathf.Floor(Mathf.Clamp(Tracker.ST.spellDetails.thisSpell.skill_Lvl, 1f, (float)Tracker.ST.spellDetails.thisSpell.cappedLevel) / 3f), count, 999);
+            MonoBehaviour.print("numberOfRunesAllowed: " + runesAllowed.ToString());
+            while (Tracker.ST.gameVariables.myVariables.boundRunes.Count < runesAllowed)
             {
                 Tracker.ST.gameVariables.myVariables.boundRunes.Add("_");
             }
             // Walking from the back shifts each entry one place toward the end; the last entry
-            // drops off because its target index is clamped to num - 1.
-            for (int i = num - 1; i > -1; i--)
+            // drops off because its target index is clamped to runesAllowed - 1.
+            for (int i = runesAllowed - 1; i > -1; i--)
             {
                 MonoBehaviour.print("This Position: " + base.transform.position.x.ToString());
-                Tracker.ST.gameVariables.myVariables.boundRunes[Mathf.Clamp(i + 1, 0, num - 1)] = Tracker.ST.gameVariables.myVariables.boundRunes[i];
+                Tracker.ST.gameVariables.myVariables.boundRunes[Mathf.Clamp(i + 1, 0, runesAllowed - 1)] = Tracker.ST.gameVariables.myVariables.boundRunes[i];
                 if (i == 0)
                 {
                     Tracker.ST.gameVariables.myVariables.boundRunes[0] = SceneController.sceneController.sceneName + "/" + base.transform.position.x.ToString() + "/" + base.transform.position.y.ToString() + "/" + base.transform.position.z.ToString();

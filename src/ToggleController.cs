@@ -26,7 +26,7 @@ public class ToggleController : MonoBehaviour
             "Holding"
         });
         this.toggleBase.toggleName = base.gameObject.name;
-        bool flag = false;
+        bool foundInScene = false;
         if (SceneController.sceneController.thisScene.toggleBases == null)
         {
             SceneController.sceneController.thisScene.toggleBases = new List<ToggleBase>();
@@ -39,11 +39,11 @@ public class ToggleController : MonoBehaviour
                 // inspector defaults are discarded. Two toggles with the same GameObject name in
                 // one scene would share one state.
                 this.toggleBase = SceneController.sceneController.thisScene.toggleBases[i];
-                flag = true;
+                foundInScene = true;
                 break;
             }
         }
-        if (!flag)
+        if (!foundInScene)
         {
             SceneController.sceneController.thisScene.toggleBases.Add(this.toggleBase);
         }
