@@ -385,10 +385,10 @@ public partial class CombatCycler : MonoBehaviour
             if (endAlerts[alertIndex].Contains("Mastered"))
             {
                 print("This end alert was an Ability");
-                AbilityBase sb = Parser.GetAbilityBase(mostCapableHero.skillsHolder.myAbilities, thisArray[2]);
-                if (sb != null)
+                AbilityBase ability = Parser.GetAbilityBase(mostCapableHero.skillsHolder.myAbilities, thisArray[2]);
+                if (ability != null)
                 {
-                    text = "<color=#000637>" + thisArray[0] + "</color> " + thisArray[1] + " <color=#004DC6>" + sb.skill_Text + "</color>";
+                    text = "<color=#000637>" + thisArray[0] + "</color> " + thisArray[1] + " <color=#004DC6>" + ability.skill_Text + "</color>";
                 }
                 else
                 {
@@ -399,10 +399,10 @@ public partial class CombatCycler : MonoBehaviour
             {
                 print("This end alert was a Spell");
                 print(thisArray[2]);
-                SpellBase ib = Parser.GetSpellBase(mostCapableHero.skillsHolder.mySpells, thisArray[2]);
-                if (ib != null)
+                SpellBase spell = Parser.GetSpellBase(mostCapableHero.skillsHolder.mySpells, thisArray[2]);
+                if (spell != null)
                 {
-                    text = "<color=#000637>" + thisArray[0] + "</color> " + thisArray[1] + " <color=#A22F95>" + ib.skill_Text + "</color>";
+                    text = "<color=#000637>" + thisArray[0] + "</color> " + thisArray[1] + " <color=#A22F95>" + spell.skill_Text + "</color>";
                 }
                 else
                 {
@@ -416,10 +416,10 @@ public partial class CombatCycler : MonoBehaviour
                 // For "Unlocked" alerts the last character of the verb is removed before it is
                 // displayed.
                 thisArray[1] = thisArray[1].Remove(thisArray[1].Length - 1);
-                SpellBase sb = Parser.GetSpellBase(mostCapableHero.skillsHolder.mySpells, thisArray[2]);
-                if (sb != null)
+                SpellBase spell = Parser.GetSpellBase(mostCapableHero.skillsHolder.mySpells, thisArray[2]);
+                if (spell != null)
                 {
-                    text = "<color=#000637>" + thisArray[0] + "</color> " + thisArray[1] + " <color=#A22F95>" + sb.skill_Text + "</color>";
+                    text = "<color=#000637>" + thisArray[0] + "</color> " + thisArray[1] + " <color=#A22F95>" + spell.skill_Text + "</color>";
                 }
                 else
                 {
@@ -430,10 +430,10 @@ public partial class CombatCycler : MonoBehaviour
             {
                 print("This end alert was an Ability");
                 thisArray[1] = thisArray[1].Remove(thisArray[1].Length - 1);
-                AbilityBase sb = Parser.GetAbilityBase(mostCapableHero.skillsHolder.myAbilities, thisArray[2]);
-                if (sb != null)
+                AbilityBase ability = Parser.GetAbilityBase(mostCapableHero.skillsHolder.myAbilities, thisArray[2]);
+                if (ability != null)
                 {
-                    text = "<color=#000637>" + thisArray[0] + "</color> " + thisArray[1] + " <color=#A22F95>" + sb.skill_Text + "</color>";
+                    text = "<color=#000637>" + thisArray[0] + "</color> " + thisArray[1] + " <color=#A22F95>" + ability.skill_Text + "</color>";
                 }
                 else
                 {

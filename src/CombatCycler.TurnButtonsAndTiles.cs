@@ -598,12 +598,12 @@ public partial class CombatCycler : MonoBehaviour
             }
         }
 
-        bool cc = false;
-        int currentTurn = 0;
+        bool positionFound = false;
+        int iterations = 0;
 
-        while (!cc && currentTurn < 100)
+        while (!positionFound && iterations < 100)
         {
-            currentTurn += 1;
+            iterations += 1;
 
             preservedTilesTemp.Clear();
 
@@ -611,10 +611,10 @@ public partial class CombatCycler : MonoBehaviour
             {
                 // The counter goes up once per pass and once per candidate tried, and it is shared
                 // with the cap below.
-                currentTurn += 1;
+                iterations += 1;
 
                 //if it doesnt break out 
-                if (!cc)
+                if (!positionFound)
                 {
                     combatStartTemp.x = Mathf.Sign(availableSpawnTiles[i].x) * Mathf.Abs(cController.transform.position.x);
 
@@ -633,7 +633,7 @@ public partial class CombatCycler : MonoBehaviour
                         if (cController.entityStats.m_EntryType.ToString() == "Static")
                         {
                             takenSpaces.Add(cController.combatStartPosition);
-                            cc = true;
+                            positionFound = true;
                             break;
                         }
 
@@ -657,26 +657,26 @@ public partial class CombatCycler : MonoBehaviour
 
                             allSpawnPositions.Add(cController.combatStartPosition);
                             takenSpaces.Add(cController.combatStartPosition);
-                            cc = true;
+                            positionFound = true;
                             break;
                         }
                         print(cController.gameObject.name + " was NOT able to find a way to " + cController.combatStartPosition);
 
-                        cc = false;
+                        positionFound = false;
                     }
                     else
                     {
-                        cc = false;
+                        positionFound = false;
                     }
 
                     print("StartPosition tested: " + cController.combatStartPosition);
-                    print("Iteration: " + currentTurn);
+                    print("Iteration: " + iterations);
                 }
             }
 
             // The entity is marked for deletion when no candidate succeeds within about 99 steps,
             // and the caller gets false.
-            if (currentTurn >= 99) //if taking too long
+            if (iterations >= 99) //if taking too long
             {
                 print("!!! HAD TO BREAK FOR " + eController.gameObject.name);
                 Debug.Log("<color=red>Error: </color>Breakout 1");
