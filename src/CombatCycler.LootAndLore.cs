@@ -229,7 +229,7 @@ public partial class CombatCycler : MonoBehaviour
 
 			var equipmentStart = Resources.Load("Prefabs/Items/Blank/blank_item") as GameObject; // load the blank item prefab
 
-			GameObject newEquip = Instantiate(equipmentStart, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject newEquip = Instantiate(equipmentStart, Vector3.zero, Quaternion.identity);
 			newEquip.name = equipmentStart.name;
 			newEquip.transform.SetParent(combatItems.transform);
 			newEquip.SetActive(false);
@@ -740,9 +740,9 @@ public partial class CombatCycler : MonoBehaviour
 
 			var fireLoad = Resources.Load("Prefabs/Effects/campfire_1-1") as GameObject; // load the campfire prefab
 
-			combatTorchDup = Instantiate(combatTorchImage, equipmentCampfire, Quaternion.identity) as GameObject;
+			combatTorchDup = Instantiate(combatTorchImage, equipmentCampfire, Quaternion.identity);
 			combatTorchDup.SetActive(false);
-			campFire = Instantiate(fireLoad, equipmentCampfire, Quaternion.identity) as GameObject;
+			campFire = Instantiate(fireLoad, equipmentCampfire, Quaternion.identity);
 			// Child indices 0 and 3 of the campfire prefab are assumed to hold a Light and a
 			// SpriteRenderer.
 			campFire.transform.GetChild(3).GetComponent<SpriteRenderer>().enabled = true;

@@ -133,13 +133,13 @@ public partial class Database : MonoBehaviour {
 
 			_inventoryItems [i].prefabName = "blank_item";
 		}
-		GameObject tempItem = Resources.Load<GameObject> ("Prefabs/Items/Weapon/shepherds_crook_1-1") as GameObject;
+		GameObject tempItem = Resources.Load<GameObject> ("Prefabs/Items/Weapon/shepherds_crook_1-1");
 		_inventoryItems [0] = tempItem.GetComponent<ItemHolder> ().itemBase;
 
-		tempItem = Resources.Load<GameObject> ("Prefabs/Items/Food/bread_loaf_1-1") as GameObject;
+		tempItem = Resources.Load<GameObject> ("Prefabs/Items/Food/bread_loaf_1-1");
 		_inventoryItems [1] = tempItem.GetComponent<ItemHolder> ().itemBase;
 
-		tempItem = Resources.Load<GameObject> ("Prefabs/Items/Chest/satchel_1-1") as GameObject;
+		tempItem = Resources.Load<GameObject> ("Prefabs/Items/Chest/satchel_1-1");
 		_inventoryItems [2] = tempItem.GetComponent<ItemHolder> ().itemBase;
 		_inventoryItemsSB [2] = tempItem.GetComponent<StashController> ().stashBase;
 

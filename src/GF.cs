@@ -353,7 +353,7 @@ public class GF : MonoBehaviour
             thisItemBase.MakeMaterialAdjustments();
             thisItemBase.CalculateValue();
             // The creation time is stored on the game clock minus accelerated time.
-            thisItemBase.timeCreated = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+            thisItemBase.timeCreated = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
             generatedItems.Add(newObj);
             if (newObj.name.Contains("ring"))
             {
@@ -780,7 +780,7 @@ public class GF : MonoBehaviour
     {
         Vector2 relative = vec2 - vec1;
         float multiplier = vec2.y < vec1.y ? -1 : 1;
-        int angle = (int)Mathf.RoundToInt(Vector2.Angle(Vector2.right, relative) * multiplier + 270);
+        int angle = Mathf.RoundToInt(Vector2.Angle(Vector2.right, relative) * multiplier + 270);
 
         if (angle > 360)
         {

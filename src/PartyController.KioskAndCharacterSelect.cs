@@ -162,7 +162,7 @@ public partial class PartyController : MonoBehaviour
                     // measured against unaccelerated time. For example, a global time of 500 with
                     // 120 accelerated is stored as 380.
                     currentKiosk.kioskBase.lastRecordedGlobalTime = (float)Tracker.ST.dayNightController.globalTime -
-                                                                    (float)Tracker.ST.gameVariables.myVariables
+                                                                    Tracker.ST.gameVariables.myVariables
                                                                         ._acceleratedTime;
                     currentKiosk.kioskBase.growthTimerRealtime = 0;
 
