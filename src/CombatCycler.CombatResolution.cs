@@ -305,7 +305,7 @@ public partial class CombatCycler : MonoBehaviour
                         lvlUpEffect.transform.localPosition = new Vector3(lvlUpEffect.transform.localPosition.x, lvlUpEffect.transform.localPosition.y, 10);
                         waitForLvl = 2;
                         StartCoroutine(combatAbilities.ActivateOutlineFlash(0, thisCC, thisCC.entityController.outlinerSpriteRenderer, new Color(1, 1, 1, 1), 10, 1, 2, true, true, 3, 1, 0));
-                        StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Level Up!", thisCC.transform, new Vector3(0f, 0.25f, 0f), 1, 1f, Color.green, new Color(0, 0, 0, 0.99f), true, false, 1.5f, false, 0, true));
+                        StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Level Up!", thisCC.transform, new Vector3(0f, 0.25f, 0f), 1, 1f, Color.green, new Color(0, 0, 0, 0.99f), true, false, 1.5f, false, PopTextLocs.OABOVE, true));
                         someoneLeveled = true;
                     }
                 }

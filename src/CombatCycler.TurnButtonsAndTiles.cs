@@ -230,7 +230,7 @@ public partial class CombatCycler : MonoBehaviour
     {
         // The combat state, outlines and range rings are cleared before the turn moves on, so
         // nothing from the skipped turn stays on screen.
-        Tracker.ST.buttonLists.combatState = 0;
+        Tracker.ST.buttonLists.combatState = WindowStates.Narrative;
 
         Tracker.ST.uiController.ResetTurnOutliners();
 
@@ -289,7 +289,7 @@ public partial class CombatCycler : MonoBehaviour
             Destroy(existingButtons.gameObject); 
         }
 
-        Tracker.ST.buttonLists.combatState = 0;
+        Tracker.ST.buttonLists.combatState = WindowStates.Narrative;
 
         Tracker.ST.uiController.ResetTurnOutliners();
 
@@ -392,7 +392,7 @@ public partial class CombatCycler : MonoBehaviour
         // its stored screen position before the turn moves on.
         if (Tracker.ST.buttonLists.combatState == 1)
         {
-            Tracker.ST.buttonLists.combatState = 0;
+            Tracker.ST.buttonLists.combatState = WindowStates.Narrative;
 
             Tracker.ST.uiController.ResetTurnOutliners();
 

@@ -189,7 +189,7 @@ public partial class PartyController : MonoBehaviour
         // and the dismiss dialog closed.
         if (partyMembers.Count == 1 || AllButOneDead(Tracker.ST.uiController.currentTalker) == true)
         {
-            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("But I need you!", Tracker.ST.player.transform, Vector3.zero, 2, 0.5f, Color.yellow, Color.black, true, false, 0, true, 0, true));
+            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("But I need you!", Tracker.ST.player.transform, Vector3.zero, 2, 0.5f, Color.yellow, Color.black, true, false, 0, true, PopTextLocs.OABOVE, true));
 
             uiController.dismissController.gameObject.SetActive(false);
         }
@@ -295,7 +295,7 @@ public partial class PartyController : MonoBehaviour
         database.RegisterHero(database._heroBase[thisCharName], currentCharacterEntityStats);
         if (uiController.combatResolutionUIElements[0].activeSelf == false)
         {
-            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText(currentCharacterEntityStats.displayName + " has left the party", Tracker.ST.player.transform, Vector3.zero, 2, 0.5f, Color.yellow, Color.black, true, false, 0, true, 0, true));
+            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText(currentCharacterEntityStats.displayName + " has left the party", Tracker.ST.player.transform, Vector3.zero, 2, 0.5f, Color.yellow, Color.black, true, false, 0, true, PopTextLocs.OABOVE, true));
 
         }
         database._heroBase.Remove(currentCharacterEntityStats.heroBase);

@@ -277,7 +277,7 @@ public partial class PartyController : MonoBehaviour
                     Time.timeScale = 1f;
                     StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Don't abandon your party!",
                         Tracker.ST.player.transform, Vector3.zero,
-                        2, .5f, Color.yellow, Color.black, true, false, 0f, true, 0, true));
+                        2, .5f, Color.yellow, Color.black, true, false, 0f, true, PopTextLocs.OABOVE, true));
                 }
             }
             else
@@ -313,7 +313,7 @@ public partial class PartyController : MonoBehaviour
                 !Tracker.ST.uiController.recipesToggle && !Tracker.ST.uiController.questsToggle)
             {
                 Tracker.ST.buttonLists.combatState =
-                    0; /// sets us back to the state where there is no menu open, so its just footsteps
+                    WindowStates.Narrative; /// sets us back to the state where there is no menu open, so its just footsteps
                 Tracker.ST.uiController.ResetTurnOutliners();
                 Tracker.ST.buttonHighlighter.upperBarOutline.gameObject.SetActive(false);
                 Tracker.ST.buttonHighlighter.lowerBarOutline.gameObject.SetActive(false);
@@ -611,7 +611,7 @@ public partial class PartyController : MonoBehaviour
             !Tracker.ST.uiController.recipesToggle && !Tracker.ST.uiController.questsToggle)
         {
             Tracker.ST.buttonLists.combatState =
-                0; /// sets us back to the state where there is no menu open, so its just footsteps
+                WindowStates.Narrative; /// sets us back to the state where there is no menu open, so its just footsteps
             Tracker.ST.uiController.ResetTurnOutliners();
             Tracker.ST.buttonHighlighter.upperBarOutline.gameObject.SetActive(false);
             Tracker.ST.buttonHighlighter.lowerBarOutline.gameObject.SetActive(false);

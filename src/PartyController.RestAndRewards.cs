@@ -583,7 +583,7 @@ public partial class PartyController : MonoBehaviour
     {//This gives the whole party exp and displays the exp leveled.
         print("***** Giving EXP *****");
 
-        StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText(exp + " EXP", Tracker.ST.player.transform, Vector3.zero, 2, 1f, Color.red, Color.black, true, false, delay + 0.375f, false, 0, true));
+        StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText(exp + " EXP", Tracker.ST.player.transform, Vector3.zero, 2, 1f, Color.red, Color.black, true, false, delay + 0.375f, false, PopTextLocs.OABOVE, true));
 
         for (int i = 0; i < partyMembers.Count; i++)
         {
@@ -601,7 +601,7 @@ public partial class PartyController : MonoBehaviour
         {
             // Each member's popup is placed over that member's level-up tab, so levelUpTabs must
             // cover the party size.
-            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText(skillPoints.ToString(), Tracker.ST.player.transform, GF.SafeScreenToWorldPoint(Tracker.ST.cameraController.thisCamera, Tracker.ST.uiController.levelUpTabs[i].transform.position), 2, 1f, Color.green, Color.black, true, false, delay + 0.375f, false, 0, true));
+            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText(skillPoints.ToString(), Tracker.ST.player.transform, GF.SafeScreenToWorldPoint(Tracker.ST.cameraController.thisCamera, Tracker.ST.uiController.levelUpTabs[i].transform.position), 2, 1f, Color.green, Color.black, true, false, delay + 0.375f, false, PopTextLocs.OABOVE, true));
             allCharacterStats[i].skillPoints += skillPoints;
         }
     }
@@ -752,7 +752,7 @@ public partial class PartyController : MonoBehaviour
         // free.
         if (!skipToCamped && SceneController.sceneController.sceneName == "town_Emerisk_indoors" && goldCoins < 40)
         {
-            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Not Enough Gold!", Tracker.ST.player.transform, Vector3.zero, 2, 0.50f, Color.yellow, Color.black, true, false, 0f, true, 0, true));
+            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Not Enough Gold!", Tracker.ST.player.transform, Vector3.zero, 2, 0.50f, Color.yellow, Color.black, true, false, 0f, true, PopTextLocs.OABOVE, true));
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.menuSounds[26], 1 * Tracker.ST.settingsController.masterSoundVolume);
         }
         else
