@@ -172,8 +172,8 @@ public class TutorialController : MonoBehaviour
             // clears every slide. A name that is not a bool field throws.
             if (tutorialObject[currentIndex].requiredToKeepActive != "")
             {
-                bool fun = (bool)Tracker.ST.uiController.GetType().GetField(tutorialObject[currentIndex].requiredToKeepActive).GetValue(Tracker.ST.uiController);
-                if (fun == false)
+                bool keepActive = (bool)Tracker.ST.uiController.GetType().GetField(tutorialObject[currentIndex].requiredToKeepActive).GetValue(Tracker.ST.uiController);
+                if (keepActive == false)
                 {
                     currentIndex = tutorialObject.Count - 1;
                     CycleTutorial();
@@ -538,11 +538,11 @@ public class TutorialController : MonoBehaviour
 
             if (tutorialObject[currentIndex].conditionToPause != "")
             {
-                bool testBool = false;
-                testBool = (bool)Tracker.ST.gameVariables.GetType().GetField(tutorialObject[currentIndex].conditionToPause).GetValue(Tracker.ST.gameVariables);
-                while (testBool == true)
+                bool pausing = false;
+                pausing = (bool)Tracker.ST.gameVariables.GetType().GetField(tutorialObject[currentIndex].conditionToPause).GetValue(Tracker.ST.gameVariables);
+                while (pausing == true)
                 {
-                    testBool = (bool)Tracker.ST.gameVariables.GetType().GetField(tutorialObject[currentIndex].conditionToPause).GetValue(Tracker.ST.gameVariables);
+                    pausing = (bool)Tracker.ST.gameVariables.GetType().GetField(tutorialObject[currentIndex].conditionToPause).GetValue(Tracker.ST.gameVariables);
                     yield return new WaitForEndOfFrame();
                 }
             }
@@ -639,8 +639,8 @@ public class TutorialController : MonoBehaviour
 
         nonUIPointer.enabled = !tutorialObject[currentIndex].forceNoRegularPointer;
 
-        GameObject temp = tutorialObject[currentIndex].pointToThis;
-        if (temp)
+        GameObject authoredTarget = tutorialObject[currentIndex].pointToThis;
+        if (authoredTarget)
         {
             // 9999 marks that no dropdown index is set. The dropdown entry used is newIndex + 1
             // below the dropdown's content path, which skips the first child.
@@ -864,9 +864,9 @@ public class TutorialController : MonoBehaviour
             Tracker.ST.tutorialManager.uiPointer.enabled = false;
         }
         // Restores the authored target so the swaps above do not pile up across frames.
-        if (temp)
+        if (authoredTarget)
         {
-            tutorialObject[currentIndex].pointToThis = temp;
+            tutorialObject[currentIndex].pointToThis = authoredTarget;
         }
     }
 

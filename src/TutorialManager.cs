@@ -101,8 +101,8 @@ public class TutorialManager : MonoBehaviour {
         textBackdrop.gameObject.SetActive(true);
         // The result is clamped to 0..5 so the lookup stays inside the player slot list even when
         // the hero lookup returns an out-of-range value.
-        int num = Mathf.Clamp(Parser.GetHeroNum(Tracker.ST.database._heroBase, "Lannon"), 0, 5);
-        GameObject g = Tracker.ST.uiController.ui_playerSlots[num];//Lannon's Button
+        int lannonSlot = Mathf.Clamp(Parser.GetHeroNum(Tracker.ST.database._heroBase, "Lannon"), 0, 5);
+        GameObject g = Tracker.ST.uiController.ui_playerSlots[lannonSlot];//Lannon's Button
         // Selecting that hero's slot before ToggleShowStats makes the stats screen open on that
         // hero.
         EventSystem.current.SetSelectedGameObject(g);
@@ -127,8 +127,8 @@ public class TutorialManager : MonoBehaviour {
         Tracker.ST.uiController.tutorialUIInfoUIElements[0].SetActive(false);
         Tracker.ST.uiController.alertController.ClickCycle();
         textBackdrop.gameObject.SetActive(true);
-        int num = Mathf.Clamp(Parser.GetHeroNum(Tracker.ST.database._heroBase, "Lannon"), 0, 5);
-        GameObject g = Tracker.ST.uiController.ui_playerSlots[num];//Lannon's Button
+        int lannonSlot = Mathf.Clamp(Parser.GetHeroNum(Tracker.ST.database._heroBase, "Lannon"), 0, 5);
+        GameObject g = Tracker.ST.uiController.ui_playerSlots[lannonSlot];//Lannon's Button
         EventSystem.current.SetSelectedGameObject(g);
         Tracker.ST.uiController.ToggleShowStats();
         Tracker.ST.uiController.SetInventoryOnlyState(true);
@@ -149,8 +149,8 @@ public class TutorialManager : MonoBehaviour {
         Tracker.ST.uiController.tutorialUIInfoUIElements[0].SetActive(false);
         Tracker.ST.uiController.alertController.ClickCycle();
         textBackdrop.gameObject.SetActive(true);
-        int num = Mathf.Clamp(Parser.GetHeroNum(Tracker.ST.database._heroBase, "Lannon"), 0, 5);
-        GameObject g = Tracker.ST.uiController.ui_playerSlots[num];//Lannon's Button
+        int lannonSlot = Mathf.Clamp(Parser.GetHeroNum(Tracker.ST.database._heroBase, "Lannon"), 0, 5);
+        GameObject g = Tracker.ST.uiController.ui_playerSlots[lannonSlot];//Lannon's Button
         EventSystem.current.SetSelectedGameObject(g);
         Tracker.ST.uiController.ToggleShowStats();
         Tracker.ST.uiController.SetInventoryOnlyState(true);
@@ -172,8 +172,8 @@ public class TutorialManager : MonoBehaviour {
         Tracker.ST.uiController.tutorialUIInfoUIElements[0].SetActive(false);
         Tracker.ST.uiController.alertController.ClickCycle();
         textBackdrop.gameObject.SetActive(true);
-        int num = Mathf.Clamp(Parser.GetHeroNum(Tracker.ST.database._heroBase, "Lannon"), 0, 5);
-        GameObject g = Tracker.ST.uiController.ui_playerSlots[num];//Lannon's Button
+        int lannonSlot = Mathf.Clamp(Parser.GetHeroNum(Tracker.ST.database._heroBase, "Lannon"), 0, 5);
+        GameObject g = Tracker.ST.uiController.ui_playerSlots[lannonSlot];//Lannon's Button
         EventSystem.current.SetSelectedGameObject(g);
         Tracker.ST.uiController.ToggleShowStats();
         Tracker.ST.uiController.SetInventoryOnlyState(true);

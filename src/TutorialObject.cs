@@ -266,18 +266,18 @@ public class TutorialObject : MonoBehaviour {
     /// page and then steps forward until i falls within the visible range.
     /// </summary>
     public int FixInventoryIndex(int i) {
-        int del = 0;
+        int pagesTurned = 0;
         print ("From List: " + this.name);
         print("startFromThisUI: " + startFromThisUI);
         print("pointToThisUI: " + pointToThisUI);
         
         Tracker.ST.uiController.ChangeInventoryRangeMax(0);
         // The loop stops after 100 steps in case the page never reaches i.
-        while (i > Tracker.ST.partyController.itemStartNum + Tracker.ST.uiController.inventorySlots - 1 && del < 100) {
+        while (i > Tracker.ST.partyController.itemStartNum + Tracker.ST.uiController.inventorySlots - 1 && pagesTurned < 100) {
             print("Changing page: " + i.ToString());
             print("Against: " + (Tracker.ST.partyController.itemStartNum + Tracker.ST.uiController.inventorySlots - 1).ToString());
             Tracker.ST.uiController.ChangeInventoryRange(1);
-            del += 1;
+            pagesTurned += 1;
         }
         return i;
     }
