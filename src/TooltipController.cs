@@ -489,7 +489,7 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
 
             string spriteName = referenceImg.sprite.name;
 
-            int type = -1;
+            int characterIndex = -1;
 
             // The last '/' segment of the sprite name is the skill name looked up in the default
             // skill lists.
@@ -503,8 +503,8 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
             {
                 string[] objectName = gameObject.name.Split('/');
 
-                if (int.TryParse(objectName[0], out type))
-                    type = int.Parse(objectName[0]);
+                if (int.TryParse(objectName[0], out characterIndex))
+                    characterIndex = int.Parse(objectName[0]);
                 else
                 {
                     print("Invalid Parse");
@@ -516,8 +516,8 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
             {
                 string[] objectName = gameObject.name.Split('_');
 
-                if (int.TryParse(objectName[1], out type))
-                    type = int.Parse(objectName[1]);
+                if (int.TryParse(objectName[1], out characterIndex))
+                    characterIndex = int.Parse(objectName[1]);
                 else
                 {
                     print("Invalid Parse");
@@ -526,9 +526,9 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
                 }
             }
 
-            // A name with neither separator leaves type at -1. In that case no text is built and
+            // A name with neither separator leaves characterIndex at -1. In that case no text is built and
             // the previous tooltipNote is kept.
-            if (type == -1)
+            if (characterIndex == -1)
                 return;
 
             
@@ -549,7 +549,7 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
                     // Outside combat, the cost is read from the party member at the parsed index.
                     // In combat, it is read from whoever's turn it is, whatever the index.
                     if (!SceneController.sceneController.inCombat)
-                        titleText = "<color=#FFE017>" + tempSpell.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetSpellCost(Tracker.ST.partyController.allCharacterStats[type], Tracker.ST.partyController.allCharacterStats[type].skillsHolder.mySpells, tempSpell.skillName, false).ToString() + "</color>";
+                        titleText = "<color=#FFE017>" + tempSpell.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetSpellCost(Tracker.ST.partyController.allCharacterStats[characterIndex], Tracker.ST.partyController.allCharacterStats[characterIndex].skillsHolder.mySpells, tempSpell.skillName, false).ToString() + "</color>";
                     else
                         titleText = "<color=#FFE017>" + tempSpell.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetSpellCost(Tracker.ST.uiController.combatCycler.currentEntityStats, Tracker.ST.uiController.combatCycler.currentEntityStats.skillsHolder.mySpells, tempSpell.skillName, false).ToString() + "</color>";
 
@@ -561,7 +561,7 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
                 else
                 {
                     if (!SceneController.sceneController.inCombat)
-                        tooltipNote = "<color=#FFE017>" + tempSpell.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetSpellCost(Tracker.ST.partyController.allCharacterStats[type], Tracker.ST.partyController.allCharacterStats[type].skillsHolder.mySpells, tempSpell.skillName, false).ToString() + "</color>";
+                        tooltipNote = "<color=#FFE017>" + tempSpell.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetSpellCost(Tracker.ST.partyController.allCharacterStats[characterIndex], Tracker.ST.partyController.allCharacterStats[characterIndex].skillsHolder.mySpells, tempSpell.skillName, false).ToString() + "</color>";
                     else
                         tooltipNote = "<color=#FFE017>" + tempSpell.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetSpellCost(Tracker.ST.uiController.combatCycler.currentEntityStats, Tracker.ST.uiController.combatCycler.currentEntityStats.skillsHolder.mySpells, tempSpell.skillName, false).ToString() + "</color>";
 
@@ -575,7 +575,7 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
                 if (fromPress)
                 {
                     if (!SceneController.sceneController.inCombat)
-                        titleText = "<color=#FFE017>" + tempAb.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetAbilityCost(Tracker.ST.partyController.allCharacterStats[type], Tracker.ST.partyController.allCharacterStats[type].skillsHolder.myAbilities, tempAb.skillName, false).ToString() + "</color>";
+                        titleText = "<color=#FFE017>" + tempAb.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetAbilityCost(Tracker.ST.partyController.allCharacterStats[characterIndex], Tracker.ST.partyController.allCharacterStats[characterIndex].skillsHolder.myAbilities, tempAb.skillName, false).ToString() + "</color>";
                     else
                         titleText = "<color=#FFE017>" + tempAb.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetAbilityCost(Tracker.ST.uiController.combatCycler.currentEntityStats, Tracker.ST.uiController.combatCycler.currentEntityStats.skillsHolder.myAbilities, tempAb.skillName, false).ToString() + "</color>";
 
@@ -585,7 +585,7 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
                 else
                 {
                     if (!SceneController.sceneController.inCombat)
-                        tooltipNote = "<color=#FFE017>" + tempAb.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetAbilityCost(Tracker.ST.partyController.allCharacterStats[type], Tracker.ST.partyController.allCharacterStats[type].skillsHolder.myAbilities, tempAb.skillName, false).ToString() + "</color>";
+                        tooltipNote = "<color=#FFE017>" + tempAb.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetAbilityCost(Tracker.ST.partyController.allCharacterStats[characterIndex], Tracker.ST.partyController.allCharacterStats[characterIndex].skillsHolder.myAbilities, tempAb.skillName, false).ToString() + "</color>";
                     else
                         tooltipNote = "<color=#FFE017>" + tempAb.skill_Text + ": </color><color=#00BFFF>   Cost:  " + Parser.GetAbilityCost(Tracker.ST.uiController.combatCycler.currentEntityStats, Tracker.ST.uiController.combatCycler.currentEntityStats.skillsHolder.myAbilities, tempAb.skillName, false).ToString() + "</color>";
 
@@ -601,10 +601,10 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
             string[] indexName = name.Split('/');
             print(indexName);
 
-            int type = -1;
+            int itemIndex = -1;
 
-            if (int.TryParse(indexName[0], out type))
-                type = int.Parse(indexName[0]);
+            if (int.TryParse(indexName[0], out itemIndex))
+                itemIndex = int.Parse(indexName[0]);
             else
             {
                 print("Invalid Parse 2");
@@ -613,22 +613,22 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
 
             if (fromPress)
             {
-                titleText = "<color=#FFE017>" + Tracker.ST.partyController.inventoryItems[type].unidentifiedName + "</color>";
+                titleText = "<color=#FFE017>" + Tracker.ST.partyController.inventoryItems[itemIndex].unidentifiedName + "</color>";
                 // A press starts the body empty, because the name goes into the title.
                 tooltipNote = "";
             }
             else
-                tooltipNote = "<color=#FFE017>" + Tracker.ST.partyController.inventoryItems[type].unidentifiedName + ": </color>";
+                tooltipNote = "<color=#FFE017>" + Tracker.ST.partyController.inventoryItems[itemIndex].unidentifiedName + ": </color>";
 
             bool firstCheck = true;
 
             // Each modifier returns lines separated by newlines. These are flattened into one
             // line, and separators are added after the first couple of fragments.
-            for (int i = 0; i < Tracker.ST.partyController.inventoryItems[type].itemAttributeModifiers.Count; i++)
+            for (int i = 0; i < Tracker.ST.partyController.inventoryItems[itemIndex].itemAttributeModifiers.Count; i++)
             {
-                Tracker.ST.partyController.inventoryItems[type].itemAttributeModifiers[i].CheckForBonuses(Tracker.ST.partyController.inventoryItems[type]);
+                Tracker.ST.partyController.inventoryItems[itemIndex].itemAttributeModifiers[i].CheckForBonuses(Tracker.ST.partyController.inventoryItems[itemIndex]);
 
-                string[] modArray = Tracker.ST.partyController.inventoryItems[type].itemAttributeModifiers[i].CheckForBonuses(Tracker.ST.partyController.inventoryItems[type]).Split('\n');
+                string[] modArray = Tracker.ST.partyController.inventoryItems[itemIndex].itemAttributeModifiers[i].CheckForBonuses(Tracker.ST.partyController.inventoryItems[itemIndex]).Split('\n');
 
                 for (int j = 0; j < modArray.Length; j++)
                 {
@@ -658,7 +658,7 @@ public class TooltipController : MonoBehaviour, IInitializePotentialDragHandler
             // The notes fall back only when no modifier text was added. This can only happen on a
             // press, because on a hover the body already starts with the item name.
             if (tooltipNote == "")
-                tooltipNote = Tracker.ST.partyController.inventoryItems[type].itemNotes;
+                tooltipNote = Tracker.ST.partyController.inventoryItems[itemIndex].itemNotes;
         }
 
         if (isTalent)

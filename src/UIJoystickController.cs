@@ -696,24 +696,24 @@ public class UIJoystickController : MonoBehaviour
                         {
                             print("Cycle Entities");
 
-                            float animAngle = hAxis;
-                            float animAngle2 = yAxis;
-                            if (animAngle != 0 || animAngle2 != 0)
+                            float directionX = hAxis;
+                            float directionY = yAxis;
+                            if (directionX != 0 || directionY != 0)
                             {
                                 // Axis values under 0.1 in magnitude are rounded to 0 so a
                                 // diagonal drift does not bias the search. Larger ones are kept as
                                 // they are.
-                                if (Mathf.Abs(animAngle) < 0.1f)
+                                if (Mathf.Abs(directionX) < 0.1f)
                                 {
-                                    animAngle = Mathf.RoundToInt(animAngle);
+                                    directionX = Mathf.RoundToInt(directionX);
                                 }
-                                if (Mathf.Abs(animAngle2) < 0.1f)
+                                if (Mathf.Abs(directionY) < 0.1f)
                                 {
-                                    animAngle2 = Mathf.RoundToInt(animAngle2);
+                                    directionY = Mathf.RoundToInt(directionY);
                                 }
                             }
 
-                            Tracker.ST.uiController.combatCycler.CycleEntities(new Vector3(animAngle * 1000f, animAngle2 * 1000f, 0f));
+                            Tracker.ST.uiController.combatCycler.CycleEntities(new Vector3(directionX * 1000f, directionY * 1000f, 0f));
                             SetHighlighterCombatSize();
                             if (!Tracker.ST.uiController.screenIsCoveredByMenu && !Tracker.ST.uiController.aMenuIsOpen && !Tracker.ST.uiController.inventoryToggle)
                             {
@@ -1142,8 +1142,8 @@ public class UIJoystickController : MonoBehaviour
                     {
                         //border for screen
 
-                        float animAngle = hAxis;
-                        float animAngle2 = yAxis;
+                        float directionX = hAxis;
+                        float directionY = yAxis;
 
                         print("Combat move");
 
@@ -1164,30 +1164,30 @@ public class UIJoystickController : MonoBehaviour
 
                         print("localPos: " + localPos.ToString());
 
-                        if (animAngle != 0 || animAngle2 != 0)
+                        if (directionX != 0 || directionY != 0)
                         {
                             // Tiny components become 0 if negative and 1 if positive, and the rest
                             // round to whole steps. Example: 0.7 becomes 1 and 0.4 becomes 0.
-                            if (Mathf.Abs(animAngle) < 0.1f)
+                            if (Mathf.Abs(directionX) < 0.1f)
                             {
-                                animAngle = Mathf.Clamp(Mathf.RoundToInt(animAngle * 10000), 0, 1);
+                                directionX = Mathf.Clamp(Mathf.RoundToInt(directionX * 10000), 0, 1);
                             }
-                            if (Mathf.Abs(animAngle2) < 0.1f)
+                            if (Mathf.Abs(directionY) < 0.1f)
                             {
-                                animAngle2 = Mathf.Clamp(Mathf.RoundToInt(animAngle2 * 10000), 0, 1);
+                                directionY = Mathf.Clamp(Mathf.RoundToInt(directionY * 10000), 0, 1);
                             }
 
-                            animAngle = Mathf.RoundToInt(animAngle);
-                            animAngle2 = Mathf.RoundToInt(animAngle2);
+                            directionX = Mathf.RoundToInt(directionX);
+                            directionY = Mathf.RoundToInt(directionY);
 
 
-                            hAxis = animAngle;
-                            yAxis = animAngle2;
+                            hAxis = directionX;
+                            yAxis = directionY;
 
                         }
                         // Example: cell (6, 2) plus step (1, 0) gives (7, 2), which the clamp
                         // keeps at (6, 2).
-                        Vector3 newPos = new Vector3(localPos.x + animAngle, localPos.y + animAngle2, 0);
+                        Vector3 newPos = new Vector3(localPos.x + directionX, localPos.y + directionY, 0);
                         print("newPos: " + newPos.ToString());
 
                         newPos[0] = Mathf.Clamp(newPos[0], -7f, 6f);
@@ -1630,20 +1630,20 @@ public class UIJoystickController : MonoBehaviour
 
         print("Moving in menus");
 
-        float animAngle = 0f;
-        float animAngle2 = 0f;
+        float directionX = 0f;
+        float directionY = 0f;
         if (hAxis != 0 || yAxis != 0)
         {
-            animAngle = hAxis;
-            animAngle2 = yAxis;
+            directionX = hAxis;
+            directionY = yAxis;
 
-            if (Mathf.Abs(animAngle) < 0.1f)
+            if (Mathf.Abs(directionX) < 0.1f)
             {
-                animAngle = Mathf.RoundToInt(animAngle);
+                directionX = Mathf.RoundToInt(directionX);
             }
-            if (Mathf.Abs(animAngle2) < 0.1f)
+            if (Mathf.Abs(directionY) < 0.1f)
             {
-                animAngle2 = Mathf.RoundToInt(animAngle2);
+                directionY = Mathf.RoundToInt(directionY);
             }
 
             useAngle = 5;
@@ -1660,7 +1660,7 @@ public class UIJoystickController : MonoBehaviour
             while (foundObj == null && useAngle <= 60)
             {
                 //move under angle
-                foundObj = FindNearestDirectional(new Vector3(animAngle * 1000f, animAngle2 * 1000f, 0f));
+                foundObj = FindNearestDirectional(new Vector3(directionX * 1000f, directionY * 1000f, 0f));
 
                 useAngle += 55;
             }

@@ -69,16 +69,16 @@ public class WaypointChecker : MonoBehaviour
 
 	public void CheckOtherWayPoints()
 	{
-		for (int num = Tracker.ST.mapController.wayPointList.Count - 1; num > -1; num--)
+		for (int i = Tracker.ST.mapController.wayPointList.Count - 1; i > -1; i--)
 		{
 			// Unity's null comparison also skips entries whose objects were destroyed.
-			if (!(Tracker.ST.mapController.wayPointList[num] == null) && Tracker.ST.mapController.wayPointList[num].myIndex > myIndex)
+			if (!(Tracker.ST.mapController.wayPointList[i] == null) && Tracker.ST.mapController.wayPointList[i].myIndex > myIndex)
 			{
-				Tracker.ST.mapController.wayPointList[num].activated = true;
-				if ((bool)Tracker.ST.mapController.wayPointList[num].ftn)
+				Tracker.ST.mapController.wayPointList[i].activated = true;
+				if ((bool)Tracker.ST.mapController.wayPointList[i].ftn)
 				{
-					Tracker.ST.mapController.wayPointList[num].ftn.enabled = true;
-					Tracker.ST.mapController.wayPointList[num].ftn.fadeSpeed = 1f;
+					Tracker.ST.mapController.wayPointList[i].ftn.enabled = true;
+					Tracker.ST.mapController.wayPointList[i].ftn.fadeSpeed = 1f;
 				}
 			}
 		}
