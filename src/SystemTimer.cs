@@ -47,7 +47,7 @@ public class SystemTimer : MonoBehaviour
                 float timeDif = (float)Tracker.ST.dayNightController.playTime - originalDateTime;
                 // Remaining time is the regrow hours in seconds minus the play time since start.
                 // For example, 2 hours with 600 s elapsed gives 6600 s, shown as 01:50:00.
-                stashController.stashBase.countdownTimer = (float)(stashController.stashBase.hoursToRegrowRealtime * 3600.0f - timeDif);
+                stashController.stashBase.countdownTimer = stashController.stashBase.hoursToRegrowRealtime * 3600.0f - timeDif;
 
                 remainingHours = Mathf.Clamp(Mathf.Floor(stashController.stashBase.countdownTimer / 3600f), 0, 99999f);
                 remainingMinutes = Mathf.Clamp(Mathf.Floor((stashController.stashBase.countdownTimer - remainingHours * 3600f) / 60f), 0, 99999f);
@@ -86,8 +86,8 @@ public class SystemTimer : MonoBehaviour
                 print("Resetting");
 
                 // Uses global time minus accelerated time, not the play time the countdown uses.
-                float timeDif = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime - originalDateTime;
-                stashController.stashBase.growthTimerRealtime = Mathf.Clamp((float)(stashController.stashBase.growthTimerRealtime + (timeDif / stashController.stashBase.hoursToRegrowRealtime / 60.0f)), 0.0f, 1.0f);
+                float timeDif = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime - originalDateTime;
+                stashController.stashBase.growthTimerRealtime = Mathf.Clamp(stashController.stashBase.growthTimerRealtime + (timeDif / stashController.stashBase.hoursToRegrowRealtime / 60.0f), 0.0f, 1.0f);
                 // growthTimer is set to 1 only for SetSprite, then both timers are cleared, so the
                 // next cycle starts from zero.
                 stashController.stashBase.growthTimer = 1.0f;
