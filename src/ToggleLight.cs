@@ -302,7 +302,7 @@ public class ToggleLight : MonoBehaviour {
         playerController.myEntityController.CheckTileType(Tracker.ST.player.transform.position);
         if (playerController.myEntityController.surfaceType == "water")
         {
-            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Too Wet", Tracker.ST.player.transform, Vector3.zero, 1, 1f, Color.yellow, Color.black, true, false, 0, false, 0, true));
+            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Too Wet", Tracker.ST.player.transform, Vector3.zero, 1, 1f, Color.yellow, Color.black, true, false, 0, false, PopTextLocs.OABOVE, true));
             Tracker.ST.partyController.spreading = false;
             Tracker.ST.uiController.ClearPlayerButtons();
 
@@ -627,7 +627,7 @@ public class ToggleLight : MonoBehaviour {
             else
             {
                 print("Sitting Tiles Count: " + sittingTiles.Count);
-                StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Not Enough Room", Tracker.ST.player.transform, Vector3.zero, 1, 1f, Color.yellow, Color.black, true, false, 0, false, 0, true));
+                StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Not Enough Room", Tracker.ST.player.transform, Vector3.zero, 1, 1f, Color.yellow, Color.black, true, false, 0, false, PopTextLocs.OABOVE, true));
                 Tracker.ST.partyController.spreading = false;
                 Tracker.ST.uiController.ClearPlayerButtons();
                 uiController.aFloatingMenuIsOpen = false;

@@ -2395,7 +2395,7 @@ public class TriggerController : MonoBehaviour
                 }
             }
 
-            Tracker.ST.buttonLists.combatState = 0;
+            Tracker.ST.buttonLists.combatState = WindowStates.Narrative;
             Tracker.ST.uiController.ResetTurnOutliners();
             Tracker.ST.buttonHighlighter.upperBarOutline.gameObject.SetActive(false);
             Tracker.ST.buttonHighlighter.lowerBarOutline.gameObject.SetActive(false);

@@ -448,7 +448,7 @@ public class UIJoystickController : MonoBehaviour
                         if (Tracker.ST.uiController.combatCycler.currentEntity && Tracker.ST.partyController.partyMembers.Contains(Tracker.ST.uiController.combatCycler.currentEntity) && Tracker.ST.uiController.combatCycler.combatAbilities.executingAbilityOrSpell == false && Tracker.ST.uiController.combatCycler.roundOverPreEmpt == false && !SceneController.sceneController.inTutorial && !showingKeys)
                         {
                             print("888");
-                            if (Tracker.ST.buttonLists.combatState == 0)
+                            if (Tracker.ST.buttonLists.combatState == WindowStates.Narrative)
                             {
                                 Tracker.ST.buttonLists.combatState = 1;
                                 Tracker.ST.uiController.combatCycler.SetCombatButtons();
@@ -460,7 +460,7 @@ public class UIJoystickController : MonoBehaviour
                             }
                             else
                             {
-                                Tracker.ST.buttonLists.combatState = 0;
+                                Tracker.ST.buttonLists.combatState = WindowStates.Narrative;
                                 Tracker.ST.uiController.ResetTurnOutliners();
 
                                 Tracker.ST.buttonHighlighter.upperBarOutline.gameObject.SetActive(false);
@@ -572,7 +572,7 @@ public class UIJoystickController : MonoBehaviour
                                         SceneController.sceneController.disableAllClicking = false;
                                     }
 
-                                    Tracker.ST.buttonLists.combatState = 0;
+                                    Tracker.ST.buttonLists.combatState = WindowStates.Narrative;
                                     Tracker.ST.uiController.ResetTurnOutliners();
 
                                     Tracker.ST.buttonHighlighter.upperBarOutline.gameObject.SetActive(false);
