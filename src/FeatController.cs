@@ -369,13 +369,13 @@ public class FeatController : MonoBehaviour
         if (combatCalculator.currentSpell == null)
         {
             // Teeth and Claws weapon types match the name "HandToHand".
-            string tempString1 = combatCalculator.attackerController.weaponIB.m_WeaponClass.ToString();
-            string tempString2 = combatCalculator.attackerController.weaponIB.m_WeaponType.ToString();
-            if (tempString2 == "Teeth" || tempString2 == "Claws")
+            string weaponClass = combatCalculator.attackerController.weaponIB.m_WeaponClass.ToString();
+            string weaponType = combatCalculator.attackerController.weaponIB.m_WeaponType.ToString();
+            if (weaponType == "Teeth" || weaponType == "Claws")
             {
-                tempString2 = "HandToHand";
+                weaponType = "HandToHand";
             }
-            if (tempString1 == effectStringX || tempString2 == effectStringX)
+            if (weaponClass == effectStringX || weaponType == effectStringX)
             {
                 combatCycler.combatCalculator.addDamageMod += amountX;
             }
@@ -1143,11 +1143,11 @@ public class FeatController : MonoBehaviour
     private void PotencyVsAttribute()
     {
         combatCalculator = SceneController.sceneController.combatCalculator;
-        string tempString = combatCalculator.defenderEntityStats.entityController.combatController.featController.m_CreatureType.ToString();
-        string tempString2 = combatCalculator.defenderEntityStats.entityController.combatController.featController.m_CreatureTypeSecondary.ToString();
-        string tempString3 = combatCalculator.defenderEntityStats.entityController.combatController.featController.m_BodyType.ToString();
+        string creatureType = combatCalculator.defenderEntityStats.entityController.combatController.featController.m_CreatureType.ToString();
+        string secondaryCreatureType = combatCalculator.defenderEntityStats.entityController.combatController.featController.m_CreatureTypeSecondary.ToString();
+        string bodyType = combatCalculator.defenderEntityStats.entityController.combatController.featController.m_BodyType.ToString();
 
-        if (tempString == effectStringX || tempString2 == effectStringX || tempString3 == effectStringX)
+        if (creatureType == effectStringX || secondaryCreatureType == effectStringX || bodyType == effectStringX)
         {
             combatCalculator.addDamageMod += amountX;
         }
@@ -1804,10 +1804,10 @@ public class FeatController : MonoBehaviour
                 EntityStats es = nearbyEntities[k].GetComponent<EntityStats>();
                 if (es.totalHitPoints > 0 && !es.entityController.combatController.morphing)
                 {
-                    float tempFloat2 = es.totalHitPoints;
+                    float hitPointsBefore = es.totalHitPoints;
                     m_DamageType = (DamageType)System.Enum.Parse(typeof(DamageType), effectStringX);
                     GF.CalcualteHPLoss(es, Mathf.RoundToInt(GF.DamageProcessor(es, amount, m_DamageType.ToString(), "None")));
-                    if (es.totalHitPoints < tempFloat2)
+                    if (es.totalHitPoints < hitPointsBefore)
                     {
                         PopUpDamage(es, amount);
                     }
