@@ -192,27 +192,27 @@ public class GameVariables : MonoBehaviour
             yield break;
         }
 
-        CombatTextRiser text1 = Instantiate(popupText);
+        CombatTextRiser popUp = Instantiate(popupText);
         // Child 0 is the text and child 1 is the image. Exactly one of the two is shown. modScale
         // is applied to the whole object only for images; for text it scales the text rect further
         // down.
         if (textNotImage)
         {
-            text1.transform.GetChild(0).gameObject.SetActive(true);
-            text1.transform.GetChild(1).gameObject.SetActive(false);
+            popUp.transform.GetChild(0).gameObject.SetActive(true);
+            popUp.transform.GetChild(1).gameObject.SetActive(false);
         }
         else
         {
-            text1.transform.GetChild(1).gameObject.SetActive(true);
-            text1.transform.GetChild(0).gameObject.SetActive(false);
-            text1.transform.localScale = new Vector3(modScale, modScale, modScale);
+            popUp.transform.GetChild(1).gameObject.SetActive(true);
+            popUp.transform.GetChild(0).gameObject.SetActive(false);
+            popUp.transform.localScale = new Vector3(modScale, modScale, modScale);
         }
 
         if (unscaled)
         {
-            text1.transform.GetChild(0).GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
-            text1.transform.GetChild(1).GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
-            text1.transform.GetChild(0).GetComponent<Outline>().effectColor = new Color(0f, 0f, 0f, 0.5f);
+            popUp.transform.GetChild(0).GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
+            popUp.transform.GetChild(1).GetComponent<Animator>().updateMode = AnimatorUpdateMode.UnscaledTime;
+            popUp.transform.GetChild(0).GetComponent<Outline>().effectColor = new Color(0f, 0f, 0f, 0.5f);
         }
         RectTransform textRect;
         Text thisText;
@@ -225,31 +225,31 @@ public class GameVariables : MonoBehaviour
         if (screenSpace)  //(World To Screen Space)
         {
             posPosition = location.position + posOffset;
-            text1.transform.SetParent(uiCanvas.transform, true);
-            text1.transform.position = posPosition;
-            text1.GetComponent<RectTransform>().localScale = new Vector3(1f, 1f, 1f);
+            popUp.transform.SetParent(uiCanvas.transform, true);
+            popUp.transform.position = posPosition;
+            popUp.GetComponent<RectTransform>().localScale = new Vector3(1f, 1f, 1f);
         }
         else
         {
             fixedPosition = Tracker.ST.cameraController.thisCamera.WorldToScreenPoint(location.position + posOffset);
-            text1.transform.SetParent(uiCanvas.transform, false);
-            text1.transform.position = fixedPosition;
+            popUp.transform.SetParent(uiCanvas.transform, false);
+            popUp.transform.position = fixedPosition;
         }
 
-        text1.SetText(text);
-        thisText = text1.transform.GetChild(0).gameObject.GetComponent<Text>();
+        popUp.SetText(text);
+        thisText = popUp.transform.GetChild(0).gameObject.GetComponent<Text>();
 
         // Only an outline colour that is not fully opaque overrides the prefab's outline. An
         // opaque colour leaves the prefab value, or the half-black set for unscaled text.
         if (outlineColor.a != 1f)
         {
-            text1.transform.GetChild(0).GetComponent<Outline>().effectColor = outlineColor;
+            popUp.transform.GetChild(0).GetComponent<Outline>().effectColor = outlineColor;
         }
 
 
 
         thisText.color = new Color(setColor.r, setColor.g, setColor.b, 1f);
-        textRect = text1.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
+        textRect = popUp.transform.GetChild(0).gameObject.GetComponent<RectTransform>();
         // Font 1 starts from size 20 before textScale multiplies it. Other fonts start from the
         // prefab size. With textScale 2 and font 1 the result is size 40.
         if(fontIndex == 1)
@@ -262,17 +262,17 @@ public class GameVariables : MonoBehaviour
         textRect.sizeDelta = new Vector2(textRect.sizeDelta.x * textScale, textRect.sizeDelta.y * textScale);
         textRect.localScale *= modScale;
         thisText.fontSize *= textScale;
-        text1.transform.GetChild(0).gameObject.GetComponent<Animator>().enabled = fade;
+        popUp.transform.GetChild(0).gameObject.GetComponent<Animator>().enabled = fade;
 
         // Reparents after layout. Unscaled text goes under topPopUpHolder and all other text under
         // popUpHolder.
         if (unscaled)
         {
-            text1.transform.SetParent(topPopUpHolder);
+            popUp.transform.SetParent(topPopUpHolder);
         }
         else
         {
-            text1.transform.SetParent(popUpHolder);
+            popUp.transform.SetParent(popUpHolder);
         }
     }
 
@@ -1326,7 +1326,7 @@ public class GameVariables : MonoBehaviour
             fileName = "Item - " + thisItem.identifiedName;
             filePath = Application.streamingAssetsPath + "/Dialogues/" + fileName + ".txt";
         }
-        string s2 = "\n";
+        string fileText = "\n";
         
         // The file is always emptied first, so each export replaces the earlier one.
         if (!System.IO.File.Exists(filePath))
@@ -1341,8 +1341,8 @@ public class GameVariables : MonoBehaviour
         // When a Text is given, only its contents are written and the dialogue graph is ignored.
         if(thisText != null)
         {
-            s2 += thisText.text;
-            System.IO.File.AppendAllText(filePath, "\n" + s2 + "\n");
+            fileText += thisText.text;
+            System.IO.File.AppendAllText(filePath, "\n" + fileText + "\n");
             return;
         }
 
@@ -1350,25 +1350,25 @@ public class GameVariables : MonoBehaviour
         myDialogue.current = myDialogue.startingNode;
         for (int i = 0; i < myDialogue.startingNode.whatIHaveToSay.Count; i++)
         {
-            s2 += "Text: ";
-            s2 += "\n\"";
-            s2 += "   " + myDialogue.startingNode.whatIHaveToSay[i];
-            s2 += "\"\n";
+            fileText += "Text: ";
+            fileText += "\n\"";
+            fileText += "   " + myDialogue.startingNode.whatIHaveToSay[i];
+            fileText += "\"\n";
         }
         for (int i = 0; i < myDialogue.startingNode.options.Count; i++)
         {
             myDialogue.current = myDialogue.startingNode;
-            s2 += "\n";
-            s2 += "NodeName: " + myDialogue.startingNode.options[i].text;
+            fileText += "\n";
+            fileText += "NodeName: " + myDialogue.startingNode.options[i].text;
             // MoveNext is called on current, so current must be reset to the start node before
             // each branch.
             myDialogue.current.MoveNext(i);
-            s2 += "\n";
-            s2 += "\n";
+            fileText += "\n";
+            fileText += "\n";
             for (int x = 0; x < myDialogue.current.whatIHaveToSay.Count; x++)
             {
-                s2 += "-   " + myDialogue.current.whatIHaveToSay[x];
-                s2 += "\n";
+                fileText += "-   " + myDialogue.current.whatIHaveToSay[x];
+                fileText += "\n";
             }
             for (int y = 0; y < myDialogue.current.options.Count; y++)
             {
@@ -1380,15 +1380,15 @@ public class GameVariables : MonoBehaviour
                 // This filters options that loop back to the same node.
                 if (nodeName != myDialogue.current.nodeName)
                 {
-                    s2 += "\n";
-                    s2 += "NodeName2: ";
-                    s2 += "\n";
+                    fileText += "\n";
+                    fileText += "NodeName2: ";
+                    fileText += "\n";
                     for (int h = 0; h < myDialogue.current.whatIHaveToSay.Count; h++)
                     {
-                        s2 += "Text2: ";
-                        s2 += "\n\""; 
-                        s2 += "   " + myDialogue.current.whatIHaveToSay[h];
-                        s2 += "\"\n";
+                        fileText += "Text2: ";
+                        fileText += "\n\""; 
+                        fileText += "   " + myDialogue.current.whatIHaveToSay[h];
+                        fileText += "\"\n";
                     }
                 }
             }
@@ -1402,15 +1402,15 @@ public class GameVariables : MonoBehaviour
             for (int i = 0; i < myDialogue.keywordsNode.options.Count; i++)
             {
                 myDialogue.current = myDialogue.keywordsNode;
-                s2 += "\n";
-                s2 += "NodeName: " + myDialogue.keywordsNode.options[i].text;
+                fileText += "\n";
+                fileText += "NodeName: " + myDialogue.keywordsNode.options[i].text;
                 myDialogue.current.MoveNext(i);
-                s2 += "\n";
-                s2 += "\n";
+                fileText += "\n";
+                fileText += "\n";
                 for (int x = 0; x < myDialogue.current.whatIHaveToSay.Count; x++)
                 {
-                    s2 += "-   " + myDialogue.current.whatIHaveToSay[x];
-                    s2 += "\n";
+                    fileText += "-   " + myDialogue.current.whatIHaveToSay[x];
+                    fileText += "\n";
                 }
                 for (int y = 0; y < myDialogue.current.options.Count; y++)
                 {
@@ -1420,21 +1420,21 @@ public class GameVariables : MonoBehaviour
                     myDialogue.current.MoveNext(y);
                     if (nodeName != myDialogue.current.nodeName)
                     {
-                        s2 += "\n";
-                        s2 += "NodeName2: ";
-                        s2 += "\n";
+                        fileText += "\n";
+                        fileText += "NodeName2: ";
+                        fileText += "\n";
                         for (int h = 0; h < myDialogue.current.whatIHaveToSay.Count; h++)
                         {
-                            s2 += "Text2: ";
-                            s2 += "\n\"";
-                            s2 += "   " + myDialogue.current.whatIHaveToSay[h];
-                            s2 += "\"\n";
+                            fileText += "Text2: ";
+                            fileText += "\n\"";
+                            fileText += "   " + myDialogue.current.whatIHaveToSay[h];
+                            fileText += "\"\n";
                         }
                     }
                 }
             } 
         }
-        System.IO.File.AppendAllText(filePath, "\n" + s2 + "\n");
+        System.IO.File.AppendAllText(filePath, "\n" + fileText + "\n");
     }
 
     public GameObject CreateEntityOutliner(CombatController cC, Color newColor, bool permanent)
