@@ -672,10 +672,10 @@ public class Invoker : MonoBehaviour
         {
             // Converts the collection name into a hero number, then uses that number as an index
             // into partyMembers.
-            int num = Parser.GetHeroNum(Tracker.ST.database._heroBase, Tracker.ST.partyController.partyCollection[indexNum].name);
-            entity = Tracker.ST.partyController.partyMembers[num];
+            int heroNum = Parser.GetHeroNum(Tracker.ST.database._heroBase, Tracker.ST.partyController.partyCollection[indexNum].name);
+            entity = Tracker.ST.partyController.partyMembers[heroNum];
             Tracker.ST.uiController.inputController.OpenInput
-                ("Please enter a name:", true, entity, "character", num, genericBool2);
+                ("Please enter a name:", true, entity, "character", heroNum, genericBool2);
             activated = true;
         }
         //Scene Control
@@ -1104,9 +1104,9 @@ public class Invoker : MonoBehaviour
         public void CompleteQuestPhase2()                       //Completes a Phase in the quest controller based on activation count and list of things, and opens an alert
         {
             print("Completing Quest Phase");
-            int num = Parser.GetQuestNum(Tracker.ST.gameVariables.myQuests, listOfThings[activationCount]);
-            print(num);
-            QuestBase thisQuest = Tracker.ST.gameVariables.myQuests[num];
+            int questNum = Parser.GetQuestNum(Tracker.ST.gameVariables.myQuests, listOfThings[activationCount]);
+            print(questNum);
+            QuestBase thisQuest = Tracker.ST.gameVariables.myQuests[questNum];
             activationCount++;
 
             print(thisQuest.questName);
@@ -1133,9 +1133,9 @@ public class Invoker : MonoBehaviour
         }
         public void ResolveQuest()                              //Looks at quest phases and tests to see if all prerequisite phases have been completed to then complete the quest.
         {
-            int num = Parser.GetQuestNum(Tracker.ST.gameVariables.myQuests, listOfThings[activationCount]);
-            print(num);
-            QuestBase thisQuest = Tracker.ST.gameVariables.myQuests[num];
+            int questNum = Parser.GetQuestNum(Tracker.ST.gameVariables.myQuests, listOfThings[activationCount]);
+            print(questNum);
+            QuestBase thisQuest = Tracker.ST.gameVariables.myQuests[questNum];
 
             // The alert and sound play only when CheckQuestCompletion reports true.
             if (Parser.CheckQuestCompletion(thisQuest))
@@ -1542,8 +1542,8 @@ public class Invoker : MonoBehaviour
                         // enhancedStrength.
                         string[] myArray = otherName.Split('_');    //Gets the arcane leak term from the name, which belongs to one of six stats
                         givenStat = true;
-                        int num = (int)Tracker.ST.database._heroBaseCollection[x].GetType().GetField("enhanced" + myArray[1]).GetValue(Tracker.ST.database._heroBaseCollection[x]);
-                        Tracker.ST.database._heroBaseCollection[x].GetType().GetField("enhanced" + myArray[1]).SetValue(Tracker.ST.database._heroBaseCollection[x], num + 1);
+                        int enhancedValue = (int)Tracker.ST.database._heroBaseCollection[x].GetType().GetField("enhanced" + myArray[1]).GetValue(Tracker.ST.database._heroBaseCollection[x]);
+                        Tracker.ST.database._heroBaseCollection[x].GetType().GetField("enhanced" + myArray[1]).SetValue(Tracker.ST.database._heroBaseCollection[x], enhancedValue + 1);
                         Tracker.ST.database._heroBaseCollection[x].arcaneLeaksFound.Add(otherName);
 
                         if (inParty)                                                                                   //If the character is in the party, gives the correct stat
@@ -1552,7 +1552,7 @@ public class Invoker : MonoBehaviour
                             invokeColor = Color.green;
                             // The party stat is set to the database value plus one, not to its own
                             // value plus one, so the two stay equal after this.
-                            thisEntity.GetType().GetField("enhanced" + myArray[1]).SetValue(thisEntity, num + 1);      //Adds a stat to a character
+                            thisEntity.GetType().GetField("enhanced" + myArray[1]).SetValue(thisEntity, enhancedValue + 1);      //Adds a stat to a character
                             // entities grows across calls and is never cleared here. PopUpEffect
                             // later indexes this list by amount.
                             entities.Add(thisEntity.gameObject);                                                        //Stores them so they can exist later for the pop up
