@@ -387,8 +387,8 @@ public class ItemBase
 
                 // Clamped to at least 1 so a zero-difficulty modifier still adds its multiplier
                 // once.
-                int value2 = Mathf.Clamp((int)itemAttributeModifiers[i].GetIdentificationDifficulty(), 1, 9999);
-                value += value2 * (int)multipler;
+                int difficulty = Mathf.Clamp((int)itemAttributeModifiers[i].GetIdentificationDifficulty(), 1, 9999);
+                value += difficulty * (int)multipler;
                 // Each field is truncated to int before scaling, so a fractional 0.5 contributes
                 // nothing.
                 value += (int)itemAttributeModifiers[i].modHoned * 6;
