@@ -24,16 +24,13 @@ public class LineDrawer : MonoBehaviour {
         return Vector2.SignedAngle(new Vector2(dif.x, dif.y), Vector2.down);
     }
     /// <summary>
-    /// Returns the midpoint. For (0,0) to (4,2): m = 0.5, b = 0, betweenY = 1 and x = 2. A
-    /// horizontal line gives m = 0, and betweenX is still taken halfway along x, so it stays finite.
+    /// Returns the midpoint. For (0,0) to (4,2): betweenY = 1 and betweenX = 2.
     /// </summary>
     private Vector2 GetBetweenPoint(Vector2 start, Vector2 end) {
         float difY = end.y - start.y;
         float betweenY = start.y + difY / 2f;
         float betweenX = start.x;
         if (start.x != end.x) {
-            float m = (end.y - start.y) / (end.x - start.x);
-            float b = start.y - (m * start.x);
             betweenX = start.x + (end.x - start.x) / 2f;
         }
         return new Vector2(betweenX, betweenY);
