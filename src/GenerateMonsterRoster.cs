@@ -249,7 +249,7 @@ public class GenerateMonsterRoster : MonoBehaviour
             print("monster name: " + prefabName);
             GameObject m_Mon = Resources.Load("Prefabs/Monsters/" + prefabName) as GameObject;
 
-            GameObject monster = Instantiate(m_Mon, Vector3.zero, Quaternion.identity) as GameObject;
+            GameObject monster = Instantiate(m_Mon, Vector3.zero, Quaternion.identity);
             Tracker.ST.uiController.combatCycler.deadEnemiesList.Add(monster);
             monster.name = m_Mon.name;
             FeatController thisFeat = monster.GetComponent<FeatController>();

@@ -1304,8 +1304,8 @@ public class InteractionJoystick : Joystick
 
             // Sprites are scaled by their pixel size over 32. A 64 by 32 sprite gives a scale of 2
             // by 1.
-            proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f * direction,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+            proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f * direction,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
             newProxy.transform.GetChild(0).gameObject.SetActive(true);
             interactionProxy.interactionIndex = indexNum;
         }
@@ -1323,8 +1323,8 @@ public class InteractionJoystick : Joystick
                 direction = -1;
             }
 
-            proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f * direction,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+            proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f * direction,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
             newProxy.transform.GetChild(0).gameObject.SetActive(true);
             interactionProxy.interactionIndex = indexNum;
         }
@@ -1344,8 +1344,8 @@ public class InteractionJoystick : Joystick
             }
  
             
-            proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+            proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
 
             if(interactionProxy.stashController.trapController != null)
             {
@@ -1366,8 +1366,8 @@ public class InteractionJoystick : Joystick
         {
             interactionProxy.brewController = interactives[indexNum].GetComponent<BrewController>();
             proxyImage.sprite = interactionProxy.brewController.mySprite;
-             proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+             proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
              if(interactionProxy.brewController.gameObject.activeSelf == true)
              {
                 newProxy.transform.GetChild(0).gameObject.SetActive(true);
@@ -1384,8 +1384,8 @@ public class InteractionJoystick : Joystick
                 return false;
             }
 
-            proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+            proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
             if(interactionProxy.kioskController.gameObject.activeSelf == true)
             {
                 newProxy.transform.GetChild(0).gameObject.SetActive(true);
@@ -1400,8 +1400,8 @@ public class InteractionJoystick : Joystick
             {
                 return false;
             }
-            proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+            proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
             if(interactionProxy.respecController.gameObject.activeSelf == true)
             {
                 newProxy.transform.GetChild(0).gameObject.SetActive(true);
@@ -1432,8 +1432,8 @@ public class InteractionJoystick : Joystick
                 {
                     return false;
                 }
-                proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                            (float)proxyImage.sprite.rect.height/32.0f,1);
+                proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                            proxyImage.sprite.rect.height/32.0f,1);
             }
             else if(interactionProxy.doorController.proxySprites.Count > 0)
             {
@@ -1445,8 +1445,8 @@ public class InteractionJoystick : Joystick
                 {
                     proxyImage.sprite = interactionProxy.doorController.proxySprites[1];
                 }
-                 proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                            (float)proxyImage.sprite.rect.height/32.0f,1);
+                 proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                            proxyImage.sprite.rect.height/32.0f,1);
             }
 
             newProxy.transform.GetChild(0).gameObject.SetActive(true);
@@ -1477,8 +1477,8 @@ public class InteractionJoystick : Joystick
                 return false;
             }
 
-            proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+            proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
             newProxy.transform.GetChild(0).gameObject.SetActive(true);
             interactionProxy.interactionIndex = indexNum;
         }
@@ -1515,8 +1515,8 @@ public class InteractionJoystick : Joystick
             }
             
 
-            proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+            proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
             newProxy.transform.GetChild(0).gameObject.SetActive(true);
             interactionProxy.interactionIndex = indexNum;
         }
@@ -1532,8 +1532,8 @@ public class InteractionJoystick : Joystick
                 {
                     proxyImage.sprite = interactionProxy.loadNewArea.mySpriteRenderer;
 
-                    proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                            (float)proxyImage.sprite.rect.height/32.0f,1);
+                    proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                            proxyImage.sprite.rect.height/32.0f,1);
 
                     
                 }
@@ -1548,8 +1548,8 @@ public class InteractionJoystick : Joystick
                 if(interactionProxy.plaqueController.mySprite != null)
                 {
                     proxyImage.sprite = interactionProxy.plaqueController.mySprite;
-                    proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                            (float)proxyImage.sprite.rect.height/32.0f,1);
+                    proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                            proxyImage.sprite.rect.height/32.0f,1);
                 }
                 newProxy.transform.GetChild(0).gameObject.SetActive(true);
                 interactionProxy.interactionIndex = indexNum;
@@ -1559,8 +1559,8 @@ public class InteractionJoystick : Joystick
             print("Stage2");
             interactionProxy.triggerUseController = interactives[indexNum].GetComponent<TriggerUseController>();
                 proxyImage.sprite = interactionProxy.triggerUseController.useSprite;
-                proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+                proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
                 newProxy.transform.GetChild(0).gameObject.SetActive(true);
                 interactionProxy.interactionIndex = indexNum;
         }
@@ -1569,8 +1569,8 @@ public class InteractionJoystick : Joystick
             print("Stage2");
             interactionProxy.fleeController = interactives[indexNum].GetComponent<FleeController>();
                 proxyImage.sprite = interactionProxy.fleeController.useSprite;
-                proxyImage.transform.localScale = new Vector3((float)proxyImage.sprite.rect.width/32.0f,
-                                                          (float)proxyImage.sprite.rect.height/32.0f,1);
+                proxyImage.transform.localScale = new Vector3(proxyImage.sprite.rect.width/32.0f,
+                                                          proxyImage.sprite.rect.height/32.0f,1);
                 newProxy.transform.GetChild(0).gameObject.SetActive(true);
                 interactionProxy.interactionIndex = indexNum;
         }

@@ -160,7 +160,7 @@ public class KioskController : MonoBehaviour
         }
 
         HeroBase hero = Parser.GetHeroBase(Tracker.ST.database._heroBaseCollection, kioskBase.characterAssigned);
-        float now = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+        float now = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
         // Example: 0.5 days since the last record gives 12 sessions.
         kioskBase.growthTimerRealtime += Mathf.Clamp(now - kioskBase.lastRecordedGlobalTime, 0, 99999) * 24f;
         kioskBase.lastRecordedGlobalTime = now;
