@@ -601,7 +601,7 @@ public class Invoker : MonoBehaviour
             // A party is full at exactly 6. Only equality is tested.
             if(Tracker.ST.partyController.partyMembers.Count == 6)                  //Prevents overrecruitment
             {
-                StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Party is Full", Tracker.ST.player.transform, Vector3.zero, 1, 1f, Color.red, Color.black, true, false, 0, false, 0));
+                StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Party is Full", Tracker.ST.player.transform, Vector3.zero, 1, 1f, Color.red, Color.black, true, false, 0, false, PopTextLocs.OABOVE));
                 return;
             }
             //Fetches necessary details from database
@@ -1558,7 +1558,7 @@ public class Invoker : MonoBehaviour
                             entities.Add(thisEntity.gameObject);                                                        //Stores them so they can exist later for the pop up
                             GameObject myPopUp = Instantiate(popUp, thisEntity.transform.position, Quaternion.identity); //Just a prefab of the pop up for a levelup that I used twice
                             myPopUp.transform.localPosition = new Vector3(myPopUp.transform.localPosition.x, myPopUp.transform.localPosition.y, 10);
-                            Tracker.ST.gameVariables.TriggerPopUp(substituteName, entities[entities.Count - 1].transform, Vector3.zero, 1, 1f, invokeColor, Color.black, true, false, 1.65f, false, 0);
+                            Tracker.ST.gameVariables.TriggerPopUp(substituteName, entities[entities.Count - 1].transform, Vector3.zero, 1, 1f, invokeColor, Color.black, true, false, 1.65f, false, PopTextLocs.OABOVE);
                         }
                     }
                 }
@@ -1583,7 +1583,7 @@ public class Invoker : MonoBehaviour
         public void PopUpEffect()
         {
             // amount is truncated to an int index into entities. This does not set activated.
-            Tracker.ST.gameVariables.TriggerPopUp(substituteName, entities[(int)amount].transform, Vector3.zero, 1, 1f, invokeColor, Color.black, true, false, .375f, false, 0);
+            Tracker.ST.gameVariables.TriggerPopUp(substituteName, entities[(int)amount].transform, Vector3.zero, 1, 1f, invokeColor, Color.black, true, false, .375f, false, PopTextLocs.OABOVE);
             
         }
         //DEEP CODE
