@@ -381,32 +381,32 @@ public class AchievementController : MonoBehaviour
         }
         else if (toTest == "ACH_LEARN_ALL_TOPIC_WORDS")
         {
-            int num = 0;
+            int knownWordCount = 0;
             for (int i = 0; i < Tracker.ST.database._knownTopicWords.Count; i ++)
             {
                 if (Tracker.ST.database._knownTopicWords[i] != "")
                 {
-                    num += 1;
+                    knownWordCount += 1;
                 }
             }
             AchievementBase topics = Parser.GetAchievementBase(Tracker.ST.gameVariables.myVariables.allAchievements, "ACH_LEARN_ALL_TOPIC_WORDS");
-            topics.tallyRecieved = num;
+            topics.tallyRecieved = knownWordCount;
             topics.CheckTally();
         }
         else if (toTest == "ACH_COMPLETE_ALL_QUESTS")
         {
-            int num = 0;
+            int completedQuestCount = 0;
             for (int i = 0; i < Tracker.ST.gameVariables.myQuests.Count; i ++)
             {
                 if (Tracker.ST.gameVariables.myQuests[i].completed == true)
                 {
-                    num += 1;
+                    completedQuestCount += 1;
                 }
             }
 
-            AchievementBase topics = Parser.GetAchievementBase(Tracker.ST.gameVariables.myVariables.allAchievements, "ACH_COMPLETE_ALL_QUESTS");
-            topics.tallyRecieved = num;
-            topics.CheckTally();
+            AchievementBase questsDone = Parser.GetAchievementBase(Tracker.ST.gameVariables.myVariables.allAchievements, "ACH_COMPLETE_ALL_QUESTS");
+            questsDone.tallyRecieved = completedQuestCount;
+            questsDone.CheckTally();
 
         }
         else if (toTest == "ACH_LEARN_ALL_TRAITS")
@@ -433,34 +433,34 @@ public class AchievementController : MonoBehaviour
         }
         else if (toTest == "ACH_BREW_EVERY_POTION")
         {
-            int num = 0;
+            int brewedPotionCount = 0;
             for (int i = 0; i < Tracker.ST.gameVariables.myRecipes.Count; i++)
             {
                 if (Tracker.ST.gameVariables.myRecipes[i].hasMade == true && Tracker.ST.gameVariables.myRecipes[i].category == "Potion")
                 {
-                    num += 1;
+                    brewedPotionCount += 1;
                 }
             }
 
             AchievementBase brewedPotions = Parser.GetAchievementBase(Tracker.ST.gameVariables.myVariables.allAchievements, "ACH_BREW_EVERY_POTION" );
-            brewedPotions.tallyRecieved = num;
+            brewedPotions.tallyRecieved = brewedPotionCount;
             brewedPotions.CheckTally();
         }
 
         else if (toTest == "ACH_FIND_ALL_OBELISKS")
         {
-            int num = Tracker.ST.gameVariables.myVariables.statTracker.obelisksFound.Count;
+            int obeliskCount = Tracker.ST.gameVariables.myVariables.statTracker.obelisksFound.Count;
 
             AchievementBase foundObelisks = Parser.GetAchievementBase(Tracker.ST.gameVariables.myVariables.allAchievements , "ACH_FIND_ALL_OBELISKS");
-            foundObelisks.tallyRecieved = num;
+            foundObelisks.tallyRecieved = obeliskCount;
             foundObelisks.CheckTally();
         }
 
         else if (toTest == "ACH_COLLECT_50_BUTTERFLIES")
         {
-            int num = Parser.GetItemNumberInGroupInvAndChests("Butterfly");
+            int butterflyCount = Parser.GetItemNumberInGroupInvAndChests("Butterfly");
             AchievementBase buttFirms = Parser.GetAchievementBase(Tracker.ST.gameVariables.myVariables.allAchievements, "ACH_COLLECT_50_BUTTERFLIES");
-            buttFirms.tallyRecieved = num;
+            buttFirms.tallyRecieved = butterflyCount;
             buttFirms.CheckTally();
         }
 
@@ -668,7 +668,7 @@ public class AchievementController : MonoBehaviour
 
         else if (toTest == "ACH_BREAK_CALLORS_POTTERY")
         {
-            int num = 0;
+            int brokenPotCount = 0;
                 
             for (int i = 0; i < Tracker.ST.database._lookupScene.Count; i ++)
             {
@@ -678,11 +678,11 @@ public class AchievementController : MonoBehaviour
                     {
                         if (Tracker.ST.database._lookupScene[i].toggleBases[b].addedToCallorPottery == true)
                         {
-                            num += 1;
+                            brokenPotCount += 1;
                         }
                     }
 
-                    Parser.GetAchievementBase(Tracker.ST.gameVariables.myVariables.allAchievements, "ACH_BREAK_CALLORS_POTTERY").tallyRecieved = num;
+                    Parser.GetAchievementBase(Tracker.ST.gameVariables.myVariables.allAchievements, "ACH_BREAK_CALLORS_POTTERY").tallyRecieved = brokenPotCount;
                     Parser.GetAchievementBase(Tracker.ST.gameVariables.myVariables.allAchievements, "ACH_BREAK_CALLORS_POTTERY").CheckTally();
                     // Only the first scene with this name is counted.
                     break;

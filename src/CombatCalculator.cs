@@ -3348,17 +3348,17 @@ public class CombatCalculator : MonoBehaviour
     }
     public Vector3 GetClosestTile(Vector3 startPos, List<Vector3> availableTiles)
     {
-        float tempFloat = 100;
+        float tileDistance = 100;
         float nearestFloat = 100;
         // The result is (-100,-100,-100) when no tile lies closer than 100 units.
         startPos = Vector3Int.RoundToInt(startPos);
         Vector3 nearestTile = new Vector3(-100, -100, -100);
         for (int i = 0; i < availableTiles.Count; i++)
         {
-            tempFloat = Vector2.Distance(availableTiles[i], startPos);
-            if (tempFloat < nearestFloat)
+            tileDistance = Vector2.Distance(availableTiles[i], startPos);
+            if (tileDistance < nearestFloat)
             {
-                nearestFloat = tempFloat;
+                nearestFloat = tileDistance;
                 nearestTile = availableTiles[i];
             }
         }
@@ -3366,7 +3366,7 @@ public class CombatCalculator : MonoBehaviour
     }
     public Vector3 GetFurthestTile(Vector3 awayFrom, Vector3 startPos, List<Vector3> availableTiles, int checkMask)
     {
-        float tempFloat = 100;
+        float tileDistance = 100;
         float nearestFloat = 0;
         startPos = Vector3Int.RoundToInt(startPos);
         Vector3 nearestTile = new Vector3(-100, -100, -100);
@@ -3376,13 +3376,13 @@ public class CombatCalculator : MonoBehaviour
             // 4, both exclusive.
             if(availableTiles[i].x > -8 && availableTiles[i].x < 7 && availableTiles[i].y > -4 && availableTiles[i].y < 4)
             {
-                tempFloat = Vector2.Distance(availableTiles[i], awayFrom);
-                if (tempFloat > nearestFloat)
+                tileDistance = Vector2.Distance(availableTiles[i], awayFrom);
+                if (tileDistance > nearestFloat)
                 {
                     hit = Physics2D.Raycast(availableTiles[i], Vector3.forward, 5, checkMask);
                     if(hit.collider == null)
                     {
-                        nearestFloat = tempFloat;
+                        nearestFloat = tileDistance;
                         nearestTile = availableTiles[i];
                     }
                     
@@ -3393,7 +3393,7 @@ public class CombatCalculator : MonoBehaviour
     }
     public Vector3 GetOppositeTile(Vector3 startPos, Vector3 middlePoint, List<Vector3> availableTiles, int checkMask)
     {
-        float tempFloat = 100;
+        float tileDistance = 100;
         float nearestFloat = 0;
         Vector3 nearestTile = new Vector3(-100, -100, -100);
         startPos = Vector3Int.RoundToInt(startPos);
@@ -3406,8 +3406,8 @@ public class CombatCalculator : MonoBehaviour
         {
             if (availableTiles[i].x > -8 && availableTiles[i].x < 7 && availableTiles[i].y > -4 && availableTiles[i].y < 4)
             {
-                tempFloat = Vector2.Distance(availableTiles[i], startPos);
-                if (tempFloat > nearestFloat)
+                tileDistance = Vector2.Distance(availableTiles[i], startPos);
+                if (tileDistance > nearestFloat)
                 {
                     hit = Physics2D.Raycast(availableTiles[i], Vector3.forward, 5, checkMask);
                     if (hit.collider == null)
@@ -3416,7 +3416,7 @@ public class CombatCalculator : MonoBehaviour
                         {
                             if(startPos[0] == availableTiles[i].x)
                             {
-                                nearestFloat = tempFloat;
+                                nearestFloat = tileDistance;
                                 nearestTile = availableTiles[i];
                             }
                             else
@@ -3428,7 +3428,7 @@ public class CombatCalculator : MonoBehaviour
                         {
                             if (startPos[1] == availableTiles[i].y)
                             {
-                                nearestFloat = tempFloat;
+                                nearestFloat = tileDistance;
                                 nearestTile = availableTiles[i];
                             }
                             else
@@ -3438,7 +3438,7 @@ public class CombatCalculator : MonoBehaviour
                         }
                         else
                         {
-                            nearestFloat = tempFloat;
+                            nearestFloat = tileDistance;
                             nearestTile = availableTiles[i];
                         }
 
@@ -3454,13 +3454,13 @@ public class CombatCalculator : MonoBehaviour
             for(int i = 0; i < soFarAwayTiles.Count; i++)
             {
 
-                tempFloat = Vector2.Distance(soFarAwayTiles[i], startPos);
-                if (tempFloat > nearestFloat)
+                tileDistance = Vector2.Distance(soFarAwayTiles[i], startPos);
+                if (tileDistance > nearestFloat)
                 {
                     hit = Physics2D.Raycast(soFarAwayTiles[i], Vector3.forward, 5, checkMask);
                     if (hit.collider == null)
                     {
-                        nearestFloat = tempFloat;
+                        nearestFloat = tileDistance;
                         nearestTile = soFarAwayTiles[i];
                     }
 
@@ -3506,8 +3506,8 @@ public class CombatCalculator : MonoBehaviour
 
     public void RemoveAllStatChanges(EntityStats target, bool isFrozen)
     {
-        bool storing = isFrozen;
-        bool store2 = target.entityController.entityState.petrified;
+        bool wasFrozen = isFrozen;
+        bool wasPetrified = target.entityController.entityState.petrified;
         if (target.statChange.Count > 0)
         {
             CombatController thisDefenderCombatController = target.gameObject.GetComponent<CombatController>();
@@ -3526,8 +3526,8 @@ public class CombatCalculator : MonoBehaviour
         {
             // Non-heroes keep their frozen and petrified state, because removing statuses would
             // otherwise clear it from the corpse.
-            target.frozen = storing;
-            target.entityController.entityState.petrified = store2;
+            target.frozen = wasFrozen;
+            target.entityController.entityState.petrified = wasPetrified;
         }
     }
 
@@ -3593,16 +3593,16 @@ public class CombatCalculator : MonoBehaviour
                     SpriteRenderer newImage = GF.GenerateBuffDebuff("debuff_stun", defenderEntityStats.entityController.combatController);
                     currentDefender.AddComponent<StatChange>();
                     // The new stun is taken to be the last entry in statChange.
-                    StatChange temp = defenderEntityStats.statChange[defenderEntityStats.statChange.Count - 1];
-                    temp.attachedTo = currentDefender;
+                    StatChange stunChange = defenderEntityStats.statChange[defenderEntityStats.statChange.Count - 1];
+                    stunChange.attachedTo = currentDefender;
                     // Stun strength and duration scale with the clamped ability level. The timer
                     // is 1 plus the leveling curve.
-                    temp.SB.stunned = 1 * Mathf.Clamp(thisAbility.skill_Lvl, 1, thisAbility.cappedLevel);
-                    temp.SB.statTimer = 1 + GF.GetLevelingCurve(1.25f, (int)(1 * Mathf.Clamp(thisAbility.skill_Lvl, 1, thisAbility.cappedLevel)), 1, 9999);
-                    temp.buffController = combatCycler.buffController;
-                    temp.icons.Add(newImage);
-                    temp.SB.statChangeTitle = "Stunned";
-                    temp.Initiate();
+                    stunChange.SB.stunned = 1 * Mathf.Clamp(thisAbility.skill_Lvl, 1, thisAbility.cappedLevel);
+                    stunChange.SB.statTimer = 1 + GF.GetLevelingCurve(1.25f, (int)(1 * Mathf.Clamp(thisAbility.skill_Lvl, 1, thisAbility.cappedLevel)), 1, 9999);
+                    stunChange.buffController = combatCycler.buffController;
+                    stunChange.icons.Add(newImage);
+                    stunChange.SB.statChangeTitle = "Stunned";
+                    stunChange.Initiate();
                 }
             }
         }

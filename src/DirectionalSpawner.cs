@@ -389,20 +389,20 @@ public class DirectionalSpawner : MonoBehaviour
     /// </summary>
     private void RegisterWanderer(GameObject instance)
     {
-        WandererController temp = instance.GetComponent<EntityController>().wandererController;
+        WandererController wanderer = instance.GetComponent<EntityController>().wandererController;
         instance.name = objectsToSpawn[spawnIndex].name;
 
-        temp.locX = instance.transform.position.x;
-        temp.locY = instance.transform.position.y;
-        temp.amountAlongPath = 0;
-        temp.wandererName = instance.name;
+        wanderer.locX = instance.transform.position.x;
+        wanderer.locY = instance.transform.position.y;
+        wanderer.amountAlongPath = 0;
+        wanderer.wandererName = instance.name;
 
         if (SceneController.sceneController.thisScene._wandererControllers == null)
         {
             SceneController.sceneController.thisScene._wandererControllers = new List<WandererController>();
         }
 
-        SceneController.sceneController.thisScene._wandererControllers.Add(temp);
+        SceneController.sceneController.thisScene._wandererControllers.Add(wanderer);
     }
 
     /// <summary>
@@ -412,23 +412,23 @@ public class DirectionalSpawner : MonoBehaviour
     private void SetWandererOnPath(GameObject instance)
     {
         int whichWay = Random.Range(0, 2);
-        EntityController temp = instance.GetComponent<EntityController>();
+        EntityController entityController = instance.GetComponent<EntityController>();
         for(int i = 0; i < chosenPosition.transform.parent.transform.childCount; i++)
         {
-            temp.wandererController.pathX.Add(chosenPosition.transform.parent.transform.GetChild(i).transform.position.x);
-            temp.wandererController.pathY.Add(chosenPosition.transform.parent.transform.GetChild(i).transform.position.y);
-            temp.myPath.Add(chosenPosition.transform.parent.transform.GetChild(i).transform.position);
+            entityController.wandererController.pathX.Add(chosenPosition.transform.parent.transform.GetChild(i).transform.position.x);
+            entityController.wandererController.pathY.Add(chosenPosition.transform.parent.transform.GetChild(i).transform.position.y);
+            entityController.myPath.Add(chosenPosition.transform.parent.transform.GetChild(i).transform.position);
 
-            temp.wandererController.amountAlongPath = 0;
-            temp.wandererController.wanderer = true;
+            entityController.wandererController.amountAlongPath = 0;
+            entityController.wandererController.wanderer = true;
         }
         if (whichWay == 1)
         {
-            temp.wandererController.pathX.Reverse();
-            temp.wandererController.pathY.Reverse();
-            temp.myPath.Reverse();
-            temp.pos = temp.myPath[0];
-            temp.transform.position = temp.pos;
+            entityController.wandererController.pathX.Reverse();
+            entityController.wandererController.pathY.Reverse();
+            entityController.myPath.Reverse();
+            entityController.pos = entityController.myPath[0];
+            entityController.transform.position = entityController.pos;
         }
     }
 }

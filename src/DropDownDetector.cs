@@ -30,9 +30,9 @@ public class DropDownDetector : MonoBehaviour
 		if (SceneController.sceneController.inCombat && Tracker.ST.uiController.loreDropdown.transform.GetChild(1).GetChild(0).GetChild(0).GetChild(3).gameObject != null)
 		{
 			MonoBehaviour.print("FOUND");
-			Toggle component = Tracker.ST.uiController.loreDropdown.transform.GetChild(1).GetChild(0).GetChild(0).GetChild(3).GetComponent<Toggle>();
-			component.interactable = false;
-			component.transform.GetChild(0).gameObject.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.25f);
+			Toggle teleportToggle = Tracker.ST.uiController.loreDropdown.transform.GetChild(1).GetChild(0).GetChild(0).GetChild(3).GetComponent<Toggle>();
+			teleportToggle.interactable = false;
+			teleportToggle.transform.GetChild(0).gameObject.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0.25f);
 		}
 		MonoBehaviour.print("Start Dropdown Detection");
 		if (this.self.name == "LoreOption")
@@ -71,12 +71,12 @@ public class DropDownDetector : MonoBehaviour
 		if (this.self.name == "ActionOption")
 		{
 			Tracker.ST.gameVariables.tutorialObject = Tracker.ST.uiController.actionDropdown.gameObject;
-			Toggle component2 = Tracker.ST.uiController.actionDropdown.transform.GetChild(1).GetChild(0).GetChild(0).GetChild(3).GetComponent<Toggle>();
+			Toggle digToggle = Tracker.ST.uiController.actionDropdown.transform.GetChild(1).GetChild(0).GetChild(0).GetChild(3).GetComponent<Toggle>();
 			// Dig needs a shovel, either in the group inventory or carried by any character, and
 			// is never offered while camping.
 			if ((Parser.FindItemInGroupInv("Shovel", 0) == null && Parser.FindItemInAllCharInv("Shovel") == null) || Tracker.ST.toggleLight.camping)
 			{
-				component2.gameObject.SetActive(false);
+				digToggle.gameObject.SetActive(false);
 			}
 			Tracker.ST.uiController.actionDropdown.transform.GetChild(1).GetChild(0).GetChild(0).GetChild(4).gameObject.SetActive(Tracker.ST.gameVariables.myVariables.whisperEnabled && !Tracker.ST.toggleLight.camping);
 		}

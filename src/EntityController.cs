@@ -3040,16 +3040,16 @@ public class EntityController : MonoBehaviour
             masterHideBoost += (int)entityStats.LVL;
         }
 
-        int temp1 = attackMask;
+        int sightMask = attackMask;
         if (Tracker.ST.toggleLight.camping)
         {
-            temp1 = Tracker.ST.gameVariables.campfireMask;
+            sightMask = Tracker.ST.gameVariables.campfireMask;
         }
 
         if (isMonster)
         {
             // Monsters also treat TransparentFX colliders as sight blockers.
-            temp1 = temp1 | 1 << LayerMask.NameToLayer("TransparentFX");
+            sightMask = sightMask | 1 << LayerMask.NameToLayer("TransparentFX");
         }
 
         float spottingdistance = 99;
@@ -3063,7 +3063,7 @@ public class EntityController : MonoBehaviour
         }
         else
         {
-            hit = Physics2D.Linecast(gameObject.transform.position, spotTarget.gameObject.transform.position, temp1);
+            hit = Physics2D.Linecast(gameObject.transform.position, spotTarget.gameObject.transform.position, sightMask);
         }
 
         float realtimeDistance = Vector2.Distance(gameObject.transform.position, spotTarget.gameObject.transform.position);
