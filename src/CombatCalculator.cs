@@ -299,7 +299,7 @@ public class CombatCalculator : MonoBehaviour
                     float magicalSpellMod = AssessSpellTypes(currentSpell, defenderEntityStats);
                     // The spell's minimum roll is half its computed damage. For example, 14 gives
                     // a roll between 7 and 14.
-                    minDamage = Mathf.Clamp(Mathf.RoundToInt((float)spellDamage / 2), 0, 10000);
+                    minDamage = Mathf.Clamp(Mathf.RoundToInt(spellDamage / 2), 0, 10000);
                     
                     print("Min Spell Damage: " + minDamage);
                     print("Spell Damage: " + spellDamage);
@@ -384,7 +384,7 @@ public class CombatCalculator : MonoBehaviour
                         // 999999 marker, which forces max HP.
                         if (deathBlow)
                         {
-                            damageDealt = ((EntityStats)defenderEntityStats).maxHP;
+                            damageDealt = defenderEntityStats.maxHP;
                         }
                         if (deathBlow && overrideDmg == 999999)
                         {
@@ -423,10 +423,10 @@ public class CombatCalculator : MonoBehaviour
                         damageDealt /= 2;
                         if (deathBlow && overrideDmg != 999999)
                         {
-                            damageDealt = Mathf.RoundToInt(((EntityStats)defenderEntityStats).totalMaxHP / 4);
+                            damageDealt = Mathf.RoundToInt(defenderEntityStats.totalMaxHP / 4);
                         }else if(deathBlow && overrideDmg == 999999)
                         {
-                            damageDealt = ((EntityStats)defenderEntityStats).maxHP;
+                            damageDealt = defenderEntityStats.maxHP;
                             overrideDmg = 0;
                         }
                         hitHalf = true;
@@ -926,7 +926,7 @@ public class CombatCalculator : MonoBehaviour
         // Weapon skill adds one point per 3 levels. That bonus is halved for a weapon with two
         // damage types, and so is the rolled damage. For example, skill 10 with a roll of 8 on a
         // dual-type weapon puts 4 + 1.5 into each type.
-        float divisorStr = (int)Mathf.Floor((float)attackerEntityStats.weaponSkill / 3);
+        float divisorStr = (int)Mathf.Floor(attackerEntityStats.weaponSkill / 3);
 
         string thisDmgType = attackerWeaponIB.m_DamageType.ToString();
         string thisDmgType2 = attackerWeaponIB.m_OtherDamageType.ToString();
@@ -999,7 +999,7 @@ public class CombatCalculator : MonoBehaviour
         }
         else
         {
-            strMod = (float)attackerEntityStats.totalSTR / 10;
+            strMod = attackerEntityStats.totalSTR / 10;
         }
 
         naturalMod = 0;
@@ -1010,36 +1010,36 @@ public class CombatCalculator : MonoBehaviour
             {
                 // Monsters gain natural damage from level and strength. For example, level 5 and
                 // STR 20 give 4 × 2 + 4 × 0.75 = 11.
-                naturalMod += ((float)(attackerEntityStats.LVL - 1) * (Mathf.Clamp((float)attackerEntityStats.totalSTR / 10, 1, 9999))) + ((float)(attackerEntityStats.LVL - 1) * 0.75f);
+                naturalMod += ((float)(attackerEntityStats.LVL - 1) * (Mathf.Clamp(attackerEntityStats.totalSTR / 10, 1, 9999))) + ((float)(attackerEntityStats.LVL - 1) * 0.75f);
             }
             else
             {
                 if (attackerWeaponIB.m_WeaponClass.ToString() == "Natural" && attackerEntityStats.isAnimal)
                 {
-                    naturalMod += ((float)(attackerEntityStats.LVL - 1) * ((float)attackerEntityStats.totalSTR / 10));
+                    naturalMod += ((float)(attackerEntityStats.LVL - 1) * (attackerEntityStats.totalSTR / 10));
                 }
                 if (attackerWeaponIB.m_WeaponClass.ToString() == "Natural" && !attackerEntityStats.isAnimal)
                 {
-                    naturalMod += ((float)(attackerEntityStats.LVL - 1) * ((float)attackerEntityStats.totalSTR / 10)) / 2;
+                    naturalMod += ((float)(attackerEntityStats.LVL - 1) * (attackerEntityStats.totalSTR / 10)) / 2;
                 }
             }
 
 
             if (attackerWeaponIB.m_WeaponType.ToString() == "TwoHanded" || (attackerWeaponIB.usingTwoHanded && attackerWeaponIB.m_WeaponType.ToString() != "Ranged"))
             {
-                strMod = ((((float)attackerEntityStats.totalSTR / 10) * 1.33333f) - 1f);
+                strMod = (((attackerEntityStats.totalSTR / 10) * 1.33333f) - 1f);
             }
             else if (attackerWeaponIB.m_WeaponType.ToString() == "OneHanded" && !attackerWeaponIB.usingTwoHanded)
             {
-                strMod = ((((float)attackerEntityStats.totalSTR / 10)) - 1f);
+                strMod = (((attackerEntityStats.totalSTR / 10)) - 1f);
             }
             else if (attackerWeaponIB.m_WeaponType.ToString() == "Ranged")
             {
-                strMod = ((((float)attackerEntityStats.totalSTR / 10)) - 1f);
+                strMod = (((attackerEntityStats.totalSTR / 10)) - 1f);
             }
             else if (attackerWeaponIB.m_WeaponType.ToString() == "Teeth")
             {
-                strMod = ((((float)attackerEntityStats.totalSTR / 10)) - 1f);
+                strMod = (((attackerEntityStats.totalSTR / 10)) - 1f);
             }
         }
 
@@ -1093,7 +1093,7 @@ public class CombatCalculator : MonoBehaviour
             // Backstab needs a d20 (1–20) plus backstab and backstabMod to beat the defender's
             // resistPhysical. On a failure canBackstab is cleared, so DetectDeath shows no
             // backstab flash.
-            if (UnityEngine.Random.Range(1, 21) + ((int)attackerEntityStats.backstab + Mathf.RoundToInt(backstabMod)) > (float)((EntityStats)defenderEntityStats).resistPhysical)
+            if (UnityEngine.Random.Range(1, 21) + ((int)attackerEntityStats.backstab + Mathf.RoundToInt(backstabMod)) > defenderEntityStats.resistPhysical)
             {
                 backstabDamage += attackerEntityStats.backstab;
                 backstabDamage += backstabMod;
@@ -1158,15 +1158,15 @@ public class CombatCalculator : MonoBehaviour
                 thisWeaponType += "Weapons";
                 // This builds a skill name such as "HandToHandWeapons" from the weapon type.
                 // Claws, teeth and suck weapons count as hand-to-hand.
-                attackerEntityStats.weaponSkill = (int)Mathf.RoundToInt(Parser.GetSkillLvl(attackerEntityStats, attackerEntityStats.skillsHolder.mySkills, thisWeaponType));
+                attackerEntityStats.weaponSkill = Mathf.RoundToInt(Parser.GetSkillLvl(attackerEntityStats, attackerEntityStats.skillsHolder.mySkills, thisWeaponType));
                 
             }
             print("Checked Weapon");
         }
 
-        if ((int)Mathf.RoundToInt(1 - Mathf.Clamp(((defenderEntityStats.resistPhysicalDamage * (nullifier)) - materialResist) / 100, -10000f, 10000f)) < 1)
+        if (Mathf.RoundToInt(1 - Mathf.Clamp(((defenderEntityStats.resistPhysicalDamage * (nullifier)) - materialResist) / 100, -10000f, 10000f)) < 1)
         {
-            loreBoost *= (int)Mathf.RoundToInt(1 - Mathf.Clamp(((defenderEntityStats.resistPhysicalDamage * (nullifier)) - materialResist) / 100, -10000f, 10000f));
+            loreBoost *= Mathf.RoundToInt(1 - Mathf.Clamp(((defenderEntityStats.resistPhysicalDamage * (nullifier)) - materialResist) / 100, -10000f, 10000f));
         }
 
         if (flankingDamage > 0)
@@ -1964,7 +1964,7 @@ public class CombatCalculator : MonoBehaviour
 
         // This reads the field "resist" plus the weapon class name. A class without a matching
         // float field on EntityStats throws here.
-        float weapClassResist = (float)((EntityStats)defenderEntityStats).GetType().GetField("resist" + weaponclass).GetValue(defenderEntityStats);
+        float weapClassResist = (float)defenderEntityStats.GetType().GetField("resist" + weaponclass).GetValue(defenderEntityStats);
         float totalResist = 1f - Mathf.Clamp(weapClassResist / 100, -10000f, 10000f);
         piercingDmg *= totalResist;
         slashingDmg *= totalResist;
@@ -3003,7 +3003,7 @@ public class CombatCalculator : MonoBehaviour
                 newController.entityOutlineRenderer.flipX = thisDefenderController.entityStats.entityController.mySpriteRenderer.flipX;
                 newController.SetEffectType("Ice");
                 newController.entityOutlineRenderer.material.SetColor(Tracker.ST.gameVariables.outlineFade_OutlineColor, newController.effectColor);
-                newController.entityOutlineRenderer.material.SetFloat(Tracker.ST.gameVariables.outlineFade_OutlineSize, (float)thisDefenderEntityStats.outlineFillAmount);
+                newController.entityOutlineRenderer.material.SetFloat(Tracker.ST.gameVariables.outlineFade_OutlineSize, thisDefenderEntityStats.outlineFillAmount);
                 thisDefenderAnimator.SetBool(Tracker.ST.gameVariables.inCombatStance, false);
                 thisDefenderAnimator.SetBool(Tracker.ST.gameVariables.petrified, true);
                 thisDefenderController.entityStats.frozen = true;
@@ -3277,7 +3277,7 @@ public class CombatCalculator : MonoBehaviour
             hit = Physics2D.Raycast(targetPos + usePositions[i], Vector3.forward, 5, checkMask);
             // A raycast along z probes whether the tile is occupied. The current entity's own
             // collider counts as free.
-            if ((((RaycastHit2D)hit).collider == null || ((RaycastHit2D)hit).collider.name == combatCycler.currentEntity.name))
+            if ((hit.collider == null || hit.collider.name == combatCycler.currentEntity.name))
             {
                 if (toggleBuffers)
                 {
@@ -3319,7 +3319,7 @@ public class CombatCalculator : MonoBehaviour
                 EnableEntityBuffers(true, true);
             }
             hit = Physics2D.Raycast(targetPos + usePositions[i], Vector3.forward, 5, checkMask);
-            if ((((RaycastHit2D)hit).collider == null || ((RaycastHit2D)hit).collider.name == combatCycler.currentEntity.name))
+            if ((hit.collider == null || hit.collider.name == combatCycler.currentEntity.name))
             {
                 if (toggleBuffers)
                 {
@@ -3544,7 +3544,7 @@ public class CombatCalculator : MonoBehaviour
                 EnableEntityBuffers(true, true);
 
             hit = Physics2D.Raycast(thisTarget + usePositions[i], Vector3.forward, 5, checkMask);
-            if ((((RaycastHit2D)hit).collider == null || ((RaycastHit2D)hit).collider.name == combatCycler.currentEntity.name))
+            if ((hit.collider == null || hit.collider.name == combatCycler.currentEntity.name))
             {
                 DisableAllEntityBuffers();
                 hit = Physics2D.Linecast(thisTarget, thisTarget + usePositions[i], checkMask);

@@ -3707,7 +3707,7 @@ public class CombatController : MonoBehaviour
             entityStats.STR += Mathf.RoundToInt((brute - 1) / 0.25f);
             // The HP bonus is level × x, clamped to at least hitPointBase. For LVL 4 and x 2 that
             // gives 8, so with hitPointBase 10 the bonus is 10.
-            entityStats.hitPoints += Mathf.Clamp(Mathf.RoundToInt((float)entityStats.LVL * ((brute - 1)/0.25f)), (float)entityStats.hitPointBase, 9999f);
+            entityStats.hitPoints += Mathf.Clamp(Mathf.RoundToInt(entityStats.LVL * ((brute - 1)/0.25f)), entityStats.hitPointBase, 9999f);
 
             // Only sizes 1 and 2 recolour the sprite, using the HSV and HSV2 values. Larger sizes
             // keep the material colours as they are.

@@ -200,7 +200,7 @@ public class ContainerDataHandler : MonoBehaviour
 
 				// Time is stored net of accelerated time, so skipped time is not counted when
 				// comparing against this stamp later.
-				thisScene._lookup_entities[_index].globalTimeRecorded = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+				thisScene._lookup_entities[_index].globalTimeRecorded = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
 
 
 				// Entities removed after combat keep their recorded state; others take the live
@@ -247,7 +247,7 @@ public class ContainerDataHandler : MonoBehaviour
 					{
 						thisScene._lookup_heroes[_index]._lookup_entityLocX = Mathf.Round(child.transform.position.x);
 						thisScene._lookup_heroes[_index]._lookup_entityLocY = Mathf.Round(child.transform.position.y);
-						thisScene._lookup_heroes[_index].globalTimeRecorded = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+						thisScene._lookup_heroes[_index].globalTimeRecorded = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
 
 						Parser.GetHeroBase(Tracker.ST.database._heroBaseCollection, _split[0]).flipX = child.GetComponent<SpriteRenderer>().flipX;
 					}
@@ -293,7 +293,7 @@ public class ContainerDataHandler : MonoBehaviour
 
 						thisScene._lookup_townsfolk[_index] = SceneController.sceneController.allTownsfolk[i].entityState;
 
-						thisScene._lookup_townsfolk[_index].globalTimeRecorded = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+						thisScene._lookup_townsfolk[_index].globalTimeRecorded = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
 					}
 				}
 			}

@@ -792,7 +792,7 @@ public class EnchantController : MonoBehaviour
 
 
 
-        GameObject initBonus = Instantiate(newEnchant.transform.GetChild(2).gameObject, newEnchant.transform.GetChild(2).transform.position - updateBonusGoalPosition, (Quaternion.identity)) as GameObject;
+        GameObject initBonus = Instantiate(newEnchant.transform.GetChild(2).gameObject, newEnchant.transform.GetChild(2).transform.position - updateBonusGoalPosition, (Quaternion.identity));
 
         initBonus.SetActive(true);
 

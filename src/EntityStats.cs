@@ -799,13 +799,13 @@ public class EntityStats : MonoBehaviour
         if (Parser.HasSkill(skillsHolder.mySkills, "Evasion"))
         { evasionMod = Parser.GetSkillLvl(this, skillBase, "Evasion"); }
 
-        willpower = Mathf.RoundToInt(((float)MND * ((float)totalRES / 10)) + modWillpower);
-        reflex = Mathf.RoundToInt(((float)SPD * ((float)totalAGI / 10)) + modReflex + (evasionMod / 4));
-        resistPhysical = Mathf.RoundToInt((float)totalRES + ((float)totalSTR / 10) + modResistPhysical);
-        resistFear = Mathf.RoundToInt((float)totalSTR + ((float)totalMND / 10) + modResistFear);
-        resistMagic = Mathf.RoundToInt((float)totalSPI + ((float)totalRES / 10) + modResistMagic);
-        resistMind = Mathf.RoundToInt((float)totalAGI + ((float)totalMND / 10) + modResistMind);
-        resistAlteration = Mathf.RoundToInt((float)totalRES + ((float)totalMND / 10) + modResistAlteration);  //THIS ONE MISSING WILL AFFECT SORCERY SPELLS ONLY
+        willpower = Mathf.RoundToInt((MND * (totalRES / 10)) + modWillpower);
+        reflex = Mathf.RoundToInt((SPD * (totalAGI / 10)) + modReflex + (evasionMod / 4));
+        resistPhysical = Mathf.RoundToInt(totalRES + (totalSTR / 10) + modResistPhysical);
+        resistFear = Mathf.RoundToInt(totalSTR + (totalMND / 10) + modResistFear);
+        resistMagic = Mathf.RoundToInt(totalSPI + (totalRES / 10) + modResistMagic);
+        resistMind = Mathf.RoundToInt(totalAGI + (totalMND / 10) + modResistMind);
+        resistAlteration = Mathf.RoundToInt(totalRES + (totalMND / 10) + modResistAlteration);  //THIS ONE MISSING WILL AFFECT SORCERY SPELLS ONLY
         initiative = Mathf.RoundToInt((totalSPD + modInitiative)); // Used to be totalSPD / 10 * totalAGI / 10
 
         if (isMonster == true && usedDifficulty == true)
