@@ -149,13 +149,13 @@ public class AbilityDetails : MonoBehaviour
         // The hit from the rounded tile position decides whether digging is blocked. The unrounded
         // raycast on line 127 is only used for the log message.
         this.hit = Physics2D.Raycast(Vector2Int.RoundToInt(Tracker.ST.player.transform.position), Vector3.forward, 5f, checkMask);
-        if ((UnityEngine.Object)Physics2D.Raycast((Vector2)Tracker.ST.player.transform.position, Vector3.forward, 5f, checkMask).collider != (UnityEngine.Object)null)
+        if (Physics2D.Raycast((Vector2)Tracker.ST.player.transform.position, Vector3.forward, 5f, checkMask).collider != null)
         {
             print("Stuck! Arbo will help!");
         }
         // If something sits on the player's tile in the checked layers, the talent plays a refusal
         // sound and does nothing else. The cooldown is still spent.
-        if ((UnityEngine.Object)this.hit.collider != (UnityEngine.Object)null)
+        if (this.hit.collider != null)
         {
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.dialogueSounds[1], 1f * Tracker.ST.settingsController.masterSoundVolume);
             return;

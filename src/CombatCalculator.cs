@@ -457,7 +457,7 @@ public class CombatCalculator : MonoBehaviour
                     List<ItemBase> itemsToCheck = new List<ItemBase>();
                     for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
                     {
-                        if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+                        if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
                         {
                             ItemBase itemBase = attackerEntityStats.myWornEquipmentIB[i];
                             if (attackerEntityStats.myWornEquipment[i] != null && itemBase.m_ItemType.ToString() == "Orb" && attackerWeaponIB.m_WeaponClass.ToString() == "Staff")
@@ -899,7 +899,7 @@ public class CombatCalculator : MonoBehaviour
 
     public void CalculateDamageTypes(EntityStats entityStats)
     {
-        if (((UnityEngine.Object)entityStats._ItemTrinket == (UnityEngine.Object)null || ((UnityEngine.Object)entityStats._ItemTrinket).name == "blank_item"))
+        if ((entityStats._ItemTrinket == null || entityStats._ItemTrinket.name == "blank_item"))
         {
             return;
         }
@@ -1046,7 +1046,7 @@ public class CombatCalculator : MonoBehaviour
         List<ItemBase> itemsToCheck = new List<ItemBase>();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 ItemBase itemBase = attackerEntityStats.myWornEquipmentIB[i];
                 if (attackerEntityStats.myWornEquipment[i] != null)
@@ -1142,7 +1142,7 @@ public class CombatCalculator : MonoBehaviour
         if (!attackerEntityStats.isMonster)
         {
             print("Checking Weapon");
-            if (((UnityEngine.Object)attackerEntityStats._ItemWeapon).name != "blank_item")
+            if (attackerEntityStats._ItemWeapon.name != "blank_item")
             {
                 if (attackerEntityStats.myWornEquipmentIB[3] == null)
                 {
@@ -1433,7 +1433,7 @@ public class CombatCalculator : MonoBehaviour
         
         attackerWeaponController = attackerWeapon.GetComponent<WeaponController>();
         
-        if ((UnityEngine.Object)alternateItemBaseObj != (UnityEngine.Object)null)
+        if (alternateItemBaseObj != null)
         {
             attackerWeaponIB = alternateItemBase;
         }
@@ -1460,7 +1460,7 @@ public class CombatCalculator : MonoBehaviour
         List<ItemBase> weaponItems = new List<ItemBase>();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 var gottenItem = attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase;
                 string gottenItemType = gottenItem.m_ItemType.ToString();
@@ -2425,7 +2425,7 @@ public class CombatCalculator : MonoBehaviour
         List<ItemBase> itemsToCheck = new List<ItemBase>();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 ItemBase gerItemBase = attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase;
                 var locationOnBody = gerItemBase.m_BodyPlacement.ToString();
@@ -2798,7 +2798,7 @@ public class CombatCalculator : MonoBehaviour
         }
         
         uiController.UpdateStatSlider();
-        if ((UnityEngine.Object)attackerEntityStats != (UnityEngine.Object)null)
+        if (attackerEntityStats != null)
         {
             combatCycler.UpdateMonsterSlider(attackerEntityStats);
         }
@@ -3165,7 +3165,7 @@ public class CombatCalculator : MonoBehaviour
 
     public void PerformWeaponSkillCheck()
     {
-        if ((UnityEngine.Object)attackerEntityStats._ItemWeapon != (UnityEngine.Object)null)
+        if (attackerEntityStats._ItemWeapon != null)
         {
             string skillToCheck = "";
             WeaponType thisWeaponType = attackerWeaponIB.m_WeaponType;
@@ -3626,14 +3626,14 @@ public class CombatCalculator : MonoBehaviour
             if (attackerStats.totalSTR < attackerWeaponIB.strReq - attackerWeaponIB.itemAttributeModifiers[0].modStrReq && totalSTR >= attackerWeaponIB.strReqTwoHanded - attackerWeaponIB.itemAttributeModifiers[0].modStrReq)
             {
                 print("Can using this weapon two-handed");
-                print(((UnityEngine.Object)attackerStats).name);
+                print(attackerStats.name);
                 return penaltyMode;
             }
             else
             {
                 print("Cannot use this weapon two-handed either");
                 penaltyMode -= ((attackerWeaponIB.strReq - attackerWeaponIB.itemAttributeModifiers[0].modStrReq - totalSTR) ) * 0.1f;
-                if((UnityEngine.Object)attackerStats._ItemShield != null && ((UnityEngine.Object)attackerStats._ItemShield).name != "blank_item")
+                if(attackerStats._ItemShield != null && attackerStats._ItemShield.name != "blank_item")
                 {
                     penaltyMode -= 0.1f;
                     print("Using a shield as well");
@@ -3685,7 +3685,7 @@ public class CombatCalculator : MonoBehaviour
         itemsToCheck.Clear();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 ItemBase itemBase = attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase;
                 itemsToCheck.Add(attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase);
@@ -3769,7 +3769,7 @@ public class CombatCalculator : MonoBehaviour
         itemsToCheck.Clear();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 ItemBase itemBase = attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase;
                 itemsToCheck.Add(attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase);
