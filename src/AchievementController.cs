@@ -291,7 +291,6 @@ public class AchievementController : MonoBehaviour
         {
             timer += Time.unscaledDeltaTime;
             objectToSW.transform.localScale = Vector3.Lerp(objectToSW.transform.localScale, endSizeVec, Time.unscaledDeltaTime * scaleSpeed);
-            float dist = Vector2.Distance(objectToSW.transform.position, targetLocation);
             yield return new WaitForEndOfFrame();
 
             if (objectToSW == null)

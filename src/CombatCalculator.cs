@@ -3263,8 +3263,6 @@ public class CombatCalculator : MonoBehaviour
     public List<Vector3> GetFreeTiles(Vector3 targetPos, EntityController checkerEC, int checkMask, bool toggleBuffers = true)
     {
         List<Vector3> returnList = new List<Vector3>();
-        Vector3 west = new Vector3(-1, 0, 0);
-        Vector3 east = new Vector3(1, 0, 0);
         Vector3 up = Vector3.zero;
         List<Vector3> usePositions = combatCycler.surroundingTiles;
         for (int i = 0; i < usePositions.Count; i++)
@@ -3308,8 +3306,6 @@ public class CombatCalculator : MonoBehaviour
     public List<Vector3> GetFreeTilesLimitedScope(Vector3 targetPos, EntityController checkerEC, int checkMask, bool toggleBuffers, float minX, float maxX, float minY, float maxY)
     {
         List<Vector3> returnList = new List<Vector3>();
-        Vector3 west = new Vector3(-1, 0, 0);
-        Vector3 east = new Vector3(1, 0, 0);
         Vector3 up = Vector3.zero;
         List<Vector3> usePositions = combatCycler.surroundingTiles;
         for (int i = 0; i < usePositions.Count; i++)
@@ -3535,8 +3531,6 @@ public class CombatCalculator : MonoBehaviour
     {
         Vector3 thisTarget = target.transform.position;
         List<Vector3> returnList = new List<Vector3>();
-        Vector3 west = new Vector3(-1, 0, 0);
-        Vector3 east = new Vector3(1, 0, 0);
         Vector3 up = Vector3.zero;
         List<Vector3> usePositions = combatCycler.surroundingTiles;
         for (int i = 0; i < usePositions.Count; i++)

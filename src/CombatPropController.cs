@@ -246,9 +246,6 @@ public class CombatPropController : MonoBehaviour
         // The tick computed above is overwritten at once, so each call runs the check in full.
         checkOpacityTicker = checkOpacityTime;
 
-        List<SpriteRenderer> addToTrans = new List<SpriteRenderer>();
-        List<SpriteRenderer> addToSome = new List<SpriteRenderer>();
-
         if (SceneController.sceneController.inCombat)
         {
             for (int i = 0; i < Tracker.ST.uiController.combatCycler.allEntitiesList.Count; i++)
