@@ -378,8 +378,7 @@ public class DayNightController : MonoBehaviour {
 		float roll = currentTimeOfDay * 40f +.5f;
 		float roller = Mathf.RoundToInt(currentTimeOfDay * 40f);
 
-		float roller2 = roll - roller;
-		return roller2;
+		return roll - roller;
 
 	}
 
