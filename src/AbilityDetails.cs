@@ -571,9 +571,9 @@ public class AbilityDetails : MonoBehaviour
                         if (j != 0)
                         {
                             // Points each crumb from the current tile back toward the previous
-                            // one. 57.29578 converts radians to degrees, and the +90 lines the
+                            // one. Mathf.Rad2Deg converts radians to degrees, and the +90 lines the
                             // sprite's own forward up with the path.
-                            pathSectionAngle = Mathf.Atan2(newPath[j - 1].y - newPath[j].y, (float)(newPath[j - 1].x - newPath[j].x)) * 57.29578f;
+                            pathSectionAngle = Mathf.Atan2(newPath[j - 1].y - newPath[j].y, (float)(newPath[j - 1].x - newPath[j].x)) * Mathf.Rad2Deg;
                             waypointChecker.transform.Rotate(0f, 0f, pathSectionAngle + 90f);
                         }
                         yield return new WaitForEndOfFrame();
@@ -768,7 +768,7 @@ public class AbilityDetails : MonoBehaviour
             if (hit.collider == null)
             {
                 print("Not Blocked");
-                float pointerAngle = Mathf.Atan2(exitPositions[exitPositions.Count - 1].y - pointer.transform.position.y, exitPositions[exitPositions.Count - 1].x - pointer.transform.position.x) * 57.29578f;
+                float pointerAngle = Mathf.Atan2(exitPositions[exitPositions.Count - 1].y - pointer.transform.position.y, exitPositions[exitPositions.Count - 1].x - pointer.transform.position.x) * Mathf.Rad2Deg;
                 pointer.transform.Rotate(0f, 0f, pointerAngle);
                 // Divides by timeScale so the fade takes the same real time even when the game is
                 // slowed. A timeScale of 0 would give infinity.
