@@ -299,7 +299,7 @@ public class CombatCalculator : MonoBehaviour
                     float magicalSpellMod = AssessSpellTypes(currentSpell, defenderEntityStats);
                     // The spell's minimum roll is half its computed damage. For example, 14 gives
                     // a roll between 7 and 14.
-                    minDamage = Mathf.Clamp(Mathf.RoundToInt((float)spellDamage / 2), 0, 10000);
+                    minDamage = Mathf.Clamp(Mathf.RoundToInt(spellDamage / 2), 0, 10000);
                     
                     print("Min Spell Damage: " + minDamage);
                     print("Spell Damage: " + spellDamage);
@@ -384,7 +384,7 @@ public class CombatCalculator : MonoBehaviour
                         // 999999 marker, which forces max HP.
                         if (deathBlow)
                         {
-                            damageDealt = ((EntityStats)defenderEntityStats).maxHP;
+                            damageDealt = defenderEntityStats.maxHP;
                         }
                         if (deathBlow && overrideDmg == 999999)
                         {
@@ -423,10 +423,10 @@ public class CombatCalculator : MonoBehaviour
                         damageDealt /= 2;
                         if (deathBlow && overrideDmg != 999999)
                         {
-                            damageDealt = Mathf.RoundToInt(((EntityStats)defenderEntityStats).totalMaxHP / 4);
+                            damageDealt = Mathf.RoundToInt(defenderEntityStats.totalMaxHP / 4);
                         }else if(deathBlow && overrideDmg == 999999)
                         {
-                            damageDealt = ((EntityStats)defenderEntityStats).maxHP;
+                            damageDealt = defenderEntityStats.maxHP;
                             overrideDmg = 0;
                         }
                         hitHalf = true;
@@ -457,7 +457,7 @@ public class CombatCalculator : MonoBehaviour
                     List<ItemBase> itemsToCheck = new List<ItemBase>();
                     for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
                     {
-                        if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+                        if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
                         {
                             ItemBase itemBase = attackerEntityStats.myWornEquipmentIB[i];
                             if (attackerEntityStats.myWornEquipment[i] != null && itemBase.m_ItemType.ToString() == "Orb" && attackerWeaponIB.m_WeaponClass.ToString() == "Staff")
@@ -899,7 +899,7 @@ public class CombatCalculator : MonoBehaviour
 
     public void CalculateDamageTypes(EntityStats entityStats)
     {
-        if (((UnityEngine.Object)entityStats._ItemTrinket == (UnityEngine.Object)null || ((UnityEngine.Object)entityStats._ItemTrinket).name == "blank_item"))
+        if ((entityStats._ItemTrinket == null || entityStats._ItemTrinket.name == "blank_item"))
         {
             return;
         }
@@ -926,7 +926,7 @@ public class CombatCalculator : MonoBehaviour
         // Weapon skill adds one point per 3 levels. That bonus is halved for a weapon with two
         // damage types, and so is the rolled damage. For example, skill 10 with a roll of 8 on a
         // dual-type weapon puts 4 + 1.5 into each type.
-        float divisorStr = (int)Mathf.Floor((float)attackerEntityStats.weaponSkill / 3);
+        float divisorStr = (int)Mathf.Floor(attackerEntityStats.weaponSkill / 3);
 
         string thisDmgType = attackerWeaponIB.m_DamageType.ToString();
         string thisDmgType2 = attackerWeaponIB.m_OtherDamageType.ToString();
@@ -999,7 +999,7 @@ public class CombatCalculator : MonoBehaviour
         }
         else
         {
-            strMod = (float)attackerEntityStats.totalSTR / 10;
+            strMod = attackerEntityStats.totalSTR / 10;
         }
 
         naturalMod = 0;
@@ -1010,43 +1010,43 @@ public class CombatCalculator : MonoBehaviour
             {
                 // Monsters gain natural damage from level and strength. For example, level 5 and
                 // STR 20 give 4 × 2 + 4 × 0.75 = 11.
-                naturalMod += ((float)(attackerEntityStats.LVL - 1) * (Mathf.Clamp((float)attackerEntityStats.totalSTR / 10, 1, 9999))) + ((float)(attackerEntityStats.LVL - 1) * 0.75f);
+                naturalMod += ((float)(attackerEntityStats.LVL - 1) * (Mathf.Clamp(attackerEntityStats.totalSTR / 10, 1, 9999))) + ((float)(attackerEntityStats.LVL - 1) * 0.75f);
             }
             else
             {
                 if (attackerWeaponIB.m_WeaponClass.ToString() == "Natural" && attackerEntityStats.isAnimal)
                 {
-                    naturalMod += ((float)(attackerEntityStats.LVL - 1) * ((float)attackerEntityStats.totalSTR / 10));
+                    naturalMod += ((float)(attackerEntityStats.LVL - 1) * (attackerEntityStats.totalSTR / 10));
                 }
                 if (attackerWeaponIB.m_WeaponClass.ToString() == "Natural" && !attackerEntityStats.isAnimal)
                 {
-                    naturalMod += ((float)(attackerEntityStats.LVL - 1) * ((float)attackerEntityStats.totalSTR / 10)) / 2;
+                    naturalMod += ((float)(attackerEntityStats.LVL - 1) * (attackerEntityStats.totalSTR / 10)) / 2;
                 }
             }
 
 
             if (attackerWeaponIB.m_WeaponType.ToString() == "TwoHanded" || (attackerWeaponIB.usingTwoHanded && attackerWeaponIB.m_WeaponType.ToString() != "Ranged"))
             {
-                strMod = ((((float)attackerEntityStats.totalSTR / 10) * 1.33333f) - 1f);
+                strMod = (((attackerEntityStats.totalSTR / 10) * 1.33333f) - 1f);
             }
             else if (attackerWeaponIB.m_WeaponType.ToString() == "OneHanded" && !attackerWeaponIB.usingTwoHanded)
             {
-                strMod = ((((float)attackerEntityStats.totalSTR / 10)) - 1f);
+                strMod = (((attackerEntityStats.totalSTR / 10)) - 1f);
             }
             else if (attackerWeaponIB.m_WeaponType.ToString() == "Ranged")
             {
-                strMod = ((((float)attackerEntityStats.totalSTR / 10)) - 1f);
+                strMod = (((attackerEntityStats.totalSTR / 10)) - 1f);
             }
             else if (attackerWeaponIB.m_WeaponType.ToString() == "Teeth")
             {
-                strMod = ((((float)attackerEntityStats.totalSTR / 10)) - 1f);
+                strMod = (((attackerEntityStats.totalSTR / 10)) - 1f);
             }
         }
 
         List<ItemBase> itemsToCheck = new List<ItemBase>();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 ItemBase itemBase = attackerEntityStats.myWornEquipmentIB[i];
                 if (attackerEntityStats.myWornEquipment[i] != null)
@@ -1093,7 +1093,7 @@ public class CombatCalculator : MonoBehaviour
             // Backstab needs a d20 (1–20) plus backstab and backstabMod to beat the defender's
             // resistPhysical. On a failure canBackstab is cleared, so DetectDeath shows no
             // backstab flash.
-            if (UnityEngine.Random.Range(1, 21) + ((int)attackerEntityStats.backstab + Mathf.RoundToInt(backstabMod)) > (float)((EntityStats)defenderEntityStats).resistPhysical)
+            if (UnityEngine.Random.Range(1, 21) + ((int)attackerEntityStats.backstab + Mathf.RoundToInt(backstabMod)) > defenderEntityStats.resistPhysical)
             {
                 backstabDamage += attackerEntityStats.backstab;
                 backstabDamage += backstabMod;
@@ -1142,7 +1142,7 @@ public class CombatCalculator : MonoBehaviour
         if (!attackerEntityStats.isMonster)
         {
             print("Checking Weapon");
-            if (((UnityEngine.Object)attackerEntityStats._ItemWeapon).name != "blank_item")
+            if (attackerEntityStats._ItemWeapon.name != "blank_item")
             {
                 if (attackerEntityStats.myWornEquipmentIB[3] == null)
                 {
@@ -1158,15 +1158,15 @@ public class CombatCalculator : MonoBehaviour
                 thisWeaponType += "Weapons";
                 // This builds a skill name such as "HandToHandWeapons" from the weapon type.
                 // Claws, teeth and suck weapons count as hand-to-hand.
-                attackerEntityStats.weaponSkill = (int)Mathf.RoundToInt(Parser.GetSkillLvl(attackerEntityStats, attackerEntityStats.skillsHolder.mySkills, thisWeaponType));
+                attackerEntityStats.weaponSkill = Mathf.RoundToInt(Parser.GetSkillLvl(attackerEntityStats, attackerEntityStats.skillsHolder.mySkills, thisWeaponType));
                 
             }
             print("Checked Weapon");
         }
 
-        if ((int)Mathf.RoundToInt(1 - Mathf.Clamp(((defenderEntityStats.resistPhysicalDamage * (nullifier)) - materialResist) / 100, -10000f, 10000f)) < 1)
+        if (Mathf.RoundToInt(1 - Mathf.Clamp(((defenderEntityStats.resistPhysicalDamage * (nullifier)) - materialResist) / 100, -10000f, 10000f)) < 1)
         {
-            loreBoost *= (int)Mathf.RoundToInt(1 - Mathf.Clamp(((defenderEntityStats.resistPhysicalDamage * (nullifier)) - materialResist) / 100, -10000f, 10000f));
+            loreBoost *= Mathf.RoundToInt(1 - Mathf.Clamp(((defenderEntityStats.resistPhysicalDamage * (nullifier)) - materialResist) / 100, -10000f, 10000f));
         }
 
         if (flankingDamage > 0)
@@ -1433,7 +1433,7 @@ public class CombatCalculator : MonoBehaviour
         
         attackerWeaponController = attackerWeapon.GetComponent<WeaponController>();
         
-        if ((UnityEngine.Object)alternateItemBaseObj != (UnityEngine.Object)null)
+        if (alternateItemBaseObj != null)
         {
             attackerWeaponIB = alternateItemBase;
         }
@@ -1460,7 +1460,7 @@ public class CombatCalculator : MonoBehaviour
         List<ItemBase> weaponItems = new List<ItemBase>();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 var gottenItem = attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase;
                 string gottenItemType = gottenItem.m_ItemType.ToString();
@@ -1964,7 +1964,7 @@ public class CombatCalculator : MonoBehaviour
 
         // This reads the field "resist" plus the weapon class name. A class without a matching
         // float field on EntityStats throws here.
-        float weapClassResist = (float)((EntityStats)defenderEntityStats).GetType().GetField("resist" + weaponclass).GetValue(defenderEntityStats);
+        float weapClassResist = (float)defenderEntityStats.GetType().GetField("resist" + weaponclass).GetValue(defenderEntityStats);
         float totalResist = 1f - Mathf.Clamp(weapClassResist / 100, -10000f, 10000f);
         piercingDmg *= totalResist;
         slashingDmg *= totalResist;
@@ -2425,7 +2425,7 @@ public class CombatCalculator : MonoBehaviour
         List<ItemBase> itemsToCheck = new List<ItemBase>();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 ItemBase gerItemBase = attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase;
                 var locationOnBody = gerItemBase.m_BodyPlacement.ToString();
@@ -2798,7 +2798,7 @@ public class CombatCalculator : MonoBehaviour
         }
         
         uiController.UpdateStatSlider();
-        if ((UnityEngine.Object)attackerEntityStats != (UnityEngine.Object)null)
+        if (attackerEntityStats != null)
         {
             combatCycler.UpdateMonsterSlider(attackerEntityStats);
         }
@@ -3003,7 +3003,7 @@ public class CombatCalculator : MonoBehaviour
                 newController.entityOutlineRenderer.flipX = thisDefenderController.entityStats.entityController.mySpriteRenderer.flipX;
                 newController.SetEffectType("Ice");
                 newController.entityOutlineRenderer.material.SetColor(Tracker.ST.gameVariables.outlineFade_OutlineColor, newController.effectColor);
-                newController.entityOutlineRenderer.material.SetFloat(Tracker.ST.gameVariables.outlineFade_OutlineSize, (float)thisDefenderEntityStats.outlineFillAmount);
+                newController.entityOutlineRenderer.material.SetFloat(Tracker.ST.gameVariables.outlineFade_OutlineSize, thisDefenderEntityStats.outlineFillAmount);
                 thisDefenderAnimator.SetBool(Tracker.ST.gameVariables.inCombatStance, false);
                 thisDefenderAnimator.SetBool(Tracker.ST.gameVariables.petrified, true);
                 thisDefenderController.entityStats.frozen = true;
@@ -3165,7 +3165,7 @@ public class CombatCalculator : MonoBehaviour
 
     public void PerformWeaponSkillCheck()
     {
-        if ((UnityEngine.Object)attackerEntityStats._ItemWeapon != (UnityEngine.Object)null)
+        if (attackerEntityStats._ItemWeapon != null)
         {
             string skillToCheck = "";
             WeaponType thisWeaponType = attackerWeaponIB.m_WeaponType;
@@ -3263,8 +3263,6 @@ public class CombatCalculator : MonoBehaviour
     public List<Vector3> GetFreeTiles(Vector3 targetPos, EntityController checkerEC, int checkMask, bool toggleBuffers = true)
     {
         List<Vector3> returnList = new List<Vector3>();
-        Vector3 west = new Vector3(-1, 0, 0);
-        Vector3 east = new Vector3(1, 0, 0);
         Vector3 up = Vector3.zero;
         List<Vector3> usePositions = combatCycler.surroundingTiles;
         for (int i = 0; i < usePositions.Count; i++)
@@ -3277,7 +3275,7 @@ public class CombatCalculator : MonoBehaviour
             hit = Physics2D.Raycast(targetPos + usePositions[i], Vector3.forward, 5, checkMask);
             // A raycast along z probes whether the tile is occupied. The current entity's own
             // collider counts as free.
-            if ((((RaycastHit2D)hit).collider == null || ((RaycastHit2D)hit).collider.name == combatCycler.currentEntity.name))
+            if ((hit.collider == null || hit.collider.name == combatCycler.currentEntity.name))
             {
                 if (toggleBuffers)
                 {
@@ -3308,8 +3306,6 @@ public class CombatCalculator : MonoBehaviour
     public List<Vector3> GetFreeTilesLimitedScope(Vector3 targetPos, EntityController checkerEC, int checkMask, bool toggleBuffers, float minX, float maxX, float minY, float maxY)
     {
         List<Vector3> returnList = new List<Vector3>();
-        Vector3 west = new Vector3(-1, 0, 0);
-        Vector3 east = new Vector3(1, 0, 0);
         Vector3 up = Vector3.zero;
         List<Vector3> usePositions = combatCycler.surroundingTiles;
         for (int i = 0; i < usePositions.Count; i++)
@@ -3319,7 +3315,7 @@ public class CombatCalculator : MonoBehaviour
                 EnableEntityBuffers(true, true);
             }
             hit = Physics2D.Raycast(targetPos + usePositions[i], Vector3.forward, 5, checkMask);
-            if ((((RaycastHit2D)hit).collider == null || ((RaycastHit2D)hit).collider.name == combatCycler.currentEntity.name))
+            if ((hit.collider == null || hit.collider.name == combatCycler.currentEntity.name))
             {
                 if (toggleBuffers)
                 {
@@ -3348,17 +3344,17 @@ public class CombatCalculator : MonoBehaviour
     }
     public Vector3 GetClosestTile(Vector3 startPos, List<Vector3> availableTiles)
     {
-        float tempFloat = 100;
+        float tileDistance = 100;
         float nearestFloat = 100;
         // The result is (-100,-100,-100) when no tile lies closer than 100 units.
         startPos = Vector3Int.RoundToInt(startPos);
         Vector3 nearestTile = new Vector3(-100, -100, -100);
         for (int i = 0; i < availableTiles.Count; i++)
         {
-            tempFloat = Vector2.Distance(availableTiles[i], startPos);
-            if (tempFloat < nearestFloat)
+            tileDistance = Vector2.Distance(availableTiles[i], startPos);
+            if (tileDistance < nearestFloat)
             {
-                nearestFloat = tempFloat;
+                nearestFloat = tileDistance;
                 nearestTile = availableTiles[i];
             }
         }
@@ -3366,7 +3362,7 @@ public class CombatCalculator : MonoBehaviour
     }
     public Vector3 GetFurthestTile(Vector3 awayFrom, Vector3 startPos, List<Vector3> availableTiles, int checkMask)
     {
-        float tempFloat = 100;
+        float tileDistance = 100;
         float nearestFloat = 0;
         startPos = Vector3Int.RoundToInt(startPos);
         Vector3 nearestTile = new Vector3(-100, -100, -100);
@@ -3376,13 +3372,13 @@ public class CombatCalculator : MonoBehaviour
             // 4, both exclusive.
             if(availableTiles[i].x > -8 && availableTiles[i].x < 7 && availableTiles[i].y > -4 && availableTiles[i].y < 4)
             {
-                tempFloat = Vector2.Distance(availableTiles[i], awayFrom);
-                if (tempFloat > nearestFloat)
+                tileDistance = Vector2.Distance(availableTiles[i], awayFrom);
+                if (tileDistance > nearestFloat)
                 {
                     hit = Physics2D.Raycast(availableTiles[i], Vector3.forward, 5, checkMask);
                     if(hit.collider == null)
                     {
-                        nearestFloat = tempFloat;
+                        nearestFloat = tileDistance;
                         nearestTile = availableTiles[i];
                     }
                     
@@ -3393,7 +3389,7 @@ public class CombatCalculator : MonoBehaviour
     }
     public Vector3 GetOppositeTile(Vector3 startPos, Vector3 middlePoint, List<Vector3> availableTiles, int checkMask)
     {
-        float tempFloat = 100;
+        float tileDistance = 100;
         float nearestFloat = 0;
         Vector3 nearestTile = new Vector3(-100, -100, -100);
         startPos = Vector3Int.RoundToInt(startPos);
@@ -3406,8 +3402,8 @@ public class CombatCalculator : MonoBehaviour
         {
             if (availableTiles[i].x > -8 && availableTiles[i].x < 7 && availableTiles[i].y > -4 && availableTiles[i].y < 4)
             {
-                tempFloat = Vector2.Distance(availableTiles[i], startPos);
-                if (tempFloat > nearestFloat)
+                tileDistance = Vector2.Distance(availableTiles[i], startPos);
+                if (tileDistance > nearestFloat)
                 {
                     hit = Physics2D.Raycast(availableTiles[i], Vector3.forward, 5, checkMask);
                     if (hit.collider == null)
@@ -3416,7 +3412,7 @@ public class CombatCalculator : MonoBehaviour
                         {
                             if(startPos[0] == availableTiles[i].x)
                             {
-                                nearestFloat = tempFloat;
+                                nearestFloat = tileDistance;
                                 nearestTile = availableTiles[i];
                             }
                             else
@@ -3428,7 +3424,7 @@ public class CombatCalculator : MonoBehaviour
                         {
                             if (startPos[1] == availableTiles[i].y)
                             {
-                                nearestFloat = tempFloat;
+                                nearestFloat = tileDistance;
                                 nearestTile = availableTiles[i];
                             }
                             else
@@ -3438,7 +3434,7 @@ public class CombatCalculator : MonoBehaviour
                         }
                         else
                         {
-                            nearestFloat = tempFloat;
+                            nearestFloat = tileDistance;
                             nearestTile = availableTiles[i];
                         }
 
@@ -3454,13 +3450,13 @@ public class CombatCalculator : MonoBehaviour
             for(int i = 0; i < soFarAwayTiles.Count; i++)
             {
 
-                tempFloat = Vector2.Distance(soFarAwayTiles[i], startPos);
-                if (tempFloat > nearestFloat)
+                tileDistance = Vector2.Distance(soFarAwayTiles[i], startPos);
+                if (tileDistance > nearestFloat)
                 {
                     hit = Physics2D.Raycast(soFarAwayTiles[i], Vector3.forward, 5, checkMask);
                     if (hit.collider == null)
                     {
-                        nearestFloat = tempFloat;
+                        nearestFloat = tileDistance;
                         nearestTile = soFarAwayTiles[i];
                     }
 
@@ -3506,8 +3502,8 @@ public class CombatCalculator : MonoBehaviour
 
     public void RemoveAllStatChanges(EntityStats target, bool isFrozen)
     {
-        bool storing = isFrozen;
-        bool store2 = target.entityController.entityState.petrified;
+        bool wasFrozen = isFrozen;
+        bool wasPetrified = target.entityController.entityState.petrified;
         if (target.statChange.Count > 0)
         {
             CombatController thisDefenderCombatController = target.gameObject.GetComponent<CombatController>();
@@ -3526,8 +3522,8 @@ public class CombatCalculator : MonoBehaviour
         {
             // Non-heroes keep their frozen and petrified state, because removing statuses would
             // otherwise clear it from the corpse.
-            target.frozen = storing;
-            target.entityController.entityState.petrified = store2;
+            target.frozen = wasFrozen;
+            target.entityController.entityState.petrified = wasPetrified;
         }
     }
 
@@ -3535,8 +3531,6 @@ public class CombatCalculator : MonoBehaviour
     {
         Vector3 thisTarget = target.transform.position;
         List<Vector3> returnList = new List<Vector3>();
-        Vector3 west = new Vector3(-1, 0, 0);
-        Vector3 east = new Vector3(1, 0, 0);
         Vector3 up = Vector3.zero;
         List<Vector3> usePositions = combatCycler.surroundingTiles;
         for (int i = 0; i < usePositions.Count; i++)
@@ -3544,7 +3538,7 @@ public class CombatCalculator : MonoBehaviour
                 EnableEntityBuffers(true, true);
 
             hit = Physics2D.Raycast(thisTarget + usePositions[i], Vector3.forward, 5, checkMask);
-            if ((((RaycastHit2D)hit).collider == null || ((RaycastHit2D)hit).collider.name == combatCycler.currentEntity.name))
+            if ((hit.collider == null || hit.collider.name == combatCycler.currentEntity.name))
             {
                 DisableAllEntityBuffers();
                 hit = Physics2D.Linecast(thisTarget, thisTarget + usePositions[i], checkMask);
@@ -3593,16 +3587,16 @@ public class CombatCalculator : MonoBehaviour
                     SpriteRenderer newImage = GF.GenerateBuffDebuff("debuff_stun", defenderEntityStats.entityController.combatController);
                     currentDefender.AddComponent<StatChange>();
                     // The new stun is taken to be the last entry in statChange.
-                    StatChange temp = defenderEntityStats.statChange[defenderEntityStats.statChange.Count - 1];
-                    temp.attachedTo = currentDefender;
+                    StatChange stunChange = defenderEntityStats.statChange[defenderEntityStats.statChange.Count - 1];
+                    stunChange.attachedTo = currentDefender;
                     // Stun strength and duration scale with the clamped ability level. The timer
                     // is 1 plus the leveling curve.
-                    temp.SB.stunned = 1 * Mathf.Clamp(thisAbility.skill_Lvl, 1, thisAbility.cappedLevel);
-                    temp.SB.statTimer = 1 + GF.GetLevelingCurve(1.25f, (int)(1 * Mathf.Clamp(thisAbility.skill_Lvl, 1, thisAbility.cappedLevel)), 1, 9999);
-                    temp.buffController = combatCycler.buffController;
-                    temp.icons.Add(newImage);
-                    temp.SB.statChangeTitle = "Stunned";
-                    temp.Initiate();
+                    stunChange.SB.stunned = 1 * Mathf.Clamp(thisAbility.skill_Lvl, 1, thisAbility.cappedLevel);
+                    stunChange.SB.statTimer = 1 + GF.GetLevelingCurve(1.25f, (int)(1 * Mathf.Clamp(thisAbility.skill_Lvl, 1, thisAbility.cappedLevel)), 1, 9999);
+                    stunChange.buffController = combatCycler.buffController;
+                    stunChange.icons.Add(newImage);
+                    stunChange.SB.statChangeTitle = "Stunned";
+                    stunChange.Initiate();
                 }
             }
         }
@@ -3626,14 +3620,14 @@ public class CombatCalculator : MonoBehaviour
             if (attackerStats.totalSTR < attackerWeaponIB.strReq - attackerWeaponIB.itemAttributeModifiers[0].modStrReq && totalSTR >= attackerWeaponIB.strReqTwoHanded - attackerWeaponIB.itemAttributeModifiers[0].modStrReq)
             {
                 print("Can using this weapon two-handed");
-                print(((UnityEngine.Object)attackerStats).name);
+                print(attackerStats.name);
                 return penaltyMode;
             }
             else
             {
                 print("Cannot use this weapon two-handed either");
                 penaltyMode -= ((attackerWeaponIB.strReq - attackerWeaponIB.itemAttributeModifiers[0].modStrReq - totalSTR) ) * 0.1f;
-                if((UnityEngine.Object)attackerStats._ItemShield != null && ((UnityEngine.Object)attackerStats._ItemShield).name != "blank_item")
+                if(attackerStats._ItemShield != null && attackerStats._ItemShield.name != "blank_item")
                 {
                     penaltyMode -= 0.1f;
                     print("Using a shield as well");
@@ -3685,7 +3679,7 @@ public class CombatCalculator : MonoBehaviour
         itemsToCheck.Clear();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 ItemBase itemBase = attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase;
                 itemsToCheck.Add(attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase);
@@ -3769,7 +3763,7 @@ public class CombatCalculator : MonoBehaviour
         itemsToCheck.Clear();
         for (int i = 0; i < attackerEntityStats.myWornEquipment.Count; i++)
         {
-            if (attackerEntityStats.myWornEquipment[i] != null && ((UnityEngine.Object)attackerEntityStats.myWornEquipment[i]).name != "blank_item")
+            if (attackerEntityStats.myWornEquipment[i] != null && attackerEntityStats.myWornEquipment[i].name != "blank_item")
             {
                 ItemBase itemBase = attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase;
                 itemsToCheck.Add(attackerEntityStats.myWornEquipment[i].GetComponent<ItemHolder>().itemBase);
