@@ -1081,14 +1081,14 @@ public class PlayerController : MonoBehaviour {
                 for (int t = 0; t < aliveMembers.Count; t++) {
                     // Follower colliders are switched on only for the containment test, and their
                     // previous state is restored afterwards.
-                    bool tempB = partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled;
+                    bool colliderWasEnabled = partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled;
                     if (partyController.allCharacterControllers[aliveMembers[t]].combatController.isDead == false) {
                         partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled = true;
                     }
                     if (partyController.allCharacterControllers[aliveMembers[t]].myCollider.bounds.Contains(sceneController.nearbyEntityController[i].gameObject.transform.position + bigPos)) {                                   //Other Party Member Detection                    
                         withinBounds = true;
                     }
-                    partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled = tempB;
+                    partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled = colliderWasEnabled;
                 }
                 if (withinBounds == true) {
                     // Because | binds tighter than &&, this reads: not entering battle, and nobody

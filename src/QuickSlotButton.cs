@@ -215,11 +215,11 @@ public class QuickSlotButton : MonoBehaviour {
                 List<AbilityBase> myAbilitiesLocal = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
                 List<SpellBase> mySpellsLocal = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().mySpells;
 
-                int num = Parser.GetAbilityNum(myAbilitiesLocal, abilityName);
-                if (myAbilitiesLocal[Mathf.Clamp(num, 0, myAbilitiesLocal.Count - 1)] == null)
+                int skillIndex = Parser.GetAbilityNum(myAbilitiesLocal, abilityName);
+                if (myAbilitiesLocal[Mathf.Clamp(skillIndex, 0, myAbilitiesLocal.Count - 1)] == null)
                 {
-                    num = Parser.GetSpellNum(mySpellsLocal, abilityName);//It may not show here...
-                    if (mySpellsLocal[Mathf.Clamp(num, 0, mySpellsLocal.Count - 1)].usedThisTurn)
+                    skillIndex = Parser.GetSpellNum(mySpellsLocal, abilityName);//It may not show here...
+                    if (mySpellsLocal[Mathf.Clamp(skillIndex, 0, mySpellsLocal.Count - 1)].usedThisTurn)
                     {
                         //Can't use it
                         combatAbilities.ResetMods();
@@ -229,7 +229,7 @@ public class QuickSlotButton : MonoBehaviour {
                 }
                 else
                 {
-                    if (myAbilitiesLocal[Mathf.Clamp(num, 0, myAbilitiesLocal.Count - 1)].usedThisTurn)
+                    if (myAbilitiesLocal[Mathf.Clamp(skillIndex, 0, myAbilitiesLocal.Count - 1)].usedThisTurn)
                     {
                         //Can't use it
                         combatAbilities.ResetMods();

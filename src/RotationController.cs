@@ -85,10 +85,10 @@ public class RotationController : MonoBehaviour
             {
                 // Any open menu panel forces the moon gem to follow the moon even under simpler
                 // UI.
-                bool flag = Tracker.ST.uiController.inventoryToggle || Tracker.ST.uiController.creditsToggle || Tracker.ST.uiController.settingsToggle || Tracker.ST.uiController.monsterStatisticsToggle || Tracker.ST.uiController.recipesToggle || Tracker.ST.uiController.questsToggle;
+                bool anyMenuOpen = Tracker.ST.uiController.inventoryToggle || Tracker.ST.uiController.creditsToggle || Tracker.ST.uiController.settingsToggle || Tracker.ST.uiController.monsterStatisticsToggle || Tracker.ST.uiController.recipesToggle || Tracker.ST.uiController.questsToggle;
                 this.risen = true;
                 this.set = false;
-                if (!Tracker.ST.settingsController.simplerUI || flag)
+                if (!Tracker.ST.settingsController.simplerUI || anyMenuOpen)
                 {
                     // Which gem to show depends only on the object's name ending, so renaming a
                     // rotator breaks the link to its gem.
@@ -123,10 +123,10 @@ public class RotationController : MonoBehaviour
         }
         else if (this.risen)
         {
-            bool flag2 = Tracker.ST.uiController.inventoryToggle || Tracker.ST.uiController.creditsToggle || Tracker.ST.uiController.settingsToggle || Tracker.ST.uiController.monsterStatisticsToggle || Tracker.ST.uiController.recipesToggle || Tracker.ST.uiController.questsToggle;
+            bool anyMenuOpen = Tracker.ST.uiController.inventoryToggle || Tracker.ST.uiController.creditsToggle || Tracker.ST.uiController.settingsToggle || Tracker.ST.uiController.monsterStatisticsToggle || Tracker.ST.uiController.recipesToggle || Tracker.ST.uiController.questsToggle;
             this.risen = false;
             this.set = true;
-            if (!Tracker.ST.settingsController.simplerUI || flag2)
+            if (!Tracker.ST.settingsController.simplerUI || anyMenuOpen)
             {
                 if (base.name.EndsWith("Miala", StringComparison.Ordinal))
                 {
@@ -163,10 +163,10 @@ public class RotationController : MonoBehaviour
         {
             return;
         }
-        bool flag = Tracker.ST.uiController.inventoryToggle || Tracker.ST.uiController.creditsToggle || Tracker.ST.uiController.settingsToggle || Tracker.ST.uiController.monsterStatisticsToggle || Tracker.ST.uiController.recipesToggle || Tracker.ST.uiController.questsToggle;
+        bool anyMenuOpen = Tracker.ST.uiController.inventoryToggle || Tracker.ST.uiController.creditsToggle || Tracker.ST.uiController.settingsToggle || Tracker.ST.uiController.monsterStatisticsToggle || Tracker.ST.uiController.recipesToggle || Tracker.ST.uiController.questsToggle;
         if (this.rotaterImagePos.anchoredPosition.y > this.rotaterRotationAxis[1])
         {
-            if (!Tracker.ST.settingsController.simplerUI || flag)
+            if (!Tracker.ST.settingsController.simplerUI || anyMenuOpen)
             {
                 if (base.name.EndsWith("Miala", StringComparison.Ordinal))
                 {
@@ -182,7 +182,7 @@ public class RotationController : MonoBehaviour
                 }
             }
         }
-        else if (!Tracker.ST.settingsController.simplerUI || flag)
+        else if (!Tracker.ST.settingsController.simplerUI || anyMenuOpen)
         {
             if (base.name.EndsWith("Miala", StringComparison.Ordinal))
             {
@@ -198,7 +198,7 @@ public class RotationController : MonoBehaviour
             }
         }
         // With simpler UI and no menu open, the gem is always hidden, whatever the moon's height.
-        if (Tracker.ST.settingsController.simplerUI && !flag)
+        if (Tracker.ST.settingsController.simplerUI && !anyMenuOpen)
         {
             if (base.name.EndsWith("Miala", StringComparison.Ordinal))
             {

@@ -187,18 +187,18 @@ public class ShopController : MonoBehaviour
     {
         if (keepsUpWithPartyLevel)
             SetItemLevelLimits();
-        int a = 0;
+        int itemsOwed = 0;
         // Elapsed game time since the last spawn, less accelerated time, times generateInterval
         // gives the number of items owed. For example, 2.5 time units at an interval of 2 gives 5.
         float howMuchTimePassed = ((float)Tracker.ST.dayNightController.globalTime - shopBase.lastRecordedSpawnTime - Tracker.ST.gameVariables.myVariables._acceleratedTime) * shopBase.generateInterval;
-        a += (int)howMuchTimePassed;
+        itemsOwed += (int)howMuchTimePassed;
         // The count never exceeds the free slots below maxItemsToHold. A negative elapsed time or
         // a full shop yields zero.
-        a = Mathf.Clamp(a, 0, maxItemsToHold - shopBase.myShopItems.Count);
+        itemsOwed = Mathf.Clamp(itemsOwed, 0, maxItemsToHold - shopBase.myShopItems.Count);
         // timeMadeSpacer starts at the number of items that will be chosen. GenerateStringItems
         // counts it down so each item gets a back-dated creation time.
-        timeMadeSpacer = Mathf.Min(a, shopBase.generateInterval * daysToKeepItems);
-        GenerateItemList(a, useSceneBatch);
+        timeMadeSpacer = Mathf.Min(itemsOwed, shopBase.generateInterval * daysToKeepItems);
+        GenerateItemList(itemsOwed, useSceneBatch);
     }
 
     public void GenerateItemList(int timesToExecute, bool useSceneBatch)

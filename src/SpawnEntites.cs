@@ -200,8 +200,8 @@ public class SpawnEntites : MonoBehaviour
                     {
                         // IndexOf returns the first entry with this name, so if two saved names
                         // are identical, both spawns use the first one's state.
-                        var a2 = sceneController.thisScene._lookup_entityNames.IndexOf(entName);
-                        spawnLoc = new Vector3(sceneController.thisScene._lookup_entities[a2]._lookup_entityLocX, sceneController.thisScene._lookup_entities[a2]._lookup_entityLocY, -1);
+                        var entityIndex = sceneController.thisScene._lookup_entityNames.IndexOf(entName);
+                        spawnLoc = new Vector3(sceneController.thisScene._lookup_entities[entityIndex]._lookup_entityLocX, sceneController.thisScene._lookup_entities[entityIndex]._lookup_entityLocY, -1);
 
                         var splitString2 = splitString[0].Split(' ');
                         var rawName = splitString[0];
@@ -266,10 +266,10 @@ public class SpawnEntites : MonoBehaviour
                             entityToSpawn.SetActive(true);
 
                             entityController = entityToSpawn.GetComponent<EntityController>();
-                            entityController.mySpriteRenderer.flipX = sceneController.thisScene._lookup_entities[a2]._lookup_entityFlipX;
+                            entityController.mySpriteRenderer.flipX = sceneController.thisScene._lookup_entities[entityIndex]._lookup_entityFlipX;
                             // The live copy shares the saved EntityState object, so changes made
                             // during play go back into the scene lookups.
-                            entityController.entityState = sceneController.thisScene._lookup_entities[a2];
+                            entityController.entityState = sceneController.thisScene._lookup_entities[entityIndex];
                             entityController.GenerateSpawnables();
                             if (entityController.entityStats.isMonster)
                             {
@@ -284,8 +284,8 @@ public class SpawnEntites : MonoBehaviour
                             // loaded most recently.
                             entityToSpawn = Instantiate(reserveMonsters[sID], spawnLoc, spawnPrefab.transform.rotation);
                             entityController = entityToSpawn.GetComponent<EntityController>();
-                            entityController.mySpriteRenderer.flipX = sceneController.thisScene._lookup_entities[a2]._lookup_entityFlipX;
-                            entityController.entityState = sceneController.thisScene._lookup_entities[a2];
+                            entityController.mySpriteRenderer.flipX = sceneController.thisScene._lookup_entities[entityIndex]._lookup_entityFlipX;
+                            entityController.entityState = sceneController.thisScene._lookup_entities[entityIndex];
                             entityController.GenerateSpawnables();
                             entityToSpawn.SetActive(true);
                         }

@@ -440,11 +440,11 @@ public class StashController : MonoBehaviour {
             if (stashToGenerate != null) {
                 //If the item in the list is supposed to be generated from scratch, overwrite the items in the dropItemList with new items
                 if (newItem.GetComponent<ItemHolder>().itemBase.generateFromScratch && stashBase.myItems[i].generateFromScratch) {
-                    int num = stashBase.myItems[i].numberInStack;
+                    int stackCount = stashBase.myItems[i].numberInStack;
                     ItemHolder ih = new ItemHolder();
                     stashBase.myItems[i] = newItem.GetComponent<ItemHolder>().itemBase;
                     ih.itemBase = stashBase.myItems[i];
-                    stashBase.myItems[i].numberInStack = num;
+                    stashBase.myItems[i].numberInStack = stackCount;
                 } else {
                     newItem.GetComponent<ItemHolder>().itemBase = stashBase.myItems[i];
                 }
@@ -800,52 +800,52 @@ public class StashController : MonoBehaviour {
     /// </summary>
     public void UnregisterItem(ItemBase unregisterThis) {
         string checker = unregisterThis.m_ItemType.ToString() + "/" + unregisterThis.prefabName + "/" + unregisterThis.m_MaterialType.ToString();
-        int num1 = 999;
-        int num2 = 999;
-        int num3 = 999;
-        int num4 = 999;
-        int num5 = 999;
+        int recordedIndex = 999;
+        int dropChestGenericIndex = 999;
+        int randomIndex = 999;
+        int originalNameIndex = 999;
+        int myItemIndex = 999;
 
         for (int i = 0; i < stashBase.recordedItems.Count; i++) {
             if (stashBase.recordedItems[i].Contains(checker)) {
-                num1 = i;
+                recordedIndex = i;
             }
         }
         for (int i = 0; i < stashBase.dropChestGenericItems.Count; i++) {
             if (stashBase.dropChestGenericItems[i].Contains(checker)) {
-                num2 = i;
+                dropChestGenericIndex = i;
             }
         }
         for (int i = 0; i < stashBase.randomItems.Count; i++) {
             if (stashBase.randomItems[i].Contains(checker)) {
-                num3 = i;
+                randomIndex = i;
             }
         }
         for (int i = 0; i < stashBase.originalItemNames.Count; i++) {
             if (stashBase.originalItemNames[i].Contains(checker)) {
-                num4 = i;
+                originalNameIndex = i;
             }
         }
         for (int i = 0; i < stashBase.myItems.Count; i++) {
             if (stashBase.myItems[i].prefabName == unregisterThis.prefabName) {
-                num5 = i;
+                myItemIndex = i;
             }
         }
 
-        if (num1 < 999) {
-            stashBase.recordedItems.RemoveAt(num1);
+        if (recordedIndex < 999) {
+            stashBase.recordedItems.RemoveAt(recordedIndex);
         }
-        if (num2 < 999) {
-            stashBase.dropChestGenericItems.RemoveAt(num2);
+        if (dropChestGenericIndex < 999) {
+            stashBase.dropChestGenericItems.RemoveAt(dropChestGenericIndex);
         }
-        if (num3 < 999) {
-            stashBase.randomItems.RemoveAt(num3);
+        if (randomIndex < 999) {
+            stashBase.randomItems.RemoveAt(randomIndex);
         }
-        if (num4 < 999) {
-            stashBase.originalItemNames.RemoveAt(num4);
+        if (originalNameIndex < 999) {
+            stashBase.originalItemNames.RemoveAt(originalNameIndex);
         }
-        if (num5 < 999) {
-            stashBase.myItems.RemoveAt(num5);
+        if (myItemIndex < 999) {
+            stashBase.myItems.RemoveAt(myItemIndex);
         }
 
     }
