@@ -2166,7 +2166,6 @@ public class PlayerController : MonoBehaviour {
             // A blocked target is still allowed when an interaction target is pending, because
             // those objects sit on blocked tiles.
             if (hit.collider == null || moveToTalk == true || moveToOpenDoor || moveToExit || moveToStash || moveToTrap || moveToKiosk) {
-                Vector2Int startInt = new Vector2Int((int)pos[0], (int)pos[1]);
                 hit = Physics2D.Linecast(transform.position, clickPointInt, ignoreMask);
                 if (hit.collider == null) {
                     // If the target is clear within half a tile on every side, the walk goes to

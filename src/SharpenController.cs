@@ -61,7 +61,6 @@ public class SharpenController : MonoBehaviour
 		// falls through to the checks below.
 		if(itemTypeString == "Weapon"){
 			parentString = weaponString;
-			string weaponClassString = Tracker.ST.uiController.currentItemBase.m_WeaponClass.ToString();
 		}
 		else {
 			print("shar 0");

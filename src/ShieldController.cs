@@ -49,8 +49,6 @@ public class ShieldController : MonoBehaviour
 
         dayNightController = Tracker.ST.dayNightController;
 
-        Vector2Int readPosition = new Vector2Int(0, 0);
-       
         strToCut2 = myWeilderSpriteRenderer.sprite.name;
         strCut2 = strToCut2.Split('_');
         // Throws if the wielder's sprite name does not end in "_" followed by a number.

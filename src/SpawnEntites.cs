@@ -203,7 +203,6 @@ public class SpawnEntites : MonoBehaviour
                         var entityIndex = sceneController.thisScene._lookup_entityNames.IndexOf(entName);
                         spawnLoc = new Vector3(sceneController.thisScene._lookup_entities[entityIndex]._lookup_entityLocX, sceneController.thisScene._lookup_entities[entityIndex]._lookup_entityLocY, -1);
 
-                        var splitString2 = splitString[0].Split(' ');
                         var rawName = splitString[0];
 
                         //
@@ -454,8 +453,6 @@ public class SpawnEntites : MonoBehaviour
                 {
                     folderType = "Monsters";
                 }
-
-                EntityController entityController = null;
 
                 if (folderType == "Monsters")
                 {
