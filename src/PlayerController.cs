@@ -2332,7 +2332,7 @@ public class PlayerController : MonoBehaviour {
         else {
             yield return new WaitForSecondsRealtime(delayTime);
         }
-        playerPos = new Vector3Int((int)Mathf.RoundToInt(posVec2[0]), (int)Mathf.RoundToInt(posVec2[1]), 0);
+        playerPos = new Vector3Int(Mathf.RoundToInt(posVec2[0]), Mathf.RoundToInt(posVec2[1]), 0);
         if (whereToCheckFrom == new Vector3Int(9999,9999,9999)) {
             whereToCheckFrom = playerPos;
         }

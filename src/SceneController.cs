@@ -194,7 +194,7 @@ public class SceneController : MonoBehaviour
         {
             thisScene = new SceneBase();
             thisScene.sceneName = sceneName;
-            thisScene.oldSceneGlobalTime = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+            thisScene.oldSceneGlobalTime = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
             thisScene.firstTimeLoad = true;
             Tracker.ST.database._lookupScene.Add(thisScene);
         }
@@ -294,7 +294,7 @@ public class SceneController : MonoBehaviour
     public void GrowPlants(float extraDays, bool refreshStashes)
     {
         // The same clock as the other scene records: accelerated time is not counted.
-        float now = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+        float now = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
 
         // Older records may lack these lists until a stash of that type registers.
         List<StashBase> growingStashes = new List<StashBase>();

@@ -617,7 +617,7 @@ public class SpawnEntites : MonoBehaviour
                 sceneController.thisScene.sceneName = sceneController.sceneName;
                 // Stores the current global time minus the accelerated-time offset as this scene's
                 // starting time.
-                sceneController.thisScene.oldSceneGlobalTime = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+                sceneController.thisScene.oldSceneGlobalTime = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
                 sceneController.thisScene.firstTimeLoad = true;
             }
             sceneController.thisScene = Parser.GetScene(database._lookupScene, sceneController.sceneName);

@@ -176,7 +176,7 @@ public class StatTrackerController : MonoBehaviour
 
         // Game time is counted in days with the fraction as time of day, minus time skipped by
         // acceleration; for example 2.5 gives 2 days, 12 hours, 0 minutes.
-        float currentTimeNow = (float)Tracker.ST.dayNightController.globalTime - (float)Tracker.ST.gameVariables.myVariables._acceleratedTime;
+        float currentTimeNow = (float)Tracker.ST.dayNightController.globalTime - Tracker.ST.gameVariables.myVariables._acceleratedTime;
         days = Mathf.Floor(currentTimeNow);
         float dayHours = currentTimeNow - days;
         hours = Mathf.Floor(dayHours * 24);
