@@ -57,7 +57,7 @@ public class QuickSlotButton : MonoBehaviour {
         // at the stored combat position.
         if (Tracker.ST.buttonLists.combatState == 1)
         {
-            Tracker.ST.buttonLists.combatState = 0;
+            Tracker.ST.buttonLists.combatState = WindowStates.Narrative;
             Tracker.ST.uiController.ResetTurnOutliners();
             Tracker.ST.buttonHighlighter.upperBarOutline.gameObject.SetActive(false);
             Tracker.ST.buttonHighlighter.lowerBarOutline.gameObject.SetActive(false);
@@ -123,7 +123,7 @@ public class QuickSlotButton : MonoBehaviour {
 
         if (Tracker.ST.buttonLists.combatState == 1)
         {
-            Tracker.ST.buttonLists.combatState = 0;
+            Tracker.ST.buttonLists.combatState = WindowStates.Narrative;
             Tracker.ST.uiController.ResetTurnOutliners();
             Tracker.ST.buttonHighlighter.upperBarOutline.gameObject.SetActive(false);
             Tracker.ST.buttonHighlighter.lowerBarOutline.gameObject.SetActive(false);

@@ -46,7 +46,7 @@ public class RandomEffectController : MonoBehaviour
         // Field names carry a three-character prefix, so "modSTR" shows as "STR".
         string shownStat = eachTargetRolls ? title : GF.FirstCharToUpper(chosenStat.Substring(3, chosenStat.Length - 3));
         print("Random effect " + title + ": " + chosenStat + " +" + amount);
-        StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText(shownStat + " +" + amount, popUpLocation, Vector3.zero, 2, 0.5f, Color.green, Color.black, true, false, 0f, true, 0, true));
+        StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText(shownStat + " +" + amount, popUpLocation, Vector3.zero, 2, 0.5f, Color.green, Color.black, true, false, 0f, true, PopTextLocs.OABOVE, true));
     }
 
     /// <summary>

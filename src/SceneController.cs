@@ -403,7 +403,7 @@ public class SceneController : MonoBehaviour
             stone.thisStone.activated = true;
             stone.runes.SetActive(true);
             Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.soundFXBank[Parser.GetSoundNum("Stone_Activation_1")], 1f * Tracker.ST.settingsController.masterSoundVolume);
-            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Summoning stone activated", Tracker.ST.player.transform, Vector3.zero, 2, 0.5f, Color.cyan, Color.black, true, false, 0f, true, 0, true));
+            StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText("Summoning stone activated", Tracker.ST.player.transform, Vector3.zero, 2, 0.5f, Color.cyan, Color.black, true, false, 0f, true, PopTextLocs.OABOVE, true));
         }
     }
 

@@ -155,7 +155,7 @@ public class SecretController : MonoBehaviour
             if (!initializing)
             {
                 Tracker.ST.gameVariables.TriggerPopUp("Secret", SceneController.sceneController.thePlayer.transform, Vector3.zero, 2, 1, Color.yellow, Color.black, true, false, 0, 
-                    true, 0);
+                    true, PopTextLocs.OABOVE);
                 Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.menuSounds[17], 0.5f * Tracker.ST.settingsController.masterSoundVolume);
             }
 
@@ -192,7 +192,7 @@ public class SecretController : MonoBehaviour
             if (!initializing && !highlighter.activeSelf && !triggerController.trapLink.disabled && !thisSecret.destroyed)
             {
                 StartCoroutine(Tracker.ST.gameVariables.CreatePopUpText(m_SecretType.ToString() + "!", sceneController.thePlayer.transform,
-                    Vector3.zero, 2, 1, Color.red, Color.black, true, false, 0.375f, false, 0, true));
+                    Vector3.zero, 2, 1, Color.red, Color.black, true, false, 0.375f, false, PopTextLocs.OABOVE, true));
                 Tracker.ST.soundController.sfxPlayer.PlayOneShot(Tracker.ST.soundController.menuSounds[10], 0.5f * Tracker.ST.settingsController.masterSoundVolume);
             }
 

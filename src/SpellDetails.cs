@@ -769,7 +769,7 @@ public class SpellDetails : MonoBehaviour
         {
 
             // Puts the controller/WASD highlighter back on the active combatant.
-            Tracker.ST.buttonLists.combatState = 0;
+            Tracker.ST.buttonLists.combatState = WindowStates.Narrative;
             Tracker.ST.uiController.ResetTurnOutliners();
             Tracker.ST.buttonHighlighter.upperBarOutline.gameObject.SetActive(false);
             Tracker.ST.buttonHighlighter.lowerBarOutline.gameObject.SetActive(false);
