@@ -1081,14 +1081,14 @@ public class PlayerController : MonoBehaviour {
                 for (int t = 0; t < aliveMembers.Count; t++) {
                     // Follower colliders are switched on only for the containment test, and their
                     // previous state is restored afterwards.
-                    bool tempB = partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled;
+                    bool colliderWasEnabled = partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled;
                     if (partyController.allCharacterControllers[aliveMembers[t]].combatController.isDead == false) {
                         partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled = true;
                     }
                     if (partyController.allCharacterControllers[aliveMembers[t]].myCollider.bounds.Contains(sceneController.nearbyEntityController[i].gameObject.transform.position + bigPos)) {                                   //Other Party Member Detection                    
                         withinBounds = true;
                     }
-                    partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled = tempB;
+                    partyController.allCharacterControllers[aliveMembers[t]].myCollider.enabled = colliderWasEnabled;
                 }
                 if (withinBounds == true) {
                     // Because | binds tighter than &&, this reads: not entering battle, and nobody
@@ -2166,7 +2166,6 @@ public class PlayerController : MonoBehaviour {
             // A blocked target is still allowed when an interaction target is pending, because
             // those objects sit on blocked tiles.
             if (hit.collider == null || moveToTalk == true || moveToOpenDoor || moveToExit || moveToStash || moveToTrap || moveToKiosk) {
-                Vector2Int startInt = new Vector2Int((int)pos[0], (int)pos[1]);
                 hit = Physics2D.Linecast(transform.position, clickPointInt, ignoreMask);
                 if (hit.collider == null) {
                     // If the target is clear within half a tile on every side, the walk goes to
@@ -2333,7 +2332,7 @@ public class PlayerController : MonoBehaviour {
         else {
             yield return new WaitForSecondsRealtime(delayTime);
         }
-        playerPos = new Vector3Int((int)Mathf.RoundToInt(posVec2[0]), (int)Mathf.RoundToInt(posVec2[1]), 0);
+        playerPos = new Vector3Int(Mathf.RoundToInt(posVec2[0]), Mathf.RoundToInt(posVec2[1]), 0);
         if (whereToCheckFrom == new Vector3Int(9999,9999,9999)) {
             whereToCheckFrom = playerPos;
         }
