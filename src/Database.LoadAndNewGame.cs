@@ -68,7 +68,7 @@ public partial class Database : MonoBehaviour
         }
         FileStream file = File.Open(currentDataPath + SAVE_FILE + _savedIndex.ToString() + FILE_EXTENSION, FileMode.Open);
 
-        transferData = (TransferData)new BinaryFormatter().Deserialize(file);
+        transferData = (TransferData)new BinaryFormatter { Binder = new SaveFileBinder() }.Deserialize(file);
         file.Close();
 
 
@@ -654,4 +654,31 @@ public partial class Database : MonoBehaviour
     }
 
     #endregion
+
+    // A save holds only the game's own classes, their lists and arrays, and plain values; any other type is refused before it is made.
+    class SaveFileBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        public override System.Type BindToType(string assemblyName, string typeName)
+        {
+            System.Type type = System.Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !IsSaveType(type))
+            {
+                throw new System.Runtime.Serialization.SerializationException("Not a save file type: " + typeName);
+            }
+            return type;
+        }
+
+        static bool IsSaveType(System.Type type)
+        {
+            if (type.IsArray)
+            {
+                return IsSaveType(type.GetElementType());
+            }
+            if (type.IsGenericType)
+            {
+                return type.GetGenericTypeDefinition() == typeof(List<>) && IsSaveType(type.GetGenericArguments()[0]);
+            }
+            return type.Assembly == typeof(TransferData).Assembly || type.IsPrimitive || type == typeof(string);
+        }
+    }
 }
