@@ -152,9 +152,10 @@ public partial class UIController : MonoBehaviour
         }
 
         currentItemBase.markedForSale = false;
-        // Gold is credited from the unclamped amount, before the clamp below runs. An amount above
-        // the stack size pays for more than is removed.
-        partyController.goldCoins += Mathf.RoundToInt(currentItemBase.currentBarterPrice * amountToImpliment);
+        // Gold is credited for the amount clamped to 1..numberInStack, the same amount the clamp
+        // below removes.
+        partyController.goldCoins += Mathf.RoundToInt(currentItemBase.currentBarterPrice * Mathf.Clamp(amountToImpliment, 1,
+            currentItemBase.numberInStack));
         partyGoldBox.text = partyController.goldCoins.ToString();
 
         EntityStats sharedInventoryOwner = currentTalker.GetComponent<EntityStats>();

@@ -194,6 +194,23 @@ public class ShopTests : GameTest
         Assert.Equal(2, ST.partyController.inventoryItems.Find(i => i.prefabName == "healing_1-1").numberInStack);
     }
 
+    // The sword picked for sale, then the skills button pressed (its raise panel starts at no
+    // points): selling the sword still pays for it.
+    [Fact]
+    public void SellingAfterPressingTheSkillsButtonPaysForTheItem()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GF.AddWeakItem("Weapon/short_sword_1-1");
+        OpenShop();
+        int sword = ST.partyController.inventoryItems.FindIndex(i => i.prefabName == "short_sword_1-1");
+        ItemBase sold = Pick(ST.uiController.ItemInvSlot[sword], false);
+        Press(ST.uiController.skillsButton.gameObject);
+        int gold = ST.partyController.goldCoins;
+        Press(ST.uiController.shopSellButton.gameObject);
+        Assert.Equal("blank_item", ST.partyController.inventoryItems[sword].prefabName);
+        Assert.Equal(gold + sold.currentBarterPrice, ST.partyController.goldCoins);
+    }
+
     // Two swords alike but for their skill bonus: +2 one-handed or +2 hand-to-hand.
     static ItemBase[] Swords()
     {
