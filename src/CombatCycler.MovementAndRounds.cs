@@ -169,8 +169,8 @@ public partial class CombatCycler : MonoBehaviour
         }
 
         // Z is forced to -1 so the later comparisons match positions on the fighter plane. The
-        // sentinel (-100, -100, -100) becomes (-100, -100, -1) here, so the sentinel comparisons
-        // that follow only match a tile that was never set.
+        // sentinel (-100, -100, -100) becomes (-100, -100, -1) here, and the sentinel comparisons
+        // that follow test for it in that form.
         chosenTile[2] = -1;
 
 
@@ -182,7 +182,7 @@ public partial class CombatCycler : MonoBehaviour
 
         // A tile that still equals the sentinel means no reachable tile was found. The else branch
         // marks the target as failed and replans.
-        if (chosenTile != new Vector3(-100f, -100f, -100f))
+        if (chosenTile != new Vector3(-100f, -100f, -1f))
         {
             print("CHOSEN TILE: " + chosenTile.ToString());
         }
@@ -208,7 +208,7 @@ public partial class CombatCycler : MonoBehaviour
         // own position.
         if (chosenTile != currentEntity.transform.position + above)
         {
-            if (chosenTile == new Vector3(-100f, -100f, -100f))
+            if (chosenTile == new Vector3(-100f, -100f, -1f))
             {
                 print("Tile was invalid");
                 attemptNum++;

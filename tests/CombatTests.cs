@@ -136,6 +136,25 @@ public class HeroTurnTests : CombatTest
         Assert.NotEqual(hero, Cycler.currentEntityController);
     }
 
+    [Fact]
+    public void ClickingARatBoxedInByOthersMarksItWithAnX()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat, Placeholders.Rat, Placeholders.Rat));
+        Assert.Equal("Lannon", Cycler.currentEntity.name);
+        // The rat in the corner, its three neighbour tiles held by the other rats and the dog.
+        GameObject rat = Cycler.enemiesList[0];
+        GameObject[] walls = { Cycler.enemiesList[1], Cycler.enemiesList[2], ST.partyController.partyMembers[1] };
+        rat.transform.position = rat.GetComponent<CombatController>().pos = new Vector3(7, 4, -1);
+        for (int i = 0; i < 3; i++)
+        {
+            walls[i].transform.position = walls[i].GetComponent<CombatController>().pos = new Vector3(6 + i / 2, 4 - (i + 1) / 2, -1);
+        }
+        rat.GetComponent<CombatController>().OnMouseDown();
+        // No tile beside it can be reached: it is marked with an X and given up.
+        Assert.Contains(Object.FindObjectsOfType<GameObject>(), o => o.name.StartsWith("fail_highlighter") && o.transform.position == rat.transform.position);
+        Assert.Contains(rat, Cycler.failedTargets);
+    }
+
     // Select on the gamepad lists the combat buttons and the turn portraits, each time afresh.
     [Fact]
     public void TheGamepadListsTheCombatButtonsAndPortraitsOnce()
