@@ -680,7 +680,7 @@ public class CombatCalculator : MonoBehaviour
 
             if (combatCycler.performAbCheckInCalc)
             {
-                PerformAbilitySkillCheck(abilityUsed[i].skillName);
+                PerformAbilitySkillCheck(abilityUsed[Mathf.Clamp(i, 0, abilityUsed.Count - 1)].skillName);
             }
             print("Run Detect Death from: Attempt Ability");
             StartCoroutine(DetectDeath(shakeCamera));            

@@ -386,6 +386,23 @@ public class HitTests : CombatTest
         }
     }
 
+    [Fact]
+    public void TwoHeroesStrikingWithOneAbilityBothLand()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        AbilityBase gouge = lannon.entityStats.skillsHolder.myAbilities.Find(a => a.skillName == "Gouge");
+        CombatCalculator calculator = SceneController.sceneController.combatCalculator;
+        calculator.attackers.Clear();
+        calculator.attackers.AddRange(ST.partyController.partyMembers);
+        calculator.defenders.Clear();
+        calculator.defenders.Add(Cycler.enemiesList[0]);
+        Cycler.performAbCheckInCalc = true;
+        calculator.AttemptAbility(new List<AbilityBase> { gouge }, false);
+        Assert.Contains(ST.messageQueuer.logBook, line => line.StartsWith("Wanderer attacked Giant Rat"));
+        Assert.Contains(ST.messageQueuer.logBook, line => line.StartsWith("Dog attacked Giant Rat"));
+    }
+
     // The moons where they stand the given days into the game (the day stands still in battle).
     static void Sky(double days)
     {
