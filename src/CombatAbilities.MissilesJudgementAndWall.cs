@@ -189,7 +189,7 @@ public partial class CombatAbilities : MonoBehaviour
             //in order to avoid skipping ability checks, we simply add an extra skip
             print("number of shots: " + numberOfProjectiles.ToString());
             //This is a weird one. We have the projectiles go to each target until they run out of numberOfProjectiles. We just cycle through and assign certain projectilecontrollers to invoke the dmg.
-            while(numberOfProjectiles > 0)
+            while(numberOfProjectiles > 0 && MyTargets.Count > 0)
             {
                 // Missiles are dealt round-robin over the live targets until the count runs out.
                 // With 3 targets and 5 missiles, the first two targets get two each and the third

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -187,6 +188,24 @@ public class AbilityDamageTests : QuickSlotAbilityTest
             Use(lannon, new AbilityBase { skillName = "ShieldBash", skill_Lvl = 1, cappedLevel = 10, dmgMod = 5 });
             Aim(rat);
         }, 0));
+    }
+
+    [Fact(Timeout = 30000)]
+    public async Task SeekingMissileEndsTheCastWhenItsRatsDieDuringTheWindUp()
+    {
+        CombatController lannon = Battle(Placeholders.Rat, Placeholders.Rat);
+        await Task.Run(() =>
+        {
+            // Seeking Missile (on Magic Missile's level) flies at both rats; they die while
+            // Lannon winds up, so no missile is left to fire and his turn ends.
+            lannon.entityStats.skillsHolder.mySpells.Add(new SpellBase { skillName = "MagicMissile", skill_Lvl = 1, cappedLevel = 10, maxRange = 9, magicDmg = 2, m_MagicType = SpellBase.MagicType.Destruction });
+            Use(lannon, spell: new SpellBase { skillName = "SeekingMissile", skill_Lvl = 1, cappedLevel = 10, maxRange = 9, magicDmg = 2, m_MagicType = SpellBase.MagicType.Destruction });
+            foreach (GameObject rat in Cycler.enemiesList)
+            {
+                rat.GetComponent<CombatController>().isDead = true;
+            }
+            Assert.True(EngineLoop.RunUntil(() => !Cycler.castingSpell, 300));
+        });
     }
 
     [Fact]
