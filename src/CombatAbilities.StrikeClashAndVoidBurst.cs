@@ -430,6 +430,8 @@ public partial class CombatAbilities : MonoBehaviour
                     // for the return. It is destroyed after both passes.
                     tempBlocker = Instantiate(blockerPrefab, startPos, Quaternion.identity);
                     tempBlocker.name = "TempBlocker";
+                    // Mana is deducted once, when the outbound dash really starts.
+                    CalculateMPLoss(combatCycler.currentEntityStats, heroAbilities, null, "Clash");
                 }
                 print("1");
                 combatCalculator.CheckForEnemiesInPath(startPos, endPos);
@@ -487,10 +489,6 @@ public partial class CombatAbilities : MonoBehaviour
         {
             leveler.AbilityCheck(combatCycler.currentEntity, 0, "Clash", 0, 1);
         }
-
-        // Mana is deducted after both passes, including when the outbound check failed and the
-        // else branch described it as refunded.
-        CalculateMPLoss(combatCycler.currentEntityStats, heroAbilities, null, "Clash");
 
 
     }
