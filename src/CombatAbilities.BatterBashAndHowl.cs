@@ -10,7 +10,6 @@ public partial class CombatAbilities : MonoBehaviour
         List<AbilityBase> abilityBase = combatCycler.currentEntityStats.mySkillsHolder.GetComponent<SkillsHolder>().myAbilities;
         int abilityNum = Parser.GetAbilityNum(abilityBase, "Batter");
 
-        CalculateMPLoss(combatCycler.currentEntityStats, abilityBase, null, "Batter");
         addDamageMod += DmgModCalc(abilityBase, abilityNum);
         CombatController defenderController = combatCalculator.defenders[0].GetComponent<CombatController>();
         int blastMask = LayerMask.GetMask(new string[] { "Obstructions", "TransparentFX" });
@@ -56,6 +55,7 @@ public partial class CombatAbilities : MonoBehaviour
         }
         else
         {
+            CalculateMPLoss(combatCycler.currentEntityStats, abilityBase, null, "Batter");
             for(int i = 0; i < combatCalculator.defenders.Count; i++)
             {
                 print("Defenders in line: " + combatCalculator.defenders[i].name);
