@@ -98,6 +98,11 @@ public class EnterController : MonoBehaviour {
                 return;
             }
             print("3");
+            // Checked before the shared lock and the selection change, so a controller whose button
+            // is not the selected one leaves the press to the one that is.
+            if (onlyButtonsIfSelected && Tracker.ST.buttonHighlighter.myTarget != gameObject) {
+                return;
+            }
             // preventDoubleEvent is shared with every other Enter/Esc controller, so one accepted
             // press locks all of them until it counts down past zero.
             if (Tracker.ST.dayNightController.preventDoubleEvent > 0f) {
@@ -114,11 +119,6 @@ public class EnterController : MonoBehaviour {
                 int index = Tracker.ST.partyController.allCharacterStats.IndexOf(Tracker.ST.uiController.characterStats);
                 print("Index: " + index);
                 EventSystem.current.SetSelectedGameObject(Tracker.ST.uiController.ui_playerSlots[index]);
-            }
-            // This check runs after the lock and the selection change, so a refused press still
-            // consumes the cooldown.
-            if (onlyButtonsIfSelected && Tracker.ST.buttonHighlighter.myTarget != gameObject) {
-                return;
             }
             ExecuteEvents.Execute(thisButton.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
             Tracker.ST.dayNightController.preventDoubleEvent = clickTimeResetAmount;

@@ -374,4 +374,32 @@ public class ControlsTests : GameTest
         Assert.True(sticks.useDynamicThumbstick);
         Assert.Equal(Screen.width / 8, ST.uiController.fixedJoystick.transform.position.x);
     }
+
+    // A window's button that Enter presses, as the designer puts it: it counts its presses.
+    static EnterController EnterButton(string name, int[] presses, int i)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(ST.uiController.transform);
+        Button button = go.AddComponent<Button>();
+        button.onClick.AddListener(() => presses[i]++);
+        EnterController enter = go.AddComponent<EnterController>();
+        enter.thisButton = button;
+        return enter;
+    }
+
+    // Two buttons that answer Enter only while the pad's highlight is on them: the one not
+    // highlighted, updated first, leaves the press to the highlighted one.
+    [Fact]
+    public void EnterPressesTheHighlightedOfTwoButtonsThatWaitForTheHighlight()
+    {
+        Assert.True(GameScene.StartNewGame());
+        int[] presses = new int[2];
+        EnterButton("First", presses, 0).onlyButtonsIfSelected = true;
+        EnterController second = EnterButton("Second", presses, 1);
+        second.onlyButtonsIfSelected = true;
+        ST.buttonHighlighter.myTarget = second.gameObject;
+        EngineLoop.RunFrames(30);
+        Tap(KeyCode.Return);
+        Assert.Equal(new[] { 0, 1 }, presses);
+    }
 }
