@@ -114,11 +114,12 @@ public class EnterController : MonoBehaviour {
             if (setEventObject && !onlyWhenInInventory) {
                 EventSystem.current.SetSelectedGameObject(gameObject);
             } else if (setEventObject && onlyWhenInInventory) {
-                // IndexOf returns -1 when the current character is not in the party list, and
-                // indexing ui_playerSlots with -1 throws.
+                // IndexOf returns -1 when the current character is not in the party list; that
+                // character has no slot to select.
                 int index = Tracker.ST.partyController.allCharacterStats.IndexOf(Tracker.ST.uiController.characterStats);
                 print("Index: " + index);
-                EventSystem.current.SetSelectedGameObject(Tracker.ST.uiController.ui_playerSlots[index]);
+                if (index >= 0)
+                    EventSystem.current.SetSelectedGameObject(Tracker.ST.uiController.ui_playerSlots[index]);
             }
             ExecuteEvents.Execute(thisButton.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
             Tracker.ST.dayNightController.preventDoubleEvent = clickTimeResetAmount;

@@ -175,4 +175,28 @@ public class InventoryTests : GameTest
         Assert.False(ui.dupInventorySlots.gameObject.activeInHierarchy);
         Assert.True(ui.charStatsDisplay.activeSelf);
     }
+
+    // Enter on a button of the inventory that also selects the shown hero's portrait, while the
+    // sheet shows a hero met on the way who is not in the party (as a kiosk's hero is shown): the
+    // button is pressed, no portrait selected.
+    [Fact]
+    public void EnterPressesAnInventoryButtonWhileTheSheetShowsAHeroOutsideTheParty()
+    {
+        Assert.True(GameScene.StartNewGame());
+        UIController ui = ST.uiController;
+        EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[0]);
+        ui.ToggleInventory();
+        GameObject go = new GameObject("InventoryButton");
+        go.transform.SetParent(ui.transform);
+        Button button = go.AddComponent<Button>();
+        int presses = 0;
+        button.onClick.AddListener(() => presses++);
+        EnterController enter = go.AddComponent<EnterController>();
+        enter.thisButton = button;
+        enter.setEventObject = enter.onlyWhenInInventory = true;
+        ui.characterStats = Resources.Load<GameObject>("Prefabs/Characters/Mira").GetComponent<EntityStats>();
+        EngineLoop.RunFrames(30);
+        Tap(KeyCode.Return);
+        Assert.Equal(1, presses);
+    }
 }
