@@ -246,8 +246,7 @@ public partial class PartyController : MonoBehaviour
             thisES.myWornEquipmentIB[3].tempWeapon = false;
 
             thisES.myWeaponController.myWeilderController = thisES.entityController.combatController;
-            // The wielder is set to this PartyController's own gameObject, not the hero's.
-            thisES.myWeaponController.myWeilder = gameObject;
+            thisES.myWeaponController.myWeilder = thisES.gameObject;
             thisES.myWeaponController.myWeilderSpriteRenderer = thisES.entityController.mySpriteRenderer;
             thisES.myWeaponController.entityController = thisES.entityController;
             if (thisES.myWeaponController.extensionPiece1 != null)

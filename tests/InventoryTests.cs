@@ -199,4 +199,15 @@ public class InventoryTests : GameTest
         Tap(KeyCode.Return);
         Assert.Equal(1, presses);
     }
+
+    // The dog has no weapon in its slot: the new game gives it its fangs, wielded by the dog
+    // (its mask follows the wielder when the weapon shows).
+    [Fact]
+    public void AHeroWithABlankWeaponSlotWieldsItsNaturalWeapon()
+    {
+        Assert.True(GameScene.StartNewGame());
+        EntityStats dog = ST.partyController.allCharacterStats[1];
+        Assert.Equal("fangs_1-1", dog._ItemWeapon.name);
+        Assert.Same(dog.gameObject, dog.myWeaponController.myWeilder);
+    }
 }
