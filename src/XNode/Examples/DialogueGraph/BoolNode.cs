@@ -36,6 +36,7 @@ namespace XNode.Examples.DialogueGraph
             {
                 if (ST.uiController.scrollController.gameObject.activeSelf)
                 {
+                    SceneController.sceneController.runningDialogueChain = false;
                     ST.uiController.dialogueScroll.GetComponent<ScrollController>().CloseScroll();
                 }
             }
