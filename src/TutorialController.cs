@@ -81,8 +81,12 @@ public class TutorialController : MonoBehaviour
     void Start()
     {
         Tracker.ST.tutorialManager.activeTutorial = this;
-        // Assumes the saved index is still in range. Activate wraps it to 0, but Start runs
-        // without that check, so a saved index equal to Count throws here.
+        // A tutorial that already finished resumes at the end index; as in Activate, it is
+        // restarted from step 0 instead of going out of range.
+        if (currentIndex >= tutorialObject.Count)
+        {
+            currentIndex = 0;
+        }
         countDown = tutorialObject[currentIndex].initialStartTime;
     }
 
