@@ -196,13 +196,14 @@ public class QuickSlotButton : MonoBehaviour {
 
             //Determines what ability we are casting
             string abilityName = "";
-            // Numbers 1 to 8 index myQuickChoices, clamped to 0..7. Any higher number takes the
-            // ability name from the button's sprite name instead.
-            if (abilityNum <= 8)
+            // Numbers 1 to 8 index myQuickChoices, clamped to 0..7; a number past the filled quick
+            // choices leaves the name empty. Any higher number takes the ability name from the
+            // button's sprite name instead.
+            if (abilityNum <= 8 && abilityNum <= entityStats.myQuickChoices.Count)
             {
                 abilityName = entityStats.myQuickChoices[Mathf.Clamp(abilityNum - 1, 0, 7)];
             }
-            else
+            else if (abilityNum > 8)
             {
                 abilityName = EventSystem.current.currentSelectedGameObject.GetComponent<Image>().sprite.name;
             }

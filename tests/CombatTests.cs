@@ -221,6 +221,32 @@ public class AbilityTests : CombatTest
     }
 
     [Fact]
+    public void AQuickSlotPastTheFilledChoicesDoesNothing()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        // Three quick choices (Gouge the third); the fifth slot's key starts nothing, the third's
+        // still starts Gouge.
+        lannon.entityStats.myQuickChoices.RemoveRange(3, 5);
+        lannon.entityStats.myQuickChoices[2] = "Gouge";
+        lannon.entityStats.skillsHolder.myAbilities.Find(a => a.skillName == "Gouge").usableWithMelee = true;
+        List<string> errors = new List<string>();
+        Debug.logHook = (text, type) => { if (type == LogType.Exception) { errors.Add(text.ToString()); } };
+        try
+        {
+            Press(KeyCode.Alpha5);
+        }
+        finally
+        {
+            Debug.logHook = null;
+        }
+        Assert.Empty(errors);
+        Assert.Equal("", Cycler.activeAbilityName);
+        Press(KeyCode.Alpha3);
+        Assert.Equal("Gouge", Cycler.activeAbilityName);
+    }
+
+    [Fact]
     public void HealFromTheSpellsListMendsTheDogForTheWanderersMana()
     {
         // The Wanderer knows Heal (in his spell book, reaching 4 tiles, fit for the quick bar);
