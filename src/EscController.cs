@@ -177,7 +177,8 @@ public class EscController : MonoBehaviour {
             } else if (setEventObject && onlyWhenInInventory) {
                 int index = Tracker.ST.partyController.allCharacterStats.IndexOf(Tracker.ST.uiController.characterStats);
                 print("Index: " + index);
-                EventSystem.current.SetSelectedGameObject(Tracker.ST.uiController.ui_playerSlots[index]);
+                if (index >= 0)
+                    EventSystem.current.SetSelectedGameObject(Tracker.ST.uiController.ui_playerSlots[index]);
             }
             ExecuteEvents.Execute(thisButton.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
             Tracker.ST.dayNightController.preventDoubleEvent = clickTimeResetAmount;

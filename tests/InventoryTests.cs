@@ -176,7 +176,7 @@ public class InventoryTests : GameTest
         Assert.True(ui.charStatsDisplay.activeSelf);
     }
 
-    // Enter on a button of the inventory that also selects the shown hero's portrait, while the
+    // Enter, then Escape, on a button of the inventory that also selects the shown hero's portrait, while the
     // sheet shows a hero met on the way who is not in the party (as a kiosk's hero is shown): the
     // button is pressed, no portrait selected.
     [Fact]
@@ -194,10 +194,16 @@ public class InventoryTests : GameTest
         EnterController enter = go.AddComponent<EnterController>();
         enter.thisButton = button;
         enter.setEventObject = enter.onlyWhenInInventory = true;
+        EscController esc = go.AddComponent<EscController>();
+        esc.thisButton = button;
+        esc.setEventObject = esc.onlyWhenInInventory = true;
         ui.characterStats = Resources.Load<GameObject>("Prefabs/Characters/Mira").GetComponent<EntityStats>();
         EngineLoop.RunFrames(30);
         Tap(KeyCode.Return);
         Assert.Equal(1, presses);
+        EngineLoop.RunFrames(30);
+        Tap(KeyCode.Escape);
+        Assert.Equal(2, presses);
     }
 
     // The dog has no weapon in its slot: the new game gives it its fangs, wielded by the dog
