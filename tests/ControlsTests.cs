@@ -376,7 +376,7 @@ public class ControlsTests : GameTest
     }
 
     // A window's button that Enter presses, as the designer puts it: it counts its presses.
-    static EnterController EnterButton(string name, int[] presses, int i)
+    internal static EnterController EnterButton(string name, int[] presses, int i)
     {
         GameObject go = new GameObject(name);
         go.transform.SetParent(ST.uiController.transform);

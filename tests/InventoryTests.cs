@@ -186,24 +186,19 @@ public class InventoryTests : GameTest
         UIController ui = ST.uiController;
         EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[0]);
         ui.ToggleInventory();
-        GameObject go = new GameObject("InventoryButton");
-        go.transform.SetParent(ui.transform);
-        Button button = go.AddComponent<Button>();
-        int presses = 0;
-        button.onClick.AddListener(() => presses++);
-        EnterController enter = go.AddComponent<EnterController>();
-        enter.thisButton = button;
+        int[] presses = new int[1];
+        EnterController enter = ControlsTests.EnterButton("InventoryButton", presses, 0);
         enter.setEventObject = enter.onlyWhenInInventory = true;
-        EscController esc = go.AddComponent<EscController>();
-        esc.thisButton = button;
+        EscController esc = enter.gameObject.AddComponent<EscController>();
+        esc.thisButton = enter.thisButton;
         esc.setEventObject = esc.onlyWhenInInventory = true;
         ui.characterStats = Resources.Load<GameObject>("Prefabs/Characters/Mira").GetComponent<EntityStats>();
         EngineLoop.RunFrames(30);
         Tap(KeyCode.Return);
-        Assert.Equal(1, presses);
+        Assert.Equal(1, presses[0]);
         EngineLoop.RunFrames(30);
         Tap(KeyCode.Escape);
-        Assert.Equal(2, presses);
+        Assert.Equal(2, presses[0]);
     }
 
     // The dog has no weapon in its slot: the new game gives it its fangs, wielded by the dog
