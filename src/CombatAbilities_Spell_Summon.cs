@@ -546,6 +546,8 @@ public partial class CombatAbilities
         List<SpellBase> destabilizeSpell = new List<SpellBase>();
         destabilizeSpell.Add(spellList[spellNum]);
 
+        // Phase three left the target in the defenders; it is added back below, once.
+        combatCalculator.defenders.Clear();
         if (centerCC != null)
         {
             print("Hit a center monster");

@@ -123,6 +123,21 @@ public class SpellRecordTests : CastingTest
         Assert.NotEqual(lannon, rat.GetComponent<CombatController>().summoner);
         Assert.False(rat.GetComponent<CombatController>().fullAuto);
     }
+
+    [Fact]
+    public void DestabilizeStrikesTheSummonedRatAtItsCentreOnce()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        TurnOf("Lannon");
+        Learn("Destabilize", SpellBase.MagicType.Summoning, 1);
+        GameObject rat = Cycler.enemiesList[0];
+        rat.GetComponent<CombatController>().summoned = true;
+        Random.InitState(0);
+        Cast("Destabilize", rat.transform.position);
+        // One full-strength blow on the rat (it was struck twice).
+        Assert.Single(rat.GetComponent<CombatController>().usedAgainstMe);
+        Assert.Single(ST.messageQueuer.logBook, line => line.StartsWith("Wanderer cast Destabilize on Giant Rat"));
+    }
 }
 
 public class SunSpellTests : CastingTest
