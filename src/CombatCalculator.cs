@@ -257,10 +257,6 @@ public class CombatCalculator : MonoBehaviour
             }
             int m = 1;
 
-            // Spell level adds dmgMod per level above 1, scaled by dmgMult. For example, dmgMod 4,
-            // dmgMult 0.5 and level 3 give 4 + 2 × 0.5 × 4 = 8.
-            addDamageMod += currentSpell.dmgMod + (Mathf.Clamp(currentSpell.skill_Lvl + currentSpell.bonusLevels, 1, currentSpell.cappedLevel)-1) * currentSpell.dmgMult * currentSpell.dmgMod;
-            print("Add Spell Damage Mod: " + addDamageMod);
             attackerController.lastSpecialUsed.Insert(0, currentSpell.skillName);
             attackerController.featController.RunTraits("preDefenderCycle", "SendMessage");
             for (int j = 0; j < defenders.Count; j++)
@@ -288,6 +284,10 @@ public class CombatCalculator : MonoBehaviour
                 if (!combatAbilities.protectedEntities.Contains(defenders[j]))
                 {
                     missed = false;
+                    // Spell level adds dmgMod per level above 1, scaled by dmgMult, to each defender's
+                    // mods. For example, dmgMod 4, dmgMult 0.5 and level 3 give 4 + 2 × 0.5 × 4 = 8.
+                    addDamageMod += currentSpell.dmgMod + (Mathf.Clamp(currentSpell.skill_Lvl + currentSpell.bonusLevels, 1, currentSpell.cappedLevel)-1) * currentSpell.dmgMult * currentSpell.dmgMod;
+                    print("Add Spell Damage Mod: " + addDamageMod);
                     currentDefender = defenders[j];
                     defenderEntityStats = currentDefender.GetComponent<EntityStats>();
                     defenderController = defenderEntityStats.entityController.combatController;

@@ -413,6 +413,29 @@ public class HitTests : CombatTest
     }
 
     [Fact]
+    public void ASpellsLevelBonusWoundsEveryRatItStrikes()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat, Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        // No element and no armour: only the level bonus wounds, 2 + (3 - 1) × 0.5 × 2 = 4.
+        SpellBase shove = Placeholders.Data(new SpellBase { iAmSpell = true, skillName = "Shove", skill_Text = "Shove", skill_Lvl = 3, cappedLevel = 5, dmgMod = 2, dmgMult = 0.5f, ignoresArmor = true, m_MagicType = SpellBase.MagicType.Destruction });
+        lannon.entityStats.skillsHolder.mySpells.Add(shove);
+        CombatCalculator calculator = SceneController.sceneController.combatCalculator;
+        calculator.attackers.Clear();
+        calculator.attackers.Add(lannon.gameObject);
+        calculator.defenders.Clear();
+        foreach (GameObject rat in Cycler.enemiesList)
+        {
+            Stats(rat).hitPoints = Stats(rat).totalHitPoints = 1000;
+            Stats(rat).resistMagic = 0;
+            calculator.defenders.Add(rat);
+        }
+        Random.InitState(1);
+        calculator.AttemptMagic(new List<SpellBase> { shove }, false, "", false, 1, false, false, 0, 0);
+        Assert.Equal(new[] { 996f, 996f }, Cycler.enemiesList.ConvertAll(rat => Stats(rat).totalHitPoints));
+    }
+
+    [Fact]
     public void TwoHeroesStrikingWithOneAbilityBothLand()
     {
         Assert.True(GameScene.StartBattle(Placeholders.Rat));
