@@ -2057,22 +2057,23 @@ public class CombatCalculator : MonoBehaviour
                         }
                     }
                 }
-                for (int i = 0; i < attackerEntityStats.statChange.Count; i++)
-                {
-                    if (attackerEntityStats.statChange[i] != null)
-                    {
-                        magicDm += attackerEntityStats.statChange[i].SB.modMagicDamage;
-                        earthDm += attackerEntityStats.statChange[i].SB.modEarthDamage;
-                        fireDm += attackerEntityStats.statChange[i].SB.modFireDamage;
-                        iceDm += attackerEntityStats.statChange[i].SB.modIceDamage;
-                        shockDm += attackerEntityStats.statChange[i].SB.modShockDamage;
-                        acidDm += attackerEntityStats.statChange[i].SB.modAcidDamage;
-                        poisonDm += attackerEntityStats.statChange[i].SB.modPoisonDamage;
-                        holyDm += attackerEntityStats.statChange[i].SB.modHolyDamage;
+            }
 
-                    }
+        }
+        // The attacker's statuses add their elemental damage once, whatever items are worn.
+        for (int i = 0; i < attackerEntityStats.statChange.Count; i++)
+        {
+            if (attackerEntityStats.statChange[i] != null)
+            {
+                magicDm += attackerEntityStats.statChange[i].SB.modMagicDamage;
+                earthDm += attackerEntityStats.statChange[i].SB.modEarthDamage;
+                fireDm += attackerEntityStats.statChange[i].SB.modFireDamage;
+                iceDm += attackerEntityStats.statChange[i].SB.modIceDamage;
+                shockDm += attackerEntityStats.statChange[i].SB.modShockDamage;
+                acidDm += attackerEntityStats.statChange[i].SB.modAcidDamage;
+                poisonDm += attackerEntityStats.statChange[i].SB.modPoisonDamage;
+                holyDm += attackerEntityStats.statChange[i].SB.modHolyDamage;
 
-                }
             }
 
         }

@@ -413,6 +413,32 @@ public class HitTests : CombatTest
     }
 
     [Fact]
+    public void AFireStatusAddsItsFireToABlowOnce()
+    {
+        // The Wanderer puts on chain mail from the shared inventory: he wears two items now.
+        UIController ui = ST.uiController;
+        GF.AddWeakItem("Armor/chain_mail_1-1");
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ui.ui_playerSlots[0]);
+        ui.ToggleInventory();
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(ui.ItemInvSlot[ST.partyController.inventoryItems.FindLastIndex(i => i.prefabName == "chain_mail_1-1")]);
+        ui.FetchInventoryItemStats();
+        ui.EquipItem();
+        ui.ToggleInventory();
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        GameObject rat = Cycler.enemiesList[0];
+        Stats(rat).defense = 0;
+        Assert.Equal(4, Blow(rat, 1));
+        // A status giving +5 fire damage adds one fire roll of 2 to 6 to the strength share of 4,
+        // however many items the Wanderer wears (it was rolled on 5 for each item).
+        lannon.gameObject.AddComponent<StatChange>().SB.modFireDamage = 5;
+        for (int seed = 1; seed <= 3; seed++)
+        {
+            Assert.InRange(Blow(rat, seed), 4 + 2, 4 + 6);
+        }
+    }
+
+    [Fact]
     public void ASpellsLevelBonusWoundsEveryRatItStrikes()
     {
         Assert.True(GameScene.StartBattle(Placeholders.Rat, Placeholders.Rat));
