@@ -509,7 +509,8 @@ public partial class CombatCycler : MonoBehaviour
     {
         print("*************************Selecting Nearest Target******************************");
         // 1000 is the starting bound, so targets 1000 or more units away are never chosen, and if
-        // none qualify currentTarget keeps its earlier value.
+        // none qualify currentTarget is left null.
+        currentTarget = null;
         float maxDist = 1000;
         float distance;
         if (availableTargets != null && availableTargets.Count > 0)
@@ -680,6 +681,7 @@ public partial class CombatCycler : MonoBehaviour
      */
     private void SelectSingleTarget(List<GameObject> availableTargets) {
         print("*************************Selecting Single Target******************************");
+        currentTarget = null;
         float maxDist = 1000;
         float distance;
         if (availableTargets != null && availableTargets.Count > 0)
@@ -707,14 +709,14 @@ public partial class CombatCycler : MonoBehaviour
             else
             {
                 currentTarget = currentEntity.GetComponent<FeatController>().myTarget;
-                // The filter below differs from the first search: it excludes enemiesList members
-                // and does not require targetList, so a hero's dead target is replaced by a
-                // non-enemy.
+                // A dead target is dropped and replaced by the nearest candidate that passes the
+                // same filter as the first search; with none, currentTarget is left null.
                 if(currentEntity.GetComponent<FeatController>().myTarget.GetComponent<CombatController>().isDead == true)
                 {
+                    currentTarget = null;
                     foreach (GameObject entity in availableTargets)
                     {
-                        if (enemiesList.Contains(entity) == false && deadEnemiesList.Contains(entity) == false && deadHeroesList.Contains(entity) == false && incapacitatedHeroesList.Contains(entity) == false)
+                        if (targetList.Contains(entity) == true && deadEnemiesList.Contains(entity) == false && deadHeroesList.Contains(entity) == false && incapacitatedHeroesList.Contains(entity) == false)
                         {
                             distance = Vector2.Distance(entity.transform.position, currentEntity.transform.position);
                             if (distance < maxDist)
@@ -744,7 +746,8 @@ public partial class CombatCycler : MonoBehaviour
     {
         print("*************************Selecting Furthest Target******************************");
         // Starting at 0 means a target at distance 0 is never picked; if none qualify
-        // currentTarget keeps its earlier value.
+        // currentTarget is left null.
+        currentTarget = null;
         float maxDist = 0;
         float distance;
         if (availableTargets != null && availableTargets.Count > 0)
@@ -776,6 +779,7 @@ public partial class CombatCycler : MonoBehaviour
     private void SelectMostChargedTarget( List<GameObject> availableTargets )
     {
          print("*************************Selecting Target With Highest Mana******************************");
+         currentTarget = null;
          if (availableTargets != null && availableTargets.Count > 0)
         {
            

@@ -155,6 +155,35 @@ public class HeroTurnTests : CombatTest
         Assert.Contains(rat, Cycler.failedTargets);
     }
 
+    // The rat the hero was going for falls during the hero's turn, after the turn's targets were
+    // gathered; asked for a target again (as after a move that found no tile), the hero takes the
+    // rat still standing, or none when that one has failed too.
+    [Theory]
+    [InlineData("Single", false)]
+    [InlineData("Single", true)]
+    [InlineData("Nearest", true)]
+    [InlineData("Furthest", true)]
+    [InlineData("HighMana", true)]
+    public void ARatFallenMidTurnIsNoLongerTheTarget(string rule, bool otherFailed)
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat, Placeholders.Rat));
+        Assert.Contains(Cycler.currentEntity, Cycler.heroesList);
+        GameObject fallen = Cycler.enemiesList[0], standing = Cycler.enemiesList[1];
+        Assert.Contains(fallen, Cycler.potentialTargets);
+        Cycler.currentTarget = fallen;
+        Cycler.currentEntity.GetComponent<FeatController>().myTarget = fallen;
+        if (otherFailed)
+        {
+            Cycler.failedTargets.Add(standing);
+        }
+        Cycler.StartCoroutine(Cycler.combatCalculator.InitiateDeath(fallen));
+        Assert.Contains(fallen, Cycler.deadEnemiesList);
+        Cycler.actionList = new List<string> { "Attack " + rule + " Weapon Basic" };
+        Cycler.DetermineAction();
+        Cycler.SelectTarget();
+        Assert.Equal(otherFailed ? null : standing, Cycler.currentTarget);
+    }
+
     // Select on the gamepad lists the combat buttons and the turn portraits, each time afresh.
     [Fact]
     public void TheGamepadListsTheCombatButtonsAndPortraitsOnce()
