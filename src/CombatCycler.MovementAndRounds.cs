@@ -377,9 +377,10 @@ public partial class CombatCycler : MonoBehaviour
         {
             if (!Tracker.ST.gameVariables.ambushed)
             {
-                // A fighter counts as an ally only if it has a non-empty prefab name that is
-                // listed in the ally roster. Every other fighter uses the enemy spots.
-                if (generateMonsterRoster.allyRoster.Contains(currentEntityStats.entityController.combatController.featController.myPrefabName) && currentEntityStats.entityController.combatController.featController.myPrefabName != "")
+                // A fighter counts as an ally only if it has a feat controller with a non-empty
+                // prefab name that is listed in the ally roster. Every other fighter uses the
+                // enemy spots.
+                if (entityToPlace.featController != null && generateMonsterRoster.allyRoster.Contains(currentEntityStats.entityController.combatController.featController.myPrefabName) && currentEntityStats.entityController.combatController.featController.myPrefabName != "")
                 {
                     print("Using Ally Spots for: " + entityToPlace.name);
                     return SetRandomLocation(entityToPlace.gameObject, allySpots);
