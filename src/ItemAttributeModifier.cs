@@ -2628,8 +2628,8 @@ public class ItemAttributeModifier
             return false;
         }
 
-        // Creature lists are compared entry by entry only when their lengths are equal. Lists of
-        // different lengths do not make the result false here.
+        // Creature lists are compared entry by entry when their lengths are equal; lists of
+        // different lengths make the result false.
         if (modMonsterType.Count == compareToThis.modMonsterType.Count)
         {
             for (int i = 0; i < modMonsterType.Count; i++)
@@ -2639,6 +2639,10 @@ public class ItemAttributeModifier
                     return false;
                 }
             }
+        }
+        else
+        {
+            return false;
         }
 
         if (modMonsterTypeMult.Count == compareToThis.modMonsterTypeMult.Count)
@@ -2650,6 +2654,10 @@ public class ItemAttributeModifier
                     return false;
                 }
             }
+        }
+        else
+        {
+            return false;
         }
         if (monsterType != compareToThis.monsterType)
         {

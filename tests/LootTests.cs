@@ -52,6 +52,24 @@ public class LootTests : GameTest
         Assert.False(ST.uiController.stashIsOpen);
     }
 
+    // The party's potion is made against undead (+20%); the chest's two plain potions keep a
+    // stack of their own, so the bonus is neither lost nor spread over them.
+    [Fact]
+    public void TakenItemsStackOnlyWithItemsOfTheSameCreatureBonuses()
+    {
+        Assert.True(GameScene.StartNewGame());
+        GF.AddWeakItem("Potion/healing_1-1");
+        ItemAttributeModifier bonus = ST.partyController.inventoryItems.Find(i => i.prefabName == "healing_1-1").itemAttributeModifiers[0];
+        bonus.modMonsterType.Add("Undead");
+        bonus.modMonsterTypeMult.Add(0.2f);
+        StashController chest = Chest("Chest_1", 0, "Potion/healing_1-1/Default/|/2");
+        Click(chest);
+        Press(ST.uiController.stashInventoryElements[3]);
+        List<ItemBase> potions = ST.partyController.inventoryItems.FindAll(i => i.prefabName == "healing_1-1");
+        Assert.Equal(new[] { 1, 2 }, potions.ConvertAll(p => p.numberInStack).ToArray());
+        Assert.Equal(new[] { 1, 0 }, potions.ConvertAll(p => p.itemAttributeModifiers[0].modMonsterType.Count).ToArray());
+    }
+
     [Fact]
     public void ARandomItemIsNeverAboveTheChestsTier()
     {
