@@ -560,7 +560,11 @@ public partial class PartyController : MonoBehaviour
             // The item format is "Type/Prefab/Material/Standard|Carried[/stack]". At least four
             // parts are required, and a fifth part must parse as an integer.
             string[] splitItem = entityStats.initialItems[i].Split('/');
-            ItemBase newItemBase = (Resources.Load("Prefabs/Items/" + splitItem[0] + "/" + splitItem[1]) as GameObject).GetComponent<ItemHolder>().itemBase;
+            // A copy of the prefab gives the hero an item of its own; the prefab's item is shared.
+            GameObject itemCopy = Instantiate(Resources.Load("Prefabs/Items/" + splitItem[0] + "/" + splitItem[1]) as GameObject);
+            itemCopy.SetActive(false);
+            ItemBase newItemBase = itemCopy.GetComponent<ItemHolder>().itemBase;
+            Destroy(itemCopy);
 
             if (splitItem[2] != "Default")
             {
@@ -607,7 +611,11 @@ public partial class PartyController : MonoBehaviour
         {
 
             string[] splitItem = entityStats.initialItems[i].Split('/');
-            ItemBase newItemBase = (Resources.Load("Prefabs/Items/" + splitItem[0] + "/" + splitItem[1]) as GameObject).GetComponent<ItemHolder>().itemBase;
+            // A copy of the prefab gives the hero an item of its own; the prefab's item is shared.
+            GameObject itemCopy = Instantiate(Resources.Load("Prefabs/Items/" + splitItem[0] + "/" + splitItem[1]) as GameObject);
+            itemCopy.SetActive(false);
+            ItemBase newItemBase = itemCopy.GetComponent<ItemHolder>().itemBase;
+            Destroy(itemCopy);
 
             // Items are compared by prefab name, so a hero gets at most one new copy of each
             // prefab, no matter how many entries name it.

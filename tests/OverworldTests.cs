@@ -342,6 +342,23 @@ public class PopulationTests : OverworldTests
         Assert.Equal("bread_loaf_1-1", Assert.Single(miller.entityStats.myCarriedHolder.GetComponentsInChildren<ItemHolder>(true)).name);
     }
 
+    // A miller with three loaves and a baker with five, of the same prefab: each keeps her own.
+    [Fact]
+    public void TownsfolkGivenTheSameItemEachKeepTheirOwn()
+    {
+        EntityController miller = GameScene.PlaceTownsfolk("Miller", ST.player.transform.position + Vector3.right, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Food/bread_loaf_1-1/Default/Carried/3" };
+        });
+        EntityController baker = GameScene.PlaceTownsfolk("Baker", ST.player.transform.position + Vector3.left, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Food/bread_loaf_1-1/Default/Carried/5" };
+        });
+        EngineLoop.RunFrames(2);
+        Assert.Equal(3, Assert.Single(miller.entityStats.heroBase.myCarriedItems).numberInStack);
+        Assert.Equal(5, Assert.Single(baker.entityStats.heroBase.myCarriedItems).numberInStack);
+    }
+
     // The level's monsters by name (a name holds '/', which Transform.Find reads as a path).
     public static Dictionary<string, EntityController> Spiders()
     {
