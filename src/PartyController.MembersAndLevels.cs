@@ -634,6 +634,7 @@ public partial class PartyController : MonoBehaviour
                 itemsToGenerate.Add(newItemBase);
 
                 entityStats.heroBase.myCarriedItems.Add(newItemBase);
+                entityStats.heroBase.itemsMadeSoFar.Add(newItemBase.prefabName);
             }
         }
     }

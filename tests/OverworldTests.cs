@@ -359,6 +359,25 @@ public class PopulationTests : OverworldTests
         Assert.Equal(5, Assert.Single(baker.entityStats.heroBase.myCarriedItems).numberInStack);
     }
 
+    // Met again after her designer listed loaves for her twice, the miller carries one new stack
+    // of them, as she would any new item, however many entries name it.
+    [Fact]
+    public void ATownspersonMetAgainGetsANewItemOnce()
+    {
+        GameScene.PlaceTownsfolk("Miller", ST.player.transform.position + Vector3.right, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Weapon/short_sword_1-1/Default/Standard" };
+        });
+        EngineLoop.RunFrames(2);
+        EntityController miller = GameScene.PlaceTownsfolk("Miller", ST.player.transform.position + Vector3.right, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Weapon/short_sword_1-1/Default/Standard", "Food/bread_loaf_1-1/Default/Carried/3", "Food/bread_loaf_1-1/Default/Carried/3" };
+        });
+        EngineLoop.RunFrames(2);
+        Assert.Equal(3, Assert.Single(miller.entityStats.heroBase.myCarriedItems).numberInStack);
+        Assert.Equal("bread_loaf_1-1", Assert.Single(miller.entityStats.myCarriedHolder.GetComponentsInChildren<ItemHolder>(true)).name);
+    }
+
     // The level's monsters by name (a name holds '/', which Transform.Find reads as a path).
     public static Dictionary<string, EntityController> Spiders()
     {
