@@ -67,7 +67,7 @@ public class SpawnEntites : MonoBehaviour
             for (int e = 0; e < transform.childCount; e++)
             {
                 // An uppercase first letter marks a monster marker. For these, a "/Petrified"
-                // suffix is dropped from the name before the lookup check.
+                // suffix is dropped from the name before the hero lookup check.
                 bool monster = char.IsUpper(transform.GetChild(e).name[0]);
                 string checkName = transform.GetChild(e).name;
 
@@ -84,8 +84,9 @@ public class SpawnEntites : MonoBehaviour
                 }
 
                 // Records only monster markers whose names contain '-' and are not yet in the
-                // saved lookups. This lets markers added after the first visit still be saved.
-                if (sceneController.thisScene._lookup_entityNames.Contains(checkName) == false && checkName.Contains("-"))
+                // saved lookups, which hold the full marker names. This lets markers added after
+                // the first visit still be saved.
+                if (sceneController.thisScene._lookup_entityNames.Contains(transform.GetChild(e).name) == false && checkName.Contains("-"))
                 {
                     bool petrified = false;
                     Transform monsterTransform = transform.GetChild(e);

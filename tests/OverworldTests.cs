@@ -295,6 +295,40 @@ public class PopulationTests : OverworldTests
         Assert.All(spawned, s => Assert.Equal(-19, s.transform.position.y));
     }
 
+    // A fourth marker, of a spider whose name starts with a capital and carries a Petrified field
+    // (Crypt_spider_1-1/Petrified): the level records it on the first visit and, back twice,
+    // still holds that one spider.
+    [Fact]
+    public void AMarkerWithACapitalAndAPetrifiedFieldIsRecordedOnce()
+    {
+        EngineLoop.RegisterAsset("Prefabs/Monsters/Crypt_spider_1-1", Resources.Load<GameObject>("Prefabs/Monsters/crypt_spider_1-1"));
+        System.Action<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> design = (scene, mode) =>
+        {
+            if (scene.name == GameScene.Crypt)
+            {
+                GameObject marker = new GameObject("Crypt_spider_1-1/Petrified", typeof(SpriteRenderer));
+                marker.transform.SetParent(Object.FindObjectOfType<SpawnEntites>().transform);
+                marker.transform.position = new Vector3(-6, -3, 0);
+            }
+        };
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += design;
+        try
+        {
+            for (int visit = 0; visit < 3; visit++)
+            {
+                SceneController.sceneController.loadNewArea.TeleporTo(0, 0, GameScene.Crypt);
+                EngineLoop.RunFrames(2);
+                SceneController.sceneController.loadNewArea.TeleporTo(3, 4, "town_Emerisk_indoors");
+                EngineLoop.RunFrames(2);
+            }
+        }
+        finally
+        {
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded -= design;
+        }
+        Assert.Single(Parser.GetScene(ST.database._lookupScene, GameScene.Crypt)._lookup_entityNames, n => n == "Crypt_spider_1-1/Petrified");
+    }
+
     [Fact]
     public void SpidersComeBackOnTheirPatchADayApartUpToFour()
     {
