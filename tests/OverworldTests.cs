@@ -295,6 +295,40 @@ public class PopulationTests : OverworldTests
         Assert.All(spawned, s => Assert.Equal(-19, s.transform.position.y));
     }
 
+    // A fourth marker, of a spider whose name starts with a capital and carries a Petrified field
+    // (Crypt_spider_1-1/Petrified): the level records it on the first visit and, back twice,
+    // still holds that one spider.
+    [Fact]
+    public void AMarkerWithACapitalAndAPetrifiedFieldIsRecordedOnce()
+    {
+        EngineLoop.RegisterAsset("Prefabs/Monsters/Crypt_spider_1-1", Resources.Load<GameObject>("Prefabs/Monsters/crypt_spider_1-1"));
+        System.Action<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> design = (scene, mode) =>
+        {
+            if (scene.name == GameScene.Crypt)
+            {
+                GameObject marker = new GameObject("Crypt_spider_1-1/Petrified", typeof(SpriteRenderer));
+                marker.transform.SetParent(Object.FindObjectOfType<SpawnEntites>().transform);
+                marker.transform.position = new Vector3(-6, -3, 0);
+            }
+        };
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += design;
+        try
+        {
+            for (int visit = 0; visit < 3; visit++)
+            {
+                SceneController.sceneController.loadNewArea.TeleporTo(0, 0, GameScene.Crypt);
+                EngineLoop.RunFrames(2);
+                SceneController.sceneController.loadNewArea.TeleporTo(3, 4, "town_Emerisk_indoors");
+                EngineLoop.RunFrames(2);
+            }
+        }
+        finally
+        {
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded -= design;
+        }
+        Assert.Single(Parser.GetScene(ST.database._lookupScene, GameScene.Crypt)._lookup_entityNames, n => n == "Crypt_spider_1-1/Petrified");
+    }
+
     [Fact]
     public void SpidersComeBackOnTheirPatchADayApartUpToFour()
     {
@@ -338,6 +372,42 @@ public class PopulationTests : OverworldTests
         });
         EngineLoop.RunFrames(2);
         Assert.Equal("short_sword_1-1", Assert.Single(miller.entityStats.heroBase.myStandardItems).prefabName);
+        Assert.Equal(3, Assert.Single(miller.entityStats.heroBase.myCarriedItems).numberInStack);
+        Assert.Equal("bread_loaf_1-1", Assert.Single(miller.entityStats.myCarriedHolder.GetComponentsInChildren<ItemHolder>(true)).name);
+    }
+
+    // A miller with three loaves and a baker with five, of the same prefab: each keeps her own.
+    [Fact]
+    public void TownsfolkGivenTheSameItemEachKeepTheirOwn()
+    {
+        EntityController miller = GameScene.PlaceTownsfolk("Miller", ST.player.transform.position + Vector3.right, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Food/bread_loaf_1-1/Default/Carried/3" };
+        });
+        EntityController baker = GameScene.PlaceTownsfolk("Baker", ST.player.transform.position + Vector3.left, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Food/bread_loaf_1-1/Default/Carried/5" };
+        });
+        EngineLoop.RunFrames(2);
+        Assert.Equal(3, Assert.Single(miller.entityStats.heroBase.myCarriedItems).numberInStack);
+        Assert.Equal(5, Assert.Single(baker.entityStats.heroBase.myCarriedItems).numberInStack);
+    }
+
+    // Met again after her designer listed loaves for her twice, the miller carries one new stack
+    // of them, as she would any new item, however many entries name it.
+    [Fact]
+    public void ATownspersonMetAgainGetsANewItemOnce()
+    {
+        GameScene.PlaceTownsfolk("Miller", ST.player.transform.position + Vector3.right, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Weapon/short_sword_1-1/Default/Standard" };
+        });
+        EngineLoop.RunFrames(2);
+        EntityController miller = GameScene.PlaceTownsfolk("Miller", ST.player.transform.position + Vector3.right, GameScene.Conversation("Hello."), e =>
+        {
+            e.entityStats.initialItems = new List<string> { "Weapon/short_sword_1-1/Default/Standard", "Food/bread_loaf_1-1/Default/Carried/3", "Food/bread_loaf_1-1/Default/Carried/3" };
+        });
+        EngineLoop.RunFrames(2);
         Assert.Equal(3, Assert.Single(miller.entityStats.heroBase.myCarriedItems).numberInStack);
         Assert.Equal("bread_loaf_1-1", Assert.Single(miller.entityStats.myCarriedHolder.GetComponentsInChildren<ItemHolder>(true)).name);
     }
