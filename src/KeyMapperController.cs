@@ -132,11 +132,13 @@ public class KeyMapperController : MonoBehaviour
                 // the prompt from being captured as the new key.
                 if (!Input.GetMouseButton(0) && !Input.GetMouseButton(1) && !Input.GetMouseButton(2))
                 {
-                    // Every KeyCode is checked and the last one held wins. With several keys down
-                    // at once, the one later in enum order is taken.
+                    // Every KeyCode up to the any-pad buttons is checked and the last one held wins.
+                    // With several keys down at once, the one later in enum order is taken. The
+                    // per-pad codes (Joystick1Button0 on) are skipped: a pad's press also holds
+                    // the any-pad code, which the bindings and their checks use.
                     foreach (KeyCode kcode in Enum.GetValues(typeof(KeyCode)))
                     {
-                        if (Input.GetKey(kcode))
+                        if (Input.GetKey(kcode) && kcode <= KeyCode.JoystickButton19)
                         {
                             keyRecieved = kcode;
                         }
@@ -213,7 +215,7 @@ public class KeyMapperController : MonoBehaviour
                 {
                     foreach (KeyCode kcode in Enum.GetValues(typeof(KeyCode)))
                     {
-                        if (Input.GetKey(kcode))
+                        if (Input.GetKey(kcode) && kcode <= KeyCode.JoystickButton19)
                         {
                             keyRecieved = kcode;
                         }

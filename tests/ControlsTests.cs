@@ -315,6 +315,42 @@ public class ControlsTests : GameTest
         Assert.Equal("JoystickButton5", PlayerPrefs.GetString("joyB5"));
     }
 
+    // A press on the first pad holds both the any-pad code and the first pad's own code, as Unity does.
+    static void TapFirstPad(KeyCode button)
+    {
+        KeyCode own = KeyCode.Joystick1Button0 + (button - KeyCode.JoystickButton0);
+        EngineInput.PressKey(button);
+        EngineInput.PressKey(own);
+        EngineLoop.RunFrames(2);
+        EngineInput.ReleaseKey(button);
+        EngineInput.ReleaseKey(own);
+        EngineLoop.RunFrames(2);
+    }
+
+    [Fact]
+    public void TheFirstPadsButtonsBindAsTheAnyPadButtonsSoTheyStillSwap()
+    {
+        KeyMapperController keyMapper = ST.keyMapperController;
+        Press(SettingsButton("KeyBindingButton"));
+        keyMapper.textForJoystickReassignment[0].GetComponent<Button>().onClick.Invoke();
+        TapFirstPad(KeyCode.JoystickButton2);
+        Assert.Equal(KeyCode.JoystickButton2, keyMapper.joyB0);
+        Assert.Equal(KeyCode.JoystickButton0, keyMapper.joyB2);
+        Assert.Equal("JoystickButton0", PlayerPrefs.GetString("joyB2"));
+
+        // A keyboard binding taken from the first pad is cleared when the pad takes that button.
+        keyMapper.SetControlsButtons();
+        keyMapper.SetKeyBindingButtons();
+        KeyLabel("mapKey").GetComponent<Button>().onClick.Invoke();
+        TapFirstPad(KeyCode.JoystickButton6);
+        Assert.Equal(KeyCode.JoystickButton6, keyMapper.mapKey);
+        keyMapper.textForJoystickReassignment[5].GetComponent<Button>().onClick.Invoke();
+        TapFirstPad(KeyCode.JoystickButton6);
+        Assert.Equal(KeyCode.None, keyMapper.mapKey);
+        Assert.Equal(KeyCode.JoystickButton6, keyMapper.joyB5);
+        Assert.Equal(KeyCode.JoystickButton5, keyMapper.joyB6);
+    }
+
     [Fact]
     public void DPadHonoursTheTileIgnoreFlags()
     {
