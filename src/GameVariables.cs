@@ -897,7 +897,7 @@ public class GameVariables : MonoBehaviour
             yield return new WaitForSecondsRealtime(0.0125f);
             // The typed prefix is wrapped in a colour tag. Remove(15, 1) then deletes the 16th
             // character, which here falls inside the tag text.
-            string coloredString = tempCompleteString.Replace(tempString, "<color=#ffffffxx>" + tempString + "</color>");
+            string coloredString = "<color=#ffffffxx>" + tempString + "</color>" + tempCompleteString.Substring(tempString.Length);
             Tracker.ST.tutorialManager.displayText.text = coloredString.Remove(15, 1);
             // Full stops and exclamation marks add a quarter-second pause and never play the
             // typing sound.

@@ -568,9 +568,8 @@ public class TutorialController : MonoBehaviour
             {
                 yield return new WaitForSeconds(0.0125f);
             }
-            // Replace swaps every occurrence of the typed prefix, not only the leading one, so a
-            // prefix that also appears later in the sentence gets wrapped twice.
-            string coloredString = tempCompleteString.Replace(tempString, "<color=" + "#ffffffxx" + ">" + tempString + "</color>");
+            // Only the leading typed prefix is wrapped; the untyped rest follows as it is.
+            string coloredString = "<color=" + "#ffffffxx" + ">" + tempString + "</color>" + tempCompleteString.Substring(tempString.Length);
             // The colored prefix opens with a fixed-length tag; removing the character at index 15
             // drops one character of "#ffffffxx" from that tag, so the typed part gets a shorter
             // color code than the untyped part. This offset only holds while the tag text before

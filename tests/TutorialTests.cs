@@ -49,6 +49,31 @@ public class TutorialTests : GameTest
     }
 
     [Fact]
+    public void AStepsTextMarksOnlyItsTypedStartAsTyped()
+    {
+        Assert.True(GameScene.StartNewGame());
+        TutorialController tutorial = ST.GMTutorialHolder.Find("FormationTutorial").GetComponent<TutorialController>();
+        // The first letter comes again later in the line.
+        tutorial.tutorialObject[0].dialogue = "a cat sat.";
+        ST.tutorialManager.EnalbeTutorial("FormationTutorial");
+        List<string> shown = new List<string>();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            shown.Add(ST.tutorialManager.displayText.text);
+            return ST.tutorialManager.displayText.text.EndsWith("a cat sat.</color>");
+        }, 300));
+        // Each showing is the typed start in one colour tag, then the untyped rest as it is.
+        shown.RemoveAll(t => !t.Contains("</color>"));
+        Assert.Equal(10, shown.Count);
+        foreach (string t in shown)
+        {
+            int open = t.IndexOf('>');
+            int close = t.IndexOf("</color>");
+            Assert.Equal("a cat sat.", t.Substring(open + 1, close - open - 1) + t.Substring(close + 8));
+        }
+    }
+
+    [Fact]
     public void TheTooltipButtonOpensTheHelpWhoseTabsShowTheDetailsTheTipsAndTheTutorials()
     {
         Assert.True(GameScene.StartNewGame());
