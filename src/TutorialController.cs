@@ -757,17 +757,16 @@ public class TutorialController : MonoBehaviour
                         {
                             if (comparisonDistance < realDistance)
                             {
-                                // The first placement divides by the ratio while the loop
-                                // multiplies by it, so the first pass can change the scale
-                                // sharply.
-                                initialSizeChange += 0.05f;
+                                // The length is distance divided by the ratio, as in the
+                                // first placement, so a short arrow takes a smaller ratio.
+                                initialSizeChange -= 0.05f;
                             }
                             else if (comparisonDistance > realDistance)
                             {
-                                initialSizeChange -= 0.05f;
+                                initialSizeChange += 0.05f;
                             }
                             rechecks++;
-                            Tracker.ST.tutorialManager.uiPointer.transform.localScale = new Vector3(distance * initialSizeChange, 0.5f, 1);
+                            Tracker.ST.tutorialManager.uiPointer.transform.localScale = new Vector3(distance / initialSizeChange, 0.5f, 1);
                             realDistance = Vector2.Distance(Tracker.ST.tutorialManager.uiPointer.transform.GetChild(1).transform.position, tutorialObject[currentIndex].pointToThis.transform.position);
                             comparisonDistance = Vector2.Distance(Tracker.ST.tutorialManager.uiPointer.transform.GetChild(1).transform.position, Tracker.ST.tutorialManager.uiPointer.transform.GetChild(0).transform.position);
                         }
@@ -830,14 +829,14 @@ public class TutorialController : MonoBehaviour
                         {
                             if (comparisonDistance < realDistance)
                             {
-                                initialSizeChange += 0.05f;
+                                initialSizeChange -= 0.05f;
                             }
                             else if (comparisonDistance > realDistance)
                             {
-                                initialSizeChange -= 0.05f;
+                                initialSizeChange += 0.05f;
                             }
                             rechecks++;
-                            Tracker.ST.tutorialManager.uiPointer.transform.localScale = new Vector3(distance * initialSizeChange, 0.5f, 1);
+                            Tracker.ST.tutorialManager.uiPointer.transform.localScale = new Vector3(distance / initialSizeChange, 0.5f, 1);
                             realDistance = Vector2.Distance(Tracker.ST.tutorialManager.uiPointer.transform.GetChild(1).transform.position, tutorialObject[currentIndex].pointToThis.transform.position);
                             comparisonDistance = Vector2.Distance(Tracker.ST.tutorialManager.uiPointer.transform.GetChild(1).transform.position, Tracker.ST.tutorialManager.uiPointer.transform.GetChild(0).transform.position);
                         }

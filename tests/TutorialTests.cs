@@ -74,6 +74,34 @@ public class TutorialTests : GameTest
     }
 
     [Fact]
+    public void AStepsUIArrowIsFittedFromThePlayerToItsTarget()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // The floors sized as the camera does with its multipliers set.
+        ST.cameraController.testNum1 = ST.cameraController.testNum2 = 1;
+        ST.cameraController.SetCameraFloorSizes();
+        Camera camera = ST.cameraController.thisCamera;
+        // The screen's pixels to a world unit.
+        float unit = camera.pixelHeight / (2 * camera.orthographicSize);
+        TutorialManager manager = ST.tutorialManager;
+        Transform arrow = manager.uiPointer.transform;
+        // The arrow's head (part 0) 12 units' pixels out from its base (part 1) at scale 1.
+        arrow.GetChild(0).localPosition = new Vector3(12 * unit, 0, 0);
+        TutorialController tutorial = ST.GMTutorialHolder.Find("FormationTutorial").GetComponent<TutorialController>();
+        TutorialObject step = tutorial.tutorialObject[0];
+        step.longUIPointer = true;
+        // A button 3 units right of the player on screen; the first fit is some 4% short.
+        step.pointToThis = new GameObject("Target");
+        step.pointToThis.transform.position = camera.WorldToScreenPoint(ST.player.transform.position) + new Vector3(3 * unit, 0, 0);
+        manager.EnalbeTutorial("FormationTutorial");
+        Assert.True(EngineLoop.RunUntil(() => tutorial.running, 300));
+        EngineLoop.RunFrames(1);
+        float length = Vector2.Distance(arrow.GetChild(1).position, arrow.GetChild(0).position);
+        float toTarget = Vector2.Distance(arrow.GetChild(1).position, step.pointToThis.transform.position);
+        Assert.InRange(length, toTarget - 3, toTarget + 3);
+    }
+
+    [Fact]
     public void TheTooltipButtonOpensTheHelpWhoseTabsShowTheDetailsTheTipsAndTheTutorials()
     {
         Assert.True(GameScene.StartNewGame());
