@@ -568,9 +568,8 @@ public class TutorialController : MonoBehaviour
             {
                 yield return new WaitForSeconds(0.0125f);
             }
-            // Replace swaps every occurrence of the typed prefix, not only the leading one, so a
-            // prefix that also appears later in the sentence gets wrapped twice.
-            string coloredString = tempCompleteString.Replace(tempString, "<color=" + "#ffffffxx" + ">" + tempString + "</color>");
+            // Only the leading typed prefix is wrapped; the untyped rest follows as it is.
+            string coloredString = "<color=" + "#ffffffxx" + ">" + tempString + "</color>" + tempCompleteString.Substring(tempString.Length);
             // The colored prefix opens with a fixed-length tag; removing the character at index 15
             // drops one character of "#ffffffxx" from that tag, so the typed part gets a shorter
             // color code than the untyped part. This offset only holds while the tag text before
@@ -758,17 +757,16 @@ public class TutorialController : MonoBehaviour
                         {
                             if (comparisonDistance < realDistance)
                             {
-                                // The first placement divides by the ratio while the loop
-                                // multiplies by it, so the first pass can change the scale
-                                // sharply.
-                                initialSizeChange += 0.05f;
+                                // The length is distance divided by the ratio, as in the
+                                // first placement, so a short arrow takes a smaller ratio.
+                                initialSizeChange -= 0.05f;
                             }
                             else if (comparisonDistance > realDistance)
                             {
-                                initialSizeChange -= 0.05f;
+                                initialSizeChange += 0.05f;
                             }
                             rechecks++;
-                            Tracker.ST.tutorialManager.uiPointer.transform.localScale = new Vector3(distance * initialSizeChange, 0.5f, 1);
+                            Tracker.ST.tutorialManager.uiPointer.transform.localScale = new Vector3(distance / initialSizeChange, 0.5f, 1);
                             realDistance = Vector2.Distance(Tracker.ST.tutorialManager.uiPointer.transform.GetChild(1).transform.position, tutorialObject[currentIndex].pointToThis.transform.position);
                             comparisonDistance = Vector2.Distance(Tracker.ST.tutorialManager.uiPointer.transform.GetChild(1).transform.position, Tracker.ST.tutorialManager.uiPointer.transform.GetChild(0).transform.position);
                         }
@@ -831,14 +829,14 @@ public class TutorialController : MonoBehaviour
                         {
                             if (comparisonDistance < realDistance)
                             {
-                                initialSizeChange += 0.05f;
+                                initialSizeChange -= 0.05f;
                             }
                             else if (comparisonDistance > realDistance)
                             {
-                                initialSizeChange -= 0.05f;
+                                initialSizeChange += 0.05f;
                             }
                             rechecks++;
-                            Tracker.ST.tutorialManager.uiPointer.transform.localScale = new Vector3(distance * initialSizeChange, 0.5f, 1);
+                            Tracker.ST.tutorialManager.uiPointer.transform.localScale = new Vector3(distance / initialSizeChange, 0.5f, 1);
                             realDistance = Vector2.Distance(Tracker.ST.tutorialManager.uiPointer.transform.GetChild(1).transform.position, tutorialObject[currentIndex].pointToThis.transform.position);
                             comparisonDistance = Vector2.Distance(Tracker.ST.tutorialManager.uiPointer.transform.GetChild(1).transform.position, Tracker.ST.tutorialManager.uiPointer.transform.GetChild(0).transform.position);
                         }

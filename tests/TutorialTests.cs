@@ -49,6 +49,59 @@ public class TutorialTests : GameTest
     }
 
     [Fact]
+    public void AStepsTextMarksOnlyItsTypedStartAsTyped()
+    {
+        Assert.True(GameScene.StartNewGame());
+        TutorialController tutorial = ST.GMTutorialHolder.Find("FormationTutorial").GetComponent<TutorialController>();
+        // The first letter comes again later in the line.
+        tutorial.tutorialObject[0].dialogue = "a cat sat.";
+        ST.tutorialManager.EnalbeTutorial("FormationTutorial");
+        List<string> shown = new List<string>();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            shown.Add(ST.tutorialManager.displayText.text);
+            return ST.tutorialManager.displayText.text.EndsWith("a cat sat.</color>");
+        }, 300));
+        // Each showing is the typed start in one colour tag, then the untyped rest as it is.
+        shown.RemoveAll(t => !t.Contains("</color>"));
+        Assert.Equal(10, shown.Count);
+        foreach (string t in shown)
+        {
+            int open = t.IndexOf('>');
+            int close = t.IndexOf("</color>");
+            Assert.Equal("a cat sat.", t.Substring(open + 1, close - open - 1) + t.Substring(close + 8));
+        }
+    }
+
+    [Fact]
+    public void AStepsUIArrowIsFittedFromThePlayerToItsTarget()
+    {
+        Assert.True(GameScene.StartNewGame());
+        // The floors sized as the camera does with its multipliers set.
+        ST.cameraController.testNum1 = ST.cameraController.testNum2 = 1;
+        ST.cameraController.SetCameraFloorSizes();
+        Camera camera = ST.cameraController.thisCamera;
+        // The screen's pixels to a world unit.
+        float unit = camera.pixelHeight / (2 * camera.orthographicSize);
+        TutorialManager manager = ST.tutorialManager;
+        Transform arrow = manager.uiPointer.transform;
+        // The arrow's head (part 0) 12 units' pixels out from its base (part 1) at scale 1.
+        arrow.GetChild(0).localPosition = new Vector3(12 * unit, 0, 0);
+        TutorialController tutorial = ST.GMTutorialHolder.Find("FormationTutorial").GetComponent<TutorialController>();
+        TutorialObject step = tutorial.tutorialObject[0];
+        step.longUIPointer = true;
+        // A button 3 units right of the player on screen; the first fit is some 4% short.
+        step.pointToThis = new GameObject("Target");
+        step.pointToThis.transform.position = camera.WorldToScreenPoint(ST.player.transform.position) + new Vector3(3 * unit, 0, 0);
+        manager.EnalbeTutorial("FormationTutorial");
+        Assert.True(EngineLoop.RunUntil(() => tutorial.running, 300));
+        EngineLoop.RunFrames(1);
+        float length = Vector2.Distance(arrow.GetChild(1).position, arrow.GetChild(0).position);
+        float toTarget = Vector2.Distance(arrow.GetChild(1).position, step.pointToThis.transform.position);
+        Assert.InRange(length, toTarget - 3, toTarget + 3);
+    }
+
+    [Fact]
     public void TheTooltipButtonOpensTheHelpWhoseTabsShowTheDetailsTheTipsAndTheTutorials()
     {
         Assert.True(GameScene.StartNewGame());
