@@ -1029,11 +1029,9 @@ public class GF : MonoBehaviour
         int mpToRemove = 0;
         for (int i = 0; i < entityStats.statChange.Count; i++)
         {
-            // A null stat change here returns from the whole method, so base mana is left
-            // unchanged for that call.
             if (entityStats.statChange[i] == null)
             {
-                return;
+                continue;
             }
             mpToRemove = Mathf.Clamp((int)entityStats.statChange[i].SB.modManaPoints, 0, mpLeft);
             entityStats.statChange[i].SB.modManaPoints -= mpToRemove;
@@ -1044,7 +1042,7 @@ public class GF : MonoBehaviour
             {
                 if (entityStats.statChange[i].SB.itemAttributeModifiers[j] == null)
                 {
-                    return;
+                    continue;
                 }
                 mpToRemove = Mathf.Clamp((int)entityStats.statChange[i].SB.itemAttributeModifiers[j].modManaPoints, 0, mpLeft);
                 entityStats.statChange[i].SB.itemAttributeModifiers[j].modManaPoints -= mpToRemove;

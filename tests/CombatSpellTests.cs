@@ -62,6 +62,22 @@ public class ManaSpellTests : CastingTest
     }
 
     [Fact]
+    public void ManaSiphonBurnsARatWithAnEmptyEntryAmongItsEffects()
+    {
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        CombatController lannon = TurnOf("Lannon");
+        LearnAbility(new AbilityBase { skillName = "ManaSiphon", skill_Lvl = 1, magicDmg = 10, magicMult = 0.5f });
+        GameObject rat = Cycler.enemiesList[0];
+        rat.transform.position = lannon.transform.position + Vector3.right;
+        Pools(rat, 100, 30);
+        // An effect gone from the rat left an empty entry in its list of effects.
+        Stats(rat).statChange.Add(null);
+        Cast("ManaSiphon", rat.transform.position);
+        // Its 10 mana burn comes off its mana (the burn used to stop at the empty entry).
+        Assert.Equal(new[] { 20f, 90f }, new[] { Stats(rat).totalManaPoints, Stats(rat).totalHitPoints });
+    }
+
+    [Fact]
     public void FeedbackDrainsNoMoreThanTheRatHas()
     {
         Assert.True(GameScene.StartBattle(Placeholders.Rat));
