@@ -3330,7 +3330,7 @@ public class EntityController : MonoBehaviour
             return;
         }
 
-        if (SceneController.sceneController.spawnEntities.spawnController.spawnChooser.Contains(gameObject))
+        if (SceneController.sceneController.spawnEntities != null && SceneController.sceneController.spawnEntities.spawnController.spawnChooser.Contains(gameObject))
         {
             return;
         }

@@ -113,6 +113,18 @@ public class BattleStartTests : CombatTest
         Assert.Equal("hide_vest_1-1", rat._ItemChest.name);
         Assert.Equal(3, rat.armorRating);
     }
+
+    [Fact]
+    public void ARatAsleepAtTheBattleThatWakesByItsOwnClockWakesByDay()
+    {
+        // The battle's field has no spawner; the battle begins at noon, past the rat's waking time.
+        EntityController ratData = Resources.Load<GameObject>("Prefabs/Monsters/" + Placeholders.Rat).GetComponent<EntityController>();
+        ratData.randomWakeTime = true;
+        ratData.entityState.sleepingAtCombat = true;
+        Assert.True(GameScene.StartBattle(Placeholders.Rat));
+        EntityController rat = Cycler.enemiesList[0].GetComponent<EntityController>();
+        Assert.True(rat.anim.GetBool(ST.gameVariables.waking));
+    }
 }
 
 // A hero's turn.
