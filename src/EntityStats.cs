@@ -1211,7 +1211,8 @@ public class EntityStats : MonoBehaviour
                 { nameColoration = "<color=#FFFFFF>"; }
 
                 // Have a reference to the equipment so that we can highlight if needed
-                newIconTooltip.highlighterReference.Add(uiController.bodySlots[myWornEquipmentIB.IndexOf(thisItemBase)].gameObject);
+                if (myWornEquipmentIB.Contains(thisItemBase))
+                { newIconTooltip.highlighterReference.Add(uiController.bodySlots[myWornEquipmentIB.IndexOf(thisItemBase)].gameObject); }
 
                 if (thisItemBase.needsIdentification == true && thisItemBase.identified == false)
                 { newIconTooltip.tooltipNote += nameColoration + thisItemBase.unidentifiedName + "</color>: +" + 
