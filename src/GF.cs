@@ -1167,12 +1167,11 @@ public class GF : MonoBehaviour
 
         while (inputList.Count > 0)
         {
-            comparisonFloat = 100f;
+            comparisonFloat = Mathf.Infinity;
             myIndex = 99;
 
             for (int j = 0; j < inputList.Count; j++)
             {
-                // Only distances below 100 can be selected.
                 if (distanceList[j] < comparisonFloat)
                 {
                     comparisonFloat = distanceList[j];
