@@ -2509,21 +2509,21 @@ public class GF : MonoBehaviour
                     // Reached only when the invariant-culture parse failed. Strings without AM or
                     // PM are read as day-first 24-hour times, with the separator choosing the
                     // pattern, and are rewritten month-first. For example "25.12.2020 18:30:00"
-                    // becomes "12/25/2020 06:30:00".
+                    // becomes "12/25/2020 18:30:00".
                     toFix = DateTime.ParseExact(toFix, "dd.MM.yyyy HH:mm:ss",
-                        provider).ToString("MM/dd/yyyy hh:mm:ss");
+                        provider).ToString("MM/dd/yyyy HH:mm:ss");
                 }
                 else if (toFix.Contains("/"))
                 {
                     print("did 2");
                     toFix = DateTime.ParseExact(toFix, "dd/MM/yyyy HH:mm:ss",
-                        provider).ToString("MM/dd/yyyy hh:mm:ss");
+                        provider).ToString("MM/dd/yyyy HH:mm:ss");
                 }
                 else if (toFix.Contains("-"))
                 {
                     print("did 3");
                     toFix = DateTime.ParseExact(toFix, "dd-MM-yyyy HH:mm:ss",
-                        provider).ToString("MM/dd/yyyy hh:mm:ss");
+                        provider).ToString("MM/dd/yyyy HH:mm:ss");
                 }
             }
             else if (toFix.Contains("."))
