@@ -1607,14 +1607,15 @@ public class GF : MonoBehaviour
     }
 
     /// <summary>
-    /// Rotates by delta radians, then scales the result by pi / 180, about 0.01745.
+    /// Rotates by delta degrees, turned into radians by pi / 180, about 0.01745.
     /// </summary>
     public static Vector2 rotate(Vector2 v, float delta)
     {
+        delta *= 0.017453292f;
         var newVector = new Vector2(
               v.x * Mathf.Cos(delta) - v.y * Mathf.Sin(delta),
               v.x * Mathf.Sin(delta) + v.y * Mathf.Cos(delta));
-        return 0.017453292f * newVector;
+        return newVector;
     }
 
 
