@@ -1029,11 +1029,9 @@ public class GF : MonoBehaviour
         int mpToRemove = 0;
         for (int i = 0; i < entityStats.statChange.Count; i++)
         {
-            // A null stat change here returns from the whole method, so base mana is left
-            // unchanged for that call.
             if (entityStats.statChange[i] == null)
             {
-                return;
+                continue;
             }
             mpToRemove = Mathf.Clamp((int)entityStats.statChange[i].SB.modManaPoints, 0, mpLeft);
             entityStats.statChange[i].SB.modManaPoints -= mpToRemove;
@@ -1044,7 +1042,7 @@ public class GF : MonoBehaviour
             {
                 if (entityStats.statChange[i].SB.itemAttributeModifiers[j] == null)
                 {
-                    return;
+                    continue;
                 }
                 mpToRemove = Mathf.Clamp((int)entityStats.statChange[i].SB.itemAttributeModifiers[j].modManaPoints, 0, mpLeft);
                 entityStats.statChange[i].SB.itemAttributeModifiers[j].modManaPoints -= mpToRemove;
@@ -1169,12 +1167,11 @@ public class GF : MonoBehaviour
 
         while (inputList.Count > 0)
         {
-            comparisonFloat = 100f;
+            comparisonFloat = Mathf.Infinity;
             myIndex = 99;
 
             for (int j = 0; j < inputList.Count; j++)
             {
-                // Only distances below 100 can be selected.
                 if (distanceList[j] < comparisonFloat)
                 {
                     comparisonFloat = distanceList[j];
@@ -1610,14 +1607,15 @@ public class GF : MonoBehaviour
     }
 
     /// <summary>
-    /// Rotates by delta radians, then scales the result by pi / 180, about 0.01745.
+    /// Rotates by delta degrees, turned into radians by pi / 180, about 0.01745.
     /// </summary>
     public static Vector2 rotate(Vector2 v, float delta)
     {
+        delta *= 0.017453292f;
         var newVector = new Vector2(
               v.x * Mathf.Cos(delta) - v.y * Mathf.Sin(delta),
               v.x * Mathf.Sin(delta) + v.y * Mathf.Cos(delta));
-        return 0.017453292f * newVector;
+        return newVector;
     }
 
 
@@ -2512,21 +2510,21 @@ public class GF : MonoBehaviour
                     // Reached only when the invariant-culture parse failed. Strings without AM or
                     // PM are read as day-first 24-hour times, with the separator choosing the
                     // pattern, and are rewritten month-first. For example "25.12.2020 18:30:00"
-                    // becomes "12/25/2020 06:30:00".
+                    // becomes "12/25/2020 18:30:00".
                     toFix = DateTime.ParseExact(toFix, "dd.MM.yyyy HH:mm:ss",
-                        provider).ToString("MM/dd/yyyy hh:mm:ss");
+                        provider).ToString("MM/dd/yyyy HH:mm:ss");
                 }
                 else if (toFix.Contains("/"))
                 {
                     print("did 2");
                     toFix = DateTime.ParseExact(toFix, "dd/MM/yyyy HH:mm:ss",
-                        provider).ToString("MM/dd/yyyy hh:mm:ss");
+                        provider).ToString("MM/dd/yyyy HH:mm:ss");
                 }
                 else if (toFix.Contains("-"))
                 {
                     print("did 3");
                     toFix = DateTime.ParseExact(toFix, "dd-MM-yyyy HH:mm:ss",
-                        provider).ToString("MM/dd/yyyy hh:mm:ss");
+                        provider).ToString("MM/dd/yyyy HH:mm:ss");
                 }
             }
             else if (toFix.Contains("."))
